@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel;
+
+namespace LogicNP.FileViewControl
+{
+    /// <summary>
+    /// Represents the method that will handle the AfterFill event of the FileView control
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    [Description("Represents the method that will handle the AfterFill event of the FileView control")]
+    public delegate void AfterFillEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+
+
+namespace LogicNP.FileViewControl
+{
+    /// <summary>
+    /// Represents the method that will handle the AfterItemAdd event of the FileView control
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    [Description("Represents the method that will handle the AfterItemAdd event of the FileView control")]
+    public delegate void AfterItemAddEventHandler(object sender, FileViewEventArgs e);
+}

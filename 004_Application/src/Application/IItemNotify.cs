@@ -1,0 +1,12 @@
+namespace Application
+{
+    using System;
+    using System.Runtime.InteropServices;
+
+    [ComImport, Guid("000214E8-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    internal interface IItemNotify
+    {
+        [PreserveSig]
+        int Notify(nint folder, nint data, nint key);
+    }
+}

@@ -1,0 +1,24 @@
+namespace App.Interop {
+    using System;
+    using System.Windows.Forms;
+    internal class EraseBackgroundWindow : NativeWindow {
+        private PopupNotifier notifier;
+        internal EraseBackgroundWindow(PopupNotifier notifier) => this.notifier = notifier;
+        internal void CreateHiddenWindow() {
+            CreateParams createParams = new CreateParams();
+            createParams.ClassName = StringTable.GetString(1554);
+            createParams.Caption = string.Empty;
+            createParams.Style = int.MinValue;
+            CreateHandle(createParams);
+        }
+        internal void DestroyHiddenWindow() => DestroyHandle();
+        protected override void WndProc(ref Message m) {
+            if (m.Msg == 21) {
+                notifier.ApplyVisualThemeDefaults();
+                m.Result = (IntPtr)1;
+                return;
+            }
+            base.WndProc(ref m);
+        }
+    }
+}

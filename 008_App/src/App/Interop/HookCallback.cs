@@ -1,0 +1,4 @@
+using System;
+namespace App.Interop {
+internal delegate IntPtr HookCallback(int code, IntPtr wParam, IntPtr lParam);
+}
