@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Builds the stand-in, the four libraries, the example and the tests into out/.
+#   ./build.sh        build everything
+#   ./build.sh test   build, then run the tests under mono on Xvfb
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p out
+gcc -shared -fPIC -O1 -Wall -o out/libwin32stub.so stubs/win32/*.c -ldl -lpthread
+dotnet build Shell.slnx -nologo -v:q -clp:NoSummary
+for a in FolderView FileView ShComboBox ShellObjects Explorer Tests; do
+  for f in out/$a.dll out/$a.exe; do [ -f "$f" ] && cp stubs/win32/dllmap.config "$f.config"; done
+done
+if [ "${1:-}" = test ]; then
+  runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
+  MONO_IOMAP=all xvfb-run -a mono "$runner" out/Tests.dll -noshadow -parallel none
+fi
