@@ -1,7 +1,11 @@
-/* Stand-in for the Windows API under Mono: reaches Mono's own window procedures through the
-   embedding API (System.Windows.Forms.XplatUI.SendMessage). Not part of the product. */
+/* Stand-in for the Windows API under Mono: reaches Mono's own window procedures and window
+   objects through the embedding API (System.Windows.Forms.XplatUI and Hwnd). Not part of the
+   product. A thread that Mono does not know yet (the timer thread) is attached first. */
 #include <dlfcn.h>
 #include <stddef.h>
+#include <string.h>
+#include <stdio.h>
+#include <pthread.h>
 #include "win32.h"
 
 typedef void *(*fn_name_new)(const char *);
@@ -13,31 +17,84 @@ typedef void *(*fn_invoke)(void *, void *, void **, void **);
 typedef void *(*fn_unbox)(void *);
 typedef void *(*fn_thread_attach)(void *);
 typedef void *(*fn_domain_get)(void);
+typedef void *(*fn_object_class)(void *);
+typedef void *(*fn_get_field)(void *, const char *);
+typedef void (*fn_field_value)(void *, void *, void *);
 
-static void *send_method;
 static fn_invoke invoke;
 static fn_unbox unbox;
+static fn_object_class object_class;
+static fn_get_field get_field;
+static fn_field_value field_value;
+static fn_thread_attach thread_attach;
+static fn_domain_get root_domain;
+static fn_get_method get_method;
+static fn_class_from_name class_from_name;
+static void *swf_image, *drawing_image, *xplatui, *hwnd_class;
+static void *send_method, *post_method, *parent_method, *pos_method, *c2s_method, *s2c_method, *from_handle;
+static pthread_mutex_t init_lock = PTHREAD_MUTEX_INITIALIZER;
+static __thread int attached;
+
+static void *image_of(fn_name_new name_new, fn_loaded loaded, fn_get_image get_image, const char *name)
+{
+    void *assembly = loaded(name_new(name));
+    return assembly ? get_image(assembly) : NULL;
+}
 
 static int init_mono(void)
 {
     if (send_method)
-        return 1;
-    fn_name_new name_new = (fn_name_new)dlsym(RTLD_DEFAULT, "mono_assembly_name_new");
-    fn_loaded loaded = (fn_loaded)dlsym(RTLD_DEFAULT, "mono_assembly_loaded");
-    fn_get_image get_image = (fn_get_image)dlsym(RTLD_DEFAULT, "mono_assembly_get_image");
-    fn_class_from_name class_from_name = (fn_class_from_name)dlsym(RTLD_DEFAULT, "mono_class_from_name");
-    fn_get_method get_method = (fn_get_method)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-    invoke = (fn_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-    unbox = (fn_unbox)dlsym(RTLD_DEFAULT, "mono_object_unbox");
-    if (!name_new || !loaded || !get_image || !class_from_name || !get_method || !invoke || !unbox)
+        goto attach;
+    pthread_mutex_lock(&init_lock);
+    if (!send_method) {
+        fn_name_new name_new = (fn_name_new)dlsym(RTLD_DEFAULT, "mono_assembly_name_new");
+        fn_loaded loaded = (fn_loaded)dlsym(RTLD_DEFAULT, "mono_assembly_loaded");
+        fn_get_image get_image = (fn_get_image)dlsym(RTLD_DEFAULT, "mono_assembly_get_image");
+        class_from_name = (fn_class_from_name)dlsym(RTLD_DEFAULT, "mono_class_from_name");
+        get_method = (fn_get_method)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+        invoke = (fn_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+        unbox = (fn_unbox)dlsym(RTLD_DEFAULT, "mono_object_unbox");
+        object_class = (fn_object_class)dlsym(RTLD_DEFAULT, "mono_object_get_class");
+        get_field = (fn_get_field)dlsym(RTLD_DEFAULT, "mono_class_get_field_from_name");
+        field_value = (fn_field_value)dlsym(RTLD_DEFAULT, "mono_field_get_value");
+        thread_attach = (fn_thread_attach)dlsym(RTLD_DEFAULT, "mono_thread_attach");
+        root_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+        if (name_new && loaded && get_image && class_from_name && get_method && invoke && unbox && object_class
+            && get_field && field_value && thread_attach && root_domain) {
+            swf_image = image_of(name_new, loaded, get_image, "System.Windows.Forms");
+            drawing_image = image_of(name_new, loaded, get_image, "System.Drawing");
+            xplatui = swf_image ? class_from_name(swf_image, "System.Windows.Forms", "XplatUI") : NULL;
+            hwnd_class = swf_image ? class_from_name(swf_image, "System.Windows.Forms", "Hwnd") : NULL;
+            if (xplatui && hwnd_class) {
+                post_method = get_method(xplatui, "PostMessage", 4);
+                parent_method = get_method(xplatui, "GetParent", 2);
+                pos_method = get_method(xplatui, "GetWindowPos", 8);
+                c2s_method = get_method(xplatui, "ClientToScreen", 3);
+                s2c_method = get_method(xplatui, "ScreenToClient", 3);
+                from_handle = get_method(hwnd_class, "ObjectFromHandle", 1);
+                send_method = get_method(xplatui, "SendMessage", 4);
+            }
+        }
+    }
+    pthread_mutex_unlock(&init_lock);
+    if (!send_method)
         return 0;
-    void *assembly = loaded(name_new("System.Windows.Forms"));
-    if (!assembly)
-        return 0;
-    void *klass = class_from_name(get_image(assembly), "System.Windows.Forms", "XplatUI");
-    if (klass)
-        send_method = get_method(klass, "SendMessage", 4);
-    return send_method != NULL;
+attach:
+    if (!attached) {
+        thread_attach(root_domain());
+        attached = 1;
+    }
+    return 1;
+}
+
+/* Calls a static method; returns the boxed result, or NULL (and *failed) on an exception. */
+static void *call(void *method, void **args, int *failed)
+{
+    void *exc = NULL;
+    void *r = method ? invoke(method, NULL, args, &exc) : NULL;
+    if (failed)
+        *failed = exc != NULL || !method;
+    return exc ? NULL : r;
 }
 
 LRESULT win32_mono_send(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp)
@@ -46,9 +103,129 @@ LRESULT win32_mono_send(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp)
         return 0;
     int m = (int)msg;
     void *args[4] = { &hwnd, &m, &wp, &lp };
-    void *exc = NULL;
-    void *boxed = invoke(send_method, NULL, args, &exc);
-    if (exc || !boxed)
+    void *boxed = call(send_method, args, NULL);
+    return boxed ? *(LRESULT *)unbox(boxed) : 0;
+}
+
+int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp)
+{
+    if (!init_mono() || !win32_mono_hwnd(hwnd))
         return 0;
-    return *(LRESULT *)unbox(boxed);
+    int m = (int)msg;
+    void *args[4] = { &hwnd, &m, &wp, &lp };
+    void *boxed = call(post_method, args, NULL);
+    return boxed ? *(uint8_t *)unbox(boxed) != 0 : 0;
+}
+
+void *win32_mono_hwnd(HWND hwnd)
+{
+    if (!hwnd || !init_mono())
+        return NULL;
+    void *args[1] = { &hwnd };
+    return call(from_handle, args, NULL);
+}
+
+int win32_mono_field_int(void *obj, const char *field, int *value)
+{
+    if (!obj || !init_mono())
+        return 0;
+    void *f = get_field(object_class(obj), field);
+    if (!f)
+        return 0;
+    field_value(obj, f, value);
+    return 1;
+}
+
+HWND win32_mono_parent(HWND hwnd)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return NULL;
+    uint8_t with_owner = 0;
+    void *args[2] = { &hwnd, &with_owner };
+    void *boxed = call(parent_method, args, NULL);
+    return boxed ? *(HWND *)unbox(boxed) : NULL;
+}
+
+int win32_mono_window_pos(HWND hwnd, int *x, int *y, int *w, int *h, int *cw, int *ch)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    uint8_t top = 0;
+    void *args[8] = { &hwnd, &top, x, y, w, h, cw, ch };
+    int failed;
+    call(pos_method, args, &failed);
+    return !failed;
+}
+
+int win32_mono_client_to_screen(HWND hwnd, int *x, int *y)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *args[3] = { &hwnd, x, y };
+    int failed;
+    call(c2s_method, args, &failed);
+    return !failed;
+}
+
+int win32_mono_screen_to_client(HWND hwnd, int *x, int *y)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *args[3] = { &hwnd, x, y };
+    int failed;
+    call(s2c_method, args, &failed);
+    return !failed;
+}
+
+/* A static property of a Windows Forms or System.Drawing class: an int, or a Size/Point/Color
+   as its raw fields (out must hold them). */
+int win32_mono_static_get(const char *ns, const char *klass, const char *getter, void *out, size_t size)
+{
+    if (!init_mono())
+        return 0;
+    void *image = !strcmp(ns, "System.Drawing") ? drawing_image : swf_image;
+    void *k = image ? class_from_name(image, ns, klass) : NULL;
+    void *m = k ? get_method(k, getter, 0) : NULL;
+    int failed;
+    void *boxed = call(m, NULL, &failed);
+    if (failed || !boxed)
+        return 0;
+    memcpy(out, unbox(boxed), size);
+    return 1;
+}
+
+int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size_t size)
+{
+    if (!init_mono())
+        return 0;
+    void *m = get_method(xplatui, method, nargs);
+    int failed;
+    void *boxed = call(m, args, &failed);
+    if (failed)
+        return 0;
+    if (out && boxed)
+        memcpy(out, unbox(boxed), size);
+    return 1;
+}
+
+int win32_mono_system_color(const char *name, int32_t *argb)
+{
+    if (!init_mono() || !drawing_image)
+        return 0;
+    char getter[64];
+    snprintf(getter, sizeof getter, "get_%s", name);
+    void *colors = class_from_name(drawing_image, "System.Drawing", "SystemColors");
+    void *color = class_from_name(drawing_image, "System.Drawing", "Color");
+    void *m = colors ? get_method(colors, getter, 0) : NULL;
+    void *to_argb = color ? get_method(color, "ToArgb", 0) : NULL;
+    int failed;
+    void *boxed = call(m, NULL, &failed);
+    if (failed || !boxed || !to_argb)
+        return 0;
+    void *exc = NULL;
+    void *r = invoke(to_argb, unbox(boxed), NULL, &exc);
+    if (exc || !r)
+        return 0;
+    *argb = *(int32_t *)unbox(r);
+    return 1;
 }

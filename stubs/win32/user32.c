@@ -1,5 +1,11 @@
 /* Stand-in for the Windows API under Mono (user32.dll): not part of the product.
-   SendMessage goes to the control models first, then to Mono's own window procedure. */
+   SendMessage goes to the control models first, then to Mono's own window procedure;
+   PostMessage and WM_TIMER go through Mono's message queue (XplatUI.PostMessage). Window
+   queries read Mono's window objects; colours and metrics come from Mono's own theme. */
+#include <stdlib.h>
+#include <string.h>
+#include <pthread.h>
+#include <time.h>
 #include "win32.h"
 
 #define MAX_MODELS 16
@@ -23,3 +29,457 @@ static LRESULT send_message(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int u
 
 LRESULT SendMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return send_message(hwnd, msg, wp, lp, 0); }
 LRESULT SendMessageW(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return send_message(hwnd, msg, wp, lp, 1); }
+
+intptr_t PostMessage(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return win32_mono_post(hwnd, msg, wp, lp); }
+intptr_t PostMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return PostMessage(hwnd, msg, wp, lp); }
+
+/* A window procedure stored with SetWindowLong(GWL_WNDPROC) is called; the one Mono runs
+   the window with (0 here) is reached through SendMessage. */
+typedef LRESULT (*wndproc)(HWND, uint32_t, WPARAM, LPARAM);
+LRESULT CallWindowProc(wndproc proc, HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp)
+{
+    return proc ? proc(hwnd, msg, wp, lp) : send_message(hwnd, msg, wp, lp, 0);
+}
+
+/* ---- timers: a thread posts WM_TIMER with the timer id to the window when it is due ---- */
+
+#define WM_TIMER 0x0113
+typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; struct timespec due; struct timer *next; } timer;
+static timer *timers;
+static pthread_mutex_t tlock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t tcond = PTHREAD_COND_INITIALIZER;
+static int tthread_started;
+
+static void add_ms(struct timespec *t, uint32_t ms)
+{
+    t->tv_sec += ms / 1000;
+    t->tv_nsec += (long)(ms % 1000) * 1000000L;
+    if (t->tv_nsec >= 1000000000L) {
+        t->tv_sec++;
+        t->tv_nsec -= 1000000000L;
+    }
+}
+static int before(const struct timespec *a, const struct timespec *b)
+{
+    return a->tv_sec < b->tv_sec || (a->tv_sec == b->tv_sec && a->tv_nsec <= b->tv_nsec);
+}
+
+static void *timer_thread(void *arg)
+{
+    pthread_mutex_lock(&tlock);
+    for (;;) {
+        struct timespec now, next;
+        clock_gettime(CLOCK_REALTIME, &now);
+        next = now;
+        next.tv_sec += 3600;
+        HWND hwnd = NULL;
+        uintptr_t id = 0;
+        for (timer *t = timers; t; t = t->next) {
+            if (before(&t->due, &now)) {
+                hwnd = t->hwnd;
+                id = t->id;
+                t->due = now;
+                add_ms(&t->due, t->ms);
+                break;
+            }
+            if (before(&t->due, &next))
+                next = t->due;
+        }
+        if (hwnd) {
+            pthread_mutex_unlock(&tlock);
+            int ok = win32_mono_post(hwnd, WM_TIMER, id, 0);
+            pthread_mutex_lock(&tlock);
+            if (!ok) /* the window is gone: its timers go with it */
+                for (timer **t = &timers; *t;) {
+                    if ((*t)->hwnd == hwnd) {
+                        timer *d = *t;
+                        *t = d->next;
+                        free(d);
+                    } else
+                        t = &(*t)->next;
+                }
+            continue;
+        }
+        pthread_cond_timedwait(&tcond, &tlock, &next);
+    }
+    return NULL;
+}
+
+uintptr_t SetTimer(HWND hwnd, uintptr_t id, uint32_t ms, void *proc)
+{
+    if (!hwnd || !win32_mono_hwnd(hwnd))
+        return 0;
+    if (ms < 10)
+        ms = 10; /* USER_TIMER_MINIMUM */
+    pthread_mutex_lock(&tlock);
+    timer *t = timers;
+    while (t && !(t->hwnd == hwnd && t->id == id))
+        t = t->next;
+    if (!t) {
+        t = calloc(1, sizeof *t);
+        t->hwnd = hwnd;
+        t->id = id;
+        t->next = timers;
+        timers = t;
+    }
+    t->ms = ms;
+    clock_gettime(CLOCK_REALTIME, &t->due);
+    add_ms(&t->due, ms);
+    if (!tthread_started) {
+        pthread_t th;
+        pthread_attr_t attr;
+        pthread_attr_init(&attr);
+        pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
+        tthread_started = pthread_create(&th, &attr, timer_thread, NULL) == 0;
+        pthread_attr_destroy(&attr);
+    }
+    pthread_cond_signal(&tcond);
+    pthread_mutex_unlock(&tlock);
+    return id ? id : 1;
+}
+
+int KillTimer(HWND hwnd, uintptr_t id)
+{
+    int found = 0;
+    pthread_mutex_lock(&tlock);
+    for (timer **t = &timers; *t; t = &(*t)->next)
+        if ((*t)->hwnd == hwnd && (*t)->id == id) {
+            timer *d = *t;
+            *t = d->next;
+            free(d);
+            found = 1;
+            break;
+        }
+    pthread_mutex_unlock(&tlock);
+    if (!found)
+        SetLastError(1402); /* ERROR_INVALID_HANDLE-like: no such timer */
+    return found;
+}
+
+/* ---- window queries ---- */
+
+typedef struct { int32_t left, top, right, bottom; } RECT;
+typedef struct { int32_t x, y; } POINT;
+
+int IsWindow(HWND hwnd) { return win32_mono_hwnd(hwnd) != NULL; }
+HWND GetParent(HWND hwnd) { return win32_mono_parent(hwnd); }
+
+int GetClientRect(HWND hwnd, RECT *r)
+{
+    int x, y, w, h, cw, ch;
+    if (!r || !win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch))
+        return 0;
+    r->left = r->top = 0;
+    r->right = cw;
+    r->bottom = ch;
+    return 1;
+}
+
+int GetWindowRect(HWND hwnd, RECT *r)
+{
+    int x, y, w, h, cw, ch;
+    if (!r || !win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch))
+        return 0;
+    HWND parent = win32_mono_parent(hwnd);
+    if (parent)
+        win32_mono_client_to_screen(parent, &x, &y);
+    r->left = x;
+    r->top = y;
+    r->right = x + w;
+    r->bottom = y + h;
+    return 1;
+}
+
+int ClientToScreen(HWND hwnd, POINT *p) { return p && win32_mono_client_to_screen(hwnd, &p->x, &p->y); }
+int ScreenToClient(HWND hwnd, POINT *p) { return p && win32_mono_screen_to_client(hwnd, &p->x, &p->y); }
+
+int GetCursorPos(POINT *p)
+{
+    return p && win32_mono_static_get("System.Windows.Forms", "Control", "get_MousePosition", p, sizeof *p);
+}
+
+/* Key state from Windows Forms' own view of the modifier keys and mouse buttons. */
+int16_t GetKeyState(int vk)
+{
+    int32_t keys = 0, buttons = 0;
+    win32_mono_static_get("System.Windows.Forms", "Control", "get_ModifierKeys", &keys, sizeof keys);
+    win32_mono_static_get("System.Windows.Forms", "Control", "get_MouseButtons", &buttons, sizeof buttons);
+    int down;
+    switch (vk) {
+    case 0x10: case 0xA0: case 0xA1: down = keys & 0x10000; break;  /* VK_SHIFT */
+    case 0x11: case 0xA2: case 0xA3: down = keys & 0x20000; break;  /* VK_CONTROL */
+    case 0x12: case 0xA4: case 0xA5: down = keys & 0x40000; break;  /* VK_MENU */
+    case 0x01: down = buttons & 0x100000; break;                     /* VK_LBUTTON */
+    case 0x02: down = buttons & 0x200000; break;                     /* VK_RBUTTON */
+    case 0x04: down = buttons & 0x400000; break;                     /* VK_MBUTTON */
+    default: down = 0;
+    }
+    return down ? (int16_t)0x8000 : 0;
+}
+int16_t GetAsyncKeyState(int vk) { return GetKeyState(vk); }
+
+/* Window longs: styles start from Mono's window object; what the code sets is kept. */
+typedef struct wlong { HWND hwnd; int index; intptr_t value; struct wlong *next; } wlong;
+static wlong *wlongs;
+static pthread_mutex_t wlock = PTHREAD_MUTEX_INITIALIZER;
+
+static wlong *find_long(HWND hwnd, int index)
+{
+    for (wlong *w = wlongs; w; w = w->next)
+        if (w->hwnd == hwnd && w->index == index)
+            return w;
+    return NULL;
+}
+
+intptr_t GetWindowLongPtr(HWND hwnd, int index)
+{
+    void *obj = win32_mono_hwnd(hwnd);
+    if (!obj) {
+        SetLastError(1400); /* ERROR_INVALID_WINDOW_HANDLE */
+        return 0;
+    }
+    pthread_mutex_lock(&wlock);
+    wlong *w = find_long(hwnd, index);
+    intptr_t v = w ? w->value : 0;
+    pthread_mutex_unlock(&wlock);
+    if (!w && (index == -16 || index == -20)) { /* GWL_STYLE, GWL_EXSTYLE */
+        int style = 0;
+        win32_mono_field_int(obj, index == -16 ? "initial_style" : "initial_ex_style", &style);
+        v = (uint32_t)style;
+    }
+    return v;
+}
+int32_t GetWindowLong(HWND hwnd, int index) { return (int32_t)GetWindowLongPtr(hwnd, index); }
+
+intptr_t SetWindowLongPtr(HWND hwnd, int index, intptr_t value)
+{
+    intptr_t old = GetWindowLongPtr(hwnd, index);
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    pthread_mutex_lock(&wlock);
+    wlong *w = find_long(hwnd, index);
+    if (!w) {
+        w = calloc(1, sizeof *w);
+        w->hwnd = hwnd;
+        w->index = index;
+        w->next = wlongs;
+        wlongs = w;
+    }
+    w->value = value;
+    pthread_mutex_unlock(&wlock);
+    return old;
+}
+int32_t SetWindowLong(HWND hwnd, int index, int32_t value)
+{
+    return (int32_t)SetWindowLongPtr(hwnd, index, index == -4 ? (intptr_t)value : (intptr_t)(uint32_t)value);
+}
+
+int EnableWindow(HWND hwnd, int enable)
+{
+    uint8_t was = 0, e = enable != 0;
+    void *a1[1] = { &hwnd };
+    win32_mono_xplat("IsEnabled", 1, a1, &was, 1);
+    void *a2[2] = { &hwnd, &e };
+    win32_mono_xplat("EnableWindow", 2, a2, NULL, 0);
+    return !was;
+}
+
+int DestroyWindow(HWND hwnd)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *a[1] = { &hwnd };
+    return win32_mono_xplat("DestroyWindow", 1, a, NULL, 0);
+}
+
+int MoveWindow(HWND hwnd, int x, int y, int w, int h, int repaint)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *a[5] = { &hwnd, &x, &y, &w, &h };
+    return win32_mono_xplat("SetWindowPos", 5, a, NULL, 0);
+}
+
+#define SWP_NOSIZE 0x1
+#define SWP_NOMOVE 0x2
+int SetWindowPos(HWND hwnd, HWND after, int x, int y, int cx, int cy, uint32_t flags)
+{
+    int px, py, w, h, cw, ch;
+    if (!win32_mono_window_pos(hwnd, &px, &py, &w, &h, &cw, &ch))
+        return 0;
+    if ((flags & (SWP_NOSIZE | SWP_NOMOVE)) == (SWP_NOSIZE | SWP_NOMOVE))
+        return 1;
+    return MoveWindow(hwnd, (flags & SWP_NOMOVE) ? px : x, (flags & SWP_NOMOVE) ? py : y, (flags & SWP_NOSIZE) ? w : cx, (flags & SWP_NOSIZE) ? h : cy, 1);
+}
+
+HWND SetFocus(HWND hwnd)
+{
+    HWND old = NULL;
+    win32_mono_xplat("GetFocus", 0, NULL, &old, sizeof old);
+    if (hwnd && win32_mono_hwnd(hwnd)) {
+        void *a[1] = { &hwnd };
+        win32_mono_xplat("SetFocus", 1, a, NULL, 0);
+    }
+    return old;
+}
+
+int UpdateWindow(HWND hwnd)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *a[1] = { &hwnd };
+    return win32_mono_xplat("UpdateWindow", 1, a, NULL, 0);
+}
+int RedrawWindow(HWND hwnd, const RECT *r, void *rgn, uint32_t flags) { return UpdateWindow(hwnd); }
+
+/* ---- registered messages and formats: unique ids per name, from the atom table ---- */
+
+uint32_t RegisterWindowMessage(const char *name) { return win32_atom(name, 1); }
+uint32_t RegisterWindowMessageA(const char *name) { return RegisterWindowMessage(name); }
+uint32_t RegisterClipboardFormat(const char *name) { return win32_atom(name, 1); }
+uint32_t RegisterClipboardFormatA(const char *name) { return RegisterClipboardFormat(name); }
+
+/* ---- colours and metrics from Mono's theme ---- */
+
+static const char *const sys_colors[] = {
+    "ScrollBar", "Desktop", "ActiveCaption", "InactiveCaption", "Menu", "Window", "WindowFrame",
+    "MenuText", "WindowText", "ActiveCaptionText", "ActiveBorder", "InactiveBorder", "AppWorkspace",
+    "Highlight", "HighlightText", "Control", "ControlDark", "GrayText", "ControlText",
+    "InactiveCaptionText", "ControlLightLight", "ControlDarkDark", "ControlLight", "InfoText", "Info",
+    NULL, "HotTrack", "GradientActiveCaption", "GradientInactiveCaption", "MenuHighlight", "MenuBar"
+};
+
+uint32_t GetSysColor(int index)
+{
+    int32_t argb = 0;
+    if (index < 0 || index >= (int)(sizeof sys_colors / sizeof *sys_colors) || !sys_colors[index]
+        || !win32_mono_system_color(sys_colors[index], &argb))
+        return 0;
+    /* ARGB to COLORREF (0x00BBGGRR) */
+    return ((uint32_t)argb & 0xFF) << 16 | ((uint32_t)argb & 0xFF00) | (((uint32_t)argb >> 16) & 0xFF);
+}
+
+static int xplat_size(const char *getter, int which)
+{
+    int32_t v[4] = { 0, 0, 0, 0 };
+    win32_mono_static_get("System.Windows.Forms", "XplatUI", getter, v, which < 2 ? 8 : 16);
+    return v[which];
+}
+static int xplat_int(const char *getter)
+{
+    int32_t v = 0;
+    win32_mono_static_get("System.Windows.Forms", "XplatUI", getter, &v, sizeof v);
+    return v;
+}
+
+int GetSystemMetrics(int index)
+{
+    switch (index) {
+    case 0: case 1: return xplat_size("get_WorkingArea", 2 + index);     /* SM_CXSCREEN, SM_CYSCREEN */
+    case 2: case 20: return xplat_int("get_VerticalScrollBarWidth");      /* SM_CXVSCROLL, SM_CYVSCROLL */
+    case 3: case 21: return xplat_int("get_HorizontalScrollBarHeight");   /* SM_CYHSCROLL, SM_CXHSCROLL */
+    case 4: return xplat_int("get_CaptionHeight");
+    case 5: case 6: return xplat_size("get_BorderSize", index - 5);
+    case 7: case 8: return xplat_size("get_FixedFrameBorderSize", index - 7);
+    case 11: case 12: return xplat_size("get_IconSize", index - 11);
+    case 13: case 14: return xplat_size("get_CursorSize", index - 13);
+    case 15: return xplat_int("get_MenuHeight");
+    case 32: case 33: return xplat_size("get_FrameBorderSize", index - 32);
+    case 36: case 37: return xplat_size("get_DoubleClickSize", index - 36);
+    case 45: case 46: return xplat_size("get_Border3DSize", index - 45);
+    case 49: case 50: return xplat_size("get_SmallIconSize", index - 49);
+    case 68: case 69: return xplat_size("get_DragSize", index - 68);
+    default: return 0;
+    }
+}
+
+/* ---- plain drawing and icons: handles with sizes, no pixels ---- */
+
+typedef struct icon { int cx, cy; struct icon *next; } icon;
+static icon *icons;
+static pthread_mutex_t ilock = PTHREAD_MUTEX_INITIALIZER;
+
+void *win32_icon_create(int cx, int cy)
+{
+    icon *i = calloc(1, sizeof *i);
+    i->cx = cx;
+    i->cy = cy;
+    pthread_mutex_lock(&ilock);
+    i->next = icons;
+    icons = i;
+    pthread_mutex_unlock(&ilock);
+    return i;
+}
+static icon *find_icon(void *h)
+{
+    icon *found = NULL;
+    pthread_mutex_lock(&ilock);
+    for (icon *i = icons; i && !found; i = i->next)
+        if (i == h)
+            found = i;
+    pthread_mutex_unlock(&ilock);
+    return found;
+}
+
+int DestroyIcon(void *h)
+{
+    int found = 0;
+    pthread_mutex_lock(&ilock);
+    for (icon **i = &icons; *i; i = &(*i)->next)
+        if (*i == h) {
+            icon *d = *i;
+            *i = d->next;
+            free(d);
+            found = 1;
+            break;
+        }
+    pthread_mutex_unlock(&ilock);
+    return found;
+}
+
+/* ICONINFO: fIcon, hotspot, mask and colour bitmaps (no pixels: the icon takes the system size). */
+typedef struct { int32_t is_icon; uint32_t hx, hy; void *mask, *color; } ICONINFO;
+void *CreateIconIndirect(const ICONINFO *ii)
+{
+    if (!ii || (!ii->mask && !ii->color))
+        return NULL;
+    int s = GetSystemMetrics(11);
+    return win32_icon_create(s ? s : 32, s ? s : 32);
+}
+int GetIconInfo(void *h, ICONINFO *ii)
+{
+    icon *i = find_icon(h);
+    if (!i || !ii)
+        return 0;
+    memset(ii, 0, sizeof *ii);
+    ii->is_icon = 1;
+    ii->hx = (uint32_t)i->cx / 2;
+    ii->hy = (uint32_t)i->cy / 2;
+    return 1;
+}
+/* IMAGE_ICON (1) and IMAGE_CURSOR (2) copies are new icon handles of the size asked for. */
+void *CopyImage(void *h, int type, int cx, int cy, int flags)
+{
+    icon *i = find_icon(h);
+    if (!i || (type != 1 && type != 2))
+        return NULL;
+    void *copy = win32_icon_create(cx ? cx : i->cx, cy ? cy : i->cy);
+    if (flags & 0x8) /* LR_COPYDELETEORG */
+        DestroyIcon(h);
+    return copy;
+}
+int DrawIconEx(void *dc, int x, int y, void *h, int w, int hh, int step, void *brush, int flags) { return find_icon(h) != NULL; }
+
+int IntersectRect(RECT *d, const RECT *a, const RECT *b)
+{
+    d->left = a->left > b->left ? a->left : b->left;
+    d->top = a->top > b->top ? a->top : b->top;
+    d->right = a->right < b->right ? a->right : b->right;
+    d->bottom = a->bottom < b->bottom ? a->bottom : b->bottom;
+    if (d->left >= d->right || d->top >= d->bottom) {
+        memset(d, 0, sizeof *d);
+        return 0;
+    }
+    return 1;
+}
+int PtInRect(const RECT *r, POINT p) { return p.x >= r->left && p.x < r->right && p.y >= r->top && p.y < r->bottom; }

@@ -3,6 +3,7 @@
 #ifndef WIN32_STANDIN_H
 #define WIN32_STANDIN_H
 #include <stdint.h>
+#include <stddef.h>
 
 typedef void *HWND;
 typedef uintptr_t WPARAM;
@@ -17,4 +18,76 @@ void win32_add_model(win32_model_proc proc);
 
 /* Hands a message that no model handles to Mono's own window procedure for hwnd. */
 LRESULT win32_mono_send(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
+
+/* ---- Added for the shell namespace and the rest of the stand-in ---- */
+
+typedef int32_t HRESULT;
+typedef uint16_t WCHAR;
+#define S_OK 0
+#define S_FALSE 1
+#define E_NOTIMPL ((HRESULT)0x80004001)
+#define E_NOINTERFACE ((HRESULT)0x80004002)
+#define E_POINTER ((HRESULT)0x80004003)
+#define E_FAIL ((HRESULT)0x80004005)
+#define E_OUTOFMEMORY ((HRESULT)0x8007000E)
+#define E_INVALIDARG ((HRESULT)0x80070057)
+#define HRESULT_FROM_WIN32(e) ((HRESULT)((e) ? (0x80070000u | ((uint32_t)(e) & 0xFFFF)) : 0))
+
+typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
+int win32_guid_eq(const GUID *a, const GUID *b);
+extern const GUID IID_IUnknown;
+
+/* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
+int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
+/* Mono's own window object for hwnd (System.Windows.Forms.Hwnd), NULL when there is none. */
+void *win32_mono_hwnd(HWND hwnd);
+int win32_mono_field_int(void *obj, const char *field, int *value);
+HWND win32_mono_parent(HWND hwnd);
+/* Position relative to the parent, outer size and client size of hwnd. */
+int win32_mono_window_pos(HWND hwnd, int *x, int *y, int *w, int *h, int *cw, int *ch);
+int win32_mono_client_to_screen(HWND hwnd, int *x, int *y);
+int win32_mono_screen_to_client(HWND hwnd, int *x, int *y);
+/* A static property getter of a Windows Forms or System.Drawing class, its value's raw bytes
+   copied to out (an int, a Size, a Point, a Rectangle). */
+int win32_mono_static_get(const char *ns, const char *klass, const char *getter, void *out, size_t size);
+/* A static method of XplatUI with nargs arguments (pointers to their values, as
+   mono_runtime_invoke takes them); its boxed result's raw bytes go to out when out is given. */
+int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size_t size);
+/* SystemColors.<name>.ToArgb(), or 0 when Mono has no such colour. */
+int win32_mono_system_color(const char *name, int32_t *argb);
+
+/* The task allocator: malloc-compatible, so that IMalloc.Free, CoTaskMemFree and
+   Marshal.FreeCoTaskMem (g_free under Mono) free the same blocks. */
+void *win32_alloc(size_t n);
+void win32_free(void *p);
+void *win32_malloc_object(void); /* the one IMalloc object */
+
+/* Strings: Mono hands ANSI/Auto strings as UTF-8; wide strings are UTF-16. */
+size_t win32_wlen(const WCHAR *w);
+char *win32_utf8_from_wide(const WCHAR *w, int n); /* n < 0: NUL-terminated; malloc'd */
+WCHAR *win32_wide_from_utf8(const char *s);        /* malloc'd, NUL-terminated */
+/* Converts a Windows or POSIX path ('\\' or '/') to a clean POSIX path; malloc'd. */
+char *win32_unix_path(const char *p);
+
+/* kernel32: sets the thread's last error from errno and returns the Windows error code. */
+uint32_t win32_error_from_errno(int e);
+void SetLastError(uint32_t e);
+/* The atom table shared by AddAtom, RegisterWindowMessage and RegisterClipboardFormat. */
+uint16_t win32_atom(const char *name, int add);
+
+/* ITEMIDLIST chains (shell32.c). Each item: uint16 cb (including itself), a kind byte
+   (0x1F: a desktop child whose name is an absolute path; 0x31 folder; 0x32 file), the name in
+   UTF-8 and a NUL. The chain ends with a 2-byte zero. The empty chain is the desktop. */
+size_t win32_pidl_size(const uint8_t *pidl);          /* bytes including the terminator */
+uint8_t *win32_pidl_from_path(const char *path);      /* absolute pidl; path may use '\\' */
+char *win32_pidl_path(const char *base, const uint8_t *pidl); /* base NULL = desktop; "" = desktop */
+/* Delivers a shell change (SHCNE_* event) to the windows registered with SHChangeNotifyRegister. */
+void win32_shell_notify(int event, const char *path1, const char *path2);
+
+/* comctl32 plain image lists (handles, counts and sizes, no pixels). */
+void *win32_imagelist_create(int cx, int cy, int flags, int initial, int grow);
+int win32_imagelist_add(void *himl);
+int win32_imagelist_valid(void *himl);
+/* user32 plain icons: a handle with a size. */
+void *win32_icon_create(int cx, int cy);
 #endif

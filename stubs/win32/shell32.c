@@ -1,0 +1,1345 @@
+/* Stand-in for the Windows API under Mono (shell32.dll): not part of the product.
+   The shell namespace over the Linux file system: the desktop's children are the file system
+   root "/" and the user's home; IShellFolder/IShellFolder2 and IEnumIDList objects are C structs
+   whose first field points at their vtable, called by Mono through [ComImport] interfaces.
+   Every answer comes from the file system or from what the caller handed in. */
+#define _GNU_SOURCE
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <errno.h>
+#include <dirent.h>
+#include <pthread.h>
+#include <time.h>
+#include <ctype.h>
+#include <unistd.h>
+#include <sys/stat.h>
+#include "win32.h"
+
+static const GUID IID_IShellFolder = { 0x000214E6, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IShellFolder2 = { 0x93F2F68C, 0x1D1B, 0x11D3, { 0xA3, 0x0E, 0x00, 0xC0, 0x4F, 0x79, 0xAB, 0xD1 } };
+static const GUID IID_IEnumIDList = { 0x000214F2, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID FMTID_Storage = { 0xB725F130, 0x47EF, 0x101A, { 0xA5, 0xF1, 0x02, 0x60, 0x8C, 0x9E, 0xEB, 0xAC } };
+
+#define KIND_ROOT 0x1F /* a desktop child: its name is an absolute path */
+#define KIND_FOLDER 0x31
+#define KIND_FILE 0x32
+
+#define SFGAO_CANCOPY 0x1u
+#define SFGAO_CANMOVE 0x2u
+#define SFGAO_CANLINK 0x4u
+#define SFGAO_STORAGE 0x8u
+#define SFGAO_CANRENAME 0x10u
+#define SFGAO_CANDELETE 0x20u
+#define SFGAO_HASPROPSHEET 0x40u
+#define SFGAO_DROPTARGET 0x100u
+#define SFGAO_GHOSTED 0x8000u
+#define SFGAO_LINK 0x10000u
+#define SFGAO_READONLY 0x40000u
+#define SFGAO_HIDDEN 0x80000u
+#define SFGAO_STREAM 0x400000u
+#define SFGAO_STORAGEANCESTOR 0x800000u
+#define SFGAO_FILESYSANCESTOR 0x10000000u
+#define SFGAO_FOLDER 0x20000000u
+#define SFGAO_FILESYSTEM 0x40000000u
+#define SFGAO_HASSUBFOLDER 0x80000000u
+
+#define SHGDN_INFOLDER 0x1
+#define SHGDN_FORPARSING 0x8000
+
+/* ---- places ---- */
+
+static const char *home_dir(void)
+{
+    const char *h = getenv("HOME");
+    return h && *h == '/' ? h : "/";
+}
+
+static int is_dir(const char *path)
+{
+    struct stat st;
+    return stat(path, &st) == 0 && S_ISDIR(st.st_mode);
+}
+
+static char *join(const char *dir, const char *name)
+{
+    size_t n = strlen(dir) + strlen(name) + 2;
+    char *s = malloc(n);
+    snprintf(s, n, "%s%s%s", dir, strcmp(dir, "/") ? "/" : "", name);
+    return s;
+}
+
+/* The desktop's own directory: ~/Desktop where it exists, else the home. */
+static char *desktop_dir(void)
+{
+    char *d = join(home_dir(), "Desktop");
+    if (is_dir(d))
+        return d;
+    free(d);
+    return strdup(home_dir());
+}
+
+static const char *base_name(const char *path)
+{
+    const char *s = strrchr(path, '/');
+    return s && s[1] ? s + 1 : path;
+}
+
+/* ---- ITEMIDLISTs ---- */
+
+static size_t item_cb(const uint8_t *p) { return p ? (size_t)(p[0] | (p[1] << 8)) : 0; }
+
+size_t win32_pidl_size(const uint8_t *pidl)
+{
+    size_t n = 0;
+    if (!pidl)
+        return 0;
+    while (item_cb(pidl + n) >= 2)
+        n += item_cb(pidl + n);
+    return n + 2;
+}
+
+/* Appends an item (kind, name) to a chain of len bytes (without terminator); returns it. */
+static uint8_t *pidl_append(uint8_t *pidl, size_t *len, int kind, const char *name)
+{
+    size_t nl = strlen(name), cb = 3 + nl + 1;
+    pidl = realloc(pidl, *len + cb + 2);
+    uint8_t *p = pidl + *len;
+    p[0] = (uint8_t)(cb & 0xFF);
+    p[1] = (uint8_t)(cb >> 8);
+    p[2] = (uint8_t)kind;
+    memcpy(p + 3, name, nl + 1);
+    *len += cb;
+    pidl[*len] = pidl[*len + 1] = 0;
+    return pidl;
+}
+
+static uint8_t *pidl_empty(void)
+{
+    uint8_t *p = win32_alloc(2);
+    p[0] = p[1] = 0;
+    return p;
+}
+
+static int kind_of(const char *path)
+{
+    return is_dir(path) ? KIND_FOLDER : KIND_FILE;
+}
+
+/* Splits a clean absolute path into components, resolving "." and "..". */
+static int split_path(const char *path, char ***parts)
+{
+    char *copy = strdup(path), *save = NULL;
+    int n = 0;
+    *parts = NULL;
+    for (char *t = strtok_r(copy, "/", &save); t; t = strtok_r(NULL, "/", &save)) {
+        if (!strcmp(t, "."))
+            continue;
+        if (!strcmp(t, "..")) {
+            if (n > 0)
+                free((*parts)[--n]);
+            continue;
+        }
+        *parts = realloc(*parts, sizeof(char *) * (size_t)(n + 1));
+        (*parts)[n++] = strdup(t);
+    }
+    free(copy);
+    return n;
+}
+
+/* Builds the chain for the components of an absolute path, starting at 'from' (0: with the
+   root item "/"; k: the items below the first k components). */
+static uint8_t *pidl_for_parts(char **parts, int n, int from)
+{
+    size_t len = 0;
+    uint8_t *pidl = NULL;
+    char *cur = strdup("/");
+    if (from == 0)
+        pidl = pidl_append(pidl, &len, KIND_ROOT, "/");
+    for (int i = 0; i < n; i++) {
+        char *next = join(cur, parts[i]);
+        free(cur);
+        cur = next;
+        if (i >= from)
+            pidl = pidl_append(pidl, &len, kind_of(cur), parts[i]);
+    }
+    free(cur);
+    if (!pidl)
+        return pidl_empty();
+    /* hand it out from the task allocator (malloc), exactly sized */
+    return pidl;
+}
+
+uint8_t *win32_pidl_from_path(const char *path)
+{
+    char *p = win32_unix_path(path);
+    if (!p || p[0] != '/') {
+        free(p);
+        return NULL;
+    }
+    char **parts;
+    int n = split_path(p, &parts);
+    uint8_t *pidl = pidl_for_parts(parts, n, 0);
+    for (int i = 0; i < n; i++)
+        free(parts[i]);
+    free(parts);
+    free(p);
+    return pidl;
+}
+
+char *win32_pidl_path(const char *base, const uint8_t *pidl)
+{
+    char *cur = strdup(base ? base : "");
+    for (const uint8_t *p = pidl; p && item_cb(p) >= 3; p += item_cb(p)) {
+        const char *name = (const char *)p + 3;
+        char *next = (p[2] == KIND_ROOT || !*cur) ? strdup(name) : join(cur, name);
+        free(cur);
+        cur = next;
+    }
+    return cur;
+}
+
+static const uint8_t *pidl_last(const uint8_t *pidl)
+{
+    const uint8_t *last = NULL;
+    for (const uint8_t *p = pidl; p && item_cb(p) >= 3; p += item_cb(p))
+        last = p;
+    return last;
+}
+
+/* ---- what the shell says about a path ---- */
+
+static int has_subfolder(const char *path)
+{
+    DIR *d = opendir(path);
+    if (!d)
+        return 0;
+    int found = 0;
+    struct dirent *e;
+    while (!found && (e = readdir(d))) {
+        if (!strcmp(e->d_name, ".") || !strcmp(e->d_name, ".."))
+            continue;
+        if (e->d_type == DT_DIR)
+            found = 1;
+        else if (e->d_type == DT_UNKNOWN || e->d_type == DT_LNK) {
+            char *full = join(path, e->d_name);
+            found = is_dir(full);
+            free(full);
+        }
+    }
+    closedir(d);
+    return found;
+}
+
+static int is_link_file(const char *path)
+{
+    const char *dot = strrchr(base_name(path), '.');
+    return dot && (!strcasecmp(dot, ".lnk") || !strcasecmp(dot, ".url"));
+}
+
+/* path "" is the desktop. want limits the costly bits (has-subfolder). */
+static uint32_t attributes_of(const char *path, uint32_t want)
+{
+    if (!*path)
+        return SFGAO_FOLDER | SFGAO_HASSUBFOLDER | SFGAO_FILESYSANCESTOR | SFGAO_STORAGEANCESTOR | SFGAO_HASPROPSHEET;
+    struct stat st, lst;
+    int exists = stat(path, &st) == 0;
+    int linked = lstat(path, &lst) == 0 && S_ISLNK(lst.st_mode);
+    if (!exists && !linked)
+        return 0;
+    uint32_t a = SFGAO_FILESYSTEM | SFGAO_HASPROPSHEET | SFGAO_CANCOPY | SFGAO_CANLINK;
+    int top = !strcmp(path, "/") || !strcmp(path, home_dir());
+    if (exists && S_ISDIR(st.st_mode)) {
+        a |= SFGAO_FOLDER | SFGAO_FILESYSANCESTOR | SFGAO_STORAGEANCESTOR | SFGAO_STORAGE | SFGAO_DROPTARGET;
+        if ((want & SFGAO_HASSUBFOLDER) && has_subfolder(path))
+            a |= SFGAO_HASSUBFOLDER;
+    } else
+        a |= SFGAO_STREAM;
+    if (linked || is_link_file(path))
+        a |= SFGAO_LINK;
+    const char *b = base_name(path);
+    if (b[0] == '.' && !top)
+        a |= SFGAO_HIDDEN | SFGAO_GHOSTED;
+    if (access(path, W_OK) != 0 && errno == EACCES)
+        a |= SFGAO_READONLY;
+    char *slash = strrchr(path, '/');
+    char *parent = slash && slash != path ? strndup(path, (size_t)(slash - path)) : strdup("/");
+    if (!top && access(parent, W_OK) == 0)
+        a |= SFGAO_CANRENAME | SFGAO_CANDELETE | SFGAO_CANMOVE;
+    free(parent);
+    return a;
+}
+
+/* The name shown for a path: "Desktop" for the desktop, "/" for the root, else the last part. */
+static const char *display_name(const char *path)
+{
+    if (!*path)
+        return "Desktop";
+    return base_name(path);
+}
+
+/* "File folder", "TXT File", "File": from the kind and the extension. */
+static void type_name(const char *path, int folder, char *out, size_t cap)
+{
+    if (folder) {
+        snprintf(out, cap, "File folder");
+        return;
+    }
+    const char *b = base_name(path), *dot = strrchr(b, '.');
+    if (dot && dot[1]) {
+        size_t o = 0;
+        for (const char *c = dot + 1; *c && o + 6 < cap; c++)
+            out[o++] = (char)toupper((unsigned char)*c);
+        snprintf(out + o, cap - o, " File");
+    } else
+        snprintf(out, cap, "File");
+}
+
+/* STRRET as the managed code declares it: uType, then the union at offset 8 (pointer-aligned).
+   Names go back as STRRET_WSTR, allocated with the task allocator: every caller reads that
+   form and frees it through IMalloc.Free. */
+typedef struct { uint32_t type; void *str; } STRRET;
+
+static void set_strret(STRRET *sr, const char *s)
+{
+    sr->type = 0; /* STRRET_WSTR */
+    sr->str = win32_wide_from_utf8(s);
+}
+
+/* ---- IEnumIDList ---- */
+
+typedef struct {
+    const void *vtbl;
+    int refs;
+    int count, pos;
+    char **names;
+    uint8_t *kinds;
+} Enum;
+
+static const void *enum_vtbl[];
+
+static Enum *enum_new(void)
+{
+    Enum *e = calloc(1, sizeof *e);
+    e->vtbl = enum_vtbl;
+    e->refs = 1;
+    return e;
+}
+
+static void enum_add(Enum *e, int kind, const char *name)
+{
+    e->names = realloc(e->names, sizeof(char *) * (size_t)(e->count + 1));
+    e->kinds = realloc(e->kinds, (size_t)(e->count + 1));
+    e->names[e->count] = strdup(name);
+    e->kinds[e->count++] = (uint8_t)kind;
+}
+
+static HRESULT e_qi(Enum *self, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    if (win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, &IID_IEnumIDList)) {
+        __sync_add_and_fetch(&self->refs, 1);
+        *ppv = self;
+        return S_OK;
+    }
+    *ppv = NULL;
+    return E_NOINTERFACE;
+}
+static uint32_t e_addref(Enum *self) { return (uint32_t)__sync_add_and_fetch(&self->refs, 1); }
+static uint32_t e_release(Enum *self)
+{
+    int r = __sync_sub_and_fetch(&self->refs, 1);
+    if (r == 0) {
+        for (int i = 0; i < self->count; i++)
+            free(self->names[i]);
+        free(self->names);
+        free(self->kinds);
+        free(self);
+    }
+    return (uint32_t)r;
+}
+static HRESULT e_next(Enum *self, uint32_t celt, uint8_t **out, uint32_t *fetched)
+{
+    uint32_t n = 0;
+    while (n < celt && self->pos < self->count) {
+        size_t len = 0;
+        out[n++] = pidl_append(NULL, &len, self->kinds[self->pos], self->names[self->pos]);
+        self->pos++;
+    }
+    if (fetched)
+        *fetched = n;
+    return n == celt ? S_OK : S_FALSE;
+}
+static HRESULT e_skip(Enum *self, uint32_t celt)
+{
+    int left = self->count - self->pos;
+    int n = (int)celt < left ? (int)celt : left;
+    self->pos += n;
+    return n == (int)celt ? S_OK : S_FALSE;
+}
+static HRESULT e_reset(Enum *self)
+{
+    self->pos = 0;
+    return S_OK;
+}
+static HRESULT e_clone(Enum *self, Enum **out)
+{
+    if (!out)
+        return E_POINTER;
+    Enum *e = enum_new();
+    for (int i = 0; i < self->count; i++)
+        enum_add(e, self->kinds[i], self->names[i]);
+    e->pos = self->pos;
+    *out = e;
+    return S_OK;
+}
+static const void *enum_vtbl[] = { e_qi, e_addref, e_release, e_next, e_skip, e_reset, e_clone };
+
+/* ---- IShellFolder / IShellFolder2 ---- */
+
+typedef struct {
+    const void *vtbl;
+    int refs;
+    char *path; /* "" for the desktop */
+} Folder;
+
+static const void *folder_vtbl[];
+
+static Folder *folder_new(const char *path)
+{
+    Folder *f = calloc(1, sizeof *f);
+    f->vtbl = folder_vtbl;
+    f->refs = 1;
+    f->path = strdup(path);
+    return f;
+}
+
+int win32_is_folder(void *obj) { return obj && *(const void **)obj == folder_vtbl; }
+const char *win32_folder_path(void *obj) { return win32_is_folder(obj) ? ((Folder *)obj)->path : NULL; }
+
+static HRESULT f_qi(Folder *self, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    if (win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, &IID_IShellFolder) || win32_guid_eq(iid, &IID_IShellFolder2)) {
+        __sync_add_and_fetch(&self->refs, 1);
+        *ppv = self;
+        return S_OK;
+    }
+    *ppv = NULL;
+    return E_NOINTERFACE;
+}
+static uint32_t f_addref(Folder *self) { return (uint32_t)__sync_add_and_fetch(&self->refs, 1); }
+static uint32_t f_release(Folder *self)
+{
+    int r = __sync_sub_and_fetch(&self->refs, 1);
+    if (r == 0) {
+        free(self->path);
+        free(self);
+    }
+    return (uint32_t)r;
+}
+
+static HRESULT f_parse(Folder *self, HWND hwnd, void *pbc, const WCHAR *name, uint32_t *eaten, uint8_t **ppidl, uint32_t *attrs)
+{
+    if (!ppidl || !name)
+        return E_INVALIDARG;
+    *ppidl = NULL;
+    char *utf8 = win32_utf8_from_wide(name, -1);
+    char *p = win32_unix_path(utf8);
+    free(utf8);
+    const char *base = *self->path ? self->path : home_dir();
+    char *abs = p[0] == '/' ? strdup(p) : join(base, p);
+    free(p);
+    char **parts, **bparts;
+    int n = split_path(abs, &parts);
+    int bn = *self->path ? split_path(self->path, &bparts) : (bparts = NULL, 0);
+    HRESULT hr = S_OK;
+    for (int i = 0; i < bn && hr == S_OK; i++)
+        if (i >= n || strcmp(parts[i], bparts[i]))
+            hr = E_INVALIDARG; /* not below this folder */
+    char *clean = NULL;
+    if (hr == S_OK) {
+        size_t len = 2;
+        for (int i = 0; i < n; i++)
+            len += strlen(parts[i]) + 1;
+        clean = calloc(1, len);
+        strcpy(clean, "/");
+        for (int i = 0; i < n; i++) {
+            if (i)
+                strcat(clean, "/");
+            strcat(clean, parts[i]);
+        }
+        struct stat st;
+        if (lstat(clean, &st) != 0)
+            hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
+    }
+    if (hr == S_OK) {
+        *ppidl = pidl_for_parts(parts, n, *self->path ? bn : 0);
+        if (eaten)
+            *eaten = (uint32_t)win32_wlen(name);
+        if (attrs)
+            *attrs &= attributes_of(clean, *attrs);
+    }
+    for (int i = 0; i < n; i++)
+        free(parts[i]);
+    for (int i = 0; i < bn; i++)
+        free(bparts[i]);
+    free(parts);
+    free(bparts);
+    free(clean);
+    free(abs);
+    return hr;
+}
+
+static int enum_cmp_names(const void *a, const void *b)
+{
+    const char *x = *(char *const *)a, *y = *(char *const *)b;
+    int c = strcasecmp(x, y);
+    return c ? c : strcmp(x, y);
+}
+
+#define SHCONTF_FOLDERS 0x20
+#define SHCONTF_NONFOLDERS 0x40
+#define SHCONTF_INCLUDEHIDDEN 0x80
+
+static HRESULT f_enum(Folder *self, HWND hwnd, uint32_t flags, Enum **out)
+{
+    if (!out)
+        return E_POINTER;
+    *out = NULL;
+    Enum *e = enum_new();
+    if (!*self->path) {
+        if (flags & SHCONTF_FOLDERS) {
+            enum_add(e, KIND_ROOT, "/");
+            if (strcmp(home_dir(), "/") && is_dir(home_dir()))
+                enum_add(e, KIND_ROOT, home_dir());
+        }
+        *out = e;
+        return S_OK;
+    }
+    DIR *d = opendir(self->path);
+    if (!d) {
+        HRESULT hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
+        e_release(e);
+        return hr;
+    }
+    char **names = NULL;
+    int n = 0;
+    struct dirent *de;
+    while ((de = readdir(d))) {
+        if (!strcmp(de->d_name, ".") || !strcmp(de->d_name, ".."))
+            continue;
+        if (de->d_name[0] == '.' && !(flags & SHCONTF_INCLUDEHIDDEN))
+            continue;
+        names = realloc(names, sizeof(char *) * (size_t)(n + 1));
+        names[n++] = strdup(de->d_name);
+    }
+    closedir(d);
+    qsort(names, (size_t)n, sizeof(char *), enum_cmp_names);
+    for (int i = 0; i < n; i++) {
+        char *full = join(self->path, names[i]);
+        int folder = is_dir(full);
+        if (folder ? (flags & SHCONTF_FOLDERS) : (flags & SHCONTF_NONFOLDERS))
+            enum_add(e, folder ? KIND_FOLDER : KIND_FILE, names[i]);
+        free(full);
+        free(names[i]);
+    }
+    free(names);
+    *out = e;
+    return S_OK;
+}
+
+static HRESULT f_bind(Folder *self, const uint8_t *pidl, void *pbc, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    char *path = win32_pidl_path(self->path, pidl);
+    HRESULT hr;
+    if (*path && !is_dir(path))
+        hr = access(path, F_OK) == 0 ? E_INVALIDARG : HRESULT_FROM_WIN32(2);
+    else {
+        Folder *f = folder_new(path);
+        hr = f_qi(f, iid, ppv);
+        f_release(f);
+    }
+    free(path);
+    return hr;
+}
+
+static HRESULT f_bind_storage(Folder *self, const uint8_t *pidl, void *pbc, const GUID *iid, void **ppv)
+{
+    if (ppv)
+        *ppv = NULL;
+    return E_NOTIMPL;
+}
+
+static int item_is_folder(const uint8_t *item) { return item[2] != KIND_FILE; }
+
+static int cmp_column(const char *dir, const uint8_t *a, const uint8_t *b, int column)
+{
+    const char *na = (const char *)a + 3, *nb = (const char *)b + 3;
+    int fa = item_is_folder(a), fb = item_is_folder(b);
+    if (fa != fb)
+        return fa ? -1 : 1;
+    int c = 0;
+    if (column >= 1 && column <= 3) {
+        char *pa = *dir ? join(dir, na) : strdup(na), *pb = *dir ? join(dir, nb) : strdup(nb);
+        struct stat sa, sb;
+        int ha = stat(pa, &sa) == 0, hb = stat(pb, &sb) == 0;
+        if (column == 1 && ha && hb && !fa)
+            c = sa.st_size < sb.st_size ? -1 : sa.st_size > sb.st_size;
+        else if (column == 2) {
+            char ta[96], tb[96];
+            type_name(pa, fa, ta, sizeof ta);
+            type_name(pb, fb, tb, sizeof tb);
+            c = strcasecmp(ta, tb);
+        } else if (column == 3 && ha && hb)
+            c = sa.st_mtime < sb.st_mtime ? -1 : sa.st_mtime > sb.st_mtime;
+        free(pa);
+        free(pb);
+    }
+    if (!c)
+        c = strcasecmp(na, nb);
+    if (!c)
+        c = strcmp(na, nb);
+    return c < 0 ? -1 : c > 0;
+}
+
+static HRESULT f_compare(Folder *self, int32_t lparam, const uint8_t *p1, const uint8_t *p2)
+{
+    int column = lparam & 0xFFFF;
+    char *dir = strdup(self->path);
+    int c = 0;
+    for (;;) {
+        int e1 = item_cb(p1) < 3, e2 = item_cb(p2) < 3;
+        if (e1 || e2) {
+            c = e1 && e2 ? 0 : e1 ? -1 : 1;
+            break;
+        }
+        c = cmp_column(dir, p1, p2, column);
+        if (c)
+            break;
+        const char *name = (const char *)p1 + 3;
+        char *next = (p1[2] == KIND_ROOT || !*dir) ? strdup(name) : join(dir, name);
+        free(dir);
+        dir = next;
+        p1 += item_cb(p1);
+        p2 += item_cb(p2);
+    }
+    free(dir);
+    return (HRESULT)(uint16_t)(int16_t)c;
+}
+
+static HRESULT f_create_view(Folder *self, HWND owner, const GUID *iid, void **ppv)
+{
+    if (ppv)
+        *ppv = NULL;
+    return E_NOTIMPL;
+}
+
+static HRESULT f_attributes(Folder *self, uint32_t cidl, const uint8_t **apidl, uint32_t *inout)
+{
+    if (!inout)
+        return E_POINTER;
+    uint32_t want = *inout, common = 0xFFFFFFFFu;
+    if (cidl == 0 || !apidl)
+        common = attributes_of(self->path, want);
+    for (uint32_t i = 0; apidl && i < cidl; i++) {
+        char *path = win32_pidl_path(self->path, apidl[i]);
+        common &= attributes_of(path, want);
+        free(path);
+    }
+    *inout = want & common;
+    return S_OK;
+}
+
+static HRESULT f_ui_object(Folder *self, HWND owner, uint32_t cidl, const uint8_t **apidl, const GUID *iid, uint32_t *reserved, void **ppv)
+{
+    if (ppv)
+        *ppv = NULL;
+    return E_NOTIMPL;
+}
+
+static HRESULT f_display_name(Folder *self, const uint8_t *pidl, uint32_t flags, STRRET *sr)
+{
+    if (!sr)
+        return E_POINTER;
+    char *path = win32_pidl_path(self->path, pidl);
+    const uint8_t *last = pidl_last(pidl);
+    if (*path && access(path, F_OK) != 0 && !(last && last[2] == KIND_ROOT)) {
+        struct stat st;
+        if (lstat(path, &st) != 0) {
+            HRESULT hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
+            free(path);
+            return hr;
+        }
+    }
+    if (!*path) {
+        if (flags & SHGDN_FORPARSING) {
+            char *d = desktop_dir();
+            set_strret(sr, d);
+            free(d);
+        } else
+            set_strret(sr, display_name(path));
+    } else if ((flags & SHGDN_FORPARSING) && (!(flags & SHGDN_INFOLDER) || (last && last[2] == KIND_ROOT)))
+        set_strret(sr, path);
+    else
+        set_strret(sr, display_name(path));
+    free(path);
+    return S_OK;
+}
+
+static HRESULT f_set_name(Folder *self, HWND hwnd, const uint8_t *pidl, const WCHAR *name, uint32_t flags, uint8_t **out)
+{
+    if (out)
+        *out = NULL;
+    if (!name || !pidl || item_cb(pidl) < 3)
+        return E_INVALIDARG;
+    char *newname = win32_utf8_from_wide(name, -1);
+    if (!*newname || strchr(newname, '/') || strchr(newname, '\\') || !strcmp(newname, ".") || !strcmp(newname, "..")) {
+        free(newname);
+        SetLastError(123); /* ERROR_INVALID_NAME */
+        return HRESULT_FROM_WIN32(123);
+    }
+    char *oldpath = win32_pidl_path(self->path, pidl);
+    char *slash = strrchr(oldpath, '/');
+    char *dir = slash && slash != oldpath ? strndup(oldpath, (size_t)(slash - oldpath)) : strdup("/");
+    char *newpath = join(dir, newname);
+    HRESULT hr = S_OK;
+    struct stat st;
+    if (strcmp(oldpath, newpath) && lstat(newpath, &st) == 0)
+        hr = HRESULT_FROM_WIN32(183); /* ERROR_ALREADY_EXISTS */
+    else if (rename(oldpath, newpath) != 0)
+        hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
+    if (hr == S_OK) {
+        int folder = is_dir(newpath);
+        if (out) {
+            size_t len = 0;
+            *out = pidl_append(NULL, &len, folder ? KIND_FOLDER : KIND_FILE, newname);
+        }
+        win32_shell_notify(folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, oldpath, newpath);
+    }
+    free(newname);
+    free(oldpath);
+    free(dir);
+    free(newpath);
+    return hr;
+}
+
+/* IShellFolder2: details by column (0 name, 1 size, 2 type, 3 modified) and by property id. */
+static HRESULT f_search_guid(Folder *self, GUID *g) { return E_NOTIMPL; }
+static HRESULT f_enum_searches(Folder *self, void **ppv)
+{
+    if (ppv)
+        *ppv = NULL;
+    return E_NOTIMPL;
+}
+static HRESULT f_default_column(Folder *self, uint32_t res, uint32_t *sort, uint32_t *display)
+{
+    if (sort)
+        *sort = 0;
+    if (display)
+        *display = 0;
+    return S_OK;
+}
+static const uint32_t column_pid[] = { 10, 12, 4, 14 };     /* PID_STG_NAME, SIZE, STORAGETYPE, WRITETIME */
+static const uint32_t column_state[] = { 0x11, 0x12, 0x11, 0x13 }; /* SHCOLSTATE_TYPE_* | ONBYDEFAULT */
+static HRESULT f_default_column_state(Folder *self, uint32_t column, uint32_t *flags)
+{
+    if (column >= 4 || !flags)
+        return E_INVALIDARG;
+    *flags = column_state[column];
+    return S_OK;
+}
+
+typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t ull; double d; void *p; uint32_t ul; } v; void *rec; } VARIANT;
+typedef struct { GUID fmtid; uint32_t pid; } SHCOLUMNID;
+typedef struct { int32_t fmt, cx; STRRET str; } SHELLDETAILS;
+WCHAR *SysAllocString(const WCHAR *s);
+int32_t GetFileAttributes(const char *name);
+
+static HRESULT item_stat(Folder *self, const uint8_t *pidl, char **path, struct stat *st)
+{
+    *path = win32_pidl_path(self->path, pidl);
+    if (!**path || stat(*path, st) != 0) {
+        HRESULT hr = **path ? HRESULT_FROM_WIN32(win32_error_from_errno(errno)) : E_INVALIDARG;
+        free(*path);
+        *path = NULL;
+        return hr;
+    }
+    return S_OK;
+}
+
+static HRESULT f_details_ex(Folder *self, const uint8_t *pidl, const SHCOLUMNID *scid, VARIANT *v)
+{
+    if (!scid || !v)
+        return E_POINTER;
+    if (!win32_guid_eq(&scid->fmtid, &FMTID_Storage))
+        return E_INVALIDARG;
+    char *path;
+    struct stat st;
+    HRESULT hr = item_stat(self, pidl, &path, &st);
+    if (hr != S_OK)
+        return hr;
+    memset(v, 0, 16);
+    int folder = S_ISDIR(st.st_mode);
+    char buf[128];
+    WCHAR *w = NULL;
+    switch (scid->pid) {
+    case 10: /* name */
+        w = win32_wide_from_utf8(display_name(path));
+        break;
+    case 4: /* type */
+        type_name(path, folder, buf, sizeof buf);
+        w = win32_wide_from_utf8(buf);
+        break;
+    case 12: /* size */
+        if (folder)
+            hr = E_FAIL;
+        else {
+            v->vt = 21; /* VT_UI8 */
+            v->v.ull = (uint64_t)st.st_size;
+        }
+        break;
+    case 14: { /* modified, as an OLE date in local time */
+        struct tm tm;
+        localtime_r(&st.st_mtime, &tm);
+        v->vt = 7; /* VT_DATE */
+        v->v.d = (double)(st.st_mtime + tm.tm_gmtoff) / 86400.0 + 25569.0;
+        break;
+    }
+    case 13: /* attributes */
+        v->vt = 19; /* VT_UI4 */
+        v->v.ul = (uint32_t)GetFileAttributes(path);
+        break;
+    default:
+        hr = E_INVALIDARG;
+    }
+    if (w) {
+        v->vt = 8; /* VT_BSTR */
+        v->v.p = SysAllocString(w);
+        free(w);
+    }
+    free(path);
+    return hr;
+}
+
+static void format_size(uint64_t size, char *out, size_t cap)
+{
+    uint64_t kb = (size + 1023) / 1024;
+    char digits[32], grouped[48];
+    snprintf(digits, sizeof digits, "%llu", (unsigned long long)kb);
+    size_t n = strlen(digits), o = 0;
+    for (size_t i = 0; i < n; i++) {
+        if (i && (n - i) % 3 == 0)
+            grouped[o++] = ',';
+        grouped[o++] = digits[i];
+    }
+    grouped[o] = 0;
+    snprintf(out, cap, "%s KB", grouped);
+}
+
+static HRESULT f_details_of(Folder *self, const uint8_t *pidl, uint32_t column, SHELLDETAILS *sd)
+{
+    static const char *titles[] = { "Name", "Size", "Type", "Date Modified" };
+    static const int formats[] = { 0, 1, 0, 0 }, widths[] = { 30, 12, 20, 18 };
+    if (!sd)
+        return E_POINTER;
+    if (column >= 4)
+        return E_FAIL;
+    sd->fmt = formats[column];
+    sd->cx = widths[column];
+    if (!pidl) {
+        set_strret(&sd->str, titles[column]);
+        return S_OK;
+    }
+    char *path = win32_pidl_path(self->path, pidl);
+    struct stat st;
+    int ok = *path && stat(path, &st) == 0;
+    char buf[128] = "";
+    if (column == 0)
+        snprintf(buf, sizeof buf, "%s", display_name(path));
+    else if (!ok)
+        buf[0] = 0;
+    else if (column == 1) {
+        if (!S_ISDIR(st.st_mode))
+            format_size((uint64_t)st.st_size, buf, sizeof buf);
+    } else if (column == 2)
+        type_name(path, S_ISDIR(st.st_mode), buf, sizeof buf);
+    else {
+        struct tm tm;
+        localtime_r(&st.st_mtime, &tm);
+        strftime(buf, sizeof buf, "%Y-%m-%d %H:%M", &tm);
+    }
+    set_strret(&sd->str, buf);
+    free(path);
+    return S_OK;
+}
+
+static HRESULT f_map_column(Folder *self, uint32_t column, SHCOLUMNID *scid)
+{
+    if (column >= 4 || !scid)
+        return E_FAIL;
+    scid->fmtid = FMTID_Storage;
+    scid->pid = column_pid[column];
+    return S_OK;
+}
+
+static const void *folder_vtbl[] = {
+    f_qi, f_addref, f_release,
+    f_parse, f_enum, f_bind, f_bind_storage, f_compare, f_create_view, f_attributes, f_ui_object,
+    f_display_name, f_set_name,
+    f_search_guid, f_enum_searches, f_default_column, f_default_column_state, f_details_ex,
+    f_details_of, f_map_column
+};
+
+static Folder *desktop;
+
+HRESULT SHGetDesktopFolder(void **ppshf)
+{
+    if (!ppshf)
+        return E_POINTER;
+    static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
+    pthread_mutex_lock(&mu);
+    if (!desktop)
+        desktop = folder_new(""); /* lives as long as the process: one reference kept here */
+    pthread_mutex_unlock(&mu);
+    f_addref(desktop);
+    *ppshf = desktop;
+    return S_OK;
+}
+
+HRESULT SHGetMalloc(void **ppMalloc)
+{
+    if (!ppMalloc)
+        return E_POINTER;
+    *ppMalloc = win32_malloc_object();
+    return S_OK;
+}
+
+/* ---- paths and special folders ---- */
+
+int SHGetPathFromIDList(const uint8_t *pidl, char *out)
+{
+    if (!pidl || !out)
+        return 0;
+    char *path = win32_pidl_path(NULL, pidl);
+    if (!*path) {
+        free(path);
+        path = desktop_dir();
+    }
+    int ok = strlen(path) < 260;
+    snprintf(out, 260, "%s", ok ? path : "");
+    free(path);
+    return ok;
+}
+
+static char *xdg_dir(const char *env, const char *fallback)
+{
+    const char *e = env ? getenv(env) : NULL;
+    return e && *e == '/' ? strdup(e) : join(home_dir(), fallback);
+}
+
+/* The directory behind a CSIDL, or NULL for a folder this host lacks. */
+static char *special_path(int csidl, int create)
+{
+    char *p = NULL;
+    switch (csidl & 0xFF) {
+    case 0x00: case 0x10: return desktop_dir();       /* DESKTOP, DESKTOPDIRECTORY */
+    case 0x11: return strdup("/");                    /* DRIVES */
+    case 0x28: return strdup(home_dir());             /* PROFILE */
+    case 0x05:                                        /* PERSONAL */
+        p = join(home_dir(), "Documents");
+        if (!is_dir(p) && !create) {
+            free(p);
+            p = strdup(home_dir());
+        }
+        break;
+    case 0x1A: p = xdg_dir("XDG_CONFIG_HOME", ".config"); break;      /* APPDATA */
+    case 0x1C: p = xdg_dir("XDG_DATA_HOME", ".local/share"); break;   /* LOCAL_APPDATA */
+    case 0x20: p = xdg_dir("XDG_CACHE_HOME", ".cache"); break;        /* INTERNET_CACHE */
+    case 0x0D: p = join(home_dir(), "Music"); break;
+    case 0x0E: p = join(home_dir(), "Videos"); break;
+    case 0x27: p = join(home_dir(), "Pictures"); break;
+    case 0x15: p = join(home_dir(), "Templates"); break;
+    default: return NULL;
+    }
+    if (!is_dir(p) && !(create && mkdir(p, 0777) == 0)) {
+        free(p);
+        return NULL;
+    }
+    return p;
+}
+
+HRESULT SHGetSpecialFolderLocation(HWND owner, int csidl, uint8_t **ppidl)
+{
+    if (!ppidl)
+        return E_INVALIDARG;
+    *ppidl = NULL;
+    if ((csidl & 0xFF) == 0) {
+        *ppidl = pidl_empty();
+        return S_OK;
+    }
+    char *p = special_path(csidl, (csidl & 0x8000) != 0);
+    if (!p)
+        return E_FAIL;
+    *ppidl = win32_pidl_from_path(p);
+    free(p);
+    return *ppidl ? S_OK : E_FAIL;
+}
+
+int SHGetSpecialFolderPath(HWND owner, char *out, int csidl, int create)
+{
+    char *p = out ? special_path(csidl, create) : NULL;
+    if (!p || strlen(p) >= 260) {
+        free(p);
+        return 0;
+    }
+    strcpy(out, p);
+    free(p);
+    return 1;
+}
+
+/* ---- SHGetFileInfo and the system image list ---- */
+
+static char **icon_keys;
+static int icon_count;
+static void *system_lists[5]; /* large 32, small 16, extra large 48, -, jumbo 256 */
+static const int system_sizes[5] = { 32, 16, 48, 0, 256 };
+static pthread_mutex_t icon_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void *system_list(int which)
+{
+    if (which < 0 || which > 4 || !system_sizes[which])
+        return NULL;
+    pthread_mutex_lock(&icon_lock);
+    if (!system_lists[which]) {
+        int s = system_sizes[which];
+        system_lists[which] = win32_imagelist_create(s, s, 0x21, icon_count, 8); /* ILC_COLOR32|ILC_MASK */
+        for (int i = 0; i < icon_count; i++)
+            win32_imagelist_add(system_lists[which]);
+    }
+    void *l = system_lists[which];
+    pthread_mutex_unlock(&icon_lock);
+    return l;
+}
+
+/* The index of an icon kind in the system image lists, added on first use. */
+static int icon_index(const char *key)
+{
+    pthread_mutex_lock(&icon_lock);
+    int i = 0;
+    while (i < icon_count && strcmp(icon_keys[i], key))
+        i++;
+    if (i == icon_count) {
+        icon_keys = realloc(icon_keys, sizeof(char *) * (size_t)(icon_count + 1));
+        icon_keys[icon_count++] = strdup(key);
+        for (int l = 0; l < 5; l++)
+            if (system_lists[l])
+                win32_imagelist_add(system_lists[l]);
+    }
+    pthread_mutex_unlock(&icon_lock);
+    return i;
+}
+
+static void icon_key(const char *path, int folder, int open, char *out, size_t cap)
+{
+    if (!*path)
+        snprintf(out, cap, "desktop");
+    else if (!strcmp(path, "/"))
+        snprintf(out, cap, "drive");
+    else if (folder)
+        snprintf(out, cap, open ? "folder-open" : "folder");
+    else {
+        const char *dot = strrchr(base_name(path), '.');
+        size_t o = 0;
+        if (dot && dot[1])
+            for (const char *c = dot; *c && o + 1 < cap; c++)
+                out[o++] = (char)tolower((unsigned char)*c);
+        else
+            for (const char *c = "file"; *c; c++)
+                out[o++] = *c;
+        out[o] = 0;
+    }
+}
+
+typedef struct { void *icon; int32_t index; uint32_t attrs; char name[260]; char type[80]; } SHFILEINFO;
+
+#define SHGFI_SMALLICON 0x1
+#define SHGFI_OPENICON 0x2
+#define SHGFI_PIDL 0x8
+#define SHGFI_USEFILEATTRIBUTES 0x10
+#define SHGFI_OVERLAYINDEX 0x40
+#define SHGFI_ICON 0x100
+#define SHGFI_DISPLAYNAME 0x200
+#define SHGFI_TYPENAME 0x400
+#define SHGFI_ATTRIBUTES 0x800
+#define SHGFI_SYSICONINDEX 0x4000
+#define SHGFI_ATTR_SPECIFIED 0x20000
+
+intptr_t SHGetFileInfo(const void *item, uint32_t file_attrs, SHFILEINFO *info, uint32_t cb, uint32_t flags)
+{
+    if (!item)
+        return 0;
+    char *path = (flags & SHGFI_PIDL) ? win32_pidl_path(NULL, item) : win32_unix_path(item);
+    int folder;
+    if (flags & SHGFI_USEFILEATTRIBUTES)
+        folder = (file_attrs & 0x10) != 0;
+    else {
+        struct stat st;
+        if (*path && stat(path, &st) != 0 && lstat(path, &st) != 0) {
+            win32_error_from_errno(errno);
+            free(path);
+            return 0;
+        }
+        folder = !*path || S_ISDIR(st.st_mode);
+    }
+    int link = !(flags & SHGFI_USEFILEATTRIBUTES) && *path && (attributes_of(path, 0) & SFGAO_LINK);
+    intptr_t result = 1;
+    if (info) {
+        if (flags & SHGFI_DISPLAYNAME)
+            snprintf(info->name, sizeof info->name, "%s", display_name(path));
+        if (flags & SHGFI_TYPENAME) {
+            if (!*path)
+                info->type[0] = 0;
+            else
+                type_name(path, folder, info->type, sizeof info->type);
+        }
+        if (flags & SHGFI_ATTRIBUTES) {
+            uint32_t a = (flags & SHGFI_USEFILEATTRIBUTES) ? (folder ? SFGAO_FOLDER : 0) : attributes_of(path, 0xFFFFFFFFu);
+            info->attrs = (flags & SHGFI_ATTR_SPECIFIED) ? (a & info->attrs) : a;
+        }
+        if (flags & (SHGFI_SYSICONINDEX | SHGFI_ICON)) {
+            char key[64];
+            icon_key(path, folder, (flags & SHGFI_OPENICON) != 0, key, sizeof key);
+            info->index = icon_index(key);
+            if ((flags & SHGFI_OVERLAYINDEX) && link)
+                info->index |= 2 << 24; /* the shortcut overlay */
+        }
+        if (flags & SHGFI_ICON) {
+            int s = (flags & SHGFI_SMALLICON) ? 16 : 32;
+            info->icon = win32_icon_create(s, s);
+        }
+    }
+    if (flags & SHGFI_SYSICONINDEX)
+        result = (intptr_t)system_list((flags & SHGFI_SMALLICON) ? 1 : 0);
+    free(path);
+    return result;
+}
+
+HRESULT SHGetImageList(int which, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = system_list(which);
+    return *ppv ? S_OK : E_INVALIDARG;
+}
+
+/* SHGDFIL_FINDDATA: the item's WIN32_FIND_DATA, for a folder of this stand-in. */
+int win32_find_data(const char *path, void *fd);
+HRESULT SHGetDataFromIDList(void *folder, const uint8_t *pidl, int format, void *data, int cb)
+{
+    if (format != 1 || !data || !win32_is_folder(folder))
+        return E_INVALIDARG;
+    char *path = win32_pidl_path(win32_folder_path(folder), pidl);
+    HRESULT hr = *path && win32_find_data(path, data) ? S_OK : E_FAIL;
+    free(path);
+    return hr;
+}
+
+/* ---- change notifications ---- */
+
+typedef struct reg {
+    int id;
+    HWND hwnd;
+    int sources, events, recursive;
+    uint32_t msg;
+    char *path; /* "" watches everything */
+    struct reg *next;
+} reg;
+static reg *regs;
+static int next_reg = 1;
+static pthread_mutex_t reg_lock = PTHREAD_MUTEX_INITIALIZER;
+
+typedef struct { uint8_t *pidl; int recursive; } NOTIFYENTRY;
+
+int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int count, const NOTIFYENTRY *entries)
+{
+    if (!hwnd || count < 1 || !entries)
+        return 0;
+    pthread_mutex_lock(&reg_lock);
+    int id = next_reg++;
+    for (int i = 0; i < count; i++) {
+        reg *r = calloc(1, sizeof *r);
+        r->id = id;
+        r->hwnd = hwnd;
+        r->sources = sources;
+        r->events = events;
+        r->msg = msg;
+        r->recursive = entries[i].recursive;
+        r->path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
+        r->next = regs;
+        regs = r;
+    }
+    pthread_mutex_unlock(&reg_lock);
+    return id;
+}
+
+int SHChangeNotifyDeregister(int id)
+{
+    int found = 0;
+    pthread_mutex_lock(&reg_lock);
+    for (reg **r = &regs; *r;) {
+        if ((*r)->id == id) {
+            reg *d = *r;
+            *r = d->next;
+            free(d->path);
+            free(d);
+            found = 1;
+        } else
+            r = &(*r)->next;
+    }
+    pthread_mutex_unlock(&reg_lock);
+    return found;
+}
+
+static int watched(const reg *r, const char *path)
+{
+    if (!path)
+        return 0;
+    if (!*r->path)
+        return 1;
+    size_t n = strlen(r->path);
+    if (!strcmp(r->path, "/"))
+        n = 0;
+    if (strncmp(path, r->path, n) || (path[n] && path[n] != '/'))
+        return 0;
+    if (!path[n] || r->recursive)
+        return 1;
+    return strchr(path + n + 1, '/') == NULL; /* a direct child */
+}
+
+/* Each window whose registration watches the item gets its message with wParam pointing at
+   the two absolute pidls and lParam the event, sent at once (the old delivery form the
+   controls read). */
+void win32_shell_notify(int event, const char *path1, const char *path2)
+{
+    typedef struct { HWND hwnd; uint32_t msg; } target;
+    target *t = NULL;
+    int n = 0;
+    pthread_mutex_lock(&reg_lock);
+    for (reg *r = regs; r; r = r->next)
+        if ((r->events & event) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
+            t = realloc(t, sizeof *t * (size_t)(n + 1));
+            t[n].hwnd = r->hwnd;
+            t[n++].msg = r->msg;
+        }
+    pthread_mutex_unlock(&reg_lock);
+    for (int i = 0; i < n; i++) {
+        uint8_t *pidls[2] = { path1 ? win32_pidl_from_path(path1) : NULL, path2 ? win32_pidl_from_path(path2) : NULL };
+        win32_mono_send(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
+        free(pidls[0]);
+        free(pidls[1]);
+    }
+    free(t);
+}
+
+#define SHCNF_IDLIST 0
+#define SHCNF_PATHA 1
+#define SHCNF_PATHW 5
+void SHChangeNotify(int event, uint32_t flags, const void *item1, const void *item2)
+{
+    const void *items[2] = { item1, item2 };
+    char *paths[2] = { NULL, NULL };
+    uint32_t type = flags & 0xFF;
+    for (int i = 0; i < 2; i++) {
+        if (!items[i])
+            continue;
+        if (type == SHCNF_IDLIST)
+            paths[i] = win32_pidl_path(NULL, items[i]);
+        else if (type == SHCNF_PATHA)
+            paths[i] = win32_unix_path(items[i]);
+        else if (type == SHCNF_PATHW) {
+            char *u = win32_utf8_from_wide(items[i], -1);
+            paths[i] = win32_unix_path(u);
+            free(u);
+        }
+    }
+    win32_shell_notify(event, paths[0], paths[1]);
+    free(paths[0]);
+    free(paths[1]);
+}
+
+/* ---- the rest of shell32 on the jobs' paths ---- */
+
+/* Starts nothing: answers as for success (a value above 32). */
+intptr_t ShellExecute(HWND hwnd, const char *op, const char *file, const char *params, const char *dir, int show)
+{
+    return file ? 42 : 2;
+}
+
+/* shell32 and comctl32 both export DllGetVersion; the stand-in serves the 6.0 API of both. */
+typedef struct { uint32_t size, major, minor, build, platform; } DLLVERSIONINFO;
+HRESULT DllGetVersion(DLLVERSIONINFO *v)
+{
+    if (!v)
+        return E_POINTER;
+    v->major = 6;
+    v->minor = 0;
+    v->build = 0;
+    v->platform = 2; /* DLLVER_PLATFORM_NT */
+    return S_OK;
+}
+
+/* No dialog on this host: the user is taken to have cancelled. */
+void *SHBrowseForFolder(void *bi) { return NULL; }
+
+/* DROPFILES: offset of the file list, point, nc flag, wide flag; then NUL-separated names. */
+typedef struct { uint32_t files; int32_t x, y; int32_t nc, wide; } DROPFILES;
+uint32_t DragQueryFile(const DROPFILES *drop, uint32_t index, char *out, uint32_t cch)
+{
+    if (!drop)
+        return 0;
+    const uint8_t *p = (const uint8_t *)drop + drop->files;
+    uint32_t i = 0;
+    for (;;) {
+        char *name;
+        size_t step;
+        if (drop->wide) {
+            const WCHAR *w = (const WCHAR *)p;
+            if (!*w)
+                break;
+            name = win32_utf8_from_wide(w, -1);
+            step = (win32_wlen(w) + 1) * 2;
+        } else {
+            if (!*p)
+                break;
+            name = strdup((const char *)p);
+            step = strlen((const char *)p) + 1;
+        }
+        if (i == index) {
+            uint32_t len = (uint32_t)strlen(name);
+            if (out && cch) {
+                snprintf(out, cch, "%s", name);
+                len = len < cch - 1 ? len : cch - 1;
+            }
+            free(name);
+            return len;
+        }
+        free(name);
+        p += step;
+        i++;
+    }
+    return index == 0xFFFFFFFFu ? i : 0;
+}
+
+HRESULT SHCreateItemFromIDList(const uint8_t *pidl, const GUID *iid, void **ppv)
+{
+    if (ppv)
+        *ppv = NULL;
+    return E_NOTIMPL;
+}
