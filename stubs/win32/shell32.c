@@ -721,7 +721,7 @@ static HRESULT f_set_name(Folder *self, HWND hwnd, const uint8_t *pidl, const WC
             size_t len = 0;
             *out = pidl_append(NULL, &len, folder ? KIND_FOLDER : KIND_FILE, newname);
         }
-        win32_shell_notify(folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, oldpath, newpath);
+        win32_shell_notify_from(0x2, folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, oldpath, newpath, 0);
     }
     free(newname);
     free(oldpath);
@@ -1223,29 +1223,54 @@ static int watched(const reg *r, const char *path)
     return strchr(path + n + 1, '/') == NULL; /* a direct child */
 }
 
-/* Each window whose registration watches the item gets its message with wParam pointing at
-   the two absolute pidls and lParam the event, sent at once (the old delivery form the
-   controls read). */
-void win32_shell_notify(int event, const char *path1, const char *path2)
+/* Each window whose registration watches the item and takes notices from that source
+   (SHCNRF_InterruptLevel 0x1: file changes made through kernel32; SHCNRF_ShellLevel 0x2: the
+   shell's own) gets its message with wParam pointing at the two absolute pidls and lParam the
+   event: the old delivery form the controls read. As on Windows it comes later, posted to the
+   window's queue, unless the caller flushes (SHCNF_FLUSH), when it is sent at once. The pidls
+   of the last deliveries are kept alive until the handlers have surely run. */
+#define KEEP 512
+static uint8_t *kept[KEEP];
+static int kept_next;
+
+void win32_shell_notify_from(int source, int event, const char *path1, const char *path2, int flush)
 {
     typedef struct { HWND hwnd; uint32_t msg; } target;
     target *t = NULL;
     int n = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg *r = regs; r; r = r->next)
-        if ((r->events & event) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
+        if ((r->events & event) && (r->sources & source) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
             t = realloc(t, sizeof *t * (size_t)(n + 1));
             t[n].hwnd = r->hwnd;
             t[n++].msg = r->msg;
         }
     pthread_mutex_unlock(&reg_lock);
     for (int i = 0; i < n; i++) {
-        uint8_t *pidls[2] = { path1 ? win32_pidl_from_path(path1) : NULL, path2 ? win32_pidl_from_path(path2) : NULL };
-        win32_mono_send(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
-        free(pidls[0]);
-        free(pidls[1]);
+        uint8_t **pidls = calloc(2, sizeof *pidls);
+        pidls[0] = path1 ? win32_pidl_from_path(path1) : NULL;
+        pidls[1] = path2 ? win32_pidl_from_path(path2) : NULL;
+        if (flush)
+            win32_mono_send(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
+        else
+            win32_mono_post(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
+        pthread_mutex_lock(&reg_lock);
+        uint8_t **old = (uint8_t **)kept[kept_next];
+        kept[kept_next] = (uint8_t *)pidls;
+        kept_next = (kept_next + 1) % KEEP;
+        pthread_mutex_unlock(&reg_lock);
+        if (old) {
+            free(old[0]);
+            free(old[1]);
+            free(old);
+        }
     }
     free(t);
+}
+
+void win32_shell_notify(int event, const char *path1, const char *path2)
+{
+    win32_shell_notify_from(0x1, event, path1, path2, 0);
 }
 
 #define SHCNF_IDLIST 0
@@ -1269,7 +1294,7 @@ void SHChangeNotify(int event, uint32_t flags, const void *item1, const void *it
             free(u);
         }
     }
-    win32_shell_notify(event, paths[0], paths[1]);
+    win32_shell_notify_from(0x2, event, paths[0], paths[1], (flags & 0x1000) != 0); /* SHCNF_FLUSH */
     free(paths[0]);
     free(paths[1]);
 }
