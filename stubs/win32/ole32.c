@@ -4,6 +4,8 @@
 #include <stdlib.h>
 #include <string.h>
 #include <malloc.h>
+#include <stdio.h>
+#include <time.h>
 #include "win32.h"
 
 const GUID IID_IUnknown = { 0x00000000, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -137,5 +139,84 @@ HRESULT VariantClear(VARIANT *v)
         release(v->v.p);
     }
     memset(v, 0, 16);
+    return S_OK;
+}
+
+/* SAFEARRAY: dims, features, element size, locks, data, then the bounds (count, lower bound)
+   of each dimension, the last dimension first. */
+typedef struct { uint16_t dims, features; uint32_t element, locks; void *data; struct { uint32_t count; int32_t lower; } bounds[1]; } SAFEARRAY;
+#define DISP_E_BADINDEX ((HRESULT)0x8002000B)
+HRESULT SafeArrayAccessData(SAFEARRAY *sa, void **data)
+{
+    if (!sa || !data)
+        return E_INVALIDARG;
+    sa->locks++;
+    *data = sa->data;
+    return S_OK;
+}
+HRESULT SafeArrayUnaccessData(SAFEARRAY *sa)
+{
+    if (!sa || !sa->locks)
+        return E_INVALIDARG;
+    sa->locks--;
+    return S_OK;
+}
+HRESULT SafeArrayGetLBound(SAFEARRAY *sa, uint32_t dim, int32_t *lower)
+{
+    if (!sa || !lower || dim < 1 || dim > sa->dims)
+        return sa && lower ? DISP_E_BADINDEX : E_INVALIDARG;
+    *lower = sa->bounds[sa->dims - dim].lower;
+    return S_OK;
+}
+HRESULT SafeArrayGetUBound(SAFEARRAY *sa, uint32_t dim, int32_t *upper)
+{
+    if (!sa || !upper || dim < 1 || dim > sa->dims)
+        return sa && upper ? DISP_E_BADINDEX : E_INVALIDARG;
+    *upper = sa->bounds[sa->dims - dim].lower + (int32_t)sa->bounds[sa->dims - dim].count - 1;
+    return S_OK;
+}
+
+/* To a string (VT_BSTR) from the types the stand-in's details hand out. */
+#define DISP_E_TYPEMISMATCH ((HRESULT)0x80020005)
+HRESULT VariantChangeType(VARIANT *dst, const VARIANT *src, uint16_t flags, uint16_t vt)
+{
+    if (!dst || !src)
+        return E_INVALIDARG;
+    if (vt != VT_BSTR)
+        return DISP_E_TYPEMISMATCH;
+    char buf[64];
+    switch (src->vt) {
+    case VT_BSTR:
+        if (dst != src) {
+            VARIANT copy = *src;
+            VariantClear(dst);
+            dst->vt = VT_BSTR;
+            dst->v.p = SysAllocStringLen(copy.v.p, SysStringLen(copy.v.p));
+        }
+        return S_OK;
+    case 2: snprintf(buf, sizeof buf, "%d", (int16_t)src->v.l); break;             /* VT_I2 */
+    case 3: case 22: snprintf(buf, sizeof buf, "%d", src->v.l); break;             /* VT_I4, VT_INT */
+    case 19: case 23: snprintf(buf, sizeof buf, "%u", (uint32_t)src->v.l); break;  /* VT_UI4, VT_UINT */
+    case 20: snprintf(buf, sizeof buf, "%lld", (long long)src->v.ll); break;       /* VT_I8 */
+    case 21: snprintf(buf, sizeof buf, "%llu", (unsigned long long)src->v.ll); break; /* VT_UI8 */
+    case 5: snprintf(buf, sizeof buf, "%g", src->v.d); break;                      /* VT_R8 */
+    case 11: snprintf(buf, sizeof buf, "%s", src->v.l & 0xFFFF ? "True" : "False"); break; /* VT_BOOL */
+    case 7: { /* VT_DATE: days since 1899-12-30, as local time */
+        double d = src->v.d;
+        time_t t = (time_t)((d - 25569.0) * 86400.0 + (d >= 25569.0 ? 0.5 : -0.5));
+        struct tm tm;
+        gmtime_r(&t, &tm);
+        strftime(buf, sizeof buf, "%Y-%m-%d %H:%M", &tm);
+        break;
+    }
+    default:
+        return DISP_E_TYPEMISMATCH;
+    }
+    WCHAR *w = win32_wide_from_utf8(buf);
+    if (dst == src || dst->vt != 0)
+        VariantClear(dst);
+    dst->vt = VT_BSTR;
+    dst->v.p = SysAllocString(w);
+    free(w);
     return S_OK;
 }

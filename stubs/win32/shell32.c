@@ -14,6 +14,7 @@
 #include <time.h>
 #include <ctype.h>
 #include <unistd.h>
+#include <fnmatch.h>
 #include <sys/stat.h>
 #include "win32.h"
 
@@ -1367,4 +1368,195 @@ HRESULT SHCreateItemFromIDList(const uint8_t *pidl, const GUID *iid, void **ppv)
     if (ppv)
         *ppv = NULL;
     return E_NOTIMPL;
+}
+
+/* ---- SHFileOperation: copy, move, rename and delete on disk, with no UI (as if every
+   confirmation were answered yes); each change is announced as the shell announces it ---- */
+
+int CopyFile(const char *src, const char *dst, int fail_if_exists);
+
+typedef struct {
+    HWND hwnd;
+    uint32_t func;
+    const char *from, *to;
+    uint16_t flags;
+    int32_t aborted;
+    void *mappings;
+    const char *title;
+} SHFILEOPSTRUCT;
+#define FO_MOVE 1
+#define FO_COPY 2
+#define FO_DELETE 3
+#define FO_RENAME 4
+#define FOF_MULTIDESTFILES 0x1
+#define FOF_RENAMEONCOLLISION 0x8
+#define FOF_FILESONLY 0x80
+
+static void notify_shell(int event, const char *p1, const char *p2) { win32_shell_notify_from(0x2, event, p1, p2, 0); }
+
+/* Calls fn for each entry of a folder but "." and "..", until one fails (an errno). */
+static int each_child(const char *dir, int (*fn)(const char *child, const char *name, void *ctx), void *ctx)
+{
+    DIR *d = opendir(dir);
+    if (!d)
+        return errno;
+    struct dirent *e;
+    int err = 0;
+    while (!err && (e = readdir(d)))
+        if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")) {
+            char *child = join(dir, e->d_name);
+            err = fn(child, e->d_name, ctx);
+            free(child);
+        }
+    closedir(d);
+    return err;
+}
+
+static int remove_tree(const char *path);
+static int remove_child(const char *child, const char *name, void *ctx) { return remove_tree(child); }
+static int remove_tree(const char *path)
+{
+    struct stat st;
+    if (lstat(path, &st) != 0)
+        return errno;
+    if (S_ISDIR(st.st_mode)) {
+        int err = each_child(path, remove_child, NULL);
+        if (err || rmdir(path) != 0)
+            return err ? err : errno;
+        notify_shell(0x10 /* SHCNE_RMDIR */, path, NULL);
+        return 0;
+    }
+    if (unlink(path) != 0)
+        return errno;
+    notify_shell(0x4 /* SHCNE_DELETE */, path, NULL);
+    return 0;
+}
+
+static int copy_tree(const char *src, const char *dst);
+static int copy_child(const char *child, const char *name, void *dst)
+{
+    char *target = join(dst, name);
+    int err = copy_tree(child, target);
+    free(target);
+    return err;
+}
+static int copy_tree(const char *src, const char *dst)
+{
+    struct stat st;
+    if (stat(src, &st) != 0)
+        return errno;
+    if (!S_ISDIR(st.st_mode))
+        return CopyFile(src, dst, 0) ? 0 : (errno ? errno : EIO);
+    if (mkdir(dst, st.st_mode & 0777) != 0 && errno != EEXIST)
+        return errno;
+    notify_shell(0x8 /* SHCNE_MKDIR */, dst, NULL);
+    return each_child(src, copy_child, (void *)dst);
+}
+
+/* A free name beside an existing one: "name - Copy.ext", "name - Copy (2).ext" ... */
+static char *collision_name(const char *path)
+{
+    const char *b = base_name(path), *dot = strrchr(b, '.');
+    size_t stem = dot && dot != b ? (size_t)(dot - path) : strlen(path);
+    for (int i = 1;; i++) {
+        char suffix[32];
+        snprintf(suffix, sizeof suffix, i == 1 ? " - Copy" : " - Copy (%d)", i);
+        size_t n = strlen(path) + sizeof suffix + 1;
+        char *p = malloc(n);
+        snprintf(p, n, "%.*s%s%s", (int)stem, path, suffix, dot && dot != b ? dot : "");
+        struct stat st;
+        if (lstat(p, &st) != 0)
+            return p;
+        free(p);
+    }
+}
+
+/* The paths of a double-NUL list, wildcards in the last part expanded. */
+static char **expand_list(const char *list, int *count)
+{
+    char **out = NULL;
+    *count = 0;
+    for (const char *s = list; s && *s; s += strlen(s) + 1) {
+        char *p = win32_unix_path(s);
+        const char *b = base_name(p);
+        if (strpbrk(b, "*?") && b != p) {
+            char *dir = strndup(p, (size_t)(b - p - 1));
+            DIR *d = opendir(*dir ? dir : "/");
+            struct dirent *e;
+            while (d && (e = readdir(d)))
+                if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")
+                    && (!strcmp(b, "*.*") || fnmatch(b, e->d_name, FNM_CASEFOLD) == 0)) {
+                    out = realloc(out, sizeof(char *) * (size_t)(*count + 1));
+                    out[(*count)++] = join(*dir ? dir : "/", e->d_name);
+                }
+            if (d)
+                closedir(d);
+            free(dir);
+            free(p);
+        } else {
+            out = realloc(out, sizeof(char *) * (size_t)(*count + 1));
+            out[(*count)++] = p;
+        }
+    }
+    return out;
+}
+
+int SHFileOperation(SHFILEOPSTRUCT *op)
+{
+    if (!op || !op->from)
+        return 87;
+    int nsrc, ndst;
+    char **src = expand_list(op->from, &nsrc);
+    char **dst = op->to && *op->to ? expand_list(op->to, &ndst) : (ndst = 0, NULL);
+    int err = nsrc ? 0 : ENOENT;
+    op->aborted = 0;
+    for (int i = 0; i < nsrc && !err; i++) {
+        struct stat st;
+        if (lstat(src[i], &st) != 0) {
+            err = errno;
+            break;
+        }
+        if ((op->flags & FOF_FILESONLY) && S_ISDIR(st.st_mode))
+            continue;
+        if (op->func == FO_DELETE) {
+            err = remove_tree(src[i]);
+            continue;
+        }
+        if (!ndst) {
+            err = EINVAL;
+            break;
+        }
+        /* the target: one per source, or into a folder, or the one new name */
+        char *target;
+        const char *to = (op->flags & FOF_MULTIDESTFILES) && i < ndst ? dst[i] : dst[0];
+        if (op->func != FO_RENAME && !(op->flags & FOF_MULTIDESTFILES) && (nsrc > 1 || is_dir(to)))
+            target = join(to, base_name(src[i]));
+        else
+            target = strdup(to);
+        if (!strcmp(target, src[i]) || ((op->flags & FOF_RENAMEONCOLLISION) && access(target, F_OK) == 0)) {
+            char *free_name = collision_name(target);
+            free(target);
+            target = free_name;
+        }
+        int folder = S_ISDIR(st.st_mode);
+        if (op->func == FO_COPY)
+            err = copy_tree(src[i], target);
+        else if (op->func == FO_MOVE || op->func == FO_RENAME) {
+            if (rename(src[i], target) == 0)
+                notify_shell(folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, src[i], target);
+            else if (errno == EXDEV && op->func == FO_MOVE && !(err = copy_tree(src[i], target)))
+                err = remove_tree(src[i]);
+            else if (errno != EXDEV)
+                err = errno;
+        } else
+            err = EINVAL;
+        free(target);
+    }
+    for (int i = 0; i < nsrc; i++)
+        free(src[i]);
+    for (int i = 0; i < ndst; i++)
+        free(dst[i]);
+    free(src);
+    free(dst);
+    return err ? (int)win32_error_from_errno(err) : 0;
 }

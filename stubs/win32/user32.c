@@ -483,3 +483,383 @@ int IntersectRect(RECT *d, const RECT *a, const RECT *b)
     return 1;
 }
 int PtInRect(const RECT *r, POINT p) { return p.x >= r->left && p.x < r->right && p.y >= r->top && p.y < r->bottom; }
+
+/* ---- menus: a model the code fills and reads back; TrackPopupMenu picks nothing ---- */
+
+#define MF_BYPOSITION 0x400
+#define MF_POPUP 0x10
+#define MF_SEPARATOR 0x800
+#define MF_BITMAP 0x4
+#define MF_OWNERDRAW 0x100
+#define MF_DEFAULT 0x1000
+#define MF_STATES 0x108B /* grayed, disabled, checked, hilite, default */
+
+typedef struct menu menu;
+typedef struct {
+    uint32_t type, state, id;
+    menu *sub;
+    void *checked, *unchecked, *bitmap;
+    intptr_t data;
+    char *text;
+} menuitem;
+struct menu {
+    menuitem *items;
+    int count;
+    uint32_t style, cymax, help;
+    void *back;
+    intptr_t data;
+    menu *next;
+};
+static menu *menus;
+static pthread_mutex_t mlock = PTHREAD_MUTEX_INITIALIZER;
+
+static menu *valid_menu(void *h)
+{
+    menu *found = NULL;
+    pthread_mutex_lock(&mlock);
+    for (menu *m = menus; m && !found; m = m->next)
+        if (m == h)
+            found = m;
+    pthread_mutex_unlock(&mlock);
+    return found;
+}
+
+static void *new_menu(void)
+{
+    menu *m = calloc(1, sizeof *m);
+    pthread_mutex_lock(&mlock);
+    m->next = menus;
+    menus = m;
+    pthread_mutex_unlock(&mlock);
+    return m;
+}
+void *CreatePopupMenu(void) { return new_menu(); }
+void *CreateMenu(void) { return new_menu(); }
+
+/* The item at a position, or by command id (searching submenus, as Windows does). */
+static menuitem *find_item(menu *m, uint32_t item, int by_position, menu **owner, int *pos)
+{
+    if (!m)
+        return NULL;
+    if (by_position) {
+        if (item >= (uint32_t)m->count)
+            return NULL;
+        if (owner)
+            *owner = m;
+        if (pos)
+            *pos = (int)item;
+        return &m->items[item];
+    }
+    for (int i = 0; i < m->count; i++) {
+        if (!m->items[i].sub && m->items[i].id == item && !(m->items[i].type & MF_SEPARATOR)) {
+            if (owner)
+                *owner = m;
+            if (pos)
+                *pos = i;
+            return &m->items[i];
+        }
+        menuitem *in = find_item(m->items[i].sub, item, 0, owner, pos);
+        if (in)
+            return in;
+    }
+    return NULL;
+}
+
+static menuitem *insert_item(menu *m, int at)
+{
+    if (at < 0 || at > m->count)
+        at = m->count;
+    m->items = realloc(m->items, sizeof(menuitem) * (size_t)(m->count + 1));
+    memmove(&m->items[at + 1], &m->items[at], sizeof(menuitem) * (size_t)(m->count - at));
+    m->count++;
+    memset(&m->items[at], 0, sizeof(menuitem));
+    return &m->items[at];
+}
+
+static void set_from_flags(menuitem *it, uint32_t flags, uintptr_t id, const char *text)
+{
+    it->type = flags & (MF_SEPARATOR | MF_BITMAP | MF_OWNERDRAW | 0x260);
+    it->state = flags & MF_STATES;
+    it->sub = (flags & MF_POPUP) ? (menu *)id : NULL;
+    it->id = (flags & MF_POPUP) ? 0xFFFFFFFFu : (uint32_t)id;
+    free(it->text);
+    it->text = NULL;
+    if (flags & (MF_BITMAP | MF_OWNERDRAW))
+        it->data = (intptr_t)text;
+    else if (!(flags & MF_SEPARATOR) && text)
+        it->text = strdup(text);
+}
+
+int InsertMenu(void *h, uint32_t position, uint32_t flags, uintptr_t id, const char *text)
+{
+    menu *m = valid_menu(h), *owner = m;
+    int at = -1;
+    if (!m)
+        return 0;
+    if (position != 0xFFFFFFFFu && !(flags & MF_BYPOSITION) && !find_item(m, position, 0, &owner, &at))
+        owner = m, at = -1;
+    else if (flags & MF_BYPOSITION)
+        at = position == 0xFFFFFFFFu ? -1 : (int)position;
+    set_from_flags(insert_item(owner, at), flags, id, text);
+    return 1;
+}
+int AppendMenu(void *h, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, 0xFFFFFFFFu, flags | MF_BYPOSITION, id, text); }
+int InsertMenuA(void *h, uint32_t position, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, position, flags, id, text); }
+int AppendMenuA(void *h, uint32_t flags, uintptr_t id, const char *text) { return AppendMenu(h, flags, id, text); }
+
+static void free_menu(menu *m);
+int RemoveMenu(void *h, uint32_t item, uint32_t flags)
+{
+    menu *owner;
+    int pos;
+    if (!find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, &owner, &pos))
+        return 0;
+    free(owner->items[pos].text);
+    memmove(&owner->items[pos], &owner->items[pos + 1], sizeof(menuitem) * (size_t)(owner->count - pos - 1));
+    owner->count--;
+    return 1;
+}
+int DeleteMenu(void *h, uint32_t item, uint32_t flags)
+{
+    menu *owner;
+    int pos;
+    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, &owner, &pos);
+    if (it && it->sub && valid_menu(it->sub))
+        free_menu(it->sub);
+    return RemoveMenu(h, item, flags);
+}
+
+static void free_menu(menu *m)
+{
+    pthread_mutex_lock(&mlock);
+    for (menu **p = &menus; *p; p = &(*p)->next)
+        if (*p == m) {
+            *p = m->next;
+            break;
+        }
+    pthread_mutex_unlock(&mlock);
+    for (int i = 0; i < m->count; i++) {
+        if (m->items[i].sub && valid_menu(m->items[i].sub))
+            free_menu(m->items[i].sub);
+        free(m->items[i].text);
+    }
+    free(m->items);
+    free(m);
+}
+int DestroyMenu(void *h)
+{
+    menu *m = valid_menu(h);
+    if (m)
+        free_menu(m);
+    return m != NULL;
+}
+
+int GetMenuItemCount(void *h)
+{
+    menu *m = valid_menu(h);
+    return m ? m->count : -1;
+}
+int GetMenuItemID(void *h, int pos)
+{
+    menu *m = valid_menu(h);
+    if (!m || pos < 0 || pos >= m->count || m->items[pos].sub)
+        return -1;
+    return (int)m->items[pos].id;
+}
+void *GetSubMenu(void *h, int pos)
+{
+    menu *m = valid_menu(h);
+    return m && pos >= 0 && pos < m->count ? m->items[pos].sub : NULL;
+}
+int GetMenuString(void *h, uint32_t item, char *out, int max, uint32_t flags)
+{
+    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, NULL, NULL);
+    const char *t = it && it->text ? it->text : "";
+    int n = (int)strlen(t);
+    if (!it)
+        return 0;
+    if (out && max > 0) {
+        n = n < max - 1 ? n : max - 1;
+        memcpy(out, t, (size_t)n);
+        out[n] = 0;
+    }
+    return n;
+}
+uint32_t GetMenuState(void *h, uint32_t item, uint32_t flags)
+{
+    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, NULL, NULL);
+    if (!it)
+        return 0xFFFFFFFFu;
+    if (it->sub)
+        return (uint32_t)(it->sub->count << 8) | MF_POPUP | (it->state & 0xFF);
+    return it->state | it->type;
+}
+
+int SetMenuDefaultItem(void *h, uint32_t item, uint32_t by_position)
+{
+    menu *m = valid_menu(h);
+    if (!m)
+        return 0;
+    menuitem *it = item == 0xFFFFFFFFu ? NULL : find_item(m, item, by_position != 0, NULL, NULL);
+    if (item != 0xFFFFFFFFu && !it)
+        return 0;
+    for (int i = 0; i < m->count; i++)
+        m->items[i].state &= ~(uint32_t)MF_DEFAULT;
+    if (it)
+        it->state |= MF_DEFAULT;
+    return 1;
+}
+int GetMenuDefaultItem(void *h, uint32_t by_position, uint32_t flags)
+{
+    menu *m = valid_menu(h);
+    for (int i = 0; m && i < m->count; i++)
+        if (m->items[i].state & MF_DEFAULT)
+            return by_position ? i : (int)m->items[i].id;
+    return -1;
+}
+
+int SetMenuItemBitmaps(void *h, uint32_t item, uint32_t flags, void *unchecked, void *checked)
+{
+    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, NULL, NULL);
+    if (!it)
+        return 0;
+    it->unchecked = unchecked;
+    it->checked = checked;
+    return 1;
+}
+
+/* MENUITEMINFO as laid out on x64. */
+typedef struct {
+    uint32_t size, mask, type, state, id;
+    void *sub, *checked, *unchecked;
+    intptr_t data;
+    char *text;
+    uint32_t cch;
+    void *bitmap;
+} MENUITEMINFO;
+#define MIIM_STATE 0x1
+#define MIIM_ID 0x2
+#define MIIM_SUBMENU 0x4
+#define MIIM_CHECKMARKS 0x8
+#define MIIM_TYPE 0x10
+#define MIIM_DATA 0x20
+#define MIIM_STRING 0x40
+#define MIIM_BITMAP 0x80
+#define MIIM_FTYPE 0x100
+
+static void apply_info(menuitem *it, const MENUITEMINFO *mi)
+{
+    if (mi->mask & MIIM_STATE)
+        it->state = mi->state;
+    if (mi->mask & MIIM_ID)
+        it->id = mi->id;
+    if (mi->mask & MIIM_SUBMENU)
+        it->sub = mi->sub;
+    if (mi->mask & MIIM_CHECKMARKS) {
+        it->checked = mi->checked;
+        it->unchecked = mi->unchecked;
+    }
+    if (mi->mask & MIIM_DATA)
+        it->data = mi->data;
+    if (mi->mask & (MIIM_TYPE | MIIM_FTYPE))
+        it->type = mi->type;
+    if (mi->mask & MIIM_BITMAP)
+        it->bitmap = mi->bitmap;
+    if ((mi->mask & MIIM_STRING) || ((mi->mask & MIIM_TYPE) && !(mi->type & (MF_SEPARATOR | MF_BITMAP | MF_OWNERDRAW)))) {
+        free(it->text);
+        it->text = mi->text ? strdup(mi->text) : NULL;
+    }
+}
+
+int InsertMenuItem(void *h, uint32_t item, int by_position, const MENUITEMINFO *mi)
+{
+    menu *m = valid_menu(h), *owner = m;
+    int at = -1;
+    if (!m || !mi)
+        return 0;
+    if (by_position)
+        at = item == 0xFFFFFFFFu ? -1 : (int)item;
+    else if (!find_item(m, item, 0, &owner, &at))
+        owner = m, at = -1;
+    apply_info(insert_item(owner, at), mi);
+    return 1;
+}
+int SetMenuItemInfo(void *h, uint32_t item, int by_position, const MENUITEMINFO *mi)
+{
+    menuitem *it = mi ? find_item(valid_menu(h), item, by_position, NULL, NULL) : NULL;
+    if (it)
+        apply_info(it, mi);
+    return it != NULL;
+}
+int GetMenuItemInfo(void *h, uint32_t item, int by_position, MENUITEMINFO *mi)
+{
+    menuitem *it = mi ? find_item(valid_menu(h), item, by_position, NULL, NULL) : NULL;
+    if (!it)
+        return 0;
+    if (mi->mask & MIIM_STATE)
+        mi->state = it->state;
+    if (mi->mask & MIIM_ID)
+        mi->id = it->id;
+    if (mi->mask & MIIM_SUBMENU)
+        mi->sub = it->sub;
+    if (mi->mask & MIIM_CHECKMARKS) {
+        mi->checked = it->checked;
+        mi->unchecked = it->unchecked;
+    }
+    if (mi->mask & MIIM_DATA)
+        mi->data = it->data;
+    if (mi->mask & (MIIM_TYPE | MIIM_FTYPE))
+        mi->type = it->type;
+    if (mi->mask & MIIM_BITMAP)
+        mi->bitmap = it->bitmap;
+    if (mi->mask & (MIIM_STRING | MIIM_TYPE)) {
+        const char *t = it->text ? it->text : "";
+        uint32_t n = (uint32_t)strlen(t);
+        if (mi->text && mi->cch > 0) {
+            uint32_t c = n < mi->cch - 1 ? n : mi->cch - 1;
+            memcpy(mi->text, t, c);
+            mi->text[c] = 0;
+        }
+        mi->cch = n;
+    }
+    return 1;
+}
+
+/* MENUINFO as laid out on x64. */
+typedef struct { uint32_t size, mask, style, cymax; void *back; uint32_t help; intptr_t data; } MENUINFO;
+int SetMenuInfo(void *h, const MENUINFO *mi)
+{
+    menu *m = valid_menu(h);
+    if (!m || !mi)
+        return 0;
+    if (mi->mask & 0x10) /* MIM_STYLE */
+        m->style = mi->style;
+    if (mi->mask & 0x1) /* MIM_MAXHEIGHT */
+        m->cymax = mi->cymax;
+    if (mi->mask & 0x2) /* MIM_BACKGROUND */
+        m->back = mi->back;
+    if (mi->mask & 0x4) /* MIM_HELPID */
+        m->help = mi->help;
+    if (mi->mask & 0x8) /* MIM_MENUDATA */
+        m->data = mi->data;
+    return 1;
+}
+int GetMenuInfo(void *h, MENUINFO *mi)
+{
+    menu *m = valid_menu(h);
+    if (!m || !mi)
+        return 0;
+    mi->style = m->style;
+    mi->cymax = m->cymax;
+    mi->back = m->back;
+    mi->help = m->help;
+    mi->data = m->data;
+    return 1;
+}
+
+/* No one picks from a menu on this host: as when the user dismisses it. */
+int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int reserved, HWND hwnd, const RECT *r)
+{
+    return 0;
+}
+int TrackPopupMenuEx(void *h, uint32_t flags, int x, int y, HWND hwnd, void *params) { return 0; }

@@ -1,0 +1,270 @@
+/* Stand-in for the Windows API under Mono (gdi32.dll, msimg32.dll, uxtheme.dll and user32's
+   device-context calls): not part of the product. Plain drawing: device contexts, bitmaps,
+   brushes and fonts are handles that keep what the code sets (sizes, colours, selections);
+   no pixels are drawn anywhere. Themes are off. */
+#include <stdlib.h>
+#include <string.h>
+#include <stddef.h>
+#include <pthread.h>
+#include "win32.h"
+
+enum { OBJ_PEN = 1, OBJ_BRUSH = 2, OBJ_DC = 3, OBJ_FONT = 6, OBJ_BITMAP = 7 };
+
+typedef struct gdiobj {
+    void *handle; /* itself, or a device context handed out by someone else (Mono) */
+    int type;
+    int w, h, bpp;          /* bitmaps */
+    uint32_t color;         /* brushes */
+    int32_t font_height;    /* fonts */
+    struct gdiobj *sel[8];  /* device contexts: selected objects by type */
+    uint32_t bk, text;
+    int map_mode, stretch_mode;
+    struct gdiobj *next;
+} gdiobj;
+static gdiobj *objs;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+static gdiobj *find(void *h)
+{
+    gdiobj *found = NULL;
+    pthread_mutex_lock(&lock);
+    for (gdiobj *o = objs; o && !found; o = o->next)
+        if (o->handle == h)
+            found = o;
+    pthread_mutex_unlock(&lock);
+    return found;
+}
+
+static gdiobj *add(int type, void *handle)
+{
+    gdiobj *o = calloc(1, sizeof *o);
+    o->type = type;
+    o->handle = handle ? handle : o;
+    o->bk = 0xFFFFFF;
+    o->map_mode = 1;     /* MM_TEXT */
+    o->stretch_mode = 1; /* BLACKONWHITE */
+    pthread_mutex_lock(&lock);
+    o->next = objs;
+    objs = o;
+    pthread_mutex_unlock(&lock);
+    return o;
+}
+
+static void drop(gdiobj *o)
+{
+    pthread_mutex_lock(&lock);
+    for (gdiobj **p = &objs; *p; p = &(*p)->next)
+        if (*p == o) {
+            *p = o->next;
+            break;
+        }
+    pthread_mutex_unlock(&lock);
+    free(o);
+}
+
+/* A device context: one of ours, or one handed out elsewhere, whose state starts here. */
+static gdiobj *dc_of(void *h)
+{
+    if (!h)
+        return NULL;
+    gdiobj *o = find(h);
+    if (!o)
+        o = add(OBJ_DC, h);
+    return o->type == OBJ_DC ? o : NULL;
+}
+
+static gdiobj *new_bitmap(int w, int h, int bpp)
+{
+    gdiobj *b = add(OBJ_BITMAP, NULL);
+    b->w = w;
+    b->h = h;
+    b->bpp = bpp;
+    return b;
+}
+
+void *CreateCompatibleDC(void *dc)
+{
+    gdiobj *o = add(OBJ_DC, NULL);
+    o->sel[OBJ_BITMAP] = new_bitmap(1, 1, 1); /* a new memory DC holds a 1x1 monochrome bitmap */
+    return o->handle;
+}
+int DeleteDC(void *h)
+{
+    gdiobj *o = find(h);
+    if (!o || o->type != OBJ_DC)
+        return 0;
+    drop(o);
+    return 1;
+}
+void *GetDC(HWND hwnd) { return add(OBJ_DC, NULL)->handle; }
+void *GetWindowDC(HWND hwnd) { return GetDC(hwnd); }
+int ReleaseDC(HWND hwnd, void *dc) { return DeleteDC(dc); }
+
+void *CreateBitmap(int w, int h, uint32_t planes, uint32_t bpp, const void *bits)
+{
+    return w > 0 && h > 0 ? new_bitmap(w, h, (int)(planes * bpp))->handle : NULL;
+}
+void *CreateCompatibleBitmap(void *dc, int w, int h)
+{
+    gdiobj *d = dc_of(dc);
+    int bpp = d && d->sel[OBJ_BITMAP] ? d->sel[OBJ_BITMAP]->bpp : 32;
+    return w > 0 && h > 0 ? new_bitmap(w, h, bpp)->handle : NULL;
+}
+void *CreateSolidBrush(uint32_t color)
+{
+    gdiobj *b = add(OBJ_BRUSH, NULL);
+    b->color = color;
+    return b->handle;
+}
+/* LOGFONT starts with lfHeight. */
+void *CreateFontIndirect(const int32_t *logfont)
+{
+    if (!logfont)
+        return NULL;
+    gdiobj *f = add(OBJ_FONT, NULL);
+    f->font_height = logfont[0] < 0 ? -logfont[0] : logfont[0];
+    return f->handle;
+}
+int DeleteObject(void *h)
+{
+    gdiobj *o = find(h);
+    if (!o || o->type == OBJ_DC)
+        return 0;
+    drop(o);
+    return 1;
+}
+
+void *SelectObject(void *dc, void *h)
+{
+    gdiobj *d = dc_of(dc), *o = find(h);
+    if (!d || !o || o->type == OBJ_DC)
+        return NULL;
+    gdiobj *old = d->sel[o->type];
+    d->sel[o->type] = o;
+    return old ? old->handle : NULL;
+}
+void *GetCurrentObject(void *dc, uint32_t type)
+{
+    gdiobj *d = dc_of(dc);
+    return d && type < 8 && d->sel[type] ? d->sel[type]->handle : NULL;
+}
+
+/* BITMAP: type, width, height, width bytes, planes, bits per pixel, bits. */
+typedef struct { int32_t type, w, h, stride; uint16_t planes, bpp; void *bits; } BITMAP;
+int GetObject(void *h, int cb, BITMAP *bm)
+{
+    gdiobj *o = find(h);
+    if (!o || o->type != OBJ_BITMAP)
+        return 0;
+    if (!bm)
+        return (int)sizeof(BITMAP);
+    if (cb < (int)sizeof(BITMAP))
+        return 0;
+    memset(bm, 0, sizeof *bm);
+    bm->w = o->w;
+    bm->h = o->h;
+    bm->stride = ((o->w * o->bpp + 15) / 16) * 2;
+    bm->planes = 1;
+    bm->bpp = (uint16_t)o->bpp;
+    return (int)sizeof(BITMAP);
+}
+
+/* BITMAPINFOHEADER: size, width, height, planes, bit count, compression, image size ... */
+typedef struct { uint32_t size; int32_t w, h; uint16_t planes, bpp; uint32_t compression, image; } BITMAPINFOHEADER;
+int GetDIBits(void *dc, void *h, uint32_t start, uint32_t lines, void *bits, BITMAPINFOHEADER *bi, uint32_t usage)
+{
+    gdiobj *o = find(h);
+    if (!o || o->type != OBJ_BITMAP || !bi)
+        return 0;
+    if (!bits) {
+        bi->w = o->w;
+        bi->h = o->h;
+        bi->planes = 1;
+        bi->bpp = (uint16_t)o->bpp;
+        bi->compression = 0;
+        bi->image = (uint32_t)(((o->w * o->bpp + 31) / 32) * 4 * o->h);
+        return 1;
+    }
+    int bpp = bi->bpp ? bi->bpp : o->bpp;
+    uint32_t n = start < (uint32_t)o->h ? ((uint32_t)o->h - start < lines ? (uint32_t)o->h - start : lines) : 0;
+    memset(bits, 0, (size_t)((bi->w * bpp + 31) / 32) * 4 * n); /* no pixels were ever drawn */
+    return (int)n;
+}
+
+/* Reads a device context's setting, and sets it when value is given; the old value is returned
+   (fail when dc is not a device context). */
+static uint32_t dc_setting(void *dc, size_t field, const uint32_t *value, uint32_t fail)
+{
+    gdiobj *d = dc_of(dc);
+    if (!d)
+        return fail;
+    uint32_t *f = (uint32_t *)((char *)d + field), old = *f;
+    if (value)
+        *f = *value;
+    return old;
+}
+uint32_t SetBkColor(void *dc, uint32_t c) { return dc_setting(dc, offsetof(gdiobj, bk), &c, 0xFFFFFFFFu); }
+uint32_t GetBkColor(void *dc) { return dc_setting(dc, offsetof(gdiobj, bk), NULL, 0xFFFFFFFFu); }
+uint32_t SetTextColor(void *dc, uint32_t c) { return dc_setting(dc, offsetof(gdiobj, text), &c, 0xFFFFFFFFu); }
+uint32_t GetTextColor(void *dc) { return dc_setting(dc, offsetof(gdiobj, text), NULL, 0xFFFFFFFFu); }
+int SetMapMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, map_mode), (uint32_t *)&mode, 0); }
+int SetStretchBltMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, stretch_mode), (uint32_t *)&mode, 0); }
+
+/* Drawing succeeds on a device context and draws nothing. */
+int BitBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, uint32_t rop) { return dc_of(dc) != NULL; }
+int StretchBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, int sw, int sh, uint32_t rop) { return dc_of(dc) != NULL; }
+int AlphaBlend(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, int sw, int sh, uint32_t blend) { return dc_of(dc) && dc_of(src); }
+int SetDIBitsToDevice(void *dc, int x, int y, uint32_t w, uint32_t h, int sx, int sy, uint32_t start, uint32_t lines, const void *bits, const void *bi, uint32_t usage)
+{
+    return dc_of(dc) ? (int)lines : 0;
+}
+uint32_t GetPixel(void *dc, int x, int y) { return 0xFFFFFFFFu; } /* CLR_INVALID: no pixels here */
+uint32_t SetPixel(void *dc, int x, int y, uint32_t c) { return dc_of(dc) ? c : 0xFFFFFFFFu; }
+int ExtTextOut(void *dc, int x, int y, uint32_t options, const void *rect, const char *s, uint32_t n, const int *dx) { return dc_of(dc) != NULL; }
+
+/* Text is measured by the selected font's height: each character half as wide as it is high. */
+typedef struct { int32_t cx, cy; } SIZE;
+static int font_height(void *dc)
+{
+    gdiobj *d = dc_of(dc);
+    return d && d->sel[OBJ_FONT] && d->sel[OBJ_FONT]->font_height ? d->sel[OBJ_FONT]->font_height : 13;
+}
+static int char_count(const char *s, int n)
+{
+    int c = 0;
+    for (int i = 0; s && i < n && s[i]; i++)
+        c += ((unsigned char)s[i] & 0xC0) != 0x80;
+    return c;
+}
+int GetTextExtentPoint32(void *dc, const char *s, int n, SIZE *size)
+{
+    if (!size || !dc_of(dc))
+        return 0;
+    int h = font_height(dc);
+    size->cx = char_count(s, n) * ((h + 1) / 2);
+    size->cy = h;
+    return 1;
+}
+
+typedef struct { int32_t left, top, right, bottom; } RECT;
+int FrameRect(void *dc, const RECT *r, void *brush) { return dc_of(dc) && r; }
+#define DT_CALCRECT 0x400
+int DrawText(void *dc, const char *s, int n, RECT *r, uint32_t format)
+{
+    if (!dc_of(dc) || !r)
+        return 0;
+    int h = font_height(dc);
+    if (format & DT_CALCRECT)
+        r->right = r->left + char_count(s, n < 0 ? 0x7FFFFFFF : n) * ((h + 1) / 2);
+    if (format & DT_CALCRECT)
+        r->bottom = r->top + h;
+    return h;
+}
+
+/* uxtheme: visual styles are off on this host, as with the classic theme. */
+int IsThemeActive(void) { return 0; }
+int IsAppThemed(void) { return 0; }
+void *OpenThemeData(HWND hwnd, const WCHAR *classes) { return NULL; }
+HRESULT CloseThemeData(void *theme) { return theme ? S_OK : HRESULT_FROM_WIN32(6); }
+HRESULT DrawThemeBackground(void *theme, void *dc, int part, int state, const RECT *r, const RECT *clip) { return HRESULT_FROM_WIN32(6); }
+HRESULT SetWindowTheme(HWND hwnd, const WCHAR *app, const WCHAR *ids) { return S_OK; }
