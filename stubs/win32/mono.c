@@ -5,6 +5,7 @@
 #include <stddef.h>
 #include <string.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <pthread.h>
 #include "win32.h"
 
@@ -227,5 +228,100 @@ int win32_mono_system_color(const char *name, int32_t *argb)
     if (exc || !r)
         return 0;
     *argb = *(int32_t *)unbox(r);
+    return 1;
+}
+
+/* Strings between Mono and C: a new managed string from UTF-8, or a managed string as a
+   malloc'd UTF-8 copy. */
+typedef void *(*fn_string_new)(void *, const char *);
+typedef char *(*fn_string_utf8)(void *);
+typedef void (*fn_free)(void *);
+static void *string_new(const char *s)
+{
+    fn_string_new string_new = (fn_string_new)dlsym(RTLD_DEFAULT, "mono_string_new");
+    return string_new && init_mono() ? string_new(root_domain(), s ? s : "") : NULL;
+}
+static char *string_utf8(void *str)
+{
+    fn_string_utf8 to_utf8 = (fn_string_utf8)dlsym(RTLD_DEFAULT, "mono_string_to_utf8");
+    fn_free mono_free = (fn_free)dlsym(RTLD_DEFAULT, "mono_free");
+    if (!str || !to_utf8 || !mono_free)
+        return NULL;
+    char *m = to_utf8(str), *copy = m ? strdup(m) : NULL;
+    if (m)
+        mono_free(m);
+    return copy;
+}
+
+/* The Windows Forms control that owns hwnd, its Text property reached through the control's
+   own (virtual) accessor, as SetWindowText/GetWindowText reach a control's text on Windows. */
+typedef void *(*fn_virtual)(void *, void *);
+static void *text_accessor(HWND hwnd, const char *name, int nargs, void **control)
+{
+    void *control_class = swf_image ? class_from_name(swf_image, "System.Windows.Forms", "Control") : NULL;
+    void *from_handle_m = control_class ? get_method(control_class, "FromHandle", 1) : NULL;
+    void *accessor = control_class ? get_method(control_class, name, nargs) : NULL;
+    fn_virtual virtual_method = (fn_virtual)dlsym(RTLD_DEFAULT, "mono_object_get_virtual_method");
+    void *args[1] = { &hwnd };
+    *control = from_handle_m && accessor && virtual_method ? call(from_handle_m, args, NULL) : NULL;
+    return *control ? virtual_method(*control, accessor) : NULL;
+}
+
+char *win32_mono_window_text(HWND hwnd)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return NULL;
+    void *control, *get = text_accessor(hwnd, "get_Text", 0, &control), *exc = NULL;
+    if (get) {
+        void *str = invoke(get, control, NULL, &exc);
+        return exc ? NULL : string_utf8(str);
+    }
+    void *str = NULL;
+    void *args[2] = { &hwnd, &str };
+    uint8_t ok = 0;
+    if (!win32_mono_xplat("GetText", 2, args, &ok, 1) || !ok)
+        return NULL;
+    return string_utf8(str);
+}
+
+int win32_mono_set_window_text(HWND hwnd, const char *text)
+{
+    if (!win32_mono_hwnd(hwnd))
+        return 0;
+    void *str = string_new(text);
+    void *control, *set = text_accessor(hwnd, "set_Text", 1, &control), *exc = NULL;
+    if (set) {
+        void *args[1] = { str };
+        invoke(set, control, args, &exc);
+        return exc == NULL;
+    }
+    void *args[2] = { &hwnd, str };
+    uint8_t ok = 0;
+    return win32_mono_xplat("Text", 2, args, &ok, 1) && ok;
+}
+
+/* SystemFonts.<getter>: its height in pixels and face name. */
+int win32_mono_system_font(const char *getter, int *height, char *face, size_t cap)
+{
+    if (!init_mono() || !drawing_image)
+        return 0;
+    void *fonts = class_from_name(drawing_image, "System.Drawing", "SystemFonts");
+    void *font_class = class_from_name(drawing_image, "System.Drawing", "Font");
+    void *m = fonts ? get_method(fonts, getter, 0) : NULL;
+    void *get_height = font_class ? get_method(font_class, "get_Height", 0) : NULL;
+    void *get_name = font_class ? get_method(font_class, "get_Name", 0) : NULL;
+    int failed;
+    void *font = call(m, NULL, &failed);
+    if (failed || !font || !get_height || !get_name)
+        return 0;
+    void *exc = NULL;
+    void *h = invoke(get_height, font, NULL, &exc);
+    if (exc || !h)
+        return 0;
+    *height = *(int32_t *)unbox(h);
+    void *name = invoke(get_name, font, NULL, &exc);
+    char *utf8 = exc ? NULL : string_utf8(name);
+    snprintf(face, cap, "%s", utf8 ? utf8 : "");
+    free(utf8);
     return 1;
 }

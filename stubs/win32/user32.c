@@ -863,3 +863,86 @@ int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int reserved, HWND hwn
     return 0;
 }
 int TrackPopupMenuEx(void *h, uint32_t flags, int x, int y, HWND hwnd, void *params) { return 0; }
+
+/* ---- window text and system parameters ---- */
+
+int GetWindowText(HWND hwnd, char *out, int max)
+{
+    char *t = win32_mono_window_text(hwnd);
+    int n = t ? (int)strlen(t) : 0;
+    if (out && max > 0) {
+        n = n < max - 1 ? n : max - 1;
+        memcpy(out, t ? t : "", (size_t)n);
+        out[n] = 0;
+    }
+    free(t);
+    return n;
+}
+int GetWindowTextLength(HWND hwnd)
+{
+    char *t = win32_mono_window_text(hwnd);
+    int n = t ? (int)strlen(t) : 0;
+    free(t);
+    return n;
+}
+int SetWindowText(HWND hwnd, const char *text) { return win32_mono_set_window_text(hwnd, text); }
+
+/* LOGFONTA and NONCLIENTMETRICSA as the code declares them (ANSI under Mono). */
+typedef struct { int32_t height, width, escapement, orientation, weight; uint8_t italic, underline, strike, charset, out, clip, quality, pitch; char face[32]; } LOGFONT;
+typedef struct {
+    uint32_t size;
+    int32_t border, scroll_w, scroll_h, caption_w, caption_h;
+    LOGFONT caption;
+    int32_t small_caption_w, small_caption_h;
+    LOGFONT small_caption;
+    int32_t menu_w, menu_h;
+    LOGFONT menu, status, message;
+} NONCLIENTMETRICS;
+
+static void system_font(const char *getter, LOGFONT *lf)
+{
+    int height = 0;
+    memset(lf, 0, sizeof *lf);
+    if (win32_mono_system_font(getter, &height, lf->face, sizeof lf->face))
+        lf->height = -height;
+    lf->weight = 400;  /* FW_NORMAL */
+    lf->charset = 1;   /* DEFAULT_CHARSET */
+}
+
+#define SPI_GETNONCLIENTMETRICS 0x29
+#define SPI_GETWORKAREA 0x30
+int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini)
+{
+    if (!pv)
+        return 0;
+    if (action == SPI_GETWORKAREA) {
+        int32_t area[4]; /* x, y, width, height */
+        if (!win32_mono_static_get("System.Windows.Forms", "XplatUI", "get_WorkingArea", area, sizeof area))
+            return 0;
+        RECT *r = pv;
+        r->left = area[0];
+        r->top = area[1];
+        r->right = area[0] + area[2];
+        r->bottom = area[1] + area[3];
+        return 1;
+    }
+    if (action == SPI_GETNONCLIENTMETRICS) {
+        NONCLIENTMETRICS *m = pv;
+        if (m->size < sizeof *m)
+            return 0;
+        m->border = GetSystemMetrics(5);
+        m->scroll_w = GetSystemMetrics(2);
+        m->scroll_h = GetSystemMetrics(3);
+        m->caption_w = m->caption_h = GetSystemMetrics(4);
+        m->small_caption_w = m->small_caption_h = xplat_int("get_ToolWindowCaptionHeight");
+        m->menu_w = m->menu_h = GetSystemMetrics(15);
+        system_font("get_CaptionFont", &m->caption);
+        system_font("get_SmallCaptionFont", &m->small_caption);
+        system_font("get_MenuFont", &m->menu);
+        system_font("get_StatusFont", &m->status);
+        system_font("get_MessageBoxFont", &m->message);
+        return 1;
+    }
+    SetLastError(87); /* ERROR_INVALID_PARAMETER: an action this host does not answer */
+    return 0;
+}

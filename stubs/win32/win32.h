@@ -53,6 +53,11 @@ int win32_mono_static_get(const char *ns, const char *klass, const char *getter,
 /* A static method of XplatUI with nargs arguments (pointers to their values, as
    mono_runtime_invoke takes them); its boxed result's raw bytes go to out when out is given. */
 int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size_t size);
+/* A window's text as a malloc'd UTF-8 copy (NULL when it has none), and setting it. */
+char *win32_mono_window_text(HWND hwnd);
+int win32_mono_set_window_text(HWND hwnd, const char *text);
+/* SystemFonts.<getter> (e.g. "get_MenuFont"): height in pixels and face name. */
+int win32_mono_system_font(const char *getter, int *height, char *face, size_t cap);
 /* SystemColors.<name>.ToArgb(), or 0 when Mono has no such colour. */
 int win32_mono_system_color(const char *name, int32_t *argb);
 
