@@ -296,6 +296,21 @@ static void type_name(const char *path, int folder, char *out, size_t cap)
         snprintf(out, cap, "File");
 }
 
+static void format_size(uint64_t size, char *out, size_t cap)
+{
+    uint64_t kb = (size + 1023) / 1024;
+    char digits[32], grouped[48];
+    snprintf(digits, sizeof digits, "%llu", (unsigned long long)kb);
+    size_t n = strlen(digits), o = 0;
+    for (size_t i = 0; i < n; i++) {
+        if (i && (n - i) % 3 == 0)
+            grouped[o++] = ',';
+        grouped[o++] = digits[i];
+    }
+    grouped[o] = 0;
+    snprintf(out, cap, "%s KB", grouped);
+}
+
 /* STRRET as the managed code declares it: uType, then the union at offset 8 (pointer-aligned).
    Names go back as STRRET_WSTR, allocated with the task allocator: every caller reads that
    form and frees it through IMalloc.Free. */
@@ -657,11 +672,349 @@ static HRESULT f_attributes(Folder *self, uint32_t cidl, const uint8_t **apidl, 
     return S_OK;
 }
 
+/* ---- the UI objects of items: context menus over the file system verbs, and info tips ---- */
+
+static const GUID IID_IContextMenu = { 0x000214E4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IContextMenu2 = { 0x000214F4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IContextMenu3 = { 0xBCFCE0A0, 0xEC17, 0x11D0, { 0x8D, 0x10, 0x00, 0xA0, 0xC9, 0x0F, 0x27, 0x19 } };
+static const GUID IID_IQueryInfo = { 0x00021500, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+
+typedef struct {
+    const void *vtbl;
+    int refs;
+    char **paths;
+    int count;
+    const char *verbs[12]; /* the verbs by command offset, as QueryContextMenu laid them out */
+    int nverbs;
+} Items;
+
+/* The shell's clipboard of cut or copied items, pasted into a folder by the "paste" verb. */
+static char **clip;
+static int clip_count, clip_cut;
+static pthread_mutex_t clip_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static Items *items_new(const void *vtbl, const char *dir, uint32_t cidl, const uint8_t **apidl)
+{
+    Items *it = calloc(1, sizeof *it);
+    it->vtbl = vtbl;
+    it->refs = 1;
+    it->paths = calloc(cidl ? cidl : 1, sizeof(char *));
+    for (uint32_t i = 0; i < cidl; i++)
+        it->paths[it->count++] = win32_pidl_path(dir, apidl[i]);
+    return it;
+}
+static uint32_t it_addref(Items *self) { return (uint32_t)__sync_add_and_fetch(&self->refs, 1); }
+static uint32_t it_release(Items *self)
+{
+    int r = __sync_sub_and_fetch(&self->refs, 1);
+    if (r == 0) {
+        for (int i = 0; i < self->count; i++)
+            free(self->paths[i]);
+        free(self->paths);
+        free(self);
+    }
+    return (uint32_t)r;
+}
+static HRESULT it_qi(Items *self, const GUID *iid, void **ppv, const GUID *own, const GUID *own2, const GUID *own3)
+{
+    if (!ppv)
+        return E_POINTER;
+    if (win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, own) || (own2 && win32_guid_eq(iid, own2)) || (own3 && win32_guid_eq(iid, own3))) {
+        it_addref(self);
+        *ppv = self;
+        return S_OK;
+    }
+    *ppv = NULL;
+    return E_NOINTERFACE;
+}
+
+static int remove_tree(const char *path)
+{
+    struct stat st;
+    if (lstat(path, &st) != 0)
+        return errno;
+    if (S_ISDIR(st.st_mode)) {
+        DIR *d = opendir(path);
+        struct dirent *e;
+        int err = d ? 0 : errno;
+        while (!err && d && (e = readdir(d)))
+            if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")) {
+                char *child = join(path, e->d_name);
+                err = remove_tree(child);
+                free(child);
+            }
+        if (d)
+            closedir(d);
+        if (err || rmdir(path) != 0)
+            return err ? err : errno;
+        win32_shell_notify_from(0x2, 0x10 /* SHCNE_RMDIR */, path, NULL, 0);
+        return 0;
+    }
+    if (unlink(path) != 0)
+        return errno;
+    win32_shell_notify_from(0x2, 0x4 /* SHCNE_DELETE */, path, NULL, 0);
+    return 0;
+}
+
+int CopyFile(const char *src, const char *dst, int fail_if_exists);
+static int copy_tree(const char *src, const char *dst)
+{
+    struct stat st;
+    if (stat(src, &st) != 0)
+        return errno;
+    if (!S_ISDIR(st.st_mode))
+        return CopyFile(src, dst, 1) ? 0 : (errno ? errno : EIO);
+    if (mkdir(dst, st.st_mode & 0777) != 0)
+        return errno;
+    win32_shell_notify_from(0x2, 0x8 /* SHCNE_MKDIR */, dst, NULL, 0);
+    DIR *d = opendir(src);
+    struct dirent *e;
+    int err = d ? 0 : errno;
+    while (!err && d && (e = readdir(d)))
+        if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")) {
+            char *from = join(src, e->d_name), *to = join(dst, e->d_name);
+            err = copy_tree(from, to);
+            free(from);
+            free(to);
+        }
+    if (d)
+        closedir(d);
+    return err;
+}
+
+/* A free name in dir for name: "name", else "name - Copy", "name - Copy (2)" ... */
+static char *free_name(const char *dir, const char *name)
+{
+    const char *dot = strrchr(name, '.');
+    int stem = dot && dot != name ? (int)(dot - name) : (int)strlen(name);
+    struct stat st;
+    for (int i = 0;; i++) {
+        char suffix[32] = "", buf[1024];
+        if (i)
+            snprintf(suffix, sizeof suffix, i == 1 ? " - Copy" : " - Copy (%d)", i);
+        snprintf(buf, sizeof buf, "%.*s%s%s", stem, name, suffix, dot && dot != name ? dot : "");
+        char *p = join(dir, buf);
+        if (lstat(p, &st) != 0)
+            return p;
+        free(p);
+    }
+}
+
+static HRESULT paste_into(const char *dir)
+{
+    pthread_mutex_lock(&clip_lock);
+    int err = clip_count ? 0 : ENOENT;
+    for (int i = 0; i < clip_count && !err; i++) {
+        char *target = free_name(dir, base_name(clip[i]));
+        int folder = is_dir(clip[i]);
+        if (clip_cut && rename(clip[i], target) == 0)
+            win32_shell_notify_from(0x2, folder ? 0x20000 : 0x1, clip[i], target, 0); /* SHCNE_RENAMEFOLDER/ITEM */
+        else if (!clip_cut || errno == EXDEV) {
+            err = copy_tree(clip[i], target); /* CopyFile announces each new file */
+            if (!err && clip_cut)
+                err = remove_tree(clip[i]);
+        } else
+            err = errno;
+        free(target);
+    }
+    if (!err && clip_cut) {
+        for (int i = 0; i < clip_count; i++)
+            free(clip[i]);
+        clip_count = 0;
+    }
+    pthread_mutex_unlock(&clip_lock);
+    return err ? HRESULT_FROM_WIN32(win32_error_from_errno(err)) : S_OK;
+}
+
+static HRESULT cm_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IContextMenu, &IID_IContextMenu2, &IID_IContextMenu3); }
+
+/* The verbs an item set offers, in menu order; NULL stands for a separator. */
+static int offered_verbs(Items *self, uint32_t flags, const char **out)
+{
+    int n = 0, folders = 0, can_rename = self->count == 1, can_delete = self->count > 0;
+    for (int i = 0; i < self->count; i++) {
+        uint32_t a = attributes_of(self->paths[i], 0);
+        folders += (a & SFGAO_FOLDER) != 0;
+        can_rename &= (a & SFGAO_CANRENAME) != 0;
+        can_delete &= (a & SFGAO_CANDELETE) != 0;
+    }
+    out[n++] = "open";
+    if (flags & 0x1) /* CMF_DEFAULTONLY */
+        return n;
+    if (folders == self->count && self->count)
+        out[n++] = "explore";
+    out[n++] = NULL;
+    if (can_delete)
+        out[n++] = "cut";
+    out[n++] = "copy";
+    pthread_mutex_lock(&clip_lock);
+    if (self->count == 1 && folders == 1 && clip_count)
+        out[n++] = "paste";
+    pthread_mutex_unlock(&clip_lock);
+    out[n++] = NULL;
+    if (can_delete)
+        out[n++] = "delete";
+    if (can_rename)
+        out[n++] = "rename";
+    out[n++] = NULL;
+    out[n++] = "properties";
+    return n;
+}
+
+static const char *verb_text(const char *verb)
+{
+    static const char *names[][2] = { { "open", "&Open" }, { "explore", "&Explore" }, { "cut", "Cu&t" }, { "copy", "&Copy" }, { "paste", "&Paste" },
+                                      { "delete", "&Delete" }, { "rename", "Rena&me" }, { "properties", "P&roperties" } };
+    for (size_t i = 0; i < sizeof names / sizeof *names; i++)
+        if (!strcmp(names[i][0], verb))
+            return names[i][1];
+    return verb;
+}
+
+int InsertMenu(void *h, uint32_t position, uint32_t flags, uintptr_t id, const char *text);
+int SetMenuDefaultItem(void *h, uint32_t item, uint32_t by_position);
+static HRESULT cm_query(Items *self, void *menu, uint32_t index, uint32_t first, uint32_t last, uint32_t flags)
+{
+    const char *verbs[16];
+    int n = offered_verbs(self, flags, verbs), used = 0;
+    self->nverbs = 0;
+    for (int i = 0; i < n; i++) {
+        if (!verbs[i]) {
+            if (used && i + 1 < n)
+                InsertMenu(menu, index++, 0x400 | 0x800, 0, NULL); /* MF_BYPOSITION | MF_SEPARATOR */
+            continue;
+        }
+        if (first + (uint32_t)self->nverbs > last)
+            break;
+        InsertMenu(menu, index++, 0x400, first + (uint32_t)self->nverbs, verb_text(verbs[i]));
+        if (!self->nverbs)
+            SetMenuDefaultItem(menu, first, 0);
+        self->verbs[self->nverbs++] = verbs[i];
+        used = 1;
+    }
+    return (HRESULT)(uint16_t)self->nverbs; /* MAKE_HRESULT(SEVERITY_SUCCESS, 0, ids used) */
+}
+
+static const char *verb_of(Items *self, uintptr_t id)
+{
+    if (!self->nverbs) {
+        const char *verbs[16];
+        int n = offered_verbs(self, 0, verbs);
+        for (int i = 0; i < n; i++)
+            if (verbs[i])
+                self->verbs[self->nverbs++] = verbs[i];
+    }
+    return id < (uintptr_t)self->nverbs ? self->verbs[id] : NULL;
+}
+
+typedef struct { uint32_t size, mask; HWND hwnd; const char *verb; const char *params, *dir; int32_t show; uint32_t hotkey; void *icon; } CMINVOKECOMMANDINFO;
+intptr_t ShellExecute(HWND hwnd, const char *op, const char *file, const char *params, const char *dir, int show);
+static HRESULT cm_invoke(Items *self, const CMINVOKECOMMANDINFO *ici)
+{
+    if (!ici)
+        return E_INVALIDARG;
+    const char *verb = (uintptr_t)ici->verb < 0x10000 ? verb_of(self, (uintptr_t)ici->verb) : ici->verb;
+    if (!verb)
+        return E_INVALIDARG;
+    if (!strcasecmp(verb, "open") || !strcasecmp(verb, "explore")) {
+        for (int i = 0; i < self->count; i++)
+            ShellExecute(ici->hwnd, verb, self->paths[i], ici->params, ici->dir, ici->show);
+        return S_OK;
+    }
+    if (!strcasecmp(verb, "cut") || !strcasecmp(verb, "copy")) {
+        pthread_mutex_lock(&clip_lock);
+        for (int i = 0; i < clip_count; i++)
+            free(clip[i]);
+        clip = realloc(clip, sizeof(char *) * (size_t)(self->count ? self->count : 1));
+        for (clip_count = 0; clip_count < self->count; clip_count++)
+            clip[clip_count] = strdup(self->paths[clip_count]);
+        clip_cut = !strcasecmp(verb, "cut");
+        pthread_mutex_unlock(&clip_lock);
+        return S_OK;
+    }
+    if (!strcasecmp(verb, "paste"))
+        return self->count == 1 && is_dir(self->paths[0]) ? paste_into(self->paths[0]) : E_INVALIDARG;
+    if (!strcasecmp(verb, "delete")) {
+        int err = 0;
+        for (int i = 0; i < self->count && !err; i++)
+            err = remove_tree(self->paths[i]);
+        return err ? HRESULT_FROM_WIN32(win32_error_from_errno(err)) : S_OK;
+    }
+    if (!strcasecmp(verb, "properties"))
+        return S_OK; /* no property sheets on this host: nothing to show */
+    return E_FAIL;   /* rename belongs to the view that edits the label */
+}
+
+static HRESULT cm_command_string(Items *self, uintptr_t id, uint32_t type, uint32_t *reserved, char *out, uint32_t cch)
+{
+    const char *verb = verb_of(self, id);
+    if (!verb)
+        return E_INVALIDARG;
+    const char *text = (type & 1) ? verb_text(verb) : verb; /* GCS_HELPTEXT: the item's text */
+    if (type & 2)                                          /* GCS_VALIDATE */
+        return S_OK;
+    if (!out || !cch)
+        return E_INVALIDARG;
+    if (type & 4) { /* GCS_UNICODE */
+        WCHAR *w = win32_wide_from_utf8(text);
+        size_t n = win32_wlen(w);
+        n = n < cch - 1 ? n : cch - 1;
+        memcpy(out, w, n * 2);
+        ((WCHAR *)out)[n] = 0;
+        free(w);
+    } else
+        snprintf(out, cch, "%s", text);
+    return S_OK;
+}
+static HRESULT cm_menu_msg(Items *self, uint32_t msg, WPARAM wp, LPARAM lp) { return S_OK; }
+static HRESULT cm_menu_msg2(Items *self, uint32_t msg, WPARAM wp, LPARAM lp, LRESULT *result)
+{
+    if (result)
+        *result = 0;
+    return S_OK;
+}
+static const void *context_menu_vtbl[] = { cm_qi, it_addref, it_release, cm_query, cm_invoke, cm_command_string, cm_menu_msg, cm_menu_msg2 };
+
+/* IQueryInfo: the tip is the item's type, size and modification date. */
+static HRESULT qi_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IQueryInfo, NULL, NULL); }
+static HRESULT qi_tip(Items *self, uint32_t flags, WCHAR **tip)
+{
+    if (!tip)
+        return E_POINTER;
+    *tip = NULL;
+    struct stat st;
+    if (!self->count || stat(self->paths[0], &st) != 0)
+        return E_FAIL;
+    char type[96], size[48] = "", date[64], buf[256];
+    type_name(self->paths[0], S_ISDIR(st.st_mode), type, sizeof type);
+    if (!S_ISDIR(st.st_mode))
+        format_size((uint64_t)st.st_size, size, sizeof size);
+    struct tm tm;
+    localtime_r(&st.st_mtime, &tm);
+    strftime(date, sizeof date, "%Y-%m-%d %H:%M", &tm);
+    snprintf(buf, sizeof buf, "Type: %s\n%s%s%sDate modified: %s", type, *size ? "Size: " : "", size, *size ? "\n" : "", date);
+    *tip = win32_wide_from_utf8(buf);
+    return S_OK;
+}
+static HRESULT qi_flags(Items *self, uint32_t *flags)
+{
+    if (flags)
+        *flags = 0;
+    return S_OK;
+}
+static const void *query_info_vtbl[] = { qi_qi, it_addref, it_release, qi_tip, qi_flags };
+
 static HRESULT f_ui_object(Folder *self, HWND owner, uint32_t cidl, const uint8_t **apidl, const GUID *iid, uint32_t *reserved, void **ppv)
 {
-    if (ppv)
-        *ppv = NULL;
-    return E_NOTIMPL;
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    const void *vtbl = win32_guid_eq(iid, &IID_IContextMenu) || win32_guid_eq(iid, &IID_IContextMenu2) || win32_guid_eq(iid, &IID_IContextMenu3)
+        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl : NULL;
+    if (!vtbl || !cidl || !apidl)
+        return vtbl ? E_INVALIDARG : E_NOINTERFACE;
+    *ppv = items_new(vtbl, self->path, cidl, apidl);
+    return S_OK;
 }
 
 static HRESULT f_display_name(Folder *self, const uint8_t *pidl, uint32_t flags, STRRET *sr)
@@ -828,20 +1181,6 @@ static HRESULT f_details_ex(Folder *self, const uint8_t *pidl, const SHCOLUMNID 
     return hr;
 }
 
-static void format_size(uint64_t size, char *out, size_t cap)
-{
-    uint64_t kb = (size + 1023) / 1024;
-    char digits[32], grouped[48];
-    snprintf(digits, sizeof digits, "%llu", (unsigned long long)kb);
-    size_t n = strlen(digits), o = 0;
-    for (size_t i = 0; i < n; i++) {
-        if (i && (n - i) % 3 == 0)
-            grouped[o++] = ',';
-        grouped[o++] = digits[i];
-    }
-    grouped[o] = 0;
-    snprintf(out, cap, "%s KB", grouped);
-}
 
 static HRESULT f_details_of(Folder *self, const uint8_t *pidl, uint32_t column, SHELLDETAILS *sd)
 {
