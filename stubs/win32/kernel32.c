@@ -609,8 +609,6 @@ int CreateDirectory(const char *name, void *sec)
     int r = p ? mkdir(p, 0777) : -1;
     if (r != 0)
         win32_error_from_errno(p ? errno : EINVAL);
-    else
-        win32_shell_notify(8 /* SHCNE_MKDIR */, p, NULL);
     free(p);
     return r == 0;
 }
@@ -642,8 +640,6 @@ done:
         close(in);
     if (out >= 0 && close(out) != 0)
         ok = 0;
-    if (ok)
-        win32_shell_notify(2 /* SHCNE_CREATE */, d, NULL);
     free(s);
     free(d);
     return ok;

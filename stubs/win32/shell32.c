@@ -747,12 +747,12 @@ static int remove_tree(const char *path)
             closedir(d);
         if (err || rmdir(path) != 0)
             return err ? err : errno;
-        win32_shell_notify_from(0x2, 0x10 /* SHCNE_RMDIR */, path, NULL, 0);
+        win32_shell_notify(0x10 /* SHCNE_RMDIR */, path, NULL);
         return 0;
     }
     if (unlink(path) != 0)
         return errno;
-    win32_shell_notify_from(0x2, 0x4 /* SHCNE_DELETE */, path, NULL, 0);
+    win32_shell_notify(0x4 /* SHCNE_DELETE */, path, NULL);
     return 0;
 }
 
@@ -762,11 +762,15 @@ static int copy_tree(const char *src, const char *dst)
     struct stat st;
     if (stat(src, &st) != 0)
         return errno;
-    if (!S_ISDIR(st.st_mode))
-        return CopyFile(src, dst, 1) ? 0 : (errno ? errno : EIO);
+    if (!S_ISDIR(st.st_mode)) {
+        if (!CopyFile(src, dst, 1))
+            return errno ? errno : EIO;
+        win32_shell_notify(0x2 /* SHCNE_CREATE */, dst, NULL);
+        return 0;
+    }
     if (mkdir(dst, st.st_mode & 0777) != 0)
         return errno;
-    win32_shell_notify_from(0x2, 0x8 /* SHCNE_MKDIR */, dst, NULL, 0);
+    win32_shell_notify(0x8 /* SHCNE_MKDIR */, dst, NULL);
     DIR *d = opendir(src);
     struct dirent *e;
     int err = d ? 0 : errno;
@@ -808,9 +812,9 @@ static HRESULT paste_into(const char *dir)
         char *target = free_name(dir, base_name(clip[i]));
         int folder = is_dir(clip[i]);
         if (clip_cut && rename(clip[i], target) == 0)
-            win32_shell_notify_from(0x2, folder ? 0x20000 : 0x1, clip[i], target, 0); /* SHCNE_RENAMEFOLDER/ITEM */
+            win32_shell_notify(folder ? 0x20000 : 0x1, clip[i], target); /* SHCNE_RENAMEFOLDER/ITEM */
         else if (!clip_cut || errno == EXDEV) {
-            err = copy_tree(clip[i], target); /* CopyFile announces each new file */
+            err = copy_tree(clip[i], target);
             if (!err && clip_cut)
                 err = remove_tree(clip[i]);
         } else
@@ -1074,7 +1078,7 @@ static HRESULT f_set_name(Folder *self, HWND hwnd, const uint8_t *pidl, const WC
             size_t len = 0;
             *out = pidl_append(NULL, &len, folder ? KIND_FOLDER : KIND_FILE, newname);
         }
-        win32_shell_notify_from(0x2, folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, oldpath, newpath, 0);
+        win32_shell_notify(folder ? 0x20000 /* SHCNE_RENAMEFOLDER */ : 0x1 /* SHCNE_RENAMEITEM */, oldpath, newpath);
     }
     free(newname);
     free(oldpath);
@@ -1562,24 +1566,25 @@ static int watched(const reg *r, const char *path)
     return strchr(path + n + 1, '/') == NULL; /* a direct child */
 }
 
-/* Each window whose registration watches the item and takes notices from that source
-   (SHCNRF_InterruptLevel 0x1: file changes made through kernel32; SHCNRF_ShellLevel 0x2: the
-   shell's own) gets its message with wParam pointing at the two absolute pidls and lParam the
-   event: the old delivery form the controls read. As on Windows it comes later, posted to the
-   window's queue, unless the caller flushes (SHCNF_FLUSH), when it is sent at once. The pidls
-   of the last deliveries are kept alive until the handlers have surely run. */
+/* Each window whose registration watches the item and takes the shell's notices
+   (SHCNRF_ShellLevel) gets its message with wParam pointing at the two absolute pidls and lParam
+   the event: the old delivery form the controls read. As on Windows it comes later, posted to
+   the window's queue, unless the caller flushes (SHCNF_FLUSH), when it is sent at once. The
+   pidls of the last deliveries are kept alive until the handlers have surely run. No file system
+   watcher runs here: changes made without announcing them (interrupt level) reach no one. */
+#define SHCNRF_SHELLLEVEL 0x2
 #define KEEP 512
 static uint8_t *kept[KEEP];
 static int kept_next;
 
-void win32_shell_notify_from(int source, int event, const char *path1, const char *path2, int flush)
+static void notify(int event, const char *path1, const char *path2, int flush)
 {
     typedef struct { HWND hwnd; uint32_t msg; } target;
     target *t = NULL;
     int n = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg *r = regs; r; r = r->next)
-        if ((r->events & event) && (r->sources & source) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
+        if ((r->events & event) && (r->sources & SHCNRF_SHELLLEVEL) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
             t = realloc(t, sizeof *t * (size_t)(n + 1));
             t[n].hwnd = r->hwnd;
             t[n++].msg = r->msg;
@@ -1609,7 +1614,7 @@ void win32_shell_notify_from(int source, int event, const char *path1, const cha
 
 void win32_shell_notify(int event, const char *path1, const char *path2)
 {
-    win32_shell_notify_from(0x1, event, path1, path2, 0);
+    notify(event, path1, path2, 0);
 }
 
 #define SHCNF_IDLIST 0
@@ -1633,7 +1638,7 @@ void SHChangeNotify(int event, uint32_t flags, const void *item1, const void *it
             free(u);
         }
     }
-    win32_shell_notify_from(0x2, event, paths[0], paths[1], (flags & 0x1000) != 0); /* SHCNF_FLUSH */
+    notify(event, paths[0], paths[1], (flags & 0x1000) != 0); /* SHCNF_FLUSH */
     free(paths[0]);
     free(paths[1]);
 }

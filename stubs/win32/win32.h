@@ -86,11 +86,9 @@ uint16_t win32_atom(const char *name, int add);
 size_t win32_pidl_size(const uint8_t *pidl);          /* bytes including the terminator */
 uint8_t *win32_pidl_from_path(const char *path);      /* absolute pidl; path may use '\\' */
 char *win32_pidl_path(const char *base, const uint8_t *pidl); /* base NULL = desktop; "" = desktop */
-/* Delivers a shell change (SHCNE_* event) to the windows registered with SHChangeNotifyRegister:
-   win32_shell_notify for a change made through kernel32 (interrupt level), _from with the source
-   (SHCNRF_InterruptLevel 1, SHCNRF_ShellLevel 2) and whether to send at once (else posted). */
+/* Announces a change the shell made (SHCNE_* event, the item's path, the new path of a rename)
+   to the windows registered with SHChangeNotifyRegister, as SHChangeNotify does. */
 void win32_shell_notify(int event, const char *path1, const char *path2);
-void win32_shell_notify_from(int source, int event, const char *path1, const char *path2, int flush);
 
 /* comctl32 plain image lists (handles, counts and sizes, no pixels). */
 void *win32_imagelist_create(int cx, int cy, int flags, int initial, int grow);
