@@ -1,6 +1,7 @@
 /* Stand-in for the Windows API under Mono: reaches Mono's own window procedures and window
    objects through the embedding API (System.Windows.Forms.XplatUI and Hwnd). Not part of the
    product. A thread that Mono does not know yet (the timer thread) is attached first. */
+#define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stddef.h>
 #include <string.h>
@@ -324,4 +325,17 @@ int win32_mono_system_font(const char *getter, int *height, char *face, size_t c
     snprintf(face, cap, "%s", utf8 ? utf8 : "");
     free(utf8);
     return 1;
+}
+
+/* Mono itself calls ole32 for `new` of a [ComImport] class (CoCreateInstance), outside any
+   assembly's dllmap: once this library is loaded, that name maps to it for the whole runtime. */
+typedef void (*fn_dllmap_insert)(void *, const char *, const char *, const char *, const char *);
+__attribute__((constructor)) static void map_runtime_dlls(void)
+{
+    fn_dllmap_insert insert = (fn_dllmap_insert)dlsym(RTLD_DEFAULT, "mono_dllmap_insert");
+    Dl_info info;
+    if (!insert || !dladdr((void *)map_runtime_dlls, &info) || !info.dli_fname)
+        return;
+    insert(NULL, "ole32.dll", NULL, info.dli_fname, NULL);
+    insert(NULL, "ole32", NULL, info.dli_fname, NULL);
 }

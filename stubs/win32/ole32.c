@@ -59,12 +59,29 @@ HRESULT CoInitialize(void *reserved) { return S_OK; }
 HRESULT OleInitialize(void *reserved) { return S_OK; }
 void CoUninitialize(void) { }
 
-/* No COM classes are registered on this host. */
+/* COM classes: those the stand-in's files register with win32_add_class (from a constructor
+   function, as the control models do); any other class is not registered on this host. */
 #define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
+#define MAX_CLASSES 32
+static struct { GUID clsid; win32_class_proc create; } classes[MAX_CLASSES];
+static int class_count;
+
+void win32_add_class(const GUID *clsid, win32_class_proc create)
+{
+    if (class_count < MAX_CLASSES) {
+        classes[class_count].clsid = *clsid;
+        classes[class_count++].create = create;
+    }
+}
+
 HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *iid, void **ppv)
 {
-    if (ppv)
-        *ppv = NULL;
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    for (int i = 0; i < class_count; i++)
+        if (win32_guid_eq(clsid, &classes[i].clsid))
+            return outer ? (HRESULT)0x80040110 /* CLASS_E_NOAGGREGATION */ : classes[i].create(iid, ppv);
     return REGDB_E_CLASSNOTREG;
 }
 

@@ -37,6 +37,12 @@ typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 int win32_guid_eq(const GUID *a, const GUID *b);
 extern const GUID IID_IUnknown;
 
+/* A COM class of the stand-in: CoCreateInstance (and `new` of a [ComImport] class under Mono)
+   calls create for its CLSID, which answers like QueryInterface on a new object. A file that
+   serves a class registers it from a constructor function with win32_add_class. */
+typedef HRESULT (*win32_class_proc)(const GUID *iid, void **ppv);
+void win32_add_class(const GUID *clsid, win32_class_proc create);
+
 /* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
 int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
 /* Mono's own window object for hwnd (System.Windows.Forms.Hwnd), NULL when there is none. */
