@@ -35,12 +35,29 @@ static fn_class_from_name class_from_name;
 static void *swf_image, *drawing_image, *xplatui, *hwnd_class;
 static void *send_method, *post_method, *parent_method, *pos_method, *c2s_method, *s2c_method, *from_handle;
 static pthread_mutex_t init_lock = PTHREAD_MUTEX_INITIALIZER;
+typedef int (*fn_shutting_down)(void);
 static __thread int attached;
 
 static void *image_of(fn_name_new name_new, fn_loaded loaded, fn_get_image get_image, const char *name)
 {
     void *assembly = loaded(name_new(name));
     return assembly ? get_image(assembly) : NULL;
+}
+
+/* A thread attached here (the timer thread) is a background thread: the runtime does not wait
+   for it when the program ends. */
+static void make_background(void)
+{
+    fn_domain_get corlib = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_get_corlib");
+    void *thread_class = corlib ? class_from_name(corlib(), "System.Threading", "Thread") : NULL;
+    void *current = thread_class ? get_method(thread_class, "get_CurrentThread", 0) : NULL;
+    void *set_background = thread_class ? get_method(thread_class, "set_IsBackground", 1) : NULL;
+    void *exc = NULL;
+    void *thread = current ? invoke(current, NULL, NULL, &exc) : NULL;
+    uint8_t yes = 1;
+    void *args[1] = { &yes };
+    if (thread && set_background && !exc)
+        invoke(set_background, thread, args, &exc);
 }
 
 static int init_mono(void)
@@ -83,7 +100,14 @@ static int init_mono(void)
         return 0;
 attach:
     if (!attached) {
-        thread_attach(root_domain());
+        fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+        fn_shutting_down shutting_down = (fn_shutting_down)dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
+        if (current_domain && !current_domain()) {
+            if (!shutting_down || shutting_down())
+                return 0;
+            thread_attach(root_domain());
+            make_background();
+        }
         attached = 1;
     }
     return 1;

@@ -41,7 +41,9 @@ LRESULT CallWindowProc(wndproc proc, HWND hwnd, uint32_t msg, WPARAM wp, LPARAM 
     return proc ? proc(hwnd, msg, wp, lp) : send_message(hwnd, msg, wp, lp, 0);
 }
 
-/* ---- timers: a thread posts WM_TIMER with the timer id to the window when it is due ---- */
+/* ---- timers: a scheduling thread, which never enters Mono, starts a short-lived thread for
+   each due tick that posts WM_TIMER with the timer id to the window (so the runtime never waits
+   for a sleeping thread of the stand-in) ---- */
 
 #define WM_TIMER 0x0113
 typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; struct timespec due; struct timer *next; } timer;
@@ -64,6 +66,42 @@ static int before(const struct timespec *a, const struct timespec *b)
     return a->tv_sec < b->tv_sec || (a->tv_sec == b->tv_sec && a->tv_nsec <= b->tv_nsec);
 }
 
+static void start_detached(void *(*fn)(void *), void *arg)
+{
+    pthread_t th;
+    pthread_attr_t attr;
+    pthread_attr_init(&attr);
+    pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
+    if (pthread_create(&th, &attr, fn, arg) != 0)
+        free(arg);
+    pthread_attr_destroy(&attr);
+}
+
+typedef struct { HWND hwnd; uintptr_t id; } tick;
+static void *post_tick(void *arg)
+{
+    tick t = *(tick *)arg;
+    free(arg);
+    pthread_mutex_lock(&tlock); /* a timer killed meanwhile ticks no more, as on Windows */
+    timer *live = timers;
+    while (live && !(live->hwnd == t.hwnd && live->id == t.id))
+        live = live->next;
+    pthread_mutex_unlock(&tlock);
+    if (!live || win32_mono_post(t.hwnd, WM_TIMER, t.id, 0))
+        return NULL;
+    pthread_mutex_lock(&tlock); /* the window is gone: its timers go with it */
+    for (timer **p = &timers; *p;) {
+        if ((*p)->hwnd == t.hwnd) {
+            timer *d = *p;
+            *p = d->next;
+            free(d);
+        } else
+            p = &(*p)->next;
+    }
+    pthread_mutex_unlock(&tlock);
+    return NULL;
+}
+
 static void *timer_thread(void *arg)
 {
     pthread_mutex_lock(&tlock);
@@ -72,33 +110,17 @@ static void *timer_thread(void *arg)
         clock_gettime(CLOCK_REALTIME, &now);
         next = now;
         next.tv_sec += 3600;
-        HWND hwnd = NULL;
-        uintptr_t id = 0;
         for (timer *t = timers; t; t = t->next) {
             if (before(&t->due, &now)) {
-                hwnd = t->hwnd;
-                id = t->id;
+                tick *k = malloc(sizeof *k);
+                k->hwnd = t->hwnd;
+                k->id = t->id;
+                start_detached(post_tick, k);
                 t->due = now;
                 add_ms(&t->due, t->ms);
-                break;
             }
             if (before(&t->due, &next))
                 next = t->due;
-        }
-        if (hwnd) {
-            pthread_mutex_unlock(&tlock);
-            int ok = win32_mono_post(hwnd, WM_TIMER, id, 0);
-            pthread_mutex_lock(&tlock);
-            if (!ok) /* the window is gone: its timers go with it */
-                for (timer **t = &timers; *t;) {
-                    if ((*t)->hwnd == hwnd) {
-                        timer *d = *t;
-                        *t = d->next;
-                        free(d);
-                    } else
-                        t = &(*t)->next;
-                }
-            continue;
         }
         pthread_cond_timedwait(&tcond, &tlock, &next);
     }
@@ -126,12 +148,8 @@ uintptr_t SetTimer(HWND hwnd, uintptr_t id, uint32_t ms, void *proc)
     clock_gettime(CLOCK_REALTIME, &t->due);
     add_ms(&t->due, ms);
     if (!tthread_started) {
-        pthread_t th;
-        pthread_attr_t attr;
-        pthread_attr_init(&attr);
-        pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
-        tthread_started = pthread_create(&th, &attr, timer_thread, NULL) == 0;
-        pthread_attr_destroy(&attr);
+        tthread_started = 1;
+        start_detached(timer_thread, NULL);
     }
     pthread_cond_signal(&tcond);
     pthread_mutex_unlock(&tlock);
