@@ -18,7 +18,7 @@ typedef struct gdiobj {
     int32_t font_height;    /* fonts */
     struct gdiobj *sel[8];  /* device contexts: selected objects by type */
     uint32_t bk, text;
-    int map_mode, stretch_mode;
+    int map_mode, stretch_mode, bk_mode;
     struct gdiobj *next;
 } gdiobj;
 static gdiobj *objs;
@@ -43,6 +43,7 @@ static gdiobj *add(int type, void *handle)
     o->bk = 0xFFFFFF;
     o->map_mode = 1;     /* MM_TEXT */
     o->stretch_mode = 1; /* BLACKONWHITE */
+    o->bk_mode = 2;      /* OPAQUE */
     pthread_mutex_lock(&lock);
     o->next = objs;
     objs = o;
@@ -209,6 +210,8 @@ uint32_t SetTextColor(void *dc, uint32_t c) { return dc_setting(dc, offsetof(gdi
 uint32_t GetTextColor(void *dc) { return dc_setting(dc, offsetof(gdiobj, text), NULL, 0xFFFFFFFFu); }
 int SetMapMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, map_mode), (uint32_t *)&mode, 0); }
 int SetStretchBltMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, stretch_mode), (uint32_t *)&mode, 0); }
+int SetBkMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, bk_mode), (uint32_t *)&mode, 0); }
+int GetBkMode(void *dc) { return (int)dc_setting(dc, offsetof(gdiobj, bk_mode), NULL, 0); }
 
 /* Drawing succeeds on a device context and draws nothing. */
 int BitBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, uint32_t rop) { return dc_of(dc) != NULL; }

@@ -927,13 +927,21 @@ static void system_font(const char *getter, LOGFONT *lf)
     lf->charset = 1;   /* DEFAULT_CHARSET */
 }
 
+/* Other stand-in files answer the actions of their own paths (registered from a constructor). */
+#define MAX_SPI 8
+static win32_spi_proc spi_procs[MAX_SPI];
+static int spi_count;
+void win32_add_spi(win32_spi_proc proc)
+{
+    if (spi_count < MAX_SPI)
+        spi_procs[spi_count++] = proc;
+}
+
 #define SPI_GETNONCLIENTMETRICS 0x29
 #define SPI_GETWORKAREA 0x30
 int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini)
 {
-    if (!pv)
-        return 0;
-    if (action == SPI_GETWORKAREA) {
+    if (action == SPI_GETWORKAREA && pv) {
         int32_t area[4]; /* x, y, width, height */
         if (!win32_mono_static_get("System.Windows.Forms", "XplatUI", "get_WorkingArea", area, sizeof area))
             return 0;
@@ -944,7 +952,7 @@ int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini
         r->bottom = area[1] + area[3];
         return 1;
     }
-    if (action == SPI_GETNONCLIENTMETRICS) {
+    if (action == SPI_GETNONCLIENTMETRICS && pv) {
         NONCLIENTMETRICS *m = pv;
         if (m->size < sizeof *m)
             return 0;
@@ -961,6 +969,10 @@ int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini
         system_font("get_MessageBoxFont", &m->message);
         return 1;
     }
+    int result = 0;
+    for (int i = 0; i < spi_count; i++)
+        if (spi_procs[i](action, param, pv, ini, &result))
+            return result;
     SetLastError(87); /* ERROR_INVALID_PARAMETER: an action this host does not answer */
     return 0;
 }

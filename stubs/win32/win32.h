@@ -100,6 +100,12 @@ void win32_shell_notify(int event, const char *path1, const char *path2);
 void *win32_imagelist_create(int cx, int cy, int flags, int initial, int grow);
 int win32_imagelist_add(void *himl);
 int win32_imagelist_valid(void *himl);
+/* SystemParametersInfo answers the work area and non-client metrics itself; a stand-in file
+   that serves other actions registers a procedure (from a constructor function) that returns 1
+   and sets *result for an action it answers. */
+typedef int (*win32_spi_proc)(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result);
+void win32_add_spi(win32_spi_proc proc);
+
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
 #endif
