@@ -1025,16 +1025,9 @@ static HRESULT f_display_name(Folder *self, const uint8_t *pidl, uint32_t flags,
 {
     if (!sr)
         return E_POINTER;
+    /* Names come from the pidl alone, as they do on Windows: an item just deleted keeps them. */
     char *path = win32_pidl_path(self->path, pidl);
     const uint8_t *last = pidl_last(pidl);
-    if (*path && access(path, F_OK) != 0 && !(last && last[2] == KIND_ROOT)) {
-        struct stat st;
-        if (lstat(path, &st) != 0) {
-            HRESULT hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
-            free(path);
-            return hr;
-        }
-    }
     if (!*path) {
         if (flags & SHGDN_FORPARSING) {
             char *d = desktop_dir();
@@ -1430,16 +1423,18 @@ intptr_t SHGetFileInfo(const void *item, uint32_t file_attrs, SHFILEINFO *info, 
         return 0;
     char *path = (flags & SHGFI_PIDL) ? win32_pidl_path(NULL, item) : win32_unix_path(item);
     int folder;
+    struct stat st;
+    const uint8_t *last = (flags & SHGFI_PIDL) ? pidl_last(item) : NULL;
     if (flags & SHGFI_USEFILEATTRIBUTES)
         folder = (file_attrs & 0x10) != 0;
-    else {
-        struct stat st;
-        if (*path && stat(path, &st) != 0 && lstat(path, &st) != 0) {
-            win32_error_from_errno(errno);
-            free(path);
-            return 0;
-        }
+    else if (!*path || stat(path, &st) == 0 || lstat(path, &st) == 0)
         folder = !*path || S_ISDIR(st.st_mode);
+    else if (last) /* an item no longer on disk: what its pidl says */
+        folder = last[2] != KIND_FILE;
+    else {
+        win32_error_from_errno(errno);
+        free(path);
+        return 0;
     }
     int link = !(flags & SHGFI_USEFILEATTRIBUTES) && *path && (attributes_of(path, 0) & SFGAO_LINK);
     intptr_t result = 1;
