@@ -8,7 +8,6 @@
 
 typedef struct { uint32_t size, classes; } INITCOMMONCONTROLSEX;
 int InitCommonControlsEx(const INITCOMMONCONTROLSEX *icc) { return icc != NULL; }
-void InitCommonControls(void) { }
 
 typedef struct imagelist {
     int cx, cy, flags, count, grow;
@@ -80,16 +79,6 @@ int ImageList_Add(void *himl, void *bitmap, void *mask) { return bitmap ? win32_
 int ImageList_AddMasked(void *himl, void *bitmap, uint32_t mask) { return bitmap ? win32_imagelist_add(himl) : -1; }
 int ImageList_AddIcon(void *himl, void *icon) { return icon ? win32_imagelist_add(himl) : -1; }
 
-/* ImageList_ReplaceIcon with i == -1 adds, as ImageList_AddIcon is defined on Windows. */
-int ImageList_ReplaceIcon(void *himl, int i, void *icon)
-{
-    if (!win32_imagelist_valid(himl) || !icon)
-        return -1;
-    imagelist *l = himl;
-    if (i == -1)
-        return l->count++;
-    return i >= 0 && i < l->count ? i : -1;
-}
 
 int ImageList_GetImageCount(void *himl) { return win32_imagelist_valid(himl) ? ((imagelist *)himl)->count : 0; }
 
@@ -125,16 +114,6 @@ int ImageList_GetIconSize(void *himl, int *cx, int *cy)
     return 1;
 }
 
-int ImageList_SetIconSize(void *himl, int cx, int cy)
-{
-    if (!win32_imagelist_valid(himl))
-        return 0;
-    imagelist *l = himl;
-    l->cx = cx;
-    l->cy = cy;
-    l->count = 0; /* as on Windows, resizing removes all images */
-    return 1;
-}
 
 void *ImageList_Duplicate(void *himl)
 {
@@ -180,12 +159,3 @@ void *ImageList_GetIcon(void *himl, int i, int flags)
     return i >= 0 && i < l->count ? win32_icon_create(l->cx, l->cy) : NULL;
 }
 
-/* Drawing has no pixels to put anywhere: it succeeds for an image the list holds. */
-int ImageList_Draw(void *himl, int i, void *hdc, int x, int y, uint32_t style)
-{
-    return win32_imagelist_valid(himl) && i >= 0 && i < ((imagelist *)himl)->count;
-}
-int ImageList_DrawEx(void *himl, int i, void *hdc, int x, int y, int dx, int dy, uint32_t bk, uint32_t fg, uint32_t style)
-{
-    return ImageList_Draw(himl, i, hdc, x, y, style);
-}

@@ -211,7 +211,6 @@ uint32_t GetTextColor(void *dc) { return dc_setting(dc, offsetof(gdiobj, text), 
 int SetMapMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, map_mode), (uint32_t *)&mode, 0); }
 int SetStretchBltMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, stretch_mode), (uint32_t *)&mode, 0); }
 int SetBkMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, bk_mode), (uint32_t *)&mode, 0); }
-int GetBkMode(void *dc) { return (int)dc_setting(dc, offsetof(gdiobj, bk_mode), NULL, 0); }
 
 /* Drawing succeeds on a device context and draws nothing. */
 int BitBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, uint32_t rop) { return dc_of(dc) != NULL; }

@@ -201,8 +201,6 @@ int WideCharToMultiByte(uint32_t cp, uint32_t flags, const WCHAR *src, int n, ch
 }
 
 int lstrlen(const char *s) { return s ? (int)strlen(s) : 0; }
-int lstrlenA(const char *s) { return lstrlen(s); }
-int lstrlenW(const WCHAR *s) { return (int)win32_wlen(s); }
 char *lstrcpy(char *d, const char *s) { return strcpy(d, s ? s : ""); }
 char *lstrcpyA(char *d, const char *s) { return lstrcpy(d, s); }
 WCHAR *lstrcpyW(WCHAR *d, const WCHAR *s)
@@ -232,13 +230,9 @@ WCHAR *lstrcpynW(WCHAR *d, const WCHAR *s, int n)
     d[i] = 0;
     return d;
 }
-char *lstrcpyn(char *d, const char *s, int n) { return lstrcpynA(d, s, n); }
 char *lstrcat(char *d, const char *s) { return strcat(d, s ? s : ""); }
-char *lstrcatA(char *d, const char *s) { return lstrcat(d, s); }
 int lstrcmp(const char *a, const char *b) { int r = strcmp(a ? a : "", b ? b : ""); return r < 0 ? -1 : r > 0; }
-int lstrcmpA(const char *a, const char *b) { return lstrcmp(a, b); }
 int lstrcmpi(const char *a, const char *b) { int r = strcasecmp(a ? a : "", b ? b : ""); return r < 0 ? -1 : r > 0; }
-int lstrcmpiA(const char *a, const char *b) { return lstrcmpi(a, b); }
 
 void RtlMoveMemory(void *d, const void *s, size_t n) { memmove(d, s, (size_t)(uint32_t)n); }
 void RtlZeroMemory(void *d, size_t n) { memset(d, 0, n); }
@@ -404,7 +398,6 @@ void *CreateEvent(void *attrs, int manual, int initial, const char *name)
     k->count = initial != 0;
     return k;
 }
-void *CreateEventA(void *attrs, int manual, int initial, const char *name) { return CreateEvent(attrs, manual, initial, name); }
 int SetEvent(kobj *k)
 {
     if (!k)
@@ -432,7 +425,6 @@ void *CreateSemaphore(void *attrs, int initial, int max, const char *name)
     k->max = max;
     return k;
 }
-void *CreateSemaphoreA(void *attrs, int initial, int max, const char *name) { return CreateSemaphore(attrs, initial, max, name); }
 intptr_t ReleaseSemaphore(kobj *k, int n, int *previous)
 {
     if (!k)
@@ -1032,7 +1024,6 @@ void *GetProcAddress(void *module, const char *name)
         SetLastError(127); /* ERROR_PROC_NOT_FOUND */
     return p;
 }
-int FreeLibrary(void *module) { return module ? dlclose(module) == 0 : 0; }
 
 /* Atoms: one table for AddAtom, RegisterWindowMessage and RegisterClipboardFormat, whose ids
    share the range 0xC000-0xFFFF on Windows. Names compare case-insensitively. */

@@ -1,6 +1,6 @@
 /* Stand-in for the Windows API under Mono (ole32.dll, oleaut32.dll): not part of the product.
    The task allocator is malloc/free, the allocator Mono's Marshal.AllocCoTaskMem/FreeCoTaskMem
-   use, so IMalloc.Free, CoTaskMemFree and Marshal.FreeCoTaskMem free the same blocks. */
+   use, so IMalloc.Free and Marshal.FreeCoTaskMem free the same blocks. */
 #include <stdlib.h>
 #include <string.h>
 #include <malloc.h>
@@ -16,9 +16,6 @@ int win32_guid_eq(const GUID *a, const GUID *b) { return a && b && memcmp(a, b, 
 void *win32_alloc(size_t n) { return malloc(n ? n : 1); }
 void win32_free(void *p) { free(p); }
 
-void *CoTaskMemAlloc(size_t n) { return win32_alloc(n); }
-void *CoTaskMemRealloc(void *p, size_t n) { return realloc(p, n ? n : 1); }
-void CoTaskMemFree(void *p) { free(p); }
 
 /* IMalloc: one static object; AddRef/Release count nothing since it lives as long as the process. */
 typedef struct { const void *vtbl; } Malloc;
@@ -36,7 +33,7 @@ static HRESULT m_qi(Malloc *self, const GUID *iid, void **ppv)
 static uint32_t m_addref(Malloc *self) { return 1; }
 static uint32_t m_release(Malloc *self) { return 1; }
 static void *m_alloc(Malloc *self, int32_t cb) { return win32_alloc((size_t)(uint32_t)cb); }
-static void *m_realloc(Malloc *self, void *p, int32_t cb) { return CoTaskMemRealloc(p, (size_t)(uint32_t)cb); }
+static void *m_realloc(Malloc *self, void *p, int32_t cb) { return realloc(p, cb ? (size_t)(uint32_t)cb : 1); }
 static void m_free(Malloc *self, void *p) { free(p); }
 static int32_t m_getsize(Malloc *self, void *p) { return p ? (int32_t)malloc_usable_size(p) : -1; }
 static int32_t m_didalloc(Malloc *self, void *p) { return p ? -1 : -1; } /* -1: cannot tell */
@@ -46,18 +43,8 @@ static Malloc the_malloc = { malloc_vtbl };
 
 void *win32_malloc_object(void) { return &the_malloc; }
 
-HRESULT CoGetMalloc(uint32_t ctx, void **ppMalloc)
-{
-    if (!ppMalloc)
-        return E_POINTER;
-    *ppMalloc = &the_malloc;
-    return S_OK;
-}
 
 HRESULT CoInitializeEx(void *reserved, uint32_t flags) { return S_OK; }
-HRESULT CoInitialize(void *reserved) { return S_OK; }
-HRESULT OleInitialize(void *reserved) { return S_OK; }
-void CoUninitialize(void) { }
 
 /* COM classes: those the stand-in's files register with win32_add_class (from a constructor
    function, as the control models do); any other class is not registered on this host. */
@@ -114,7 +101,7 @@ void ReleaseStgMedium(STGMEDIUM *m)
 
 /* oleaut32: BSTRs as Mono reads and frees them (a 4-byte length before the characters, the
    block freed with g_free); VARIANTs with the types GetDetailsEx hands out. */
-WCHAR *SysAllocStringLen(const WCHAR *s, uint32_t len)
+static WCHAR *SysAllocStringLen(const WCHAR *s, uint32_t len)
 {
     uint8_t *b = malloc(4 + (size_t)len * 2 + 2);
     if (!b)
@@ -128,13 +115,13 @@ WCHAR *SysAllocStringLen(const WCHAR *s, uint32_t len)
     w[len] = 0;
     return w;
 }
-WCHAR *SysAllocString(const WCHAR *s) { return s ? SysAllocStringLen(s, (uint32_t)win32_wlen(s)) : NULL; }
-void SysFreeString(WCHAR *s)
+WCHAR *win32_bstr(const WCHAR *s) { return s ? SysAllocStringLen(s, (uint32_t)win32_wlen(s)) : NULL; }
+static void SysFreeString(WCHAR *s)
 {
     if (s)
         free((uint8_t *)s - 4);
 }
-uint32_t SysStringLen(const WCHAR *s) { return s ? *(const uint32_t *)((const uint8_t *)s - 4) / 2 : 0; }
+static uint32_t SysStringLen(const WCHAR *s) { return s ? *(const uint32_t *)((const uint8_t *)s - 4) / 2 : 0; }
 
 typedef struct { uint16_t vt, r1, r2, r3; union { int64_t ll; double d; void *p; int32_t l; } v; void *rec; } VARIANT;
 #define VT_BSTR 8
@@ -233,7 +220,7 @@ HRESULT VariantChangeType(VARIANT *dst, const VARIANT *src, uint16_t flags, uint
     if (dst == src || dst->vt != 0)
         VariantClear(dst);
     dst->vt = VT_BSTR;
-    dst->v.p = SysAllocString(w);
+    dst->v.p = win32_bstr(w);
     free(w);
     return S_OK;
 }

@@ -1109,7 +1109,6 @@ static HRESULT f_default_column_state(Folder *self, uint32_t column, uint32_t *f
 typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t ull; double d; void *p; uint32_t ul; } v; void *rec; } VARIANT;
 typedef struct { GUID fmtid; uint32_t pid; } SHCOLUMNID;
 typedef struct { int32_t fmt, cx; STRRET str; } SHELLDETAILS;
-WCHAR *SysAllocString(const WCHAR *s);
 int32_t GetFileAttributes(const char *name);
 
 static HRESULT item_stat(Folder *self, const uint8_t *pidl, char **path, struct stat *st)
@@ -1171,7 +1170,7 @@ static HRESULT f_details_ex(Folder *self, const uint8_t *pidl, const SHCOLUMNID 
     }
     if (w) {
         v->vt = 8; /* VT_BSTR */
-        v->v.p = SysAllocString(w);
+        v->v.p = win32_bstr(w);
         free(w);
     }
     free(path);

@@ -31,7 +31,6 @@ LRESULT SendMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return sen
 LRESULT SendMessageW(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return send_message(hwnd, msg, wp, lp, 1); }
 
 intptr_t PostMessage(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return win32_mono_post(hwnd, msg, wp, lp); }
-intptr_t PostMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return PostMessage(hwnd, msg, wp, lp); }
 
 /* A window procedure stored with SetWindowLong(GWL_WNDPROC) is called; the one Mono runs
    the window with (0 here) is reached through SendMessage. */
@@ -353,9 +352,7 @@ int RedrawWindow(HWND hwnd, const RECT *r, void *rgn, uint32_t flags) { return U
 /* ---- registered messages and formats: unique ids per name, from the atom table ---- */
 
 uint32_t RegisterWindowMessage(const char *name) { return win32_atom(name, 1); }
-uint32_t RegisterWindowMessageA(const char *name) { return RegisterWindowMessage(name); }
 uint32_t RegisterClipboardFormat(const char *name) { return win32_atom(name, 1); }
-uint32_t RegisterClipboardFormatA(const char *name) { return RegisterClipboardFormat(name); }
 
 /* ---- colours and metrics from Mono's theme ---- */
 
@@ -552,7 +549,6 @@ static void *new_menu(void)
     return m;
 }
 void *CreatePopupMenu(void) { return new_menu(); }
-void *CreateMenu(void) { return new_menu(); }
 
 /* The item at a position, or by command id (searching submenus, as Windows does). */
 static menuitem *find_item(menu *m, uint32_t item, int by_position, menu **owner, int *pos)
@@ -622,10 +618,7 @@ int InsertMenu(void *h, uint32_t position, uint32_t flags, uintptr_t id, const c
     return 1;
 }
 int AppendMenu(void *h, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, 0xFFFFFFFFu, flags | MF_BYPOSITION, id, text); }
-int InsertMenuA(void *h, uint32_t position, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, position, flags, id, text); }
-int AppendMenuA(void *h, uint32_t flags, uintptr_t id, const char *text) { return AppendMenu(h, flags, id, text); }
 
-static void free_menu(menu *m);
 int RemoveMenu(void *h, uint32_t item, uint32_t flags)
 {
     menu *owner;
@@ -636,15 +629,6 @@ int RemoveMenu(void *h, uint32_t item, uint32_t flags)
     memmove(&owner->items[pos], &owner->items[pos + 1], sizeof(menuitem) * (size_t)(owner->count - pos - 1));
     owner->count--;
     return 1;
-}
-int DeleteMenu(void *h, uint32_t item, uint32_t flags)
-{
-    menu *owner;
-    int pos;
-    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, &owner, &pos);
-    if (it && it->sub && valid_menu(it->sub))
-        free_menu(it->sub);
-    return RemoveMenu(h, item, flags);
 }
 
 static void free_menu(menu *m)
@@ -880,7 +864,6 @@ int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int reserved, HWND hwn
 {
     return 0;
 }
-int TrackPopupMenuEx(void *h, uint32_t flags, int x, int y, HWND hwnd, void *params) { return 0; }
 
 /* ---- window text and system parameters ---- */
 
@@ -893,13 +876,6 @@ int GetWindowText(HWND hwnd, char *out, int max)
         memcpy(out, t ? t : "", (size_t)n);
         out[n] = 0;
     }
-    free(t);
-    return n;
-}
-int GetWindowTextLength(HWND hwnd)
-{
-    char *t = win32_mono_window_text(hwnd);
-    int n = t ? (int)strlen(t) : 0;
     free(t);
     return n;
 }

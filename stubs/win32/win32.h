@@ -67,11 +67,13 @@ int win32_mono_system_font(const char *getter, int *height, char *face, size_t c
 /* SystemColors.<name>.ToArgb(), or 0 when Mono has no such colour. */
 int win32_mono_system_color(const char *name, int32_t *argb);
 
-/* The task allocator: malloc-compatible, so that IMalloc.Free, CoTaskMemFree and
+/* The task allocator: malloc-compatible, so that IMalloc.Free and
    Marshal.FreeCoTaskMem (g_free under Mono) free the same blocks. */
 void *win32_alloc(size_t n);
 void win32_free(void *p);
 void *win32_malloc_object(void); /* the one IMalloc object */
+/* A BSTR as Mono reads and frees it (length before the characters, the block from malloc). */
+WCHAR *win32_bstr(const WCHAR *s);
 
 /* Strings: Mono hands ANSI/Auto strings as UTF-8; wide strings are UTF-16. */
 size_t win32_wlen(const WCHAR *w);
