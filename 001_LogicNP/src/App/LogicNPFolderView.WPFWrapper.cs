@@ -10,8 +10,8 @@ namespace App
 {
 internal class FirstLevelEnumerator : IEnumerable, IEnumerator
 {
-   private FolderBrowserControl control;
-   internal FirstLevelEnumerator(FolderBrowserControl control)
+   private FolderView control;
+   internal FirstLevelEnumerator(FolderView control)
    {
       this.control = control;
       isFirst = true;
@@ -65,8 +65,8 @@ internal class FirstLevelEnumerator : IEnumerable, IEnumerator
 }
 internal class VisibleNodeEnumerator : IEnumerable, IEnumerator
 {
-   private FolderBrowserControl control;
-   internal VisibleNodeEnumerator(FolderBrowserControl control)
+   private FolderView control;
+   internal VisibleNodeEnumerator(FolderView control)
    {
       this.control = control;
       isFirst = true;
@@ -136,8 +136,8 @@ internal class VisibleNodeEnumerator : IEnumerable, IEnumerator
 }
 internal class SelectedNodeEnumerator : IEnumerable, IEnumerator
 {
-   private FolderBrowserControl control;
-   internal SelectedNodeEnumerator(FolderBrowserControl control)
+   private FolderView control;
+   internal SelectedNodeEnumerator(FolderView control)
    {
       this.control = control;
       isFirst = true;
@@ -183,8 +183,8 @@ internal class SelectedNodeEnumerator : IEnumerable, IEnumerator
 }
 internal class CheckedNodeEnumerator : IEnumerable, IEnumerator
 {
-   private FolderBrowserControl control;
-   internal CheckedNodeEnumerator(FolderBrowserControl control)
+   private FolderView control;
+   internal CheckedNodeEnumerator(FolderView control)
    {
       this.control = control;
       isFirst = true;

@@ -40,19 +40,19 @@ namespace App {
                 // run time it is read back, so the trial start travels with the built application.
                 if (context.UsageMode == LicenseUsageMode.Designtime) {
                     string key = GenerateTrialKey();
-                    FolderBrowserControl.DefaultTag =
+                    FolderView.DefaultTag =
                     key;
 
-                    context.SetSavedLicenseKey(type, FolderBrowserControl.DefaultTag);
+                    context.SetSavedLicenseKey(type, FolderView.DefaultTag);
                     return new TrialLicense(
-                        FolderBrowserControl.DefaultTag
+                        FolderView.DefaultTag
                     );
                 } else {
                     // The saved key may be null; IsLicenseValid treats null as empty.
-                    FolderBrowserControl.DefaultTag =
+                    FolderView.DefaultTag =
                     context.GetSavedLicenseKey(type, null);
                     return new TrialLicense(
-                        FolderBrowserControl.DefaultTag
+                        FolderView.DefaultTag
                     );
                 }
             } catch (Exception) {

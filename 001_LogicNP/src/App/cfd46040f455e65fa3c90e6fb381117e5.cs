@@ -212,7 +212,7 @@ namespace App {
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int QueryGetData(ref ColumnInfo format);
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetCanonicalFormat(ref ColumnInfo formatIn, ref ColumnInfo formatOut);
+        int GetCanonicalFormatEtc(ref ColumnInfo formatIn, ref ColumnInfo formatOut);
         /// <summary>
         /// release is a 4-byte BOOL. It tells the callee whether it takes ownership of medium.
         /// </summary>
@@ -223,13 +223,13 @@ namespace App {
         /// back is wrapped as a runtime callable wrapper.
         /// </summary>
         [return: MarshalAsAttribute(UnmanagedType.Interface)]
-        INativeUnknown EnumFormats([In] [MarshalAsAttribute(UnmanagedType.U4)] int direction);
+        INativeUnknown EnumFormatEtc([In] [MarshalAsAttribute(UnmanagedType.U4)] int direction);
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Advise(ref ColumnInfo format, uint advise, nint sink, out uint connection);
+        int DAdvise(ref ColumnInfo format, uint advise, nint sink, out uint connection);
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Unadvise(uint connection);
+        int DUnadvise(uint connection);
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int EnumAdvise(ref nint enumerator);
+        int EnumDAdvise(ref nint enumerator);
     }
     struct NativeSize {
         public int Width;

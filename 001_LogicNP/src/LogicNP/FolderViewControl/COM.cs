@@ -11,7 +11,13 @@ namespace LogicNP.FolderViewControl
     internal interface IEnumIDList
     {
         [PreserveSig()]
-        int Next([In, MarshalAs(UnmanagedType.U4)] int celt, out IntPtr rgelt, IntPtr pceltFetched);
+        unsafe int Next([In] uint celt, IntPtr* rgelt, IntPtr pceltFetched);
+
+        void Skip([In] uint celt);
+
+        void Reset();
+
+        void Clone([MarshalAs(UnmanagedType.Interface)] out IEnumIDList ppenum);
     }
 
 
@@ -22,13 +28,13 @@ namespace LogicNP.FolderViewControl
     internal interface IShellFolder
     {
         [PreserveSig()]
-        int ParseDisplayName(IntPtr hwnd, [In] IntPtr pbc, IntPtr pwszDisplayName, [In] IntPtr pchEaten, ref IntPtr ppidl, [In] IntPtr pdwAttributes);
+        int ParseDisplayName(IntPtr hwnd, [In] IntPtr pbc, IntPtr pwszDisplayName, [In] IntPtr pchEaten, IntPtr ppidl, [In] IntPtr pdwAttributes);
 
         [PreserveSig()]
         int EnumObjects(IntPtr hwnd, [In] ChildrenType grfFlags, [MarshalAs(UnmanagedType.Interface)] out IEnumIDList ppenumIDList);
 
         [PreserveSig()]
-        int BindToObject(IntPtr pidl, [In] IntPtr pbc, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IShellFolder ppv);
+        unsafe int BindToObject(IntPtr pidl, [In] IntPtr pbc, [In] ref Guid riid, IntPtr* ppv);
 
         [PreserveSig()]
         int BindToStorage(IntPtr pidl, IntPtr pbc, [In] ref Guid riid, out IntPtr ppv);
@@ -40,16 +46,16 @@ namespace LogicNP.FolderViewControl
         int CreateViewObject(IntPtr hwndOwner, [In] ref Guid riid, ref IntPtr ppv);
 
         [PreserveSig()]
-	    int GetAttributesOf([In] uint cidl, ref IntPtr pidl, [In, Out] ref NodeAttributes rgfInOut);
+	    int GetAttributesOf([In] uint cidl, IntPtr apidl, [In, Out] ref NodeAttributes rgfInOut);
 
         [PreserveSig()]
-        unsafe int GetUIObjectOf(IntPtr hwndOwner, [In] uint cidl, IntPtr* apidl, [In] ref Guid riid, [In, Out] IntPtr rgfReserved, out IntPtr ppv);
+        unsafe int GetUIObjectOf(IntPtr hwndOwner, [In] uint cidl, IntPtr* apidl, [In] ref Guid riid, [In, Out] IntPtr rgfReserved, IntPtr* ppv);
 
         [PreserveSig()]
-        int GetDisplayNameOf(IntPtr pidl, [In] DisplayNameFlags uFlags, out StrRet pName);
+        int GetDisplayNameOf(IntPtr pidl, [In] int uFlags, IntPtr pName);
 
         [PreserveSig()]
-        int SetNameOf(IntPtr hwnd, IntPtr pidl, [In, MarshalAs(UnmanagedType.LPWStr)] string pszName, [In] DisplayNameFlags uFlags, ref IntPtr ppidlOut);
+        int SetNameOf(IntPtr hwnd, IntPtr pidl, [In, MarshalAs(UnmanagedType.LPWStr)] string pszName, [In] int uFlags, IntPtr ppidlOut);
     }
 
 

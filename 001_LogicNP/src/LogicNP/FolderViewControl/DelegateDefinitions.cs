@@ -49,6 +49,8 @@ namespace LogicNP.FolderViewControl
       object sender, PopupContextMenuEventArgs e);
     public delegate void CustomContextMenuItemSelectHandler(
       object sender, FolderViewCustomContextMenuItemSelectEventArgs e);
+    public delegate void AfterCheckHandler(
+      object sender, FolderViewEventArgs e);
     public delegate void BeforeNodeSortEventHandler(
       object sender, BeforeNodeSortEventArgs e);
 }

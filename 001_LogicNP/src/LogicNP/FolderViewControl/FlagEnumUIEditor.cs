@@ -10,6 +10,8 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
+using App;
+
 namespace LogicNP.FolderViewControl {
 	internal class FlagEnumUIEditor : UITypeEditor {
 		FlagCheckedListBox flagEnumCB;

@@ -13,7 +13,7 @@ using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
 
-namespace LogicNP.FolderViewControl {
+namespace LogicNP.FolderViewControl.WPF {
 	public class FolderBrowserDialog {
         private PIDL rootFolderPIDL;
         private string selectedPath;

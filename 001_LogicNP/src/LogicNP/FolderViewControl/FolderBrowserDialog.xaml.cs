@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 
-namespace LogicNP.FolderViewControl {
+namespace LogicNP.FolderViewControl.WPF {
 	/// <summary>
 	/// Interaction logic for FolderBrowserDialog.xaml
 	/// </summary>

@@ -29,7 +29,7 @@ namespace LogicNP.FolderViewControl
 		/// The hosted control is created with the wrapper and lives as long as it does. Every
 		/// property, method and event below forwards to this one instance.
 		/// </summary>
-		FolderBrowserControl folderView = new FolderBrowserControl();
+		FolderView folderView = new FolderView();
 		/// <summary>
 		/// Holds the host passed to FileView. Only its Child is handed to the inner control, so the
 		/// host itself is kept here to be returned by the getter.
@@ -733,7 +733,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		[Category("Appearance")]
 		[Description("Gets/Sets the border style of FolderView")]
-		[DefaultValue(BorderStyles.Fixed3D)]
+		[DefaultValue(BorderStyles.Sunken)]
 		public BorderStyles BorderStyle
 		{
 			// Forwarded unchanged. The host's own border is not touched.

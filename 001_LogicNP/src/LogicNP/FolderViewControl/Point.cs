@@ -18,6 +18,10 @@ internal struct POINT {
     /// </summary>
     internal int y;
 
+    internal int X { get { return x; } set { x = value; } }
+
+    internal int Y { get { return y; } set { y = value; } }
+
     /// <summary>
     /// Provides constructors for initializing the members of the structure.
     /// </summary>

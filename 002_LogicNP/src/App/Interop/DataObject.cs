@@ -39,15 +39,15 @@ namespace App.Interop
 					String strFormatName = formatList[i];
 					ViewportRecord formatetc = new ViewportRecord();
 
-					formatetc.Kind = (ushort)DataFormats.GetFormat(strFormatName).Id;
-					formatetc.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-					formatetc.Address = IntPtr.Zero;
-					formatetc.Height = -1;
+					formatetc.cfFormat = (ushort)DataFormats.GetFormat(strFormatName).Id;
+					formatetc.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+					formatetc.ptd = IntPtr.Zero;
+					formatetc.lindex = -1;
 
 	                if (strFormatName.Equals(DataFormats.Bitmap))
-	                    formatetc.Stride = (int)ComTypes.TYMED.TYMED_GDI;
+	                    formatetc.tymed = (int)ComTypes.TYMED.TYMED_GDI;
 	                else if (strFormatName.Equals(DataFormats.EnhancedMetafile))
-	                    formatetc.Stride = (int)ComTypes.TYMED.TYMED_ENHMF;
+	                    formatetc.tymed = (int)ComTypes.TYMED.TYMED_ENHMF;
 	                else if (strFormatName.Equals(DataFormats.Text) ||
 	                    strFormatName.Equals(DataFormats.UnicodeText) ||
 	                    strFormatName.Equals(DataFormats.StringFormat) ||
@@ -56,11 +56,11 @@ namespace App.Interop
 	                    strFormatName.Equals(DataFormats.FileDrop) ||
 	                    strFormatName.Equals(DataObjectWrapper.FolderItemFormat) ||
 	                    strFormatName.Equals(DataObjectWrapper.FolderItemListFormat))
-	                    formatetc.Stride = (int)ComTypes.TYMED.TYMED_HGLOBAL;
+	                    formatetc.tymed = (int)ComTypes.TYMED.TYMED_HGLOBAL;
 	                else
-	                    formatetc.Stride = (int)ComTypes.TYMED.TYMED_HGLOBAL;
+	                    formatetc.tymed = (int)ComTypes.TYMED.TYMED_HGLOBAL;
 
-	                if (formatetc.Stride != (int)0)
+	                if (formatetc.tymed != (int)0)
 	                    this.formats.Add(formatetc);
 	            }
 			}
@@ -93,8 +93,8 @@ namespace App.Interop
             if (this.currentIndex < this.formats.Count)
             {
                 ViewportRecord formatetc = (ViewportRecord)this.formats[currentIndex];
-                rgelt.Kind = formatetc.Kind;
-                rgelt.Stride = formatetc.Stride;
+                rgelt.Kind = formatetc.cfFormat;
+                rgelt.Stride = formatetc.tymed;
                 rgelt.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
                 rgelt.Address = IntPtr.Zero;
                 rgelt.Height = -1;
@@ -256,10 +256,10 @@ namespace App.Interop
 
 			StorageMedium medium	 = new StorageMedium();
 
-			formatetc.Kind = (ushort)DataFormats.GetFormat(formatName).Id;
-			formatetc.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-			formatetc.Height   = -1;
-			formatetc.Stride	   = (int)ComTypes.TYMED.TYMED_HGLOBAL;
+			formatetc.cfFormat = (ushort)DataFormats.GetFormat(formatName).Id;
+			formatetc.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+			formatetc.lindex   = -1;
+			formatetc.tymed	   = (int)ComTypes.TYMED.TYMED_HGLOBAL;
 			medium.tymed = (int)ComTypes.TYMED.TYMED_HGLOBAL;
 
 			object data = null;
@@ -284,10 +284,10 @@ namespace App.Interop
 
 			StorageMedium medium	 = new StorageMedium();
 
-			formatetc.Kind = (ushort)DataFormats.GetFormat(formatName).Id;
-			formatetc.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-			formatetc.Height   = -1;
-			formatetc.Stride	   = (int)ComTypes.TYMED.TYMED_ISTREAM;
+			formatetc.cfFormat = (ushort)DataFormats.GetFormat(formatName).Id;
+			formatetc.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+			formatetc.lindex   = -1;
+			formatetc.tymed	   = (int)ComTypes.TYMED.TYMED_ISTREAM;
 			medium.tymed = (int)ComTypes.TYMED.TYMED_ISTREAM;
 
 			if(nativeDataObject.GetData(ref formatetc, ref medium) == 0 && medium.unionmember != IntPtr.Zero) 
@@ -330,10 +330,10 @@ namespace App.Interop
 			if (reqdTymed == 0)
 				return null;
 
-			formatetc.Kind = (ushort)DataFormats.GetFormat(formatName).Id;
-			formatetc.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-			formatetc.Height   = -1;
-			formatetc.Stride	   = reqdTymed;
+			formatetc.cfFormat = (ushort)DataFormats.GetFormat(formatName).Id;
+			formatetc.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+			formatetc.lindex   = -1;
+			formatetc.tymed	   = reqdTymed;
 			medium.tymed = reqdTymed;
 
 			object data = null;
@@ -394,11 +394,11 @@ namespace App.Interop
 		{
 			ViewportRecord formatetc = new ViewportRecord();
 
-			formatetc.Kind = (ushort)DataFormats.GetFormat(format).Id;
-			formatetc.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-			formatetc.Height   = -1;
+			formatetc.cfFormat = (ushort)DataFormats.GetFormat(format).Id;
+			formatetc.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+			formatetc.lindex   = -1;
 			for (int i = 0; i < formattags.Length; i++)
-				formatetc.Stride = formatetc.Stride | formattags[i];
+				formatetc.tymed = formatetc.tymed | formattags[i];
 			
 			return nativeDataObject.QueryGetData(ref formatetc) == 0;
 		}

@@ -204,7 +204,7 @@ namespace App.Interop {
 
 		private unsafe IntPtr GetParentPidl(ItemArrayHeader* header) {
 			// The parent pidl begins FirstOffset bytes after the start of the header block.
-			return new IntPtr((byte*)header + header->FirstOffset);
+			return new IntPtr((byte*)header + header->aoffset);
 		}
 
 		/// <summary>
@@ -215,15 +215,15 @@ namespace App.Interop {
 		private unsafe int GetShellIdListEffects(IComDataObject dataObject) {
 			StorageMedium medium = new StorageMedium();
 			ViewportRecord format = new ViewportRecord();
-			format.Kind		= (ushort)ownerView.scrollOffset;
-			format.Width	= 1;
-			format.Height	= -1;
-			format.Stride	= 1;
+			format.cfFormat		= (ushort)ownerView.scrollOffset;
+			format.dwAspect	= 1;
+			format.lindex	= -1;
+			format.tymed	= 1;
 			dataObject.GetData(ref format, ref medium);
 
 			IntPtr locked = NativeMethods.GlobalLock(medium.HGlobal);
 			ItemArrayHeader* header = (ItemArrayHeader*)locked.ToPointer();
-			int count = header->ItemCount;
+			int count = header->cidl;
 			IntPtr* pidls = (IntPtr*)Marshal.AllocCoTaskMem(IntPtr.Size * count).ToPointer();
 			for (int i = 0; i < count; i++)
 				pidls[i] = GetItemPidl(header, i);

@@ -313,14 +313,14 @@ namespace App.Interop
     internal struct ViewportRecord
     {
         /// <summary>
-        /// After the 2-byte Kind, padding aligns Address to pointer size, placing it at offset 8 on
+        /// After the 2-byte cfFormat, padding aligns ptd to pointer size, placing it at offset 8 on
         /// 64-bit and offset 4 on 32-bit.
         /// </summary>
-        internal ushort Kind;
-        internal IntPtr Address;
-        internal int Width;
-        internal int Height;
-        internal int Stride;
+        internal ushort cfFormat;
+        internal IntPtr ptd;
+        internal int dwAspect;
+        internal int lindex;
+        internal int tymed;
     }
 
     internal struct FrameDescriptor

@@ -269,7 +269,7 @@ namespace LogicNP.FolderViewControl {
 		/// A non-null Path is tried first and wins over PIDL; if Path is null or ILCreateFromPath
 		/// returns a zero pointer, the PIDL field is returned as is, which may be null.
 		/// </summary>
-		internal PIDL ResolvePidl(FlagEditors.ShellFolder desktopFolder) {
+		internal PIDL ResolvePidl(IShellFolder desktopFolder) {
 			if (Path != null) {
 				// The result is a newly created item id list relative to the given desktop folder;
 				// only a non-zero pointer is wrapped in a PIDL.

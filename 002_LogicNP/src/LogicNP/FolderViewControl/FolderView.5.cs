@@ -6,6 +6,8 @@
  * lists, and return cancel flags or labels to the native side. Image list setup ties the tree's
  * icon list to the system image list size, so changing ShellImageListType recreates the handle.
  */
+using App;
+
 namespace LogicNP.FolderViewControl
 {
 	using System;
@@ -279,13 +281,13 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			if (dragController.DropTargetHelper != null)
-				dragController.DropTargetHelper.Show(0);
+			if (dragController.DropHelper != null)
+				dragController.DropHelper.SetFilterFlags(0);
 
 			base.OnPaint(e);
 
-			if (dragController.DropTargetHelper != null)
-				dragController.DropTargetHelper.Show(1);
+			if (dragController.DropHelper != null)
+				dragController.DropHelper.SetFilterFlags(1);
 		}
 
 		/// <summary>

@@ -1,0 +1,220 @@
+// Windows API types that the folder tree's files use and that no file of the project declares.
+// Where the files read a struct under two sets of field names, the second set are properties.
+using System;
+using System.Runtime.InteropServices;
+
+namespace LogicNP.FolderViewControl
+{
+    // IEnumFORMATETC - Win32 OBJIDL.H
+    [ComImport]
+    [Guid("00000103-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    internal interface IEnumFORMATETC
+    {
+        [PreserveSig]
+        int Next(int celt, ref FORMATETC rgelt, int[] pceltFetched);
+        [PreserveSig]
+        int Skip(int celt);
+        [PreserveSig]
+        int Reset();
+        [PreserveSig]
+        int Clone(IEnumFORMATETC[] ppenum);
+    }
+
+    // TVITEM - Win32 COMMCTRL.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    internal struct TVITEM
+    {
+        internal int mask;
+        internal IntPtr hItem;
+        internal int state;
+        internal int stateMask;
+        internal IntPtr pszText;
+        internal int cchTextMax;
+        internal int iImage;
+        internal int iSelectedImage;
+        internal int cChildren;
+        internal IntPtr lParam;
+
+        internal int Mask { get { return mask; } set { mask = value; } }
+        internal IntPtr ItemHandle { get { return hItem; } set { hItem = value; } }
+        internal int State { get { return state; } set { state = value; } }
+        internal int StateMask { get { return stateMask; } set { stateMask = value; } }
+        internal IntPtr Param { get { return lParam; } set { lParam = value; } }
+    }
+
+    // TVITEMEX - Win32 COMMCTRL.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    internal struct TVITEMEX
+    {
+        internal int mask;
+        internal IntPtr hItem;
+        internal int state;
+        internal int stateMask;
+        internal IntPtr pszText;
+        internal int cchTextMax;
+        internal int iImage;
+        internal int iSelectedImage;
+        internal int cChildren;
+        internal IntPtr lParam;
+        internal int iIntegral;
+
+        internal int Mask { get { return mask; } set { mask = value; } }
+        internal IntPtr ItemHandle { get { return hItem; } set { hItem = value; } }
+        internal int State { get { return state; } set { state = value; } }
+        internal int StateMask { get { return stateMask; } set { stateMask = value; } }
+        internal IntPtr Text { get { return pszText; } set { pszText = value; } }
+        internal int TextMax { get { return cchTextMax; } set { cchTextMax = value; } }
+        internal int Image { get { return iImage; } set { iImage = value; } }
+        internal int SelectedImage { get { return iSelectedImage; } set { iSelectedImage = value; } }
+        internal int Children { get { return cChildren; } set { cChildren = value; } }
+        internal IntPtr Param { get { return lParam; } set { lParam = value; } }
+        internal int Integral { get { return iIntegral; } set { iIntegral = value; } }
+    }
+
+    // SHFILEINFO - Win32 SHELLAPI.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    internal struct SHFILEINFO
+    {
+        internal IntPtr hIcon;
+        internal int iIcon;
+        internal uint dwAttributes;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+        internal string szDisplayName;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+        internal string szTypeName;
+    }
+
+    // MENUINFO - Win32 WINUSER.H
+    internal struct MENUINFO
+    {
+        internal int cbSize;
+        internal int fMask;
+        internal int dwStyle;
+        internal int cyMax;
+        internal IntPtr hbrBack;
+        internal int dwContextHelpID;
+        internal IntPtr dwMenuData;
+    }
+
+    // BITMAP - Win32 WINGDI.H
+    internal struct BITMAP
+    {
+        internal int bmType;
+        internal int bmWidth;
+        internal int bmHeight;
+        internal int bmWidthBytes;
+        internal ushort bmPlanes;
+        internal ushort bmBitsPixel;
+        internal IntPtr bmBits;
+    }
+
+    // BROWSEINFO - Win32 SHLOBJ.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    internal struct BROWSEINFO
+    {
+        internal IntPtr hwndOwner;
+        internal IntPtr pidlRoot;
+        internal IntPtr pszDisplayName;
+        internal string lpszTitle;
+        internal int ulFlags;
+        internal IntPtr lpfn;
+        internal IntPtr lParam;
+        internal int iImage;
+    }
+
+    // SHCOLUMNID - Win32 SHLOBJ.H
+    internal struct ColumnId
+    {
+        internal Guid fmtid;
+        internal int pid;
+    }
+
+    // IDropSource - Win32 OLEIDL.H
+    [ComImport]
+    [Guid("00000121-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    internal interface IDropSource
+    {
+        [PreserveSig]
+        int QueryContinueDrag(int fEscapeKey, int grfKeyState);
+        [PreserveSig]
+        int GiveFeedback(int effect);
+    }
+
+    // FILETIME - Win32 WINBASE.H
+    internal struct FILETIME
+    {
+        internal uint dwLowDateTime;
+        internal uint dwHighDateTime;
+
+        internal long ToLong()
+        {
+            return ((long)dwHighDateTime << 32) | dwLowDateTime;
+        }
+    }
+
+    // POINTL and SIZEL - Win32 WINDEF.H
+    internal struct POINTL
+    {
+        internal int x;
+        internal int y;
+    }
+
+    internal struct SIZEL
+    {
+        internal int cx;
+        internal int cy;
+    }
+
+    // FILEDESCRIPTORA - Win32 SHLOBJ.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    internal struct FILEDESCRIPTORA
+    {
+        internal uint dwFlags;
+        internal Guid clsid;
+        internal SIZEL sizel;
+        internal POINTL pointl;
+        internal uint dwFileAttributes;
+        internal FILETIME ftCreationTime;
+        internal FILETIME ftLastAccessTime;
+        internal FILETIME ftLastWriteTime;
+        internal uint nFileSizeHigh;
+        internal uint nFileSizeLow;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+        internal string cFileName;
+    }
+
+    // FILEDESCRIPTORW - Win32 SHLOBJ.H
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal struct FILEDESCRIPTORW
+    {
+        internal uint dwFlags;
+        internal Guid clsid;
+        internal SIZEL sizel;
+        internal POINTL pointl;
+        internal uint dwFileAttributes;
+        internal FILETIME ftCreationTime;
+        internal FILETIME ftLastAccessTime;
+        internal FILETIME ftLastWriteTime;
+        internal uint nFileSizeHigh;
+        internal uint nFileSizeLow;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+        internal string cFileName;
+    }
+
+    // ACTCTX - Win32 WINBASE.H, under the field names its one caller uses
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    internal struct ACTCTX
+    {
+        internal int c08faa9327f04bb2f4ec070217041d8dd;  // cbSize
+        internal uint cd58109b915d22f3553a10eeed8ed0c1e; // dwFlags
+        internal string cc3a4c714cc52b7088e5bb17111ce808d; // lpSource
+        internal ushort wProcessorArchitecture;
+        internal ushort wLangId;
+        internal string c6c8296ab9eba83e52ab87adcf3b47762; // lpAssemblyDirectory
+        internal string lpResourceName;
+        internal string lpApplicationName;
+        internal IntPtr hModule;
+    }
+}
