@@ -83,7 +83,7 @@ namespace FlagEditors
           if (runtimeLocation != null)
           {
             runtimeDirectory = Path.GetDirectoryName(runtimeLocation);
-            manifestPath = Path.Combine(runtimeDirectory, ResourceStringTable.ReadString(1004));
+            manifestPath = Path.Combine(runtimeDirectory, ResourceStringTable.ReadPackedString(1004));
           }
           if (manifestPath != null && runtimeDirectory != null)
           {

@@ -48,7 +48,7 @@ namespace FlagEditors
       // default.
       labelMessage.Text = message;
 
-      label4.Text = ResourceStringTable.ReadString(975);
+      label4.Text = ResourceStringTable.ReadPackedString(975);
 
     }
 
@@ -85,99 +85,99 @@ namespace FlagEditors
       
       this.SuspendLayout();
 
-      this.label1.Font = new System.Drawing.Font(ResourceStringTable.ReadString(1), 7.8F, (System.Drawing.FontStyle.Bold), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+      this.label1.Font = new System.Drawing.Font(ResourceStringTable.ReadPackedString(1), 7.8F, (System.Drawing.FontStyle.Bold), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
       this.label1.Location = new System.Drawing.Point(12, 12);
-      this.label1.Name = ResourceStringTable.ReadString(42);
+      this.label1.Name = ResourceStringTable.ReadPackedString(42);
       this.label1.Size = new System.Drawing.Size(344, 32);
       this.label1.TabIndex = 0;
-      this.label1.Text = ResourceStringTable.ReadString(55);
+      this.label1.Text = ResourceStringTable.ReadPackedString(55);
 
       this.label4.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
-      this.label4.Font = new System.Drawing.Font(ResourceStringTable.ReadString(1), 7.8F, (System.Drawing.FontStyle.Bold), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+      this.label4.Font = new System.Drawing.Font(ResourceStringTable.ReadPackedString(1), 7.8F, (System.Drawing.FontStyle.Bold), System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
       this.label4.Location = new System.Drawing.Point(342, 12);
-      this.label4.Name = ResourceStringTable.ReadString(120);
+      this.label4.Name = ResourceStringTable.ReadPackedString(120);
       this.label4.Size = new System.Drawing.Size(210, 32);
       this.label4.TabIndex = 0;
-      this.label4.Text = ResourceStringTable.ReadString(143);
+      this.label4.Text = ResourceStringTable.ReadPackedString(143);
       this.label4.TextAlign = System.Drawing.ContentAlignment.TopRight;
       
       this.labelMessage.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
       this.labelMessage.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
       this.labelMessage.Location = new System.Drawing.Point(14, 44);
-      this.labelMessage.Name = ResourceStringTable.ReadString(162);
+      this.labelMessage.Name = ResourceStringTable.ReadPackedString(162);
       this.labelMessage.Size = new System.Drawing.Size(538, 118);
       this.labelMessage.TabIndex = 1;
-      this.labelMessage.Text = ResourceStringTable.ReadString(183);
+      this.labelMessage.Text = ResourceStringTable.ReadPackedString(183);
 
       this.label6.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.label6.Location = new System.Drawing.Point(42, 162);
-      this.label6.Name = ResourceStringTable.ReadString(196);
+      this.label6.Name = ResourceStringTable.ReadPackedString(196);
       this.label6.Size = new System.Drawing.Size(246, 28);
       this.label6.TabIndex = 0;
-      this.label6.Text = ResourceStringTable.ReadString(209);
+      this.label6.Text = ResourceStringTable.ReadPackedString(209);
       this.label6.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       
       this.label7.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.label7.Location = new System.Drawing.Point(42, 237);
-      this.label7.Name = ResourceStringTable.ReadString(230);
+      this.label7.Name = ResourceStringTable.ReadPackedString(230);
       this.label7.Size = new System.Drawing.Size(246, 28);
       this.label7.TabIndex = 0;
-      this.label7.Text = ResourceStringTable.ReadString(243);
+      this.label7.Text = ResourceStringTable.ReadPackedString(243);
       this.label7.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 
       this.label3.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.label3.Location = new System.Drawing.Point(269, 237);
-      this.label3.Name = ResourceStringTable.ReadString(290);
+      this.label3.Name = ResourceStringTable.ReadPackedString(290);
       this.label3.Size = new System.Drawing.Size(246, 28);
       this.label3.TabIndex = 0;
-      this.label3.Text = ResourceStringTable.ReadString(303);
+      this.label3.Text = ResourceStringTable.ReadPackedString(303);
       this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       
       this.label5.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.label5.Location = new System.Drawing.Point(269, 162);
-      this.label5.Name = ResourceStringTable.ReadString(326);
+      this.label5.Name = ResourceStringTable.ReadPackedString(326);
       this.label5.Size = new System.Drawing.Size(246, 28);
       this.label5.TabIndex = 0;
-      this.label5.Text = ResourceStringTable.ReadString(339);
+      this.label5.Text = ResourceStringTable.ReadPackedString(339);
       this.label5.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 
       this.llhomepage.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.llhomepage.Location = new System.Drawing.Point(42, 190);
-      this.llhomepage.Name = ResourceStringTable.ReadString(376);
+      this.llhomepage.Name = ResourceStringTable.ReadPackedString(376);
       this.llhomepage.Size = new System.Drawing.Size(246, 26);
       this.llhomepage.TabIndex = 2;
       this.llhomepage.TabStop = true;
-      this.llhomepage.Text = ResourceStringTable.ReadString(397);
+      this.llhomepage.Text = ResourceStringTable.ReadPackedString(397);
       this.llhomepage.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       this.llhomepage.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llhomepage_LinkClicked);
 
       this.llforum.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.llforum.Location = new System.Drawing.Point(269, 190);
-      this.llforum.Name = ResourceStringTable.ReadString(440);
+      this.llforum.Name = ResourceStringTable.ReadPackedString(440);
       this.llforum.Size = new System.Drawing.Size(246, 26);
       this.llforum.TabIndex = 2;
       this.llforum.TabStop = true;
-      this.llforum.Text = ResourceStringTable.ReadString(461);
+      this.llforum.Text = ResourceStringTable.ReadPackedString(461);
       this.llforum.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       this.llforum.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llforum_LinkClicked);
 
       this.llsupport.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.llsupport.Location = new System.Drawing.Point(269, 265);
-      this.llsupport.Name = ResourceStringTable.ReadString(528);
+      this.llsupport.Name = ResourceStringTable.ReadPackedString(528);
       this.llsupport.Size = new System.Drawing.Size(246, 26);
       this.llsupport.TabIndex = 2;
       this.llsupport.TabStop = true;
-      this.llsupport.Text = ResourceStringTable.ReadString(551);
+      this.llsupport.Text = ResourceStringTable.ReadPackedString(551);
       this.llsupport.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       this.llsupport.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llsupport_LinkClicked);
 
       this.llbuy.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.llbuy.Location = new System.Drawing.Point(42, 265);
-      this.llbuy.Name = ResourceStringTable.ReadString(620);
+      this.llbuy.Name = ResourceStringTable.ReadPackedString(620);
       this.llbuy.Size = new System.Drawing.Size(246, 25);
       this.llbuy.TabIndex = 2;
       this.llbuy.TabStop = true;
-      this.llbuy.Text = ResourceStringTable.ReadString(643);
+      this.llbuy.Text = ResourceStringTable.ReadPackedString(643);
       this.llbuy.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
       this.llbuy.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llbuy_LinkClicked);
 
@@ -195,8 +195,8 @@ namespace FlagEditors
       this.Controls.Add(this.label4);
       this.Controls.Add(this.label1);
       this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-      this.Name = ResourceStringTable.ReadString(706);
-      this.Text = ResourceStringTable.ReadString(723);
+      this.Name = ResourceStringTable.ReadPackedString(706);
+      this.Text = ResourceStringTable.ReadPackedString(723);
       this.TopMost = true;
       this.Load += new System.EventHandler(this.abResizeRootForm_Load); 
 
@@ -211,9 +211,9 @@ namespace FlagEditors
     private void abResizeRootForm_Load(object sender, System.EventArgs e)
     {
 
-      label1.Text = ResourceStringTable.ReadString(772); 
+      label1.Text = ResourceStringTable.ReadPackedString(772); 
 
-      this.Text = ResourceStringTable.ReadString(845);
+      this.Text = ResourceStringTable.ReadPackedString(845);
     }
 
     /// <summary>
@@ -223,26 +223,26 @@ namespace FlagEditors
     private void llhomepage_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadString(397));
+      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(397));
     }
 
     private void llforum_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadString(461));
+      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(461));
     }
 
     private void llsupport_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadString(551));
+      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(551));
     }
 
     private void llbuy_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
       // Unlike the other links, this one opens a different string from the one shown as its text.
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadString(886));
+      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(886));
     }
   }
 }

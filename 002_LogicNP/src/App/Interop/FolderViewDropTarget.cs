@@ -233,7 +233,7 @@ namespace App.Interop {
 			// An empty parent pidl means the items are relative to RootFolder2 itself, so no bind
 			// is needed.
 			if (!ShellHelper.IsEmptyPidl(parentPidl))
-				ShellHelper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
+				Helper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
 			else
 				parentFolder = ownerView.RootFolder2;
 			NativeMethods.GlobalUnlock(medium.HGlobal);

@@ -36,9 +36,9 @@ namespace LogicNP.FolderViewControl
 		internal IDataObject SystemDataObject;
 		internal IComDataObject WrappedDataObject;
 		private static readonly int[] expectedTymeds = new int[]{TYMED_HGLOBAL, TYMED_ISTREAM, TYMED_ENHMF, TYMED_MFPICT, TYMED_GDI};
-		internal static readonly byte[] SerializationMarkerBytes = new Guid(ResourceStringTable.ReadString(3486)).ToByteArray();
-		internal static readonly string FileGroupDescriptorAnsiFormat = ResourceStringTable.ReadString(3559);
-		internal static readonly string FileGroupDescriptorWideFormat = ResourceStringTable.ReadString(3576);
+		internal static readonly byte[] SerializationMarkerBytes = new Guid(ResourceStringTable.ReadPackedString(3486)).ToByteArray();
+		internal static readonly string FileGroupDescriptorAnsiFormat = ResourceStringTable.ReadPackedString(3559);
+		internal static readonly string FileGroupDescriptorWideFormat = ResourceStringTable.ReadPackedString(3576);
     
 		internal FOVDataObject()
 		{

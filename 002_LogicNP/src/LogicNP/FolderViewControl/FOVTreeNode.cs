@@ -271,7 +271,7 @@ namespace LogicNP.FolderViewControl
 				{
 					if (expand)
 					{
-						var hr = ShellHelper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
+						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
 						if (NativeMethods.SUCCEEDED(hr))
 						{
 							OwnerView.fovInitialize(psfChild, sh->FullPidl, tvi.ItemHandle);
@@ -324,7 +324,7 @@ namespace LogicNP.FolderViewControl
 				{
 					if (expand)
 					{
-						var hr = ShellHelper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
+						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
 						if (NativeMethods.SUCCEEDED(hr))
 						{
 							OwnerView.fovInitialize(psfChild, sh->FullPidl, tvi.ItemHandle);
@@ -1321,7 +1321,7 @@ namespace LogicNP.FolderViewControl
 					isf = OwnerView.RootFolder2;
 				else
 				{
-					var hr = ShellHelper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out isf);
+					var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out isf);
 				}
 			}
 

@@ -79,7 +79,7 @@ namespace LogicNP.FolderViewControl
 			foreach (IShellDropTarget child in comReferences)
 			{
 				child.Release();
-				ShellHelper.ReleaseComObject(child);
+				Helper.ReleaseComObject(child);
 			}
 			comReferences.Clear();
 
@@ -353,7 +353,7 @@ namespace LogicNP.FolderViewControl
                     // The control loads a clone instead of the caller's list. A zero lpi falls
                     // through to the parameterless LoadChildren, which rebuilds from the desktop
                     // root.
-                    nint newPidlRoot = ShellHelper.ClonePidl(value.lpi, IntPtr.Zero, ref folder);
+                    nint newPidlRoot = Helper.CopyITEMID(value.lpi, IntPtr.Zero, ref folder);
                     LoadChildren(newPidlRoot, true);
                 }
                 else
@@ -402,7 +402,7 @@ namespace LogicNP.FolderViewControl
                 if ((*selected).AbsolutePidl == IntPtr.Zero)
                     folder = RootFolder2;
                 else
-                    if (NativeMethods.Failed(ShellHelper.BindToObject(RootFolder2, (*selected).AbsolutePidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
+                    if (NativeMethods.Failed(Helper.BindToObject(RootFolder2, (*selected).AbsolutePidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
                         return false;
             }
 

@@ -98,9 +98,9 @@ namespace LogicNP.FolderViewControl
 				// pidl is split into its parent folder and its child part; the clone lets both
 				// parentPidl and the child be freed through PidlAllocator once PopulateRoot is
 				// done.
-				folder	= ShellHelper.GetParentFolder(ref parentPidl, pidl);
-				ShellHelper.SplitPidl(ref parentPidl, ref chiPidl, pidl, PidlAllocator);
-				chiPidl	= ShellHelper.ClonePidl(PidlAllocator, chiPidl);
+				folder	= Helper.ExtractFolder(ref parentPidl, pidl);
+				Helper.SplitItemID(ref parentPidl, ref chiPidl, pidl, PidlAllocator);
+				chiPidl	= Helper.CopyITEMID(PidlAllocator, chiPidl);
 
 				// Redraw stays off while every node is deleted and the root is inserted again, and
 				// it is turned back on just before returning.
@@ -110,7 +110,7 @@ namespace LogicNP.FolderViewControl
 
 				ReadNodeAttributes(pidl);
 				PopulateRoot(folder, parentPidl, chiPidl, NativeMethods.DefaultEnumFlags);
-				ShellHelper.ReleaseComObject(folder);
+				Helper.ReleaseComObject(folder);
 				folder = null;
 
 				PidlAllocator.Free(parentPidl);
@@ -462,7 +462,7 @@ namespace LogicNP.FolderViewControl
 			{
 				IShellFolder folder;
 				IntPtr parentPidl = IntPtr.Zero;
-				folder = ShellHelper.GetParentFolder(ref parentPidl, record->pidlFQ);
+				folder = Helper.ExtractFolder(ref parentPidl, record->pidlFQ);
 				SetViewStyle(1);
 				bool invoked = ShellHelper.InvokeCommand(Handle, folder, record->pidlRel, record->pidlFQ, command, NativeMethods.GetOwnerWindow(), UiDialogsEnabled, this, selected);
 				// Only a successful command 3 clears the marked item, marks the selected node and
@@ -473,7 +473,7 @@ namespace LogicNP.FolderViewControl
 					MarkItem(selected, true);
 					iconHandle = selected;
 				}
-				ShellHelper.ReleaseComObject(folder);
+				Helper.ReleaseComObject(folder);
 				folder = null;
 				SetViewStyle(0);
 			}

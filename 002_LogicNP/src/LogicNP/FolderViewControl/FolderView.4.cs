@@ -271,7 +271,7 @@ namespace LogicNP.FolderViewControl {
 				if ((pnm->Target.State & 128) != 0)
 					RefreshChildren(pnm->Target.ItemHandle);
 				else if (GetChildItem(pnm->Target.ItemHandle) == IntPtr.Zero)
-					if (NativeMethods.Succeeded(ShellHelper.BindToObject(RootFolder2, ri->Pidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
+					if (NativeMethods.Succeeded(Helper.BindToObject(RootFolder2, ri->Pidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
 						PopulateChildren(folder, ri->Pidl, pnm->Target.ItemHandle);
 			}
 
@@ -324,7 +324,7 @@ namespace LogicNP.FolderViewControl {
 				else
 				{
 					IntPtr pidlLast = IntPtr.Zero;
-					IShellFolder parentFolder = ShellHelper.GetParentFolder(ref pidlLast, ri->Pidl);
+					IShellFolder parentFolder = Helper.ExtractFolder(ref pidlLast, ri->Pidl);
 					ShowContextMenu(parentFolder, pidlLast, ref pt, hitTest.Cursor);
 					ShellHelper.ReleaseFolder(parentFolder);
 					parentFolder = null;

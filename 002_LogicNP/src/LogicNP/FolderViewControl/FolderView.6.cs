@@ -147,7 +147,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr relativePidl = NativeMethods.NullHandle;
 			// GetParentFolder returns the parent folder and writes the item's PIDL relative to
 			// that parent into relativePidl. The menu needs both.
-			IShellFolder parentFolder = ShellNativeHelpers.GetParentFolder(ref relativePidl, item->Pidl);
+			IShellFolder parentFolder = Helper.ExtractFolder(ref relativePidl, item->Pidl);
 			ShowContextMenu(parentFolder, relativePidl, ref menuPoint, handleCurrent);
 			// The parent folder is released only after ShowContextMenu returns, so it stays valid
 			// while the menu is in use.
@@ -423,8 +423,8 @@ namespace LogicNP.FolderViewControl
 			NativeMethods.SHGetSpecialFolderLocation(this.Handle, 0, ref desktopPidl);
 
 			// Choosing the desktop itself resets the root
-			if (ShellNativeHelpers.GetPidlSize(chosenPidl) == ShellNativeHelpers.GetPidlSize(desktopPidl)
-				&& ShellNativeHelpers.PidlsEqual(chosenPidl, desktopPidl, ShellNativeHelpers.GetPidlSize(desktopPidl)))
+			if (Helper.TotalSize(chosenPidl) == Helper.TotalSize(desktopPidl)
+				&& ShellNativeHelpers.PidlsEqual(chosenPidl, desktopPidl, Helper.TotalSize(desktopPidl)))
 			{
 				// Picking the desktop frees the chosen PIDL and stores a null handle as the root.
 				PidlAllocator.Free(chosenPidl);

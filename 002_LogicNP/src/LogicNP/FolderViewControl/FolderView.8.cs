@@ -114,15 +114,15 @@ namespace LogicNP.FolderViewControl
 				IntPtr pidlChild = IntPtr.Zero;
 				// InsertChildItem takes a parent folder plus a single relative child pidl, so the
 				// full pidl is split into its parent and last item first.
-				parentFolder = ShellHelper.GetParentFolder(ref pidlParent, pidl);
-				ShellHelper.SplitPidl(ref pidlParent, ref pidlChild, pidl, PidlAllocator);
+				parentFolder = Helper.ExtractFolder(ref pidlParent, pidl);
+				Helper.SplitItemID(ref pidlParent, ref pidlChild, pidl, PidlAllocator);
 				// The clone of the child is freed below with PidlAllocator, together with
 				// pidlParent.
-				pidlChild = ShellHelper.ClonePidl(PidlAllocator, pidlChild);
+				pidlChild = Helper.CopyITEMID(PidlAllocator, pidlChild);
 				InsertChildItem(parentFolder, pidlParent, pidlChild, NativeMethods.TVI_ROOT);
 				// The parent folder and both pidls are released right after the insert; the
 				// parentFolder variable is then reused for the folder of pidl itself.
-				ShellHelper.ReleaseComObject(parentFolder);
+				Helper.ReleaseComObject(parentFolder);
 				parentFolder = null;
 				PidlAllocator.Free(pidlParent);
 				PidlAllocator.Free(pidlChild);
@@ -342,7 +342,7 @@ namespace LogicNP.FolderViewControl
 			// columnSettings is released and cleared, so it never outlives one call.
 			if(columnSettings != null)
 			{
-				ShellHelper.ReleaseComObject(columnSettings);
+				Helper.ReleaseComObject(columnSettings);
 				columnSettings = null;
 			}
 		}
@@ -841,7 +841,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnContact(object sender, System.EventArgs e)
 		{
 			// The page to open is read from PackedStringTable.
-			ShellHelper.OpenUrl(PackedStringTable.ReadPackedString(461));
+			Helper.OpenURL(PackedStringTable.ReadPackedString(461));
 		}
 
 		/// <summary>
@@ -850,7 +850,7 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnOpenHelp(object sender, System.EventArgs e)
 		{
-			string strFilePath = ShellHelper.GetInstallFolder();
+			string strFilePath = Helper.GetInstallDir();
 			// Without an install folder nothing is opened; otherwise the file name from
 			// PackedStringTable is joined to that folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
@@ -864,7 +864,7 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnOpenSamples(object sender, System.EventArgs e)
 		{
-			string strFilePath = ShellHelper.GetInstallFolder();
+			string strFilePath = Helper.GetInstallDir();
 			// Same guard as OnOpenHelp, with a different PackedStringTable entry for the path
 			// inside the install folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
@@ -879,7 +879,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnViewOrderInfo(object sender, System.EventArgs e)
 		{
 			// The page to open is read from PackedStringTable.
-			ShellHelper.OpenUrl(PackedStringTable.ReadPackedString(886));
+			Helper.OpenURL(PackedStringTable.ReadPackedString(886));
 		}
 
 		#endregion

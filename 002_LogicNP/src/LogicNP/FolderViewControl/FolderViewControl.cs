@@ -354,14 +354,14 @@ namespace LogicNP.FolderViewControl {
 			if (IsEmptyItem(record))
 				return new NodeEntry(IntPtr.Zero, 0, handle);
 
-			return new NodeEntry(record->FullPidl, ShellHelper.GetPidlItemCount(record->FullPidl), handle);
+			return new NodeEntry(record->FullPidl, Helper.GetItemIDCount(record->FullPidl), handle);
 		}
 		/// <summary>
 		/// Returns 0 after refreshing the whole tree when the pidl has no items, and returns 1
 		/// otherwise.
 		/// </summary>
 		internal unsafe int CollectAffectedNodes(IntPtr pidl) {
-			int depth = ShellHelper.GetPidlItemCount(pidl);
+			int depth = Helper.GetItemIDCount(pidl);
 			IntPtr lastItem = IntPtr.Zero;
 			IntPtr parentPidl = IntPtr.Zero;
 			IShellFolder parentFolder = null;
@@ -380,7 +380,7 @@ namespace LogicNP.FolderViewControl {
 					parentPidl = NativeMethods.NullHandle;
 					parentFolder = RootFolder2;
 				} else {
-					ShellHelper.SplitPidl(ref parentPidl, ref lastItem, pidl, PidlAllocator);
+					Helper.SplitItemID(ref parentPidl, ref lastItem, pidl, PidlAllocator);
 					ShellHelper.BindToFolder(RootFolder2, parentPidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
 				}
 

@@ -1,6 +1,7 @@
-// Node types that the folder tree's files use under other names, joined to the ones in AboutDlg.cs
-// (same layout or same job); this file builds together with AboutDlg.cs.
+// Types that the folder tree's files use under other names, joined to ones that build only
+// together with FolderView (AboutDlg.cs, App/Interop/DataObject.cs).
 global using NodeRecord = LogicNP.FolderViewControl.TVITEMDATA;
 global using ShellItemData = LogicNP.FolderViewControl.TVITEMDATA;
 global using NodeEntry = LogicNP.FolderViewControl.NodeInfo;
 global using CheckedNodeCollection = LogicNP.FolderViewControl.CheckedNodesEnumerator;
+global using FormatEtcEnumerator = App.Interop.FormatEnumerator;

@@ -132,7 +132,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return ShellNativeHelpers.IconFromHandle(hicon);
+				return Helper.IconFromHICON(hicon);
 		}
 
 		[Description("Gets the shell icon for the item represented by the PIDL")]
@@ -152,7 +152,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return ShellNativeHelpers.IconFromHandle(hicon);
+				return Helper.IconFromHICON(hicon);
 		}
 
 		[Description("Gets the shell icon for the item represented by the PIDL")]
@@ -170,7 +170,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return ShellNativeHelpers.IconFromHandle(hicon);
+				return Helper.IconFromHICON(hicon);
 		}
 
 		[Description("Gets the display name for the item representing the PIDL")]
