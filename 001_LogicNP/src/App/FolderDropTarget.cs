@@ -11,7 +11,7 @@ namespace App
 	/// </summary>
 	internal partial class FolderDropTarget : IByteStream
 	{
-		public FolderDropTarget(FolderView control)
+		public FolderDropTarget(FolderBrowserControl control)
 		{
 			this.control = control;
 			m_dwDropEffect = DragDropEffects.None;
@@ -60,7 +60,7 @@ namespace App
 
 		#region Drop Target Members
 
-		unsafe int IByteStream.ReadSection(IntPtr pDataObject, uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
+		unsafe int IByteStream.ReadBytes(IntPtr pDataObject, uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
 		{
 			m_pDataObject = ConvertDataObject(pDataObject);
 			LoadDropHelper();
@@ -109,7 +109,7 @@ namespace App
 			return 0;	// success!
 		}
 
-		unsafe int IByteStream.WriteSection(uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
+		unsafe int IByteStream.WriteBytes(uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
 		{
 			if (DropHelper != null)
 			{
@@ -147,7 +147,7 @@ namespace App
 				// A dummy item gets no folder target, so dwEffect is set to 0 below, though
 				// DragOverAllowed may still raise it.
 				ItemIdHeader* pItem = (ItemIdHeader*)control.GetItemData(hitInfo.Token);
-				if (!FolderView.IsDummyItem(pItem))
+				if (!FolderBrowserControl.IsDummyItem(pItem))
 				{
 					// A null pidl means the item is the desktop root, so the object comes from the
 					// desktop folder rather than from binding to a parent.
@@ -263,7 +263,7 @@ namespace App
 			return 0;
 		}
 
-		unsafe int IByteStream.ReadAll(IntPtr pDataObject, uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
+		unsafe int IByteStream.SeekTo(IntPtr pDataObject, uint grfKeyState, BlockDescriptor pt, uint* pdwEffect)
 		{
 			try
 			{
@@ -300,7 +300,7 @@ namespace App
 			if (control.GetItemStruct(ref hitInfo) != IntPtr.Zero)
 			{
 				ItemIdHeader* pItem = (ItemIdHeader*)control.GetItemData(hitInfo.Token);
-				if (!FolderView.IsDummyItem(pItem))
+				if (!FolderBrowserControl.IsDummyItem(pItem))
 				{
 					IntPtr pidlChild = IntPtr.Zero;
 					if (pItem->Pidl == IntPtr.Zero)
@@ -494,7 +494,7 @@ namespace App
 			return (int)control.m_pdwCachedEffect;
 		}
 
-		readonly FolderView control;
+		readonly FolderBrowserControl control;
 		uint m_dwLastDragOverEffect;
 		DragDropEffects m_dwDropEffect;
 		FOVDataObject m_pDataObject;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace FlagEditors
 {
   /// <summary>
-  /// Information dialog that stays on top and opens its four links through ShellApi.
+  /// Information dialog that stays on top and opens its four links through Helper.OpenURL.
   /// </summary>
   internal class NoticeForm : System.Windows.Forms.Form
   {
@@ -223,26 +223,26 @@ namespace FlagEditors
     private void llhomepage_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(397));
+      LogicNP.FolderViewControl.Helper.OpenURL(ResourceStringTable.ReadPackedString(397));
     }
 
     private void llforum_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(461));
+      LogicNP.FolderViewControl.Helper.OpenURL(ResourceStringTable.ReadPackedString(461));
     }
 
     private void llsupport_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(551));
+      LogicNP.FolderViewControl.Helper.OpenURL(ResourceStringTable.ReadPackedString(551));
     }
 
     private void llbuy_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
       
       // Unlike the other links, this one opens a different string from the one shown as its text.
-      ShellApi.c41a7f4238062ba03e27ce6d348ce6706(ResourceStringTable.ReadPackedString(886));
+      LogicNP.FolderViewControl.Helper.OpenURL(ResourceStringTable.ReadPackedString(886));
     }
   }
 }

@@ -26,6 +26,42 @@ namespace LogicNP.FolderViewControl
         internal int top;
         internal int right;
         internal int bottom;
+
+        internal RECT(int left, int top, int right, int bottom)
+        {
+            this.left = left;
+            this.top = top;
+            this.right = right;
+            this.bottom = bottom;
+        }
+
+        internal int Left { get { return left; } set { left = value; } }
+        internal int Top { get { return top; } set { top = value; } }
+        internal int Right { get { return right; } set { right = value; } }
+        internal int Bottom { get { return bottom; } set { bottom = value; } }
+        internal int Width { get { return right - left; } }
+        internal int Height { get { return bottom - top; } }
+        internal int GetHeight() { return bottom - top; }
+
+        internal POINT TopLeft
+        {
+            get { return new POINT(left, top); }
+            set { left = value.x; top = value.y; }
+        }
+
+        internal POINT BottomRight
+        {
+            get { return new POINT(right, bottom); }
+            set { right = value.x; bottom = value.y; }
+        }
+
+        internal void SetRect(int left, int top, int right, int bottom)
+        {
+            this.left = left;
+            this.top = top;
+            this.right = right;
+            this.bottom = bottom;
+        }
     }
 
 

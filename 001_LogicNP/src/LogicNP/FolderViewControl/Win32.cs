@@ -66,13 +66,13 @@ namespace LogicNP.FolderViewControl
         public static extern IntPtr GetProcAddress(IntPtr hModule, string lpProcName);
 
         [DllImport("UxTheme.dll")]
-        private extern static bool IsAppThemed();
+        internal extern static bool IsAppThemed();
 
         [DllImport("UxTheme.dll", EntryPoint = "SetWindowTheme", ExactSpelling = true, CharSet = CharSet.Unicode)]
         public static extern int SetWindowTheme(IntPtr hwnd, string pszSubAppName, IntPtr pszSubIdList);
 
         [DllImport("UxTheme.dll")]
-        private extern static bool IsThemeActive();
+        internal extern static bool IsThemeActive();
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         internal static extern bool GetVersionEx(ref OSVERSIONINFO lpVersionInfo);

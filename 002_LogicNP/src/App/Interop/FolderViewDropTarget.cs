@@ -153,12 +153,12 @@ namespace App.Interop {
 			int count = files.Length;
 			// The first path picks the parent folder for the whole list, and the view's handle is
 			// passed only when UiDialogsEnabled is set.
-			IntPtr pidl = ShellHelper.GetPidlFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[0]);
+			IntPtr pidl = Helper.CreateFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[0]);
 			if (pidl == IntPtr.Zero)
 				return 0;
 
 			IntPtr childPidl = IntPtr.Zero;
-			IShellFolder parentFolder = ShellHelper.BindToParent(ref childPidl, pidl);
+			IShellFolder parentFolder = Helper.ExtractFolder(ref childPidl, pidl);
 			// When binding fails, the full pidl is freed before returning, so nothing leaks.
 			if (parentFolder == null) {
 				ownerView.PidlAllocator.Free(pidl);
@@ -168,12 +168,12 @@ namespace App.Interop {
 			// One slot per path. Each full pidl is freed once its relative copy is stored, and a
 			// path that cannot be resolved leaves a zero slot.
 			IntPtr* pidls = (IntPtr*)Marshal.AllocCoTaskMem(files.Length * IntPtr.Size).ToPointer();
-			pidls[0] = ShellHelper.GetRelativePidl(pidl, 1, ownerView.PidlAllocator);
+			pidls[0] = Helper.CloneLastPart(pidl, 1, ownerView.PidlAllocator);
 			ownerView.PidlAllocator.Free(pidl);
 			for (int i = 1; i < files.Length; i++) {
-				pidl = ShellHelper.GetPidlFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[i]);
+				pidl = Helper.CreateFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[i]);
 				if (pidl != IntPtr.Zero) {
-					pidls[i] = ShellHelper.GetRelativePidl(pidl, 1, ownerView.PidlAllocator);
+					pidls[i] = Helper.CloneLastPart(pidl, 1, ownerView.PidlAllocator);
 					ownerView.PidlAllocator.Free(pidl);
 				}
 				else
@@ -232,7 +232,7 @@ namespace App.Interop {
 			IShellFolder parentFolder = null;
 			// An empty parent pidl means the items are relative to RootFolder2 itself, so no bind
 			// is needed.
-			if (!ShellHelper.IsEmptyPidl(parentPidl))
+			if (!Helper.IsTerminator(parentPidl))
 				Helper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
 			else
 				parentFolder = ownerView.RootFolder2;

@@ -265,16 +265,16 @@ namespace LogicNP.FolderViewControl
 				if (0 != (tvi.State & TVIS_EXPANDPARTIAL))
 				{
 					if (expand)
-						OwnerView.fovQueryChildren(tvi.ItemHandle);
+						OwnerView.TraverseNodes(tvi.ItemHandle);
 				}
 				else if (OwnerView.GetChildItem(tvi.ItemHandle) == IntPtr.Zero)
 				{
 					if (expand)
 					{
-						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
+						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
 						if (NativeMethods.SUCCEEDED(hr))
 						{
-							OwnerView.fovInitialize(psfChild, sh->FullPidl, tvi.ItemHandle);
+							OwnerView.PopulateChildren(psfChild, sh->lpifq, tvi.ItemHandle);
 						}
 					}
 				}
@@ -318,16 +318,16 @@ namespace LogicNP.FolderViewControl
 				if (0 != (tvi.State & TVIS_EXPANDPARTIAL))
 				{
 					if (expand)
-						OwnerView.fovQueryChildren(tvi.ItemHandle);
+						OwnerView.TraverseNodes(tvi.ItemHandle);
 				}
 				else if (OwnerView.GetChildItem(tvi.ItemHandle) == IntPtr.Zero)
 				{
 					if (expand)
 					{
-						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
+						var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out psfChild);
 						if (NativeMethods.SUCCEEDED(hr))
 						{
-							OwnerView.fovInitialize(psfChild, sh->FullPidl, tvi.ItemHandle);
+							OwnerView.PopulateChildren(psfChild, sh->lpifq, tvi.ItemHandle);
 						}
 					}
 				}
@@ -383,7 +383,7 @@ namespace LogicNP.FolderViewControl
 			if (desired_cmd == CMD_RENAME)
 			{
 				var hFocus = NativeMethods.SetFocus(OwnerView.Handle);
-				OwnerView.fovStartEditing(NodeHandle);
+				OwnerView.EditLabel(NodeHandle);
 				return true;
 			}
 
@@ -399,20 +399,20 @@ namespace LogicNP.FolderViewControl
 
 			var bChildren = false;
 			// With no full id list no command runs, and the result stays false.
-			if (sh->FullPidl != IntPtr.Zero)
+			if (sh->lpifq != IntPtr.Zero)
 			{
 				IShellFolder psfParent;
 				IntPtr pidlRel = IntPtr.Zero;
 				// The parent folder is bound from the full id list and passed to ExecuteCommand
 				// with the item's relative and full id lists, the position of the last message,
 				// the view's UI dialog setting and the item handle.
-				psfParent = ShellHelper.BindToParent(ref pidlRel, sh->FullPidl);
+				psfParent = Helper.ExtractFolder(ref pidlRel, sh->lpifq);
 
-				bChildren = ShellHelper.ExecuteCommand(
+				bChildren = Helper.ShellExecuteHelper(
 					OwnerView.Handle,
 					psfParent,
-					sh->RelativePidl,
-					sh->FullPidl,
+					sh->lpi,
+					sh->lpifq,
 					desired_cmd,
 					NativeMethods.GetMessagePosition(),
 					OwnerView.UiDialogsEnabled,
@@ -431,7 +431,7 @@ namespace LogicNP.FolderViewControl
 
 				// The parent folder bound above is released on this path, whatever the command's
 				// result.
-				ShellHelper.ReleaseFolder(psfParent);
+				Helper.ReleaseComObject(psfParent);
 				psfParent = null;
 			}
 			return bChildren;
@@ -473,10 +473,10 @@ namespace LogicNP.FolderViewControl
 			// LoadChildren, which reloads the view with this node as the root; a node without a
 			// full id list does nothing.
 			NodeRecord* sh = (NodeRecord*)(void*)OwnerView.GetItemParam(NodeHandle);
-			if (sh->FullPidl != IntPtr.Zero)
+			if (sh->lpifq != IntPtr.Zero)
 			{
 				var idlRel = IntPtr.Zero;
-				var pidlNewRoot = ShellHelper.CopyPidl(sh->FullPidl, NativeMethods.InvalidItem, ref idlRel);
+				var pidlNewRoot = Helper.ConcatPidls(sh->lpifq, NativeMethods.InvalidItem, ref idlRel);
 				var lRet = OwnerView.LoadChildren(pidlNewRoot, true);
 			}
 		}
@@ -488,8 +488,8 @@ namespace LogicNP.FolderViewControl
 		{
 			// Returns the pointer stored in the record itself, or InvalidItem when there is none.
 			NodeRecord* sh = (NodeRecord*)(void*)OwnerView.GetItemParam(NodeHandle);
-			if (sh->FullPidl != IntPtr.Zero)
-				return sh->FullPidl;
+			if (sh->lpifq != IntPtr.Zero)
+				return sh->lpifq;
 			else
 				return NativeMethods.InvalidItem;
 		}
@@ -520,7 +520,7 @@ namespace LogicNP.FolderViewControl
 				if (FolderView.IsPlaceholderItem(sh))
 					return false;
 
-				if (sh->FullPidl == IntPtr.Zero)
+				if (sh->lpifq == IntPtr.Zero)
 					return false;
 
 				ConnectionInfo li = null;
@@ -532,7 +532,7 @@ namespace LogicNP.FolderViewControl
 					// A shell item is created from the full id list, a library object is created,
 					// and SetFormat is called on the library with that item; an HRESULT of 0 means
 					// the node is a library.
-					int hresult = NativeMethods.CreateItemFromIdList(sh->FullPidl, ref NativeMethods.ItemInterfaceId, out punk);
+					int hresult = NativeMethods.CreateItemFromIdList(sh->lpifq, ref NativeMethods.ItemInterfaceId, out punk);
 					if ((hresult == 0) && (punk != IntPtr.Zero))
 					{
 						li = Marshal.GetObjectForIUnknown(punk) as ConnectionInfo;
@@ -591,14 +591,14 @@ namespace LogicNP.FolderViewControl
 			if (FolderView.IsPlaceholderItem(sh))
 				return 0;
 			var hAbsNode = IntPtr.Zero;
-			if (sh->FullPidl == IntPtr.Zero)
+			if (sh->lpifq == IntPtr.Zero)
 			{
 				if (NativeMethods.GetSpecialFolderLocation(OwnerView.Handle, 0, ref hAbsNode) != 0)
 					return 0;
 			}
 			else
 			{
-				hAbsNode = sh->FullPidl;
+				hAbsNode = sh->lpifq;
 			}
 
 			var dsa = default(ShellFileInfo);
@@ -608,7 +608,7 @@ namespace LogicNP.FolderViewControl
 			dsa.Attributes = (uint)dwMask0;
 			var dwRet = NativeMethods.GetFileInfo(hAbsNode, 0, ref dsa, Marshal.SizeOf(dsa), SHGFI_PIDL | SHGFI_ATTRIBUTES | SHGFI_ATTR_SPECIFIED);
 			// Only the list fetched above is freed; the record's list is not.
-			if (sh->FullPidl == IntPtr.Zero)
+			if (sh->lpifq == IntPtr.Zero)
 				OwnerView.PidlAllocator.Free(hAbsNode);
 			return (int)(dsa.Attributes);
 		}
@@ -617,7 +617,7 @@ namespace LogicNP.FolderViewControl
 		{
 			get
 			{
-				return OwnerView.fovGetItemText(NodeHandle);
+				return OwnerView.GetItemText(NodeHandle);
 			}
 			set
 			{
@@ -674,8 +674,8 @@ namespace LogicNP.FolderViewControl
 			// The relative id list is returned only when the record also has a full id list;
 			// otherwise the result is InvalidItem.
 			NodeRecord* sh = (NodeRecord*)(void*)OwnerView.GetItemParam(NodeHandle);
-			if (sh->FullPidl != IntPtr.Zero)
-				return sh->RelativePidl;
+			if (sh->lpifq != IntPtr.Zero)
+				return sh->lpi;
 			else
 				return NativeMethods.InvalidItem;
 		}
@@ -732,8 +732,8 @@ namespace LogicNP.FolderViewControl
 				if (FolderView.IsPlaceholderItem(sh))
 					return;
 
-				if (sh->FullPidl != IntPtr.Zero)
-					OwnerView.FillItemInfo(sh->FullPidl, ref tvi);
+				if (sh->lpifq != IntPtr.Zero)
+					OwnerView.FillItemInfo(sh->lpifq, ref tvi);
 				else
 				{
 					IntPtr hAbsNode = IntPtr.Zero;
@@ -745,7 +745,7 @@ namespace LogicNP.FolderViewControl
 			}
 			else
 				tvi.Image = tvi.SelectedImage = iNewVal;
-			var bRet = OwnerView.fovSetItem(ref tvi);
+			var bRet = OwnerView.SetItem(ref tvi);
 		}
 
 		private int fovGetSelectedIconIndex()
@@ -771,8 +771,8 @@ namespace LogicNP.FolderViewControl
 				if (FolderView.IsPlaceholderItem(sh))
 					return;
 
-				if (sh->FullPidl != IntPtr.Zero)
-					OwnerView.FillItemInfo(sh->FullPidl, ref tvi);
+				if (sh->lpifq != IntPtr.Zero)
+					OwnerView.FillItemInfo(sh->lpifq, ref tvi);
 				else
 				{
 					IntPtr hAbsNode = IntPtr.Zero;
@@ -783,7 +783,7 @@ namespace LogicNP.FolderViewControl
 			}
 			else
 				tvi.SelectedImage = iNewVal;
-			var bRet = OwnerView.fovSetItem(ref tvi);
+			var bRet = OwnerView.SetItem(ref tvi);
 		}
 
 		/// <summary>
@@ -813,7 +813,7 @@ namespace LogicNP.FolderViewControl
 			}
 			set
 			{
-				var hResult = OwnerView.fovExpand(NodeHandle, value ? TVE_EXPAND : TVE_COLLAPSE);
+				var hResult = OwnerView.ExpandNode(NodeHandle, value ? TVE_EXPAND : TVE_COLLAPSE);
 			}
 		}
 
@@ -932,7 +932,7 @@ namespace LogicNP.FolderViewControl
 			if (iRet != 0)
 				return false;
 
-			bool specialFolder = OwnerView.RootFolder2.CompareIDs(0, sh->FullPidl, hAbsNode) == 0;
+			bool specialFolder = OwnerView.RootFolder2.CompareIDs(0, sh->lpifq, hAbsNode) == 0;
 			OwnerView.PidlAllocator.Free(hAbsNode);
 
 			return specialFolder;
@@ -958,11 +958,11 @@ namespace LogicNP.FolderViewControl
 			// The node is expanded first so its children exist and it stays expanded; the children
 			// are then compared in order by exact, case-sensitive text, the first match wins among
 			// duplicates, and zero means no match.
-			var hExpand = OwnerView.fovExpand(NodeHandle, TVE_EXPAND);
+			var hExpand = OwnerView.ExpandNode(NodeHandle, TVE_EXPAND);
 			var hChild = OwnerView.GetChildItem(NodeHandle);
 			while (hChild != IntPtr.Zero)
 			{
-				var strCurrentTitle = OwnerView.fovGetItemText(hChild);
+				var strCurrentTitle = OwnerView.GetItemText(hChild);
 				if (lpszTitle == strCurrentTitle)
 					return hChild;
 				hChild = OwnerView.GetItemRelative(hChild, TVGN_NEXT);
@@ -998,7 +998,7 @@ namespace LogicNP.FolderViewControl
 			if (ptx == -1 && pty == -1)
 			{
 				NativeRect r = default;
-				OwnerView.fovGetItemRect(NodeHandle, ref r, true);
+				OwnerView.GetItemBounds(NodeHandle, ref r, true);
 				OwnerView.ClientToScreen(ref r);
 				pos.X = r.Left;
 				pos.Y = r.Top + r.Height() / 2;
@@ -1028,10 +1028,10 @@ namespace LogicNP.FolderViewControl
 
 			IShellFolder psfParent = null;
 			var pidlRel = NativeMethods.InvalidItem;
-			psfParent = ShellHelper.BindToParent(ref pidlRel, sh->FullPidl);
+			psfParent = Helper.ExtractFolder(ref pidlRel, sh->lpifq);
 
 			OwnerView.ShowContextMenu(psfParent, pidlRel, ref pos, NodeHandle);
-			ShellHelper.ReleaseFolder(psfParent);
+			Helper.ReleaseComObject(psfParent);
 			psfParent = null;
 		}
 
@@ -1063,7 +1063,7 @@ namespace LogicNP.FolderViewControl
 			// The parent is read before the delete, because it can no longer be looked up from a
 			// deleted item.
 			var hParent = OwnerView.GetParentItem(NodeHandle);
-			var hResult = OwnerView.fovDeleteItem(NodeHandle);
+			var hResult = OwnerView.DeleteItem(NodeHandle);
 
 			// When the deleted item was the last child, the parent's children count is set to 0 so
 			// the parent no longer shows an expand button.
@@ -1074,7 +1074,7 @@ namespace LogicNP.FolderViewControl
 				tvi.Mask = TVIF_CHILDREN;
 				var hGet = OwnerView.SendTreeViewMessage(ref tvi);
 				tvi.Children = 0;
-				var hr = OwnerView.fovSetItem(ref tvi);
+				var hr = OwnerView.SetItem(ref tvi);
 			}
 		}
 
@@ -1122,7 +1122,7 @@ namespace LogicNP.FolderViewControl
 			if (FolderView.IsPlaceholderItem(sh))
 				return null;
 
-			return OwnerView.Utilities.GetShellIconFromPIDL(new PIDL(sh->FullPidl), iconType);
+			return OwnerView.Utilities.GetShellIconFromPIDL(new PIDL(sh->lpifq), iconType);
 		}
 
 		/// <summary>
@@ -1139,7 +1139,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		public void RefreshChildren()
 		{
-			OwnerView.fovQueryChildren(NodeHandle);
+			OwnerView.TraverseNodes(NodeHandle);
 		}
 
 		/// <summary>
@@ -1147,7 +1147,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		public void RefreshTree()
 		{
-			OwnerView.fovRefreshTree(NodeHandle);
+			OwnerView.RefreshBranch(NodeHandle);
 		}
 
 		/// <summary>
@@ -1161,7 +1161,7 @@ namespace LogicNP.FolderViewControl
 					return false;
 
 				NativeRect rc = default;
-				if (OwnerView.fovGetItemRect(NodeHandle, ref rc, false))
+				if (OwnerView.GetItemBounds(NodeHandle, ref rc, false))
 				{
 					var szTree = OwnerView.ClientSize;
 					// The item counts as visible when its rectangle overlaps the client area even
@@ -1264,7 +1264,7 @@ namespace LogicNP.FolderViewControl
 		{
 			// The tree gets focus first, because label editing starts on the focused tree.
 			var hFocus = NativeMethods.SetFocus(OwnerView.Handle);
-			var hr = OwnerView.fovStartEditing(NodeHandle);
+			var hr = OwnerView.EditLabel(NodeHandle);
 		}
 
 		/// <summary>
@@ -1321,7 +1321,7 @@ namespace LogicNP.FolderViewControl
 					isf = OwnerView.RootFolder2;
 				else
 				{
-					var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->FullPidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out isf);
+					var hr = Helper.BindToObject(OwnerView.RootFolder2, sh->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out isf);
 				}
 			}
 
@@ -1361,7 +1361,7 @@ namespace LogicNP.FolderViewControl
 				// hides the expand button.
 				OwnerView.SendTreeViewMessage(ref tvi);
 				tvi.Children = value ? 1 : 0;
-				var hr = OwnerView.fovSetItem(ref tvi);
+				var hr = OwnerView.SetItem(ref tvi);
 			}
 		}
 
@@ -1399,7 +1399,7 @@ namespace LogicNP.FolderViewControl
 			tvi.ItemHandle = NodeHandle;
 			tvi.Mask = TVIF_INTEGRAL;
 			tvi.Integral = iNewVal;
-			OwnerView.fovSetItem(ref tvi);
+			OwnerView.SetItem(ref tvi);
 		}
 
 		/// <summary>
@@ -1413,7 +1413,7 @@ namespace LogicNP.FolderViewControl
 			NativeRect r = default;
 			// textOnly chooses between the text rectangle and the full row rectangle; the result
 			// uses the rectangle's left, top, width and height.
-			var ret = OwnerView.fovGetItemRect(NodeHandle, ref r, textOnly);
+			var ret = OwnerView.GetItemBounds(NodeHandle, ref r, textOnly);
 			return new Rectangle(r.Left, r.Top, r.Width(), r.Height());
 		}
 

@@ -273,7 +273,7 @@ namespace LogicNP.FolderViewControl {
 			if (Path != null) {
 				// The result is a newly created item id list relative to the given desktop folder;
 				// only a non-zero pointer is wrapped in a PIDL.
-				System.IntPtr pidl = FlagEditors.ShellApi.ILCreateFromPath(System.IntPtr.Zero, desktopFolder, Path);
+				System.IntPtr pidl = Helper.CreateFromPath(System.IntPtr.Zero, desktopFolder, Path);
 				if (pidl != System.IntPtr.Zero)
 					return new PIDL(pidl);
 			}

@@ -177,7 +177,7 @@ namespace LogicNP.FolderViewControl
 			NativeMethods.RegisterDragDrop(Handle, dragController);
 
 			scrollOffset = NativeMethods.RegisterWindowMessage(PackedStringTable.ReadPackedString(1298));
-			NativeMethods.Malloc = ShellHelper.GetMalloc();
+			NativeMethods.Malloc = NativeMethods.GetMalloc();
 
 			// An Initialize handler can supply a different root. A null result means no override,
 			// and the stored starting list is loaded instead.
@@ -326,7 +326,7 @@ namespace LogicNP.FolderViewControl
 				nint hwnd = Handle;
                 // An owner window is passed only when UiDialogsEnabled is set. A zero result
                 // leaves the current root unchanged.
-                nint newPidlRoot = ShellHelper.GetFileSystemItem(UiDialogsEnabled ? Handle : IntPtr.Zero, RootFolder2, value);
+                nint newPidlRoot = Helper.CreateFromPath(UiDialogsEnabled ? Handle : IntPtr.Zero, RootFolder2, value);
 				if (newPidlRoot != IntPtr.Zero) LoadChildren(newPidlRoot, true);
 			}
 		}
@@ -399,10 +399,10 @@ namespace LogicNP.FolderViewControl
 			bool isFile = (path != String.Empty);
 			if (!isFile)
 			{
-                if ((*selected).AbsolutePidl == IntPtr.Zero)
+                if ((*selected).lpifq == IntPtr.Zero)
                     folder = RootFolder2;
                 else
-                    if (NativeMethods.Failed(Helper.BindToObject(RootFolder2, (*selected).AbsolutePidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
+                    if (NativeMethods.Failed(Helper.BindToObject(RootFolder2, (*selected).lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
                         return false;
             }
 
@@ -434,7 +434,7 @@ namespace LogicNP.FolderViewControl
 					}
 					
 					// Test the pointers to the IDLs
-					int res = folder.CompareIDs(0, (*ti).RelativePidl, pidl);
+					int res = folder.CompareIDs(0, (*ti).lpi, pidl);
 					if (0 == res)
 					{
 						SelectItem(itemSibling, 9u);

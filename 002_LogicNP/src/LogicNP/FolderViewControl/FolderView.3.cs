@@ -104,7 +104,7 @@ namespace LogicNP.FolderViewControl
 
 				// Redraw stays off while every node is deleted and the root is inserted again, and
 				// it is turned back on just before returning.
-				SetRedraw(0);
+				CallBeginEndUpdate(0);
 				DeleteAllItems();
 				if (r) { PidlAllocator.Free(StartingPidlHandle); StartingPidlHandle = pidl;}
 
@@ -123,16 +123,16 @@ namespace LogicNP.FolderViewControl
 				tvi.cChildren = 1;
 				tvi.mask	 = 64;	// TVIF_CHILDREN
 				SetItem(ref tvi);
-				SelectTreeItem(desktopPidl, 9);
+				SelectNode(desktopPidl, 9);
 
 				// PidlsHandle is the default starting node for the SelectNode overloads, so it
 				// must point at the new root.
 				PidlsHandle = PidlHandle = desktopPidl;
-				ExpandItem(GetRootItem(), 2);
+				ExpandNode(GetRootItem(), 2);
 
 				// Listeners are told about the selection before redraw resumes.
 				if (afterSelectHandler != null) afterSelectHandler(this, EventArgs.Empty);
-				SetRedraw(1);
+				CallBeginEndUpdate(1);
 				return 1;
 			}			
 		}
@@ -247,12 +247,12 @@ namespace LogicNP.FolderViewControl
 			{
 				if ((attribs & NodeAttributes.FileSys) != 0)
 				{
-					columnSettings.GetIconIndex(lpi->pidlRel, 2, ref test);
+					columnSettings.GetIconIndex(lpi->lpi, 2, ref test);
 					pIconLeft = GetCachedImageIndex(test);
 					if ((attribs & NodeAttributes.Folder) == 0) pIconRight = pIconLeft;
 					else
 					{
-						columnSettings.GetIconIndex(lpi->pidlRel, 1, ref test);
+						columnSettings.GetIconIndex(lpi->lpi, 1, ref test);
 						pIconRight = GetCachedImageIndex(test);
 					}
 					return;
@@ -260,7 +260,7 @@ namespace LogicNP.FolderViewControl
 			}
 			ShellFileInfo sfi = new ShellFileInfo();
 			int flags = 16393;	// SHGFI_SYSICONINDEX | SHGFI_PIDL | SHGFI_SMALLICON
-			NativeMethods.SHGetFileInfo(lpi->pidlFQ, 0, ref sfi, Marshal.SizeOf(sfi), flags);
+			NativeMethods.SHGetFileInfo(lpi->lpifq, 0, ref sfi, Marshal.SizeOf(sfi), flags);
 			pIconLeft = GetCachedImageIndex(sfi.iIcon);
 			if ((attribs & NodeAttributes.Folder) == 0)
 			{
@@ -268,7 +268,7 @@ namespace LogicNP.FolderViewControl
 				return;
 			}
 
-			NativeMethods.SHGetFileInfo(lpi->pidlFQ, 0, ref sfi, Marshal.SizeOf(sfi), flags | 2);	// SHGFI_OPENICON
+			NativeMethods.SHGetFileInfo(lpi->lpifq, 0, ref sfi, Marshal.SizeOf(sfi), flags | 2);	// SHGFI_OPENICON
 			pIconRight = GetCachedImageIndex(sfi.iIcon);
 		}
 
@@ -283,7 +283,7 @@ namespace LogicNP.FolderViewControl
 
 			if (activeItemContext != null)
 			{
-				if (activeItemContext.GetOverlayIndex(lpi->pidlRel, out overlay) != 0) return;
+				if (activeItemContext.GetOverlayIndex(lpi->lpi, out overlay) != 0) return;
 				overlay = GetOverlayImageIndex(overlay);
 			}
 			else if ((attribs & NodeAttributes.Link) != 0) overlay = GetOverlayImageIndex(LinkOverlayIcon);
@@ -336,10 +336,10 @@ namespace LogicNP.FolderViewControl
 
 		internal bool IsNonFileSystemItem(IntPtr nodeHandle)
 		{
-			// Bits 12 to 15 of the item state hold a NodeFileType; for example, state 0x2000
+			// Bits 12 to 15 of the item state hold a NodeCheckStates; for example, state 0x2000
 			// yields type 2.
-			NodeFileType type = (NodeFileType)(GetItemStateFlags(nodeHandle, 0xF000) >> 12);
-			return type == NodeFileType.Virtual || type == NodeFileType.Physical;
+			NodeCheckStates type = (NodeCheckStates)(GetItemStateFlags(nodeHandle, 0xF000) >> 12);
+			return type == NodeCheckStates.Checked || type == NodeCheckStates.SelfAndChildChecked;
 		}
 
 		/// <summary>
@@ -357,7 +357,7 @@ namespace LogicNP.FolderViewControl
 			if (selected != IntPtr.Zero) record = (NodeRecord*)GetItemParam(selected).ToPointer();
 
 			IntPtr unused = IntPtr.Zero;
-			if (record != null && record->pidlFQ != IntPtr.Zero) selectedPidl = ShellHelper.CopyPidl(record->pidlFQ, IntPtr.Zero, ref unused);
+			if (record != null && record->lpifq != IntPtr.Zero) selectedPidl = Helper.ConcatPidls(record->lpifq, IntPtr.Zero, ref unused);
 
 			// IsSelecting covers the reload and the reselection, and the finally block clears it
 			// even when either call throws.
@@ -458,19 +458,19 @@ namespace LogicNP.FolderViewControl
 			}
 
 			NodeRecord* record = (NodeRecord*)GetItemParam(selected).ToPointer();
-			if (record->pidlFQ != IntPtr.Zero)
+			if (record->lpifq != IntPtr.Zero)
 			{
 				IShellFolder folder;
 				IntPtr parentPidl = IntPtr.Zero;
-				folder = Helper.ExtractFolder(ref parentPidl, record->pidlFQ);
+				folder = Helper.ExtractFolder(ref parentPidl, record->lpifq);
 				SetViewStyle(1);
-				bool invoked = ShellHelper.InvokeCommand(Handle, folder, record->pidlRel, record->pidlFQ, command, NativeMethods.GetOwnerWindow(), UiDialogsEnabled, this, selected);
+				bool invoked = Helper.ShellExecuteHelper(Handle, folder, record->lpi, record->lpifq, command, NativeMethods.GetOwnerWindow(), UiDialogsEnabled, this, selected);
 				// Only a successful command 3 clears the marked item, marks the selected node and
 				// remembers it in iconHandle.
 				if (invoked && command == 3)
 				{
 					ClearMarkedItem();
-					MarkItem(selected, true);
+					SetItemCut(selected, true);
 					iconHandle = selected;
 				}
 				Helper.ReleaseComObject(folder);

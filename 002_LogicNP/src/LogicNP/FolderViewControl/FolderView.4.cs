@@ -51,7 +51,7 @@ namespace LogicNP.FolderViewControl {
 					if (e.KeyCode == Keys.F2)
 					{
 						NativeMethods.SetFocus(this.Handle);
-						this.BeginEditLabel(this.GetSelectedItem());
+						this.EditLabel(this.GetSelectedItem());
 					}
 				}
 				else
@@ -75,7 +75,7 @@ namespace LogicNP.FolderViewControl {
 						if (this.RaiseBeforeShellCommandExecute(PackedStringTable.ReadPackedString(1467), this.GetSelectedItem()))
 						{
 							NativeMethods.SetFocus(this.Handle);
-							this.BeginEditLabel(this.GetSelectedItem());
+							this.EditLabel(this.GetSelectedItem());
 						}
 					}
 					else if (e.KeyCode == Keys.F5)
@@ -269,10 +269,10 @@ namespace LogicNP.FolderViewControl {
 				// only when the item has no child yet, which makes the first expansion the point
 				// where a folder is enumerated.
 				if ((pnm->Target.State & 128) != 0)
-					RefreshChildren(pnm->Target.ItemHandle);
+					TraverseNodes(pnm->Target.ItemHandle);
 				else if (GetChildItem(pnm->Target.ItemHandle) == IntPtr.Zero)
-					if (NativeMethods.Succeeded(Helper.BindToObject(RootFolder2, ri->Pidl, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
-						PopulateChildren(folder, ri->Pidl, pnm->Target.ItemHandle);
+					if (NativeMethods.Succeeded(Helper.BindToObject(RootFolder2, ri->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
+						PopulateChildren(folder, ri->lpifq, pnm->Target.ItemHandle);
 			}
 
 			result = IntPtr.Zero;
@@ -324,9 +324,9 @@ namespace LogicNP.FolderViewControl {
 				else
 				{
 					IntPtr pidlLast = IntPtr.Zero;
-					IShellFolder parentFolder = Helper.ExtractFolder(ref pidlLast, ri->Pidl);
+					IShellFolder parentFolder = Helper.ExtractFolder(ref pidlLast, ri->lpifq);
 					ShowContextMenu(parentFolder, pidlLast, ref pt, hitTest.Cursor);
-					ShellHelper.ReleaseFolder(parentFolder);
+					Helper.ReleaseComObject(parentFolder);
 					parentFolder = null;
 				}
 			}
@@ -344,8 +344,8 @@ namespace LogicNP.FolderViewControl {
 
 			NodeRecord* ri = (NodeRecord*) pnm->Source.Param.ToPointer();
 			if (ri != null)
-				if (ri->Pidl != IntPtr.Zero)
-					PidlAllocator.Free(ri->Pidl);
+				if (ri->lpifq != IntPtr.Zero)
+					PidlAllocator.Free(ri->lpifq);
 			Marshal.FreeCoTaskMem(new IntPtr(ri));
 
 			nodeCache.Remove(pnm->Source.ItemHandle);
@@ -406,7 +406,7 @@ namespace LogicNP.FolderViewControl {
 			else
 			{
 				NodeRecord* ri = (NodeRecord*) pnm->Target.Param.ToPointer();
-				RaiseNodeChanged(pnm->Target.ItemHandle, ri->Pidl, IsItemExpanded(pnm->Target.ItemHandle), !IsPlaceholderItem(ri) && !IsSettingPidls);
+				RaiseNodeChanged(pnm->Target.ItemHandle, ri->lpifq, IsItemExpanded(pnm->Target.ItemHandle), !IsPlaceholderItem(ri) && !IsSettingPidls);
 			}
 
 			hostWindowHandle = IntPtr.Zero;
@@ -419,15 +419,15 @@ namespace LogicNP.FolderViewControl {
 		/// </summary>
 		internal static unsafe bool IsEmptyItem(NodeRecord* ri)
 		{
-			if (ri->ShellFolderPtr == IntPtr.Zero)
-				return ri->Pidl == IntPtr.Zero;
+			if (ri->hItem == IntPtr.Zero)
+				return ri->lpifq == IntPtr.Zero;
 			return false;
 		}
 
 		internal static unsafe bool IsPlaceholderItem(NodeRecord* ri)
 		{
-			if (ri->ShellFolderPtr != IntPtr.Zero)
-				return ri->Pidl == IntPtr.Zero;
+			if (ri->hItem != IntPtr.Zero)
+				return ri->lpifq == IntPtr.Zero;
 			return false;
 		}
 
@@ -464,7 +464,7 @@ namespace LogicNP.FolderViewControl {
 				rootHandle = IntPtr.Zero;
 				IntPtr node = GetSelectedItem();
 				NodeRecord* ri = (NodeRecord*) GetItemParam(node).ToPointer();
-				RaiseNodeChanged(node, ri->Pidl, IsItemExpanded(node), IsPlaceholderItem(ri) && !IsSettingPidls);
+				RaiseNodeChanged(node, ri->lpifq, IsItemExpanded(node), IsPlaceholderItem(ri) && !IsSettingPidls);
 				return;
 			}
 
@@ -513,7 +513,7 @@ namespace LogicNP.FolderViewControl {
 				// node is enabled.
 				GetItemState((IntPtr)3);
 				if ((dragOverEffect & DragOverEffects.AutoExpandHoverNode) != 0)
-					ExpandItem(windowHandle, 2);
+					ExpandNode(windowHandle, 2);
 			}
 		}
 	}

@@ -62,7 +62,7 @@ namespace LogicNP.FolderViewControl
 			if (!IsPlaceholderItem(pNode1))
 			{
 				if (!IsPlaceholderItem(pNode2))
-					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->relativePidl, pNode2->relativePidl));
+					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->lpi, pNode2->lpi));
 			}
 
 			// If either item is a placeholder, the result is always -1, so placeholders never
@@ -85,7 +85,7 @@ namespace LogicNP.FolderViewControl
 			if (comparison == int.MinValue)
 			{
 				if (!IsPlaceholderItem(pNode1) && !IsPlaceholderItem(pNode2))
-					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->relativePidl, pNode2->relativePidl));
+					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->lpi, pNode2->lpi));
 				return -1;
 			}
 			return comparison;
@@ -131,7 +131,7 @@ namespace LogicNP.FolderViewControl
 				tvi.hItem = item;
 				tvi.lParam = lParam;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -146,7 +146,7 @@ namespace LogicNP.FolderViewControl
 				tvi.state = state;
 				tvi.stateMask = stateMask;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -160,7 +160,7 @@ namespace LogicNP.FolderViewControl
 				tvi.hItem = item;
 				tvi.pszText = text;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -172,7 +172,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		internal unsafe void FillItemText(ItemTextInfo* info, ref IntPtr result)
 		{
-			string s = GetNodeLabel(info->hItem);
+			string s = GetItemText(info->hItem);
 			if (s == null)
 				s = string.Empty;
 
@@ -203,22 +203,22 @@ namespace LogicNP.FolderViewControl
 				if (IsPlaceholderItem(pNodeData))
 					continue;
 
-				IntPtr pidlIn = pNodeData->relativePidl;
+				IntPtr pidlIn = pNodeData->lpi;
 				// CombinePidls may also update the relative PIDL through the ref argument, so the
 				// old value is kept in pidlIn first.
-				IntPtr pidlOut = ShellHelper.CombinePidls(parentPidl, pidlIn, ref pNodeData->relativePidl);
+				IntPtr pidlOut = Helper.ConcatPidls(parentPidl, pidlIn, ref pNodeData->lpi);
 
 				// The previous absolute PIDL is owned by the record and must be freed before it is
 				// overwritten.
-				PidlAllocator.Free(pNodeData->absolutePidl);
-				pNodeData->absolutePidl = pidlOut;
+				PidlAllocator.Free(pNodeData->lpifq);
+				pNodeData->lpifq = pidlOut;
 
 				// Writes the updated record pointer back as the item's lParam.
 				SendTreeItemCommand(nd, new IntPtr(pNodeData));
 
 				// Recursion uses the freshly built absolute PIDL, so children are combined against
 				// their parent's new path.
-				SortTreeNodes(nd, pNodeData->absolutePidl);
+				SortTreeNodes(nd, pNodeData->lpifq);
 			}
 		}
 
@@ -281,13 +281,13 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			if (dragController.DropHelper != null)
-				dragController.DropHelper.SetFilterFlags(0);
+			if (dragController.dropHelper != null)
+				dragController.dropHelper.SetPosition(0);
 
 			base.OnPaint(e);
 
-			if (dragController.DropHelper != null)
-				dragController.DropHelper.SetFilterFlags(1);
+			if (dragController.dropHelper != null)
+				dragController.dropHelper.SetPosition(1);
 		}
 
 		/// <summary>
@@ -383,7 +383,7 @@ namespace LogicNP.FolderViewControl
 
 			// Detaches the list from the tree before destroying it, so the tree never references a
 			// destroyed image list.
-			SetTreeImageList(NativeMethods.NullHandle, 0);
+			SetImageList(NativeMethods.NullHandle, 0);
 			NativeMethods.ImageListDestroy(CustomIconListHandle);
 			CustomIconListHandle = IntPtr.Zero;
 
@@ -413,7 +413,7 @@ namespace LogicNP.FolderViewControl
 			OverlayIconCount = 1;
 			iconCache.Clear();
 
-			SetTreeImageList(CustomIconListHandle, 0);
+			SetImageList(CustomIconListHandle, 0);
 		}
 		#endregion
 

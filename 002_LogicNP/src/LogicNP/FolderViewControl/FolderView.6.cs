@@ -41,7 +41,7 @@ namespace LogicNP.FolderViewControl
 			uint hitFlags = 0;
 			// FV_HitTest fills hitFlags with the part of the item that was hit and returns the
 			// item handle, or zero when the point is over no item.
-			IntPtr hitItem = FV_HitTest(cursor, ref hitFlags);
+			IntPtr hitItem = HitTest(cursor, ref hitFlags);
 			// icon, label or state icon of an item
 			if ((hitFlags & 70u) != 0)
 			{
@@ -73,7 +73,7 @@ namespace LogicNP.FolderViewControl
 			NativeMethods.GetCursorPos(ref cursor);
 			NativeMethods.ScreenToClient(this.Handle, ref cursor);
 			uint hitFlags = 0;
-			IntPtr hitItem = FV_HitTest(cursor, ref hitFlags);
+			IntPtr hitItem = HitTest(cursor, ref hitFlags);
 			// When the point is over no item, no event is raised, but the result is still set to
 			// zero.
 			if (hitItem != IntPtr.Zero)
@@ -151,7 +151,7 @@ namespace LogicNP.FolderViewControl
 			ShowContextMenu(parentFolder, relativePidl, ref menuPoint, handleCurrent);
 			// The parent folder is released only after ShowContextMenu returns, so it stays valid
 			// while the menu is in use.
-			ShellNativeHelpers.ReleaseShellFolder(parentFolder);
+			Helper.ReleaseComObject(parentFolder);
 		}
 
 		[ DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden),
@@ -192,7 +192,7 @@ namespace LogicNP.FolderViewControl
 			// colour. backColorWin32 itself is left unchanged, so re-enabling brings the chosen
 			// colour back.
 			int bgIndex = Enabled ? backColorWin32 : System.Drawing.ColorTranslator.ToWin32(SystemColors.Control);
-			IntPtr pBGColor = FV_SetBGColor(bgIndex);
+			IntPtr pBGColor = SetBackColor(bgIndex);
 			NativeMethods.SetImageListBkColor(CustomIconListHandle, bgIndex);
 		}
 
@@ -257,7 +257,7 @@ namespace LogicNP.FolderViewControl
 																 // false gives (2, 0, 0). The same pattern is used by
 																 // the other style properties below.
 																 if(IsHandleCreated)
-																	 FV_SetExtendedStyles(value ? 0 : 2,	// TVS_HASLINES
+																	 SetStyleBits(value ? 0 : 2,	// TVS_HASLINES
 																	  value ? 2 : 0,
 																	  0);
 															 }
@@ -273,7 +273,7 @@ namespace LogicNP.FolderViewControl
 																	  {
 																		  isRootLoaded = value;
 																		  if(IsHandleCreated)
-																			  FV_SetExtendedStyles(value ? 0 : 4,	// TVS_LINESATROOT
+																			  SetStyleBits(value ? 0 : 4,	// TVS_LINESATROOT
 																			   value ? 4 : 0,
 																			   0);
 																	  }}}
@@ -288,7 +288,7 @@ namespace LogicNP.FolderViewControl
 															   {
 																   isSortEnabled = value;
 																   if(IsHandleCreated)
-																	   FV_SetExtendedStyles(value ? 0 : 1,	// TVS_HASBUTTONS
+																	   SetStyleBits(value ? 0 : 1,	// TVS_HASBUTTONS
 																	    value ? 1 : 0,
 																	    0);
 															   }}}
@@ -303,7 +303,7 @@ namespace LogicNP.FolderViewControl
 																		{
 																			isFullRowSelect = value;
 																			if(IsHandleCreated)
-																				FV_SetExtendedStyles(value ? 0 : 1024,	// TVS_SINGLEEXPAND
+																				SetStyleBits(value ? 0 : 1024,	// TVS_SINGLEEXPAND
 																				 value ? 1024 : 0,
 																				 0);
 																		}}}
@@ -333,7 +333,7 @@ namespace LogicNP.FolderViewControl
 				if (iconSizeIndex != value)
 				{
 					iconSizeIndex = value;
-					FV_SetIndent(value);
+					SetIndent(value);
 				}}}
 
 		/// <summary>
@@ -346,7 +346,7 @@ namespace LogicNP.FolderViewControl
 																   {
 																	   isHotTracking = value;
 																	   if(IsHandleCreated)
-																		   FV_SetExtendedStyles(value ? 0 : 512,	// TVS_TRACKSELECT
+																		   SetStyleBits(value ? 0 : 512,	// TVS_TRACKSELECT
 																		    value ? 512 : 0,
 																		    0);
 																   }}}
@@ -424,7 +424,7 @@ namespace LogicNP.FolderViewControl
 
 			// Choosing the desktop itself resets the root
 			if (Helper.TotalSize(chosenPidl) == Helper.TotalSize(desktopPidl)
-				&& ShellNativeHelpers.PidlsEqual(chosenPidl, desktopPidl, Helper.TotalSize(desktopPidl)))
+				&& Helper.CompareMemory(chosenPidl, desktopPidl, Helper.TotalSize(desktopPidl)))
 			{
 				// Picking the desktop frees the chosen PIDL and stores a null handle as the root.
 				PidlAllocator.Free(chosenPidl);
@@ -672,7 +672,7 @@ namespace LogicNP.FolderViewControl
 			HitTestInfo hInfo = new HitTestInfo();
 			hInfo.Reference.X = x;
 			hInfo.Reference.Y = y;
-			IntPtr itemFromPath = FV_HitTest(ref hInfo);
+			IntPtr itemFromPath = HitTest(ref hInfo);
 			// htInfo receives the flags even when no node is hit, so a caller can tell which empty
 			// area the point fell in.
 			htInfo = (HitTestInformation)hInfo.Index;
@@ -735,7 +735,7 @@ namespace LogicNP.FolderViewControl
 				if(Enabled)
 				if(IsHandleCreated)
 				{
-					IntPtr pBGColor = FV_SetBGColor(c);
+					IntPtr pBGColor = SetBackColor(c);
 					NativeMethods.SetImageListBkColor(CustomIconListHandle, c);
 				}
 			}
@@ -769,7 +769,7 @@ namespace LogicNP.FolderViewControl
 				foreColorWin32 = c;
 				// The stored value is pushed to the tree only when the window exists.
 				if(IsHandleCreated)
-				{IntPtr pFGColor = FV_SetFGColor(c);}
+				{IntPtr pFGColor = SetTextColor(c);}
 			}
 		}
 

@@ -298,7 +298,7 @@ namespace LogicNP.FolderViewControl
 			bGet = NativeMethods.ImageList_GetIconSize( CustomIconListHandle, ref bmWidth, ref bmHeight );
 			
 			// Create and install a state image imagelist on the folder view
-			IntPtr hOldStateImages = SetTreeImageList(NativeMethods.NullPtr, 2 /*TVSIL_STATE*/);
+			IntPtr hOldStateImages = SetImageList(NativeMethods.NullPtr, 2 /*TVSIL_STATE*/);
 			
 			// The tree's state list is detached first, so the tree never points at the list being
 			// destroyed here.
@@ -314,7 +314,7 @@ namespace LogicNP.FolderViewControl
 			int index = NativeMethods.ImageList_AddMasked(ImageListHandle, hCheckBmp, transparentColor);
 			NativeMethods.DeleteObject(hCheckBmp);
 			// Set the state image
-			IntPtr hOldImageList = SetTreeImageList(ImageListHandle, 2 /*TVSIL_STATE*/);			
+			IntPtr hOldImageList = SetImageList(ImageListHandle, 2 /*TVSIL_STATE*/);			
 			// The strip is disposed here whether it came from the caller (cloned), the themed
 			// drawing or the resource.
 			checkBoxStrip.Dispose();
@@ -379,7 +379,7 @@ namespace LogicNP.FolderViewControl
 					const int showSelAlways = 0x0020; // TVS_SHOWSELALWAYS
 
 					if( IsHandleCreated )
-                        ModifyTreeStyle(value ? showSelAlways : 0, 
+                        SetStyleBits(value ? showSelAlways : 0, 
 										value ? 0 : showSelAlways, 0);
 				}
 			}
@@ -420,7 +420,7 @@ namespace LogicNP.FolderViewControl
 		public void BeginUpdate()
 		{
 			// Each BeginUpdate should be paired with one EndUpdate so repainting is resumed.
-			SetUpdateState(0); // begin update
+			CallBeginEndUpdate(0); // begin update
 		}
 
 		/// <summary>
@@ -429,7 +429,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		public void EndUpdate(bool invalidate)
 		{
-			SetUpdateState(1); // end update
+			CallBeginEndUpdate(1); // end update
 
 			// Passing true forces a repaint of everything changed while updates were suspended.
 			if( invalidate )
@@ -570,7 +570,7 @@ namespace LogicNP.FolderViewControl
 			// The value returned by GetItemHeight, cut to its low 24 bits, is the fill colour of
 			// the whole strip.
 			int color = this.GetItemHeight() & 0xffffff;
-			ShellHelper.FillRectWithColor(ptr, ref lpRect, color);
+			Helper.FillSolidRect(ptr, ref lpRect, color);
 			IntPtr hTheme = NativeMethods.OpenThemeData(base.Handle, PackedStringTable.ReadPackedString(1959));
 			lpRect.SetRect(17, 0, 34, 13);
 			NativeMethods.DrawThemeBackground(hTheme, ptr, 3, 1, ref lpRect, NativeMethods.NullPtr);
@@ -690,7 +690,7 @@ namespace LogicNP.FolderViewControl
 		public FOVTreeNode AddRootNode(string path, int index)
 		{
 			// With dialogs disabled no owner window is passed.
-			IntPtr pidl = ShellHelper.GetPidlFromPath(UiDialogsEnabled ? base.Handle : IntPtr.Zero, // pass in owner window, so any UI is owned
+			IntPtr pidl = Helper.CreateFromPath(UiDialogsEnabled ? base.Handle : IntPtr.Zero, // pass in owner window, so any UI is owned
 										RootFolder2, 
 										path);
 

@@ -131,7 +131,7 @@ namespace LogicNP.FolderViewControl
 				retNode = desktopPidl;
 				// Binding to pidl gives the folder whose items become the children of the new
 				// node.
-				ShellHelper.BindToFolder(RootFolder2, pidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
+				Helper.BindToObject(RootFolder2, pidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
 				PopulateChildren(parentFolder, pidl, desktopPidl);
 			}
 			return retNode;
@@ -248,9 +248,9 @@ namespace LogicNP.FolderViewControl
 			if(IsEmptyItem(tvitem))
 				comp = RootFolder2;
 			else
-				ShellHelper.BindToFolder(
+				Helper.BindToObject(
 					RootFolder2,
-					(*tvitem).pidl,
+					(*tvitem).lpifq,
 					NativeMethods.NullHandle,
 					ref NativeMethods.IID_IShellFolder,
 					out comp);
@@ -304,7 +304,7 @@ namespace LogicNP.FolderViewControl
 			NodeRecord *tvitem = (NodeRecord *)(void*)GetItemParam(hItem);
 			// columnSettings is set only for nodes other than the desktop. The "as" cast leaves it
 			// null when comparer is not a ColumnLayout.
-			if((*tvitem).pidl != IntPtr.Zero)
+			if((*tvitem).lpifq != IntPtr.Zero)
 				columnSettings = comparer as ColumnLayout;
 			
             int nType = GetItemStateFlags(hItem, TVIS_STATEIMAGEMASK) >> 12;
@@ -321,7 +321,7 @@ namespace LogicNP.FolderViewControl
 				hTemp = (IntPtr)lstNodes[i];
 				InsertChildItem(
 				comparer,
-				(*tvitem).pidl,
+				(*tvitem).lpifq,
 				hTemp,
 				hItem);
 				PidlAllocator.Free(hTemp);
@@ -439,7 +439,7 @@ namespace LogicNP.FolderViewControl
 				{
 					isHovering = value;
 					if(IsHandleCreated)
-						ModifyStyle(value ? 0 : TVS_FULLROWSELECT, 
+						SetStyleBits(value ? 0 : TVS_FULLROWSELECT, 
 							value ? TVS_FULLROWSELECT : 0,
 							0);
 				}
@@ -855,7 +855,7 @@ namespace LogicNP.FolderViewControl
 			// PackedStringTable is joined to that folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
 			strFilePath = System.IO.Path.Combine(strFilePath, PackedStringTable.ReadPackedString(3274));
-			ShellHelper.OpenFile(strFilePath);
+			Helper.ShellExecute(strFilePath);
 		}
 
 		/// <summary>
@@ -869,7 +869,7 @@ namespace LogicNP.FolderViewControl
 			// inside the install folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
 			strFilePath = System.IO.Path.Combine(strFilePath, PackedStringTable.ReadPackedString(3319));
-			ShellHelper.OpenFile(strFilePath);
+			Helper.ShellExecute(strFilePath);
 		}
 
 		/// <summary>

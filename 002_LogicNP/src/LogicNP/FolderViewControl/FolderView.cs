@@ -211,7 +211,7 @@ namespace LogicNP.FolderViewControl
 		internal ItemDescriptor sortComparer;
 		internal ItemDescriptor reverseSortComparer;
 		private CompareNodesEventHandler compareNodesHandlers;
-		private App.FolderDropTarget dragController;
+		private FolderViewDropTarget dragController;
 		private ShellImageListType smallImageListType;
 		private ShellImageListType largeImageListType;
 		private FolderViewEventHandler queryNodeCheckStateEvent;
@@ -236,7 +236,7 @@ namespace LogicNP.FolderViewControl
 			SetStyle(ControlStyles.UserPaint, false);
 			// Keeping the base AllowDrop false stops Windows Forms from registering its own OLE
 			// drop target for this window; drag and drop is instead tied to the
-			// FolderDropTarget built further down.
+			// FolderViewDropTarget built further down.
 			base.AllowDrop = false;
 			// Value 2 makes CreateParams add the client-edge style by default; 1 would give a
 			// plain border instead.
@@ -290,7 +290,7 @@ namespace LogicNP.FolderViewControl
 			isDragging = false;
 			// By default shell nodes carry both the FilesysAncestor and FileSys attribute bits.
 			shellNodeAttributes = NodeAttributes.FilesysAncestor | NodeAttributes.FileSys;
-			dragController = new App.FolderDropTarget(this);
+			dragController = new FolderViewDropTarget(this);
 			UiDialogsEnabled = true;
 			ZipFoldersAllowed = false;
 			SelectionHidden = false;

@@ -154,9 +154,9 @@ namespace LogicNP.FolderViewControl {
 				// The 0xF000 mask keeps bits 12 to 15, and shifting right by 12 turns them into an
 				// index from 0 to 15. For example, 0x2000 gives 2.
 				int imageIndex = this.GetItemStateFlags(hChildShellItem, 0xF000);
-				NodeFileType checkState = (NodeFileType)(imageIndex >> 12);
+				NodeCheckStates checkState = (NodeCheckStates)(imageIndex >> 12);
 
-				if (checkState != NodeFileType.Virtual) {
+				if (checkState != NodeCheckStates.Checked) {
 					bAllChecked = false;
 					break;
 				}
@@ -170,9 +170,9 @@ namespace LogicNP.FolderViewControl {
 			hChildShellItem = this.GetChildItem(shellItem);
 			while (hChildShellItem != IntPtr.Zero) {
 				int imageIndex = this.GetItemStateFlags(hChildShellItem, 0xF000);
-				NodeFileType checkState = (NodeFileType)(imageIndex >> 12);
+				NodeCheckStates checkState = (NodeCheckStates)(imageIndex >> 12);
 
-				if (checkState != NodeFileType.Unchecked && checkState != NodeFileType.Dimmed) {
+				if (checkState != NodeCheckStates.UnChecked && checkState != NodeCheckStates.NoCheckBoxes) {
 					bAllUnchecked = false;
 					break;
 				}
@@ -196,33 +196,33 @@ namespace LogicNP.FolderViewControl {
 		/// </summary>
 		internal void UpdateParentCheckState(IntPtr shellItem) {
 			// Make sure that the node has a state image
-			NodeFileType itemChecked = (NodeFileType)(this.GetItemStateFlags(shellItem, 0xF000) >> 12);
+			NodeCheckStates itemChecked = (NodeCheckStates)(this.GetItemStateFlags(shellItem, 0xF000) >> 12);
 			// A zero state-image index means the item has no check image, so it is left alone and
 			// no event is raised.
-			if (itemChecked == default(NodeFileType)) return;
+			if (itemChecked == default(NodeCheckStates)) return;
 			
 			ChildrenCheckState childrenCheck = this.GetChildrenCheckState(shellItem);
-			NodeFileType newCheckState = itemChecked;
+			NodeCheckStates newCheckState = itemChecked;
 
 			// Adjust the checkstate based on our children Checked State
 			if (childrenCheck == ChildrenCheckState.NoChildren) {
 				// With no children, Physical falls back to Virtual and Mixed falls back to
 				// Unchecked.
-				if (itemChecked == NodeFileType.Physical)
-					newCheckState = NodeFileType.Virtual;
-				else if (itemChecked == NodeFileType.Mixed)
-					newCheckState = NodeFileType.Unchecked;
-			} else if (itemChecked == NodeFileType.Virtual) {
+				if (itemChecked == NodeCheckStates.SelfAndChildChecked)
+					newCheckState = NodeCheckStates.Checked;
+				else if (itemChecked == NodeCheckStates.ChildChecked)
+					newCheckState = NodeCheckStates.UnChecked;
+			} else if (itemChecked == NodeCheckStates.Checked) {
 				if (childrenCheck != default(ChildrenCheckState))
-					newCheckState = NodeFileType.Physical;
-			} else if (itemChecked == NodeFileType.Unchecked) {
+					newCheckState = NodeCheckStates.SelfAndChildChecked;
+			} else if (itemChecked == NodeCheckStates.UnChecked) {
 				if (childrenCheck != ChildrenCheckState.AllUnchecked)
-					newCheckState = NodeFileType.Mixed;
-			} else if (itemChecked == NodeFileType.Mixed) {
+					newCheckState = NodeCheckStates.ChildChecked;
+			} else if (itemChecked == NodeCheckStates.ChildChecked) {
 				if (childrenCheck == ChildrenCheckState.AllUnchecked)
-					newCheckState = NodeFileType.Unchecked;
-			} else if (itemChecked == NodeFileType.Physical && childrenCheck == default(ChildrenCheckState)) {
-				newCheckState = NodeFileType.Virtual;
+					newCheckState = NodeCheckStates.UnChecked;
+			} else if (itemChecked == NodeCheckStates.SelfAndChildChecked && childrenCheck == default(ChildrenCheckState)) {
+				newCheckState = NodeCheckStates.Checked;
 			}
 
 			// Set the new state, if the item state has changed
@@ -260,28 +260,28 @@ namespace LogicNP.FolderViewControl {
 			// A zero handle is the only case that returns false; every other path returns true.
 			if (shellItem == IntPtr.Zero) return false;
 			
-			NodeFileType checkState = (NodeFileType)(this.GetItemStateFlags(shellItem, 0xF000) >> 12);
+			NodeCheckStates checkState = (NodeCheckStates)(this.GetItemStateFlags(shellItem, 0xF000) >> 12);
 			// The default ItemState means check and Active means uncheck, and both return early if
 			// the item is already in that group. Pending toggles between the groups. Closed only
 			// recomputes the item from its children. Any other value rewrites the current state
 			// unchanged.
 			if (newState == default(ItemState)) {
 				// If already checked, then skip the redundant processing
-				if (checkState == NodeFileType.Virtual || checkState == NodeFileType.Physical)
+				if (checkState == NodeCheckStates.Checked || checkState == NodeCheckStates.SelfAndChildChecked)
 					return true;
 
-				checkState = NodeFileType.Virtual;
+				checkState = NodeCheckStates.Checked;
 			} else if (newState == ItemState.Active) {
 				// If already unchecked, then skip the redundant processing
-				if (checkState == NodeFileType.Unchecked || checkState == NodeFileType.Mixed)
+				if (checkState == NodeCheckStates.UnChecked || checkState == NodeCheckStates.ChildChecked)
 					return true;
 
-				checkState = NodeFileType.Unchecked;
+				checkState = NodeCheckStates.UnChecked;
 			} else if (newState == ItemState.Pending) {
-				if (checkState == NodeFileType.Unchecked || checkState == NodeFileType.Mixed)
-					checkState = NodeFileType.Virtual;
-				else if (checkState == NodeFileType.Virtual || checkState == NodeFileType.Physical)
-					checkState = NodeFileType.Unchecked;
+				if (checkState == NodeCheckStates.UnChecked || checkState == NodeCheckStates.ChildChecked)
+					checkState = NodeCheckStates.Checked;
+				else if (checkState == NodeCheckStates.Checked || checkState == NodeCheckStates.SelfAndChildChecked)
+					checkState = NodeCheckStates.UnChecked;
 			} else if (newState == ItemState.Closed) {
 				UpdateParentCheckState(shellItem);
 				return true;
@@ -293,7 +293,7 @@ namespace LogicNP.FolderViewControl {
 			// With propagation on, the new state is pushed down to all descendants. Otherwise the
 			// item itself is adjusted to agree with its children.
 			if (checkPropagation) {
-				SetChildrenCheck(shellItem, checkState == NodeFileType.Virtual);
+				SetChildrenCheck(shellItem, checkState == NodeCheckStates.Checked);
 			} else {
 				UpdateParentCheckState(shellItem);
 			}
@@ -354,7 +354,7 @@ namespace LogicNP.FolderViewControl {
 			if (IsEmptyItem(record))
 				return new NodeEntry(IntPtr.Zero, 0, handle);
 
-			return new NodeEntry(record->FullPidl, Helper.GetItemIDCount(record->FullPidl), handle);
+			return new NodeEntry(record->lpifq, Helper.GetItemIDCount(record->lpifq), handle);
 		}
 		/// <summary>
 		/// Returns 0 after refreshing the whole tree when the pidl has no items, and returns 1
@@ -368,7 +368,7 @@ namespace LogicNP.FolderViewControl {
 
 			try {
 				if (depth == 0) {
-					RefreshSubtree(GetRootItem());
+					RefreshBranch(GetRootItem());
 					return 0;
 				}
 
@@ -381,7 +381,7 @@ namespace LogicNP.FolderViewControl {
 					parentFolder = RootFolder2;
 				} else {
 					Helper.SplitItemID(ref parentPidl, ref lastItem, pidl, PidlAllocator);
-					ShellHelper.BindToFolder(RootFolder2, parentPidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
+					Helper.BindToObject(RootFolder2, parentPidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
 				}
 
 				// Handles are gathered first and refreshed afterwards, so refreshing does not
@@ -395,12 +395,12 @@ namespace LogicNP.FolderViewControl {
 						continue;
 
 					NodeEntry entry = CreateNodeEntry(record, handle);
-					if (RootFolder2.CompareIDs(0, pidl, entry.Pidl) == 0)
+					if (RootFolder2.CompareIDs(0, pidl, entry.pidl) == 0)
 						affected.Add(handle);
 				}
 
 				foreach (IntPtr handle in affected)
-					RefreshNode(handle);
+					TraverseNodes(handle);
 				affected.Clear();
 
 				// Items that show the changed item, or a child item of it below its parent folder
@@ -410,24 +410,24 @@ namespace LogicNP.FolderViewControl {
 						continue;
 
 					NodeEntry entry = CreateNodeEntry(record, handle);
-					if (RootFolder2.CompareIDs(0, pidl, entry.Pidl) == 0) {
+					if (RootFolder2.CompareIDs(0, pidl, entry.pidl) == 0) {
 						affected.Add(handle);
 						continue;
 					}
 
-					if (entry.Depth + 1 != depth)
+					if (entry.level + 1 != depth)
 						continue;
 
 					// An entry with no pidl counts as the parent folder only when no starting pidl
 					// handle is set.
-					bool isParentFolder = (entry.Pidl == IntPtr.Zero && StartingPidlHandle == IntPtr.Zero) || RootFolder2.CompareIDs(0, parentPidl, entry.Pidl) == 0;
+					bool isParentFolder = (entry.pidl == IntPtr.Zero && StartingPidlHandle == IntPtr.Zero) || RootFolder2.CompareIDs(0, parentPidl, entry.pidl) == 0;
 					if (!isParentFolder)
 						continue;
 
-					IntPtr child = GetChildItem(entry.Handle);
+					IntPtr child = GetChildItem(entry.item);
 					while (child != NativeMethods.NullHandle) {
 						NodeRecord* childRecord = (NodeRecord*)GetItemParam(child).ToPointer();
-						if (childRecord != null && !IsPlaceholderItem(childRecord) && parentFolder.CompareIDs(0, lastItem, childRecord->RelativePidl) == 0)
+						if (childRecord != null && !IsPlaceholderItem(childRecord) && parentFolder.CompareIDs(0, lastItem, childRecord->lpi) == 0)
 							break;
 
 						child = GetNextSiblingItem(child);
@@ -439,7 +439,7 @@ namespace LogicNP.FolderViewControl {
 				}
 
 				foreach (IntPtr handle in affected)
-					RefreshNode(handle);
+					TraverseNodes(handle);
 			} finally {
 				parentFolder = null;
 				if (parentPidl != IntPtr.Zero)

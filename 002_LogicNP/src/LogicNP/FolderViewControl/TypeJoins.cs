@@ -73,3 +73,4 @@ global using ResourceStringTable = LogicNP.FolderViewControl.StringTable;
 global using ResourceStrings = LogicNP.FolderViewControl.StringTable;
 global using FolderViewLicenseProvider = App.TrialLicenseProvider;
 global using IFormatEtcEnumerator = LogicNP.FolderViewControl.IEnumFORMATETC;
+global using ShellFileInfo = LogicNP.FolderViewControl.SHFILEINFO;

@@ -83,6 +83,13 @@ namespace LogicNP.FolderViewControl
         internal string szDisplayName;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
         internal string szTypeName;
+
+        internal static int Size = Marshal.SizeOf(typeof(SHFILEINFO));
+
+        internal IntPtr IconHandle { get { return hIcon; } }
+        internal int IconIndex { get { return iIcon; } }
+        internal uint Attributes { get { return dwAttributes; } }
+        internal string DisplayName { get { return szDisplayName; } }
     }
 
     // MENUINFO - Win32 WINUSER.H
