@@ -169,19 +169,19 @@ namespace App
         {
             // Each link opens the same string that it displays, except the forum link, which opens
             // a different string from the one it shows.
-            PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1763));
+            LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1763));
         }
         void sourceLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1043));
+            LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1043));
         }
         void forumLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1178));
+            LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1178));
         }
         void licenseLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1850));
+            LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1850));
         }
     }
 }

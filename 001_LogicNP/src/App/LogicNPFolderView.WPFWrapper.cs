@@ -35,12 +35,12 @@ internal class FirstLevelEnumerator : IEnumerable, IEnumerator
       // returns to this branch so the walk restarts.
       if (isFirst)
       {
-         current = control.GetFirstMatchingNode();
+         current = control.FindFirstCheckedNode();
          isFirst = false;
       }
       else
       {
-         current = control.GetNextMatchingNode();
+         current = control.FindNextCheckedNode();
       }
       // The next node comes from position state held by the control, not by this enumerator, so
       // two enumerators on the same control share one walk.
@@ -87,7 +87,7 @@ internal class VisibleNodeEnumerator : IEnumerable, IEnumerator
       if (isFirst)
       {
          isFirst = false;
-         IntPtr handle = control.GetFirstVisibleItemHandle();
+         IntPtr handle = control.GetFirstVisibleItem();
          // A zero handle means there is no first item, so the walk is empty.
          if (handle != IntPtr.Zero)
          {
@@ -108,7 +108,7 @@ internal class VisibleNodeEnumerator : IEnumerable, IEnumerator
          {
             // Advances from the handle of the node just returned, so each step depends on the
             // previous node.
-            IntPtr handle = control.GetNextVisibleItemHandle(current.Handle);
+            IntPtr handle = control.GetNextVisibleItem(current.NodeHandle);
             if (handle != IntPtr.Zero)
             {
                current = new FOVTreeNode(control, handle);
@@ -159,12 +159,12 @@ internal class SelectedNodeEnumerator : IEnumerable, IEnumerator
       {
          // The first step uses a different call from later steps; the control keeps the position
          // between calls.
-         current = control.GetRootNode2();
+         current = control.GetFirstNode();
          isFirst = false;
       }
       else
       {
-         current = control.GetNextSiblingNode();
+         current = control.GetNextNode();
       }
       return !(current == null);
    }
@@ -205,7 +205,7 @@ internal class CheckedNodeEnumerator : IEnumerable, IEnumerator
       if (isFirst)
       {
          // Starts from the root; each later call asks the control for the following node.
-         current = control.GetRootNode();
+         current = control.GetFirstNode();
          isFirst = false;
       }
       else

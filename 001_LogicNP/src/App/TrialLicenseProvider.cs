@@ -2,6 +2,7 @@ namespace App {
     using System;
     using System.ComponentModel;
     using System.Windows.Forms;
+    using LogicNP.FolderViewControl;
 
     internal class TrialLicenseProvider
         : LicenseProvider {
@@ -40,19 +41,19 @@ namespace App {
                 // run time it is read back, so the trial start travels with the built application.
                 if (context.UsageMode == LicenseUsageMode.Designtime) {
                     string key = GenerateTrialKey();
-                    FolderView.DefaultTag =
+                    FolderView.fallbackPath =
                     key;
 
-                    context.SetSavedLicenseKey(type, FolderView.DefaultTag);
+                    context.SetSavedLicenseKey(type, FolderView.fallbackPath);
                     return new TrialLicense(
-                        FolderView.DefaultTag
+                        FolderView.fallbackPath
                     );
                 } else {
                     // The saved key may be null; IsLicenseValid treats null as empty.
-                    FolderView.DefaultTag =
+                    FolderView.fallbackPath =
                     context.GetSavedLicenseKey(type, null);
                     return new TrialLicense(
-                        FolderView.DefaultTag
+                        FolderView.fallbackPath
                     );
                 }
             } catch (Exception) {
@@ -64,7 +65,7 @@ namespace App {
         private string
         GenerateTrialKey() {
             string key =
-            KeyValidator.c7ebb13d99fb52463aabc198ae93fe6d2(
+            LicenseHelper.GetValue(
             StringTable.ReadPackedString(2915));
 
             // A key longer than 20 characters is kept as is. IsLicenseValid treats that length as
@@ -72,11 +73,11 @@ namespace App {
             if (key.Length <= 20) {
                 int
                 trialDays =
-                KeyValidator.cbb6754786255219e6d567da1ec2aed77();
+                LicenseHelper.GetTrialDaysUsed();
                 System.DateTime
                 startDate =
                 System.DateTime.Now;
-                // The start date is moved back by the value KeyValidator returns.
+                // The start date is moved back by the value LicenseHelper returns.
                 startDate -=
                 new System.TimeSpan(trialDays, 0, 0, 0);
                 // Day is offset by 130, month by 60, year by -1990. For example, 5 March 2024
@@ -92,7 +93,7 @@ namespace App {
         }
 
         /// <summary>
-        /// Returns true only for a long key that KeyValidator accepts. Every other path returns
+        /// Returns true only for a long key that LicenseHelper accepts. Every other path returns
         /// false, showing a dialog where the trial or grace stage calls for it.
         /// </summary>
         internal static bool
@@ -106,9 +107,9 @@ namespace App {
             // If a long key fails the check, it is still parsed below as a date key.
             if (key.Length > 20) {
                 key =
-                KeyValidator.c35d6add2149fb22d15ca26bf5eed5034(
+                LicenseHelper.Ungarble(
                     key);
-                if (KeyValidator.c679d9e9823f17c785f0350438368c855(
+                if (LicenseHelper.VerifyLicStr(
                     key)) return true;
             }
 
@@ -178,7 +179,7 @@ namespace App {
             }
 
             // During the trial, the dialog appears only when this check passes.
-            if (! KeyValidator.c37d17325c2a50f51d6db61b9fedaeab6())
+            if (! LicenseHelper.IsReminderDue())
                 return false;
 
             AboutForm

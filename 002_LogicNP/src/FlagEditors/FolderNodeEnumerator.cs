@@ -37,11 +37,11 @@ namespace FlagEditors
       // The first call fetches the starting node; later calls fetch the next one.
       if (atStart)
       {
-        currentNode = folderView.ce3ca67fdd2fd5dadb0e6ff4e801166b7();
+        currentNode = folderView.GetFirstNode();
         atStart = false;
       }
       else
-        currentNode = folderView.cced8721bd2cb624134c59d0f3c898360();
+        currentNode = folderView.GetNextNode();
       return currentNode != null;
     }
 

@@ -328,7 +328,7 @@ namespace LogicNP.FolderViewControl
 	}
 
 	/// <summary>
-	/// This enumerator keeps no position of its own, because GetNextCheckedNode takes no argument;
+	/// This enumerator keeps no position of its own, because FindNextCheckedNode takes no argument;
 	/// the FolderView decides where the walk resumes.
 	/// </summary>
 	internal class CheckedNodesEnumerator : System.Collections.IEnumerable, System.Collections.IEnumerator
@@ -363,12 +363,12 @@ namespace LogicNP.FolderViewControl
 			// calls advance.
 			if (isReset)
 			{
-				current = folderView.GetFirstCheckedNode();
+				current = folderView.FindFirstCheckedNode();
 				isReset = false;
 			}
 			else
 			{
-				current = folderView.GetNextCheckedNode();
+				current = folderView.FindNextCheckedNode();
 			}
 			return current != null;
 		}
@@ -439,7 +439,7 @@ namespace LogicNP.FolderViewControl
 			{
 				// This branch runs only while a node is current, so once the walk has ended,
 				// further MoveNext calls return false without querying the view again.
-				IntPtr hItem = folderView.GetNextVisibleItem(current.item);
+				IntPtr hItem = folderView.GetNextVisibleItem(current.NodeHandle);
 				if (hItem != IntPtr.Zero)
 				{
 					current = new FOVTreeNode(folderView, hItem);

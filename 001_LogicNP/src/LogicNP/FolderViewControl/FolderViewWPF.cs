@@ -71,13 +71,13 @@ namespace LogicNP.FolderViewControl
 			// Removing a new delegate instance works because delegate equality compares target and
 			// method, so this detaches the handler added in the constructor.
 			Loaded -= new System.Windows.RoutedEventHandler(FolderViewWPF_Loaded);
-			PIDL pidl = folderView.GetInitialPidl();
+			PIDL pidl = folderView.TriggerInitialize();
 			// With no initial PIDL, the current root PIDL is passed with false. Otherwise the
 			// initial PIDL's lpi is passed with true.
 			if (pidl == null)
-				folderView.ClearRootPidl(folderView.rootPidl, false);
+				folderView.LoadChildren(folderView.StartingPidlHandle, false);
 			else
-				folderView.ClearRootPidl(pidl.lpi, true);
+				folderView.LoadChildren(pidl.lpi, true);
 		}
 
 		#endregion
@@ -127,7 +127,7 @@ namespace LogicNP.FolderViewControl
 		/// Occurs after a node is selected in the FolderView
 		/// </summary>
 		public event AfterSelectHandler AfterSelect
-		{ add { folderView.AfterSelect3 += value; } remove { folderView.AfterSelect3 -= value; } }
+		{ add { folderView.AfterSelect += value; } remove { folderView.AfterSelect -= value; } }
 		/// <summary>
 		/// Occurs when an context menu item is about to send a command to object
 		/// </summary>
@@ -207,17 +207,17 @@ namespace LogicNP.FolderViewControl
 		/// Occurs when a node is clicked
 		/// </summary>
 		public event FolderViewEventHandler NodeClick
-		{ add { folderView.ViewChanged += value; } remove { folderView.ViewChanged -= value; } }
+		{ add { folderView.NodeClick += value; } remove { folderView.NodeClick -= value; } }
 		/// <summary>
 		/// Occurs when a node is double clicked
 		/// </summary>
 		public event FolderViewEventHandler NodeDoubleClick
-		{ add { folderView.ViewUpdated += value; } remove { folderView.ViewUpdated -= value; } }
+		{ add { folderView.NodeDoubleClick += value; } remove { folderView.NodeDoubleClick -= value; } }
 		/// <summary>
 		/// Occurs after the FolderView control has been initialized
 		/// </summary>
 		public event InitializeEventHandler Initialize
-		{ add { folderView.Initialize2 += value; } remove { folderView.Initialize2 -= value; } }
+		{ add { folderView.Initialize += value; } remove { folderView.Initialize -= value; } }
 		#endregion
 
 		#region Properties
@@ -237,7 +237,7 @@ namespace LogicNP.FolderViewControl
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public string RootFolder
-		{ get { return folderView.RootPath; } set { folderView.RootPath = value; } }
+		{ get { return folderView.RootFolder; } set { folderView.RootFolder = value; } }
 
 		/// <summary>
 		/// Gets/Sets the fully qualified Item Identifier List(PIDL) of the root node of FolderView
@@ -246,41 +246,41 @@ namespace LogicNP.FolderViewControl
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public PIDL RootPIDL
-		{ get { return folderView.RootPidl; } set { folderView.RootPidl = value; } }
+		{ get { return folderView.RootPIDL; } set { folderView.RootPIDL = value; } }
 
 		/// <summary>
 		/// Sets a special folder as the root of the FolderView control.
 		/// </summary>
 		/// <param name="folder">One of the SpecialFolder enumeration values</param>
 		public void SetSpecialFolderAsRoot(SpecialFolders folder)
-		{ folderView.SelectSpecialFolder(folder); }
+		{ folderView.SetSpecialFolderAsRoot(folder); }
 
 		/// <summary>
 		/// Returns the first node in the FolderView
 		/// </summary>
 		/// <returns>First node</returns>
 		public FOVTreeNode GetFirstNode()
-		{ return folderView.GetRootNode2(); }
+		{ return folderView.GetFirstNode(); }
 
 		/// <summary>
 		/// Returns the next node
 		/// </summary>
 		public FOVTreeNode GetNextNode()
-		{ return folderView.GetNextSiblingNode(); }
+		{ return folderView.GetNextNode(); }
 
 		/// <summary>
 		/// Gets the nodes which are checked(AutoCheckBoxes=true)
 		/// </summary>
 		[Browsable(false)]
 		public IEnumerable CheckedNodes
-		{ get { return folderView.TopLevelNodes; } }
+		{ get { return folderView.CheckedNodes; } }
 
 		/// <summary>
 		/// Gets the nodes in the FolderView
 		/// </summary>
 		[Browsable(false)]
 		public IEnumerable Nodes
-		{ get { return folderView.AllNodes; } }
+		{ get { return folderView.Nodes; } }
 
 		/// <summary>
 		/// Gets the string resource manager. Allows access to text shown in the UI.
@@ -362,8 +362,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(ShellImageListType.Small)]
 		public ShellImageListType ShellImageListType
 		{
-			get { return folderView.ImageListSize; }
-			set { folderView.ImageListSize = value; }
+			get { return folderView.ShellImageListType; }
+			set { folderView.ShellImageListType = value; }
 		} 
 		#endregion
 		#region QueryNodeCheckState
@@ -372,7 +372,7 @@ namespace LogicNP.FolderViewControl
 		/// state(whether its checked, unchecked or undetermined).
 		/// </summary>
 		public event FolderViewEventHandler QueryNodeCheckState
-		{ add { folderView.AfterSelect += value; } remove { folderView.AfterSelect -= value; } }
+		{ add { folderView.QueryNodeCheckState += value; } remove { folderView.QueryNodeCheckState -= value; } }
 		#endregion
 
 		#region SelectedNode
@@ -450,8 +450,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(true)]
 		public bool HasLines
 		{
-			get { return folderView.ShowTreeLines; }
-			set { folderView.ShowTreeLines = value; }
+			get { return folderView.HasLines; }
+			set { folderView.HasLines = value; }
 		}
 		#endregion
 		#region HasLinesAtRoot
@@ -463,8 +463,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(false)]
 		public bool HasLinesAtRoot
 		{
-			get { return folderView.ShowRootLines; }
-			set { folderView.ShowRootLines = value; }
+			get { return folderView.HasLinesAtRoot; }
+			set { folderView.HasLinesAtRoot = value; }
 		}
 		#endregion
 		#region HasButtons
@@ -476,8 +476,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(true)]
 		public bool HasButtons
 		{
-			get { return folderView.ShowExpandButtons; }
-			set { folderView.ShowExpandButtons = value; }
+			get { return folderView.HasButtons; }
+			set { folderView.HasButtons = value; }
 
 		}
 		#endregion
@@ -490,8 +490,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(false)]
 		public bool ExpandSelectedNode
 		{
-			get { return folderView.ExpandOnSelect; }
-			set { folderView.ExpandOnSelect = value; }
+			get { return folderView.ExpandSelectedNode; }
+			set { folderView.ExpandSelectedNode = value; }
 		}
 
 		#endregion
@@ -545,8 +545,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(true)]
 		public bool AutoUpdate
 		{
-			get { return folderView.WatchShellChanges; }
-			set { folderView.WatchShellChanges = value; }
+			get { return folderView.AutoUpdate; }
+			set { folderView.AutoUpdate = value; }
 		}
 		#endregion
 		#region SelectRootFolder
@@ -554,7 +554,7 @@ namespace LogicNP.FolderViewControl
 		/// Changes the current folder so it shows the immediate children of the current root
 		/// </summary>
 		public void SelectRootFolder()
-		{ folderView.Initialize(); }
+		{ folderView.SelectRootFolder(); }
 		#endregion
 		#region ResetToDesktop
 		/// <summary>
@@ -572,8 +572,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(true)]
 		public bool AllowNodeRenaming
 		{
-			get { return folderView.AllowRename; }
-			set { folderView.AllowRename = value; }
+			get { return folderView.AllowNodeRenaming; }
+			set { folderView.AllowNodeRenaming = value; }
 		}
 		#endregion
 		#region DefaultKeyHandling
@@ -585,8 +585,8 @@ namespace LogicNP.FolderViewControl
 		[DefaultValue(true)]
 		public bool DefaultKeyHandling
 		{
-			get { return folderView.HandleKeyboardShortcuts; }
-			set { folderView.HandleKeyboardShortcuts = value; }
+			get { return folderView.DefaultKeyHandling; }
+			set { folderView.DefaultKeyHandling = value; }
 		}
 		#endregion
 		#region SelectionDelay
@@ -600,8 +600,8 @@ namespace LogicNP.FolderViewControl
 		{
 			// The value is in milliseconds, as the attribute text states, and is passed through
 			// unchanged.
-			get { return folderView.NodeSelectDelay; }
-			set { folderView.NodeSelectDelay = value; }
+			get { return folderView.SelectionDelay; }
+			set { folderView.SelectionDelay = value; }
 		}
 		#endregion
 		#region Selection Function
@@ -651,14 +651,14 @@ namespace LogicNP.FolderViewControl
 		///<param name="editNow">Whether the new folder name can be edited.</param>
 		///<returns>Returns the newly created folder.</returns>
 		public FOVTreeNode CreateNewFolder(bool editNow)
-		{ return folderView.GetRootNode(editNow); }
+		{ return folderView.CreateNewFolder(editNow); }
 		#endregion
 		#region RefreshView
 		///<summary>
 		/// Refreshes the view portion of the control.
 		///</summary>
 		public void RefreshView()
-		{ folderView.RebuildTree(); }
+		{ folderView.RefreshView(); }
 		#endregion
 		#region AutoCheckChildren
 		/// <summary>
@@ -718,7 +718,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="id">The id of the node</param>
 		/// <returns>A node with the given id, null otherwise</returns>
 		public FOVTreeNode GetNodeFromID(IntPtr id)
-		{ return folderView.NodeFromHandle(id); }
+		{ return folderView.GetNodeFromID(id); }
 		#endregion GetNode
 		#region HitTest
 		///<summary>
@@ -814,8 +814,8 @@ namespace LogicNP.FolderViewControl
 		public PIDL StartingPIDL
 		{
 			// Separate from RootPIDL above. This one forwards to a different inner member.
-			get { return folderView.RootPidl2; }
-			set { folderView.RootPidl2 = value; }
+			get { return folderView.StartingPIDL; }
+			set { folderView.StartingPIDL = value; }
 		}
 		#endregion
 
@@ -846,8 +846,8 @@ namespace LogicNP.FolderViewControl
 		public bool ShowUIDialogs
 		{
 			// When false, the inner control is told to suppress its dialogs on error.
-			get { return folderView.ShowDialogs; }
-			set { folderView.ShowDialogs = value; }
+			get { return folderView.ShowUIDialogs; }
+			set { folderView.ShowUIDialogs = value; }
 		}
 		#endregion
 		#region SetOverlayIcon
@@ -864,7 +864,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="iconIndex">The index of an icon returned by a previous call to AddCustomIcon</param>
 		/// <returns>The old iconIndex</returns>
 		public int SetOverlayIcon(int iconIndex)
-		{ return folderView.NextImageIndex(iconIndex); }
+		{ return folderView.SetOverlayIcon(iconIndex); }
 
 		#endregion SetOverlayIcon
 		#region AddCustomIcon
@@ -874,7 +874,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="icon">A custom icon to be added to the ShellImageList</param>
 		/// <returns>An index that represents the location of this custom image</returns>
 		public int AddCustomIcon(Icon icon)
-		{ return folderView.AddImage(icon); }
+		{ return folderView.AddCustomIcon(icon); }
 		#endregion AddCustomIcon
 		#region AddCustomBitmap
 		/// <summary>
@@ -886,7 +886,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="bitmap">A custom bitmap to be added to the ShellImageList</param>
 		/// <returns>An index that represents the location of this custom image</returns>
 		public int AddCustomIcon(Bitmap bitmap)
-		{ return folderView.AddImage(bitmap); }
+		{ return folderView.AddCustomIcon(bitmap); }
 
 		#endregion AddCustomIcon
 		#region SetCheckBoxBitmaps
@@ -898,7 +898,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="checkBoxWidth">The width of a single checkbox.</param>
 		/// <param name="transparentColor">The pink color used for transparent bitmaps</param>
 		public void SetCheckBoxBitmaps(Bitmap checkBoxStrip, int checkBoxWidth, Color transparentColor)
-		{ folderView.SetTransparentImage(checkBoxStrip, checkBoxWidth, transparentColor); }
+		{ folderView.SetCheckBoxBitmaps(checkBoxStrip, checkBoxWidth, transparentColor); }
 
 		#endregion SetCheckBoxBitmaps
 		#region AllowZipFolders
@@ -911,8 +911,8 @@ namespace LogicNP.FolderViewControl
 		public bool AllowZipFolders
 		{
 			// Forwarded flag. The attribute notes that support depends on the system.
-			get { return folderView.ZipFilesAsFolders; }
-			set { folderView.ZipFilesAsFolders = value; }
+			get { return folderView.AllowZipFolders; }
+			set { folderView.AllowZipFolders = value; }
 		}
 		#endregion
 		#region HideSelection
@@ -926,8 +926,8 @@ namespace LogicNP.FolderViewControl
 		public bool HideSelection
 		{
 			// Forwarded directly to the inner control's flag.
-			get { return folderView.HighlightSelectionWithoutFocus; }
-			set { folderView.HighlightSelectionWithoutFocus = value; }
+			get { return folderView.HideSelection; }
+			set { folderView.HideSelection = value; }
 		}
 		#endregion
 		#region QueryHasSubFolders
@@ -942,8 +942,8 @@ namespace LogicNP.FolderViewControl
 		{
 			// Forwarded flag. The summary notes that false keeps the plus button on expandable
 			// nodes.
-			get { return folderView.CheckForSubFolders; }
-			set { folderView.CheckForSubFolders = value; }
+			get { return folderView.QueryHasSubFolders; }
+			set { folderView.QueryHasSubFolders = value; }
 		}
 		#endregion
 		#region BeginUpdate
@@ -952,7 +952,7 @@ namespace LogicNP.FolderViewControl
 		/// multiple screen refreshes when code makes changes.
 		/// </summary>
 		public void BeginUpdate()
-		{ folderView.ResetTree(); }
+		{ folderView.BeginUpdate(); }
 		#endregion
 		#region EndUpdate
 		/// <summary>
@@ -961,7 +961,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		/// <param name="invalidate">Whether to call invalidate after EndUpdate</param>
 		public void EndUpdate(bool invalidate)
-		{ folderView.RefreshView(invalidate); }
+		{ folderView.EndUpdate(invalidate); }
 		#endregion
 		#region AddCustomNode
 		/// <summary>
@@ -999,7 +999,7 @@ namespace LogicNP.FolderViewControl
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public Utilities Utilities
-		{ get { return folderView.Tools; } }
+		{ get { return folderView.Utilities; } }
 		#endregion
 		#region AddRootNode
 		/// <summary>
@@ -1009,7 +1009,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="index">Where to add the node. Starts at 0</param>
 		/// <returns>The newly added node</returns>
 		public FOVTreeNode AddRootNode(string path, int index)
-		{ return folderView.FindNodeByPath(path, index); }
+		{ return folderView.AddRootNode(path, index); }
 
 		/// <summary>
 		/// Adds a root node to the FolderView by the specified fully qualified PIDL
@@ -1018,21 +1018,21 @@ namespace LogicNP.FolderViewControl
 		/// <param name="index">Where to add the node. Starts at 0</param>
 		/// <returns>The newly added node</returns>
 		public FOVTreeNode AddRootNode(PIDL pidl, int index)
-		{ return folderView.FindNodeByPidl(pidl, index); }
+		{ return folderView.AddRootNode(pidl, index); }
 		#endregion
 		#region RefreshTree
 		/// <summary>
 		/// Refreshes the whole Tree View portion of the Shell
 		/// </summary>
 		public void RefreshTree()
-		{ folderView.RefreshAllNodes(); }
+		{ folderView.RefreshTree(); }
 		#endregion
 		#region GoUp
 		///<summary>
 		/// Changes the root to its parent
 		///</summary>
 		public void GoUp()
-		{ folderView.ScrollToFirstNode(); }
+		{ folderView.GoUp(); }
 		#endregion
 		#region FullRowSelect
 		///<summary>
@@ -1074,7 +1074,7 @@ namespace LogicNP.FolderViewControl
 		{
 			// Read live from the inner control on each call. It is not cached, so it changes as
 			// nodes are expanded or scrolled.
-			get { return folderView.VisibleNodeCount; }
+			get { return folderView.VisibleCount; }
 		}
 		#endregion
 		#region VisibleNodes
@@ -1086,7 +1086,7 @@ namespace LogicNP.FolderViewControl
 		{
 			// The enumerable comes straight from the inner control. It reflects the inner
 			// control's state when enumerated, not a snapshot taken here.
-			get { return folderView.Nodes2; }
+			get { return folderView.VisibleNodes; }
 		}
 		#endregion
 		#region GetLastNode
@@ -1095,7 +1095,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		/// <returns>last visible(expanded) node in the folder tree</returns>
 		public FOVTreeNode GetLastNode()
-		{ return folderView.GetRootNode(); }
+		{ return folderView.GetLastNode(); }
 		#endregion
 		#region GetPreviousNode
 		/// <summary>
@@ -1138,8 +1138,8 @@ namespace LogicNP.FolderViewControl
 		public int NodeHeight
 		{
 			// Forwarded with no range check. Any limit on the height is left to the inner control.
-			get { return folderView.ItemHeight; }
-			set { folderView.ItemHeight = value; }
+			get { return folderView.NodeHeight; }
+			set { folderView.NodeHeight = value; }
 		}
 		#endregion
 		#region NodesInReverse
@@ -1158,7 +1158,7 @@ namespace LogicNP.FolderViewControl
 		/// Occurs when the root is changed and everything is updated
 		/// </summary>
 		public event EventHandler Reload
-		{ add { folderView.AfterSelect2 += value; } remove { folderView.AfterSelect2 -= value; } }
+		{ add { folderView.Reload += value; } remove { folderView.Reload -= value; } }
 		#endregion
 		#region OnQueryContinueDrag
 		///<summary>
@@ -1183,8 +1183,8 @@ namespace LogicNP.FolderViewControl
 			if (e.EscapePressed)
 				e.Action = System.Windows.DragAction.Cancel;
 			else if (leftMouseReleased)
-				if (((folderView.StartDragButton == 1) && ((e.KeyStates & System.Windows.DragDropKeyStates.LeftMouseButton) == 0)) ||
-					((folderView.StartDragButton == 2) && ((e.KeyStates & System.Windows.DragDropKeyStates.RightMouseButton) == 0)))
+				if (((folderView.lastErrorCode == 1) && ((e.KeyStates & System.Windows.DragDropKeyStates.LeftMouseButton) == 0)) ||
+					((folderView.lastErrorCode == 2) && ((e.KeyStates & System.Windows.DragDropKeyStates.RightMouseButton) == 0)))
 					e.Action = System.Windows.DragAction.Drop;
 
 			// Marking the event handled keeps it from routing further with the action set here.
@@ -1224,7 +1224,7 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnContact(object sender, EventArgs e)
 		{
-			PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1043));
+			LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1043));
 		}
 
 		/// <summary>
@@ -1235,14 +1235,14 @@ namespace LogicNP.FolderViewControl
 		{
 			// No stored setting, whether null or empty, means there is nothing to open, so nothing
 			// is combined or launched.
-			String path = PidlHelper.ReadUserSetting();
+			String path = Helper.GetInstallDir();
 			if (path == null || path == String.Empty)
 				return;
 
 			// Path.Combine adds a separator only when needed. For example, "C:\\Dir" and "file"
 			// give "C:\\Dir\\file". If the second part is rooted, it replaces the first entirely.
 			path = System.IO.Path.Combine(path, StringTable.ReadPackedString(1110));
-			PidlHelper.OpenWithShell(path);
+			Helper.ShellExecute(path);
 		}
 
 		/// <summary>
@@ -1253,12 +1253,12 @@ namespace LogicNP.FolderViewControl
 		{
 			// Same guard as for help: a null or empty setting stops the handler before any shell
 			// call.
-			String path = PidlHelper.ReadUserSetting();
+			String path = Helper.GetInstallDir();
 			if (path == null || path == String.Empty)
 				return;
 
 			path = System.IO.Path.Combine(path, StringTable.ReadPackedString(1163));
-			PidlHelper.OpenWithShell(path);
+			Helper.ShellExecute(path);
 		}
 
 		/// <summary>
@@ -1267,7 +1267,7 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnViewOrderInfo(object sender, EventArgs e)
 		{
-			PidlHelper.OpenInExplorer(StringTable.ReadPackedString(1178));
+			LogicNP.FolderViewControl.Helper.OpenURL(StringTable.ReadPackedString(1178));
 		}
 		#endregion
 		#region GetImageListIconSize
@@ -1278,7 +1278,7 @@ namespace LogicNP.FolderViewControl
 		///</summary>
 		///<returns>The size of the icon in the image list.</returns>
 		public Size GetImageListIconSize()
-		{ return folderView.GetContentSize(); }
+		{ return folderView.GetImageListIconSize(); }
 		#endregion
 		#region ExpandedCount
 		/// <summary>
@@ -1288,7 +1288,7 @@ namespace LogicNP.FolderViewControl
 		public int ExpandedCount
 		{
 			// Read live on each call, like VisibleCount.
-			get { return folderView.VisibleItemCount; }
+			get { return folderView.ExpandedCount; }
 		}
 		#endregion
 		#region EnableVistaTheme
@@ -1301,8 +1301,8 @@ namespace LogicNP.FolderViewControl
 		public bool EnableVistaTheme
 		{
 			// Forwarded flag. Whether it has an effect depends on the inner control.
-			get { return folderView.VistaStyleEnabled; }
-			set { folderView.VistaStyleEnabled = value; }
+			get { return folderView.EnableVistaTheme; }
+			set { folderView.EnableVistaTheme = value; }
 		}
 		#endregion
 		#region FastModeSynchronization
@@ -1316,8 +1316,8 @@ namespace LogicNP.FolderViewControl
 		{
 			// Only the flag is forwarded. It decides whether synchronization uses the fastMode
 			// overloads of SelectNode.
-			get { return folderView.FastModeSync; }
-			set { folderView.FastModeSync = value; }
+			get { return folderView.FastModeSynchronization; }
+			set { folderView.FastModeSynchronization = value; }
 		}
 		#endregion
 		#region AllowDropOnBackground
@@ -1330,8 +1330,8 @@ namespace LogicNP.FolderViewControl
 		public bool AllowDropOnBackground
 		{
 			// Forwarded flag covering drops below the last node.
-			get { return folderView.AllowBackgroundDrop; }
-			set { folderView.AllowBackgroundDrop = value; }
+			get { return folderView.AllowDropOnBackground; }
+			set { folderView.AllowDropOnBackground = value; }
 		}
 		#endregion
 		#region OnGotFocus

@@ -470,7 +470,7 @@ namespace LogicNP.FolderViewControl {
 					return false;
 
 				// On the default path, the verb name is looked up only to report it to
-				// FireBeforeShellCommandExecute, and a false return cancels. str stays null when
+				// RaiseBeforeShellCommandExecute, and a false return cancels. str stays null when
 				// neither lookup succeeds and is passed on as null.
 				if ( no == 11 ) {
 					int defID = Win32.GetMenuDefaultItem( hPopup, 0, Win32.GMDI_USEDISABLED );
@@ -481,13 +481,13 @@ namespace LogicNP.FolderViewControl {
 					string str = null;
 					// The wide verb is tried first and the ANSI one second, both written into the
 					// same 1000-byte stack buffer.
-					if ( icm.GetCommandString( defID - 1 , Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)mystr, 300 ) == Win32.S_OK ) {
+					if ( icm.GetCommandString( (IntPtr)(defID - 1) , Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)mystr, 300 ) == Win32.S_OK ) {
 						str = Marshal.PtrToStringUni( (IntPtr)mystr );
-					} else if ( icm.GetCommandString( defID - 1 , Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)mystr, 300 ) == Win32.S_OK ) {
+					} else if ( icm.GetCommandString( (IntPtr)(defID - 1) , Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)mystr, 300 ) == Win32.S_OK ) {
 						str = Marshal.PtrToStringAnsi( (IntPtr)mystr );
 					}
 
-					if ( folderView != null && !folderView.FireBeforeShellCommandExecute( str, hItem ) ) {
+					if ( folderView != null && !folderView.RaiseBeforeShellCommandExecute( str, hItem ) ) {
 						return false;
 					}
 
@@ -524,9 +524,9 @@ namespace LogicNP.FolderViewControl {
 								string str = null;
 								// QueryContextMenu assigned IDs starting at CMD_MIN_ID, so
 								// subtracting it gives the offset the handler expects.
-								if ( icm.GetCommandString( id - Win32.CMD_MIN_ID, Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)stdTempStr, 300 ) == Win32.S_OK ) {
+								if ( icm.GetCommandString( (IntPtr)(id - Win32.CMD_MIN_ID), Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)stdTempStr, 300 ) == Win32.S_OK ) {
 									str = Marshal.PtrToStringUni( (IntPtr)stdTempStr );
-								} else if ( icm.GetCommandString( id - Win32.CMD_MIN_ID, Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)stdTempStr, 300 ) == Win32.S_OK ) {
+								} else if ( icm.GetCommandString( (IntPtr)(id - Win32.CMD_MIN_ID), Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)stdTempStr, 300 ) == Win32.S_OK ) {
 									str = Marshal.PtrToStringAnsi( (IntPtr)stdTempStr );
 								}
 
@@ -622,7 +622,7 @@ namespace LogicNP.FolderViewControl {
 
 			if ( lpi == Win32.NULL ) {
 				IntPtr ptr = Win32.NULL;
-				Win32.SHGetSpecialFolderLocation( Win32.NULL, (int)Win32.SpecialFolder.DESKTOP, ref ptr );
+				Win32.SHGetSpecialFolderLocation( Win32.NULL, (int)SpecialFolders.DESKTOP, ref ptr );
 				IntPtr retIcon = Helper.GetShellIconFromPIDL( ptr, it );
 				Marshal.FreeCoTaskMem( ptr );
 				return retIcon;
@@ -639,7 +639,7 @@ namespace LogicNP.FolderViewControl {
 		/// </summary>
 		internal static void GetDesktopDisplayName( IntPtr path ) {
 			IntPtr ptr = Win32.NULL;
-			Win32.SHGetSpecialFolderLocation( Win32.NULL, (int)Win32.SpecialFolder.DESKTOP, ref ptr );
+			Win32.SHGetSpecialFolderLocation( Win32.NULL, (int)SpecialFolders.DESKTOP, ref ptr );
 
 			int flags = Win32.SHGFI_DISPLAYNAME | Win32.SHGFI_PIDL;
 			SHFILEINFO shfi = new SHFILEINFO();

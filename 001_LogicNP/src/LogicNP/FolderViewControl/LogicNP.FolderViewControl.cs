@@ -160,7 +160,7 @@ namespace LogicNP.FolderViewControl
 
 
 
-			Win32.AppendMenu(hMenu, 0, tree.currCmd++, str);
+			Win32.AppendMenu(hMenu, 0, (IntPtr)tree.currCmd++, str);
 
 
 
@@ -411,7 +411,7 @@ namespace LogicNP.FolderViewControl
 
 				if (menu != null && menu.tree != null)
 
-					return menu.tree.ShellCommandFromCommandString(str);
+					return menu.tree.ParseShellCommand(str);
 
 
 

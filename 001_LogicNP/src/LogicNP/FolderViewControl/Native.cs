@@ -39,8 +39,8 @@ namespace LogicNP.FolderViewControl
         internal int Top { get { return top; } set { top = value; } }
         internal int Right { get { return right; } set { right = value; } }
         internal int Bottom { get { return bottom; } set { bottom = value; } }
-        internal int Width { get { return right - left; } }
-        internal int Height { get { return bottom - top; } }
+        internal int Width() { return right - left; }
+        internal int Height() { return bottom - top; }
         internal int GetHeight() { return bottom - top; }
 
         internal POINT TopLeft

@@ -49,7 +49,7 @@ namespace LogicNP.FolderViewControl
 		{
 			if(pidl == null) throw new ArgumentNullException();
 			if(pidl.lpi != IntPtr.Zero) 
-				folderView.lpMalloc.Free(pidl.lpi);
+				folderView.PidlAllocator.Free(pidl.lpi);
 		}
 
 
@@ -58,7 +58,7 @@ namespace LogicNP.FolderViewControl
 		{
 			// The desktop becomes the zero identifier without a shell call, as elsewhere in this
 			// class.
-			if (specialFolder == SpecialFolders.Desktop)
+			if (specialFolder == SpecialFolders.DESKTOP)
 				return new PIDL(IntPtr.Zero);
 			IntPtr pidl = IntPtr.Zero;
 			Win32.SHGetSpecialFolderLocation(folderView.Handle,(int)specialFolder,ref pidl);
@@ -77,9 +77,9 @@ namespace LogicNP.FolderViewControl
 		[Description("Gets a PIDL from a path")]
 		public PIDL PIDLFromPath(string path)
 		{
-			// m_suid chooses between passing the view's handle and passing a zero handle; the
+			// UiDialogsEnabled chooses between passing the view's handle and passing a zero handle; the
 			// method returns null when the path cannot be resolved.
-			IntPtr pidl = Helper.CreateFromPath(folderView.m_suid ? folderView.Handle : IntPtr.Zero, folderView.desktop, path);
+			IntPtr pidl = Helper.CreateFromPath(folderView.UiDialogsEnabled ? folderView.Handle : IntPtr.Zero, folderView.RootFolder2, path);
 			if(pidl == IntPtr.Zero) return null;
 			return new PIDL(pidl);
 		}
@@ -92,14 +92,14 @@ namespace LogicNP.FolderViewControl
 			if(pidl1.lpi == IntPtr.Zero && pidl2.lpi == IntPtr.Zero) return 0;
 			// CompareIDs reports its result in the code part of an HRESULT, and the cast to short
 			// restores the sign: code 0xFFFF becomes -1, meaning pidl1 sorts first.
-			return (short) Win32.HRESULT_CODE(folderView.desktop.CompareIDs(0, pidl1.lpi, pidl2.lpi));
+			return (short) Win32.HRESULT_CODE(folderView.RootFolder2.CompareIDs(0, pidl1.lpi, pidl2.lpi));
 		}
 		
 		[Description("Gets the shell icon for the item represented by the PIDL")]
 		public Icon GetShellIconFromPIDL(PIDL pidl, ShellIconTypes shellIconType)
 		{
 			if(pidl == null) throw new ArgumentNullException();
-			IntPtr hicon = folderView.GetShellIconFromPIDL(pidl.lpi, shellIconType);
+			IntPtr hicon = folderView.GetShellIconHandle(pidl.lpi, shellIconType);
 			if(hicon == Win32.NULL) return null;
 			return Helper.IconFromHICON(hicon);
 		}
@@ -108,8 +108,8 @@ namespace LogicNP.FolderViewControl
 		public Icon GetShellIconFromPath(string path, ShellIconTypes shellIconType)
 		{
 			if(path == null) throw new ArgumentNullException();
-			IntPtr pidl = Helper.CreateFromPath(folderView.m_suid ? folderView.Handle : IntPtr.Zero, folderView.desktop, path);
-			IntPtr hicon = folderView.GetShellIconFromPIDL(pidl, shellIconType);
+			IntPtr pidl = Helper.CreateFromPath(folderView.UiDialogsEnabled ? folderView.Handle : IntPtr.Zero, folderView.RootFolder2, path);
+			IntPtr hicon = folderView.GetShellIconHandle(pidl, shellIconType);
 			// The temporary identifier is freed as soon as the icon handle is obtained, because
 			// only the handle is needed.
 			Marshal.FreeCoTaskMem(pidl);
@@ -125,7 +125,7 @@ namespace LogicNP.FolderViewControl
 			// The extension is first turned into a system image list index, and the view then
 			// turns that index into an icon handle.
 			int index = Win32.SysIconIndexFromExtension(extension, 0);
-			IntPtr hicon = folderView.GetShellIconFromIndex(index, shellIconType);
+			IntPtr hicon = folderView.GetShellIconHandleByIndex(index, shellIconType);
 			if(hicon == Win32.NULL) return null;
 			return Helper.IconFromHICON(hicon);
 		}
@@ -144,7 +144,7 @@ namespace LogicNP.FolderViewControl
 			// Helper.GetDisplayNameFromPIDL, and PtrToStringAuto reads it up to its terminating
 			// null.
 			byte* name = stackalloc byte[1000];
-			Helper.GetDisplayNameFromPIDL(pidl.lpi, dsf, (IntPtr)name, folderView.lpMalloc);
+			Helper.GetDisplayNameFromPIDL(pidl.lpi, dsf, (IntPtr)name, folderView.PidlAllocator);
 			return Marshal.PtrToStringAuto((IntPtr)name);
 		}
 
@@ -165,7 +165,7 @@ namespace LogicNP.FolderViewControl
 		{
 			int realIndex = Win32.SysIconIndexFromPath(path, 0);
 			// The shell's index is mapped to the index the view uses before it is returned.
-			return folderView.RealIndexFromSysIndex(realIndex);
+			return folderView.GetCachedImageIndex(realIndex);
 		}
 
 		public int GetSystemIconIndexFromPIDL(PIDL pidl)
@@ -183,13 +183,13 @@ namespace LogicNP.FolderViewControl
 			}
 			else
 				realIndex = Win32.SysIconIndexFromPIDL(pidl, 0);
-			return folderView.RealIndexFromSysIndex(realIndex);
+			return folderView.GetCachedImageIndex(realIndex);
 		}
 
 		public int GetSystemIconIndexFromExtension(string extension)
 		{
 			int realIndex = Win32.SysIconIndexFromExtension(extension, 0);
-			return folderView.RealIndexFromSysIndex(realIndex);
+			return folderView.GetCachedImageIndex(realIndex);
 		}
 
 		public int GetStandardSystemIconIndex(StandardSystemIcon icon)
@@ -198,29 +198,29 @@ namespace LogicNP.FolderViewControl
 			// Each standard icon comes from asking SHGetFileInfo about a made-up name with the
 			// given attributes, so no real file is needed. OpenFolder passes different flags from
 			// the other cases.
-			if (icon == StandardSystemIcon.Document)
+			if (icon == StandardSystemIcon.BlankDocument)
 			{
-				Win32.SHGetFileInfo("test.66890", (uint)FileAttributes.Normal,
-					ref shFileInfo, Marshal.SizeOf(shFileInfo), (uint)0x4014);
+				Win32.SHGetFileInfo("test.66890", (int)FileAttributes.Normal,
+					ref shFileInfo, Marshal.SizeOf(shFileInfo), 0x4014);
 			}
 			else if(icon == StandardSystemIcon.Application)
 			{
-				Win32.SHGetFileInfo("test.exe", (uint)FileAttributes.Normal,
-					ref shFileInfo, Marshal.SizeOf(shFileInfo), (uint)0x4014);
+				Win32.SHGetFileInfo("test.exe", (int)FileAttributes.Normal,
+					ref shFileInfo, Marshal.SizeOf(shFileInfo), 0x4014);
 			}
 			else if(icon == StandardSystemIcon.ClosedFolder)
 			{
-				Win32.SHGetFileInfo("test", (uint)FileAttributes.Directory,
-					ref shFileInfo, Marshal.SizeOf(shFileInfo), (uint)0x4014);
+				Win32.SHGetFileInfo("test", (int)FileAttributes.Directory,
+					ref shFileInfo, Marshal.SizeOf(shFileInfo), 0x4014);
 			}
 			else if(icon == StandardSystemIcon.OpenFolder)
 			{
-				Win32.SHGetFileInfo("test", (uint)FileAttributes.Directory,
-					ref shFileInfo, Marshal.SizeOf(shFileInfo), (uint)0x4016);
+				Win32.SHGetFileInfo("test", (int)FileAttributes.Directory,
+					ref shFileInfo, Marshal.SizeOf(shFileInfo), 0x4016);
 			}
 			else return -1;
 
-			return folderView.RealIndexFromSysIndex(shFileInfo.iIcon);
+			return folderView.GetCachedImageIndex(shFileInfo.iIcon);
 		}
 
 		public void PIDLSplit(PIDL pidl, ref PIDL pidl1, ref PIDL pidl2)
@@ -230,7 +230,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr p2 = IntPtr.Zero;
 			// Helper.SplitItemID fills p1 and p2 from pidl using the view's allocator, and p2 is
 			// then replaced by a copy made with Helper.Copy before both are wrapped.
-			Helper.SplitItemID(ref p1,ref p2,pidl.lpi, folderView.lpMalloc);
+			Helper.SplitItemID(ref p1,ref p2,pidl.lpi, folderView.PidlAllocator);
 			p2 = Helper.Copy(p2);
 			pidl1 = new PIDL(p1);
 			pidl2 = new PIDL(p2);
@@ -270,7 +270,7 @@ namespace LogicNP.FolderViewControl
 			{
 				if(Win32.SHGetPathFromIDList(retVal, (IntPtr)buffer) != 0)
 					path = Marshal.PtrToStringAuto((IntPtr)buffer);
-				folderView.lpMalloc.Free(retVal);
+				folderView.PidlAllocator.Free(retVal);
 			}
 			return path;
 		}

@@ -131,9 +131,9 @@ namespace LogicNP.FolderViewControl
 
 			FOVDataObject fovd = parent as FOVDataObject;
 			// gets formats defined for ShellIDList
-			if (fovd != null && fovd.oleDataObject != null)
+			if (fovd != null && fovd.WrappedDataObject != null)
 			{
-				IEnumFORMATETC enumFormat = fovd.oleDataObject.EnumFormatEtc((int)DATADIR.DATADIR_GET);
+				IEnumFORMATETC enumFormat = fovd.WrappedDataObject.EnumFormatEtc((int)DATADIR.DATADIR_GET);
 				int[] fetched = new int[1];
 				while (true)
 				{

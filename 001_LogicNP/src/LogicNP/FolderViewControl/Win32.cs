@@ -516,16 +516,17 @@ namespace LogicNP.FolderViewControl
         internal const uint MNS_CHECKORBMP = 0x04000000;
 
         internal static int comctl32Version = 0;
-        internal const int MFT_MENUBARBREAK = 0x00000020;
-        internal const int MFT_MENUBREAK = 0x00000040;
-        internal const int MFT_OWNERDRAW = 0x00000100;
-        internal const int MFT_RADIOCHECK = 0x00000200;
-        internal const int MFT_SEPARATOR = 0x00000800;
-        internal const int MFT_STRING = 0x00000000;
-        internal const int MFS_CHECKED = 0x00000008;
-        internal const int MFS_DEFAULT = 0x00001000;
-        internal const int MFS_DISABLED = 0x00000003;
-        internal const int MFS_HILITE = 0x00000080;
+        internal const uint MFT_MENUBARBREAK = 0x00000020;
+        internal const uint MFT_MENUBREAK = 0x00000040;
+        internal const uint MFT_OWNERDRAW = 0x00000100;
+        internal const uint MFT_RADIOCHECK = 0x00000200;
+        internal const uint MFT_SEPARATOR = 0x00000800;
+        internal const uint MFT_STRING = 0x00000000;
+        internal const uint MFS_CHECKED = 0x00000008;
+        internal const uint MFS_DEFAULT = 0x00001000;
+        internal const uint MFS_DISABLED = 0x00000003;
+        internal const uint MFS_GRAYED = 0x00000003;
+        internal const uint MFS_HILITE = 0x00000080;
 
         internal const int GWL_STYLE = -16;
         internal const int MAX_PATH = 260;
@@ -544,7 +545,11 @@ namespace LogicNP.FolderViewControl
         internal const int S_FALSE = 1;
         internal static IntPtr NULL = (IntPtr)0;
         internal const int WM_SETREDRAW = 0x000B;
+        internal const int CMF_NORMAL = 0x00000000;
         internal const int CMF_EXPLORE = 0x00000004;
+        internal const int CMD_MIN_ID = 1;
+        internal const int CMD_MAX_ID = 0x7000;
+        internal const int CMIC_MASK_FLAG_NO_UI = 0x00000400;
         internal const int CMF_EXTENDEDVERBS = 0x00000100;
         internal const int CMF_CANRENAME = 0x00000010;
 

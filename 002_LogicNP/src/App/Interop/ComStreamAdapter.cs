@@ -83,7 +83,7 @@ namespace App.Interop{
 			get
 			{
 				VerifyStreamIsNotDisposed();
-				STATSTG stat;
+				System.Runtime.InteropServices.ComTypes.STATSTG stat;
 				comIStream.Stat(out stat, 1);
 				return (long) stat.cbSize;
 			}

@@ -66,9 +66,9 @@ namespace App.Interop
 			}
 
             FOVDataObject dataObj = source as FOVDataObject;
-            if (dataObj != null && dataObj.customFormatEnumWriter != null)
+            if (dataObj != null && dataObj.WrappedDataObject != null)
             {
-                IFormatEnumerator customEnum = dataObj.customFormatEnumWriter.EnumFormatEtc(1);
+                IFormatEnumerator customEnum = dataObj.WrappedDataObject.EnumFormatEtc(1);
 
                 System.Int32[] retrieved = new System.Int32[1];
                 while (true)
@@ -93,11 +93,11 @@ namespace App.Interop
             if (this.currentIndex < this.formats.Count)
             {
                 ViewportRecord formatetc = (ViewportRecord)this.formats[currentIndex];
-                rgelt.Kind = formatetc.cfFormat;
-                rgelt.Stride = formatetc.tymed;
-                rgelt.Width = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
-                rgelt.Address = IntPtr.Zero;
-                rgelt.Height = -1;
+                rgelt.cfFormat = formatetc.cfFormat;
+                rgelt.tymed = formatetc.tymed;
+                rgelt.dwAspect = (int)ComTypes.DVASPECT.DVASPECT_CONTENT;
+                rgelt.ptd = IntPtr.Zero;
+                rgelt.lindex = -1;
                 if (pceltFetched != null) pceltFetched[0] = 1;
                 this.currentIndex++;
                 return 0;
@@ -438,7 +438,7 @@ namespace App.Interop
 					if (retrieved[0] > 0)
 					{
 						String strRetrFormatName =
-								DataFormats.GetFormat((int)fmtetc.Kind).Name;
+								DataFormats.GetFormat((int)fmtetc.cfFormat).Name;
 
 						if (autoConvert) 
 						{

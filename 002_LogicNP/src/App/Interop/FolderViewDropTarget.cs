@@ -129,7 +129,7 @@ namespace App.Interop {
 			}
 			ownerView.GetItemState(new IntPtr(3));
 			ownerView.GetItemState(new IntPtr(2));
-			ownerView.SelectDropTarget(IntPtr.Zero);
+			ownerView.SetDropHighlight(IntPtr.Zero);
 			if (!ownerView.isDragging) {
 				ownerView.flagsValue		= 0;
 				ownerView.lastErrorCode		= 0;
@@ -221,7 +221,7 @@ namespace App.Interop {
 			format.tymed	= 1;
 			dataObject.GetData(ref format, ref medium);
 
-			IntPtr locked = NativeMethods.GlobalLock(medium.HGlobal);
+			IntPtr locked = NativeMethods.GlobalLock(medium.unionmember);
 			ItemArrayHeader* header = (ItemArrayHeader*)locked.ToPointer();
 			int count = header->cidl;
 			IntPtr* pidls = (IntPtr*)Marshal.AllocCoTaskMem(IntPtr.Size * count).ToPointer();
@@ -236,7 +236,7 @@ namespace App.Interop {
 				Helper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
 			else
 				parentFolder = ownerView.RootFolder2;
-			NativeMethods.GlobalUnlock(medium.HGlobal);
+			NativeMethods.GlobalUnlock(medium.unionmember);
 
 			NodeAttributes attributes = NodeAttributes.CanCopy | NodeAttributes.CanMove | NodeAttributes.CanLink;
 			if (parentFolder != null) {

@@ -32,6 +32,8 @@ namespace LogicNP.FolderViewControl
 		public const string CFSTR_FILEDESCRIPTORW="FileGroupDescriptorW";
         public const string CFSTR_FILEDESCRIPTORA="FileGroupDescriptor";
 		public const string CFSTR_FILECONTENTS="FileContents";
+		public const string CF_DEPRECATED_FILENAME="FileName";
+		public const string CF_DEPRECATED_FILENAMEW="FileNameW";
 
 		internal IDataObject SystemDataObject;
 		internal IComDataObject WrappedDataObject;
@@ -1006,7 +1008,7 @@ namespace LogicNP.FolderViewControl
 
 				Object retObj=null;
 				if((stgmedium.tymed&TYMED_ISTREAM)!=0){
-					retObj=new ComStreamWrapper(stgmedium.unionmember);
+					retObj=new App.Interop.ComStreamAdapter(stgmedium.unionmember);
 				}else if((stgmedium.tymed&TYMED_HGLOBAL)!=0){
 					// The medium is not released here. The returned handle or pointer stays valid
 					// until the caller frees it.

@@ -420,12 +420,12 @@ namespace LogicNP.FolderViewControl
 					NodeHandle
 				);
 
-				// After a successful refresh the expansion state is reset and the node is expanded
-				// again so its children are rebuilt, and iconHandle is set to this item.
+				// After a successful command 3 (cut) the previously marked item is cleared, this
+				// node is shown cut, and iconHandle is set to this item.
 				if ((bChildren) && (desired_cmd == CMD_REFRESH))
 				{
-					OwnerView.fovResetExpandingItem();
-					OwnerView.fovExpandNode(NodeHandle, true);
+					OwnerView.ClearMarkedItem();
+					OwnerView.SetItemCut(NodeHandle, true);
 					OwnerView.iconHandle = NodeHandle;
 				}
 
@@ -457,8 +457,8 @@ namespace LogicNP.FolderViewControl
 
 		internal void WriteChecked(bool bNewVal)
 		{
-			// True is written as ItemState.Open and false as ItemState.Closed.
-			bool ret = OwnerView.SetNodeCheckState(NodeHandle, bNewVal ? ItemState.Open : ItemState.Closed);
+			// True is written as ItemState.Idle and false as ItemState.Closed.
+			bool ret = OwnerView.SetNodeCheckState(NodeHandle, bNewVal ? ItemState.Idle : ItemState.Closed);
 		}
 
 		// display node in a different root
@@ -999,7 +999,7 @@ namespace LogicNP.FolderViewControl
 			{
 				NativeRect r = default;
 				OwnerView.GetItemBounds(NodeHandle, ref r, true);
-				OwnerView.ClientToScreen(ref r);
+				OwnerView.ConvertBoundsToScreen(ref r);
 				pos.X = r.Left;
 				pos.Y = r.Top + r.Height() / 2;
 			}
@@ -1330,7 +1330,7 @@ namespace LogicNP.FolderViewControl
 			// labelMetrics holds the folder only while the sort message is sent and is cleared
 			// afterwards; when there is no sort callback, no message is sent.
 			OwnerView.labelMetrics = isf;
-			s.Header = OwnerView.GetSortCallback(NodeHandle);
+			s.Header = OwnerView.GetNodeSortComparer(NodeHandle);
 			if (s.Header != null)
 				OwnerView.SendShellMessage(ref s);
 			OwnerView.labelMetrics = null;

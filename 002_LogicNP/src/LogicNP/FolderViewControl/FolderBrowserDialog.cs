@@ -118,7 +118,7 @@ namespace LogicNP.FolderViewControl
       else if (m_RootPath != null && m_RootPath.Length > 0)
         _Dialog.folderViewControl.RootFolder = RootFolderPath;
       else if (m_SpecialFolder != Environment.SpecialFolder.Desktop)
-        _Dialog.folderViewControl.SetSpecialFolderAsRoot(m_SpecialFolder);
+        _Dialog.folderViewControl.SetSpecialFolderAsRoot((SpecialFolders)m_SpecialFolder);
       // An empty or null SelectedPath leaves the tree's current selection as it is; the result of
       // SelectNode is not checked.
       if (m_SelectedPath != null && m_SelectedPath.Length > 0)

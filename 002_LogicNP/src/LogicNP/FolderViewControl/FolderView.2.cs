@@ -78,7 +78,7 @@ namespace LogicNP.FolderViewControl
 		{
 			foreach (IShellDropTarget child in comReferences)
 			{
-				child.Release();
+				child.DestroyViewWindow();
 				Helper.ReleaseComObject(child);
 			}
 			comReferences.Clear();
@@ -200,7 +200,7 @@ namespace LogicNP.FolderViewControl
             Width = oldw;
 
 			if (!DesignMode && allowsMultiSelect)
-				EnableToolTip(true);
+				RegisterForNotifications(true);
 
 			// Posting rather than sending queues this message, so it is handled after handle
 			// creation has finished.
@@ -256,7 +256,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		private void PrintLastError()
 		{
-			bool load = FolderViewLicenseProvider.VerifyLoad(fallbackPath);
+			bool load = FolderViewLicenseProvider.IsLicenseValid(fallbackPath);
 
 			try
 			{
@@ -268,7 +268,7 @@ namespace LogicNP.FolderViewControl
 		}
 
 		/// <summary>
-		/// Handlers receive one shared InitializeEventArgs, and its OverrideRootPIDL result, which
+		/// Handlers receive one shared InitializeEventArgs, and its ResolvePidl result, which
 		/// may be null, becomes the return value.
 		/// </summary>
 		internal PIDL TriggerInitialize()
@@ -276,7 +276,7 @@ namespace LogicNP.FolderViewControl
 			InitializeEventArgs e = new InitializeEventArgs();
 			if (initializeHandlers != null)
 				initializeHandlers(this, e);
-			return e.OverrideRootPIDL(RootFolder2);
+			return e.ResolvePidl(RootFolder2);
 		}
 
 		public event InitializeEventHandler Initialize
@@ -320,6 +320,8 @@ namespace LogicNP.FolderViewControl
 		[Description("Gets/Sets the full path of the root of the FolderView")]
 		public string RootFolder
 		{
+			// The parsing name of the root, or an empty string for the desktop.
+			get { return StartingPidlHandle == IntPtr.Zero ? string.Empty : utilities.GetDisplayNameFromPIDL(new PIDL(StartingPidlHandle), DisplayNameFlags.ForParsing); }
 			set
 			{
 				// Reading Handle forces the window to be created before the path is resolved.
@@ -353,7 +355,7 @@ namespace LogicNP.FolderViewControl
                     // The control loads a clone instead of the caller's list. A zero lpi falls
                     // through to the parameterless LoadChildren, which rebuilds from the desktop
                     // root.
-                    nint newPidlRoot = Helper.CopyITEMID(value.lpi, IntPtr.Zero, ref folder);
+                    nint newPidlRoot = Helper.ConcatPidls(value.lpi, IntPtr.Zero, ref folder);
                     LoadChildren(newPidlRoot, true);
                 }
                 else
@@ -368,9 +370,9 @@ namespace LogicNP.FolderViewControl
 		///						CSIDL_INTERNET, etc. </param>
 		public void SetSpecialFolderAsRoot(SpecialFolders folder)
 		{
-			// CSIDL_NONE loads a zero list. A failed SHGetSpecialFolderLocation returns without
+			// DESKTOP loads a zero list. A failed SHGetSpecialFolderLocation returns without
 			// changing the tree.
-			if (folder == SpecialFolders.CSIDL_NONE)
+			if (folder == SpecialFolders.DESKTOP)
 			{
 				LoadChildren(IntPtr.Zero, true);
 				return;
@@ -639,10 +641,10 @@ namespace LogicNP.FolderViewControl
 			
 			CallBeginEndUpdate(0);
 			DeleteAllItems();
-			nint desktop = InsertRootNode();
+			nint desktop = InsertDesktopItem();
 			// Both handle fields start out pointing at the new root node.
 			PidlsHandle = PidlHandle = desktop;
-			PopulateNode(RootFolder2, NativeMethods.NullHandle, desktop);
+			PopulateChildren(RootFolder2, NativeMethods.NullHandle, desktop);
 		
 			nint expand = ExpandNode(desktop, 2);
 			nint desktop2 = SelectNode(desktop);

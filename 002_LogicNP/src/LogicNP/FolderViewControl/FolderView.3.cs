@@ -204,7 +204,7 @@ namespace LogicNP.FolderViewControl
 							IntPtr result = IntPtr.Zero;
 							ShellEnumState state = new ShellEnumState();
 							ShellEnumCallback callback = new ShellEnumCallback(this);
-							target.Initialize(IntPtr.Zero, ref state, callback, ref rect, ref result);
+							target.CreateViewWindow(IntPtr.Zero, ref state, callback, ref rect, ref result);
 							comReferences.Add(target);
 						}
 					}
@@ -247,12 +247,12 @@ namespace LogicNP.FolderViewControl
 			{
 				if ((attribs & NodeAttributes.FileSys) != 0)
 				{
-					columnSettings.GetIconIndex(lpi->lpi, 2, ref test);
+					columnSettings.GetIconOf(lpi->lpi, 2, ref test);
 					pIconLeft = GetCachedImageIndex(test);
 					if ((attribs & NodeAttributes.Folder) == 0) pIconRight = pIconLeft;
 					else
 					{
-						columnSettings.GetIconIndex(lpi->lpi, 1, ref test);
+						columnSettings.GetIconOf(lpi->lpi, 1, ref test);
 						pIconRight = GetCachedImageIndex(test);
 					}
 					return;

@@ -619,10 +619,10 @@ namespace LogicNP.FolderViewControl
 		private bool RaisePopupContextMenu(IntPtr parentFolder, IntPtr node)
 		{
 			ShellContextMenu pop;
-			// The menu is built for the parent folder, and OwnerView links it back to this
+			// The menu is built for the parent folder, and tree links it back to this
 			// control.
 			pop = new ShellContextMenu(parentFolder, null);
-			pop.OwnerView = this;
+			pop.tree = this;
 
 			// Trigger an event here that allows the program to show a custom shell context menu instead
 			FOVTreeNode ftn = new FOVTreeNode(this, node);				

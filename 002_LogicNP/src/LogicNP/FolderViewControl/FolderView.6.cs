@@ -147,7 +147,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr relativePidl = NativeMethods.NullHandle;
 			// GetParentFolder returns the parent folder and writes the item's PIDL relative to
 			// that parent into relativePidl. The menu needs both.
-			IShellFolder parentFolder = Helper.ExtractFolder(ref relativePidl, item->Pidl);
+			IShellFolder parentFolder = Helper.ExtractFolder(ref relativePidl, item->lpifq);
 			ShowContextMenu(parentFolder, relativePidl, ref menuPoint, handleCurrent);
 			// The parent folder is released only after ShowContextMenu returns, so it stays valid
 			// while the menu is in use.
@@ -486,7 +486,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		/// <param name="path">Name of the path to be selected</param>
 		/// <returns>True if operation succeeded, false otherwise.</returns>
-		public bool SelectChild(string path) {return AddPathToTree(path, NativeMethods.NullHandle);}
+		public bool SelectChild(string path) {return FindNode(path, NativeMethods.NullHandle);}
 
 		/// <summary>
 		/// Selects the node corresponding to the given PIDL
@@ -502,7 +502,7 @@ namespace LogicNP.FolderViewControl
 			{
 				throw new ArgumentNullException(ResourceStrings.ReadPackedString(1397));
 			}
-			return AddPathToTree(string.Empty, pidl.lpi);
+			return FindNode(string.Empty, pidl.lpi);
 		}
 
 		/// <summary>
@@ -518,7 +518,7 @@ namespace LogicNP.FolderViewControl
 			{
 				throw new ArgumentNullException(ResourceStrings.ReadPackedString(1397));
 			}
-			return AddPathToTree(path, pidl.lpi);
+			return FindNode(path, pidl.lpi);
 		}
 		
 		/// <summary>

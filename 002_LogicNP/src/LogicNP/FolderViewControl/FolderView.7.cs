@@ -131,7 +131,7 @@ namespace LogicNP.FolderViewControl
 			// programmatic selection from a user one.
 			IsSelecting = true;
 			IntPtr lpi2 = (IntPtr)lpi;
-			bool bgood = this.PopulateStartingPIDL(String.Empty, lpi2, true, PidlHandle, SilentNavigation);
+			bool bgood = SelectNodeCore(String.Empty, lpi2, true, PidlHandle, SilentNavigation);
 			IsSelecting = false;
 		}
 
@@ -147,7 +147,7 @@ namespace LogicNP.FolderViewControl
 			// call for the same reason as IsSelecting.
 			IsSettingPidls = true;
 			IntPtr lpi2 = (IntPtr)lpi;
-			this.PopulateStartingPIDL(String.Empty, lpi2, true, PidlsHandle, SilentNavigation);
+			SelectNodeCore(String.Empty, lpi2, true, PidlsHandle, SilentNavigation);
 			IsSettingPidls = false;
 		}
 
@@ -696,7 +696,7 @@ namespace LogicNP.FolderViewControl
 
 			if( pidl == IntPtr.Zero ) return null;
 
-			IntPtr node = InsertRootPidl(pidl, index);
+			IntPtr node = InsertRootNode(pidl, index);
 			// The pidl is freed right after insertion, so InsertRootPidl must keep its own copy.
 			PidlAllocator.Free(pidl);
 
@@ -708,7 +708,7 @@ namespace LogicNP.FolderViewControl
 		{
 			if( pidl == null ) return null;
 			// The caller keeps ownership of the PIDL; only its handle is passed on.
-			IntPtr node = InsertRootPidl(pidl.lpi, index);
+			IntPtr node = InsertRootNode(pidl.lpi, index);
 
 			if( node == IntPtr.Zero ) return null;
 

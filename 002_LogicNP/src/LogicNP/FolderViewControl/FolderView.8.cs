@@ -640,10 +640,10 @@ namespace LogicNP.FolderViewControl
 				BeforeNodeSortEventArgs e = new BeforeNodeSortEventArgs(new FOVTreeNode(this, hItem));
 				beforeNodeSortHandlers(this, e);
 
-				// Custom selects reverseSortComparer and Standard selects sortComparer; any other
+				// Custom selects reverseSortComparer and Default selects sortComparer; any other
 				// method returns null, which UseStateImage treats as no sorting.
 				if(e.SortMethod == SortMethods.Custom) return (reverseSortComparer);
-				else if(e.SortMethod == SortMethods.Standard) return sortComparer;
+				else if(e.SortMethod == SortMethods.Default) return sortComparer;
 				else return (null);
 			}
 			else
@@ -820,7 +820,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnAbout(object sender, System.EventArgs e)
 		{
 			// The dialog text is read from PackedStringTable by its index and shown modally.
-			AboutForm dlg = new AboutForm(PackedStringTable.ReadPackedString(2288));
+			App.AboutForm dlg = new App.AboutForm(PackedStringTable.ReadPackedString(2288));
 			DialogResult eResult = dlg.ShowDialog();
 		}
 

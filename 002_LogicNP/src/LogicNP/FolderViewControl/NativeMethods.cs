@@ -19,6 +19,8 @@ namespace LogicNP.FolderViewControl
 		internal static Guid CLSID_ComObject = CLSID_ShellLibrary;
 		internal static Guid IID_ComObject = IID_IShellLibrary;
 		internal static Guid DropTargetInterfaceId = IID_IDropTarget;
+		internal static Guid ShellFolderGuid = IID_IShellFolder;
+		internal static IntPtr EmptyBindContext = NULL;
 		internal static Guid ShellObjectClsid = CLSID_DragDropHelper;
 		internal static Guid ShellObjectIid = IID_IUnknown;
 		internal static readonly Guid ExpectedFolderClassId = CLSID_MobileDevice;
@@ -89,10 +91,20 @@ namespace LogicNP.FolderViewControl
 		internal static int SetImageListBkColor(IntPtr himl, int clrBk) { return ImageList_SetBkColor(himl, clrBk); }
 		internal static int CreateItemFromIdList(IntPtr pidl, ref Guid riid, out IntPtr ppv) { return SHCreateItemFromIDList(pidl, ref riid, out ppv); }
 		internal static int CreateComInstance(ref Guid clsid, IntPtr pUnkOuter, int dwClsContext, ref Guid riid, ref IntPtr ppv) { return CoCreateInstance(ref clsid, pUnkOuter, dwClsContext, ref riid, ref ppv); }
+		internal static int WideCharToMultiByte(string text) { return WideCharToMultiByte(CP_ACP, 0, text, text.Length, null, 0, IntPtr.Zero, IntPtr.Zero); }
 		internal static int SendToWindow(IntPtr hWnd, IntPtr lpString) { return SetWindowText(hWnd, lpString); }
 
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		internal static extern int RegisterWindowMessage(string lpString);
+
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
+		internal static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref App.Interop.PointerRecord lParam);
+
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
+		internal static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref App.Interop.ResultRecord lParam);
+
+		[DllImport("shell32.dll", EntryPoint = "#2", CharSet = CharSet.Auto)]
+		internal static extern int SHChangeNotifyRegister(IntPtr hwnd, int fSources, int fEvents, int wMsg, int cEntries, ref App.Interop.HandlePair pfsne);
 
 		[DllImport("user32.dll")]
 		internal static extern IntPtr GetDC(IntPtr hWnd);

@@ -5,3 +5,4 @@ global using ShellItemData = LogicNP.FolderViewControl.TVITEMDATA;
 global using NodeEntry = LogicNP.FolderViewControl.NodeInfo;
 global using CheckedNodeCollection = LogicNP.FolderViewControl.CheckedNodesEnumerator;
 global using FormatEtcEnumerator = App.Interop.FormatEnumerator;
+global using TreeViewItemStruct = LogicNP.FolderViewControl.TVITEMDATA;

@@ -88,7 +88,7 @@ namespace LogicNP.FolderViewControl
 
         internal IntPtr IconHandle { get { return hIcon; } }
         internal int IconIndex { get { return iIcon; } }
-        internal uint Attributes { get { return dwAttributes; } }
+        internal uint Attributes { get { return dwAttributes; } set { dwAttributes = value; } }
         internal string DisplayName { get { return szDisplayName; } }
     }
 
@@ -114,20 +114,22 @@ namespace LogicNP.FolderViewControl
         internal ushort bmPlanes;
         internal ushort bmBitsPixel;
         internal IntPtr bmBits;
+
+        internal int Size { get { return Marshal.SizeOf(typeof(BITMAP)); } }
     }
 
     // BROWSEINFO - Win32 SHLOBJ.H
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     internal struct BROWSEINFO
     {
-        internal IntPtr hwndOwner;
-        internal IntPtr pidlRoot;
-        internal IntPtr pszDisplayName;
-        internal string lpszTitle;
-        internal int ulFlags;
-        internal IntPtr lpfn;
-        internal IntPtr lParam;
-        internal int iImage;
+        internal IntPtr Owner;
+        internal IntPtr RootPidl;
+        internal IntPtr DisplayName;
+        internal string Title;
+        internal int Flags;
+        internal IntPtr Callback;
+        internal IntPtr LParam;
+        internal int Image;
     }
 
     // SHCOLUMNID - Win32 SHLOBJ.H
@@ -223,5 +225,30 @@ namespace LogicNP.FolderViewControl
         internal string lpResourceName;
         internal string lpApplicationName;
         internal IntPtr hModule;
+    }
+
+    // STRRET uType values - Win32 SHTYPES.H
+    internal static class StrRetType
+    {
+        internal const int WStr = Win32.STRRET_WSTR;
+        internal const int Offset = Win32.STRRET_OFFSET;
+        internal const int CStr = Win32.STRRET_CSTR;
+    }
+
+    // HRESULT success codes - Win32 WINERROR.H
+    internal static class OLE
+    {
+        internal const int S_OK = Win32.S_OK;
+        internal const int S_FALSE = Win32.S_FALSE;
+    }
+
+    // STGM flags - Win32 OBJBASE.H
+    [Flags]
+    internal enum STGM : uint
+    {
+        DIRECT = 0x00000000,
+        READWRITE = 0x00000002,
+        SHARE_EXCLUSIVE = 0x00000010,
+        CREATE = 0x00001000,
     }
 }

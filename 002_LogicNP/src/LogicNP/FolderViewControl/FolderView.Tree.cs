@@ -1,0 +1,709 @@
+/*
+ * Fills the folder tree from the shell namespace and hands the tree's messages to the handlers of
+ * the other parts. A node's item parameter is a NodeRecord: lpifq is the node's full PIDL, owned
+ * by the record, lpi points at the node's last item inside lpifq, and hItem is the node's own
+ * handle (zero for the desktop node, whose record is empty). Children are enumerated with
+ * EnumObjects, filtered by ShowFiles, ShowHiddenObjects, ShowSpecialFolders and AllowZipFolders,
+ * inserted one node per item after desktopPidl (which then names the last inserted node) and
+ * sorted with the comparer that GetNodeSortComparer chooses.
+ */
+using System;
+using System.Collections;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using App.Interop;
+
+namespace LogicNP.FolderViewControl
+{
+	public partial class FolderView
+	{
+		#region Tree-view messages
+		internal IntPtr SetItem(ref TreeItem item)
+		{
+			return IsHandleCreated ? NativeMethods.SendMessage(Handle, NativeMethods.TVM_SETITEM, IntPtr.Zero, ref item) : IntPtr.Zero;
+		}
+
+		internal string GetItemText(IntPtr hNode)
+		{
+			if (!IsHandleCreated) return string.Empty;
+			IntPtr buffer = Marshal.AllocCoTaskMem(NativeMethods.MAX_PATH * Marshal.SystemDefaultCharSize);
+			try
+			{
+				TreeItem item = new TreeItem();
+				item.mask = NativeMethods.TVIF_TEXT | NativeMethods.TVIF_HANDLE;
+				item.hItem = hNode;
+				item.pszText = buffer;
+				item.cchTextMax = NativeMethods.MAX_PATH;
+				Marshal.WriteInt16(buffer, 0);
+				NativeMethods.SendMessage(Handle, NativeMethods.TVM_GETITEM, IntPtr.Zero, ref item);
+				return Marshal.PtrToStringAuto(item.pszText);
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(buffer);
+			}
+		}
+
+		internal bool IsItemExpanded(IntPtr hNode)
+		{
+			return (GetItemStateFlags(hNode, NativeMethods.TVIS_EXPANDED) & NativeMethods.TVIS_EXPANDED) != 0;
+		}
+
+		/// <summary>
+		/// Starts editing the label of the node and returns the edit box, or zero when the edit
+		/// was refused.
+		/// </summary>
+		internal IntPtr EditLabel(IntPtr hNode)
+		{
+			return IsHandleCreated ? NativeMethods.SendMessage(Handle, NativeMethods.TVM_EDITLABEL, IntPtr.Zero, hNode) : IntPtr.Zero;
+		}
+
+		/// <summary>
+		/// Gets the node's rectangle in client coordinates, only around its text when textOnly is
+		/// set; false when the node is not visible.
+		/// </summary>
+		internal bool GetItemBounds(IntPtr hNode, ref RECT bounds, bool textOnly)
+		{
+			if (!IsHandleCreated) return false;
+			// TVM_GETITEMRECT takes the item handle in the first bytes of the rectangle.
+			IntPtr rect = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(RECT)));
+			try
+			{
+				Marshal.WriteIntPtr(rect, hNode);
+				bool ok = NativeMethods.SendMessage(Handle, NativeMethods.TVM_GETITEMRECT, (IntPtr)(textOnly ? 1 : 0), rect) != IntPtr.Zero;
+				if (ok) bounds = (RECT)Marshal.PtrToStructure(rect, typeof(RECT));
+				return ok;
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(rect);
+			}
+		}
+
+		/// <summary>
+		/// Takes the cut mark off the node that the last cut marked (iconHandle).
+		/// </summary>
+		internal void ClearMarkedItem()
+		{
+			if (iconHandle != IntPtr.Zero)
+				SetItemCut(iconHandle, false);
+			iconHandle = NativeMethods.NullHandle;
+		}
+
+		/// <summary>
+		/// Maps the link and share markers to the shell's shortcut and share overlays; a shell
+		/// overlay index is used as it is.
+		/// </summary>
+		internal int GetOverlayImageIndex(int overlay)
+		{
+			if (overlay == LinkOverlayIcon) return (int)OverlayIcons.Shortcut;
+			if (overlay == NotifyItemRemoved) return (int)OverlayIcons.Share;
+			return overlay;
+		}
+
+		/// <summary>
+		/// The info tip shown for the node: its text as GetInfoTip handlers leave it.
+		/// </summary>
+		internal string fovGetInfotip(IntPtr hNode)
+		{
+			return RaiseGetInfoTip(hNode, GetItemText(hNode));
+		}
+		#endregion
+
+		#region Filling the tree
+		/// <summary>
+		/// Inserts the desktop node at the top level after desktopPidl, with an empty record, and
+		/// returns it; desktopPidl then names it.
+		/// </summary>
+		internal unsafe IntPtr InsertDesktopItem()
+		{
+			IntPtr record = NodeRecord.Create(IntPtr.Zero, IntPtr.Zero);
+			((NodeRecord*)record)->hItem = IntPtr.Zero;
+
+			IntPtr desktop = IntPtr.Zero;
+			IntPtr text = Marshal.AllocCoTaskMem(NativeMethods.MAX_PATH * Marshal.SystemDefaultCharSize);
+			try
+			{
+				Marshal.WriteInt16(text, 0);
+				NativeMethods.SHGetSpecialFolderLocation(IntPtr.Zero, (int)SpecialFolders.DESKTOP, ref desktop);
+				Helper.GetDisplayNameFromPIDL(desktop, DisplayNameFlags.Normal, text, PidlAllocator);
+
+				TreeViewInsertStruct tvis = new TreeViewInsertStruct();
+				tvis.hParent = NativeMethods.TVI_ROOT;
+				tvis.hInsertAfter = desktopPidl == IntPtr.Zero ? NativeMethods.TVI_LAST : desktopPidl;
+				tvis.item.mask = NativeMethods.TVIF_TEXT | NativeMethods.TVIF_IMAGE | NativeMethods.TVIF_SELECTEDIMAGE | NativeMethods.TVIF_PARAM | NativeMethods.TVIF_CHILDREN;
+				tvis.item.pszText = text;
+				tvis.item.lParam = record;
+				tvis.item.cChildren = 1;
+				FillItemInfo(desktop, ref tvis.item);
+
+				IntPtr hItem = InsertItem(ref tvis);
+				if (hItem == IntPtr.Zero)
+				{
+					Marshal.FreeCoTaskMem(record);
+					return IntPtr.Zero;
+				}
+				nodeHandles[hItem] = record;
+				desktopPidl = hItem;
+				RaiseNodeRightClicked(hItem);
+				return hItem;
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(text);
+				if (desktop != IntPtr.Zero) PidlAllocator.Free(desktop);
+			}
+		}
+
+		/// <summary>
+		/// Inserts one node for the item childPidl of folder (whose full PIDL is parentPidl) under
+		/// hParent, after desktopPidl, and leaves the new node in desktopPidl.
+		/// </summary>
+		internal unsafe void InsertChildItem(IShellFolder folder, IntPtr parentPidl, IntPtr childPidl, IntPtr hParent)
+		{
+			NodeAttributes attribs = defaultNodeAttributes;
+			IntPtr child = childPidl;
+			folder.GetAttributesOf(1, new IntPtr(&child), ref attribs);
+
+			IntPtr record = NodeRecord.Create(IntPtr.Zero, IntPtr.Zero);
+			NodeRecord* r = (NodeRecord*)record;
+			r->hItem = IntPtr.Zero;
+			r->lpifq = Helper.ConcatPidls(parentPidl, childPidl, ref r->lpi);
+
+			IntPtr text = Marshal.AllocCoTaskMem(NativeMethods.MAX_PATH * Marshal.SystemDefaultCharSize);
+			try
+			{
+				Marshal.WriteInt16(text, 0);
+				Helper.GetName(folder, childPidl, DisplayNameFlags.Normal, text, PidlAllocator);
+
+				TreeViewInsertStruct tvis = new TreeViewInsertStruct();
+				tvis.hParent = hParent;
+				tvis.hInsertAfter = desktopPidl == IntPtr.Zero ? NativeMethods.TVI_LAST : desktopPidl;
+				tvis.item.mask = NativeMethods.TVIF_TEXT | NativeMethods.TVIF_IMAGE | NativeMethods.TVIF_SELECTEDIMAGE | NativeMethods.TVIF_PARAM | NativeMethods.TVIF_CHILDREN | NativeMethods.TVIF_STATE;
+				tvis.item.pszText = text;
+				tvis.item.lParam = record;
+				tvis.item.cChildren = HasExpandableChildren(attribs) ? 1 : 0;
+				if ((attribs & NodeAttributes.Ghosted) != 0)
+				{
+					tvis.item.state |= NativeMethods.TVIS_CUT;
+					tvis.item.stateMask |= NativeMethods.TVIS_CUT;
+				}
+				int icon = 0, openIcon = 0;
+				LoadNodeAttributes(r, attribs, ref icon, ref openIcon);
+				tvis.item.iImage = icon;
+				tvis.item.iSelectedImage = openIcon;
+				ApplyOverlayIcons(ref tvis.item, r, attribs);
+
+				IntPtr hItem = InsertItem(ref tvis);
+				if (hItem == IntPtr.Zero)
+				{
+					PidlAllocator.Free(r->lpifq);
+					Marshal.FreeCoTaskMem(record);
+					return;
+				}
+				r->hItem = hItem;
+				nodeHandles[hItem] = record;
+				desktopPidl = hItem;
+
+				// With check boxes shown, a new node is checked when its parent is checked and
+				// checking propagates (isAutoSized), else unchecked.
+				if (showCheckboxes)
+					SendTreeItemStyle(hItem, NativeMethods.IndexToStateImageMask((int)(isAutoSized ? NodeCheckStates.Checked : NodeCheckStates.UnChecked)), NativeMethods.TVIS_STATEIMAGEMASK);
+
+				RaiseNodeRightClicked(hItem);
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(text);
+			}
+		}
+
+		/// <summary>
+		/// Inserts a node that stands for no shell item, with the given text and icons, next to,
+		/// before, after or below relativeNode as relation says.
+		/// </summary>
+		internal unsafe IntPtr InsertCustomNode(IntPtr relativeNode, int relation, IntPtr text, int iconIndex, int selectedIconIndex)
+		{
+			if (!IsHandleCreated) return IntPtr.Zero;
+
+			TreeViewInsertStruct tvis = new TreeViewInsertStruct();
+			switch ((NodeAddRelationTypes)relation)
+			{
+				case NodeAddRelationTypes.AddAsFirstSibling:
+					tvis.hParent = GetParentItem(relativeNode);
+					tvis.hInsertAfter = NativeMethods.TVI_FIRST;
+					break;
+				case NodeAddRelationTypes.AddAsLastSibling:
+					tvis.hParent = GetParentItem(relativeNode);
+					tvis.hInsertAfter = NativeMethods.TVI_LAST;
+					break;
+				case NodeAddRelationTypes.AddBefore:
+					tvis.hParent = GetParentItem(relativeNode);
+					IntPtr previous = GetPreviousSiblingItem(relativeNode);
+					tvis.hInsertAfter = previous == IntPtr.Zero ? NativeMethods.TVI_FIRST : previous;
+					break;
+				case NodeAddRelationTypes.AddAsFirstChild:
+					tvis.hParent = relativeNode;
+					tvis.hInsertAfter = NativeMethods.TVI_FIRST;
+					break;
+				case NodeAddRelationTypes.AddAsLastChild:
+					tvis.hParent = relativeNode;
+					tvis.hInsertAfter = NativeMethods.TVI_LAST;
+					break;
+				default:
+					tvis.hParent = GetParentItem(relativeNode);
+					tvis.hInsertAfter = relativeNode;
+					break;
+			}
+			if (tvis.hParent == IntPtr.Zero) tvis.hParent = NativeMethods.TVI_ROOT;
+
+			// A custom node's record has no PIDL; its own handle marks it as a placeholder.
+			IntPtr record = NodeRecord.Create(IntPtr.Zero, IntPtr.Zero);
+			((NodeRecord*)record)->hItem = IntPtr.Zero;
+			tvis.item.mask = NativeMethods.TVIF_TEXT | NativeMethods.TVIF_IMAGE | NativeMethods.TVIF_SELECTEDIMAGE | NativeMethods.TVIF_PARAM;
+			tvis.item.pszText = text;
+			tvis.item.iImage = iconIndex;
+			tvis.item.iSelectedImage = selectedIconIndex;
+			tvis.item.lParam = record;
+
+			IntPtr hItem = InsertItem(ref tvis);
+			if (hItem == IntPtr.Zero)
+			{
+				Marshal.FreeCoTaskMem(record);
+				return IntPtr.Zero;
+			}
+			((NodeRecord*)record)->hItem = hItem;
+			nodeHandles[hItem] = record;
+			RaiseNodeRightClicked(hItem);
+			return hItem;
+		}
+
+		/// <summary>
+		/// Inserts the root node for the item childPidl of folder at the top level and fills it
+		/// with the items that flags enumerate; desktopPidl then names the root node.
+		/// </summary>
+		internal unsafe void PopulateRoot(IShellFolder folder, IntPtr parentPidl, IntPtr childPidl, ChildrenType flags)
+		{
+			desktopPidl = NativeMethods.TVI_LAST;
+			InsertChildItem(folder, parentPidl, childPidl, NativeMethods.TVI_ROOT);
+			IntPtr root = desktopPidl;
+			if (root == NativeMethods.TVI_LAST) return;
+
+			NodeRecord* record = (NodeRecord*)GetItemParam(root).ToPointer();
+			IShellFolder rootFolder;
+			if (NativeMethods.Succeeded(Helper.BindToObject(RootFolder2, record->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out rootFolder)))
+			{
+				ArrayList items = new ArrayList();
+				CollectChildPidls(rootFolder, items, flags);
+				UseStateImage(root, rootFolder, items);
+				Helper.ReleaseComObject(rootFolder);
+			}
+			desktopPidl = root;
+		}
+
+		/// <summary>
+		/// Fills hItem, which shows folder (full PIDL pidl), with one node per item of the folder.
+		/// </summary>
+		internal void PopulateChildren(IShellFolder folder, IntPtr pidl, IntPtr hItem)
+		{
+			if (folder == null) return;
+			ArrayList items = new ArrayList();
+			CollectChildPidls(folder, items);
+			UseStateImage(hItem, folder, items);
+			SetNodeExpandable(hItem, GetChildItem(hItem) != IntPtr.Zero);
+		}
+
+		/// <summary>
+		/// Adds to items the relative PIDLs of the folder's items that the view shows. Files only
+		/// with ShowFiles (a compressed folder counts as a file unless AllowZipFolders is set),
+		/// hidden items only with ShowHiddenObjects, and items outside the file system only with
+		/// ShowSpecialFolders.
+		/// </summary>
+		internal unsafe void CollectChildPidls(IShellFolder folder, ArrayList items, ChildrenType flags = NativeMethods.DefaultEnumFlags)
+		{
+			if (!ShowFiles) flags &= ~ChildrenType.NonFolders;
+			if (!ShowHiddenObjects) flags &= ~ChildrenType.Hidden;
+			if ((flags & ChildrenType.NonFolders) == 0 && ZipFoldersAllowed) flags |= ChildrenType.NonFolders;
+
+			IEnumIDList list;
+			if (folder.EnumObjects(UiDialogsEnabled ? Handle : IntPtr.Zero, flags, out list) != NativeMethods.S_OK || list == null)
+				return;
+
+			IntPtr pidl;
+			while (list.Next(1, &pidl, IntPtr.Zero) == NativeMethods.S_OK)
+			{
+				NodeAttributes attribs = defaultNodeAttributes | NodeAttributes.Hidden;
+				IntPtr item = pidl;
+				folder.GetAttributesOf(1, new IntPtr(&item), ref attribs);
+
+				bool show = HasDisplayAttribute(attribs) && (attribs & hiddenNodeAttributes) == 0;
+				if (!ShowHiddenObjects && (attribs & NodeAttributes.Hidden) != 0) show = false;
+				if (!ShowFiles && !HasExpandableChildren(attribs)) show = false;
+
+				if (show) items.Add(pidl);
+				else PidlAllocator.Free(pidl);
+			}
+			Helper.ReleaseComObject(list);
+		}
+
+		/// <summary>
+		/// Deletes the children of hItem whose item is no longer among items, and takes out of
+		/// items (freeing them) those that already have a node, so only new items remain.
+		/// </summary>
+		internal unsafe void RemoveStaleChildren(IntPtr hItem, IShellFolder folder, ArrayList items)
+		{
+			IntPtr child = GetChildItem(hItem);
+			while (child != IntPtr.Zero)
+			{
+				IntPtr next = GetNextSiblingItem(child);
+				NodeRecord* record = (NodeRecord*)GetItemParam(child).ToPointer();
+				if (record != null && !IsPlaceholderItem(record))
+				{
+					int found = -1;
+					for (int i = 0; i < items.Count && found < 0; i++)
+						if (NativeMethods.HResultCode(folder.CompareIDs(0, record->lpi, (IntPtr)items[i])) == 0)
+							found = i;
+
+					if (found < 0)
+						DeleteItem(child);
+					else
+					{
+						PidlAllocator.Free((IntPtr)items[found]);
+						items.RemoveAt(found);
+					}
+				}
+				child = next;
+			}
+		}
+
+		/// <summary>
+		/// Finds the node for a path (when not empty) or a full PIDL below hStart and selects it.
+		/// </summary>
+		internal bool SelectNodeCore(string path, IntPtr pidl, bool add, IntPtr hStart, bool fastMode)
+		{
+			IntPtr hItem = FV_GetItemFromPath(path, pidl, add, hStart, fastMode);
+			if (hItem == IntPtr.Zero) return false;
+			SelectNode(hItem);
+			EnsureItemVisible(hItem);
+			return true;
+		}
+
+		/// <summary>
+		/// Returns the node below hStart (or hStart itself) that shows the item named by path, or
+		/// by the full PIDL when path is empty. With add, nodes on the way are filled from the
+		/// shell (through expanding them, or without it in fastMode); without add only nodes
+		/// already in the tree are searched. Zero when there is no such node.
+		/// </summary>
+		internal unsafe IntPtr FV_GetItemFromPath(string path, IntPtr pidl, bool add, IntPtr hStart, bool fastMode)
+		{
+			if (!IsHandleCreated) return IntPtr.Zero;
+			if (hStart == IntPtr.Zero) hStart = GetRootItem();
+			if (hStart == IntPtr.Zero) return IntPtr.Zero;
+
+			IntPtr target = pidl;
+			if (path != null && path.Length > 0)
+			{
+				target = Helper.CreateFromPath(UiDialogsEnabled ? Handle : IntPtr.Zero, RootFolder2, path);
+				if (target == IntPtr.Zero) return IntPtr.Zero;
+			}
+
+			try
+			{
+				NodeRecord* start = (NodeRecord*)GetItemParam(hStart).ToPointer();
+				if (start == null || IsPlaceholderItem(start)) return IntPtr.Zero;
+
+				int startDepth = Helper.GetItemIDCount(start->lpifq);
+				int targetDepth = Helper.GetItemIDCount(target);
+				if (targetDepth < startDepth) return IntPtr.Zero;
+				if (!SamePidlPrefix(start->lpifq, target, startDepth)) return IntPtr.Zero;
+
+				IntPtr current = hStart;
+				for (int depth = startDepth + 1; depth <= targetDepth && current != IntPtr.Zero; depth++)
+				{
+					if (add && GetChildItem(current) == IntPtr.Zero)
+					{
+						if (fastMode)
+						{
+							NodeRecord* record = (NodeRecord*)GetItemParam(current).ToPointer();
+							IShellFolder folder;
+							if (NativeMethods.Succeeded(Helper.BindToObject(RootFolder2, record->lpifq, IntPtr.Zero, ref NativeMethods.IID_IShellFolder, out folder)))
+							{
+								PopulateChildren(folder, record->lpifq, current);
+								Helper.ReleaseComObject(folder);
+							}
+						}
+						else
+							ExpandNode(current, NativeMethods.TVE_EXPAND);
+					}
+
+					IntPtr match = IntPtr.Zero;
+					for (IntPtr child = GetChildItem(current); child != IntPtr.Zero && match == IntPtr.Zero; child = GetNextSiblingItem(child))
+					{
+						NodeRecord* record = (NodeRecord*)GetItemParam(child).ToPointer();
+						if (record == null || IsPlaceholderItem(record)) continue;
+						if (Helper.GetItemIDCount(record->lpifq) == depth && SamePidlPrefix(record->lpifq, target, depth))
+							match = child;
+					}
+					current = match;
+				}
+				return current;
+			}
+			finally
+			{
+				if (target != pidl) PidlAllocator.Free(target);
+			}
+		}
+
+		/// <summary>
+		/// True when the first count items of target name the same item as the list prefix,
+		/// as the desktop folder compares them.
+		/// </summary>
+		private bool SamePidlPrefix(IntPtr prefix, IntPtr target, int count)
+		{
+			if (count == 0) return true;
+			int size = 0;
+			IntPtr p = target;
+			for (int i = 0; i < count; i++)
+			{
+				size += Helper.Size(p);
+				p = Helper.Next(p);
+			}
+			IntPtr head = Helper.Alloc(size + 2);
+			try
+			{
+				byte[] bytes = new byte[size];
+				Marshal.Copy(target, bytes, 0, size);
+				Marshal.Copy(bytes, 0, head, size);
+				Marshal.WriteInt16(head, size, 0);
+				return NativeMethods.HResultCode(RootFolder2.CompareIDs(0, prefix, head)) == 0;
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(head);
+			}
+		}
+		#endregion
+
+		/// <summary>
+		/// The WPF element that hosts this control, when FolderViewWPF hosts it.
+		/// </summary>
+		internal FolderViewWPF wpfHost;
+
+		#region Context menu
+		/// <summary>
+		/// The next command ID for an item that a PopupContextMenu handler adds; IDs from the
+		/// shell's menu stay below it.
+		/// </summary>
+		internal int currCmd = NativeMethods.CMD_MAX_ID + 1;
+
+		/// <summary>
+		/// The shell's context menu while ShowContextMenu shows it, else null.
+		/// </summary>
+		private IContextMenu activeContextMenu;
+
+		/// <summary>
+		/// The verb of a command of the shown shell context menu, or an empty string.
+		/// </summary>
+		internal unsafe string GetCommandString(int id)
+		{
+			if (activeContextMenu == null || id < NativeMethods.CMD_MIN_ID || id > NativeMethods.CMD_MAX_ID)
+				return string.Empty;
+			byte* verb = stackalloc byte[1000];
+			if (activeContextMenu.GetCommandString((IntPtr)(id - NativeMethods.CMD_MIN_ID), NativeMethods.GCS_VERBW, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
+				return Marshal.PtrToStringUni((IntPtr)verb);
+			if (activeContextMenu.GetCommandString((IntPtr)(id - NativeMethods.CMD_MIN_ID), NativeMethods.GCS_VERBA, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
+				return Marshal.PtrToStringAnsi((IntPtr)verb);
+			return string.Empty;
+		}
+
+		/// <summary>
+		/// Shows the context menu of the item pidl of folder (the folder's own menu when pidl is
+		/// zero, only the handlers' items when folder is null) at pt in screen coordinates, and
+		/// runs the chosen command: rename edits the node's label, another shell verb runs when
+		/// BeforeShellCommandExecute allows it, and an added item raises
+		/// CustomContextMenuItemSelect.
+		/// </summary>
+		internal unsafe void ShowContextMenu(IShellFolder folder, IntPtr pidl, ref DragPoint pt, IntPtr hItem)
+		{
+			IntPtr hMenu = NativeMethods.CreatePopupMenu();
+			if (hMenu == IntPtr.Zero) return;
+			currCmd = NativeMethods.CMD_MAX_ID + 1;
+			try
+			{
+				if (folder != null)
+				{
+					IntPtr unknown = IntPtr.Zero;
+					IntPtr item = pidl;
+					int hr = pidl == IntPtr.Zero
+						? folder.CreateViewObject(Handle, ref NativeMethods.IID_IContextMenu, ref unknown)
+						: folder.GetUIObjectOf(Handle, 1, &item, ref NativeMethods.IID_IContextMenu, IntPtr.Zero, &unknown);
+					if (NativeMethods.SUCCEEDED(hr) && unknown != IntPtr.Zero)
+					{
+						object o = Marshal.GetObjectForIUnknown(unknown);
+						Marshal.Release(unknown);
+						activeContextMenu = o as IContextMenu ?? new ContextMenuImpl(o);
+						uint flags = NativeMethods.CMF_NORMAL | NativeMethods.CMF_EXPLORE;
+						if (AllowNodeRenaming) flags |= NativeMethods.CMF_CANRENAME;
+						if ((Control.ModifierKeys & Keys.Shift) != 0) flags |= NativeMethods.CMF_EXTENDEDVERBS;
+						activeContextMenu.QueryContextMenu(hMenu, 0, NativeMethods.CMD_MIN_ID, NativeMethods.CMD_MAX_ID, flags);
+					}
+				}
+
+				if (RaisePopupContextMenu(hMenu, hItem)) return;
+				if (NativeMethods.GetMenuItemCount(hMenu) == 0) return;
+
+				int cmd = NativeMethods.TrackPopupMenu(hMenu, NativeMethods.TPM_LEFTALIGN | NativeMethods.TPM_RETURNCMD | NativeMethods.TPM_RIGHTBUTTON, pt.x, pt.y, 0, Handle, IntPtr.Zero);
+				if (cmd <= 0) return;
+
+				if (cmd > NativeMethods.CMD_MAX_ID)
+				{
+					IntPtr text = Marshal.AllocCoTaskMem(NativeMethods.MAX_PATH * Marshal.SystemDefaultCharSize);
+					Marshal.WriteInt16(text, 0);
+					NativeMethods.GetMenuString(hMenu, cmd, text, NativeMethods.MAX_PATH, NativeMethods.MF_BYCOMMAND);
+					RaiseCustomContextMenuItemSelect(hItem, cmd, text);
+					Marshal.FreeCoTaskMem(text);
+					return;
+				}
+				if (activeContextMenu == null) return;
+
+				string verb = GetCommandString(cmd);
+				if (string.Compare(verb, "rename", true) == 0)
+				{
+					EditLabel(hItem);
+					return;
+				}
+				if (!RaiseBeforeShellCommandExecute(verb, hItem)) return;
+
+				CMINVOKECOMMANDINFO cmi = new CMINVOKECOMMANDINFO();
+				cmi.cbSize = sizeof(CMINVOKECOMMANDINFO);
+				cmi.hwnd = Handle;
+				cmi.lpVerb = NativeMethods.MAKEINTRESOURCE(cmd - NativeMethods.CMD_MIN_ID);
+				cmi.nShow = NativeMethods.SW_SHOWNORMAL;
+				if (!UiDialogsEnabled) cmi.fMask = (InvokeCommandMask)NativeMethods.CMIC_MASK_FLAG_NO_UI;
+				activeContextMenu.InvokeCommand(new IntPtr(&cmi));
+			}
+			finally
+			{
+				if (activeContextMenu != null)
+				{
+					Helper.ReleaseComObject(activeContextMenu);
+					activeContextMenu = null;
+				}
+				NativeMethods.DestroyMenu(hMenu);
+			}
+		}
+		#endregion
+
+		#region Messages
+		/// <summary>
+		/// Hands the notifications the tree reflects back to the control, the timers, the
+		/// keyboard context menu, Enter, clicks on check boxes, shell change notifications and
+		/// the message posted at handle creation to their handlers.
+		/// </summary>
+		protected override unsafe void WndProc(ref Message m)
+		{
+			switch (m.Msg)
+			{
+				case NativeMethods.WM_REFLECT + NativeMethods.WM_NOTIFY:
+					if (OnNotify((NMHDR*)m.LParam.ToPointer(), ref m))
+						return;
+					break;
+				case NativeMethods.WM_TIMER:
+					ProcessCustomMessage(ref m);
+					return;
+				case NativeMethods.WM_CONTEXTMENU:
+					WndProcEx(ref m);
+					return;
+				case WM_KEYDOWN:
+					PreprocessMessage(ref m);
+					return;
+				case NativeMethods.WM_LBUTTONDOWN:
+					if (!HandleNodeAttributes((uint)(long)m.WParam, new DragPoint(m.LParam)))
+						return;
+					break;
+				case NativeMethods.WM_LBUTTONUP:
+					base.WndProc(ref m);
+					DeleteNodeHandle((uint)(long)m.WParam, new DragPoint(m.LParam));
+					return;
+				case ShellCommandDelete:
+					EnsureItemVisible(GetSelectedItem());
+					return;
+			}
+			base.WndProc(ref m);
+		}
+
+		private const int WM_KEYDOWN = 0x0100;
+
+		private unsafe bool OnNotify(NMHDR* hdr, ref Message m)
+		{
+			IntPtr result = IntPtr.Zero;
+			int code = hdr->code;
+			if (code == NativeMethods.TVN_ITEMEXPANDING)
+				HandleNodeExpanding((FrameDescriptor*)hdr, ref result);
+			else if (code == NativeMethods.TVN_SELCHANGING)
+				HandleBeforeSelect((FrameDescriptor*)hdr, ref result);
+			else if (code == NativeMethods.TVN_SELCHANGED)
+				HandleDragSelection((FrameDescriptor*)hdr, ref result);
+			else if (code == NativeMethods.TVN_DELETEITEM)
+				ReleaseItemNode((FrameDescriptor*)hdr, ref result);
+			else if (code == NativeMethods.TVN_GETINFOTIP)
+				FillItemText((ItemTextInfo*)hdr, ref result);
+			else if (code == NativeMethods.TVN_BEGINLABELEDIT)
+				HandleBeginLabelEdit((NMTVDISPINFO*)hdr, ref result);
+			else if (code == NativeMethods.TVN_ENDLABELEDIT)
+				HandleEndLabelEdit((NMTVDISPINFO*)hdr, ref result);
+			else if (code == NativeMethods.NM_CLICK)
+				HandleClickNotification((TreeMouseNotifyInfo*)hdr, ref result);
+			else if (code == NativeMethods.NM_DBLCLK)
+				HandlePreClickNotification((TreeMouseNotifyInfo*)hdr, ref result);
+			else if (code == NativeMethods.NM_RCLICK)
+				HandleItemSelection((ColorFormat*)hdr, ref result);
+			else if (code == NativeMethods.NM_CUSTOMDRAW)
+				OnCustomDraw((CustomDrawInfo*)hdr, ref result);
+			else
+				return false;
+			m.Result = result;
+			return true;
+		}
+
+		/// <summary>
+		/// A rename starts only when renaming is allowed, the node is a shell item that can be
+		/// renamed, and no BeforeLabelEdit handler cancels it; result 1 refuses the edit.
+		/// </summary>
+		private unsafe void HandleBeginLabelEdit(NMTVDISPINFO* info, ref IntPtr result)
+		{
+			result = new IntPtr(1);
+			if (!AllowNodeRenaming) return;
+
+			NodeRecord* record = (NodeRecord*)info->item.lParam.ToPointer();
+			if (record == null || record->lpifq == IntPtr.Zero) return;
+
+			IntPtr lastItem = IntPtr.Zero;
+			IShellFolder parent = Helper.ExtractFolder(ref lastItem, record->lpifq);
+			NodeAttributes attribs = NodeAttributes.CanRename;
+			parent.GetAttributesOf(1, new IntPtr(&lastItem), ref attribs);
+			Helper.ReleaseComObject(parent);
+			if ((attribs & NodeAttributes.CanRename) == 0) return;
+
+			FolderViewNodeLabelEditEventArgs e = RaiseNodeLabelEdited(GetItemText(info->item.hItem), info->item.hItem);
+			if (!e.CancelEdit) result = IntPtr.Zero;
+		}
+
+		/// <summary>
+		/// Renames the shell item to the label that AfterLabelEdit handlers leave; an empty label
+		/// (the edit was cancelled) or a failed rename keeps the old label.
+		/// </summary>
+		private unsafe void HandleEndLabelEdit(NMTVDISPINFO* info, ref IntPtr result)
+		{
+			result = IntPtr.Zero;
+			IntPtr hItem = info->item.hItem;
+			string label = RaiseNodeLabelEdit(hItem, info->item.pszText);
+			if (label == null || label.Length == 0) return;
+
+			FOVTreeNode node = new FOVTreeNode(this, hItem);
+			if (node.SetName(label))
+				result = new IntPtr(1);
+		}
+		#endregion
+	}
+}
