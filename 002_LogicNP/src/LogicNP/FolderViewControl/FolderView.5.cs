@@ -120,7 +120,7 @@ namespace LogicNP.FolderViewControl
 
 		/// <summary>
 		/// The three Send* helpers fill only the TreeItem fields named by the mask and route them
-		/// through SendFVMessage2; each returns IntPtr.Zero before the handle exists.
+		/// through SetItem; each returns IntPtr.Zero before the handle exists.
 		/// </summary>
 		internal IntPtr SendTreeItemCommand(IntPtr item, IntPtr lParam)
 		{

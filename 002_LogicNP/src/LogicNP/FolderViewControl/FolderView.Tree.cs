@@ -436,13 +436,13 @@ namespace LogicNP.FolderViewControl
 							ExpandNode(current, NativeMethods.TVE_EXPAND);
 					}
 
-					IntPtr match = IntPtr.Zero;
-					for (IntPtr child = GetChildItem(current); child != IntPtr.Zero && match == IntPtr.Zero; child = GetNextSiblingItem(child))
+					IntPtr match = FindChildOnPath(current, target, depth);
+					// An item the node does not show yet (made since it was filled) is added by
+					// refreshing the node's children.
+					if (match == IntPtr.Zero && add && GetChildItem(current) != IntPtr.Zero)
 					{
-						NodeRecord* record = (NodeRecord*)GetItemParam(child).ToPointer();
-						if (record == null || IsPlaceholderItem(record)) continue;
-						if (Helper.GetItemIDCount(record->lpifq) == depth && SamePidlPrefix(record->lpifq, target, depth))
-							match = child;
+						TraverseNodes(current);
+						match = FindChildOnPath(current, target, depth);
 					}
 					current = match;
 				}
@@ -452,6 +452,21 @@ namespace LogicNP.FolderViewControl
 			{
 				if (target != pidl) PidlAllocator.Free(target);
 			}
+		}
+
+		/// <summary>
+		/// The child of hItem that shows the first depth items of target, or zero.
+		/// </summary>
+		private unsafe IntPtr FindChildOnPath(IntPtr hItem, IntPtr target, int depth)
+		{
+			for (IntPtr child = GetChildItem(hItem); child != IntPtr.Zero; child = GetNextSiblingItem(child))
+			{
+				NodeRecord* record = (NodeRecord*)GetItemParam(child).ToPointer();
+				if (record == null || IsPlaceholderItem(record)) continue;
+				if (Helper.GetItemIDCount(record->lpifq) == depth && SamePidlPrefix(record->lpifq, target, depth))
+					return child;
+			}
+			return IntPtr.Zero;
 		}
 
 		/// <summary>
@@ -487,7 +502,7 @@ namespace LogicNP.FolderViewControl
 		/// <summary>
 		/// The WPF element that hosts this control, when FolderViewWPF hosts it.
 		/// </summary>
-		internal FolderViewWPF wpfHost;
+		internal object wpfHost;
 
 		#region Context menu
 		/// <summary>
@@ -691,7 +706,8 @@ namespace LogicNP.FolderViewControl
 
 		/// <summary>
 		/// Renames the shell item to the label that AfterLabelEdit handlers leave; an empty label
-		/// (the edit was cancelled) or a failed rename keeps the old label.
+		/// (the edit was cancelled) or a failed rename keeps the old label. The result is always
+		/// zero, as the node's label is set by the rename.
 		/// </summary>
 		private unsafe void HandleEndLabelEdit(NMTVDISPINFO* info, ref IntPtr result)
 		{
@@ -700,9 +716,9 @@ namespace LogicNP.FolderViewControl
 			string label = RaiseNodeLabelEdit(hItem, info->item.pszText);
 			if (label == null || label.Length == 0) return;
 
+			// SetName shows the item's new display name itself, so the tree keeps its label.
 			FOVTreeNode node = new FOVTreeNode(this, hItem);
-			if (node.SetName(label))
-				result = new IntPtr(1);
+			node.SetName(label);
 		}
 		#endregion
 	}

@@ -63,7 +63,11 @@ namespace LogicNP.FolderViewControl
 
 		internal static bool Succeeded(int hr) { return SUCCEEDED(hr); }
 		internal static bool Failed(int hr) { return FAILED(hr); }
-		internal static int HResultCode(int hr) { return HRESULT_CODE(hr); }
+		/// <summary>
+		/// The code part of an HRESULT as a signed value, so that a CompareIDs result below zero
+		/// stays below zero.
+		/// </summary>
+		internal static int HResultCode(int hr) { return (short)HRESULT_CODE(hr); }
 		internal static bool IsVistaOrLater() { return IsVistaOrHigher; }
 		internal static bool IsWindowsXPOrLater() { return IS_WINXP_OR_HIGHER(); }
 		internal static bool SupportsCompressedFolders() { return IS_WINXP_OR_HIGHER(); }
@@ -101,7 +105,7 @@ namespace LogicNP.FolderViewControl
 		internal static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref App.Interop.PointerRecord lParam);
 
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
-		internal static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref App.Interop.ResultRecord lParam);
+		internal static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, [In] ref App.Interop.ResultRecord lParam);
 
 		[DllImport("shell32.dll", EntryPoint = "#2", CharSet = CharSet.Auto)]
 		internal static extern int SHChangeNotifyRegister(IntPtr hwnd, int fSources, int fEvents, int wMsg, int cEntries, ref App.Interop.HandlePair pfsne);
