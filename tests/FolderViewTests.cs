@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LogicNP.FolderViewControl;
+using Xunit;
+
+namespace Tests
+{
+    // The folder tree as a program uses it: a FolderView hosted on a form whose handle is
+    // created, over a directory the test makes. The licence check in the constructor runs as it
+    // does in the program.
+    public class FolderViewTests : IDisposable
+    {
+        private readonly string dir;
+
+        public FolderViewTests()
+        {
+            dir = Path.Combine(Path.GetTempPath(), "fvtest-" + Guid.NewGuid().ToString("N"));
+            foreach (string sub in new[] { "beta", "alpha", Path.Combine("gamma", "inner"), ".secret" })
+                Directory.CreateDirectory(Path.Combine(dir, sub));
+            File.WriteAllText(Path.Combine(dir, "file.txt"), "x");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private string At(string name)
+        {
+            return Path.Combine(dir, name);
+        }
+
+        private static void Run(Action<FolderView> body)
+        {
+            // The shell objects the view holds are released by their finalizers when the test
+            // domain unloads, after the forms are gone, so they are not tied to the forms'
+            // synchronization context.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (Form form = new Form())
+            {
+                FolderView view = new FolderView();
+                view.Dock = DockStyle.Fill;
+                form.Controls.Add(view);
+                form.CreateControl();
+                IntPtr handle = view.Handle;
+                body(view);
+            }
+        }
+
+        private static List<string> Children(FOVTreeNode node)
+        {
+            return node.GetChildNodes(true).Cast<FOVTreeNode>().Select(n => n.Text).ToList();
+        }
+
+        [Fact]
+        public void RootFolderShowsOneNodePerSubFolder()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                FOVTreeNode root = view.GetFirstNode();
+                Assert.Equal(dir, root.Path);
+                Assert.Equal(new[] { ".secret", "alpha", "beta", "gamma" }, Children(root));
+            });
+        }
+
+        [Fact]
+        public void SelectNodeSelectsANestedPathAndRaisesAfterSelect()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                string selected = null;
+                view.AfterSelect += (sender, e) => selected = e.Node.Path;
+
+                Assert.True(view.SelectNode(Path.Combine(dir, "gamma", "inner"), true));
+                Assert.Equal(Path.Combine(dir, "gamma", "inner"), view.SelectedNode.Path);
+                Assert.Equal(Path.Combine(dir, "gamma", "inner"), selected);
+                Assert.Equal(At("gamma"), view.SelectedNode.Parent.Path);
+            });
+        }
+
+        [Fact]
+        public void PathsOutsideTheRootOrMissingAreNotFound()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                Assert.False(view.SelectNode(Path.GetTempPath(), true));
+                Assert.Null(view.GetNode(At("missing"), true));
+                Assert.Throws<ArgumentNullException>(() => view.SelectNode((PIDL)null, true));
+            });
+        }
+
+        [Fact]
+        public void ShowFilesAndShowHiddenObjectsFilterTheChildren()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowFiles = true;
+                Assert.Equal(new[] { ".secret", "alpha", "beta", "gamma", "file.txt" }, Children(view.GetFirstNode()));
+                view.ShowFiles = false;
+                view.ShowHiddenObjects = false;
+                Assert.Equal(new[] { "alpha", "beta", "gamma" }, Children(view.GetFirstNode()));
+            });
+        }
+
+        [Fact]
+        public void CompareNodesOrdersTheChildrenWhenBeforeNodeSortAsksForIt()
+        {
+            Run(view =>
+            {
+                view.ShowHiddenObjects = false;
+                view.BeforeNodeSort += (sender, e) => e.SortMethod = SortMethods.Custom;
+                view.CompareNodes += (sender, e) => e.Comparison = -string.Compare(e.Node1.Text, e.Node2.Text);
+                view.RootFolder = dir;
+                Assert.Equal(new[] { "gamma", "beta", "alpha" }, Children(view.GetFirstNode()));
+            });
+        }
+
+        [Fact]
+        public void LabelEditRenamesTheFolderToTheLabelAfterLabelEditLeaves()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.AfterLabelEdit += (sender, e) => e.Label = "delta";
+                FOVTreeNode beta = view.GetNode(At("beta"), true);
+
+                beta.BeginLabelEdit();
+                beta.EndLabelEdit(false);
+
+                Assert.True(Directory.Exists(At("delta")));
+                Assert.False(Directory.Exists(At("beta")));
+                Assert.Equal("delta", beta.Text);
+            });
+        }
+
+        [Fact]
+        public void RenamingIsRefusedWhenAllowNodeRenamingIsOff()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.AllowNodeRenaming = false;
+                view.AfterLabelEdit += (sender, e) => e.Label = "delta";
+                FOVTreeNode beta = view.GetNode(At("beta"), true);
+
+                beta.BeginLabelEdit();
+                beta.EndLabelEdit(false);
+
+                Assert.True(Directory.Exists(At("beta")));
+            });
+        }
+
+        [Fact]
+        public void CheckingANodeChecksItsChildrenWithAutoCheckChildren()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowCheckBoxes = true;
+                view.AutoCheckChildren = true;
+                FOVTreeNode gamma = view.GetNode(At("gamma"), true);
+                FOVTreeNode inner = view.GetNode(Path.Combine(dir, "gamma", "inner"), true);
+
+                gamma.Checked = true;
+
+                Assert.Equal(NodeCheckStates.Checked, gamma.CheckState);
+                Assert.True(inner.Checked);
+            });
+        }
+
+        [Fact]
+        public void CreateNewFolderMakesTheFolderAndItsNode()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                FOVTreeNode made = view.GetFirstNode().CreateNewFolder("made", false);
+                Assert.True(Directory.Exists(At("made")));
+                Assert.Equal(At("made"), made.Path);
+            });
+        }
+
+        [Fact]
+        public void CustomNodeStandsBesideTheShellNodes()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowHiddenObjects = false;
+                FOVTreeNode custom = view.AddCustomNode(view.GetFirstNode(), NodeAddRelationTypes.AddAsLastChild, "Custom", 0, 0);
+                Assert.Equal(dir, custom.Parent.Path);
+                Assert.Equal(new[] { "alpha", "beta", "gamma", "Custom" }, Children(view.GetFirstNode()));
+                Assert.Equal(string.Empty, custom.Path);
+            });
+        }
+    }
+}
