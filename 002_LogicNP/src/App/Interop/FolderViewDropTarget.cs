@@ -129,7 +129,7 @@ namespace App.Interop {
 			}
 			ownerView.GetItemState(new IntPtr(3));
 			ownerView.GetItemState(new IntPtr(2));
-			ownerView.SelectDropTarget(IntPtr.Zero);
+			ownerView.SetDropHighlight(IntPtr.Zero);
 			if (!ownerView.isDragging) {
 				ownerView.flagsValue		= 0;
 				ownerView.lastErrorCode		= 0;
@@ -153,12 +153,12 @@ namespace App.Interop {
 			int count = files.Length;
 			// The first path picks the parent folder for the whole list, and the view's handle is
 			// passed only when UiDialogsEnabled is set.
-			IntPtr pidl = ShellHelper.GetPidlFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[0]);
+			IntPtr pidl = Helper.CreateFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[0]);
 			if (pidl == IntPtr.Zero)
 				return 0;
 
 			IntPtr childPidl = IntPtr.Zero;
-			IShellFolder parentFolder = ShellHelper.BindToParent(ref childPidl, pidl);
+			IShellFolder parentFolder = Helper.ExtractFolder(ref childPidl, pidl);
 			// When binding fails, the full pidl is freed before returning, so nothing leaks.
 			if (parentFolder == null) {
 				ownerView.PidlAllocator.Free(pidl);
@@ -168,12 +168,12 @@ namespace App.Interop {
 			// One slot per path. Each full pidl is freed once its relative copy is stored, and a
 			// path that cannot be resolved leaves a zero slot.
 			IntPtr* pidls = (IntPtr*)Marshal.AllocCoTaskMem(files.Length * IntPtr.Size).ToPointer();
-			pidls[0] = ShellHelper.GetRelativePidl(pidl, 1, ownerView.PidlAllocator);
+			pidls[0] = Helper.CloneLastPart(pidl, 1, ownerView.PidlAllocator);
 			ownerView.PidlAllocator.Free(pidl);
 			for (int i = 1; i < files.Length; i++) {
-				pidl = ShellHelper.GetPidlFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[i]);
+				pidl = Helper.CreateFromPath(ownerView.UiDialogsEnabled ? ownerView.Handle : IntPtr.Zero, ownerView.RootFolder2, files[i]);
 				if (pidl != IntPtr.Zero) {
-					pidls[i] = ShellHelper.GetRelativePidl(pidl, 1, ownerView.PidlAllocator);
+					pidls[i] = Helper.CloneLastPart(pidl, 1, ownerView.PidlAllocator);
 					ownerView.PidlAllocator.Free(pidl);
 				}
 				else
@@ -204,7 +204,7 @@ namespace App.Interop {
 
 		private unsafe IntPtr GetParentPidl(ItemArrayHeader* header) {
 			// The parent pidl begins FirstOffset bytes after the start of the header block.
-			return new IntPtr((byte*)header + header->FirstOffset);
+			return new IntPtr((byte*)header + header->aoffset);
 		}
 
 		/// <summary>
@@ -215,15 +215,15 @@ namespace App.Interop {
 		private unsafe int GetShellIdListEffects(IComDataObject dataObject) {
 			StorageMedium medium = new StorageMedium();
 			ViewportRecord format = new ViewportRecord();
-			format.Kind		= (ushort)ownerView.scrollOffset;
-			format.Width	= 1;
-			format.Height	= -1;
-			format.Stride	= 1;
+			format.cfFormat		= (ushort)ownerView.scrollOffset;
+			format.dwAspect	= 1;
+			format.lindex	= -1;
+			format.tymed	= 1;
 			dataObject.GetData(ref format, ref medium);
 
-			IntPtr locked = NativeMethods.GlobalLock(medium.HGlobal);
+			IntPtr locked = NativeMethods.GlobalLock(medium.unionmember);
 			ItemArrayHeader* header = (ItemArrayHeader*)locked.ToPointer();
-			int count = header->ItemCount;
+			int count = header->cidl;
 			IntPtr* pidls = (IntPtr*)Marshal.AllocCoTaskMem(IntPtr.Size * count).ToPointer();
 			for (int i = 0; i < count; i++)
 				pidls[i] = GetItemPidl(header, i);
@@ -232,11 +232,11 @@ namespace App.Interop {
 			IShellFolder parentFolder = null;
 			// An empty parent pidl means the items are relative to RootFolder2 itself, so no bind
 			// is needed.
-			if (!ShellHelper.IsEmptyPidl(parentPidl))
-				ShellHelper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
+			if (!Helper.IsTerminator(parentPidl))
+				Helper.BindToObject(ownerView.RootFolder2, parentPidl, NativeMethods.EmptyBindContext, ref NativeMethods.ShellFolderGuid, out parentFolder);
 			else
 				parentFolder = ownerView.RootFolder2;
-			NativeMethods.GlobalUnlock(medium.HGlobal);
+			NativeMethods.GlobalUnlock(medium.unionmember);
 
 			NodeAttributes attributes = NodeAttributes.CanCopy | NodeAttributes.CanMove | NodeAttributes.CanLink;
 			if (parentFolder != null) {

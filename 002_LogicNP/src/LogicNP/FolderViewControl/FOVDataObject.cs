@@ -32,13 +32,15 @@ namespace LogicNP.FolderViewControl
 		public const string CFSTR_FILEDESCRIPTORW="FileGroupDescriptorW";
         public const string CFSTR_FILEDESCRIPTORA="FileGroupDescriptor";
 		public const string CFSTR_FILECONTENTS="FileContents";
+		public const string CF_DEPRECATED_FILENAME="FileName";
+		public const string CF_DEPRECATED_FILENAMEW="FileNameW";
 
 		internal IDataObject SystemDataObject;
 		internal IComDataObject WrappedDataObject;
 		private static readonly int[] expectedTymeds = new int[]{TYMED_HGLOBAL, TYMED_ISTREAM, TYMED_ENHMF, TYMED_MFPICT, TYMED_GDI};
-		internal static readonly byte[] SerializationMarkerBytes = new Guid(ResourceStringTable.ReadString(3486)).ToByteArray();
-		internal static readonly string FileGroupDescriptorAnsiFormat = ResourceStringTable.ReadString(3559);
-		internal static readonly string FileGroupDescriptorWideFormat = ResourceStringTable.ReadString(3576);
+		internal static readonly byte[] SerializationMarkerBytes = new Guid(ResourceStringTable.ReadPackedString(3486)).ToByteArray();
+		internal static readonly string FileGroupDescriptorAnsiFormat = ResourceStringTable.ReadPackedString(3559);
+		internal static readonly string FileGroupDescriptorWideFormat = ResourceStringTable.ReadPackedString(3576);
     
 		internal FOVDataObject()
 		{
@@ -1006,7 +1008,7 @@ namespace LogicNP.FolderViewControl
 
 				Object retObj=null;
 				if((stgmedium.tymed&TYMED_ISTREAM)!=0){
-					retObj=new ComStreamWrapper(stgmedium.unionmember);
+					retObj=new App.Interop.ComStreamAdapter(stgmedium.unionmember);
 				}else if((stgmedium.tymed&TYMED_HGLOBAL)!=0){
 					// The medium is not released here. The returned handle or pointer stays valid
 					// until the caller frees it.

@@ -6,6 +6,8 @@
  * lists, and return cancel flags or labels to the native side. Image list setup ties the tree's
  * icon list to the system image list size, so changing ShellImageListType recreates the handle.
  */
+using App;
+
 namespace LogicNP.FolderViewControl
 {
 	using System;
@@ -60,7 +62,7 @@ namespace LogicNP.FolderViewControl
 			if (!IsPlaceholderItem(pNode1))
 			{
 				if (!IsPlaceholderItem(pNode2))
-					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->relativePidl, pNode2->relativePidl));
+					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->lpi, pNode2->lpi));
 			}
 
 			// If either item is a placeholder, the result is always -1, so placeholders never
@@ -83,7 +85,7 @@ namespace LogicNP.FolderViewControl
 			if (comparison == int.MinValue)
 			{
 				if (!IsPlaceholderItem(pNode1) && !IsPlaceholderItem(pNode2))
-					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->relativePidl, pNode2->relativePidl));
+					return NativeMethods.HResultCode(labelMetrics.CompareIDs(0, pNode1->lpi, pNode2->lpi));
 				return -1;
 			}
 			return comparison;
@@ -118,7 +120,7 @@ namespace LogicNP.FolderViewControl
 
 		/// <summary>
 		/// The three Send* helpers fill only the TreeItem fields named by the mask and route them
-		/// through SendFVMessage2; each returns IntPtr.Zero before the handle exists.
+		/// through SetItem; each returns IntPtr.Zero before the handle exists.
 		/// </summary>
 		internal IntPtr SendTreeItemCommand(IntPtr item, IntPtr lParam)
 		{
@@ -129,7 +131,7 @@ namespace LogicNP.FolderViewControl
 				tvi.hItem = item;
 				tvi.lParam = lParam;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -144,7 +146,7 @@ namespace LogicNP.FolderViewControl
 				tvi.state = state;
 				tvi.stateMask = stateMask;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -158,7 +160,7 @@ namespace LogicNP.FolderViewControl
 				tvi.hItem = item;
 				tvi.pszText = text;
 
-				return SendFVMessage2(ref tvi);
+				return SetItem(ref tvi);
 			}
 			return IntPtr.Zero;
 		}
@@ -170,7 +172,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		internal unsafe void FillItemText(ItemTextInfo* info, ref IntPtr result)
 		{
-			string s = GetNodeLabel(info->hItem);
+			string s = GetItemText(info->hItem);
 			if (s == null)
 				s = string.Empty;
 
@@ -201,22 +203,22 @@ namespace LogicNP.FolderViewControl
 				if (IsPlaceholderItem(pNodeData))
 					continue;
 
-				IntPtr pidlIn = pNodeData->relativePidl;
+				IntPtr pidlIn = pNodeData->lpi;
 				// CombinePidls may also update the relative PIDL through the ref argument, so the
 				// old value is kept in pidlIn first.
-				IntPtr pidlOut = ShellHelper.CombinePidls(parentPidl, pidlIn, ref pNodeData->relativePidl);
+				IntPtr pidlOut = Helper.ConcatPidls(parentPidl, pidlIn, ref pNodeData->lpi);
 
 				// The previous absolute PIDL is owned by the record and must be freed before it is
 				// overwritten.
-				PidlAllocator.Free(pNodeData->absolutePidl);
-				pNodeData->absolutePidl = pidlOut;
+				PidlAllocator.Free(pNodeData->lpifq);
+				pNodeData->lpifq = pidlOut;
 
 				// Writes the updated record pointer back as the item's lParam.
 				SendTreeItemCommand(nd, new IntPtr(pNodeData));
 
 				// Recursion uses the freshly built absolute PIDL, so children are combined against
 				// their parent's new path.
-				SortTreeNodes(nd, pNodeData->absolutePidl);
+				SortTreeNodes(nd, pNodeData->lpifq);
 			}
 		}
 
@@ -279,13 +281,13 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			if (dragController.DropTargetHelper != null)
-				dragController.DropTargetHelper.Show(0);
+			if (dragController.dropHelper != null)
+				dragController.dropHelper.SetPosition(0);
 
 			base.OnPaint(e);
 
-			if (dragController.DropTargetHelper != null)
-				dragController.DropTargetHelper.Show(1);
+			if (dragController.dropHelper != null)
+				dragController.dropHelper.SetPosition(1);
 		}
 
 		/// <summary>
@@ -381,7 +383,7 @@ namespace LogicNP.FolderViewControl
 
 			// Detaches the list from the tree before destroying it, so the tree never references a
 			// destroyed image list.
-			SetTreeImageList(NativeMethods.NullHandle, 0);
+			SetImageList(NativeMethods.NullHandle, 0);
 			NativeMethods.ImageListDestroy(CustomIconListHandle);
 			CustomIconListHandle = IntPtr.Zero;
 
@@ -411,7 +413,7 @@ namespace LogicNP.FolderViewControl
 			OverlayIconCount = 1;
 			iconCache.Clear();
 
-			SetTreeImageList(CustomIconListHandle, 0);
+			SetImageList(CustomIconListHandle, 0);
 		}
 		#endregion
 
@@ -617,10 +619,10 @@ namespace LogicNP.FolderViewControl
 		private bool RaisePopupContextMenu(IntPtr parentFolder, IntPtr node)
 		{
 			ShellContextMenu pop;
-			// The menu is built for the parent folder, and OwnerView links it back to this
+			// The menu is built for the parent folder, and tree links it back to this
 			// control.
 			pop = new ShellContextMenu(parentFolder, null);
-			pop.OwnerView = this;
+			pop.tree = this;
 
 			// Trigger an event here that allows the program to show a custom shell context menu instead
 			FOVTreeNode ftn = new FOVTreeNode(this, node);				

@@ -114,15 +114,15 @@ namespace LogicNP.FolderViewControl
 				IntPtr pidlChild = IntPtr.Zero;
 				// InsertChildItem takes a parent folder plus a single relative child pidl, so the
 				// full pidl is split into its parent and last item first.
-				parentFolder = ShellHelper.GetParentFolder(ref pidlParent, pidl);
-				ShellHelper.SplitPidl(ref pidlParent, ref pidlChild, pidl, PidlAllocator);
+				parentFolder = Helper.ExtractFolder(ref pidlParent, pidl);
+				Helper.SplitItemID(ref pidlParent, ref pidlChild, pidl, PidlAllocator);
 				// The clone of the child is freed below with PidlAllocator, together with
 				// pidlParent.
-				pidlChild = ShellHelper.ClonePidl(PidlAllocator, pidlChild);
+				pidlChild = Helper.CopyITEMID(PidlAllocator, pidlChild);
 				InsertChildItem(parentFolder, pidlParent, pidlChild, NativeMethods.TVI_ROOT);
 				// The parent folder and both pidls are released right after the insert; the
 				// parentFolder variable is then reused for the folder of pidl itself.
-				ShellHelper.ReleaseComObject(parentFolder);
+				Helper.ReleaseComObject(parentFolder);
 				parentFolder = null;
 				PidlAllocator.Free(pidlParent);
 				PidlAllocator.Free(pidlChild);
@@ -131,7 +131,7 @@ namespace LogicNP.FolderViewControl
 				retNode = desktopPidl;
 				// Binding to pidl gives the folder whose items become the children of the new
 				// node.
-				ShellHelper.BindToFolder(RootFolder2, pidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
+				Helper.BindToObject(RootFolder2, pidl, NativeMethods.NullHandle, ref NativeMethods.IID_IShellFolder, out parentFolder);
 				PopulateChildren(parentFolder, pidl, desktopPidl);
 			}
 			return retNode;
@@ -248,9 +248,9 @@ namespace LogicNP.FolderViewControl
 			if(IsEmptyItem(tvitem))
 				comp = RootFolder2;
 			else
-				ShellHelper.BindToFolder(
+				Helper.BindToObject(
 					RootFolder2,
-					(*tvitem).pidl,
+					(*tvitem).lpifq,
 					NativeMethods.NullHandle,
 					ref NativeMethods.IID_IShellFolder,
 					out comp);
@@ -304,7 +304,7 @@ namespace LogicNP.FolderViewControl
 			NodeRecord *tvitem = (NodeRecord *)(void*)GetItemParam(hItem);
 			// columnSettings is set only for nodes other than the desktop. The "as" cast leaves it
 			// null when comparer is not a ColumnLayout.
-			if((*tvitem).pidl != IntPtr.Zero)
+			if((*tvitem).lpifq != IntPtr.Zero)
 				columnSettings = comparer as ColumnLayout;
 			
             int nType = GetItemStateFlags(hItem, TVIS_STATEIMAGEMASK) >> 12;
@@ -321,7 +321,7 @@ namespace LogicNP.FolderViewControl
 				hTemp = (IntPtr)lstNodes[i];
 				InsertChildItem(
 				comparer,
-				(*tvitem).pidl,
+				(*tvitem).lpifq,
 				hTemp,
 				hItem);
 				PidlAllocator.Free(hTemp);
@@ -342,7 +342,7 @@ namespace LogicNP.FolderViewControl
 			// columnSettings is released and cleared, so it never outlives one call.
 			if(columnSettings != null)
 			{
-				ShellHelper.ReleaseComObject(columnSettings);
+				Helper.ReleaseComObject(columnSettings);
 				columnSettings = null;
 			}
 		}
@@ -439,7 +439,7 @@ namespace LogicNP.FolderViewControl
 				{
 					isHovering = value;
 					if(IsHandleCreated)
-						ModifyStyle(value ? 0 : TVS_FULLROWSELECT, 
+						SetStyleBits(value ? 0 : TVS_FULLROWSELECT, 
 							value ? TVS_FULLROWSELECT : 0,
 							0);
 				}
@@ -640,10 +640,10 @@ namespace LogicNP.FolderViewControl
 				BeforeNodeSortEventArgs e = new BeforeNodeSortEventArgs(new FOVTreeNode(this, hItem));
 				beforeNodeSortHandlers(this, e);
 
-				// Custom selects reverseSortComparer and Standard selects sortComparer; any other
+				// Custom selects reverseSortComparer and Default selects sortComparer; any other
 				// method returns null, which UseStateImage treats as no sorting.
 				if(e.SortMethod == SortMethods.Custom) return (reverseSortComparer);
-				else if(e.SortMethod == SortMethods.Standard) return sortComparer;
+				else if(e.SortMethod == SortMethods.Default) return sortComparer;
 				else return (null);
 			}
 			else
@@ -820,7 +820,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnAbout(object sender, System.EventArgs e)
 		{
 			// The dialog text is read from PackedStringTable by its index and shown modally.
-			AboutForm dlg = new AboutForm(PackedStringTable.ReadPackedString(2288));
+			App.AboutForm dlg = new App.AboutForm(PackedStringTable.ReadPackedString(2288));
 			DialogResult eResult = dlg.ShowDialog();
 		}
 
@@ -841,7 +841,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnContact(object sender, System.EventArgs e)
 		{
 			// The page to open is read from PackedStringTable.
-			ShellHelper.OpenUrl(PackedStringTable.ReadPackedString(461));
+			Helper.OpenURL(PackedStringTable.ReadPackedString(461));
 		}
 
 		/// <summary>
@@ -850,12 +850,12 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnOpenHelp(object sender, System.EventArgs e)
 		{
-			string strFilePath = ShellHelper.GetInstallFolder();
+			string strFilePath = Helper.GetInstallDir();
 			// Without an install folder nothing is opened; otherwise the file name from
 			// PackedStringTable is joined to that folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
 			strFilePath = System.IO.Path.Combine(strFilePath, PackedStringTable.ReadPackedString(3274));
-			ShellHelper.OpenFile(strFilePath);
+			Helper.ShellExecute(strFilePath);
 		}
 
 		/// <summary>
@@ -864,12 +864,12 @@ namespace LogicNP.FolderViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnOpenSamples(object sender, System.EventArgs e)
 		{
-			string strFilePath = ShellHelper.GetInstallFolder();
+			string strFilePath = Helper.GetInstallDir();
 			// Same guard as OnOpenHelp, with a different PackedStringTable entry for the path
 			// inside the install folder.
 			if(strFilePath == null || strFilePath == string.Empty) return;
 			strFilePath = System.IO.Path.Combine(strFilePath, PackedStringTable.ReadPackedString(3319));
-			ShellHelper.OpenFile(strFilePath);
+			Helper.ShellExecute(strFilePath);
 		}
 
 		/// <summary>
@@ -879,7 +879,7 @@ namespace LogicNP.FolderViewControl
 		public static void OnViewOrderInfo(object sender, System.EventArgs e)
 		{
 			// The page to open is read from PackedStringTable.
-			ShellHelper.OpenUrl(PackedStringTable.ReadPackedString(886));
+			Helper.OpenURL(PackedStringTable.ReadPackedString(886));
 		}
 
 		#endregion
