@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using LogicNP.FolderViewControl;
 
 namespace Explorer
 {
@@ -7,11 +8,19 @@ namespace Explorer
     // through their own link members. It holds no logic of its own.
     public class MainForm : Form
     {
+        private readonly FolderView folderView = new FolderView();
+
         public MainForm()
         {
             Text = "Explorer";
             Width = 900;
             Height = 600;
+            SplitContainer split = new SplitContainer();
+            split.Dock = DockStyle.Fill;
+            split.SplitterDistance = 300;
+            folderView.Dock = DockStyle.Fill;
+            split.Panel1.Controls.Add(folderView);
+            Controls.Add(split);
         }
 
         [STAThread]
