@@ -68,6 +68,39 @@ namespace Tests
         }
 
         [Fact]
+        public void ResetToDesktopShowsTheDesktopWithTheFileSystemRoot()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ResetToDesktop();
+                FOVTreeNode desktop = view.GetFirstNode();
+                Assert.Contains("/", desktop.GetChildNodes(true).Cast<FOVTreeNode>().Select(n => n.Path));
+            });
+        }
+
+        [Fact]
+        public void AutoUpdateShowsARenameMadeThroughTheShellInAnotherView()
+        {
+            Run(view =>
+            {
+                FolderView other = new FolderView();
+                view.Parent.Controls.Add(other);
+                IntPtr handle = other.Handle;
+                view.RootFolder = dir;
+                other.RootFolder = dir;
+                view.ShowHiddenObjects = other.ShowHiddenObjects = false;
+
+                view.GetNode(At("beta"), true).DisplayName = "delta";
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.True(other.AutoUpdate);
+                Assert.Equal(new[] { "alpha", "delta", "gamma" }, Children(other.GetFirstNode()));
+            });
+        }
+
+        [Fact]
         public void SelectNodeSelectsANestedPathAndRaisesAfterSelect()
         {
             Run(view =>

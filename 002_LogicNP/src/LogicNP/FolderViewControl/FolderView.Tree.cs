@@ -112,6 +112,14 @@ namespace LogicNP.FolderViewControl
 
 		#region Filling the tree
 		/// <summary>
+		/// The attributes that the filters, the expand buttons and the icons read, asked for
+		/// with defaultNodeAttributes (which the desktop root leaves empty).
+		/// </summary>
+		private const NodeAttributes TreeAttributes = NodeAttributes.Folder | NodeAttributes.FileSys |
+			NodeAttributes.FilesysAncestor | NodeAttributes.CanMoniker | NodeAttributes.Link |
+			NodeAttributes.Share | NodeAttributes.Ghosted;
+
+		/// <summary>
 		/// Inserts the desktop node at the top level after desktopPidl, with an empty record, and
 		/// returns it; desktopPidl then names it.
 		/// </summary>
@@ -126,7 +134,7 @@ namespace LogicNP.FolderViewControl
 			{
 				Marshal.WriteInt16(text, 0);
 				NativeMethods.SHGetSpecialFolderLocation(IntPtr.Zero, (int)SpecialFolders.DESKTOP, ref desktop);
-				Helper.GetDisplayNameFromPIDL(desktop, DisplayNameFlags.Normal, text, PidlAllocator);
+				Helper.GetDisplayNameFromPIDL(IntPtr.Zero, DisplayNameFlags.Normal, text, PidlAllocator);
 
 				TreeViewInsertStruct tvis = new TreeViewInsertStruct();
 				tvis.hParent = NativeMethods.TVI_ROOT;
@@ -161,7 +169,7 @@ namespace LogicNP.FolderViewControl
 		/// </summary>
 		internal unsafe void InsertChildItem(IShellFolder folder, IntPtr parentPidl, IntPtr childPidl, IntPtr hParent)
 		{
-			NodeAttributes attribs = defaultNodeAttributes;
+			NodeAttributes attribs = defaultNodeAttributes | TreeAttributes;
 			IntPtr child = childPidl;
 			folder.GetAttributesOf(1, new IntPtr(&child), ref attribs);
 
@@ -332,7 +340,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr pidl;
 			while (list.Next(1, &pidl, IntPtr.Zero) == NativeMethods.S_OK)
 			{
-				NodeAttributes attribs = defaultNodeAttributes | NodeAttributes.Hidden;
+				NodeAttributes attribs = defaultNodeAttributes | TreeAttributes | NodeAttributes.Hidden;
 				IntPtr item = pidl;
 				folder.GetAttributesOf(1, new IntPtr(&item), ref attribs);
 
@@ -612,8 +620,8 @@ namespace LogicNP.FolderViewControl
 		#region Messages
 		/// <summary>
 		/// Hands the notifications the tree reflects back to the control, the timers, the
-		/// keyboard context menu, Enter, clicks on check boxes, shell change notifications and
-		/// the message posted at handle creation to their handlers.
+		/// keyboard context menu, Enter, clicks on check boxes, shell change notices and the
+		/// message posted at handle creation to their handlers.
 		/// </summary>
 		protected override unsafe void WndProc(ref Message m)
 		{
@@ -643,11 +651,39 @@ namespace LogicNP.FolderViewControl
 				case ShellCommandDelete:
 					EnsureItemVisible(GetSelectedItem());
 					return;
+				case NodeUpdateFlag:
+					OnShellChange(m.WParam, (int)(long)m.LParam);
+					return;
 			}
 			base.WndProc(ref m);
 		}
 
 		private const int WM_KEYDOWN = 0x0100;
+
+		/// <summary>
+		/// A shell change notice (AutoUpdate): pidls points at the full PIDLs of the item and, for
+		/// a rename, its new name. An item made, removed or renamed refreshes the nodes that show
+		/// its folder; any other change refreshes the nodes that show the item.
+		/// </summary>
+		private unsafe void OnShellChange(IntPtr pidls, int shellEvent)
+		{
+			const int ItemListChanges = 0x1 | 0x2 | 0x4 | 0x8 | 0x10 | 0x20000; // RENAMEITEM, CREATE, DELETE, MKDIR, RMDIR, RENAMEFOLDER
+			if (pidls == IntPtr.Zero) return;
+			for (int i = 0; i < 2; i++)
+			{
+				IntPtr pidl = ((IntPtr*)pidls)[i];
+				if (pidl == IntPtr.Zero) continue;
+				if ((shellEvent & ItemListChanges) == 0 || Helper.GetItemIDCount(pidl) == 0)
+				{
+					CollectAffectedNodes(pidl);
+					continue;
+				}
+				IntPtr parent = IntPtr.Zero, last = IntPtr.Zero;
+				Helper.SplitItemID(ref parent, ref last, pidl, PidlAllocator);
+				CollectAffectedNodes(parent == IntPtr.Zero ? NativeMethods.EmptyPidl : parent);
+				if (parent != IntPtr.Zero) PidlAllocator.Free(parent);
+			}
+		}
 
 		private unsafe bool OnNotify(NMHDR* hdr, ref Message m)
 		{
