@@ -101,6 +101,45 @@ namespace Tests
         }
 
         [Fact]
+        public void ExecuteShellCommandDeletesTheFolderAndItsNodeGoes()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowHiddenObjects = false;
+
+                Assert.True(view.GetNode(At("beta"), true).ExecuteShellCommand(ShellCommands.Delete));
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.False(Directory.Exists(At("beta")));
+                Assert.Equal(new[] { "alpha", "gamma" }, Children(view.GetFirstNode()));
+            });
+        }
+
+        [Fact]
+        public void PopupContextMenuOffersTheShellVerbsOfTheNode()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                List<string> verbs = null;
+                string node = null;
+                view.PopupContextMenu += (sender, e) =>
+                {
+                    node = e.Node.Path;
+                    verbs = Enumerable.Range(0, e.ShellMenu.ItemCount).Select(i => e.ShellMenu.GetItem(i).CommandStr).ToList();
+                };
+
+                view.GetNode(At("alpha"), true).DisplayShellMenu(new System.Drawing.Point(1, 1));
+
+                Assert.Equal(At("alpha"), node);
+                Assert.Contains("delete", verbs);
+                Assert.Contains("rename", verbs);
+            });
+        }
+
+        [Fact]
         public void SelectNodeSelectsANestedPathAndRaisesAfterSelect()
         {
             Run(view =>
