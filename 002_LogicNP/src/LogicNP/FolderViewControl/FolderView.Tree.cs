@@ -703,6 +703,8 @@ namespace LogicNP.FolderViewControl
 				HandleBeginLabelEdit((NMTVDISPINFO*)hdr, ref result);
 			else if (code == NativeMethods.TVN_ENDLABELEDIT)
 				HandleEndLabelEdit((NMTVDISPINFO*)hdr, ref result);
+			else if (code == NativeMethods.TVN_BEGINDRAG || code == NativeMethods.TVN_BEGINRDRAG)
+				HandleBeginDrag((FrameDescriptor*)hdr, code == NativeMethods.TVN_BEGINDRAG ? 1 : 2);
 			else if (code == NativeMethods.NM_CLICK)
 				HandleClickNotification((TreeMouseNotifyInfo*)hdr, ref result);
 			else if (code == NativeMethods.NM_DBLCLK)
@@ -715,6 +717,43 @@ namespace LogicNP.FolderViewControl
 				return false;
 			m.Result = result;
 			return true;
+		}
+
+		/// <summary>
+		/// Drags the shell item of the node (button 1 left, 2 right) when AllowDragDrop is set:
+		/// the item's own data object goes to DoDragDrop with the effects its attributes allow,
+		/// unless a FolderViewDragStart handler cancels. lastErrorCode keeps the button for the
+		/// drop target while the drag runs.
+		/// </summary>
+		private unsafe void HandleBeginDrag(FrameDescriptor* pnm, int button)
+		{
+			if (!AllowDragDrop) return;
+			IntPtr hItem = pnm->Target.ItemHandle;
+			NodeRecord* record = (NodeRecord*)pnm->Target.Param.ToPointer();
+			if (record == null || record->lpifq == IntPtr.Zero) return;
+
+			IntPtr lastItem = IntPtr.Zero, unknown = IntPtr.Zero;
+			IShellFolder parent = Helper.ExtractFolder(ref lastItem, record->lpifq);
+			if (parent == null) return;
+			NodeAttributes attribs = NodeAttributes.CanCopy | NodeAttributes.CanMove | NodeAttributes.CanLink;
+			parent.GetAttributesOf(1, new IntPtr(&lastItem), ref attribs);
+			parent.GetUIObjectOf(Handle, 1, &lastItem, ref NativeMethods.IID_IDataObject, IntPtr.Zero, &unknown);
+			Helper.ReleaseComObject(parent);
+			if (unknown == IntPtr.Zero) return;
+			IComDataObject shellData = Marshal.GetObjectForIUnknown(unknown) as IComDataObject;
+			Marshal.Release(unknown);
+			if (shellData == null) return;
+
+			FOVDataObject data = new FOVDataObject(shellData);
+			uint effect = (uint)attribs & 7u;
+			if (RaiseDragStart(data, ref effect, button, hItem)) return;
+
+			lastErrorCode = button;
+			isDragging = true;
+			uint finalEffect = 0;
+			NativeMethods.DoDragDrop(data, new FolderViewDropSource(this), effect, ref finalEffect);
+			isDragging = false;
+			lastErrorCode = 0;
 		}
 
 		/// <summary>
