@@ -140,6 +140,28 @@ namespace Tests
         }
 
         [Fact]
+        public void FolderBrowserDialogReturnsThePathSelectedInIt()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (LogicNP.FolderViewControl.FolderBrowserDialog dialog = new LogicNP.FolderViewControl.FolderBrowserDialog())
+            using (System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer())
+            {
+                dialog.RootFolderPath = dir;
+                ok.Interval = 200;
+                ok.Tick += (sender, e) =>
+                {
+                    ok.Stop();
+                    dialog.FolderView.SelectNode(Path.Combine(dir, "gamma", "inner"), true);
+                    ((FolderBrowserDialogForm)dialog.FolderBrowserDialogForm).btnOK.PerformClick();
+                };
+                ok.Start();
+
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                Assert.Equal(Path.Combine(dir, "gamma", "inner"), dialog.SelectedPath);
+            }
+        }
+
+        [Fact]
         public void SelectNodeSelectsANestedPathAndRaisesAfterSelect()
         {
             Run(view =>
@@ -152,6 +174,24 @@ namespace Tests
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), view.SelectedNode.Path);
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), selected);
                 Assert.Equal(At("gamma"), view.SelectedNode.Parent.Path);
+            });
+        }
+
+        [Fact]
+        public void BeforeSelectAndBeforeExpandHandlersCancel()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.BeforeSelect += (sender, e) => e.Cancel = true;
+                view.BeforeExpand += (sender, e) => e.Cancel = e.Node.Path == At("gamma");
+                FOVTreeNode gamma = view.GetNode(At("gamma"), true);
+
+                gamma.Selected = true;
+                gamma.Expanded = true;
+
+                Assert.Equal(dir, view.SelectedNode.Path);
+                Assert.False(gamma.Expanded);
             });
         }
 
