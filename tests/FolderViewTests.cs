@@ -196,6 +196,27 @@ namespace Tests
         }
 
         [Fact]
+        public void NodesVisibleNodesAndHitTestWalkTheTreeInDisplayOrder()
+        {
+            Run(view =>
+            {
+                view.ShowHiddenObjects = false;
+                view.RootFolder = dir;
+                view.GetNode(At("gamma"), true).Expanded = true;
+                string root = Path.GetFileName(dir);
+
+                Assert.Equal(new[] { root, "alpha", "beta", "gamma", "inner" }, view.VisibleNodes.Cast<FOVTreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { root, "alpha", "beta", "gamma", "inner" }, view.Nodes.Cast<FOVTreeNode>().Select(n => n.Text));
+                Assert.Equal("inner", view.GetLastNode().Text);
+
+                HitTestInformation where = 0;
+                int rowHeight = view.NodeHeight;
+                Assert.Equal("gamma", view.HitTest(ref where, 60, 3 * rowHeight + 2).Text);
+                Assert.Null(view.HitTest(ref where, 60, 40 * rowHeight));
+            });
+        }
+
+        [Fact]
         public void PathsOutsideTheRootOrMissingAreNotFound()
         {
             Run(view =>
