@@ -1025,16 +1025,9 @@ static HRESULT f_display_name(Folder *self, const uint8_t *pidl, uint32_t flags,
 {
     if (!sr)
         return E_POINTER;
+    /* Names come from the pidl alone, as they do on Windows: an item just deleted keeps them. */
     char *path = win32_pidl_path(self->path, pidl);
     const uint8_t *last = pidl_last(pidl);
-    if (*path && access(path, F_OK) != 0 && !(last && last[2] == KIND_ROOT)) {
-        struct stat st;
-        if (lstat(path, &st) != 0) {
-            HRESULT hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
-            free(path);
-            return hr;
-        }
-    }
     if (!*path) {
         if (flags & SHGDN_FORPARSING) {
             char *d = desktop_dir();
@@ -1116,7 +1109,6 @@ static HRESULT f_default_column_state(Folder *self, uint32_t column, uint32_t *f
 typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t ull; double d; void *p; uint32_t ul; } v; void *rec; } VARIANT;
 typedef struct { GUID fmtid; uint32_t pid; } SHCOLUMNID;
 typedef struct { int32_t fmt, cx; STRRET str; } SHELLDETAILS;
-WCHAR *SysAllocString(const WCHAR *s);
 int32_t GetFileAttributes(const char *name);
 
 static HRESULT item_stat(Folder *self, const uint8_t *pidl, char **path, struct stat *st)
@@ -1178,7 +1170,7 @@ static HRESULT f_details_ex(Folder *self, const uint8_t *pidl, const SHCOLUMNID 
     }
     if (w) {
         v->vt = 8; /* VT_BSTR */
-        v->v.p = SysAllocString(w);
+        v->v.p = win32_bstr(w);
         free(w);
     }
     free(path);
@@ -1430,16 +1422,18 @@ intptr_t SHGetFileInfo(const void *item, uint32_t file_attrs, SHFILEINFO *info, 
         return 0;
     char *path = (flags & SHGFI_PIDL) ? win32_pidl_path(NULL, item) : win32_unix_path(item);
     int folder;
+    struct stat st;
+    const uint8_t *last = (flags & SHGFI_PIDL) ? pidl_last(item) : NULL;
     if (flags & SHGFI_USEFILEATTRIBUTES)
         folder = (file_attrs & 0x10) != 0;
-    else {
-        struct stat st;
-        if (*path && stat(path, &st) != 0 && lstat(path, &st) != 0) {
-            win32_error_from_errno(errno);
-            free(path);
-            return 0;
-        }
+    else if (!*path || stat(path, &st) == 0 || lstat(path, &st) == 0)
         folder = !*path || S_ISDIR(st.st_mode);
+    else if (last) /* an item no longer on disk: what its pidl says */
+        folder = last[2] != KIND_FILE;
+    else {
+        win32_error_from_errno(errno);
+        free(path);
+        return 0;
     }
     int link = !(flags & SHGFI_USEFILEATTRIBUTES) && *path && (attributes_of(path, 0) & SFGAO_LINK);
     intptr_t result = 1;
