@@ -83,7 +83,7 @@ namespace App
 			// appears twice.
 			if ((fovDataObject = dataObject as FOVDataObject) != null && fovDataObject.NativeDataObject != null)
 			{
-				enumerator = fovDataObject.NativeDataObject.EnumFormatEtc(1);
+				enumerator = fovDataObject.NativeDataObject.EnumFormats(1);
 				fetched = new int[1];
 				INativeUnknown source = enumerator;
 				ColumnInfo item;

@@ -353,7 +353,7 @@ namespace App
 		return copy;
 		}
 
-		internal static unsafe Boolean TryResolveFolderItem(IntPtr windowHandle, IFolderCore folder, IntPtr item, IntPtr itemIdList, Int32 verbIndex, Boolean reserved, Boolean showUi, FolderView control, IntPtr commandContext)
+		internal static unsafe Boolean TryResolveFolderItem(IntPtr windowHandle, IFolderCore folder, IntPtr item, IntPtr itemIdList, Int32 verbIndex, Boolean reserved, Boolean showUi, FolderBrowserControl control, IntPtr commandContext)
 		{
 		// Only indices 0 to 11 map to an entry of the verb table below; index 11 means run the
 		// menu's default command.

@@ -49,7 +49,7 @@ namespace LogicNP.FolderViewControl
 			if (pidl.lpi == (IntPtr) 0)
 				return new PIDL(pidl.lpi);
 			else
-				return new PIDL(Helper.ConcatPidls((IntPtr) 0, pidl.lpi));
+				return new PIDL(ShellNativeHelpers.ILCombine((IntPtr) 0, pidl.lpi));
 		}
 
 		[Description("Frees a PIDL allocated with the PIDLCopy method")]
@@ -83,7 +83,7 @@ namespace LogicNP.FolderViewControl
 			if (pidl1 == null || pidl2 == null)
 				throw new ArgumentNullException();
 
-			IntPtr ptr = Helper.ConcatPidls(pidl1.lpi, pidl2.lpi);
+			IntPtr ptr = ShellNativeHelpers.ILCombine(pidl1.lpi, pidl2.lpi);
 
 			return new PIDL(ptr);
 		}
@@ -93,7 +93,7 @@ namespace LogicNP.FolderViewControl
 		{
 			// The control's handle is passed as owner only when UiDialogsEnabled is set, otherwise
 			// zero; the path is resolved against RootFolder2.
-			IntPtr pidl = Helper.CreateFromPath(fv.UiDialogsEnabled ? fv.Handle : (IntPtr) 0, fv.RootFolder2, path);
+			IntPtr pidl = ShellNativeHelpers.ILCreateFromPath(fv.UiDialogsEnabled ? fv.Handle : (IntPtr) 0, fv.RootFolder2, path);
 
 			// A path that cannot be resolved gives null rather than a wrapper around zero.
 			if (pidl == IntPtr.Zero)
@@ -132,7 +132,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return Helper.IconFromHICON(hicon);
+				return ShellNativeHelpers.IconFromHandle(hicon);
 		}
 
 		[Description("Gets the shell icon for the item represented by the PIDL")]
@@ -141,7 +141,7 @@ namespace LogicNP.FolderViewControl
 			if (path == null)
 				throw new ArgumentNullException();
 
-			IntPtr pidl = Helper.CreateFromPath(fv.UiDialogsEnabled ? fv.Handle : (IntPtr) 0, fv.RootFolder2, path);
+			IntPtr pidl = ShellNativeHelpers.ILCreateFromPath(fv.UiDialogsEnabled ? fv.Handle : (IntPtr) 0, fv.RootFolder2, path);
 
 			IntPtr hicon = fv.GetShellIconHandle(pidl, shellIconType);
 
@@ -152,7 +152,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return Helper.IconFromHICON(hicon);
+				return ShellNativeHelpers.IconFromHandle(hicon);
 		}
 
 		[Description("Gets the shell icon for the item represented by the PIDL")]
@@ -170,7 +170,7 @@ namespace LogicNP.FolderViewControl
 			if (hicon == NativeMethods.NULL)
 				return null;
 			else
-				return Helper.IconFromHICON(hicon);
+				return ShellNativeHelpers.IconFromHandle(hicon);
 		}
 
 		[Description("Gets the display name for the item representing the PIDL")]
@@ -262,9 +262,9 @@ namespace LogicNP.FolderViewControl
 			// ILSplit divides the list using the control's allocator; the second part is then
 			// copied with ILCopy, so pidl2 wraps that copy rather than the pointer ILSplit
 			// returned.
-			Helper.SplitItemID(ref pidl1_lpi, ref pidl2_lpi, pidl.lpi, fv.PidlAllocator);
+			ShellNativeHelpers.ILSplit(ref pidl1_lpi, ref pidl2_lpi, pidl.lpi, fv.PidlAllocator);
 
-			pidl2_lpi = Helper.Copy(pidl2_lpi);
+			pidl2_lpi = ShellNativeHelpers.ILCopy(pidl2_lpi);
 
 			pidl1 = new PIDL(pidl1_lpi);
 			pidl2 = new PIDL(pidl2_lpi);
