@@ -68,6 +68,100 @@ namespace Tests
         }
 
         [Fact]
+        public void ResetToDesktopShowsTheDesktopWithTheFileSystemRoot()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ResetToDesktop();
+                FOVTreeNode desktop = view.GetFirstNode();
+                Assert.Contains("/", desktop.GetChildNodes(true).Cast<FOVTreeNode>().Select(n => n.Path));
+            });
+        }
+
+        [Fact]
+        public void AutoUpdateShowsARenameMadeThroughTheShellInAnotherView()
+        {
+            Run(view =>
+            {
+                FolderView other = new FolderView();
+                view.Parent.Controls.Add(other);
+                IntPtr handle = other.Handle;
+                view.RootFolder = dir;
+                other.RootFolder = dir;
+                view.ShowHiddenObjects = other.ShowHiddenObjects = false;
+
+                view.GetNode(At("beta"), true).DisplayName = "delta";
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.True(other.AutoUpdate);
+                Assert.Equal(new[] { "alpha", "delta", "gamma" }, Children(other.GetFirstNode()));
+            });
+        }
+
+        [Fact]
+        public void ExecuteShellCommandDeletesTheFolderAndItsNodeGoes()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowHiddenObjects = false;
+
+                Assert.True(view.GetNode(At("beta"), true).ExecuteShellCommand(ShellCommands.Delete));
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.False(Directory.Exists(At("beta")));
+                Assert.Equal(new[] { "alpha", "gamma" }, Children(view.GetFirstNode()));
+            });
+        }
+
+        [Fact]
+        public void PopupContextMenuOffersTheShellVerbsOfTheNode()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                List<string> verbs = null;
+                string node = null;
+                view.PopupContextMenu += (sender, e) =>
+                {
+                    node = e.Node.Path;
+                    verbs = Enumerable.Range(0, e.ShellMenu.ItemCount).Select(i => e.ShellMenu.GetItem(i).CommandStr).ToList();
+                };
+
+                view.GetNode(At("alpha"), true).DisplayShellMenu(new System.Drawing.Point(1, 1));
+
+                Assert.Equal(At("alpha"), node);
+                Assert.Contains("delete", verbs);
+                Assert.Contains("rename", verbs);
+            });
+        }
+
+        [Fact]
+        public void FolderBrowserDialogReturnsThePathSelectedInIt()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (LogicNP.FolderViewControl.FolderBrowserDialog dialog = new LogicNP.FolderViewControl.FolderBrowserDialog())
+            using (System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer())
+            {
+                dialog.RootFolderPath = dir;
+                ok.Interval = 200;
+                ok.Tick += (sender, e) =>
+                {
+                    ok.Stop();
+                    dialog.FolderView.SelectNode(Path.Combine(dir, "gamma", "inner"), true);
+                    ((FolderBrowserDialogForm)dialog.FolderBrowserDialogForm).btnOK.PerformClick();
+                };
+                ok.Start();
+
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                Assert.Equal(Path.Combine(dir, "gamma", "inner"), dialog.SelectedPath);
+            }
+        }
+
+        [Fact]
         public void SelectNodeSelectsANestedPathAndRaisesAfterSelect()
         {
             Run(view =>
@@ -80,6 +174,45 @@ namespace Tests
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), view.SelectedNode.Path);
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), selected);
                 Assert.Equal(At("gamma"), view.SelectedNode.Parent.Path);
+            });
+        }
+
+        [Fact]
+        public void BeforeSelectAndBeforeExpandHandlersCancel()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.BeforeSelect += (sender, e) => e.Cancel = true;
+                view.BeforeExpand += (sender, e) => e.Cancel = e.Node.Path == At("gamma");
+                FOVTreeNode gamma = view.GetNode(At("gamma"), true);
+
+                gamma.Selected = true;
+                gamma.Expanded = true;
+
+                Assert.Equal(dir, view.SelectedNode.Path);
+                Assert.False(gamma.Expanded);
+            });
+        }
+
+        [Fact]
+        public void NodesVisibleNodesAndHitTestWalkTheTreeInDisplayOrder()
+        {
+            Run(view =>
+            {
+                view.ShowHiddenObjects = false;
+                view.RootFolder = dir;
+                view.GetNode(At("gamma"), true).Expanded = true;
+                string root = Path.GetFileName(dir);
+
+                Assert.Equal(new[] { root, "alpha", "beta", "gamma", "inner" }, view.VisibleNodes.Cast<FOVTreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { root, "alpha", "beta", "gamma", "inner" }, view.Nodes.Cast<FOVTreeNode>().Select(n => n.Text));
+                Assert.Equal("inner", view.GetLastNode().Text);
+
+                HitTestInformation where = 0;
+                int rowHeight = view.NodeHeight;
+                Assert.Equal("gamma", view.HitTest(ref where, 60, 3 * rowHeight + 2).Text);
+                Assert.Null(view.HitTest(ref where, 60, 40 * rowHeight));
             });
         }
 
