@@ -52,6 +52,15 @@ namespace LogicNP.FileViewControl
 			return Win32.S_OK;
 		}
 
+		// The heading of a group: the name is written into the inline name buffer of the
+		// CATEGORY_INFO, which holds 260 characters.
+		unsafe int ICategorizer.GetCategoryInfo(int dwCategoryId, CATEGORY_INFO* pci)
+		{
+			pci->cif = 0;
+			Win32.lstrcpyW((IntPtr)(void*)&pci->wszName, (dwCategoryId > 0 ? ((char)('A' + dwCategoryId - 1)).ToString() : "Other"));
+			return Win32.S_OK;
+		}
+
 		int ICategorizer.CompareCategory(int csfFlags, 
 			int dwCategoryId1, int dwCategoryId2)
 		{
@@ -147,6 +156,15 @@ namespace LogicNP.FileViewControl
 					}
 				}
 			}
+			return Win32.S_OK;
+		}
+
+		// The heading of a group: the name is written into the inline name buffer of the
+		// CATEGORY_INFO, which holds 260 characters.
+		public unsafe int GetCategoryInfo(int dwCategoryId, CATEGORY_INFO* pci)
+		{
+			pci->cif = 0;
+			Win32.lstrcpyW((IntPtr)(void*)&pci->wszName, (string)typeStrArr[dwCategoryId]);
 			return Win32.S_OK;
 		}
 
@@ -427,6 +445,15 @@ namespace LogicNP.FileViewControl
 			return Win32.S_OK;
 		}
 
+		// The heading of a group: the name is written into the inline name buffer of the
+		// CATEGORY_INFO, which holds 260 characters.
+		unsafe int ICategorizer.GetCategoryInfo(int dwCategoryId, CATEGORY_INFO* pci)
+		{
+			pci->cif = 0;
+			Win32.lstrcpyW((IntPtr)(void*)&pci->wszName, descriptions[dwCategoryId]);
+			return Win32.S_OK;
+		}
+
 		int ICategorizer.CompareCategory(int csfFlags, 
 			int dwCategoryId1, int dwCategoryId2)
 		{
@@ -572,6 +599,15 @@ namespace LogicNP.FileViewControl
 				}
 			}
 			
+			return Win32.S_OK;
+		}
+
+		// The heading of a group: the name is written into the inline name buffer of the
+		// CATEGORY_INFO, which holds 260 characters.
+		unsafe int ICategorizer.GetCategoryInfo(int dwCategoryId, CATEGORY_INFO* pci)
+		{
+			pci->cif = 0;
+			Win32.lstrcpyW((IntPtr)(void*)&pci->wszName, descriptions[dwCategoryId]);
 			return Win32.S_OK;
 		}
 

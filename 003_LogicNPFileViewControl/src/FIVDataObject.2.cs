@@ -120,7 +120,7 @@ namespace LogicNP.FileViewControl
 				hr = ((IOleDataObject)this).GetDataHere(ref formatetc, ref medium);
 				// On failure the block allocated here is freed, so the caller never receives a
 				// handle it has to release.
-				if (NativeMethods.Failed(hr))
+				if (!NativeMethods.SUCCEEDED(hr))
 				{
 					Win32.GlobalFree(new HandleRef(medium, medium.unionmember));
 					medium.unionmember = IntPtr.Zero;

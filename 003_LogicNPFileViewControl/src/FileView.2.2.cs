@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using InternalUtils;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
@@ -9,11 +8,10 @@ using System.Drawing.Design;
 using System.IO;
 using Microsoft.Win32;
 using System.ComponentModel.Design;
-using DropTarget;
 
 namespace LogicNP.FileViewControl
 {
-	internal partial class FileView : Control
+	public partial class FileView : Control
 	{
 		/// <summary>
 		/// Does nothing until the window handle exists. A null PIDL means the desktop, so null to
@@ -966,8 +964,8 @@ namespace LogicNP.FileViewControl
 
 				// With ATTR_SPECIFIED, only the attributes preset in dwAttributes are queried.
 				Win32.SHGetFileInfo(lpifq,0, ref sfi, 
-					(uint)SHFILEINFO.Size, 
-					(uint)(SHGFI.PIDL | SHGFI.ATTRIBUTES | SHGFI.ATTR_SPECIFIED));
+					SHFILEINFO.Size, 
+					(SHGFI.PIDL | SHGFI.ATTRIBUTES | SHGFI.ATTR_SPECIFIED));
 				
 				attrGA = (ItemAttributes)sfi.dwAttributes;
 				if( !IsFolder(attrGA) )

@@ -9,10 +9,8 @@ using System.Runtime.InteropServices;
 
 namespace LogicNP.FileViewControl
 {
-    internal partial class FileView : Control
+    public partial class FileView : Control
     {		
-        private StringResourceManager sr;
-
         void AddItem(IntPtr lpi)
         {
             unsafe
@@ -56,7 +54,7 @@ namespace LogicNP.FileViewControl
                 Helper.GetName(currentlpsf, lpi, DisplayNameFlags.InFolder, (IntPtr)name, lpMalloc);
                 lvi.pszText = (IntPtr)name;
                 lvi.cchTextMax = 260;
-                lvi.mask = (uint)(Win32.ListViewItemFlags.LVIF_TEXT | Win32.ListViewItemFlags.LVIF_PARAM | Win32.ListViewItemFlags.LVIF_IMAGE);
+                lvi.mask = (int)(Win32.ListViewItemFlags.LVIF_TEXT | Win32.ListViewItemFlags.LVIF_PARAM | Win32.ListViewItemFlags.LVIF_IMAGE);
                 lvi.iItem = GetItemCount();
                 lvi.iSubItem = 0;
                 lvi.iImage = -1;
@@ -64,14 +62,14 @@ namespace LogicNP.FileViewControl
 
                 if(this.isGroupViewEnabled)
                 {
-                    lvi.mask |= (uint)(Win32.ListViewItemFlags.LVIF_GROUPID);
+                    lvi.mask |= (int)(Win32.ListViewItemFlags.LVIF_GROUPID);
                     // Grouping is by the first letter in upper case, taken from the display name
                     // just fetched; this assumes the name is not empty.
                     currentItemFirstChar = Marshal.PtrToStringAuto(lvi.pszText)[0];
                     currentItemFirstChar = Char.ToUpper(currentItemFirstChar);
                     lvi.iGroupId = GroupFromItem(lpi);
                 }
-                lvi.mask |= (uint)Win32.ListViewItemFlags.LVIF_STATE;
+                lvi.mask |= (int)Win32.ListViewItemFlags.LVIF_STATE;
 
                 lvi.stateMask = 0x0;
                 lvi.state     = 0x0;
@@ -83,10 +81,10 @@ namespace LogicNP.FileViewControl
                     if(this.overlay.GetOverlayIndex(lpi, out iOverlayIndex) == 0)
                     {
                         iOverlayIndex = RealOverlayIndexFromSysIndex(iOverlayIndex);
-                        lvi.state     |= (uint)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
+                        lvi.state     |= (int)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
                         // The overlay index sits in bits 8–11 of the item state (0x0F00), so only
                         // that field is written.
-                        lvi.stateMask |= (uint)0x0F00; // overlay index is contained in 0x0F00
+                        lvi.stateMask |= (int)0x0F00; // overlay index is contained in 0x0F00
                     }
                 }
                 else if((dwAttributes & ItemAttributes.Link) != 0)
@@ -94,27 +92,27 @@ namespace LogicNP.FileViewControl
                     // Shortcuts with no overlay handler get the system overlay with index 100,
                     // mapped to the list's own overlay slot.
                     iOverlayIndex = RealOverlayIndexFromSysIndex(100);
-                    lvi.state |= (uint)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
-                    lvi.stateMask |= (uint)0x0F00;
+                    lvi.state |= (int)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
+                    lvi.stateMask |= (int)0x0F00;
                 }
                 else if((dwAttributes & ItemAttributes.Share) != 0)
                 {
                     iOverlayIndex = RealOverlayIndexFromSysIndex(ID_SHARE_OVERLAY);
-                    lvi.state     |= (uint)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
-                    lvi.stateMask |= (uint)0x0F00;
+                    lvi.state     |= (int)Win32.INDEXTOOVERLAYMASK(iOverlayIndex);
+                    lvi.stateMask |= (int)0x0F00;
                 }
                 if((dwAttributes & ItemAttributes.Ghosted) != 0)
                 {
                     // 0x4 is LVIS_CUT, which draws ghosted items dimmed as cut items are.
-                    lvi.state |= (uint)0x4;
-                    lvi.stateMask |= (uint)0x4;
+                    lvi.state |= (int)0x4;
+                    lvi.stateMask |= (int)0x4;
                 }
                 if(this.m_scb)
                 {
                     // State image 1 is the unchecked box; bits 12–15 (0xF000) hold the state image
                     // index.
-                    lvi.state |= (uint)Win32.INDEXTOSTATEIMAGEMASK(1);
-                    lvi.stateMask |= (uint)0xF000; // state image is contained in 0xF000
+                    lvi.state |= (int)Win32.INDEXTOSTATEIMAGEMASK(1);
+                    lvi.stateMask |= (int)0xF000; // state image is contained in 0xF000
                 }
 
                 cnt = InsertItem(ref lvi);
@@ -387,11 +385,11 @@ namespace LogicNP.FileViewControl
             // (Details). m_style must stay within 0–4.
             int[] checkItems = {3, 6, 4, 5, 2};
             MENUITEMINFO mii = new MENUITEMINFO();
-            mii.cbSize = (uint)MENUITEMINFO.Size;
-            mii.fMask = (uint)(Win32.MIIM_STATE | MIIM_FTYPE);
+            mii.cbSize = (int)MENUITEMINFO.Size;
+            mii.fMask = (int)(Win32.MIIM_STATE | MIIM_FTYPE);
             Win32.GetMenuItemInfo(viewSubMenu, checkItems[m_style], 0, ref mii);
-            mii.fState |= (uint)(Win32.MFS_CHECKED);
-            mii.fType |= (uint)(Win32.MFT_RADIOCHECK);
+            mii.fState |= (int)(Win32.MFS_CHECKED);
+            mii.fType |= (int)(Win32.MFT_RADIOCHECK);
             Win32.SetMenuItemInfo(viewSubMenu, checkItems[m_style], 0, ref mii);
 
             Win32.AppendMenu(menu, Win32.MF_SEPARATOR, (IntPtr)0, (IntPtr)0);
@@ -414,10 +412,10 @@ namespace LogicNP.FileViewControl
                 if(this.isGroupViewEnabled)
                 {
                     mii = new MENUITEMINFO();
-                    mii.cbSize = (uint)MENUITEMINFO.Size;
-                    mii.fMask = (uint)(Win32.MIIM_STATE);
+                    mii.cbSize = (int)MENUITEMINFO.Size;
+                    mii.fMask = (int)(Win32.MIIM_STATE);
                     Win32.GetMenuItemInfo(arrangeIcons, MENUID_SHOWINGROUPS, 0, ref mii);
-                    mii.fState |= (uint)(Win32.MFS_CHECKED);
+                    mii.fState |= (int)(Win32.MFS_CHECKED);
                     Win32.SetMenuItemInfo(arrangeIcons, MENUID_SHOWINGROUPS, 0, ref mii);
                 }
             }
@@ -645,7 +643,7 @@ namespace LogicNP.FileViewControl
                         }
                     }
                 }
-                else if(item.type == ShellNewType.FileName)
+                else if(item.type == ShellNewType.Template)
                 {
                     string newName = sr[StringResourceManager.STR_NEW] + " " + item.extensionDesc;
                     string ext = item.extension;
@@ -747,23 +745,23 @@ namespace LogicNP.FileViewControl
             }
             else if(iCmd == 3)//largeicons
             {
-                SetViewStyle(ViewStyle.LargeIcon);
+                SetViewStyle(ViewStyles.LargeIcon);
             }
             else if(iCmd == 4)//smallicons
             {
-                SetViewStyle(ViewStyle.SmallIcon);
+                SetViewStyle(ViewStyles.Smallicon);
             }
             else if(iCmd == 5)//list
             {
-                SetViewStyle(ViewStyle.List);
+                SetViewStyle(ViewStyles.List);
             }
             else if(iCmd == 6)//details
             {
-                SetViewStyle(ViewStyle.Details);
+                SetViewStyle(ViewStyles.Report);
             }
             else if(iCmd == 2)//as Thumbnails
             {
-                SetViewStyle(ViewStyle.Thumbnails);
+                SetViewStyle(ViewStyles.Thumbnails);
             }
             else if(iCmd == 10)//Paste
             {

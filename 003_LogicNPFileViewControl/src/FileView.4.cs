@@ -9,7 +9,7 @@ namespace LogicNP.FileViewControl
 	/// <summary>
 	/// FileView control.
 	/// </summary>
-	internal partial class FileView : Control
+	public partial class FileView : Control
 	{
 		// shows the context menu
 		/// <summary>

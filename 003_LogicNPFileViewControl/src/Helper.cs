@@ -223,23 +223,7 @@ namespace LogicNP.FileViewControl
             StrRet sr = new StrRet();
             if (lpsf.GetDisplayNameOf(lpi, (int)dwFlags, (IntPtr)(&sr)) == Win32.S_OK)
             {
-                switch (sr.uType)
-                {
-                    case StrRet.STRRET_WSTR:
-                        Win32.lstrcpynW(lpFriendlyName, sr.pOleStr, 260);
-                        lpMalloc.Free(sr.pOleStr);
-                        break;
-                    case StrRet.STRRET_OFFSET:
-                        int num = *(((int*)&sr.pOleStr));
-                        Win32.MultiByteToWideChar(Win32.CP_ACP, 1, Win32.AdvancePtr(lpi, num), -1, lpFriendlyName, 260);
-                        break;
-                    case StrRet.STRRET_CSTR:
-                        Win32.MultiByteToWideChar(Win32.CP_ACP, 1, (IntPtr)(&sr.pOleStr), -1, lpFriendlyName, 260);
-                        break;
-                    default:
-                        result = false;
-                        break;
-                }
+                result = GetStrFromStrRetW(lpi, &sr, lpFriendlyName, lpMalloc);
             }
             else
                 result = false;
@@ -253,26 +237,56 @@ namespace LogicNP.FileViewControl
             StrRet sr = new StrRet();
             if (lpsf.GetDisplayNameOf(lpi, (int)dwFlags, (IntPtr)(&sr)) == Win32.S_OK)
             {
-                switch (sr.uType)
-                {
-                    case StrRet.STRRET_WSTR:
-                        Win32.WideCharToMultiByte(Win32.CP_ACP, 0, sr.pOleStr, -1, lpFriendlyName, 260, IntPtr.Zero, IntPtr.Zero);
-                        lpMalloc.Free(sr.pOleStr);
-                        break;
-                    case StrRet.STRRET_OFFSET:
-                        int num = *(((int*)&sr.pOleStr));
-                        Win32.lstrcpynA(lpFriendlyName, Win32.AdvancePtr(lpi, num), 260);
-                        break;
-                    case StrRet.STRRET_CSTR:
-                        Win32.lstrcpynA(lpFriendlyName, (IntPtr)(&sr.pOleStr), 260);
-                        break;
-                    default:
-                        result = false;
-                        break;
-                }
+                result = GetStrFromStrRetA(lpi, &sr, lpFriendlyName, lpMalloc);
             }
             else
                 result = false;
+            return result;
+        }
+
+        internal unsafe static bool GetStrFromStrRetW(IntPtr lpi, StrRet* str, IntPtr lpFriendlyName, IMalloc lpMalloc)
+        {
+            bool result = true;
+            switch (str->uType)
+            {
+                case StrRet.STRRET_WSTR:
+                    Win32.lstrcpynW(lpFriendlyName, str->pOleStr, 260);
+                    lpMalloc.Free(str->pOleStr);
+                    break;
+                case StrRet.STRRET_OFFSET:
+                    int num = *(((int*)&str->pOleStr));
+                    Win32.MultiByteToWideChar(Win32.CP_ACP, 1, Win32.AdvancePtr(lpi, num), -1, lpFriendlyName, 260);
+                    break;
+                case StrRet.STRRET_CSTR:
+                    Win32.MultiByteToWideChar(Win32.CP_ACP, 1, (IntPtr)(&str->pOleStr), -1, lpFriendlyName, 260);
+                    break;
+                default:
+                    result = false;
+                    break;
+            }
+            return result;
+        }
+
+        internal unsafe static bool GetStrFromStrRetA(IntPtr lpi, StrRet* str, IntPtr lpFriendlyName, IMalloc lpMalloc)
+        {
+            bool result = true;
+            switch (str->uType)
+            {
+                case StrRet.STRRET_WSTR:
+                    Win32.WideCharToMultiByte(Win32.CP_ACP, 0, str->pOleStr, -1, lpFriendlyName, 260, IntPtr.Zero, IntPtr.Zero);
+                    lpMalloc.Free(str->pOleStr);
+                    break;
+                case StrRet.STRRET_OFFSET:
+                    int num = *(((int*)&str->pOleStr));
+                    Win32.lstrcpynA(lpFriendlyName, Win32.AdvancePtr(lpi, num), 260);
+                    break;
+                case StrRet.STRRET_CSTR:
+                    Win32.lstrcpynA(lpFriendlyName, (IntPtr)(&str->pOleStr), 260);
+                    break;
+                default:
+                    result = false;
+                    break;
+            }
             return result;
         }
 
@@ -359,7 +373,7 @@ namespace LogicNP.FileViewControl
                     if (!Win32.SUCCEEDED(obj.QueryContextMenu(menu, 0, 1, 32767, flags)))
                         return false;
                     int defItemID;
-                    byte* str;
+                    byte* str = stackalloc byte[1000];
                     String itemText;
                     
                     if (no == 11)
@@ -369,11 +383,10 @@ namespace LogicNP.FileViewControl
                             return false;
                         if (fileView != null)
                         {
-                            str = stackalloc byte[1000];
                             itemText = String.Empty;
-                            if (obj.GetCommandString(defItemID - 1, Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
+                            if (obj.GetCommandString((IntPtr)(defItemID - 1), Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
                                 itemText = Marshal.PtrToStringUni((IntPtr)str);
-                            else if (obj.GetCommandString(defItemID - 1, Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
+                            else if (obj.GetCommandString((IntPtr)(defItemID - 1), Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
                                 itemText = Marshal.PtrToStringAnsi((IntPtr)str);
 
                             if (!fileView.FireBeforeShellCommandExecute(itemText))
@@ -398,7 +411,6 @@ namespace LogicNP.FileViewControl
                     int totItemCnt;
                     int res = 0;
                     totItemCnt = Win32.GetMenuItemCount(menu);
-                    str = stackalloc byte[1000];
                     for (ii = 0; ii < totItemCnt; ii++)
                     {
                         if ((Win32.GetMenuState(menu, ii, Win32.MF_BYPOSITION) & Win32.MF_SEPARATOR) == 0)
@@ -407,9 +419,9 @@ namespace LogicNP.FileViewControl
                             if (itemID != -1)
                             {
                                 String s = null;
-                                if (obj.GetCommandString(itemID - 1, Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
+                                if (obj.GetCommandString((IntPtr)(itemID - 1), Win32.GCS_VERBW, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
                                     s = Marshal.PtrToStringUni((IntPtr)str);
-                                else if (obj.GetCommandString(itemID - 1, Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
+                                else if (obj.GetCommandString((IntPtr)(itemID - 1), Win32.GCS_VERBA, IntPtr.Zero, (IntPtr)str, 300) == Win32.NOERROR)
                                     s = Marshal.PtrToStringAnsi((IntPtr)str);
                                 if (String.Compare(s, def, true) == 0)
                                 {
@@ -422,7 +434,7 @@ namespace LogicNP.FileViewControl
                     if (res == 0)
                         return false;
                     cmi.cbSize = Marshal.SizeOf<CMINVOKECOMMANDINFO>(cmi);
-                    cmi.fMask = (no < 2 || !showUI) ? InvokeCommandMask.FLAG_NO_UI : 0;
+                    cmi.fMask = (no < 2 || !showUI) ? InvokeCommandMask.CMIC_MASK_FLAG_NO_UI : 0;
                     cmi.hwnd = hwnd;
                     cmi.lpVerb = Win32.MAKEINTRESOURCE(res - 1);
                     cmi.lpParameters = Win32.NULL;

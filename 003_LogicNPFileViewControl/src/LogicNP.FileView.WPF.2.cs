@@ -14,7 +14,7 @@ using System.Windows.Forms.Design;
 using System.Xml.Serialization;
 
 namespace LogicNP.FileViewControl {
-	internal partial class FileView : System.Windows.Forms.Control {
+	public partial class FileView : System.Windows.Forms.Control {
 
 		/// <summary>
 		/// Maps a system image list index to an index in this control's own large or small image

@@ -25,7 +25,7 @@ namespace LogicNP.FileViewControl
     [System.ComponentModel.Designer("LogicNP.FileViewControl.Design.FileViewDesigner, LogicNP.FileView.Design")]
     [System.ComponentModel.DefaultEvent("AfterSelectionChange")]
     [System.ComponentModel.Description("Windows-Explorer like folder/file browsing functionality in your own form!")]
-    internal partial class FileView : WF.Control
+    public partial class FileView : WF.Control
     {
         // Fields
         private System.ComponentModel.License license;

@@ -199,7 +199,9 @@ namespace LogicNP.FileViewControl
 		DisplayAttrMask		= 1032192,
 		FilesysAncestor		= 268435456,
 		Folder				= 536870912,
+		IsFolder			= Folder,
 		FileSys				= 1073741824,
+		FileSystem			= FileSys,
 		HasSubfolder		= -2147483648,
 		ContentsMask		= -2147483648,
 		Validate			= 16777216,
@@ -472,6 +474,9 @@ namespace LogicNP.FileViewControl
 	internal struct StrRet
 	{
 		internal const int MaxCStrLen = 260;
+		internal const int STRRET_WSTR = 0;
+		internal const int STRRET_OFFSET = 1;
+		internal const int STRRET_CSTR = 2;
 
 		internal int uType;
 		internal IntPtr pOleStr;

@@ -230,7 +230,7 @@ namespace LogicNP.FileViewControl
                     // Every field that defines the item is requested so the removed entry can be
                     // rebuilt exactly; cch and dwTypeData point at the 600-byte stack buffer,
                     // enough for 300 two-byte characters.
-                    mItem.fMask = (uint)(Win32.MIIM_DATA |
+                    mItem.fMask = (int)(Win32.MIIM_DATA |
                                           Win32.MIIM_ID | Win32.MIIM_STATE | Win32.MIIM_SUBMENU |
                                           Win32.MIIM_FTYPE | 0x40 /* MIIM_STRING */ | 0x80 /* MIIM_BITMAP */);
                     Win32.GetMenuItemInfo(menu.hMenu, index, 1, ref mItem);

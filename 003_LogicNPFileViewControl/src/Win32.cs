@@ -29,6 +29,56 @@ internal class Win32 {
     internal const int TRUE = 1;
     internal const int FALSE = 0;
     internal const int NOERROR = 0;
+    internal const int E_INVALIDARG = unchecked((int)0x80070057);
+    internal const int DV_E_DVASPECT = unchecked((int)0x8004006B);
+    internal const int DATA_S_SAMEFORMATETC = 0x00040130;
+    internal const int DRAGDROP_S_DROP = 0x00040100;
+    internal const int DRAGDROP_S_CANCEL = 0x00040101;
+    internal const int DRAGDROP_S_USEDEFAULTCURSORS = 0x00040102;
+    internal const int GMEM_DDESHARE = 0x2000;
+    internal const int AC_SRC_ALPHA = 0x01;
+    internal const int CSIDL_DESKTOP = 0x0000;
+    internal const int CSIDL_TEMPLATES = 0x0015;
+    internal const int LVNI_SELECTED = 0x0002;
+    internal const int MFS_GRAYED = 0x0003;
+    internal const int SW_NORMAL = 1;
+    internal const int PID_STG_STORAGETYPE = 4;
+    internal const int PID_STG_SIZE = 12;
+    internal const int PID_STG_WRITETIME = 14;
+    internal const int SHCNRF_InterruptLevel = 0x0001;
+    internal const int SHCNRF_ShellLevel = 0x0002;
+    internal const int SAFEARRAY_FIRST_DIMENSION = 1;
+    // The first command id given to a shell context menu: a command's verb is its id less this.
+    internal const int MENUID_FIRST = 10;
+
+    internal enum ControlStyles : int
+    {
+        LVS_ICON = 0x0000,
+        LVS_REPORT = 0x0001,
+        LVS_SMALLICON = 0x0002,
+        LVS_LIST = 0x0003,
+        WS_BORDER = 0x00800000,
+        WS_EX_CLIENTEDGE = 0x00000200,
+    }
+
+    [Flags]
+    internal enum ListViewItemFlags : uint
+    {
+        LVIF_TEXT = 0x0001,
+        LVIF_IMAGE = 0x0002,
+        LVIF_PARAM = 0x0004,
+        LVIF_STATE = 0x0008,
+        LVIF_GROUPID = 0x0100,
+    }
+
+    [Flags]
+    internal enum LinkFlags : uint
+    {
+        SLR_NO_UI = 0x0001,
+        SLR_NOUPDATE = 0x0008,
+        SLR_NOSEARCH = 0x0010,
+        SLR_NOTRACK = 0x0020,
+    }
 
     internal const int S_OK = 0;
     internal const int S_FALSE = 1;
@@ -541,6 +591,13 @@ internal class Win32 {
     internal const int DVASPECT_CONTENT = 1;
     internal const int TYMED_HGLOBAL = 1;
     internal const int TYMED_ISTREAM = 4;
+    internal const int TYMED_GDI = 16;
+    internal const int TYMED_MFPICT = 32;
+    internal const int TYMED_ENHMF = 64;
+    internal const int DATADIR_GET = 1;
+    internal const int LINDEX_NONE = -1;
+    internal const int DV_E_TYMED = unchecked((int)0x80040069);
+    internal const int E_OUTOFMEMORY = unchecked((int)0x8007000E);
     internal const int GMEM_MOVEABLE = 0x0002;
     internal const int GMEM_ZEROINIT = 0x0040;
     internal const int MK_LBUTTON = 0x0001;
@@ -740,6 +797,8 @@ internal class Win32 {
     internal static extern int DllGetVersion_Shell32(ref DLLVERSIONINFO dvi);
     [DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Ansi, ExactSpelling=true)]
     public static extern IntPtr GetProcAddress(IntPtr hModule, string lpProcName);
+    [DllImport("gdi32.dll")]
+    internal static extern int SetBkMode(IntPtr hdc, int iBkMode);
     [DllImport("gdi32.dll", CharSet = CharSet.Auto, SetLastError = true, ExactSpelling = true)]
     internal static extern int SetTextColor(IntPtr hDC, int crColor);
     [DllImport("gdi32.dll", CharSet = CharSet.Auto, SetLastError = true, ExactSpelling = true)]

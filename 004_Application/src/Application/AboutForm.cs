@@ -201,19 +201,19 @@ internal class AboutForm : System.Windows.Forms.Form
 	}
 	private void topLeftLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 	{
-		ShellHelper.OpenLink(ResourceStrings.GetString(393));
+		ShellHelper.OpenURL(ResourceStrings.GetString(393));
 	}
 	private void topRightLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 	{
-		ShellHelper.OpenLink(ResourceStrings.GetString(457));
+		ShellHelper.OpenURL(ResourceStrings.GetString(457));
 	}
 	private void bottomLeftLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 	{
-		ShellHelper.OpenLink(ResourceStrings.GetString(870));
+		ShellHelper.OpenURL(ResourceStrings.GetString(870));
 	}
 	private void bottomRightLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 	{
-		ShellHelper.OpenLink(ResourceStrings.GetString(547));
+		ShellHelper.OpenURL(ResourceStrings.GetString(547));
 	}
 }
 }

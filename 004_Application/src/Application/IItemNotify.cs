@@ -7,6 +7,6 @@ namespace Application
     internal interface IItemNotify
     {
         [PreserveSig]
-        int Notify(nint folder, nint data, nint key);
+        int Initialize(nint folder, nint data, nint key);
     }
 }

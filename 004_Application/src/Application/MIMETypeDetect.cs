@@ -107,7 +107,7 @@ namespace Application
 	internal struct VariantCell
 	{
 		[MarshalAs(UnmanagedType.I2)]
-		internal LogicNP.FileViewControl.VarType Kind;
+		internal LogicNP.FileViewControl.VarType vt;
 
 		[MarshalAs(UnmanagedType.I2)]
 		internal short Scale;
@@ -118,9 +118,21 @@ namespace Application
 		[MarshalAs(UnmanagedType.I2)]
 		internal short Hint;
 
-		internal IntPtr Payload;
+		internal IntPtr data1;
 
-		internal IntPtr Extra;
+		internal IntPtr data2;
+
+		// The union read as the VT_R8 or VT_DATE value.
+		internal double GetDouble()
+		{
+			return BitConverter.Int64BitsToDouble((long)data1);
+		}
+
+		// The union read as the VT_UI8 value.
+		internal ulong GetULong()
+		{
+			return (ulong)(long)data1;
+		}
 	}
 
 	[ComImport]
@@ -378,6 +390,6 @@ namespace Application
 	internal interface IDataTransfer
 	{
 		[MethodImpl(MethodImplOptions.PreserveSig)]
-		int Transfer(IconSize iconSize, int count, ref IntPtr result);
+		int GetImage(IconSize iconSize, int count, ref IntPtr result);
 	}
 }

@@ -7,18 +7,18 @@ namespace Application
 {
 internal struct NativeBuffer
 {
-	internal System.IntPtr Handle;
-	internal System.Int32 Length;
+	internal System.IntPtr lpi;
+	internal System.Int32 ulAttribs;
 	internal static System.Int32 SizeInBytes;
 	static NativeBuffer()
 	{
 		SizeInBytes = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeBuffer));
 	}
-	internal static unsafe System.IntPtr Allocate(System.IntPtr handle)
+	internal static unsafe System.IntPtr Create(System.IntPtr handle)
 	{
 		System.IntPtr memory = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(SizeInBytes);
 		NativeBuffer *buffer = (NativeBuffer*)(void*) memory;
-		buffer->Handle = handle;
+		buffer->lpi = handle;
 		return memory;
 	}
 }

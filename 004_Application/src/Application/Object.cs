@@ -36,17 +36,17 @@ namespace Application
 		}
 	}
 
-	class CoTaskMemAllocator : IMemoryAllocator
+	class CoTaskMemAllocator : LogicNP.FileViewControl.IMalloc
 	{
 		public CoTaskMemAllocator() {}
-		#region IMemoryAllocator Members
+		#region IMalloc Members
 
-		IntPtr IMemoryAllocator.Alloc(int cb) { return Marshal.AllocCoTaskMem(cb); }
-		IntPtr IMemoryAllocator.Realloc(IntPtr pv, int cb) { return Marshal.ReAllocCoTaskMem(pv, cb);	}
-		void IMemoryAllocator.Free(IntPtr pv) { Marshal.FreeCoTaskMem(pv); }
-		int IMemoryAllocator.GetSize(IntPtr pv) { return NativeMethods.S_OK; }
-		int IMemoryAllocator.DidAlloc(IntPtr pv) { return NativeMethods.S_OK; }
-		void IMemoryAllocator.HeapMinimize() { }
+		IntPtr LogicNP.FileViewControl.IMalloc.Alloc(int cb) { return Marshal.AllocCoTaskMem(cb); }
+		IntPtr LogicNP.FileViewControl.IMalloc.Realloc(IntPtr pv, int cb) { return Marshal.ReAllocCoTaskMem(pv, cb);	}
+		void LogicNP.FileViewControl.IMalloc.Free(IntPtr pv) { Marshal.FreeCoTaskMem(pv); }
+		int LogicNP.FileViewControl.IMalloc.GetSize(IntPtr pv) { return NativeMethods.S_OK; }
+		int LogicNP.FileViewControl.IMalloc.DidAlloc(IntPtr pv) { return NativeMethods.S_OK; }
+		void LogicNP.FileViewControl.IMalloc.HeapMinimize() { }
 		#endregion
 	}
 

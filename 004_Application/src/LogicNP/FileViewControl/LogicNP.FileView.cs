@@ -598,21 +598,4 @@ namespace LogicNP.FileViewControl
 		/// </summary>
 		Shortcut = 2,
 	}
-
-	[Serializable, StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-	internal struct WIN32_FIND_DATA
-	{
-		internal Int32 dwFileAttributes;
-		internal FileTime ftCreationTime;
-		internal FileTime ftLastAccessTime;
-		internal FileTime ftLastWriteTime;
-		internal Int32 nFileSizeHigh;
-		internal Int32 nFileSizeLow;
-		internal Int32 dwReserved0;
-		internal Int32 dwReserved1;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-		internal string cFileName;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
-		internal string cAlternateFileName;
-	}
 }

@@ -14,17 +14,17 @@ namespace LogicNP.FileViewControl
 	[Serializable, Description("Represents a PIDL in the shell's namespace")]
 	public class PIDL : ISerializable
 	{
-		internal IntPtr Pointer;
+		internal IntPtr lpi;
         #region Constructors
 
 		public PIDL()
 		{
-			Pointer = IntPtr.Zero;
+			lpi = IntPtr.Zero;
 		}
 
 		public PIDL(IntPtr i)
 		{
-			Pointer = i;
+			lpi = i;
 		}
 		#endregion
 		#region ISerializable members
@@ -32,7 +32,7 @@ namespace LogicNP.FileViewControl
 		{
 			string s = i.GetString("data");
 			PIDL p = FromBase64(s);
-			Pointer = (p == null ? IntPtr.Zero : p.Pointer);
+			lpi = (p == null ? IntPtr.Zero : p.lpi);
 		}
 
 		internal static string PidlToBase64(IntPtr p)
@@ -42,7 +42,7 @@ namespace LogicNP.FileViewControl
 				if(p == IntPtr.Zero)
 					return String.Empty;
 
-				int s = ShellHelper.GetPidlSize(p);
+				int s = ShellHelper.TotalSize(p);
 				byte[] b = new byte[s];
 				Marshal.Copy(p, b, 0, s);
 				return Convert.ToBase64String(b);
@@ -76,7 +76,7 @@ namespace LogicNP.FileViewControl
 
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			string s = PidlToBase64(Pointer);
+			string s = PidlToBase64(lpi);
 			info.AddValue("data", s);
 		}
 
@@ -87,7 +87,7 @@ namespace LogicNP.FileViewControl
 		{
 			get 
 			{
-				return Pointer;
+				return lpi;
 			}
 		}
 		#endregion
@@ -97,13 +97,13 @@ namespace LogicNP.FileViewControl
 		{
             if (pidl1 == IntPtr.Zero && pidl2 == IntPtr.Zero)
                 return 0;
-			IShellFolder folder = NativeMethods.GetDesktopFolder();
+			IShellFolder folder = NativeMethods.GetSHDesktop();
 			if(null == folder)
 				return 0;
 			int r = folder.CompareIDs(0, pidl1, pidl2);
 			ShellHelper.ReleaseComObject(folder);
 			folder = null;
-			return (short)NativeMethods.GetHResultCode(r);
+			return (short)NativeMethods.HRESULT_CODE(r);
 		}
 
 		public static bool AreEqual(IntPtr pidl1, IntPtr pidl2)

@@ -293,9 +293,9 @@ namespace LogicNP.FileViewControl {
 		[Description("Gets the starting/initial PIDL of FileView")]
         public PIDL PIDL=null;
 		internal InitializeEventArgs() {}
-        internal PIDL ResolvePidl(global::Application.IShellFolder desktop) {
+        internal PIDL ResolvePidl(IShellFolder desktop) {
             if (Path != null) {
-                IntPtr absolutePIDL=global::Application.ShellHelper.ILCreateFromPath(IntPtr.Zero, desktop, Path);
+                IntPtr absolutePIDL=Helper.CreateFromPath(IntPtr.Zero, desktop, Path);
 
                 if (absolutePIDL!=IntPtr.Zero)
                     return new PIDL(absolutePIDL);
