@@ -31,7 +31,6 @@ LRESULT SendMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return sen
 LRESULT SendMessageW(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return send_message(hwnd, msg, wp, lp, 1); }
 
 intptr_t PostMessage(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return win32_mono_post(hwnd, msg, wp, lp); }
-intptr_t PostMessageA(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp) { return PostMessage(hwnd, msg, wp, lp); }
 
 /* A window procedure stored with SetWindowLong(GWL_WNDPROC) is called; the one Mono runs
    the window with (0 here) is reached through SendMessage. */
@@ -41,7 +40,9 @@ LRESULT CallWindowProc(wndproc proc, HWND hwnd, uint32_t msg, WPARAM wp, LPARAM 
     return proc ? proc(hwnd, msg, wp, lp) : send_message(hwnd, msg, wp, lp, 0);
 }
 
-/* ---- timers: a thread posts WM_TIMER with the timer id to the window when it is due ---- */
+/* ---- timers: a scheduling thread, which never enters Mono, starts a short-lived thread for
+   each due tick that posts WM_TIMER with the timer id to the window (so the runtime never waits
+   for a sleeping thread of the stand-in) ---- */
 
 #define WM_TIMER 0x0113
 typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; struct timespec due; struct timer *next; } timer;
@@ -64,6 +65,42 @@ static int before(const struct timespec *a, const struct timespec *b)
     return a->tv_sec < b->tv_sec || (a->tv_sec == b->tv_sec && a->tv_nsec <= b->tv_nsec);
 }
 
+static void start_detached(void *(*fn)(void *), void *arg)
+{
+    pthread_t th;
+    pthread_attr_t attr;
+    pthread_attr_init(&attr);
+    pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
+    if (pthread_create(&th, &attr, fn, arg) != 0)
+        free(arg);
+    pthread_attr_destroy(&attr);
+}
+
+typedef struct { HWND hwnd; uintptr_t id; } tick;
+static void *post_tick(void *arg)
+{
+    tick t = *(tick *)arg;
+    free(arg);
+    pthread_mutex_lock(&tlock); /* a timer killed meanwhile ticks no more, as on Windows */
+    timer *live = timers;
+    while (live && !(live->hwnd == t.hwnd && live->id == t.id))
+        live = live->next;
+    pthread_mutex_unlock(&tlock);
+    if (!live || win32_mono_post(t.hwnd, WM_TIMER, t.id, 0))
+        return NULL;
+    pthread_mutex_lock(&tlock); /* the window is gone: its timers go with it */
+    for (timer **p = &timers; *p;) {
+        if ((*p)->hwnd == t.hwnd) {
+            timer *d = *p;
+            *p = d->next;
+            free(d);
+        } else
+            p = &(*p)->next;
+    }
+    pthread_mutex_unlock(&tlock);
+    return NULL;
+}
+
 static void *timer_thread(void *arg)
 {
     pthread_mutex_lock(&tlock);
@@ -72,33 +109,17 @@ static void *timer_thread(void *arg)
         clock_gettime(CLOCK_REALTIME, &now);
         next = now;
         next.tv_sec += 3600;
-        HWND hwnd = NULL;
-        uintptr_t id = 0;
         for (timer *t = timers; t; t = t->next) {
             if (before(&t->due, &now)) {
-                hwnd = t->hwnd;
-                id = t->id;
+                tick *k = malloc(sizeof *k);
+                k->hwnd = t->hwnd;
+                k->id = t->id;
+                start_detached(post_tick, k);
                 t->due = now;
                 add_ms(&t->due, t->ms);
-                break;
             }
             if (before(&t->due, &next))
                 next = t->due;
-        }
-        if (hwnd) {
-            pthread_mutex_unlock(&tlock);
-            int ok = win32_mono_post(hwnd, WM_TIMER, id, 0);
-            pthread_mutex_lock(&tlock);
-            if (!ok) /* the window is gone: its timers go with it */
-                for (timer **t = &timers; *t;) {
-                    if ((*t)->hwnd == hwnd) {
-                        timer *d = *t;
-                        *t = d->next;
-                        free(d);
-                    } else
-                        t = &(*t)->next;
-                }
-            continue;
         }
         pthread_cond_timedwait(&tcond, &tlock, &next);
     }
@@ -126,12 +147,8 @@ uintptr_t SetTimer(HWND hwnd, uintptr_t id, uint32_t ms, void *proc)
     clock_gettime(CLOCK_REALTIME, &t->due);
     add_ms(&t->due, ms);
     if (!tthread_started) {
-        pthread_t th;
-        pthread_attr_t attr;
-        pthread_attr_init(&attr);
-        pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
-        tthread_started = pthread_create(&th, &attr, timer_thread, NULL) == 0;
-        pthread_attr_destroy(&attr);
+        tthread_started = 1;
+        start_detached(timer_thread, NULL);
     }
     pthread_cond_signal(&tcond);
     pthread_mutex_unlock(&tlock);
@@ -335,9 +352,7 @@ int RedrawWindow(HWND hwnd, const RECT *r, void *rgn, uint32_t flags) { return U
 /* ---- registered messages and formats: unique ids per name, from the atom table ---- */
 
 uint32_t RegisterWindowMessage(const char *name) { return win32_atom(name, 1); }
-uint32_t RegisterWindowMessageA(const char *name) { return RegisterWindowMessage(name); }
 uint32_t RegisterClipboardFormat(const char *name) { return win32_atom(name, 1); }
-uint32_t RegisterClipboardFormatA(const char *name) { return RegisterClipboardFormat(name); }
 
 /* ---- colours and metrics from Mono's theme ---- */
 
@@ -534,7 +549,6 @@ static void *new_menu(void)
     return m;
 }
 void *CreatePopupMenu(void) { return new_menu(); }
-void *CreateMenu(void) { return new_menu(); }
 
 /* The item at a position, or by command id (searching submenus, as Windows does). */
 static menuitem *find_item(menu *m, uint32_t item, int by_position, menu **owner, int *pos)
@@ -604,10 +618,7 @@ int InsertMenu(void *h, uint32_t position, uint32_t flags, uintptr_t id, const c
     return 1;
 }
 int AppendMenu(void *h, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, 0xFFFFFFFFu, flags | MF_BYPOSITION, id, text); }
-int InsertMenuA(void *h, uint32_t position, uint32_t flags, uintptr_t id, const char *text) { return InsertMenu(h, position, flags, id, text); }
-int AppendMenuA(void *h, uint32_t flags, uintptr_t id, const char *text) { return AppendMenu(h, flags, id, text); }
 
-static void free_menu(menu *m);
 int RemoveMenu(void *h, uint32_t item, uint32_t flags)
 {
     menu *owner;
@@ -618,15 +629,6 @@ int RemoveMenu(void *h, uint32_t item, uint32_t flags)
     memmove(&owner->items[pos], &owner->items[pos + 1], sizeof(menuitem) * (size_t)(owner->count - pos - 1));
     owner->count--;
     return 1;
-}
-int DeleteMenu(void *h, uint32_t item, uint32_t flags)
-{
-    menu *owner;
-    int pos;
-    menuitem *it = find_item(valid_menu(h), item, (flags & MF_BYPOSITION) != 0, &owner, &pos);
-    if (it && it->sub && valid_menu(it->sub))
-        free_menu(it->sub);
-    return RemoveMenu(h, item, flags);
 }
 
 static void free_menu(menu *m)
@@ -862,7 +864,6 @@ int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int reserved, HWND hwn
 {
     return 0;
 }
-int TrackPopupMenuEx(void *h, uint32_t flags, int x, int y, HWND hwnd, void *params) { return 0; }
 
 /* ---- window text and system parameters ---- */
 
@@ -875,13 +876,6 @@ int GetWindowText(HWND hwnd, char *out, int max)
         memcpy(out, t ? t : "", (size_t)n);
         out[n] = 0;
     }
-    free(t);
-    return n;
-}
-int GetWindowTextLength(HWND hwnd)
-{
-    char *t = win32_mono_window_text(hwnd);
-    int n = t ? (int)strlen(t) : 0;
     free(t);
     return n;
 }
@@ -909,13 +903,21 @@ static void system_font(const char *getter, LOGFONT *lf)
     lf->charset = 1;   /* DEFAULT_CHARSET */
 }
 
+/* Other stand-in files answer the actions of their own paths (registered from a constructor). */
+#define MAX_SPI 8
+static win32_spi_proc spi_procs[MAX_SPI];
+static int spi_count;
+void win32_add_spi(win32_spi_proc proc)
+{
+    if (spi_count < MAX_SPI)
+        spi_procs[spi_count++] = proc;
+}
+
 #define SPI_GETNONCLIENTMETRICS 0x29
 #define SPI_GETWORKAREA 0x30
 int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini)
 {
-    if (!pv)
-        return 0;
-    if (action == SPI_GETWORKAREA) {
+    if (action == SPI_GETWORKAREA && pv) {
         int32_t area[4]; /* x, y, width, height */
         if (!win32_mono_static_get("System.Windows.Forms", "XplatUI", "get_WorkingArea", area, sizeof area))
             return 0;
@@ -926,7 +928,7 @@ int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini
         r->bottom = area[1] + area[3];
         return 1;
     }
-    if (action == SPI_GETNONCLIENTMETRICS) {
+    if (action == SPI_GETNONCLIENTMETRICS && pv) {
         NONCLIENTMETRICS *m = pv;
         if (m->size < sizeof *m)
             return 0;
@@ -943,6 +945,10 @@ int SystemParametersInfo(uint32_t action, uint32_t param, void *pv, uint32_t ini
         system_font("get_MessageBoxFont", &m->message);
         return 1;
     }
+    int result = 0;
+    for (int i = 0; i < spi_count; i++)
+        if (spi_procs[i](action, param, pv, ini, &result))
+            return result;
     SetLastError(87); /* ERROR_INVALID_PARAMETER: an action this host does not answer */
     return 0;
 }
