@@ -12,7 +12,9 @@ namespace LogicNP.FileViewControl
 	internal class DropTargetImpl : IOleDropTarget
 	{
 		private FileView list;
-		private FIVDataObject lastDataObject;
+		// A FIVDataObject; typed object so that the class loads where WPF's assemblies (which
+		// FIVDataObject's interfaces come from) do not exist.
+		private object lastDataObject;
 
 		internal DropTargetImpl(FileView list)
 		{
@@ -103,7 +105,7 @@ namespace LogicNP.FileViewControl
 			else
 				effects = 0;
 			list.keyState = grfKeyState;
-			list.FireFileViewDragOver(lastDataObject, ref effects, grfKeyState, client.x, client.y, item);
+			list.FireFileViewDragOver((FIVDataObject)lastDataObject, ref effects, grfKeyState, client.x, client.y, item);
 			*pdwEffect = effects & list.dragItemAttribs;
 			return Win32.S_OK;
 		}
@@ -135,7 +137,7 @@ namespace LogicNP.FileViewControl
 			uint keyState = grfKeyState | (list.dragmode == 2 ? 2u : 1u);
 			uint effects = *pdwEffect & list.dragItemAttribs;
 			list.dragItemAttribs = 0;
-			if (lastDataObject != null && list.FireFileViewDragDrop(lastDataObject, ref effects, grfKeyState, client.x, client.y, item) && target != null)
+			if (lastDataObject != null && list.FireFileViewDragDrop((FIVDataObject)lastDataObject, ref effects, grfKeyState, client.x, client.y, item) && target != null)
 			{
 				IntPtr obj = Marshal.GetComInterfaceForObject(lastDataObject, typeof(IOleDataObject));
 				target.DragEnter(obj, keyState, pt, &effects);

@@ -90,7 +90,6 @@ namespace LogicNP.FileViewControl
 
 			CreateImageLists();
 			UpdateListStyles();
-			SetBorderStyle(wndStyle);
 			LoadImageLists();
 			SetBkColor(bkColor);
 			SetTextBkColor(bkColor);

@@ -231,7 +231,11 @@ namespace LogicNP.FileViewControl
         private IntPtr lpifq;
         private bool enableColumnIcons;
         private FileViewDrawMode drawMode;
-        internal System.Windows.Forms.Integration.WindowsFormsHost host;
+        /// <summary>
+        /// The WPF host (a WindowsFormsHost) that holds this control, set by FileViewWPF. Typed
+        /// object, so the control loads where the WPF integration assembly does not exist.
+        /// </summary>
+        internal object host;
         private bool isWin7;
         private bool isWin7_initialized;
         internal string licKey = "\\\\192.168.1.1\\IntraNet\\";
@@ -1025,6 +1029,11 @@ namespace LogicNP.FileViewControl
                 // Setting the class name makes the control's window a native list view, which the
                 // rest of the control drives through native calls.
                 cp.ClassName = "SysListView32";
+                // The border that BorderStyle asks for (wndStyle 1 a line, 2 sunken).
+                if (wndStyle == 1)
+                    cp.Style |= (int)Win32.ControlStyles.WS_BORDER;
+                else if (wndStyle == 2)
+                    cp.ExStyle |= (int)Win32.ControlStyles.WS_EX_CLIENTEDGE;
                 // Mirrored layout is used only when RightToLeft is Yes and RightToLeftLayout is
                 // true; either one alone leaves the layout unchanged.
                 if (RightToLeft == RightToLeft.Yes && RightToLeftLayout)
