@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -73,5 +74,178 @@ public class FileViewTests : IDisposable
         FileView view = Show(v => v.CurrentFolder = dir);
         Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
         Assert.Equal(dir, view.CurrentFolder);
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, string lp);
+
+    [DllImport("shell32.dll")]
+    static extern void SHChangeNotify(int eventId, int flags, string item1, IntPtr item2);
+
+    const int LVM_GETEDITCONTROL = 0x1018, LVM_GETGROUPCOUNT = 0x1098;
+    const int WM_SETTEXT = 0x000C, WM_KEYDOWN = 0x0100, VK_RETURN = 0x0D, VK_ESCAPE = 0x1B;
+    const int SHCNE_CREATE = 0x2, SHCNE_DELETE = 0x4, SHCNF_PATHA = 0x1;
+
+    [Fact]
+    public void FilePatternListsMatchingFilesAndAllFolders()
+    {
+        FileView view = Show(v => { v.FilePattern = "*.txt"; v.CurrentFolder = dir; });
+        Assert.Equal(new[] { "b.txt", "sub" }, Names(view).OrderBy(n => n));
+
+        view.FilePattern = "*.doc; *.txt";
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void SortByColumnOrdersByNameAndBySize()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        Assert.Equal(4, view.ColumnCount);
+
+        Assert.True(view.SortByColumn(null, 0, SortOrders.Ascending));
+        List<string> ascending = Names(view);
+        Assert.True(view.SortByColumn("Name", -1, SortOrders.Descending));
+        Assert.Equal(Enumerable.Reverse(ascending), Names(view));
+        Assert.Equal(SortOrders.Descending, view.GetSortOrder());
+
+        Assert.True(view.SortByColumn("Size", -1, SortOrders.Ascending));
+        List<string> bySize = Names(view);
+        Assert.True(bySize.IndexOf("a.doc") < bySize.IndexOf("b.txt"));
+        Assert.Equal(1, view.GetSortColumnIndex());
+        Assert.False(view.SortByColumn("No such column", -1, SortOrders.Ascending));
+    }
+
+    [Fact]
+    public void CustomSortingAsksCompareItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.BeforeColumnSort += (s, e) => e.SortMethod = SortMethods.CustomSorting;
+        // Longest name first.
+        view.CompareItems += (s, e) => e.Comparison = e.Item2.DisplayName.Length - e.Item1.DisplayName.Length;
+        view.SortByColumn(null, 0, SortOrders.Ascending);
+        Assert.Equal("sub", Names(view).Last());
+    }
+
+    [Fact]
+    public void RenamingAnItemRenamesTheFile()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string before = null, after = null;
+        view.BeforeLabelEdit += (s, e) => before = e.Label;
+        view.AfterLabelEdit += (s, e) => after = e.Label;
+        ListItem item = view.GetItemFromName("b.txt");
+
+        item.Edit();
+        IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
+        Assert.NotEqual(IntPtr.Zero, edit);
+        SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
+        SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
+
+        Assert.Equal("b.txt", before);
+        Assert.Equal("c.txt", after);
+        Assert.True(File.Exists(Path.Combine(dir, "c.txt")));
+        Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
+        Assert.Equal("c.txt", view.GetListItem(item.Index).DisplayName);
+        Assert.Equal(Path.Combine(dir, "c.txt"), view.GetListItem(item.Index).Path);
+    }
+
+    [Fact]
+    public void RenameIsRefusedWhenCancelledOrNotAllowed()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.AfterLabelEdit += (s, e) => e.CancelEdit = true;
+        ListItem item = view.GetItemFromName("b.txt");
+        item.Edit();
+        IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
+        SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
+        SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
+        Assert.True(File.Exists(Path.Combine(dir, "b.txt")));
+
+        view.AllowItemRenaming = false;
+        item.Edit();
+        Assert.Equal(IntPtr.Zero, SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero));
+    }
+
+    [Fact]
+    public void CreateNewFolderMakesAndListsIt()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        Assert.True(view.CreateNewFolder(false));
+        Assert.True(view.CreateNewFolder(false));
+        Assert.True(Directory.Exists(Path.Combine(dir, "New Folder")));
+        Assert.True(Directory.Exists(Path.Combine(dir, "New Folder (2)")));
+        Assert.Equal(5, view.ItemCount);
+        Assert.True(view.CreateNewFolderFromName("named"));
+        Assert.False(view.CreateNewFolderFromName("named"));
+        Assert.Contains("named", Names(view));
+    }
+
+    [Fact]
+    public void CheckBoxesCheckAndAskItemChecking()
+    {
+        FileView view = Show(v => { v.ShowCheckBoxes = true; v.CurrentFolder = dir; });
+        Assert.Equal(AllItemsCheckState.AllUnchecked, view.GetAllItemsCheckState());
+        view.ItemChecking += (s, e) => e.Cancel = e.Item.DisplayName == "a.doc";
+
+        view.CheckItems(CheckTypes.All);
+
+        Assert.Equal(AllItemsCheckState.SomeChecked, view.GetAllItemsCheckState());
+        Assert.False(view.GetItemFromName("a.doc").Checked);
+        Assert.True(view.GetItemFromName("b.txt").Checked);
+        Assert.Equal(new[] { "b.txt", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void GroupViewGroupsByTheCategorizerOfTheSortColumn()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.EnableGroupView = true; v.CurrentFolder = dir; });
+        // By name: one group per first letter.
+        Assert.Equal(3, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+
+        // By size: the two small files and the folders.
+        view.SortByColumn("Size", -1, SortOrders.Ascending);
+        Assert.Equal(2, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+        Assert.Equal(3, view.ItemCount);
+    }
+
+    [Fact]
+    public void ShellNoticesAddAndRemoveItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string path = Path.Combine(dir, "new.txt");
+        File.WriteAllText(path, "n");
+        SHChangeNotify(SHCNE_CREATE, SHCNF_PATHA, path, IntPtr.Zero);
+        Pump();
+        Assert.Contains("new.txt", Names(view));
+
+        File.Delete(path);
+        SHChangeNotify(SHCNE_DELETE, SHCNF_PATHA, path, IntPtr.Zero);
+        Pump();
+        Assert.DoesNotContain("new.txt", Names(view));
+        Assert.Equal(3, view.ItemCount);
+    }
+
+    [Fact]
+    public void NavigatesIntoAFolderAndUp()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        int changed = 0;
+        view.CurrentFolderChanged += (s, e) => changed++;
+        File.WriteAllText(Path.Combine(dir, "sub", "inner.txt"), "i");
+
+        view.CurrentFolder = Path.Combine(dir, "sub");
+        Assert.Equal(new[] { "inner.txt" }, Names(view));
+        view.GoUp();
+        Assert.Equal(dir, view.CurrentFolder);
+        Assert.Equal(3, view.ItemCount);
+        Assert.Equal(2, changed);
+
+        // A path that does not exist leaves the folder as it is.
+        view.CurrentFolder = Path.Combine(dir, "missing");
+        Assert.Equal(dir, view.CurrentFolder);
+        Assert.Equal(2, changed);
     }
 }

@@ -183,6 +183,8 @@ namespace LogicNP.FileViewControl {
 
 					if (isGroupViewEnabled) {
 						itemex.mask |= Win32.LVIF_GROUPID;
+						// The alphabetical categorizer reads the first letter from here.
+						currentItemFirstChar = Char.ToUpper(Marshal.PtrToStringAuto(itemex.pszText)[0]);
 						itemex.iGroupId = GroupFromItem (lpi);
 					}
 
