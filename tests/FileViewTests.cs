@@ -13,6 +13,7 @@ public class FileViewTests : IDisposable
 {
     readonly string dir;
     Form form;
+    int aboutBoxes;
 
     public FileViewTests()
     {
@@ -34,6 +35,8 @@ public class FileViewTests : IDisposable
     // handle creation shows the trial about box now and then; it is closed as a user would.
     FileView Show(Action<FileView> setup)
     {
+        if (form != null)
+            form.Dispose();
         // The shell objects the view holds are released by finalizers, not through the forms'
         // synchronization context.
         WindowsFormsSynchronizationContext.AutoInstall = false;
@@ -47,7 +50,10 @@ public class FileViewTests : IDisposable
         closer.Tick += delegate {
             foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
                 if (f.GetType().Name == "AboutForm")
+                {
+                    aboutBoxes++;
                     f.Close();
+                }
         };
         closer.Start();
         form.CreateControl();
@@ -247,5 +253,41 @@ public class FileViewTests : IDisposable
         view.CurrentFolder = Path.Combine(dir, "missing");
         Assert.Equal(dir, view.CurrentFolder);
         Assert.Equal(2, changed);
+    }
+
+    [Fact]
+    public void DeleteRunsTheShellVerbOnTheSelectedItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string deleted = null;
+        view.BeforeItemDelete += (s, e) => deleted = e.Item.DisplayName;
+        view.GetItemFromName("b.txt").Selected = true;
+        Assert.Equal(1, view.SelectedCount);
+
+        view.ExecuteCmdForAllSelected(ShellCommands.Delete);
+        Pump();
+
+        Assert.Equal("b.txt", deleted);
+        Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
+        Assert.Equal(new[] { "a.doc", "sub" }, Names(view).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void TrialAboutBoxShowsOnEveryFifthStart()
+    {
+        // No licence key is stored, so each FileView start is a trial start.
+        for (int i = 0; i < 5; i++)
+            Show(null);
+        Assert.Equal(1, aboutBoxes);
+    }
+
+    [Fact]
+    public void ThumbnailViewListsTheItems()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        Assert.Equal(ViewStyles.Thumbnails, view.ViewStyle);
+        Assert.Equal(3, view.ItemCount);
+        view.ViewStyle = ViewStyles.List;
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
     }
 }
