@@ -220,6 +220,100 @@ namespace LogicNP.FileViewControl
 				catch
 				{
 				}
+
+				// The items of the background menu's New submenu are drawn here.
+				if (m.Msg == Win32.WM_MEASUREITEM)
+				{
+					MEASUREITEMSTRUCT* measure = (MEASUREITEMSTRUCT*)m.LParam.ToPointer();
+					if (measure->itemID >= MENUID_NEW_FOLDER)
+					{
+						if (maxWidthShellNewItemMenu == 0)
+						{
+							NONCLIENTMETRICS metrics = new NONCLIENTMETRICS();
+							metrics.cbSize = Marshal.SizeOf(typeof(NONCLIENTMETRICS));
+							Win32.SystemParametersInfo(41, metrics.cbSize, ref metrics, 0); // SPI_GETNONCLIENTMETRICS
+							IntPtr menuFont = Win32.CreateFontIndirect(ref metrics.lfMenuFont);
+							IntPtr dc = Win32.GetDC(hWnd);
+							IntPtr oldFont = Win32.SelectObject(dc, menuFont);
+							for (int index = 0; index < shellNewItems.Count; index++)
+							{
+								ShellNewItem item = (ShellNewItem)shellNewItems[index];
+								SIZE size = new SIZE();
+								Win32.GetTextExtentPoint32(dc, item.extensionDesc, item.extensionDesc.Length, ref size);
+								if (size.cx > maxWidthShellNewItemMenu)
+									maxWidthShellNewItemMenu = size.cx;
+							}
+							Win32.SelectObject(dc, oldFont);
+							Win32.DeleteObject(menuFont);
+							Win32.ReleaseDC(hWnd, dc);
+						}
+
+						measure->itemHeight = Win32.GetSystemMetrics(15); // SM_CYMENU
+						if (NEW_BACKGROUND_MENUHEIGHT > measure->itemHeight)
+							measure->itemHeight = NEW_BACKGROUND_MENUHEIGHT;
+						measure->itemWidth = maxWidthShellNewItemMenu + measure->itemHeight;
+						m.Result = (IntPtr)1;
+						return;
+					}
+				}
+				else if (m.Msg == Win32.WM_DRAWITEM)
+				{
+					DRAWITEMSTRUCT* draw = (DRAWITEMSTRUCT*)m.LParam.ToPointer();
+					if (draw->itemID >= MENUID_NEW_FOLDER && ((draw->itemAction & 2) != 0 || (draw->itemAction & 1) != 0))
+					{
+						IntPtr dc = draw->hDC;
+						RECT bounds = draw->rcItem;
+						int oldBackColor;
+						int oldTextColor;
+						if ((draw->itemState & 1) != 0)
+						{
+							oldBackColor = Win32.SetBkColor(dc, Win32.GetSysColor(13));  // COLOR_HIGHLIGHT
+							oldTextColor = Win32.SetTextColor(dc, Win32.GetSysColor(14)); // COLOR_HIGHLIGHTTEXT
+						}
+						else
+						{
+							oldBackColor = Win32.SetBkColor(dc, Win32.GetSysColor(4));   // COLOR_MENU
+							oldTextColor = Win32.SetTextColor(dc, Win32.GetSysColor(7)); // COLOR_MENUTEXT
+						}
+						Win32.ExtTextOut(dc, 0, 0, 2, ref bounds, null, 0, Win32.NULL);
+
+						int iconLeft = bounds.left + 4;
+						int iconTop = bounds.top + (bounds.bottom - bounds.top - NEW_BACKGROUND_ICONHEIGHT) / 2;
+						RECT textBounds = new RECT(bounds.left + 26, bounds.top, bounds.right, bounds.bottom);
+
+						if (draw->itemID == MENUID_NEW_FOLDER)
+						{
+							SHFILEINFO fileInfo = new SHFILEINFO();
+							Win32.SHGetFileInfo(Environment.SystemDirectory, Win32.FILE_ATTRIBUTE_NORMAL, ref fileInfo, SHFILEINFO.Size, Win32.SHGFI_ICON | Win32.SHGFI_SMALLICON);
+							Win32.DrawIconEx(dc, iconLeft, iconTop, fileInfo.hIcon, NEW_BACKGROUND_ICONHEIGHT, NEW_BACKGROUND_ICONHEIGHT, 1, Win32.NULL, Win32.DI_NORMAL);
+							Win32.DrawText(dc, sr[StringResourceManager.STR_FOLDER], -1, ref textBounds, 36);
+							Win32.DestroyIcon(fileInfo.hIcon);
+						}
+						else if (draw->itemID == MENUID_NEW_SHORTCUT)
+						{
+							IntPtr icon = Helper.GetIconFromExt(Application.ResourceStrings.GetString(1317));
+							Win32.DrawIconEx(dc, iconLeft, iconTop, icon, NEW_BACKGROUND_ICONHEIGHT, NEW_BACKGROUND_ICONHEIGHT, 1, Win32.NULL, Win32.DI_NORMAL);
+							Win32.DrawText(dc, sr[StringResourceManager.STR_SHORTCUT], -1, ref textBounds, 36);
+						}
+						else
+						{
+							int index = draw->itemID - MENUID_NEW_ITEMSTART;
+							if (index < shellNewItems.Count)
+							{
+								ShellNewItem item = (ShellNewItem)shellNewItems[index];
+								IntPtr icon = Helper.GetIconFromExt(item.extension);
+								Win32.DrawIconEx(dc, iconLeft, iconTop, icon, NEW_BACKGROUND_ICONHEIGHT, NEW_BACKGROUND_ICONHEIGHT, 1, Win32.NULL, Win32.DI_NORMAL);
+								Win32.DrawText(dc, item.extensionDesc, -1, ref textBounds, 36);
+								Win32.DestroyIcon(icon);
+							}
+						}
+
+						Win32.SetBkColor(dc, oldBackColor);
+						Win32.SetTextColor(dc, oldTextColor);
+						m.Result = (IntPtr)1;
+						return;
+					}
+				}
 			}
 
 			// Shell change notifications
@@ -330,6 +424,10 @@ namespace LogicNP.FileViewControl
 		/// </summary>
 		unsafe void OnContextMenuKey(IntPtr lParam)
 		{
+			// A right click already showed its menu on NM_RCLICK; only the keyboard's comes here
+			// with the position -1.
+			if (lParam != (IntPtr)(-1))
+				return;
 			int focused = GetNextItem(-1, Win32.LVNI_FOCUSED);
 			POINT pt = new POINT();
 			if (focused != -1 && GetSelectedCount() > 0)
