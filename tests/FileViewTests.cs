@@ -290,4 +290,47 @@ public class FileViewTests : IDisposable
         view.ViewStyle = ViewStyles.List;
         Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
     }
+
+    [Fact]
+    public void InitializeHandlerChoosesTheFirstFolder()
+    {
+        FileView view = Show(v => v.Initialize += (s, e) => e.Path = Path.Combine(dir, "sub"));
+        Assert.Equal(Path.Combine(dir, "sub"), view.CurrentFolder);
+        Assert.Equal(0, view.ItemCount);
+    }
+
+    [Fact]
+    public void CustomItemsAndColumnsJoinTheShellOnes()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        ListItem custom = view.AddCustomItem("Custom", -2);
+        Assert.True(custom.IsCustomItem);
+        Assert.Equal(custom.Index, view.GetItemFromName("custom", true).Index);
+        Assert.Equal(string.Empty, custom.Path);
+        Assert.Equal(Path.Combine(dir, "a.doc"), view.GetItemFromName("a.doc").Path);
+
+        view.AddCustomColumn("Notes", ColumnTextJustificationStyles.Left, 80);
+        view.RefreshView();
+        Assert.Equal(5, view.ColumnCount);
+        Assert.Equal("Notes", view.GetColumnName(null, 4));
+        Assert.Equal(80, view.GetColumnWidth("Notes", -1));
+        view.DeleteCustomColumn("Notes");
+        view.RefreshView();
+        Assert.Equal(4, view.ColumnCount);
+    }
+
+    [Fact]
+    public void SelectionChangesAskBeforeAndTellAfter()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        List<string> selected = new List<string>();
+        view.AfterSelectionChange += (s, e) => selected.Add(e.Item.DisplayName);
+        view.BeforeSelectionChange += (s, e) => e.Cancel = e.Item.DisplayName == "sub";
+
+        view.SelectItems(SelectTypes.All);
+
+        Assert.Equal(new[] { "a.doc", "b.txt" }, view.SelectedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+        Assert.Equal(new[] { "a.doc", "b.txt" }, selected.OrderBy(n => n));
+        Assert.Equal(2, view.SelectedCount);
+    }
 }
