@@ -333,4 +333,40 @@ public class FileViewTests : IDisposable
         Assert.Equal(new[] { "a.doc", "b.txt" }, selected.OrderBy(n => n));
         Assert.Equal(2, view.SelectedCount);
     }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct LVITEM
+    {
+        public int mask, iItem, iSubItem, state, stateMask;
+        public IntPtr pszText;
+        public int cchTextMax, iImage;
+        public IntPtr lParam;
+        public int iIndent, iGroupId, cColumns;
+        public IntPtr puColumns;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref LVITEM lp);
+
+    static int ImageOf(FileView view, int index)
+    {
+        LVITEM item = new LVITEM { mask = 0x2, iItem = index }; // LVIF_IMAGE
+        SendMessage(view.Handle, 0x1005, IntPtr.Zero, ref item); // LVM_GETITEMA
+        return item.iImage;
+    }
+
+    [Fact]
+    public void ItemImagesAreAskedForWhenTheListNeedsThem()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        int icon = ImageOf(view, 0);
+        Assert.True(icon >= 0, "icon " + icon);
+        Assert.Equal(icon, ImageOf(view, 0));
+
+        FileView thumbs = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        thumbs.GetItemThumbnail += (s, e) => { e.ShowDefault = e.Item.DisplayName != "a.doc"; e.IconIndex = 7; };
+        Assert.Equal(7, ImageOf(thumbs, thumbs.GetItemFromName("a.doc").Index));
+        int thumb = ImageOf(thumbs, thumbs.GetItemFromName("b.txt").Index);
+        Assert.True(thumb >= 0, "thumb " + thumb);
+    }
 }

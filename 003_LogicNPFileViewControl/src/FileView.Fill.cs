@@ -179,10 +179,10 @@ namespace LogicNP.FileViewControl
 
 		void CreateImageLists()
 		{
-			SHFILEINFO sfi = new SHFILEINFO();
-			hImgSmallSys = Win32.SHGetFileInfo("C:\\", 0, ref sfi, SHFILEINFO.Size, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_SMALLICON);
-			hImgLargeSys = Win32.SHGetFileInfo("C:\\", 0, ref sfi, SHFILEINFO.Size, Win32.SHGFI_SYSICONINDEX);
-			hImgExtraLargeSys = hImgLargeSys;
+			// The system image lists: large (SHIL_LARGE 0), small (SHIL_SMALL 1), extra large (2).
+			Win32.SHGetImageList(0, ref Win32.IID_IImageList, ref hImgLargeSys);
+			Win32.SHGetImageList(1, ref Win32.IID_IImageList, ref hImgSmallSys);
+			Win32.SHGetImageList(2, ref Win32.IID_IImageList, ref hImgExtraLargeSys);
 			int cx = 16, cy = 16;
 			if (imlSmall == IntPtr.Zero)
 			{
