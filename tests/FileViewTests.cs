@@ -215,6 +215,12 @@ public class FileViewTests : IDisposable
         view.SortByColumn("Size", -1, SortOrders.Ascending);
         Assert.Equal(2, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
         Assert.Equal(3, view.ItemCount);
+
+        // By type: one group per type text; by date: all made today.
+        view.SortByColumn("Type", -1, SortOrders.Ascending);
+        Assert.Equal(3, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+        view.SortByColumn("Date Modified", -1, SortOrders.Ascending);
+        Assert.Equal(1, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
     }
 
     [Fact]
