@@ -375,4 +375,35 @@ public class FileViewTests : IDisposable
         int thumb = ImageOf(thumbs, thumbs.GetItemFromName("b.txt").Index);
         Assert.True(thumb >= 0, "thumb " + thumb);
     }
+
+    static List<string> Commands(ShellContextMenu menu)
+    {
+        List<string> commands = new List<string>();
+        for (int i = 0; i < menu.ItemCount; i++)
+            commands.Add(menu.GetItem(i).CommandStr);
+        return commands;
+    }
+
+    [Fact]
+    public void ContextMenusAreShownToPopupContextMenuHandlers()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        List<string> itemCommands = null;
+        bool? background = null;
+        view.PopupContextMenu += (s, e) =>
+        {
+            background = e.BackgroundMenu;
+            if (!e.BackgroundMenu)
+                itemCommands = Commands(e.ShellMenu);
+            e.Cancel = true;
+        };
+
+        view.DisplayShellMenuForItems(new[] { view.GetItemFromName("b.txt") }, new System.Drawing.Point(5, 5));
+        Assert.False(background);
+        Assert.Contains("delete", itemCommands);
+        Assert.Contains("rename", itemCommands);
+
+        view.DisplayBackgroundMenu(new System.Drawing.Point(5, 5));
+        Assert.True(background);
+    }
 }
