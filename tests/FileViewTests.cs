@@ -406,4 +406,32 @@ public class FileViewTests : IDisposable
         view.DisplayBackgroundMenu(new System.Drawing.Point(5, 5));
         Assert.True(background);
     }
+
+    [Fact]
+    public void CopyAndPasteGoThroughTheShellVerbs()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.GetItemFromName("b.txt").Selected = true;
+        view.ExecuteCmdForAllSelected(ShellCommands.Copy);
+
+        view.CurrentFolder = Path.Combine(dir, "sub");
+        view.ExecuteCmdForFolder(ShellCommands.Paste);
+        Pump();
+
+        Assert.True(File.Exists(Path.Combine(dir, "sub", "b.txt")));
+        Assert.Equal(new[] { "b.txt" }, Names(view));
+    }
+
+    [Fact]
+    public void CreateNewFileMakesAnEmptyFile()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        Assert.True(view.CreateNewFile("plain.txt", false));
+        Assert.True(File.Exists(Path.Combine(dir, "plain.txt")));
+        Assert.False(view.CreateNewFile("plain.txt", false));
+
+        Assert.True(view.CreateNewFile(".txt", false));
+        Assert.Single(Directory.GetFiles(dir, "New *.txt"));
+        Assert.Equal(5, view.ItemCount);
+    }
 }
