@@ -1,0 +1,437 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LogicNP.FileViewControl;
+using Xunit;
+
+// The file list (FileView) hosted in a Form under Mono, over the shell stand-in's view of a
+// folder each test makes.
+public class FileViewTests : IDisposable
+{
+    readonly string dir;
+    Form form;
+    int aboutBoxes;
+
+    public FileViewTests()
+    {
+        dir = Path.Combine(Path.GetTempPath(), "fileview-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "b.txt"), "bbbb");
+        File.WriteAllText(Path.Combine(dir, "a.doc"), "a");
+        Directory.CreateDirectory(Path.Combine(dir, "sub"));
+    }
+
+    public void Dispose()
+    {
+        if (form != null)
+            form.Dispose();
+        Directory.Delete(dir, true);
+    }
+
+    // Shows a FileView in a form and lets its posted messages run. The licence check posted at
+    // handle creation shows the trial about box now and then; it is closed as a user would.
+    FileView Show(Action<FileView> setup)
+    {
+        if (form != null)
+            form.Dispose();
+        // The shell objects the view holds are released by finalizers, not through the forms'
+        // synchronization context.
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        form = new Form();
+        FileView view = new FileView();
+        view.Dock = DockStyle.Fill;
+        if (setup != null)
+            setup(view);
+        form.Controls.Add(view);
+        Timer closer = new Timer { Interval = 300 };
+        closer.Tick += delegate {
+            foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+                if (f.GetType().Name == "AboutForm")
+                {
+                    aboutBoxes++;
+                    f.Close();
+                }
+        };
+        closer.Start();
+        form.CreateControl();
+        IntPtr handle = view.Handle;
+        Pump();
+        closer.Stop();
+        return view;
+    }
+
+    static void Pump()
+    {
+        for (int i = 0; i < 10; i++)
+            System.Windows.Forms.Application.DoEvents();
+    }
+
+    static List<string> Names(FileView view)
+    {
+        return view.Items.Cast<ListItem>().Select(i => i.DisplayName).ToList();
+    }
+
+    [Fact]
+    public void ListsOneItemPerEntryOfTheFolder()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
+        Assert.Equal(dir, view.CurrentFolder);
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, string lp);
+
+    [DllImport("shell32.dll")]
+    static extern void SHChangeNotify(int eventId, int flags, string item1, IntPtr item2);
+
+    const int LVM_GETEDITCONTROL = 0x1018, LVM_GETGROUPCOUNT = 0x1098;
+    const int WM_SETTEXT = 0x000C, WM_KEYDOWN = 0x0100, VK_RETURN = 0x0D, VK_ESCAPE = 0x1B;
+    const int SHCNE_CREATE = 0x2, SHCNE_DELETE = 0x4, SHCNF_PATHA = 0x1;
+
+    [Fact]
+    public void FilePatternListsMatchingFilesAndAllFolders()
+    {
+        FileView view = Show(v => { v.FilePattern = "*.txt"; v.CurrentFolder = dir; });
+        Assert.Equal(new[] { "b.txt", "sub" }, Names(view).OrderBy(n => n));
+
+        view.FilePattern = "*.doc; *.txt";
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void SortByColumnOrdersByNameAndBySize()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        Assert.Equal(4, view.ColumnCount);
+
+        Assert.True(view.SortByColumn(null, 0, SortOrders.Ascending));
+        List<string> ascending = Names(view);
+        Assert.True(view.SortByColumn("Name", -1, SortOrders.Descending));
+        Assert.Equal(Enumerable.Reverse(ascending), Names(view));
+        Assert.Equal(SortOrders.Descending, view.GetSortOrder());
+
+        Assert.True(view.SortByColumn("Size", -1, SortOrders.Ascending));
+        List<string> bySize = Names(view);
+        Assert.True(bySize.IndexOf("a.doc") < bySize.IndexOf("b.txt"));
+        Assert.Equal(1, view.GetSortColumnIndex());
+        Assert.False(view.SortByColumn("No such column", -1, SortOrders.Ascending));
+    }
+
+    [Fact]
+    public void CustomSortingAsksCompareItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.BeforeColumnSort += (s, e) => e.SortMethod = SortMethods.CustomSorting;
+        // Longest name first.
+        view.CompareItems += (s, e) => e.Comparison = e.Item2.DisplayName.Length - e.Item1.DisplayName.Length;
+        view.SortByColumn(null, 0, SortOrders.Ascending);
+        Assert.Equal("sub", Names(view).Last());
+    }
+
+    [Fact]
+    public void RenamingAnItemRenamesTheFile()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string before = null, after = null;
+        view.BeforeLabelEdit += (s, e) => before = e.Label;
+        view.AfterLabelEdit += (s, e) => after = e.Label;
+        ListItem item = view.GetItemFromName("b.txt");
+
+        item.Edit();
+        IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
+        Assert.NotEqual(IntPtr.Zero, edit);
+        SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
+        SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
+
+        Assert.Equal("b.txt", before);
+        Assert.Equal("c.txt", after);
+        Assert.True(File.Exists(Path.Combine(dir, "c.txt")));
+        Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
+        Assert.Equal("c.txt", view.GetListItem(item.Index).DisplayName);
+        Assert.Equal(Path.Combine(dir, "c.txt"), view.GetListItem(item.Index).Path);
+    }
+
+    [Fact]
+    public void RenameIsRefusedWhenCancelledOrNotAllowed()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.AfterLabelEdit += (s, e) => e.CancelEdit = true;
+        ListItem item = view.GetItemFromName("b.txt");
+        item.Edit();
+        IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
+        SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
+        SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
+        Assert.True(File.Exists(Path.Combine(dir, "b.txt")));
+
+        view.AllowItemRenaming = false;
+        item.Edit();
+        Assert.Equal(IntPtr.Zero, SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero));
+    }
+
+    [Fact]
+    public void CreateNewFolderMakesAndListsIt()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        Assert.True(view.CreateNewFolder(false));
+        Assert.True(view.CreateNewFolder(false));
+        Assert.True(Directory.Exists(Path.Combine(dir, "New Folder")));
+        Assert.True(Directory.Exists(Path.Combine(dir, "New Folder (2)")));
+        Assert.Equal(5, view.ItemCount);
+        Assert.True(view.CreateNewFolderFromName("named"));
+        Assert.False(view.CreateNewFolderFromName("named"));
+        Assert.Contains("named", Names(view));
+    }
+
+    [Fact]
+    public void CheckBoxesCheckAndAskItemChecking()
+    {
+        FileView view = Show(v => { v.ShowCheckBoxes = true; v.CurrentFolder = dir; });
+        Assert.Equal(AllItemsCheckState.AllUnchecked, view.GetAllItemsCheckState());
+        view.ItemChecking += (s, e) => e.Cancel = e.Item.DisplayName == "a.doc";
+
+        view.CheckItems(CheckTypes.All);
+
+        Assert.Equal(AllItemsCheckState.SomeChecked, view.GetAllItemsCheckState());
+        Assert.False(view.GetItemFromName("a.doc").Checked);
+        Assert.True(view.GetItemFromName("b.txt").Checked);
+        Assert.Equal(new[] { "b.txt", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void GroupViewGroupsByTheCategorizerOfTheSortColumn()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.EnableGroupView = true; v.CurrentFolder = dir; });
+        // By name: one group per first letter.
+        Assert.Equal(3, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+
+        // By size: the two small files and the folders.
+        view.SortByColumn("Size", -1, SortOrders.Ascending);
+        Assert.Equal(2, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+        Assert.Equal(3, view.ItemCount);
+
+        // By type: one group per type text; by date: all made today.
+        view.SortByColumn("Type", -1, SortOrders.Ascending);
+        Assert.Equal(3, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+        view.SortByColumn("Date Modified", -1, SortOrders.Ascending);
+        Assert.Equal(1, (int)SendMessage(view.Handle, LVM_GETGROUPCOUNT, IntPtr.Zero, IntPtr.Zero));
+    }
+
+    [Fact]
+    public void ShellNoticesAddAndRemoveItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string path = Path.Combine(dir, "new.txt");
+        File.WriteAllText(path, "n");
+        SHChangeNotify(SHCNE_CREATE, SHCNF_PATHA, path, IntPtr.Zero);
+        Pump();
+        Assert.Contains("new.txt", Names(view));
+
+        File.Delete(path);
+        SHChangeNotify(SHCNE_DELETE, SHCNF_PATHA, path, IntPtr.Zero);
+        Pump();
+        Assert.DoesNotContain("new.txt", Names(view));
+        Assert.Equal(3, view.ItemCount);
+    }
+
+    [Fact]
+    public void NavigatesIntoAFolderAndUp()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        int changed = 0;
+        view.CurrentFolderChanged += (s, e) => changed++;
+        File.WriteAllText(Path.Combine(dir, "sub", "inner.txt"), "i");
+
+        view.CurrentFolder = Path.Combine(dir, "sub");
+        Assert.Equal(new[] { "inner.txt" }, Names(view));
+        view.GoUp();
+        Assert.Equal(dir, view.CurrentFolder);
+        Assert.Equal(3, view.ItemCount);
+        Assert.Equal(2, changed);
+
+        // A path that does not exist leaves the folder as it is.
+        view.CurrentFolder = Path.Combine(dir, "missing");
+        Assert.Equal(dir, view.CurrentFolder);
+        Assert.Equal(2, changed);
+    }
+
+    [Fact]
+    public void DeleteRunsTheShellVerbOnTheSelectedItems()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        string deleted = null;
+        view.BeforeItemDelete += (s, e) => deleted = e.Item.DisplayName;
+        view.GetItemFromName("b.txt").Selected = true;
+        Assert.Equal(1, view.SelectedCount);
+
+        view.ExecuteCmdForAllSelected(ShellCommands.Delete);
+        Pump();
+
+        Assert.Equal("b.txt", deleted);
+        Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
+        Assert.Equal(new[] { "a.doc", "sub" }, Names(view).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void TrialAboutBoxShowsOnEveryFifthStart()
+    {
+        // No licence key is stored, so each FileView start is a trial start.
+        for (int i = 0; i < 5; i++)
+            Show(null);
+        Assert.Equal(1, aboutBoxes);
+    }
+
+    [Fact]
+    public void ThumbnailViewListsTheItems()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        Assert.Equal(ViewStyles.Thumbnails, view.ViewStyle);
+        Assert.Equal(3, view.ItemCount);
+        view.ViewStyle = ViewStyles.List;
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void InitializeHandlerChoosesTheFirstFolder()
+    {
+        FileView view = Show(v => v.Initialize += (s, e) => e.Path = Path.Combine(dir, "sub"));
+        Assert.Equal(Path.Combine(dir, "sub"), view.CurrentFolder);
+        Assert.Equal(0, view.ItemCount);
+    }
+
+    [Fact]
+    public void CustomItemsAndColumnsJoinTheShellOnes()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        ListItem custom = view.AddCustomItem("Custom", -2);
+        Assert.True(custom.IsCustomItem);
+        Assert.Equal(custom.Index, view.GetItemFromName("custom", true).Index);
+        Assert.Equal(string.Empty, custom.Path);
+        Assert.Equal(Path.Combine(dir, "a.doc"), view.GetItemFromName("a.doc").Path);
+
+        view.AddCustomColumn("Notes", ColumnTextJustificationStyles.Left, 80);
+        view.RefreshView();
+        Assert.Equal(5, view.ColumnCount);
+        Assert.Equal("Notes", view.GetColumnName(null, 4));
+        Assert.Equal(80, view.GetColumnWidth("Notes", -1));
+        view.DeleteCustomColumn("Notes");
+        view.RefreshView();
+        Assert.Equal(4, view.ColumnCount);
+    }
+
+    [Fact]
+    public void SelectionChangesAskBeforeAndTellAfter()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        List<string> selected = new List<string>();
+        view.AfterSelectionChange += (s, e) => selected.Add(e.Item.DisplayName);
+        view.BeforeSelectionChange += (s, e) => e.Cancel = e.Item.DisplayName == "sub";
+
+        view.SelectItems(SelectTypes.All);
+
+        Assert.Equal(new[] { "a.doc", "b.txt" }, view.SelectedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+        Assert.Equal(new[] { "a.doc", "b.txt" }, selected.OrderBy(n => n));
+        Assert.Equal(2, view.SelectedCount);
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct LVITEM
+    {
+        public int mask, iItem, iSubItem, state, stateMask;
+        public IntPtr pszText;
+        public int cchTextMax, iImage;
+        public IntPtr lParam;
+        public int iIndent, iGroupId, cColumns;
+        public IntPtr puColumns;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref LVITEM lp);
+
+    static int ImageOf(FileView view, int index)
+    {
+        LVITEM item = new LVITEM { mask = 0x2, iItem = index }; // LVIF_IMAGE
+        SendMessage(view.Handle, 0x1005, IntPtr.Zero, ref item); // LVM_GETITEMA
+        return item.iImage;
+    }
+
+    [Fact]
+    public void ItemImagesAreAskedForWhenTheListNeedsThem()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        int icon = ImageOf(view, 0);
+        Assert.True(icon >= 0, "icon " + icon);
+        Assert.Equal(icon, ImageOf(view, 0));
+
+        FileView thumbs = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        thumbs.GetItemThumbnail += (s, e) => { e.ShowDefault = e.Item.DisplayName != "a.doc"; e.IconIndex = 7; };
+        Assert.Equal(7, ImageOf(thumbs, thumbs.GetItemFromName("a.doc").Index));
+        int thumb = ImageOf(thumbs, thumbs.GetItemFromName("b.txt").Index);
+        Assert.True(thumb >= 0, "thumb " + thumb);
+    }
+
+    static List<string> Commands(ShellContextMenu menu)
+    {
+        List<string> commands = new List<string>();
+        for (int i = 0; i < menu.ItemCount; i++)
+            commands.Add(menu.GetItem(i).CommandStr);
+        return commands;
+    }
+
+    [Fact]
+    public void ContextMenusAreShownToPopupContextMenuHandlers()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        List<string> itemCommands = null;
+        bool? background = null;
+        view.PopupContextMenu += (s, e) =>
+        {
+            background = e.BackgroundMenu;
+            if (!e.BackgroundMenu)
+                itemCommands = Commands(e.ShellMenu);
+            e.Cancel = true;
+        };
+
+        view.DisplayShellMenuForItems(new[] { view.GetItemFromName("b.txt") }, new System.Drawing.Point(5, 5));
+        Assert.False(background);
+        Assert.Contains("delete", itemCommands);
+        Assert.Contains("rename", itemCommands);
+
+        view.DisplayBackgroundMenu(new System.Drawing.Point(5, 5));
+        Assert.True(background);
+    }
+
+    [Fact]
+    public void CopyAndPasteGoThroughTheShellVerbs()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        view.GetItemFromName("b.txt").Selected = true;
+        view.ExecuteCmdForAllSelected(ShellCommands.Copy);
+
+        view.CurrentFolder = Path.Combine(dir, "sub");
+        view.ExecuteCmdForFolder(ShellCommands.Paste);
+        Pump();
+
+        Assert.True(File.Exists(Path.Combine(dir, "sub", "b.txt")));
+        Assert.Equal(new[] { "b.txt" }, Names(view));
+    }
+
+    [Fact]
+    public void CreateNewFileMakesAnEmptyFile()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        Assert.True(view.CreateNewFile("plain.txt", false));
+        Assert.True(File.Exists(Path.Combine(dir, "plain.txt")));
+        Assert.False(view.CreateNewFile("plain.txt", false));
+
+        Assert.True(view.CreateNewFile(".txt", false));
+        Assert.Single(Directory.GetFiles(dir, "New *.txt"));
+        Assert.Equal(5, view.ItemCount);
+    }
+}
