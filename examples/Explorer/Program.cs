@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using LogicNP.FileViewControl;
 using LogicNP.FolderViewControl;
 
 namespace Explorer
@@ -9,6 +10,7 @@ namespace Explorer
     public class MainForm : Form
     {
         private readonly FolderView folderView = new FolderView();
+        private readonly FileView fileView = new FileView();
 
         public MainForm()
         {
@@ -20,7 +22,11 @@ namespace Explorer
             split.SplitterDistance = 300;
             folderView.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(folderView);
+            fileView.Dock = DockStyle.Fill;
+            split.Panel2.Controls.Add(fileView);
             Controls.Add(split);
+            folderView.FileView = fileView;
+            fileView.SetFLink(folderView);
         }
 
         [STAThread]

@@ -60,8 +60,10 @@ namespace LogicNP.FolderViewControl
 					Type t = fileViewControl.GetType();
 					// The outgoing control is told to detach by invoking this method with a single
 					// null argument; its type must expose a public method of this name, or
-					// GetMethod returns null and Invoke throws.
-					fileViewMethod = t.GetMethod( PackedStringTable.ReadPackedString(1802) );
+					// GetMethod returns null and Invoke throws. The names are those of the plain-text
+					// copy of this property (001 App/FolderBrowserControl.5.cs); the file list names
+					// its SetFolderView method SetFLink.
+					fileViewMethod = t.GetMethod( "SetFLink" );
 				
 					object[] MyParams = new object[1];
 					object objRet;
@@ -77,7 +79,7 @@ namespace LogicNP.FolderViewControl
 				if( fileViewControl != null ) 
 				{
 					Type t = fileViewControl.GetType();
-					fileViewMethod = t.GetMethod( PackedStringTable.ReadPackedString(1802) );
+					fileViewMethod = t.GetMethod( "SetFLink" );
 				
 					object[] MyParams = { this };
 					object objRet;
@@ -85,7 +87,7 @@ namespace LogicNP.FolderViewControl
 
 					// After attaching, the field holds a different method of the same control,
 					// kept for later calls; after detaching with no replacement it stays null.
-					fileViewMethod = t.GetMethod( PackedStringTable.ReadPackedString(1819) );
+					fileViewMethod = t.GetMethod( "SetPIDL" );
 				}
 			}
 		}		

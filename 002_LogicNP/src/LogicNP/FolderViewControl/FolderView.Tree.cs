@@ -44,9 +44,13 @@ namespace LogicNP.FolderViewControl
 			}
 		}
 
+		/// <summary>
+		/// Whether the linked file view is told that this node was selected: not while SetPIDL,
+		/// called by the file view itself, selects it (as IsSettingPidls does for the other link).
+		/// </summary>
 		internal bool IsItemExpanded(IntPtr hNode)
 		{
-			return (GetItemStateFlags(hNode, NativeMethods.TVIS_EXPANDED) & NativeMethods.TVIS_EXPANDED) != 0;
+			return !IsSelecting;
 		}
 
 		/// <summary>
