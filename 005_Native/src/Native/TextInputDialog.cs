@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ComInterop;
 
 namespace Native {
   class TextInputDialog : Form {
@@ -153,10 +154,10 @@ namespace Native {
       codes=codes.Replace("\r\n", string.Empty);
       codes=codes.Replace("\t", string.Empty);
 
-      if(TextProcessor.IsValid(codes))
+      if(LicenseHelper.IsActivationKey(LicenseHelper.ExtractDateCode(codes)))
       {
-        codes=TextProcessor.Normalize(codes);
-        TextProcessor.Store("ActivationCodes", codes);
+        codes=LicenseHelper.ExtractDateCode(codes);
+        LicenseHelper.WriteRegistryValue("ActivationCodes", codes);
         DialogResult result=MessageBox.Show("Activation code or codes successfully installed.", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
       }
       else
@@ -165,12 +166,12 @@ namespace Native {
 
     private void purchaseLicenseLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-      UrlLauncher.Open("http://licensing.example/app/x84IDp");
+      ComHelper.OpenUrl("http://licensing.example/app/x84IDp");
     }
 
     private void purchaseTrialLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-      UrlLauncher.Navigate("http://licensing.example/app/6gojYH");
+      ComHelper.OpenUrl("http://licensing.example/app/6gojYH");
     }
 
     public TextInputDialog()

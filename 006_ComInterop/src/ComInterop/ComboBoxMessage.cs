@@ -12,22 +12,22 @@ namespace ComInterop
     internal struct ComboBoxMessage
     {
         
-        internal uint Attributes;
+        internal uint Mask;
         
-        internal System.IntPtr Handle;
+        internal System.IntPtr Item;
         
-        internal System.IntPtr Parent;
+        internal System.IntPtr Text;
         
-        internal int Width;
+        internal int TextMax;
         
-        internal int Height;
+        internal int Image;
         
-        internal int X;
+        internal int SelectedImage;
         
-        internal int Y;
+        internal int Overlay;
         
-        internal int Flags;
+        internal int Indent;
         
-        internal System.IntPtr Cookie;
+        internal System.IntPtr Param;
     }
 }

@@ -16,9 +16,9 @@ namespace ComInterop
     {
         
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        unsafe int QueryRange(uint flags, System.IntPtr* result);
+        unsafe int GetInfoTip(uint flags, System.IntPtr* result);
         
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        unsafe int Measure(uint* size);
+        unsafe int GetInfoFlags(uint* flags);
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Imports a ten-method COM interface by GUID. Item ID lists and bind contexts pass as raw
- * pointers, BindToObject hands back an IEnumIdList enumerator, and GetAttributes reads and writes
+ * pointers, EnumObjects hands back an IEnumIdList enumerator, and GetAttributesOf reads and writes
  * an ItemAttributes value by reference. All members keep PreserveSig, so each returns an HRESULT
  * that callers must check. Outputs arrive through out or ref parameters, or through raw pointers
  * that need unsafe code. Member order defines the vtable slots and must match the native layout.
@@ -26,26 +26,26 @@ namespace ComInterop
         /// a failure the out value may be null, so check the result before using the enumerator.
         /// </summary>
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        int BindToObject(System.IntPtr owner, [InAttribute()] ItemOptions options, [OutAttribute()] [MarshalAs(UnmanagedType.Interface)] out IEnumIdList enumerator);
+        int EnumObjects(System.IntPtr owner, [InAttribute()] ItemOptions options, [OutAttribute()] [MarshalAs(UnmanagedType.Interface)] out IEnumIdList enumerator);
 
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        unsafe int BindToStorage(System.IntPtr idList, [InAttribute()] System.IntPtr bindContext, [InAttribute()] ref Guid riid, System.IntPtr* result);
+        unsafe int BindToObject(System.IntPtr idList, [InAttribute()] System.IntPtr bindContext, [InAttribute()] ref Guid riid, System.IntPtr* result);
         
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        int CompareIds(System.IntPtr idList, System.IntPtr bindContext, [InAttribute()] ref Guid riid, out IntPtr result);
+        int BindToStorage(System.IntPtr idList, System.IntPtr bindContext, [InAttribute()] ref Guid riid, out IntPtr result);
 
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        int CreateViewObject([InAttribute()] int cookie, System.IntPtr first, IntPtr second);
+        int CompareIDs([InAttribute()] int cookie, System.IntPtr first, IntPtr second);
         
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        int GetAttributesOf(System.IntPtr owner, [InAttribute()] ref System.Guid riid, ref System.IntPtr result);
+        int CreateViewObject(System.IntPtr owner, [InAttribute()] ref System.Guid riid, ref System.IntPtr result);
         
         /// <summary>
         /// The caller's ItemAttributes value is sent to native code and then overwritten with
         /// whatever the native side writes back.
         /// </summary>
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
-        int GetAttributes([InAttribute()] uint count, System.IntPtr idList, [InAttribute()] [OutAttribute()] ref LogicNP.ShComboBoxControl.ItemAttributes attributes);
+        int GetAttributesOf([InAttribute()] uint count, System.IntPtr idList, [InAttribute()] [OutAttribute()] ref LogicNP.ShComboBoxControl.ItemAttributes attributes);
         
         [MethodImplAttribute(MethodImplOptions.PreserveSig)]
         unsafe int GetUIObjectOf(System.IntPtr owner, [InAttribute()] uint count, System.IntPtr* idLists, [InAttribute()] ref Guid riid, [InAttribute()] [OutAttribute()] System.IntPtr reserved, System.IntPtr* result);

@@ -438,7 +438,7 @@ namespace ComInterop
                 CharWidthOneTwentyFive = 1025;
                 CharWidthOneThirtySix = 1029;
                 CodePageFlagTertiary = 1028;
-                CodePageFlagQuaternary = 1028;
+                CodePageFlagQuaternary = 1029;
                 CharSetFlag = 1;
                 CharWidthAnsiA = 260;
             }
@@ -480,11 +480,11 @@ namespace ComInterop
             return CopyImage(hImage, 1, cx, cy, 0);
         }
 
-        internal static IShellMalloc GetShellMalloc()
+        internal static IMemoryAllocator GetShellMalloc()
         {
             IntPtr pointer;
             SHGetMalloc(out pointer);
-            IShellMalloc malloc = Marshal.GetObjectForIUnknown(pointer) as IShellMalloc;
+            IMemoryAllocator malloc = Marshal.GetObjectForIUnknown(pointer) as IMemoryAllocator;
             Marshal.Release(pointer);
             return malloc;
         }

@@ -37,6 +37,24 @@ namespace ComInterop
 		internal IntPtr Parent;
 	}
 
+	internal struct BoundsRect
+	{
+		internal int Left;
+		internal int Top;
+		internal int Right;
+		internal int Bottom;
+
+		internal int GetWidth() { return Right - Left; }
+		internal int GetHeight() { return Bottom - Top; }
+	}
+
+	[StructLayout(LayoutKind.Sequential)]
+	internal class CommonControlsInitInfo
+	{
+		internal int Size = Marshal.SizeOf(typeof(CommonControlsInitInfo));
+		internal int Classes;
+	}
+
 	internal struct NativeRange
 	{
 		internal IntPtr First;

@@ -29,7 +29,7 @@ namespace ComInterop
 			return method;
 		}
 
-		public int InvokeSixArgs(IntPtr handle, IntPtr param1, IntPtr param2, IntPtr param3, IntPtr param4, IntPtr param5)
+		public int ParseDisplayName(IntPtr handle, IntPtr param1, IntPtr param2, IntPtr param3, IntPtr param4, IntPtr param5)
 		{
 			try
 			{
@@ -43,7 +43,7 @@ namespace ComInterop
 			}
 		}
 
-		public unsafe int EnumerateChildren(IntPtr handle, ItemOptions options, out IEnumIdList enumerator)
+		public unsafe int EnumObjects(IntPtr handle, ItemOptions options, out IEnumIdList enumerator)
 		{
 			enumerator = null;
 			try
@@ -63,7 +63,7 @@ namespace ComInterop
 			}
 		}
 
-		public unsafe int InvokeQueryInterface(IntPtr owner, IntPtr pidl, ref Guid riid, IntPtr* ppv)
+		public unsafe int BindToObject(IntPtr owner, IntPtr pidl, ref Guid riid, IntPtr* ppv)
 		{
 			try
 			{
@@ -77,13 +77,13 @@ namespace ComInterop
 			}
 		}
 
-		public int StubQueryInterface(IntPtr owner, IntPtr pidl, ref Guid riid, out IntPtr ppv)
+		public int BindToStorage(IntPtr owner, IntPtr pidl, ref Guid riid, out IntPtr ppv)
 		{
 			ppv = IntPtr.Zero;
 			return NativeMethods.MinValuePlusOne;
 		}
 
-		public int InvokeIntArgs(int pointer, IntPtr first, IntPtr last)
+		public int CompareIDs(int pointer, IntPtr first, IntPtr last)
 		{
 			try
 			{
@@ -97,12 +97,12 @@ namespace ComInterop
 			}
 		}
 
-		public int StubGetInterface(IntPtr window, ref Guid riid, ref IntPtr ppv)
+		public int CreateViewObject(IntPtr window, ref Guid riid, ref IntPtr ppv)
 		{
 			return NativeMethods.MinValuePlusOne;
 		}
 
-		public unsafe int InvokeGetAttributes(uint count, IntPtr owner, ref ItemAttributes attributes)
+		public unsafe int GetAttributesOf(uint count, IntPtr owner, ref ItemAttributes attributes)
 		{
 			try
 			{
@@ -121,7 +121,7 @@ namespace ComInterop
 			}
 		}
 
-		public unsafe int InvokeParseMessage(IntPtr window, uint count, IntPtr* pidls, ref Guid riid, IntPtr reserved, IntPtr* ppv)
+		public unsafe int GetUIObjectOf(IntPtr window, uint count, IntPtr* pidls, ref Guid riid, IntPtr reserved, IntPtr* ppv)
 		{
 			try
 			{
@@ -135,7 +135,7 @@ namespace ComInterop
 			}
 		}
 
-		public int InvokeSetFlag(IntPtr owner, int id, IntPtr value)
+		public int GetDisplayNameOf(IntPtr owner, int id, IntPtr value)
 		{
 			try
 			{
@@ -149,7 +149,7 @@ namespace ComInterop
 			}
 		}
 
-		public int InvokeGetDisplayName(IntPtr handle, IntPtr owner, string name, int id, IntPtr result)
+		public int SetNameOf(IntPtr handle, IntPtr owner, string name, int id, IntPtr result)
 		{
 			try
 			{
@@ -213,7 +213,7 @@ namespace ComInterop
 			this.target = target;
 		}
 
-		unsafe int IIdSource.GetIdAtIndex(uint index, IntPtr* id)
+		unsafe int IIdSource.GetInfoTip(uint index, IntPtr* id)
 		{
 			try
 			{
@@ -227,7 +227,7 @@ namespace ComInterop
 			}
 		}
 
-		unsafe int IIdSource.GetSingleId(uint* id)
+		unsafe int IIdSource.GetInfoFlags(uint* id)
 		{
 			try
 			{

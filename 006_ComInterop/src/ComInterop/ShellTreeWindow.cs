@@ -1,5 +1,5 @@
 using System;
-using static LogicNP.ShComboBoxControl;
+using LogicNP.ShComboBoxControl;
 
 namespace ComInterop {
     internal partial class ShellTreeWindow : System.Windows.Forms.NativeWindow {
@@ -8,7 +8,7 @@ namespace ComInterop {
         internal bool borderEnabled;
         internal bool compactMode;
         internal IShellFolder desktopFolder;
-        internal IShellMalloc shellMalloc;
+        internal IMemoryAllocator shellMalloc;
         internal int itemHeight;
         private IntPtr systemImageList;
         internal IntPtr treeHandle;
@@ -431,7 +431,7 @@ namespace ComInterop {
                 }
             }
             if (this.toolTip.Handle != IntPtr.Zero) { this.toolTip.RemoveToolTip(this.GetRootHandle()); NativeMethods.DestroyWindow(this.toolTip.Handle); }
-            NativeMethods.SetWindowLong(this.GetRootHandle(), -4/*GWL_WNDPROC*/, this.previousWndProc);
+            NativeMethods.SetWindowLongCompat(this.GetRootHandle(), -4/*GWL_WNDPROC*/, this.previousWndProc);
             {
                 BrowserLauncher.ShellItemNode* node;
                 int index = this.GetNodeCount() - 1;
