@@ -150,7 +150,8 @@ namespace ComInterop {
             this.toolTip = new ComboBoxHostWindow();
             System.Windows.Forms.CreateParams createParams = new System.Windows.Forms.CreateParams();
             createParams.ClassName = StringResources.ReadString(1295);
-            createParams.Style = 0x50200040;
+            createParams.Caption = string.Empty;
+            createParams.Style = 0x40200040; // WS_CHILD | WS_VSCROLL | CBS_AUTOHSCROLL; not WS_VISIBLE, which Mono maps only for a Control
             if (this.borderEnabled && !this.compactMode) createParams.Style |= 0x2; else createParams.Style |= 0x3;
             if (this.owner.RightToLeft == System.Windows.Forms.RightToLeft.Yes) if (this.owner.MirrorLayout) { createParams.ExStyle |= 0x400000; createParams.ExStyle &= ~0x7000; }
             BoundsRect parentBounds = default(BoundsRect);
