@@ -3,7 +3,6 @@
    when it is given its image list (CBEM_SETIMAGELIST). Items, selection, the edit child's text and
    the dropped state are kept here; the notifications a real one sends go to the control as the
    reflected WM_COMMAND (CBN_*) and WM_NOTIFY (CBEN_ENDEDIT). No drawing. */
-#include <dlfcn.h>
 #include <stdlib.h>
 #include <string.h>
 #include "win32.h"
@@ -56,66 +55,14 @@ static combo *find_edit(HWND hwnd)
     return NULL;
 }
 
-/* The window's creation style, from Mono's Hwnd (CBS_DROPDOWNLIST has no edit child). */
-static int window_style(HWND hwnd)
-{
-    typedef void *(*fn1)(const void *);
-    typedef void *(*fn3)(void *, const char *, const char *);
-    typedef void *(*fn_method)(void *, const char *, int);
-    typedef void *(*fn_invoke)(void *, void *, void **, void **);
-    typedef void (*fn_field_value)(void *, void *, void *);
-    static void *from_handle, *style_field;
-    static fn_invoke invoke;
-    static fn_field_value field_value;
-    if (!from_handle) {
-        fn1 name_new = (fn1)dlsym(RTLD_DEFAULT, "mono_assembly_name_new");
-        fn1 loaded = (fn1)dlsym(RTLD_DEFAULT, "mono_assembly_loaded");
-        fn1 get_image = (fn1)dlsym(RTLD_DEFAULT, "mono_assembly_get_image");
-        fn3 class_from_name = (fn3)dlsym(RTLD_DEFAULT, "mono_class_from_name");
-        fn_method get_method = (fn_method)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-        void *(*get_field)(void *, const char *) = (void *(*)(void *, const char *))dlsym(RTLD_DEFAULT, "mono_class_get_field_from_name");
-        invoke = (fn_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-        field_value = (fn_field_value)dlsym(RTLD_DEFAULT, "mono_field_get_value");
-        if (!name_new || !loaded || !get_image || !class_from_name || !get_method || !get_field || !invoke || !field_value)
-            return 0;
-        void *assembly = loaded(name_new("System.Windows.Forms"));
-        void *klass = assembly ? class_from_name(get_image(assembly), "System.Windows.Forms", "Hwnd") : NULL;
-        if (!klass)
-            return 0;
-        style_field = get_field(klass, "initial_style");
-        from_handle = get_method(klass, "ObjectFromHandle", 1);
-        if (!from_handle || !style_field)
-            return 0;
-    }
-    void *args[1] = { &hwnd };
-    void *exc = NULL;
-    void *hwnd_object = invoke(from_handle, NULL, args, &exc);
-    int style = 0;
-    if (hwnd_object && !exc)
-        field_value(hwnd_object, style_field, &style);
-    return style;
-}
+int32_t GetWindowLong(HWND hwnd, int index); /* user32.c */
 
 /* Text in and out in the caller's width: UTF-8 for ANSI (Mono), UTF-16 for wide. */
 static char *text_in(const void *text, int unicode)
 {
     if (!text)
         return strdup("");
-    if (!unicode)
-        return strdup((const char *)text);
-    const uint16_t *w = (const uint16_t *)text;
-    size_t n = 0;
-    while (w[n])
-        n++;
-    char *out = malloc(n * 3 + 1), *p = out;
-    for (size_t i = 0; i < n; i++) {
-        uint32_t c = w[i];
-        if (c < 0x80) *p++ = (char)c;
-        else if (c < 0x800) { *p++ = (char)(0xC0 | (c >> 6)); *p++ = (char)(0x80 | (c & 0x3F)); }
-        else { *p++ = (char)(0xE0 | (c >> 12)); *p++ = (char)(0x80 | ((c >> 6) & 0x3F)); *p++ = (char)(0x80 | (c & 0x3F)); }
-    }
-    *p = 0;
-    return out;
+    return unicode ? win32_utf8_from_wide((const WCHAR *)text, -1) : strdup((const char *)text);
 }
 
 /* Copies text into buffer (max characters with the terminator); returns the characters copied. */
@@ -125,22 +72,16 @@ static int text_out(const char *text, void *buffer, int max, int unicode)
         return 0;
     int n = 0;
     if (!unicode) {
-        while (text[n] && n < max - 1) {
+        for (; text[n] && n < max - 1; n++)
             ((char *)buffer)[n] = text[n];
-            n++;
-        }
         ((char *)buffer)[n] = 0;
         return n;
     }
-    const unsigned char *s = (const unsigned char *)text;
-    uint16_t *w = (uint16_t *)buffer;
-    while (*s && n < max - 1) {
-        uint32_t c = *s++;
-        if (c >= 0xE0) { c = ((c & 0x0F) << 12) | ((s[0] & 0x3F) << 6) | (s[1] & 0x3F); s += 2; }
-        else if (c >= 0xC0) { c = ((c & 0x1F) << 6) | (s[0] & 0x3F); s++; }
-        w[n++] = (uint16_t)c;
-    }
-    w[n] = 0;
+    WCHAR *wide = win32_wide_from_utf8(text);
+    for (; wide[n] && n < max - 1; n++)
+        ((WCHAR *)buffer)[n] = wide[n];
+    ((WCHAR *)buffer)[n] = 0;
+    free(wide);
     return n;
 }
 
@@ -187,7 +128,7 @@ static void notify_end_edit(combo *c, int unicode)
         uintptr_t idFrom;
         int code;
         int fChanged, iNewSelection;
-        uint16_t szText[260];
+        WCHAR szText[260];
         int iWhy;
     } wide;
     struct {
@@ -249,7 +190,7 @@ static int comboex_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
         c = calloc(1, sizeof *c);
         c->hwnd = hwnd;
         c->cursel = -1;
-        c->editable = (window_style(hwnd) & 3) == 2; /* CBS_DROPDOWN */
+        c->editable = (GetWindowLong(hwnd, -16 /* GWL_STYLE */) & 3) == 2; /* CBS_DROPDOWN */
         c->next = combos;
         combos = c;
     }
