@@ -121,33 +121,25 @@ static void notify_command(combo *c, int code)
 }
 
 /* CBEN_ENDEDIT with the edit child's text, after Enter in the edit child. */
+typedef struct { HWND hwndFrom; uintptr_t idFrom; int code; } NMHDR;
 static void notify_end_edit(combo *c, int unicode)
 {
-    struct {
-        HWND hwndFrom;
-        uintptr_t idFrom;
-        int code;
-        int fChanged, iNewSelection;
-        WCHAR szText[260];
-        int iWhy;
-    } wide;
-    struct {
-        HWND hwndFrom;
-        uintptr_t idFrom;
-        int code;
-        int fChanged, iNewSelection;
-        char szText[260];
-        int iWhy;
-    } ansi;
+    struct { NMHDR hdr; int fChanged, iNewSelection; WCHAR szText[260]; int iWhy; } wide;
+    struct { NMHDR hdr; int fChanged, iNewSelection; char szText[260]; int iWhy; } ansi;
+    NMHDR hdr = { c->hwnd, 0, unicode ? -806 /* CBEN_ENDEDITW */ : -805 /* CBEN_ENDEDITA */ };
     int changed = c->cursel == -1 || strcmp(c->edit_text, c->items[c->cursel].text) != 0;
     if (unicode) {
-        wide.hwndFrom = c->hwnd; wide.idFrom = 0; wide.code = -806; /* CBEN_ENDEDITW */
-        wide.fChanged = changed; wide.iNewSelection = -1; wide.iWhy = 2; /* CBENF_RETURN */
+        wide.hdr = hdr;
+        wide.fChanged = changed;
+        wide.iNewSelection = -1;
+        wide.iWhy = 2; /* CBENF_RETURN */
         text_out(c->edit_text, wide.szText, 260, 1);
         win32_mono_send(c->hwnd, 0x204E, 0, (LPARAM)&wide);
     } else {
-        ansi.hwndFrom = c->hwnd; ansi.idFrom = 0; ansi.code = -805; /* CBEN_ENDEDITA */
-        ansi.fChanged = changed; ansi.iNewSelection = -1; ansi.iWhy = 2;
+        ansi.hdr = hdr;
+        ansi.fChanged = changed;
+        ansi.iNewSelection = -1;
+        ansi.iWhy = 2;
         text_out(c->edit_text, ansi.szText, 260, 0);
         win32_mono_send(c->hwnd, 0x204E, 0, (LPARAM)&ansi);
     }
