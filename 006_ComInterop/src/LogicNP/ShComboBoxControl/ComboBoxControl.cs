@@ -140,6 +140,62 @@ namespace LogicNP.ShComboBoxControl
 			}
 		}
 
+		/// <summary>
+		/// Adds an item with no shell item behind it, listed last under parent (the desktop, My
+		/// Computer, or none: at the end); iconIndex is in the system image list.
+		/// </summary>
+		public unsafe ComboBoxItem AddCustomItem(string text, int iconIndex, CustomItemParents parent)
+		{
+			ShellTreeWindow window = this.treeWindow;
+			ComboBoxItem selected = this.SelectedItem;
+			IntPtr selectedPidl = selected == null || selected.IsCustom ? IntPtr.Zero : ComHelper.ClonePidl(selected.Pidl.LPI);
+			window.ClearNodes();
+			int index = window.GetNodeCount(), indent = 0;
+			if (parent != CustomItemParents.None)
+			{
+				IntPtr parentPidl = IntPtr.Zero;
+				NativeMethods.SHGetSpecialFolderLocation(window.Handle, parent == CustomItemParents.Desktop ? 0 : 17, ref parentPidl);
+				for (int i = 0; i < index; i++)
+				{
+					ComboBoxItem item = new ComboBoxItem(window, i);
+					if (!item.IsCustom && PIDL.AreEqual(item.Pidl.LPI, parentPidl))
+					{
+						indent = item.ItemIndent + window.indentWidth;
+						index = i + 1 + item.Children;
+						break;
+					}
+				}
+				System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parentPidl);
+			}
+			BrowserLauncher.ShellItemNode* node = (BrowserLauncher.ShellItemNode*)System.Runtime.InteropServices.Marshal.AllocCoTaskMem(sizeof(BrowserLauncher.ShellItemNode));
+			node->Pidl = (IntPtr)(-1);
+			ComboBoxMessage entry = default(ComboBoxMessage);
+			entry.Mask = 0x3F;
+			entry.Item = (IntPtr)index;
+			entry.Text = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(text);
+			entry.Image = entry.SelectedImage = window.GetIconIndex(iconIndex);
+			entry.Indent = indent;
+			entry.Param = (IntPtr)node;
+			int position = window.InsertItem(&entry);
+			System.Runtime.InteropServices.Marshal.FreeCoTaskMem(entry.Text);
+			this.OnItemAdded(window, position);
+			if (selectedPidl != IntPtr.Zero)
+			{
+				window.SelectPidl(selectedPidl);
+				System.Runtime.InteropServices.Marshal.FreeCoTaskMem(selectedPidl);
+			}
+			return new ComboBoxItem(window, position);
+		}
+
+		/// <summary>Removes the first item that shows text.</summary>
+		public bool RemoveCustomItem(string text)
+		{
+			IntPtr name = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(text);
+			bool removed = this.treeWindow.SelectItemByName(name);
+			System.Runtime.InteropServices.Marshal.FreeCoTaskMem(name);
+			return removed;
+		}
+
 		private void RecreateHandleIfCreated()
 		{
 			if (this.IsHandleCreated) this.RecreateHandle();
