@@ -67,11 +67,13 @@ int win32_mono_system_font(const char *getter, int *height, char *face, size_t c
 /* SystemColors.<name>.ToArgb(), or 0 when Mono has no such colour. */
 int win32_mono_system_color(const char *name, int32_t *argb);
 
-/* The task allocator: malloc-compatible, so that IMalloc.Free, CoTaskMemFree and
+/* The task allocator: malloc-compatible, so that IMalloc.Free and
    Marshal.FreeCoTaskMem (g_free under Mono) free the same blocks. */
 void *win32_alloc(size_t n);
 void win32_free(void *p);
 void *win32_malloc_object(void); /* the one IMalloc object */
+/* A BSTR as Mono reads and frees it (length before the characters, the block from malloc). */
+WCHAR *win32_bstr(const WCHAR *s);
 
 /* Strings: Mono hands ANSI/Auto strings as UTF-8; wide strings are UTF-16. */
 size_t win32_wlen(const WCHAR *w);
@@ -100,6 +102,12 @@ void win32_shell_notify(int event, const char *path1, const char *path2);
 void *win32_imagelist_create(int cx, int cy, int flags, int initial, int grow);
 int win32_imagelist_add(void *himl);
 int win32_imagelist_valid(void *himl);
+/* SystemParametersInfo answers the work area and non-client metrics itself; a stand-in file
+   that serves other actions registers a procedure (from a constructor function) that returns 1
+   and sets *result for an action it answers. */
+typedef int (*win32_spi_proc)(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result);
+void win32_add_spi(win32_spi_proc proc);
+
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
 #endif
