@@ -250,6 +250,14 @@ namespace ShComboBoxTests
                 Assert.Equal(items.Count - 2, items[0].Children);
                 Assert.Equal(new[] { "Mine", "Last" }, added);
 
+                // A custom item picked from the list is selected alone.
+                Host.SendMessage(host.ComboWindow, 0x14F /*CB_SHOWDROPDOWN*/, (IntPtr)1, IntPtr.Zero);
+                foreach (ComboBoxItem item in items)
+                    Host.SendMessage(host.ComboWindow, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x28 /*VK_DOWN*/, IntPtr.Zero);
+                Host.SendMessage(host.ComboWindow, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x0D /*VK_RETURN*/, IntPtr.Zero);
+                Assert.True(host.Combo.SelectedItem.IsCustom);
+                Assert.Equal("Last", host.Combo.SelectedItem.Text);
+
                 Assert.True(host.Combo.RemoveCustomItem("Mine"));
                 Assert.False(host.Combo.RemoveCustomItem("Mine"));
                 Assert.Equal(new[] { "Mine" }, deleting);

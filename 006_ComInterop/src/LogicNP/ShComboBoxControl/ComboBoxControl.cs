@@ -227,12 +227,12 @@ namespace LogicNP.ShComboBoxControl
 		internal unsafe void OnSelectionChanged()
 		{
 			ShellTreeWindow window = this.treeWindow;
-			if (window.displayMode != 0 && window.toolTip != null && window.toolTip.Handle != IntPtr.Zero)
+			int selected = window.GetSelectedIndex();
+			if (selected != -1 && window.displayMode != 0 && window.toolTip != null && window.toolTip.Handle != IntPtr.Zero)
 			{
-				int selected = window.GetSelectedIndex();
-				string text = string.Empty;
-				if (window.displayMode == 1 || window.displayMode == 3) text = new ComboBoxItem(window, selected).Text;
-				text += window.GetDisplayPath(new ComboBoxItem(window, selected).Pidl.LPI);
+				ComboBoxItem item = new ComboBoxItem(window, selected);
+				string text = window.displayMode == 1 || window.displayMode == 3 ? item.Text : string.Empty;
+				if (!item.IsCustom) text += window.GetDisplayPath(item.Pidl.LPI);
 				IntPtr tip = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(text);
 				window.toolTip.UpdateToolTip(window.GetRootHandle(), tip);
 				if (window.listWindow != null && window.listWindow.Handle != IntPtr.Zero) window.toolTip.UpdateToolTip(window.listWindow.Handle, tip);
