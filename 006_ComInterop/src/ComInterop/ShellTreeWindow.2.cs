@@ -57,8 +57,8 @@ namespace ComInterop {
                         case 0x1: case 0x20000: this.HandleRename(ref range); break; // RENAMEITEM, RENAMEFOLDER
                         case 0x2000: this.HandleItemUpdate(ref range); break; // UPDATEITEM
                         case 0x1000: this.HandleDirectoryUpdate(ref range); break; // UPDATEDIR
-                        case 0x100: case 0x10000: this.HandleDriveAdd(ref range); break; // DRIVEADD, DRIVEADDGUI
-                        case 0x8: case 0x20: this.HandleMediaInsert(ref range); break; // MKDIR, MEDIAINSERTED
+                        case 0x8: this.HandleDriveAdd(ref range); break; // MKDIR: a new item of the desktop
+                        case 0x20: case 0x100: this.HandleMediaInsert(ref range); break; // MEDIAINSERTED, DRIVEADD: a drive, in order
                         case 0x10: case 0x40: case 0x80: this.HandleItemDelete(ref range); break; // RMDIR, MEDIAREMOVED, DRIVEREMOVED
                     }
                     return;
