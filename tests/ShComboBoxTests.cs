@@ -167,13 +167,6 @@ namespace ShComboBoxTests
         }
 
         [Fact]
-        public void AComboBoxThatIsNotEditableHasNoEditChild()
-        {
-            using (var host = new Host(c => c.Editable = false))
-                Assert.Equal(IntPtr.Zero, Host.SendMessage(host.ComboWindow, 0x407 /*CBEM_GETEDITCONTROL*/, IntPtr.Zero, IntPtr.Zero));
-        }
-
-        [Fact]
         public void ASpecialFolderIsSelectedByItsId()
         {
             using (var host = new Host())
@@ -184,19 +177,6 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact]
-        public void APathThatIsNotThereLeavesTheSelection()
-        {
-            using (var host = new Host())
-            {
-                string selected = host.Combo.SelectedPath;
-                int count = host.Items().Count;
-                host.Combo.SelectedPath = "/no/such/folder/" + Guid.NewGuid();
-                Assert.Equal(selected, host.Combo.SelectedPath);
-                Assert.Equal(count, host.Items().Count);
-            }
-        }
-    
         /// <summary>A folder tree as the combo box sees it: a control with SetPIDLS.</summary>
         public class LinkedTree : Control
         {
@@ -264,5 +244,26 @@ namespace ShComboBoxTests
                 Assert.Equal(items.Count - 1, host.Items().Count);
             }
         }
+
+        [Fact]
+        public void AComboBoxThatIsNotEditableHasNoEditChild()
+        {
+            using (var host = new Host(c => c.Editable = false))
+                Assert.Equal(IntPtr.Zero, Host.SendMessage(host.ComboWindow, 0x407 /*CBEM_GETEDITCONTROL*/, IntPtr.Zero, IntPtr.Zero));
+        }
+
+        [Fact]
+        public void APathThatIsNotThereLeavesTheSelection()
+        {
+            using (var host = new Host())
+            {
+                string selected = host.Combo.SelectedPath;
+                int count = host.Items().Count;
+                host.Combo.SelectedPath = "/no/such/folder/" + Guid.NewGuid();
+                Assert.Equal(selected, host.Combo.SelectedPath);
+                Assert.Equal(count, host.Items().Count);
+            }
+        }
+    
     }
 }
