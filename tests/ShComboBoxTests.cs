@@ -70,13 +70,20 @@ namespace ShComboBoxTests
         public void Dispose() => Form.Dispose();
     }
 
-    public class ShComboBoxTests
+    public class ShComboBoxTests : IDisposable
     {
         static readonly string Home = Environment.GetEnvironmentVariable("HOME");
+        readonly List<string> made = new List<string>();
 
-        static string NewFolders(params string[] names)
+        public void Dispose()
+        {
+            foreach (string path in made) Directory.Delete(path, true);
+        }
+
+        string NewFolders(params string[] names)
         {
             string path = Path.Combine(Path.GetTempPath(), "shcombo-" + Guid.NewGuid().ToString("N"));
+            made.Add(path);
             foreach (string name in names) path = Path.Combine(path, name);
             Directory.CreateDirectory(path);
             return path;
@@ -264,6 +271,5 @@ namespace ShComboBoxTests
                 Assert.Equal(count, host.Items().Count);
             }
         }
-    
     }
 }
