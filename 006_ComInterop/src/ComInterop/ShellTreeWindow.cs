@@ -1,5 +1,5 @@
 using System;
-using static LogicNP.ShComboBoxControl;
+using LogicNP.ShComboBoxControl;
 
 namespace ComInterop {
     internal partial class ShellTreeWindow : System.Windows.Forms.NativeWindow {
@@ -8,7 +8,7 @@ namespace ComInterop {
         internal bool borderEnabled;
         internal bool compactMode;
         internal IShellFolder desktopFolder;
-        internal IShellMalloc shellMalloc;
+        internal IMemoryAllocator shellMalloc;
         internal int itemHeight;
         private IntPtr systemImageList;
         internal IntPtr treeHandle;
@@ -150,7 +150,8 @@ namespace ComInterop {
             this.toolTip = new ComboBoxHostWindow();
             System.Windows.Forms.CreateParams createParams = new System.Windows.Forms.CreateParams();
             createParams.ClassName = StringResources.ReadString(1295);
-            createParams.Style = 0x50200040;
+            createParams.Caption = string.Empty;
+            createParams.Style = 0x40200040; // WS_CHILD | WS_VSCROLL | CBS_AUTOHSCROLL; not WS_VISIBLE, which Mono maps only for a Control
             if (this.borderEnabled && !this.compactMode) createParams.Style |= 0x2; else createParams.Style |= 0x3;
             if (this.owner.RightToLeft == System.Windows.Forms.RightToLeft.Yes) if (this.owner.MirrorLayout) { createParams.ExStyle |= 0x400000; createParams.ExStyle &= ~0x7000; }
             BoundsRect parentBounds = default(BoundsRect);
@@ -431,7 +432,7 @@ namespace ComInterop {
                 }
             }
             if (this.toolTip.Handle != IntPtr.Zero) { this.toolTip.RemoveToolTip(this.GetRootHandle()); NativeMethods.DestroyWindow(this.toolTip.Handle); }
-            NativeMethods.SetWindowLong(this.GetRootHandle(), -4/*GWL_WNDPROC*/, this.previousWndProc);
+            NativeMethods.SetWindowLongCompat(this.GetRootHandle(), -4/*GWL_WNDPROC*/, this.previousWndProc);
             {
                 BrowserLauncher.ShellItemNode* node;
                 int index = this.GetNodeCount() - 1;
