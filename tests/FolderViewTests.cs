@@ -9,8 +9,8 @@ using Xunit;
 namespace Tests
 {
     // The folder tree as a program uses it: a FolderView hosted on a form whose handle is
-    // created, over a directory the test makes. The licence check in the constructor runs as it
-    // does in the program.
+    // created, over a directory the test makes. The licence checks in the constructor and in the
+    // message posted at handle creation run as they do in the program.
     public class FolderViewTests : IDisposable
     {
         private readonly string dir;
@@ -40,14 +40,31 @@ namespace Tests
             // synchronization context.
             WindowsFormsSynchronizationContext.AutoInstall = false;
             using (Form form = new Form())
+            using (CloseAboutBoxes())
             {
                 FolderView view = new FolderView();
                 view.Dock = DockStyle.Fill;
                 form.Controls.Add(view);
                 form.CreateControl();
                 IntPtr handle = view.Handle;
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
                 body(view);
             }
+        }
+
+        // The licence check shows the trial about box now and then; it is closed as a user would.
+        private static System.Windows.Forms.Timer CloseAboutBoxes()
+        {
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+                    if (f.GetType().Name == "AboutForm")
+                        f.Close();
+            };
+            closer.Start();
+            return closer;
         }
 
         private static List<string> Children(FOVTreeNode node)
@@ -145,6 +162,7 @@ namespace Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
             using (LogicNP.FolderViewControl.FolderBrowserDialog dialog = new LogicNP.FolderViewControl.FolderBrowserDialog())
             using (System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer())
+            using (CloseAboutBoxes())
             {
                 dialog.RootFolderPath = dir;
                 ok.Interval = 200;

@@ -621,7 +621,7 @@ namespace LogicNP.FolderViewControl
 		/// <summary>
 		/// Hands the notifications the tree reflects back to the control, the timers, the
 		/// keyboard context menu, Enter, clicks on check boxes, shell change notices and the
-		/// message posted at handle creation to their handlers.
+		/// message posted at handle creation (the licence check) to their handlers.
 		/// </summary>
 		protected override unsafe void WndProc(ref Message m)
 		{
@@ -649,7 +649,7 @@ namespace LogicNP.FolderViewControl
 					DeleteNodeHandle((uint)(long)m.WParam, new DragPoint(m.LParam));
 					return;
 				case ShellCommandDelete:
-					EnsureItemVisible(GetSelectedItem());
+					PrintLastError();
 					return;
 				case NodeUpdateFlag:
 					OnShellChange(m.WParam, (int)(long)m.LParam);
