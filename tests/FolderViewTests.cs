@@ -309,7 +309,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CheckingANodeChecksItsChildrenWithAutoCheckChildren()
+        public void CheckingANodeChecksItsChildrenWithAutoCheckChildrenAndUncheckingClearsThem()
         {
             Run(view =>
             {
@@ -323,6 +323,11 @@ namespace Tests
 
                 Assert.Equal(NodeCheckStates.Checked, gamma.CheckState);
                 Assert.True(inner.Checked);
+
+                gamma.Checked = false;
+
+                Assert.Equal(NodeCheckStates.UnChecked, gamma.CheckState);
+                Assert.False(inner.Checked);
             });
         }
 

@@ -457,8 +457,8 @@ namespace LogicNP.FolderViewControl
 
 		internal void WriteChecked(bool bNewVal)
 		{
-			// True is written as ItemState.Idle and false as ItemState.Closed.
-			bool ret = OwnerView.SetNodeCheckState(NodeHandle, bNewVal ? ItemState.Idle : ItemState.Closed);
+			// True is written as ItemState.Idle (check) and false as ItemState.Active (uncheck).
+			bool ret = OwnerView.SetNodeCheckState(NodeHandle, bNewVal ? ItemState.Idle : ItemState.Active);
 		}
 
 		// display node in a different root
