@@ -514,105 +514,193 @@ namespace LogicNP.FolderViewControl
 
 		#region Context menu
 		/// <summary>
-		/// The next command ID for an item that a PopupContextMenu handler adds; IDs from the
-		/// shell's menu stay below it.
-		/// </summary>
-		internal int currCmd = NativeMethods.CMD_MAX_ID + 1;
-
-		/// <summary>
-		/// The shell's context menu while ShowContextMenu shows it, else null.
-		/// </summary>
-		private IContextMenu activeContextMenu;
-
-		/// <summary>
 		/// The verb of a command of the shown shell context menu, or an empty string.
 		/// </summary>
 		internal unsafe string GetCommandString(int id)
 		{
-			if (activeContextMenu == null || id < NativeMethods.CMD_MIN_ID || id > NativeMethods.CMD_MAX_ID)
+			if (itemState == null || id < DefaultPadding || id >= minimumWidth)
 				return string.Empty;
 			byte* verb = stackalloc byte[1000];
-			if (activeContextMenu.GetCommandString((IntPtr)(id - NativeMethods.CMD_MIN_ID), NativeMethods.GCS_VERBW, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
+			if (itemState.GetCommandString((IntPtr)(id - DefaultPadding), NativeMethods.GCS_VERBW, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
 				return Marshal.PtrToStringUni((IntPtr)verb);
-			if (activeContextMenu.GetCommandString((IntPtr)(id - NativeMethods.CMD_MIN_ID), NativeMethods.GCS_VERBA, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
+			if (itemState.GetCommandString((IntPtr)(id - DefaultPadding), NativeMethods.GCS_VERBA, IntPtr.Zero, (IntPtr)verb, 300) == NativeMethods.S_OK)
 				return Marshal.PtrToStringAnsi((IntPtr)verb);
 			return string.Empty;
 		}
 
 		/// <summary>
-		/// Shows the context menu of the item pidl of folder (the folder's own menu when pidl is
-		/// zero, only the handlers' items when folder is null) at pt in screen coordinates, and
-		/// runs the chosen command: rename edits the node's label, another shell verb runs when
-		/// BeforeShellCommandExecute allows it, and an added item raises
-		/// CustomContextMenuItemSelect.
+		/// Shows the shell context menu for an item at the given point and runs the chosen command.
+		/// Every early return still passes through the finally block, so the menu and COM
+		/// references are always cleaned up.
 		/// </summary>
-		internal unsafe void ShowContextMenu(IShellFolder folder, IntPtr pidl, ref DragPoint pt, IntPtr hItem)
+		internal unsafe void ShowContextMenu(IShellFolder parentFolder, IntPtr itemPidl, ref DragPoint point, IntPtr nodeHandle)
 		{
-			IntPtr hMenu = NativeMethods.CreatePopupMenu();
-			if (hMenu == IntPtr.Zero) return;
-			currCmd = NativeMethods.CMD_MAX_ID + 1;
+			int result = 0;
+			CMINVOKECOMMANDINFO invokeInfo = new CMINVOKECOMMANDINFO();
+			int commandId = 0;
+			IntPtr menu = IntPtr.Zero;
+			bool refocus = false;
+
+			itemState = null;
+			cachedShellItems = null;
+			IntPtr unknown = IntPtr.Zero;
+
+			menu = NativeMethods.CreatePopupMenu();
+			if (menu == IntPtr.Zero)
+				return;
 			try
 			{
-				if (folder != null)
+				if (parentFolder != null)
 				{
-					IntPtr unknown = IntPtr.Zero;
-					IntPtr item = pidl;
-					int hr = pidl == IntPtr.Zero
-						? folder.CreateViewObject(Handle, ref NativeMethods.IID_IContextMenu, ref unknown)
-						: folder.GetUIObjectOf(Handle, 1, &item, ref NativeMethods.IID_IContextMenu, IntPtr.Zero, &unknown);
-					if (NativeMethods.SUCCEEDED(hr) && unknown != IntPtr.Zero)
+					int hRes;
+					if (itemPidl != NativeMethods.NullHandle)
+						hRes = parentFolder.GetUIObjectOf(Handle, 1u, &itemPidl, ref NativeMethods.IID_IContextMenu, IntPtr.Zero, &unknown);
+					else
+						hRes = parentFolder.GetUIObjectOf(Handle, 0u, (IntPtr*)(void*)NativeMethods.NullHandle, ref NativeMethods.IID_IContextMenu, IntPtr.Zero, &unknown);
+					// A failed HRESULT or a null pointer means there is no handler to query, so no
+					// menu is shown.
+					if (hRes != 0)
+						return;
+
+					if (unknown == IntPtr.Zero)
+						return;
+
+					object objUnknown = Marshal.GetObjectForIUnknown(unknown);
+
+					// A folder object that does not expose IContextMenu is wrapped in a proxy so
+					// both paths use the same interface.
+					itemState = objUnknown as IContextMenu;
+					if (itemState == null)
 					{
-						object o = Marshal.GetObjectForIUnknown(unknown);
-						Marshal.Release(unknown);
-						activeContextMenu = o as IContextMenu ?? new ContextMenuImpl(o);
-						uint flags = NativeMethods.CMF_NORMAL | NativeMethods.CMF_EXPLORE;
-						if (AllowNodeRenaming) flags |= NativeMethods.CMF_CANRENAME;
-						if ((Control.ModifierKeys & Keys.Shift) != 0) flags |= NativeMethods.CMF_EXTENDEDVERBS;
-						activeContextMenu.QueryContextMenu(hMenu, 0, NativeMethods.CMD_MIN_ID, NativeMethods.CMD_MAX_ID, flags);
+						itemState = new ContextMenuImpl(objUnknown);
+						cachedShellItems = itemState as IRegionLookup;
+					}
+					else
+						cachedShellItems = itemState as IRegionLookup;
+
+					uint menuFlags = 4u;
+					// The high bit of GetKeyState is set while the key is held down, which adds
+					// the extended flag.
+					if ((NativeMethods.GetKeyState(16) & 0x8000) != 0)
+						menuFlags |= 256u;
+					if (this.showIcons)
+						menuFlags |= 16u;
+
+					if (cachedShellItems == null)
+						result = itemState.QueryContextMenu(menu, 0, DefaultPadding, MaxShortValue, menuFlags);
+					else
+						result = cachedShellItems.Lookup(menu, 0, DefaultPadding, MaxShortValue, menuFlags);
+					// A negative result means the handler failed to fill the menu, so nothing is
+					// displayed.
+					if (!NativeMethods.SUCCEEDED(result))
+						return;
+				}
+
+				// Ids from DefaultPadding up to this bound belong to the shell handler, and
+				// higher ids are treated as custom items. If DefaultPadding were 1 and the
+				// handler added 40 items, shell ids would be 1 to 40 and the bound 41. With no
+				// parentFolder, result stays 0, so every tracked id counts as custom.
+				minimumWidth = currCmd = NativeMethods.LOWORD((IntPtr)result) + DefaultPadding;
+				// A popup handler that cancels takes over the menu, so nothing is tracked here.
+				if (RaisePopupContextMenu(menu, nodeHandle))
+					return;
+
+				commandId = NativeMethods.TrackPopupMenu(menu, 258u, point.x, point.y, 0, Handle, IntPtr.Zero);
+				// Zero means the menu was dismissed without a choice.
+				if (commandId == 0)
+					return;
+
+				if (commandId >= minimumWidth)
+				{
+					// 600 bytes hold the 300 two-byte characters that GetMenuString is allowed to
+					// write.
+					byte* customText = stackalloc byte[600];
+					NativeMethods.GetMenuString(menu, commandId, new IntPtr(customText), 300, 0);
+					RaiseCustomContextMenuItemSelect(nodeHandle, commandId, new IntPtr(customText));
+				}
+				else
+				{
+					string verb = GetCommandString(commandId);
+					if (verb == null || verb.Length == 0)
+					{
+						// The buffer is larger than the 300-character limit passed below, so the
+						// read cannot overrun it.
+						byte* menuText = stackalloc byte[1000];
+						NativeMethods.GetMenuString(menu, commandId, new IntPtr(menuText), 300, 0);
+						verb = Marshal.PtrToStringAuto(new IntPtr(menuText));
+					}
+
+					// A subscriber can cancel the command here, before anything is invoked.
+					if (!RaiseBeforeShellCommandExecute(verb, nodeHandle))
+						return;
+
+					// This verb is not sent to the shell. It only sets refocus, which the finally
+					// block acts on after cleanup.
+					if (verb == StringTable.ReadPackedString(5302))
+						refocus = true;
+					else
+					{
+						// The size field must be set before the struct is handed to InvokeCommand.
+						invokeInfo.cbSize = Marshal.SizeOf(invokeInfo);
+						invokeInfo.fMask = 0;
+						invokeInfo.hwnd = Handle;
+						// The handler expects the command as an offset from the first id given to
+						// QueryContextMenu, not the raw menu id.
+						invokeInfo.lpVerb = NativeMethods.MAKEINTRESOURCE(commandId - DefaultPadding);
+						invokeInfo.lpParameters = IntPtr.Zero;
+						invokeInfo.lpDirectory = IntPtr.Zero;
+						invokeInfo.nShow = 1;
+						invokeInfo.dwHotKey = 0;
+						invokeInfo.hIcon = IntPtr.Zero;
+
+						if (cachedShellItems == null)
+							result = itemState.InvokeCommand(new IntPtr(&invokeInfo));
+						else
+							result = cachedShellItems.Remove(new IntPtr(&invokeInfo));
+						if (!NativeMethods.SUCCEEDED(result))
+							return;
+
+						// After this verb succeeds, the node count is refreshed and the node is
+						// recorded as the active view.
+						if (verb == StringTable.ReadPackedString(5233))
+						{
+							ClearMarkedItem();
+							SetItemCut(nodeHandle, true);
+							iconHandle = nodeHandle;
+						}
 					}
 				}
-
-				if (RaisePopupContextMenu(hMenu, hItem)) return;
-				if (NativeMethods.GetMenuItemCount(hMenu) == 0) return;
-
-				int cmd = NativeMethods.TrackPopupMenu(hMenu, NativeMethods.TPM_LEFTALIGN | NativeMethods.TPM_RETURNCMD | NativeMethods.TPM_RIGHTBUTTON, pt.x, pt.y, 0, Handle, IntPtr.Zero);
-				if (cmd <= 0) return;
-
-				if (cmd > NativeMethods.CMD_MAX_ID)
-				{
-					IntPtr text = Marshal.AllocCoTaskMem(NativeMethods.MAX_PATH * Marshal.SystemDefaultCharSize);
-					Marshal.WriteInt16(text, 0);
-					NativeMethods.GetMenuString(hMenu, cmd, text, NativeMethods.MAX_PATH, NativeMethods.MF_BYCOMMAND);
-					RaiseCustomContextMenuItemSelect(hItem, cmd, text);
-					Marshal.FreeCoTaskMem(text);
-					return;
-				}
-				if (activeContextMenu == null) return;
-
-				string verb = GetCommandString(cmd);
-				if (string.Compare(verb, "rename", true) == 0)
-				{
-					EditLabel(hItem);
-					return;
-				}
-				if (!RaiseBeforeShellCommandExecute(verb, hItem)) return;
-
-				CMINVOKECOMMANDINFO cmi = new CMINVOKECOMMANDINFO();
-				cmi.cbSize = sizeof(CMINVOKECOMMANDINFO);
-				cmi.hwnd = Handle;
-				cmi.lpVerb = NativeMethods.MAKEINTRESOURCE(cmd - NativeMethods.CMD_MIN_ID);
-				cmi.nShow = NativeMethods.SW_SHOWNORMAL;
-				if (!UiDialogsEnabled) cmi.fMask = (InvokeCommandMask)NativeMethods.CMIC_MASK_FLAG_NO_UI;
-				activeContextMenu.InvokeCommand(new IntPtr(&cmi));
 			}
 			finally
 			{
-				if (activeContextMenu != null)
+				if (menu != IntPtr.Zero)
 				{
-					Helper.ReleaseComObject(activeContextMenu);
-					activeContextMenu = null;
+					NativeMethods.DestroyMenu(menu);
 				}
-				NativeMethods.DestroyMenu(hMenu);
+				// The wrappers are released and the fields cleared so a later call starts from
+				// null.
+				if (itemState != null)
+				{
+					Helper.ReleaseComObject(itemState);
+					itemState = null;
+				}
+				if (cachedShellItems != null)
+				{
+					Helper.ReleaseComObject(cachedShellItems);
+					cachedShellItems = null;
+				}
+				// The raw pointer holds its own reference, separate from the runtime wrapper, so
+				// it needs a separate release.
+				if (unknown != IntPtr.Zero)
+				{
+					Marshal.Release(unknown);
+				}
+				// Focus is restored only after the menu and COM objects are gone.
+				if (refocus)
+				{
+					NativeMethods.SetFocus(this.Handle);
+					EditLabel(nodeHandle);
+				}
 			}
 		}
 		#endregion

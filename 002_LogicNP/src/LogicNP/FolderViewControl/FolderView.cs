@@ -147,7 +147,7 @@ namespace LogicNP.FolderViewControl
 		internal int lastErrorCode;
 		internal uint flagsValue;
 		internal IntPtr windowHandle;
-		internal int selectionState;
+		internal int currCmd;
 		internal bool isDragging;
 		internal Hashtable nodeCache;
 		internal bool IsSettingPidls;
@@ -260,7 +260,7 @@ namespace LogicNP.FolderViewControl
 			usesVisualStyles = true;
 			isAutoSized = false;
 			checkPropagation = false;
-			selectionState = 0;
+			currCmd = 0;
 			isHandleReady = true;
 			AllowEnterRename = true;
 			// Chained assignment sets both flags to false in one statement; the same pattern sets
