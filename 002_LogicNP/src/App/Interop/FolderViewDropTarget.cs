@@ -18,6 +18,10 @@ namespace App.Interop {
 	/// </summary>
 	internal partial class FolderViewDropTarget : IFormatReader {
 		private FolderView			ownerView;
+		/// <summary>
+		/// Copy of ownerView.flagsValue taken in WriteSection (drag over), because ReadAll (drop)
+		/// clears that field before a right-button drop needs it again.
+		/// </summary>
 		private uint				lastKeyState;
 		/// <summary>
 		/// Effect last set by ReadSection; it is None when the view's handle was not ready.
