@@ -332,7 +332,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CreateNewFolderMakesTheFolderAndItsNode()
+        public void CreateNewFolderMakesTheFolderAndItsNodeUnderTheGivenOrTheViewsNewFolderName()
         {
             Run(view =>
             {
@@ -340,6 +340,9 @@ namespace Tests
                 FOVTreeNode made = view.GetFirstNode().CreateNewFolder("made", false);
                 Assert.True(Directory.Exists(At("made")));
                 Assert.Equal(At("made"), made.Path);
+
+                Assert.Equal(At("New folder"), view.GetFirstNode().CreateNewFolder(null, false).Path);
+                Assert.Equal(At("New folder (2)"), view.GetFirstNode().CreateNewFolder(null, false).Path);
             });
         }
 

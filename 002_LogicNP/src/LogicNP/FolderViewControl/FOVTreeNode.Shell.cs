@@ -60,17 +60,13 @@ namespace LogicNP.FolderViewControl
 				return false;
 
 			// The new full PIDL is the old parent part followed by the new item.
-			int parentSize = Helper.TotalSize(record->lpifq) - Helper.Size(record->lpi) - 2;
-			IntPtr parentPidl = Helper.Alloc(parentSize + 2);
-			byte[] bytes = new byte[parentSize];
-			Marshal.Copy(record->lpifq, bytes, 0, parentSize);
-			Marshal.Copy(bytes, 0, parentPidl, parentSize);
-			Marshal.WriteInt16(parentPidl, parentSize, 0);
+			IntPtr parentPidl = IntPtr.Zero;
+			Helper.SplitItemID(ref parentPidl, ref lastItem, record->lpifq, OwnerView.PidlAllocator);
 
 			IntPtr oldPidl = record->lpifq;
 			record->lpifq = Helper.ConcatPidls(parentPidl, newItem, ref record->lpi);
 			OwnerView.PidlAllocator.Free(oldPidl);
-			OwnerView.PidlAllocator.Free(parentPidl);
+			if (parentPidl != IntPtr.Zero) OwnerView.PidlAllocator.Free(parentPidl);
 			OwnerView.PidlAllocator.Free(newItem);
 
 			IntPtr text = Marshal.StringToCoTaskMemAuto(GetDispName(DisplayNameFlags.Normal));
@@ -81,7 +77,7 @@ namespace LogicNP.FolderViewControl
 
 		/// <summary>
 		/// Creates a folder in the node's file-system folder, named folderName (or the first free
-		/// "New Folder" name when zero), adds its node and returns it; with editNow its label is
+		/// name made from the view's STR_NEWFOLDER string when zero), adds its node and returns it; with editNow its label is
 		/// put in edit mode. Zero when the node has no file-system path or the folder cannot be
 		/// made.
 		/// </summary>
@@ -96,9 +92,10 @@ namespace LogicNP.FolderViewControl
 				path = System.IO.Path.Combine(parentPath, name);
 			else
 			{
-				path = System.IO.Path.Combine(parentPath, "New Folder");
+				string newFolder = OwnerView.stringResources[StringResourceManager.STR_NEWFOLDER];
+				path = System.IO.Path.Combine(parentPath, newFolder);
 				for (int i = 2; Directory.Exists(path) || File.Exists(path); i++)
-					path = System.IO.Path.Combine(parentPath, "New Folder (" + i + ")");
+					path = System.IO.Path.Combine(parentPath, newFolder + " (" + i + ")");
 			}
 
 			if (NativeMethods.CreateDirectory(path, IntPtr.Zero) == 0)

@@ -68,7 +68,7 @@ namespace LogicNP.FolderViewControl
 		private const int SHGFI_ATTR_SPECIFIED = 0x020000;
 		/// <summary>
 		/// Command ids that InvokeShellCommand handles specially: rename becomes inline label
-		/// editing, and a successful refresh re-expands the node.
+		/// editing, and a successful command 3 (cut) marks the node as cut.
 		/// </summary>
 		private const int CMD_REFRESH = 3;
 		private const int CMD_RENAME = 10;

@@ -858,6 +858,7 @@ namespace LogicNP.FolderViewControl
 
 			IntPtr lastItem = IntPtr.Zero;
 			IShellFolder parent = Helper.ExtractFolder(ref lastItem, record->lpifq);
+			if (parent == null) return;
 			NodeAttributes attribs = NodeAttributes.CanRename;
 			parent.GetAttributesOf(1, new IntPtr(&lastItem), ref attribs);
 			Helper.ReleaseComObject(parent);
