@@ -196,6 +196,49 @@ namespace Tests
         }
 
         [Fact]
+        public void GoUpSelectsTheParentOfTheSelectedNodeAndStopsAtTheRoot()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.SelectNode(Path.Combine(dir, "gamma", "inner"), true);
+
+                view.GoUp();
+                Assert.Equal(At("gamma"), view.SelectedNode.Path);
+                view.GoUp();
+                view.GoUp();
+                Assert.Equal(dir, view.SelectedNode.Path);
+            });
+        }
+
+        [Fact]
+        public void SetSpecialFolderAsRootShowsTheSpecialFolder()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.SetSpecialFolderAsRoot(SpecialFolders.PROFILE);
+                Assert.Equal(Environment.GetEnvironmentVariable("HOME"), view.GetFirstNode().Path);
+            });
+        }
+
+        [Fact]
+        public void DeleteTakesTheNodeOutAndLeavesTheFolder()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                FOVTreeNode gamma = view.GetNode(At("gamma"), true);
+
+                view.GetNode(Path.Combine(dir, "gamma", "inner"), true).Delete();
+
+                Assert.Empty(Children(gamma));
+                Assert.False(gamma.HasChildren);
+                Assert.True(Directory.Exists(Path.Combine(dir, "gamma", "inner")));
+            });
+        }
+
+        [Fact]
         public void BeforeSelectAndBeforeExpandHandlersCancel()
         {
             Run(view =>
@@ -274,7 +317,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LabelEditRenamesTheFolderToTheLabelAfterLabelEditLeaves()
+        public void LabelEditRenamesTheFolderToTheLabelAfterLabelEditLeavesOnlyWithAllowNodeRenaming()
         {
             Run(view =>
             {
@@ -282,29 +325,19 @@ namespace Tests
                 view.AfterLabelEdit += (sender, e) => e.Label = "delta";
                 FOVTreeNode beta = view.GetNode(At("beta"), true);
 
+                view.AllowNodeRenaming = false;
+                beta.BeginLabelEdit();
+                beta.EndLabelEdit(false);
+                Assert.True(Directory.Exists(At("beta")));
+
+                view.AllowNodeRenaming = true;
                 beta.BeginLabelEdit();
                 beta.EndLabelEdit(false);
 
                 Assert.True(Directory.Exists(At("delta")));
                 Assert.False(Directory.Exists(At("beta")));
                 Assert.Equal("delta", beta.Text);
-            });
-        }
-
-        [Fact]
-        public void RenamingIsRefusedWhenAllowNodeRenamingIsOff()
-        {
-            Run(view =>
-            {
-                view.RootFolder = dir;
-                view.AllowNodeRenaming = false;
-                view.AfterLabelEdit += (sender, e) => e.Label = "delta";
-                FOVTreeNode beta = view.GetNode(At("beta"), true);
-
-                beta.BeginLabelEdit();
-                beta.EndLabelEdit(false);
-
-                Assert.True(Directory.Exists(At("beta")));
+                Assert.Equal(At("delta"), beta.Path);
             });
         }
 
