@@ -9,8 +9,8 @@ using Xunit;
 namespace Tests
 {
     // The folder tree as a program uses it: a FolderView hosted on a form whose handle is
-    // created, over a directory the test makes. The licence check in the constructor runs as it
-    // does in the program.
+    // created, over a directory the test makes. The licence checks in the constructor and in the
+    // message posted at handle creation run as they do in the program.
     public class FolderViewTests : IDisposable
     {
         private readonly string dir;
@@ -40,14 +40,31 @@ namespace Tests
             // synchronization context.
             WindowsFormsSynchronizationContext.AutoInstall = false;
             using (Form form = new Form())
+            using (CloseAboutBoxes())
             {
                 FolderView view = new FolderView();
                 view.Dock = DockStyle.Fill;
                 form.Controls.Add(view);
                 form.CreateControl();
                 IntPtr handle = view.Handle;
+                for (int i = 0; i < 5; i++)
+                    System.Windows.Forms.Application.DoEvents();
                 body(view);
             }
+        }
+
+        // The licence check shows the trial about box now and then; it is closed as a user would.
+        private static System.Windows.Forms.Timer CloseAboutBoxes()
+        {
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+                    if (f.GetType().Name == "AboutForm")
+                        f.Close();
+            };
+            closer.Start();
+            return closer;
         }
 
         private static List<string> Children(FOVTreeNode node)
@@ -145,6 +162,7 @@ namespace Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
             using (LogicNP.FolderViewControl.FolderBrowserDialog dialog = new LogicNP.FolderViewControl.FolderBrowserDialog())
             using (System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer())
+            using (CloseAboutBoxes())
             {
                 dialog.RootFolderPath = dir;
                 ok.Interval = 200;
@@ -174,6 +192,49 @@ namespace Tests
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), view.SelectedNode.Path);
                 Assert.Equal(Path.Combine(dir, "gamma", "inner"), selected);
                 Assert.Equal(At("gamma"), view.SelectedNode.Parent.Path);
+            });
+        }
+
+        [Fact]
+        public void GoUpSelectsTheParentOfTheSelectedNodeAndStopsAtTheRoot()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.SelectNode(Path.Combine(dir, "gamma", "inner"), true);
+
+                view.GoUp();
+                Assert.Equal(At("gamma"), view.SelectedNode.Path);
+                view.GoUp();
+                view.GoUp();
+                Assert.Equal(dir, view.SelectedNode.Path);
+            });
+        }
+
+        [Fact]
+        public void SetSpecialFolderAsRootShowsTheSpecialFolder()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.SetSpecialFolderAsRoot(SpecialFolders.PROFILE);
+                Assert.Equal(Environment.GetEnvironmentVariable("HOME"), view.GetFirstNode().Path);
+            });
+        }
+
+        [Fact]
+        public void DeleteTakesTheNodeOutAndLeavesTheFolder()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                FOVTreeNode gamma = view.GetNode(At("gamma"), true);
+
+                view.GetNode(Path.Combine(dir, "gamma", "inner"), true).Delete();
+
+                Assert.Empty(Children(gamma));
+                Assert.False(gamma.HasChildren);
+                Assert.True(Directory.Exists(Path.Combine(dir, "gamma", "inner")));
             });
         }
 
@@ -256,7 +317,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LabelEditRenamesTheFolderToTheLabelAfterLabelEditLeaves()
+        public void LabelEditRenamesTheFolderToTheLabelAfterLabelEditLeavesOnlyWithAllowNodeRenaming()
         {
             Run(view =>
             {
@@ -264,34 +325,24 @@ namespace Tests
                 view.AfterLabelEdit += (sender, e) => e.Label = "delta";
                 FOVTreeNode beta = view.GetNode(At("beta"), true);
 
+                view.AllowNodeRenaming = false;
+                beta.BeginLabelEdit();
+                beta.EndLabelEdit(false);
+                Assert.True(Directory.Exists(At("beta")));
+
+                view.AllowNodeRenaming = true;
                 beta.BeginLabelEdit();
                 beta.EndLabelEdit(false);
 
                 Assert.True(Directory.Exists(At("delta")));
                 Assert.False(Directory.Exists(At("beta")));
                 Assert.Equal("delta", beta.Text);
+                Assert.Equal(At("delta"), beta.Path);
             });
         }
 
         [Fact]
-        public void RenamingIsRefusedWhenAllowNodeRenamingIsOff()
-        {
-            Run(view =>
-            {
-                view.RootFolder = dir;
-                view.AllowNodeRenaming = false;
-                view.AfterLabelEdit += (sender, e) => e.Label = "delta";
-                FOVTreeNode beta = view.GetNode(At("beta"), true);
-
-                beta.BeginLabelEdit();
-                beta.EndLabelEdit(false);
-
-                Assert.True(Directory.Exists(At("beta")));
-            });
-        }
-
-        [Fact]
-        public void CheckingANodeChecksItsChildrenWithAutoCheckChildren()
+        public void CheckingANodeChecksItsChildrenWithAutoCheckChildrenAndUncheckingClearsThem()
         {
             Run(view =>
             {
@@ -305,11 +356,16 @@ namespace Tests
 
                 Assert.Equal(NodeCheckStates.Checked, gamma.CheckState);
                 Assert.True(inner.Checked);
+
+                gamma.Checked = false;
+
+                Assert.Equal(NodeCheckStates.UnChecked, gamma.CheckState);
+                Assert.False(inner.Checked);
             });
         }
 
         [Fact]
-        public void CreateNewFolderMakesTheFolderAndItsNode()
+        public void CreateNewFolderMakesTheFolderAndItsNodeUnderTheGivenOrTheViewsNewFolderName()
         {
             Run(view =>
             {
@@ -317,6 +373,9 @@ namespace Tests
                 FOVTreeNode made = view.GetFirstNode().CreateNewFolder("made", false);
                 Assert.True(Directory.Exists(At("made")));
                 Assert.Equal(At("made"), made.Path);
+
+                Assert.Equal(At("New folder"), view.GetFirstNode().CreateNewFolder(null, false).Path);
+                Assert.Equal(At("New folder (2)"), view.GetFirstNode().CreateNewFolder(null, false).Path);
             });
         }
 
