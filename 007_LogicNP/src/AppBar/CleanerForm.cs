@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 
+using App.Interop;
+
 namespace AppBar
 {
     internal class CleanerForm : System.Windows.Forms.Form
@@ -185,9 +187,9 @@ namespace AppBar
                 key = key.Replace("-", String.Empty);
                 key = key.Replace("\r", String.Empty);
                 key = key.Replace("\n", String.Empty);
-                if (TextProcessor.IsValidKey(key) == true) {
-                    key = TextProcessor.DecodeKey(key);
-                    TextProcessor.SaveSetting("key", key);
+                if (KeyValidator.IsValid(key) == true) {
+                    key = KeyValidator.DecodeKey(key);
+                    KeyValidator.SaveValue("key", key);
 
                     System.Windows.Forms.DialogResult successResult = MessageBox.Show("The key entered appears to be valid. You will need to restart your program for the registration to take effect.", "Registration Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 } else {
@@ -199,11 +201,11 @@ namespace AppBar
         }
 
         private void OnWebsiteLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
-            LinkOpener.OpenUrl("http://www.vendor.example");
+            BrowserLauncher.OpenUrl("http://www.vendor.example");
         }
 
         private void OnUnlockIdLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
-            LinkOpener.NavigateTo("http://manage.vendor.example/lockID.asp");
+            BrowserLauncher.OpenUrl("http://manage.vendor.example/lockID.asp");
         }
 
 	}

@@ -13,12 +13,13 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using AppBar;
+using App.Interop;
 
 namespace LogicNP.ShellObjects
 {
 	[Description("Create and manipulate shortcut (*.lnk) files.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	[LicenseProvider(typeof(LicenseValidator))]
+	[LicenseProvider(typeof(TrialLicenseProvider))]
 	public partial class ShellLink : Component
 	{
 		/// <summary>
@@ -29,14 +30,14 @@ namespace LogicNP.ShellObjects
 
 		/// <summary>
 		/// Native helper used to free the stored identifier list and passed to
-		/// BitmapHelper.ClonePidl when copying it.
+		/// BrowserLauncher.CloneItemIdList when copying it.
 		/// </summary>
-		private ShellLinkNative		shellLinkNative				= null;
+		private IMemoryAllocator	shellLinkNative				= null;
 		/// <summary>
-		/// Passed to BitmapHelper.CreatePidl so that CurrentPidl can build an identifier list from
+		/// Passed to BrowserLauncher.GetItemIdList so that CurrentPidl can build an identifier list from
 		/// a target path.
 		/// </summary>
-		private ShellItemFactory	itemFactory					= null;
+		private IShellFolderNative	itemFactory					= null;
 
 		/// <summary>
 		/// Every public getter throws InvalidOperationException while this flag is false, and Clear
@@ -275,8 +276,8 @@ namespace LogicNP.ShellObjects
 			// it is not IntPtr.Zero.
 			mostRecentPidlAllocation			= NativeMethods.NullPointer;
 			mostRecentPathIsSet					= false;
-			shellLinkNative						= NativeMethods.CreateShellLinkNative();
-			itemFactory							= NativeMethods.CreateShellItemFactory();
+			shellLinkNative						= NativeMethods.GetShellMalloc();
+			itemFactory							= NativeMethods.GetDesktopFolder();
 			Clear ();
 		}
 
@@ -316,7 +317,7 @@ namespace LogicNP.ShellObjects
 		public bool LoadFromFile (string lnkPath)
 		{
 			// Loads with a fixed default flag value and, unlike the overload that takes flags,
-			// does not call LicenseValidator.Validate.
+			// does not call TrialLicenseProvider.CheckTrial.
 			return LoadFromFileInternal(lnkPath, 121);
 		}
 
@@ -328,7 +329,7 @@ namespace LogicNP.ShellObjects
 		/// <returns>Returns true if lnkPath is loaded successfully.</returns>
 		public bool LoadFromFile (string lnkPath, ShellLinkLoadFlags loadFlags)
 		{
-			LicenseValidator.Validate(typeof(ShellLink),10);
+			TrialLicenseProvider.CheckTrial(typeof(ShellLink),10);
 			return LoadFromFileInternal(lnkPath, (int) loadFlags);
 		}
 
@@ -340,7 +341,7 @@ namespace LogicNP.ShellObjects
 		/// <returns>Returns true if lnkPath is saved successfully.</returns>
 		public bool SaveToFile (string lnkPath)
 		{
-			LicenseValidator.Validate(typeof(ShellLink),10);
+			TrialLicenseProvider.CheckTrial(typeof(ShellLink),10);
 			return this.SaveToFileInternal (lnkPath);
 		}
 
@@ -350,17 +351,17 @@ namespace LogicNP.ShellObjects
 		/// </summary>
 		private bool SaveToFileInternal (string lnkPath)
 		{
-			IShellLinkData shellLink		= null;
-			IPersistFileStore persistFile	= null;
+			INativeCollection2 shellLink		= null;
+			IFileLoader persistFile	= null;
 
 			try
 			{
 				ShellLinkCoClass coClass	= new ShellLinkCoClass ();
-				shellLink					= coClass as IShellLinkData;
+				shellLink					= coClass as INativeCollection2;
 				if (shellLink == null)
 					return false;
 
-				persistFile					= shellLink as IPersistFileStore;
+				persistFile					= shellLink as IFileLoader;
 				if (persistFile == null)
 					return false;
 
@@ -434,6 +435,117 @@ namespace LogicNP.ShellObjects
 			}
 		}
 
+		unsafe bool LoadFromFileInternal(String shellLinkFile, int flags)
+		{
+			INativeCollection2 nativeShellLink = null;
+			IFileLoader persistFile = null;
+			
+			try
+			{
+				// reset everything we know about the link
+				Clear();
+
+				int hr;
+				
+				object coClass = new ShellLinkCoClass();
+				nativeShellLink = coClass as INativeCollection2;
+				if (nativeShellLink == null)
+					return false;
+				persistFile = nativeShellLink as IFileLoader;
+				if (persistFile == null)
+					return false;
+				
+				hr = persistFile.Load(shellLinkFile, 0);
+				if (!NativeMethods.Succeeded(hr))
+				{
+					return false;
+				}
+				
+				hr = nativeShellLink.Resolve(NativeMethods.NullPointer, (uint)flags);
+				if (!NativeMethods.Succeeded(hr))
+				{
+					return false;
+				}
+
+				mostRecentPathIsSet = true;
+
+				byte* buffer = stackalloc byte[2500];
+				IntPtr pBuffer = new IntPtr(buffer);
+				
+				hr = nativeShellLink.GetArguments(pBuffer, 260);
+				if (NativeMethods.Succeeded(hr))
+				{
+					currentArguments = Marshal.PtrToStringAnsi(pBuffer);
+				}
+				hr = nativeShellLink.GetDescription(pBuffer, 260);
+				if (NativeMethods.Succeeded(hr))
+				{
+					currentDescription = Marshal.PtrToStringAnsi(pBuffer);
+				}
+				
+				hr = nativeShellLink.GetHotkey(ref currentHotkey);
+				
+				hr = nativeShellLink.GetIconLocation(pBuffer, 260, ref currentIconIndex);
+				if (NativeMethods.Succeeded(hr))
+				{
+					currentIconFile = Marshal.PtrToStringAnsi(pBuffer);
+				}
+				
+				hr = nativeShellLink.GetIDList(ref mostRecentPidlAllocation);
+				if (hr == 0)
+					mostRecentPidlIsSet = true;
+				else {
+					mostRecentPidlIsSet = false;
+					mostRecentPidlAllocation = NativeMethods.NullPointer;
+				}
+				
+				hr = nativeShellLink.GetPath(pBuffer, 260, NativeMethods.NullPointer, (uint) 2);
+				if (hr == 0)
+				{
+					currentTargetPath = Marshal.PtrToStringAnsi(pBuffer);
+					targetPathIsSet = true;
+				}
+				else
+					targetPathIsSet = false;
+				
+				hr = nativeShellLink.GetShowCmd(ref currentShowCmd);
+				
+				hr = nativeShellLink.GetWorkingDirectory(pBuffer, 260);
+				if (NativeMethods.Succeeded(hr))
+				{
+					currentWorkingDirectory = Marshal.PtrToStringAnsi(pBuffer);
+				}
+				
+				return true;
+			}
+			finally
+			{
+				persistFile = null;
+				nativeShellLink = null;
+			}
+		}
+		
+		unsafe string GetTargetPath()
+		{
+			if (targetPathIsSet)
+			{
+				return currentTargetPath;
+			}
+			if (mostRecentPidlIsSet)
+			{
+				byte* buffer = stackalloc byte[1000];
+				IntPtr pBuffer = new IntPtr(buffer);
+				if (NativeMethods.SHGetPathFromIDList(mostRecentPidlAllocation, pBuffer) != 0)
+					return Marshal.PtrToStringAuto(pBuffer);
+				else
+					return String.Empty;
+			}
+			else
+			{
+				return String.Empty;
+			}
+		}
+		
 		/// <summary>
 		/// The previously stored identifier list is not freed here; it stays allocated until a new
 		/// list is assigned, Clear runs, or the component is disposed.
@@ -458,7 +570,7 @@ namespace LogicNP.ShellObjects
 				shellLinkNative.Free (mostRecentPidlAllocation);
 
 			// set the pidl 
-			mostRecentPidlAllocation = BitmapHelper.ClonePidl (shellLinkNative, pMostRecentPidlAllocation);
+			mostRecentPidlAllocation = BrowserLauncher.CloneItemIdList (shellLinkNative, pMostRecentPidlAllocation);
 
 			mostRecentPidlIsSet = true;
 		}
@@ -470,12 +582,12 @@ namespace LogicNP.ShellObjects
 				// With neither flag set, the getter returns NativeMethods.NullPointer instead of
 				// throwing an exception.
 				if (this.mostRecentPidlIsSet)
-					return BitmapHelper.ClonePidl (shellLinkNative, this.mostRecentPidlAllocation);
+					return BrowserLauncher.CloneItemIdList (shellLinkNative, this.mostRecentPidlAllocation);
 				else 
 				{
 					if (this.targetPathIsSet)
 					{
-						IntPtr result = BitmapHelper.CreatePidl (itemFactory, currentTargetPath);
+						IntPtr result = BrowserLauncher.GetItemIdList (itemFactory, currentTargetPath);
 						return result;
 					}
 					else
@@ -492,7 +604,7 @@ namespace LogicNP.ShellObjects
 		public static void OnAbout (Object sender, EventArgs e)
 		{
 			// Shows the About dialog modally, so the caller is blocked until the dialog is closed.
-			InfoForm dlg	= new InfoForm ("ShellObjects");
+			PropertiesForm dlg	= new PropertiesForm ("ShellObjects");
 			dlg.ShowDialog ();
 		}
 
@@ -516,7 +628,7 @@ namespace LogicNP.ShellObjects
 		/// <param name="e">Event arguments.</param>
 		public static void OnContact (Object sender, System.EventArgs e)
 		{
-			BitmapHelper.OpenUrl("contact@vendor.example");
+			BrowserLauncher.OpenAddress("contact@vendor.example");
 		}
 
 		/// <summary>
@@ -526,7 +638,7 @@ namespace LogicNP.ShellObjects
 		/// <param name="e">Event arguments.</param>
 		public static void OnOpenHelp (Object sender, System.EventArgs e)
 		{
-			string path= BitmapHelper.GetInstallationPath ();
+			string path= BrowserLauncher.GetInstallDirectory ();
 
 			// Returns silently when no installation path is found, so the handler opens nothing
 			// and shows no error.
@@ -536,7 +648,7 @@ namespace LogicNP.ShellObjects
 			// Path.Combine adds a separator only when the installation path lacks one.
 			path= Path.Combine (path, "ShellObjects.hlp");
 			
-			BitmapHelper.OpenFile (path);
+			BrowserLauncher.OpenFolder (path);
 		}
 
 		/// <summary>
@@ -546,7 +658,7 @@ namespace LogicNP.ShellObjects
 		/// <param name="e">Event arguments.</param>
 		public static void OnOpenSamples (Object sender, System.EventArgs e)
 		{
-			string path= BitmapHelper.GetInstallationPath ();
+			string path= BrowserLauncher.GetInstallDirectory ();
 
 			if (path==null || path==String.Empty)
 				return;
@@ -555,7 +667,7 @@ namespace LogicNP.ShellObjects
 			// file.
 			path= Path.Combine (path, "Samples.zip");
 
-			BitmapHelper.OpenFile (path);
+			BrowserLauncher.OpenFolder (path);
 		}
 
 		/// <summary>
@@ -565,7 +677,7 @@ namespace LogicNP.ShellObjects
 		/// <param name="e">Event arguments.</param>
 		public static void OnViewOrderInfo (Object sender, System.EventArgs e)
 		{
-			BitmapHelper.OpenUrl ("http://www.vendor.example/order.aspx");
+			BrowserLauncher.OpenUrl ("http://www.vendor.example/order.aspx");
 		}
 	}
 }

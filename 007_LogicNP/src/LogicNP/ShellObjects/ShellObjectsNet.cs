@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AppBar;
+using App.Interop;
 
 namespace LogicNP.ShellObjects
 {
@@ -17,7 +18,7 @@ namespace LogicNP.ShellObjects
 
 	[DescriptionAttribute ("Get notified when a second instance of your application is started and optionally prevent it from running.")]
 	[DesignerAttribute ("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	[LicenseProvider(typeof(LicenseValidator))]
+	[LicenseProvider(typeof(TrialLicenseProvider))]
 	public class SingleInstanceComponent : Component
 	{
 		#region Public Methods
@@ -75,20 +76,20 @@ namespace LogicNP.ShellObjects
 
 				try
 				{
-					CopyDataStruct message = new CopyDataStruct();
+					HandleRecord message = new HandleRecord();
 
 					if (data == null)
 					{
-						message.Size = 0;
+						message.Mode = 0;
 					}
 					else
 					{
 						byte[] buffer = SerializeData (data);
 						bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
-						message.Info = IntPtr.Zero;
-						message.Size = buffer.Length;
-						message.Data = bufferHandle.AddrOfPinnedObject();
+						message.Target = IntPtr.Zero;
+						message.Mode = buffer.Length;
+						message.Extra = bufferHandle.AddrOfPinnedObject();
 					}
 
 					int reply = NativeMethods.SendMessage(
@@ -215,6 +216,8 @@ namespace AppBar
 
 namespace AppBar
 {
+	using App.Interop;
+
 	internal class InstanceMessageWindow : NativeWindow
 	{
 		public InstanceMessageWindow()
@@ -229,19 +232,19 @@ namespace AppBar
 		{
 			if (m.Msg == LogicNP.ShellObjects.SingleInstanceComponent.CopyDataWindowMessage)
 			{
-				CopyDataStruct wm =
-					(CopyDataStruct)Marshal.PtrToStructure(
+				HandleRecord wm =
+					(HandleRecord)Marshal.PtrToStructure(
 						m.LParam,
-						typeof(CopyDataStruct));
+						typeof(HandleRecord));
 
 				object data = null;
 
-				if (wm.Size > 0)
+				if (wm.Mode > 0)
 				{
-					if (wm.Data != IntPtr.Zero)
+					if (wm.Extra != IntPtr.Zero)
 					{
-						byte[] buffer = new byte[wm.Size];
-						Marshal.Copy(wm.Data, buffer, 0, buffer.Length);
+						byte[] buffer = new byte[wm.Mode];
+						Marshal.Copy(wm.Extra, buffer, 0, buffer.Length);
 						data = LogicNP.ShellObjects.SingleInstanceComponent.DeserializeData (buffer);
 					}
 				}

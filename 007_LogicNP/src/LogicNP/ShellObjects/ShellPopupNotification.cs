@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Media;
 using AppBar;
+using App.Interop;
 
 
 namespace LogicNP.ShellObjects
@@ -19,7 +20,7 @@ namespace LogicNP.ShellObjects
 	/// </summary>
 	[DesignerAttribute("LogicNP.ShellObjects.Design.ShellPopupNotificationDesigner, LogicNP.ShellObjects.Design")]
 	[Description("Display multiple MSN/Office2003 style popups.")]
-	[LicenseProvider(typeof(LicenseValidator))]
+	[LicenseProvider(typeof(TrialLicenseProvider))]
 	public class ShellPopupNotification : System.ComponentModel.Component
 	{
 		#region Fields
@@ -63,12 +64,12 @@ namespace LogicNP.ShellObjects
 		private int mHyperlinkColor;
 		private FontFlags mHyperlinkFontStyleHot;
 		private int mHyperlinkColorHot;
-		private ImageSlot mLogoImage;
+		private LayeredSurface mLogoImage;
 		private HAlignment mLogoImageHAlign;
 		private VAlignment mLogoImageVAlign;
 		private bool mLogoImageIsTransparent;
 		private int mLogoImageTransparentColor;
-		private ImageSlot mBackImage;
+		private LayeredSurface mBackImage;
 		private StyleKind mBackImageStyle;
 		private HAlignment mBackImageHAlign;
 		private VAlignment mBackImageVAlign;
@@ -199,7 +200,7 @@ namespace LogicNP.ShellObjects
 			mMenuExtender = new ComponentHost(this);
 			mMenuExtender.Initialize();
 
-			positionMode = BitmapHelper.GetTaskbarPlacement();
+			positionMode = BrowserLauncher.GetTaskbarEdge();
 			mOfficeStyleAutoDirection = AutoDirection.Auto;
 			InitAutoOfficeStyleDirection();
 
@@ -217,8 +218,8 @@ namespace LogicNP.ShellObjects
 			mHyperlinkFontName = StringResources.GetString(8841);
 			mDefaultTextFontName = StringResources.GetString(8841);
 			mDefaultHyperlinkFontName = StringResources.GetString(8841);
-			mLogoImage = new ImageSlot();
-			mBackImage = new ImageSlot();
+			mLogoImage = new LayeredSurface();
+			mBackImage = new LayeredSurface();
 			mAnimStyle = AnimationKind.Slide;
 			mMaxOpacity = 255;
 			mAnimationTime = 600;
@@ -243,7 +244,7 @@ namespace LogicNP.ShellObjects
 		ShellPopup CreatePopupInstance()
 		{
 			// All instances of ShellPopup should always be created using this function.
-			LicenseValidator.Validate(typeof(ShellPopupNotification), 5);
+			TrialLicenseProvider.CheckTrial(typeof(ShellPopupNotification), 5);
 
 			ShellPopup popupInstance = new ShellPopup();
 
@@ -251,7 +252,7 @@ namespace LogicNP.ShellObjects
 			popupInstance.OwnerComponent = this;
 			
 
-			AppBarData rect = new AppBarData();
+			CaptureArea rect = new CaptureArea();
 
 			//Initiate the calculated popup positions.
 			if (mPositioningStyle == PositioningKind.Auto)
@@ -279,7 +280,7 @@ namespace LogicNP.ShellObjects
 			return popupInstance;
 		}
 
-		internal void PlacePopup(ref AppBarData popupRect)
+		internal void PlacePopup(ref CaptureArea popupRect)
 		{
 			GetFirstPopupRectangle(ref popupRect);
 
@@ -287,13 +288,13 @@ namespace LogicNP.ShellObjects
 			int index;
 			do
 			{
-				PopupArea area = popupRect.ToArea();
+				CoordinatePair area = popupRect.ToArea();
 				for (index = 0; index < popupList.Count; index++)
 				{
 					ShellPopup popup = (ShellPopup)popupList[index];
 					if (popup.PopupShowOwnerWindowInfo.Intersects(area))
 					{
-						AppBarData next = popupRect;
+						CaptureArea next = popupRect;
 						GetNextPopupRectangle(ref popupRect, ref next);
 						popupRect = next;
 						break;
@@ -302,9 +303,9 @@ namespace LogicNP.ShellObjects
 			} while (index != popupList.Count);
 		}
 
-		void GetNextPopupRectangle(ref AppBarData current, ref AppBarData next)
+		void GetNextPopupRectangle(ref CaptureArea current, ref CaptureArea next)
 		{
-			AppBarData workArea = new AppBarData();
+			CaptureArea workArea = new CaptureArea();
 			NativeMethods.SystemParametersInfo(48, 0, ref workArea, 0);
 			next = current;
 
@@ -361,9 +362,9 @@ namespace LogicNP.ShellObjects
 			}
 		}
 
-		void GetFirstPopupRectangle(ref AppBarData popupRect)
+		void GetFirstPopupRectangle(ref CaptureArea popupRect)
 		{
-			AppBarData workArea = new AppBarData();
+			CaptureArea workArea = new CaptureArea();
 			NativeMethods.SystemParametersInfo(48, 0, ref workArea, 0);
 
 			switch (mLastAutoActionConstant)
@@ -508,18 +509,18 @@ namespace LogicNP.ShellObjects
 			state.mLogoImageVAlign = mLogoImageVAlign;
 			state.mLogoImageIsTransparent = mLogoImageIsTransparent;
 			state.mLogoImageTransparentColor = mLogoImageTransparentColor;
-			if (!mLogoImage.IsEmpty())
-				state.mLogoImage.SetImage(mLogoImageIsTransparent,
-					NativeMethods.CopyImage(mLogoImage.Handle, 0, 0, 0, 0),
+			if (!mLogoImage.HasOldBitmap())
+				state.mLogoImage.SetSurface(mLogoImageIsTransparent,
+					NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0),
 					mLogoImageTransparentColor);
 			state.mBackImageStyle = mBackImageStyle;
 			state.mBackImageHAlign = mBackImageHAlign;
 			state.mBackImageVAlign = mBackImageVAlign;
 			state.mBackImageIsTransparent = mBackImageIsTransparent;
 			state.mBackImageTransparentColor = mBackImageTransparentColor;
-			if (!mBackImage.IsEmpty())
-				state.mBackImage.SetImage(mBackImageIsTransparent,
-					NativeMethods.CopyImage(mBackImage.Handle, 0, 0, 0, 0),
+			if (!mBackImage.HasOldBitmap())
+				state.mBackImage.SetSurface(mBackImageIsTransparent,
+					NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0),
 					mBackImageTransparentColor);
 			state.mShowCloseWindow = mShowCloseWindow;
 			state.mShowMenuItem = mShowMenuItem;
@@ -1153,10 +1154,10 @@ namespace LogicNP.ShellObjects
 		{
 			get 
 			{
-				if (mLogoImage.IsEmpty())
+				if (mLogoImage.HasOldBitmap())
 					return null;
 
-				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.Handle, 0, 0, 0, 0);
+				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0);
 				return Image.FromHbitmap(hbitmap); 
 			}
 			set 
@@ -1164,9 +1165,9 @@ namespace LogicNP.ShellObjects
 				IntPtr hbitmap = NativeMethods.NullHandle;
 
 				if (value != null)
-					hbitmap = BitmapHelper.GetHBitmap(value); 
+					hbitmap = BrowserLauncher.CreateHBitmap(value); 
 
-				mLogoImage.SetImage(
+				mLogoImage.SetSurface(
 					mLogoImageIsTransparent,
 					hbitmap,
 					mLogoImageTransparentColor);
@@ -1236,10 +1237,10 @@ namespace LogicNP.ShellObjects
 		{
 			get 
 			{ 
-				if(mBackImage.IsEmpty())
+				if(mBackImage.HasOldBitmap())
 					return null;
 
-				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.Handle, 0, 0, 0, 0);
+				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0);
 				return Image.FromHbitmap(hbitmap);
 			}
 			set 
@@ -1247,9 +1248,9 @@ namespace LogicNP.ShellObjects
 				IntPtr hbitmap = NativeMethods.NullHandle; // Remove/clear image
 
 				if(value != null)	
-					hbitmap = BitmapHelper.GetHBitmap(value); 
+					hbitmap = BrowserLauncher.CreateHBitmap(value); 
 
-				mBackImage.SetImage(
+				mBackImage.SetSurface(
 					mBackImageIsTransparent,
 					hbitmap,
 					mBackImageTransparentColor);

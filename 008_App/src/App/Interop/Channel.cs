@@ -1,16 +1,16 @@
 namespace App.Interop {
-internal enum Channel {
-    Alpha = 0,
-    Beta = 1,
-    Gamma = 2,
-    Delta = 3,
-    Epsilon = 4,
-    Zeta = 5,
-    Eta = 6,
-    Theta = 7,
-    Iota = 8,
-    Kappa = 9,
-    Lambda = 10,
-    Mu = 11,
+internal enum BorderKind {
+    Flat = 0,
+    Dashed = 1,
+    Dotted = 2,
+    DashDotted = 3,
+    DashDotDotted = 4,
+    Sunken = 5,
+    Raised = 6,
+    RaisedSoft = 7,
+    RaisedHeavy = 8,
+    SunkenSoft = 9,
+    Etched = 10,
+    None = 11,
 }
 }

@@ -1,8 +1,8 @@
 namespace App.Interop {
-internal enum ConnectionState {
-    Idle = 0,
-    Connecting = 1,
-    Connected = 2,
-    Closed = 3,
+internal enum PlacementMode {
+    Left = 0,
+    Top = 1,
+    Right = 2,
+    Bottom = 3,
 }
 }

@@ -1,9 +1,10 @@
 namespace App.Interop {
     using System;
     using System.Windows.Forms;
+    using LogicNP.ShellObjects;
     internal class EraseBackgroundWindow : NativeWindow {
-        private PopupNotifier notifier;
-        internal EraseBackgroundWindow(PopupNotifier notifier) => this.notifier = notifier;
+        private ShellPopupNotification notifier;
+        internal EraseBackgroundWindow(ShellPopupNotification notifier) => this.notifier = notifier;
         internal void CreateHiddenWindow() {
             CreateParams createParams = new CreateParams();
             createParams.ClassName = StringTable.GetString(1554);
@@ -14,7 +15,7 @@ namespace App.Interop {
         internal void DestroyHiddenWindow() => DestroyHandle();
         protected override void WndProc(ref Message m) {
             if (m.Msg == 21) {
-                notifier.ApplyVisualThemeDefaults();
+                notifier.ApplyVisualStyleDefaults();
                 m.Result = (IntPtr)1;
                 return;
             }

@@ -26,72 +26,72 @@ namespace App.Interop
     internal interface INativeCollection2
     {
         /// <summary>
-        /// The caller allocates the buffer at path and passes its capacity in maxLength. SetMode,
-        /// SetLimit, SetFlags and GetItem use the same pointer-plus-length pattern.
+        /// The caller allocates the buffer at path and passes its capacity in maxLength. GetDescription,
+        /// GetWorkingDirectory, GetArguments and GetIconLocation use the same pointer-plus-length pattern.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Open(IntPtr path, int maxLength, IntPtr data, uint flags);
+        int GetPath(IntPtr path, int maxLength, IntPtr data, uint flags);
  
         /// <summary>
         /// handle is passed by reference so the native side can write its result back into it.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetHandle(ref IntPtr handle);
+        int GetIDList(ref IntPtr handle);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int CloseHandle(IntPtr handle);
+        int SetIDList(IntPtr handle);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetMode(IntPtr value, int maxLength);
+        int GetDescription(IntPtr value, int maxLength);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetPath([MarshalAs(UnmanagedType.LPStr)]
+        int SetDescription([MarshalAs(UnmanagedType.LPStr)]
         string value);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetLimit(IntPtr name, int maxLength);
+        int GetWorkingDirectory(IntPtr name, int maxLength);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetName([MarshalAs(UnmanagedType.LPStr)]
+        int SetWorkingDirectory([MarshalAs(UnmanagedType.LPStr)]
         string name);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetFlags(IntPtr title, int maxLength);
+        int GetArguments(IntPtr title, int maxLength);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetTitle([MarshalAs(UnmanagedType.LPStr)]
+        int SetArguments([MarshalAs(UnmanagedType.LPStr)]
         string title);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetWeight(ref short weight);
+        int GetHotkey(ref short weight);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetWeight(short weight);
+        int SetHotkey(short weight);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetCount(ref int count);
+        int GetShowCmd(ref int count);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetCount(int count);
+        int SetShowCmd(int count);
  
         /// <summary>
         /// Fills the caller's buffer and also writes an index back through the ref parameter.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetItem(IntPtr item, int maxLength, ref int index);
+        int GetIconLocation(IntPtr item, int maxLength, ref int index);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int AddItem([MarshalAs(UnmanagedType.LPStr)]
+        int SetIconLocation([MarshalAs(UnmanagedType.LPStr)]
         string item, int index);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int RemoveItem(IntPtr owner, uint options);
+        int SetRelativePath(IntPtr owner, uint options);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetItemOrder(IntPtr order, uint flags);
+        int Resolve(IntPtr order, uint flags);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Find([MarshalAs(UnmanagedType.LPStr)]
+        int SetPath([MarshalAs(UnmanagedType.LPStr)]
         string path);
     }
 }

@@ -25,7 +25,7 @@ namespace App.Interop
     {
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Initialize(int flags, IntPtr source, IntPtr context);
+        int ReadMultiple(int flags, IntPtr source, IntPtr context);
  
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int Connect(int flags, IntPtr source, IntPtr target, int options);

@@ -11,7 +11,7 @@ namespace App.Interop
     /// </summary>
     [Description("Get notified when the system goes idle for a certain time and when it exits the idle state.")]
     [Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-    internal class IdleMonitor : Component
+    public class IdleMonitor : Component
     {
         #region Private variables declaration
 

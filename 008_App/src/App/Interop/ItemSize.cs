@@ -1,14 +1,14 @@
 namespace App.Interop {
-internal enum ItemSize {
+internal enum SlideKind {
     Default = 0,
-    Small = 1,
-    Medium = 2,
-    Large = 3,
-    Huge = 4,
-    Tiny = 5,
-    Custom = 6,
-    Extended = 7,
-    Legacy = 8,
-    Reserved = 9,
+    FromTop = 1,
+    FromLeft = 2,
+    FromRight = 3,
+    FromBottom = 4,
+    FromTopLeft = 5,
+    FromTopRight = 6,
+    FromBottomLeft = 7,
+    FromBottomRight = 8,
+    FromCenter = 9,
 }
 }

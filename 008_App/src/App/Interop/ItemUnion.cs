@@ -7,7 +7,7 @@ internal struct ItemUnion {
     [FieldOffset(0)]
     public SecondaryValue Secondary;
     [FieldOffset(0)]
-    public TertiaryValue Tertiary;
+    public TertiaryValue MonthlyTrigger;
     [FieldOffset(0)]
     public ColorTriple Quaternary;
 }

@@ -163,7 +163,7 @@ namespace App.Interop {
             }
             BrowserLauncher.TileBitmap(hdc, MemoryDc, bounds);
         }
-        internal CaptureArea PaintWithOptions(IntPtr hdc, CaptureArea bounds, PaintOptions options, Priority priority) {
+        internal CaptureArea PaintWithOptions(IntPtr hdc, CaptureArea bounds, HAlignment options, VAlignment priority) {
             if (bounds.IsRectEmpty()) return bounds;
             BitmapInfo info;
             info = default(BitmapInfo);

@@ -21,7 +21,7 @@ namespace App.Interop
 	/// </summary>
 	[Description("Miscellaneous shell-related utility methods."),
 	Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	internal class ShellHelper : Component
+	public class ShellHelper : Component
 	{
 		IContainer components;
 		License license;

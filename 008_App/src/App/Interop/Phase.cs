@@ -1,8 +1,8 @@
 namespace App.Interop {
-internal enum Phase {
-    Pending = 0,
-    Active = 1,
-    Paused = 2,
-    Done = 3,
+internal enum AnimationKind {
+    None = 0,
+    Slide = 1,
+    Fade = 2,
+    SlideAndFade = 3,
 }
 }

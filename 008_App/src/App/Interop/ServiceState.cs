@@ -1,13 +1,13 @@
 namespace App.Interop {
-internal enum ServiceState {
-    Idle = 0,
-    Starting = 1,
-    Running = 2,
-    Pausing = 3,
-    Paused = 4,
-    Resuming = 5,
-    Stopping = 6,
-    Stopped = 7,
-    Faulted = 8,
+internal enum AutoDirection {
+    Auto = 0,
+    TopLeftDown = 1,
+    TopLeftRight = 2,
+    TopRightDown = 3,
+    TopRightLeft = 4,
+    BottomLeftUp = 5,
+    BottomLeftRight = 6,
+    BottomRightUp = 7,
+    BottomRightLeft = 8,
 }
 }

@@ -16,7 +16,7 @@ using LogicNP.ShellObjects;
 namespace App.Interop
 {
 	[Description("Perform copy, move, delete and rename operations on multiple files/folders with progress dialog and sub-folder support."), Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	internal class ShellFileOperation : Component
+	public class ShellFileOperation : Component
 	{
 		public ShellFileOperation()
 		{

@@ -323,96 +323,6 @@ namespace App.Interop
 			return (LoadFile(shellLinkFile, (int) flags));
 		}
 		
-		unsafe bool LoadFile(String shellLinkFile, int flags)
-		{
-			IShellLinkCom nativeShellLink = null;
-			IFileLoader persistFile = null;
-			
-			try
-			{
-				// reset everything we know about the link
-				SetDefault();
-
-				int hr;
-				
-				object coClass = new ShellLinkCoClass();
-				nativeShellLink = coClass as IShellLinkCom;
-				if (nativeShellLink == null)
-					return false;
-				persistFile = nativeShellLink as IFileLoader;
-				if (persistFile == null)
-					return false;
-				
-				hr = persistFile.Load(shellLinkFile, 0);
-				if (!NativeMethods.IsNonNegative(hr))
-				{
-					return false;
-				}
-				
-				hr = nativeShellLink.Resolve(NativeMethods.NullHandle, (uint)flags);
-				if (!NativeMethods.IsNonNegative(hr))
-				{
-					return false;
-				}
-
-				shellLinkLoaded = true;
-
-				byte* buffer = stackalloc byte[2500];
-				IntPtr pBuffer = new IntPtr(buffer);
-				
-				hr = nativeShellLink.GetArguments(pBuffer, 260);
-				if (NativeMethods.IsNonNegative(hr))
-				{
-					arguments = Marshal.PtrToStringAnsi(pBuffer);
-				}
-				hr = nativeShellLink.GetDescription(pBuffer, 260);
-				if (NativeMethods.IsNonNegative(hr))
-				{
-					description = Marshal.PtrToStringAnsi(pBuffer);
-				}
-				
-				hr = nativeShellLink.GetHotkey(ref hotkey);
-				
-				hr = nativeShellLink.GetIconLocation(pBuffer, 260, ref iconIndex);
-				if (NativeMethods.IsNonNegative(hr))
-				{
-					iconPath = Marshal.PtrToStringAnsi(pBuffer);
-				}
-				
-				hr = nativeShellLink.GetIDList(ref ppidl);
-				if (hr == 0)
-					IsOwnerRunning = true;
-				else {
-					IsOwnerRunning = false;
-					ppidl = NativeMethods.NullHandle;
-				}
-				
-				hr = nativeShellLink.GetPath(pBuffer, 260, NativeMethods.NullHandle, (uint) 2);
-				if (hr == 0)
-				{
-					path = Marshal.PtrToStringAnsi(pBuffer);
-					scope = true;
-				}
-				else
-					scope = false;
-				
-				hr = nativeShellLink.GetShowCmd(ref showCommand);
-				
-				hr = nativeShellLink.GetWorkingDirectory(pBuffer, 260);
-				if (NativeMethods.IsNonNegative(hr))
-				{
-					workingDirectory = Marshal.PtrToStringAnsi(pBuffer);
-				}
-				
-				return true;
-			}
-			finally
-			{
-				persistFile = null;
-				nativeShellLink = null;
-			}
-		}
-		
 		/// <summary>
 		/// Saves the shell link to the specified file.
 		/// </summary>
@@ -491,27 +401,6 @@ namespace App.Interop
 			IsOwnerRunning = false;
 			path = pathName;
 			scope = true;
-		}
-		
-		unsafe string LoadTarget()
-		{
-			if (scope)
-			{
-				return path;
-			}
-			if (IsOwnerRunning)
-			{
-				byte* buffer = stackalloc byte[1000];
-				IntPtr pBuffer = new IntPtr(buffer);
-				if (NativeMethods.SHGetPathFromIDList(ppidl, pBuffer) != 0)
-					return Marshal.PtrToStringAuto(pBuffer);
-				else
-					return String.Empty;
-			}
-			else
-			{
-				return String.Empty;
-			}
 		}
 		
 		void StoreIDList(IntPtr pidl)

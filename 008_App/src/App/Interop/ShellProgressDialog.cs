@@ -5,7 +5,7 @@ using LogicNP.ShellObjects;
 namespace App.Interop {
 	[Description("Display user-friendly system-standard progress dialogs while lengthy operations are performed.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	class ShellProgressDialog : Component {
+	public class ShellProgressDialog : Component {
 		IContainer components;
 		internal License license = null;
 		internal float percentComplete = 0;

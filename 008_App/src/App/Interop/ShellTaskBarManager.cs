@@ -18,7 +18,7 @@ namespace App.Interop
 {
 	[Description("Organize, re-order, delete or add tabs in the Windows TaskBar.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	internal class ShellTaskBarManager : System.ComponentModel.Component
+	public class ShellTaskBarManager : System.ComponentModel.Component
 	{
 		#region Internal Properties
 

@@ -15,7 +15,7 @@ namespace App.Interop
 	[Description("Add animated system tray icons with XP balloon styles.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellNotifyIconDesigner, LogicNP.ShellObjects.Design")]
 	[DesignerSerializer("LogicNP.ShellObjects.Design.ShellNotifyIconSerializer, LogicNP.ShellObjects.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design")]
-	internal class TrayIcon : Component, ISupportInitialize
+	public class TrayIcon : Component, ISupportInitialize
 	{
 		internal const int NotifyIconMessage = 1124;
 		internal const int BalloonDisplayTime = 1000;

@@ -7,7 +7,7 @@ namespace App.Interop {
   
   [Description("Create and manipulate internet shortcut (*.url) files.")]
   [Designer("LogicNP.ShellObjects.Design.UrlLinkDesigner, LogicNP.ShellObjects.Design")]
-  internal class UrlLink : Component {
+  public class UrlLink : Component {
     private IContainer components;
     private bool isLoaded;
     private string description;
@@ -191,7 +191,7 @@ namespace App.Interop {
     private void InitializeComponent() {
     }
     
-    private unsafe int GetValue(IDispatcher propertyStorage, int pid, ref string value) {
+    private unsafe int GetValue(INativeStream propertyStorage, int pid, ref string value) {
       TaggedHandle* propSpec = stackalloc TaggedHandle[1];
       propSpec->Tag = 1;
       propSpec->Handle = new IntPtr(pid);
@@ -209,7 +209,7 @@ namespace App.Interop {
       return hr;
     }
     
-    private unsafe int GetValue(IDispatcher propertyStorage, int pid, ref short value) {
+    private unsafe int GetValue(INativeStream propertyStorage, int pid, ref short value) {
       TaggedHandle* propSpec = stackalloc TaggedHandle[1];
       propSpec->Tag = 1;
       propSpec->Handle = new IntPtr(pid);
@@ -225,7 +225,7 @@ namespace App.Interop {
       return hr;
     }
     
-    private unsafe int GetValue(IDispatcher propertyStorage, int pid, ref int value) {
+    private unsafe int GetValue(INativeStream propertyStorage, int pid, ref int value) {
       TaggedHandle* propSpec = stackalloc TaggedHandle[1];
       propSpec->Tag = 1;
       propSpec->Handle = new IntPtr(pid);
@@ -259,7 +259,7 @@ namespace App.Interop {
       IComObject shortcutObject = null;
       IFileLoader persistFile = null;
       IFileResolver setStorage = null;
-      IDispatcher propertyStorage = null;
+      INativeStream propertyStorage = null;
       
       try {
         this.InitializeVars();
@@ -320,7 +320,7 @@ namespace App.Interop {
       
       IComObject shortcutObject = null;
       IFileLoader persistFile = null;
-      IShellLinkCom urlLocator = null;
+      INativeCollection2 urlLocator = null;
       
       try {
         ShellLinkObject internetShortcut = new ShellLinkObject();
@@ -329,15 +329,15 @@ namespace App.Interop {
         if (shortcutObject == null)
           return false;
 
-        urlLocator = shortcutObject as IShellLinkCom;
+        urlLocator = shortcutObject as INativeCollection2;
 
         if (urlLocator == null)
           return false;
 
-        hr = urlLocator.SetUrl(this.url);
+        hr = urlLocator.SetPath(this.url);
         urlLocator.SetIconLocation(this.iconPath, this.iconIndex);
         hr = urlLocator.SetDescription(this.description);
-        hr = urlLocator.SetShowCommand(this.show);
+        hr = urlLocator.SetShowCmd(this.show);
         hr = urlLocator.SetWorkingDirectory(this.workingDirectory);
         hr = urlLocator.SetHotkey(this.hotkey);
         urlLocator = null;

@@ -70,39 +70,39 @@ namespace App.Interop
 
     internal struct TimeRecord
     {
-        public ushort Year;
+        public ushort TriggerSize;
 
-        public ushort Month;
+        public ushort Reserved1;
 
-        public ushort DayOfWeek;
+        public ushort BeginYear;
 
-        public ushort Day;
+        public ushort BeginMonth;
 
-        public ushort Hour;
+        public ushort BeginDay;
 
-        public ushort Minute;
+        public ushort EndYear;
 
-        public ushort Second;
+        public ushort EndMonth;
 
-        public ushort Millisecond;
+        public ushort EndDay;
 
-        public ushort Offset;
+        public ushort StartHour;
 
-        public ushort Flags;
+        public ushort StartMinute;
 
-        public uint Ticks;
+        public uint MinutesDuration;
 
-        public uint Length;
+        public uint MinutesInterval;
 
-        public uint Reserved;
+        public uint TriggerFlags;
 
-        public Weekday Day1Kind;
+        public Weekday Type;
 
-        public ItemUnion Day2Kind;
+        public ItemUnion TriggerDefinition;
 
-        public ushort Bias;
+        public ushort Reserved2;
 
-        public ushort Shift;
+        public ushort RandomMinutesInterval;
     }
 
     internal enum Weekday : int
@@ -131,10 +131,10 @@ namespace App.Interop
         public ushort Blue;
     }
 
-    internal enum ResultCode : int
+    internal enum StyleKind : int
     {
-        Success = 0,
-        Warning = 1,
-        Failure = 2,
+        Stretched = 0,
+        Tiled = 1,
+        Normal = 2,
     }
 }

@@ -113,21 +113,21 @@ namespace App.Interop
         int Release(uint id, nint data);
     }
 
-    internal enum TokenKind : int
+    internal enum HatchStyle : int
     {
-        Unknown = 0,
-        Identifier = 1,
-        Number = 2,
-        String = 3,
-        Operator = 4,
-        Separator = 5,
+        Horizontal = 0,
+        Vertical = 1,
+        ForwardDiagonal = 2,
+        Diagonal = 3,
+        Cross = 4,
+        DiagonalCross = 5,
     }
 
-    internal enum Priority : int
+    internal enum VAlignment : int
     {
-        Low = 0,
-        Normal = 1,
-        High = 2,
+        Top = 0,
+        Center = 1,
+        Bottom = 2,
     }
 
     internal enum Alignment : int

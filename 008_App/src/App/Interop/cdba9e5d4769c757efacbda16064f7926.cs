@@ -59,9 +59,9 @@ namespace App.Interop
         Hide = 2,
     }
 
-    internal enum Visibility : int
+    internal enum GradientMode : int
     {
-        Hidden = 0,
-        Shown = 1,
+        Vertical = 0,
+        Horizontal = 1,
     }
 }

@@ -1,9 +1,9 @@
 namespace App.Interop
 {
-    internal enum Toggle : int
+    internal enum PositioningKind : int
     {
-        Off = 0,
-        On = 1,
+        Auto = 0,
+        Custom = 1,
     }
 
     internal struct ClassDescriptor

@@ -19,7 +19,7 @@ namespace LogicNP.ShellObjects
 			StartDateTime = DateTime.Now;
 			_trigger.Type = Weekday.Wednesday;
 			_trigger.TriggerDefinition.MonthlyTrigger.MonthsOfYear = (ushort) MonthsOfTheYear.AllMonths;
-			_trigger.TriggerDefinition.MonthlyTrigger.DaysOfMonth = (uint) DaysOfTheMonth.Day1;
+			_trigger.TriggerDefinition.MonthlyTrigger.DaysOfMonth = (uint) DaysOfTheMonth.Day01;
 		}
 
 		/// <summary>
@@ -73,7 +73,7 @@ namespace App.Interop
 	/// </summary>
 	[Description("Control the Windows Task Scheduler service and create, delete and modify tasks.")]
 	[Designer("LogicNP.ShellObjects.Design.TaskSchedulerDesigner, LogicNP.ShellObjects.Design")]
-	internal class TaskSchedulerComponent : System.ComponentModel.Component
+	public class TaskSchedulerComponent : System.ComponentModel.Component
 	{
 		private ITaskService _schdler;
 
