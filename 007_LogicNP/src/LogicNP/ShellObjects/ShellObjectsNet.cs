@@ -228,6 +228,11 @@ namespace AppBar
 			this.CreateHandle(createParams);
 		}
 
+		public override void DestroyHandle()
+		{
+			NativeMethods.DestroyNativeWindow(this);
+		}
+
 		protected override void WndProc(ref Message m)
 		{
 			if (m.Msg == LogicNP.ShellObjects.SingleInstanceComponent.CopyDataWindowMessage)

@@ -13,6 +13,7 @@ namespace App.Interop {
             CreateHandle(createParams);
         }
         internal void DestroyHiddenWindow() => DestroyHandle();
+        public override void DestroyHandle() => NativeMethods.DestroyNativeWindow(this);
         protected override void WndProc(ref Message m) {
             if (m.Msg == 21) {
                 notifier.ApplyVisualStyleDefaults();

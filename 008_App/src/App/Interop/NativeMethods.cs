@@ -57,6 +57,15 @@ namespace App.Interop
 				Marshal.WriteByte(target, count + i, 0);
 		}
 
+		// Mono's NativeWindow.DestroyHandle takes every window for a control's and fails on the
+		// others: the window is let go first, then destroyed.
+		internal static void DestroyNativeWindow(NativeWindow window)
+		{
+			IntPtr handle = window.Handle;
+			window.ReleaseHandle();
+			DestroyWindow(handle);
+		}
+
 		internal static IMemoryAllocator GetShellMalloc()
 		{
 			IMemoryAllocator allocator;
@@ -171,6 +180,8 @@ namespace App.Interop
 		internal static extern IntPtr GetFocus();
 		[DllImport("user32.dll")]
 		internal static extern IntPtr GetDesktopWindow();
+		[DllImport("user32.dll")]
+		internal static extern bool DestroyWindow(IntPtr hwnd);
 		[DllImport("user32.dll")]
 		internal static extern IntPtr SetParent(IntPtr child, IntPtr parent);
 		[DllImport("user32.dll", EntryPoint = "GetWindowLong")]

@@ -52,6 +52,11 @@ namespace App.Interop
 			this.owner = owner;
 		}
 
+		public override void DestroyHandle()
+		{
+			NativeMethods.DestroyNativeWindow(this);
+		}
+
 		protected override void WndProc(ref Message m)
 		{
 			if (m.Msg == 0x0113)

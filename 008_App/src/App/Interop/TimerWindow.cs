@@ -84,6 +84,11 @@ namespace App.Interop
         }
         #endregion
 
+        public override void DestroyHandle()
+        {
+            NativeMethods.DestroyNativeWindow(this);
+        }
+
         #region WndProc
         /// <summary>
         /// Invokes the default window procedure associated with this window. When overridden in a derived class, processes Windows messages.
