@@ -5,6 +5,7 @@
    top-level window by its X title; LoadCursor hands out plain cursor handles; SHAppBarMessage
    reports the panel that reserves a screen edge, when the X desktop has one. */
 #include <dlfcn.h>
+#include <stddef.h>
 #include <dirent.h>
 #include <errno.h>
 #include <fcntl.h>
@@ -14,6 +15,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include <strings.h>
 #include <unistd.h>
 #include "win32.h"
 
@@ -613,4 +615,680 @@ uintptr_t SHAppBarMessage(uint32_t message, APPBARDATA *data)
     data->uEdge = (uint32_t)edge; /* ABE_LEFT, ABE_TOP, ABE_RIGHT, ABE_BOTTOM */
     data->rc = rc;
     return 1;
+}
+
+/* ---- The shell link (.lnk) and internet shortcut (.url) objects ----
+   win32_shellobjects_create makes them for CoCreateInstance. A .lnk is written in the shell link
+   binary format (header, string data, the target path in an environment variable data block); a
+   .url is the [InternetShortcut] text file. */
+
+static const GUID CLSID_ShellLink = { 0x00021401, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID CLSID_InternetShortcut = { 0xFBF23B40, 0xE3F0, 0x101B, { 0x84, 0x88, 0x00, 0xAA, 0x00, 0x3E, 0x56, 0xF8 } };
+static const GUID IID_IShellLinkA = { 0x000214EE, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IPersist = { 0x0000010C, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IPersistFile = { 0x0000010B, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IPropertySetStorage = { 0x0000013A, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IPropertyStorage = { 0x00000138, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID FMTID_Intshcut = { 0x000214A0, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+#define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
+#define STG_E_FILENOTFOUND ((HRESULT)0x80030002)
+#define STG_E_INVALIDHEADER ((HRESULT)0x800300FB)
+
+enum { S_PATH, S_DESCRIPTION, S_WORKDIR, S_ARGS, S_ICON, S_RELATIVE, S_WHATSNEW, S_AUTHOR, S_COMMENT, S_COUNT };
+
+typedef struct shelllink {
+    const void *link_vtbl;    /* IShellLinkA */
+    const void *persist_vtbl; /* IPersistFile */
+    const void *setstg_vtbl;  /* IPropertySetStorage (internet shortcut) */
+    const void *propstg_vtbl; /* IPropertyStorage (internet shortcut) */
+    volatile int refs;
+    int url;                  /* an internet shortcut */
+    char *s[S_COUNT];
+    uint8_t *pidl;
+    int icon_index, show_cmd, dirty;
+    uint16_t hotkey;
+    char *file;
+} shelllink;
+
+#define FROM(p, member) ((shelllink *)((char *)(p) - offsetof(shelllink, member)))
+
+static void set_str(shelllink *l, int i, const char *v)
+{
+    free(l->s[i]);
+    l->s[i] = strdup(v ? v : "");
+    l->dirty = 1;
+}
+
+static HRESULT get_str(const char *v, char *buf, int cch)
+{
+    if (!buf || cch <= 0)
+        return E_INVALIDARG;
+    size_t n = strlen(v ? v : "");
+    if (n >= (size_t)cch)
+        n = (size_t)cch - 1;
+    memcpy(buf, v ? v : "", n);
+    buf[n] = 0;
+    return S_OK;
+}
+
+static HRESULT l_qi(shelllink *l, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    if (win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, &IID_IShellLinkA))
+        *ppv = &l->link_vtbl;
+    else if (win32_guid_eq(iid, &IID_IPersistFile) || win32_guid_eq(iid, &IID_IPersist))
+        *ppv = &l->persist_vtbl;
+    else if (l->url && win32_guid_eq(iid, &IID_IPropertySetStorage))
+        *ppv = &l->setstg_vtbl;
+    else if (l->url && win32_guid_eq(iid, &IID_IPropertyStorage))
+        *ppv = &l->propstg_vtbl;
+    else
+        return E_NOINTERFACE;
+    __sync_add_and_fetch(&l->refs, 1);
+    return S_OK;
+}
+
+static uint32_t l_addref(shelllink *l) { return (uint32_t)__sync_add_and_fetch(&l->refs, 1); }
+
+static uint32_t l_release(shelllink *l)
+{
+    int r = __sync_sub_and_fetch(&l->refs, 1);
+    if (r == 0) {
+        for (int i = 0; i < S_COUNT; i++)
+            free(l->s[i]);
+        free(l->pidl);
+        free(l->file);
+        free(l);
+    }
+    return (uint32_t)r;
+}
+
+/* IShellLinkA */
+static HRESULT sl_qi(void *p, const GUID *iid, void **ppv) { return l_qi(FROM(p, link_vtbl), iid, ppv); }
+static uint32_t sl_addref(void *p) { return l_addref(FROM(p, link_vtbl)); }
+static uint32_t sl_release(void *p) { return l_release(FROM(p, link_vtbl)); }
+
+static HRESULT sl_getpath(void *p, char *buf, int cch, void *find_data, uint32_t flags)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (find_data)
+        memset(find_data, 0, 320); /* WIN32_FIND_DATAA: nothing is looked up */
+    char *path = l->s[S_PATH] && *l->s[S_PATH] ? strdup(l->s[S_PATH]) : l->pidl ? win32_pidl_path(NULL, l->pidl) : strdup("");
+    HRESULT hr = get_str(path, buf, cch);
+    if (hr == S_OK && !*path)
+        hr = S_FALSE;
+    free(path);
+    return hr;
+}
+
+static HRESULT sl_getidlist(void *p, uint8_t **ppidl)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (!ppidl)
+        return E_POINTER;
+    *ppidl = NULL;
+    if (l->pidl) {
+        size_t n = win32_pidl_size(l->pidl);
+        *ppidl = win32_alloc(n);
+        memcpy(*ppidl, l->pidl, n);
+    } else if (l->s[S_PATH] && *l->s[S_PATH])
+        *ppidl = win32_pidl_from_path(l->s[S_PATH]);
+    return *ppidl ? S_OK : S_FALSE;
+}
+
+static HRESULT sl_setidlist(void *p, const uint8_t *pidl)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (!pidl)
+        return E_INVALIDARG;
+    size_t n = win32_pidl_size(pidl);
+    free(l->pidl);
+    l->pidl = malloc(n);
+    memcpy(l->pidl, pidl, n);
+    char *path = win32_pidl_path(NULL, pidl);
+    set_str(l, S_PATH, path);
+    free(path);
+    return S_OK;
+}
+
+static HRESULT sl_getdesc(void *p, char *buf, int cch) { return get_str(FROM(p, link_vtbl)->s[S_DESCRIPTION], buf, cch); }
+static HRESULT sl_setdesc(void *p, const char *v) { set_str(FROM(p, link_vtbl), S_DESCRIPTION, v); return S_OK; }
+static HRESULT sl_getwd(void *p, char *buf, int cch) { return get_str(FROM(p, link_vtbl)->s[S_WORKDIR], buf, cch); }
+static HRESULT sl_setwd(void *p, const char *v) { set_str(FROM(p, link_vtbl), S_WORKDIR, v); return S_OK; }
+static HRESULT sl_getargs(void *p, char *buf, int cch) { return get_str(FROM(p, link_vtbl)->s[S_ARGS], buf, cch); }
+static HRESULT sl_setargs(void *p, const char *v) { set_str(FROM(p, link_vtbl), S_ARGS, v); return S_OK; }
+
+static HRESULT sl_gethotkey(void *p, uint16_t *v)
+{
+    if (!v)
+        return E_POINTER;
+    *v = FROM(p, link_vtbl)->hotkey;
+    return S_OK;
+}
+static HRESULT sl_sethotkey(void *p, uint16_t v) { shelllink *l = FROM(p, link_vtbl); l->hotkey = v; l->dirty = 1; return S_OK; }
+
+static HRESULT sl_getshow(void *p, int *v)
+{
+    if (!v)
+        return E_POINTER;
+    *v = FROM(p, link_vtbl)->show_cmd;
+    return S_OK;
+}
+static HRESULT sl_setshow(void *p, int v) { shelllink *l = FROM(p, link_vtbl); l->show_cmd = v; l->dirty = 1; return S_OK; }
+
+static HRESULT sl_geticon(void *p, char *buf, int cch, int *index)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (index)
+        *index = l->icon_index;
+    return get_str(l->s[S_ICON], buf, cch);
+}
+
+static HRESULT sl_seticon(void *p, const char *v, int index)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    set_str(l, S_ICON, v);
+    l->icon_index = index;
+    return S_OK;
+}
+
+static HRESULT sl_setrelative(void *p, const char *v, uint32_t reserved) { set_str(FROM(p, link_vtbl), S_RELATIVE, v); return S_OK; }
+
+/* The target is found when it exists; a link without a target cannot be resolved. */
+static HRESULT sl_resolve(void *p, HWND hwnd, uint32_t flags)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (l->url)
+        return S_OK;
+    char *path = l->s[S_PATH] && *l->s[S_PATH] ? win32_unix_path(l->s[S_PATH]) : l->pidl ? win32_pidl_path(NULL, l->pidl) : NULL;
+    HRESULT hr = !path || !*path ? E_FAIL : exists(path) ? S_OK : S_FALSE;
+    free(path);
+    return hr;
+}
+
+static HRESULT sl_setpath(void *p, const char *v)
+{
+    shelllink *l = FROM(p, link_vtbl);
+    if (!v)
+        return E_INVALIDARG;
+    free(l->pidl);
+    l->pidl = NULL;
+    set_str(l, S_PATH, v);
+    return S_OK;
+}
+
+static const void *shelllink_vtbl[] = { sl_qi, sl_addref, sl_release, sl_getpath, sl_getidlist, sl_setidlist, sl_getdesc,
+    sl_setdesc, sl_getwd, sl_setwd, sl_getargs, sl_setargs, sl_gethotkey, sl_sethotkey, sl_getshow, sl_setshow,
+    sl_geticon, sl_seticon, sl_setrelative, sl_resolve, sl_setpath };
+
+/* .lnk: the shell link binary format */
+
+#define LNK_HEADER 0x4C
+#define HAS_NAME 0x4
+#define HAS_RELATIVE 0x8
+#define HAS_WORKDIR 0x10
+#define HAS_ARGS 0x20
+#define HAS_ICON 0x40
+#define IS_UNICODE 0x80
+#define HAS_EXP_STRING 0x200
+#define HAS_IDLIST 0x1
+#define HAS_LINKINFO 0x2
+#define ENV_BLOCK 0xA0000001u
+
+static void put16(FILE *f, uint16_t v) { fwrite(&v, 2, 1, f); }
+static void put32(FILE *f, uint32_t v) { fwrite(&v, 4, 1, f); }
+
+static void put_string(FILE *f, const char *s)
+{
+    WCHAR *w = win32_wide_from_utf8(s);
+    size_t n = win32_wlen(w);
+    put16(f, (uint16_t)n);
+    fwrite(w, 2, n, f);
+    free(w);
+}
+
+static int save_lnk(shelllink *l, const char *file)
+{
+    FILE *f = fopen(file, "wb");
+    if (!f)
+        return 0;
+    uint32_t flags = IS_UNICODE | HAS_EXP_STRING;
+    const int order[5] = { S_DESCRIPTION, S_RELATIVE, S_WORKDIR, S_ARGS, S_ICON };
+    const uint32_t bits[5] = { HAS_NAME, HAS_RELATIVE, HAS_WORKDIR, HAS_ARGS, HAS_ICON };
+    for (int i = 0; i < 5; i++)
+        if (l->s[order[i]] && *l->s[order[i]])
+            flags |= bits[i];
+    put32(f, LNK_HEADER);
+    fwrite(&CLSID_ShellLink, sizeof(GUID), 1, f);
+    put32(f, flags);
+    char *path = l->s[S_PATH] && *l->s[S_PATH] ? strdup(l->s[S_PATH]) : l->pidl ? win32_pidl_path(NULL, l->pidl) : strdup("");
+    char *unix_path = win32_unix_path(path);
+    struct stat st;
+    int found = stat(unix_path, &st) == 0;
+    put32(f, found && S_ISDIR(st.st_mode) ? 0x10 : 0x80); /* FILE_ATTRIBUTE_DIRECTORY or NORMAL */
+    uint8_t times[24] = { 0 };
+    fwrite(times, 1, 24, f);
+    put32(f, found ? (uint32_t)st.st_size : 0);
+    put32(f, (uint32_t)l->icon_index);
+    put32(f, (uint32_t)l->show_cmd);
+    put16(f, l->hotkey);
+    uint8_t reserved[10] = { 0 };
+    fwrite(reserved, 1, 10, f);
+    for (int i = 0; i < 5; i++)
+        if (flags & bits[i])
+            put_string(f, l->s[order[i]]);
+    /* EnvironmentVariableDataBlock: the target path, ANSI (260 bytes) and Unicode (520 bytes). */
+    put32(f, 0x314);
+    put32(f, ENV_BLOCK);
+    char ansi[260] = { 0 };
+    strncpy(ansi, path, 259);
+    fwrite(ansi, 1, 260, f);
+    WCHAR wide[260] = { 0 };
+    WCHAR *w = win32_wide_from_utf8(path);
+    size_t wn = win32_wlen(w);
+    memcpy(wide, w, (wn < 259 ? wn : 259) * 2);
+    free(w);
+    fwrite(wide, 2, 260, f);
+    put32(f, 0); /* terminal block */
+    free(path);
+    free(unix_path);
+    int ok = !ferror(f);
+    return fclose(f) == 0 && ok;
+}
+
+static int get16(FILE *f, uint16_t *v) { return fread(v, 2, 1, f) == 1; }
+static int get32(FILE *f, uint32_t *v) { return fread(v, 4, 1, f) == 1; }
+
+static char *get_string(FILE *f, int unicode)
+{
+    uint16_t n;
+    if (!get16(f, &n))
+        return NULL;
+    if (!unicode) {
+        char *s = calloc(n + 1u, 1);
+        if (fread(s, 1, n, f) != n) {
+            free(s);
+            return NULL;
+        }
+        return s;
+    }
+    WCHAR *w = calloc(n + 1u, 2);
+    if (fread(w, 2, n, f) != n) {
+        free(w);
+        return NULL;
+    }
+    char *s = win32_utf8_from_wide(w, n);
+    free(w);
+    return s;
+}
+
+static HRESULT load_lnk(shelllink *l, const char *file)
+{
+    FILE *f = fopen(file, "rb");
+    if (!f)
+        return STG_E_FILENOTFOUND;
+    uint32_t size = 0, flags = 0, attrs, filesize, icon, show;
+    GUID clsid;
+    uint16_t hotkey, skip;
+    uint8_t buf[24];
+    HRESULT hr = STG_E_INVALIDHEADER;
+    if (!get32(f, &size) || size != LNK_HEADER || fread(&clsid, sizeof clsid, 1, f) != 1 || !win32_guid_eq(&clsid, &CLSID_ShellLink)
+        || !get32(f, &flags) || !get32(f, &attrs) || fread(buf, 1, 24, f) != 24 || !get32(f, &filesize) || !get32(f, &icon)
+        || !get32(f, &show) || !get16(f, &hotkey) || fread(buf, 1, 10, f) != 10)
+        goto done;
+    l->icon_index = (int)icon;
+    l->show_cmd = (int)show;
+    l->hotkey = hotkey;
+    if (flags & HAS_IDLIST) {
+        if (!get16(f, &skip))
+            goto done;
+        uint8_t *pidl = malloc(skip);
+        if (fread(pidl, 1, skip, f) != skip) {
+            free(pidl);
+            goto done;
+        }
+        free(l->pidl);
+        l->pidl = pidl;
+    }
+    if (flags & HAS_LINKINFO) {
+        uint32_t info;
+        if (!get32(f, &info) || info < 4 || fseek(f, (long)info - 4, SEEK_CUR) != 0)
+            goto done;
+    }
+    const int order[5] = { S_DESCRIPTION, S_RELATIVE, S_WORKDIR, S_ARGS, S_ICON };
+    const uint32_t bits[5] = { HAS_NAME, HAS_RELATIVE, HAS_WORKDIR, HAS_ARGS, HAS_ICON };
+    for (int i = 0; i < 5; i++)
+        if (flags & bits[i]) {
+            char *s = get_string(f, (flags & IS_UNICODE) != 0);
+            if (!s)
+                goto done;
+            free(l->s[order[i]]);
+            l->s[order[i]] = s;
+        }
+    uint32_t block, sig;
+    while (get32(f, &block) && block >= 8 && get32(f, &sig)) {
+        if (sig == ENV_BLOCK && block == 0x314) {
+            char ansi[261] = { 0 };
+            WCHAR wide[261] = { 0 };
+            if (fread(ansi, 1, 260, f) != 260 || fread(wide, 2, 260, f) != 260)
+                goto done;
+            char *path = wide[0] ? win32_utf8_from_wide(wide, -1) : strdup(ansi);
+            free(l->s[S_PATH]);
+            l->s[S_PATH] = path;
+        } else if (fseek(f, (long)block - 8, SEEK_CUR) != 0)
+            goto done;
+    }
+    if ((!l->s[S_PATH] || !*l->s[S_PATH]) && l->pidl) {
+        free(l->s[S_PATH]);
+        l->s[S_PATH] = win32_pidl_path(NULL, l->pidl);
+    }
+    hr = S_OK;
+done:
+    fclose(f);
+    return hr;
+}
+
+/* .url: the [InternetShortcut] text file; the other properties in the format id's section. */
+
+static const char *url_keys[S_COUNT] = { "URL", NULL, "WorkingDirectory", NULL, "IconFile", NULL, NULL, NULL, NULL };
+#define URL_PROPS "[{000214A0-0000-0000-C000-000000000046}]"
+
+static int save_url(shelllink *l, const char *file)
+{
+    FILE *f = fopen(file, "w");
+    if (!f)
+        return 0;
+    fprintf(f, "[InternetShortcut]\r\nURL=%s\r\n", l->s[S_PATH] ? l->s[S_PATH] : "");
+    if (l->s[S_WORKDIR] && *l->s[S_WORKDIR])
+        fprintf(f, "WorkingDirectory=%s\r\n", l->s[S_WORKDIR]);
+    if (l->hotkey)
+        fprintf(f, "HotKey=%u\r\n", l->hotkey);
+    fprintf(f, "ShowCommand=%d\r\n", l->show_cmd);
+    if (l->s[S_ICON] && *l->s[S_ICON])
+        fprintf(f, "IconIndex=%d\r\nIconFile=%s\r\n", l->icon_index, l->s[S_ICON]);
+    const int props[4] = { S_WHATSNEW, S_AUTHOR, S_DESCRIPTION, S_COMMENT };
+    int any = 0;
+    for (int i = 0; i < 4; i++)
+        if (l->s[props[i]] && *l->s[props[i]]) {
+            if (!any++)
+                fprintf(f, "%s\r\n", URL_PROPS);
+            fprintf(f, "Prop%d=%s\r\n", 10 + i, l->s[props[i]]);
+        }
+    int ok = !ferror(f);
+    return fclose(f) == 0 && ok;
+}
+
+static HRESULT load_url(shelllink *l, const char *file)
+{
+    FILE *f = fopen(file, "r");
+    if (!f)
+        return STG_E_FILENOTFOUND;
+    char line[4096];
+    int section = 0, seen = 0; /* 1: [InternetShortcut], 2: the properties */
+    while (fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (line[0] == '[') {
+            section = !strcasecmp(line, "[InternetShortcut]") ? 1 : !strcasecmp(line, URL_PROPS) ? 2 : 0;
+            seen |= section == 1;
+            continue;
+        }
+        char *eq = strchr(line, '=');
+        if (!eq || !section)
+            continue;
+        *eq = 0;
+        const char *key = line, *value = eq + 1;
+        if (section == 2) {
+            int prop = !strncasecmp(key, "Prop", 4) ? atoi(key + 4) : 0;
+            const int props[4] = { S_WHATSNEW, S_AUTHOR, S_DESCRIPTION, S_COMMENT };
+            if (prop >= 10 && prop <= 13)
+                set_str(l, props[prop - 10], value);
+            continue;
+        }
+        for (int i = 0; i < S_COUNT; i++)
+            if (url_keys[i] && !strcasecmp(key, url_keys[i]))
+                set_str(l, i, value);
+        if (!strcasecmp(key, "HotKey"))
+            l->hotkey = (uint16_t)atoi(value);
+        else if (!strcasecmp(key, "ShowCommand"))
+            l->show_cmd = atoi(value);
+        else if (!strcasecmp(key, "IconIndex"))
+            l->icon_index = atoi(value);
+    }
+    fclose(f);
+    return seen ? S_OK : STG_E_INVALIDHEADER;
+}
+
+/* IPersistFile */
+static HRESULT pf_qi(void *p, const GUID *iid, void **ppv) { return l_qi(FROM(p, persist_vtbl), iid, ppv); }
+static uint32_t pf_addref(void *p) { return l_addref(FROM(p, persist_vtbl)); }
+static uint32_t pf_release(void *p) { return l_release(FROM(p, persist_vtbl)); }
+
+static HRESULT pf_getclassid(void *p, GUID *clsid)
+{
+    if (!clsid)
+        return E_POINTER;
+    *clsid = FROM(p, persist_vtbl)->url ? CLSID_InternetShortcut : CLSID_ShellLink;
+    return S_OK;
+}
+
+static HRESULT pf_isdirty(void *p) { return FROM(p, persist_vtbl)->dirty ? S_OK : S_FALSE; }
+
+static HRESULT pf_load(void *p, const WCHAR *name, uint32_t mode)
+{
+    shelllink *l = FROM(p, persist_vtbl);
+    if (!name)
+        return E_INVALIDARG;
+    char *utf8 = win32_utf8_from_wide(name, -1);
+    char *file = win32_unix_path(utf8);
+    free(utf8);
+    HRESULT hr = l->url ? load_url(l, file) : load_lnk(l, file);
+    if (hr == S_OK) {
+        free(l->file);
+        l->file = file;
+        l->dirty = 0;
+    } else
+        free(file);
+    return hr;
+}
+
+static HRESULT pf_save(void *p, const WCHAR *name, int remember)
+{
+    shelllink *l = FROM(p, persist_vtbl);
+    char *file;
+    if (name) {
+        char *utf8 = win32_utf8_from_wide(name, -1);
+        file = win32_unix_path(utf8);
+        free(utf8);
+    } else if (l->file)
+        file = strdup(l->file);
+    else
+        return E_INVALIDARG;
+    int existed = exists(file);
+    if (!(l->url ? save_url(l, file) : save_lnk(l, file))) {
+        HRESULT hr = (HRESULT)(0x80070000u | win32_error_from_errno(errno));
+        free(file);
+        return hr;
+    }
+    win32_shell_notify(existed ? 0x2000 /* SHCNE_UPDATEITEM */ : SHCNE_CREATE, file, NULL);
+    l->dirty = 0;
+    if (remember || !name) {
+        free(l->file);
+        l->file = file;
+    } else
+        free(file);
+    return S_OK;
+}
+
+static HRESULT pf_savecompleted(void *p, const WCHAR *name) { return S_OK; }
+
+static HRESULT pf_getcurfile(void *p, WCHAR **name)
+{
+    shelllink *l = FROM(p, persist_vtbl);
+    if (!name)
+        return E_POINTER;
+    WCHAR *w = win32_wide_from_utf8(l->file ? l->file : "");
+    size_t n = (win32_wlen(w) + 1) * 2;
+    *name = win32_alloc(n);
+    memcpy(*name, w, n);
+    free(w);
+    return l->file ? S_OK : S_FALSE;
+}
+
+static const void *persistfile_vtbl[] = { pf_qi, pf_addref, pf_release, pf_getclassid, pf_isdirty, pf_load, pf_save,
+    pf_savecompleted, pf_getcurfile };
+
+/* IPropertySetStorage and IPropertyStorage of the internet shortcut: the FMTID_Intshcut set. */
+
+typedef struct { uint32_t kind; uint32_t pad; uintptr_t id; } PROPSPEC;
+typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t u; void *p; } v; } PROPVARIANT;
+#define VT_EMPTY 0
+#define VT_I4 3
+#define VT_UI2 18
+#define VT_LPWSTR 31
+
+static int prop_string(uint32_t id)
+{
+    switch (id) {
+    case 2: return S_PATH;
+    case 5: return S_WORKDIR;
+    case 9: return S_ICON;
+    case 10: return S_WHATSNEW;
+    case 11: return S_AUTHOR;
+    case 12: return S_DESCRIPTION;
+    case 13: return S_COMMENT;
+    }
+    return -1;
+}
+
+static HRESULT ps_qi(void *p, const GUID *iid, void **ppv) { return l_qi(FROM(p, propstg_vtbl), iid, ppv); }
+static uint32_t ps_addref(void *p) { return l_addref(FROM(p, propstg_vtbl)); }
+static uint32_t ps_release(void *p) { return l_release(FROM(p, propstg_vtbl)); }
+
+static HRESULT ps_read(void *p, uint32_t count, const PROPSPEC *specs, PROPVARIANT *values)
+{
+    shelllink *l = FROM(p, propstg_vtbl);
+    if (!specs || !values)
+        return E_POINTER;
+    HRESULT hr = S_FALSE;
+    for (uint32_t i = 0; i < count; i++) {
+        PROPVARIANT *v = &values[i];
+        memset(v, 0, sizeof *v);
+        if (specs[i].kind != 1) /* PRSPEC_PROPID */
+            continue;
+        uint32_t id = (uint32_t)specs[i].id;
+        int s = prop_string(id);
+        if (s >= 0 && l->s[s] && *l->s[s]) {
+            WCHAR *w = win32_wide_from_utf8(l->s[s]);
+            size_t n = (win32_wlen(w) + 1) * 2;
+            v->vt = VT_LPWSTR;
+            v->v.p = win32_alloc(n);
+            memcpy(v->v.p, w, n);
+            free(w);
+            hr = S_OK;
+        } else if (id == 6 && l->hotkey) {
+            v->vt = VT_UI2;
+            v->v.u = l->hotkey;
+            hr = S_OK;
+        } else if (id == 7 || (id == 8 && l->s[S_ICON] && *l->s[S_ICON])) {
+            v->vt = VT_I4;
+            v->v.u = (uint32_t)(id == 7 ? l->show_cmd : l->icon_index);
+            hr = S_OK;
+        }
+    }
+    return hr;
+}
+
+static HRESULT ps_write(void *p, uint32_t count, const PROPSPEC *specs, const PROPVARIANT *values, uint32_t first)
+{
+    shelllink *l = FROM(p, propstg_vtbl);
+    if (!specs || !values)
+        return E_POINTER;
+    for (uint32_t i = 0; i < count; i++) {
+        if (specs[i].kind != 1)
+            return E_INVALIDARG;
+        uint32_t id = (uint32_t)specs[i].id;
+        int s = prop_string(id);
+        if (s >= 0 && values[i].vt == VT_LPWSTR) {
+            char *utf8 = win32_utf8_from_wide(values[i].v.p, -1);
+            set_str(l, s, utf8);
+            free(utf8);
+        } else if (id == 6)
+            l->hotkey = (uint16_t)values[i].v.u;
+        else if (id == 7)
+            l->show_cmd = (int)(int32_t)values[i].v.u;
+        else if (id == 8)
+            l->icon_index = (int)(int32_t)values[i].v.u;
+        else
+            return E_INVALIDARG;
+        l->dirty = 1;
+    }
+    return S_OK;
+}
+
+/* The property storage keeps no names, times or class of its own. */
+static HRESULT ps_unsupported(void *p) { return E_NOTIMPL; }
+static HRESULT ps_commit(void *p, uint32_t flags) { return S_OK; }
+
+static const void *propstg_vtbl[] = { ps_qi, ps_addref, ps_release, ps_read, ps_write, ps_unsupported, ps_unsupported,
+    ps_unsupported, ps_unsupported, ps_commit, ps_unsupported, ps_unsupported, ps_unsupported, ps_unsupported, ps_unsupported };
+
+static HRESULT ss_qi(void *p, const GUID *iid, void **ppv) { return l_qi(FROM(p, setstg_vtbl), iid, ppv); }
+static uint32_t ss_addref(void *p) { return l_addref(FROM(p, setstg_vtbl)); }
+static uint32_t ss_release(void *p) { return l_release(FROM(p, setstg_vtbl)); }
+
+static HRESULT ss_open(void *p, const GUID *fmtid, uint32_t mode, void **storage)
+{
+    shelllink *l = FROM(p, setstg_vtbl);
+    if (!storage)
+        return E_POINTER;
+    *storage = NULL;
+    if (!win32_guid_eq(fmtid, &FMTID_Intshcut))
+        return STG_E_FILENOTFOUND;
+    return l_qi(l, &IID_IPropertyStorage, storage);
+}
+
+static HRESULT ss_create(void *p, const GUID *fmtid, const GUID *clsid, uint32_t flags, uint32_t mode, void **storage)
+{
+    return ss_open(p, fmtid, mode, storage);
+}
+
+static HRESULT ss_delete(void *p, const GUID *fmtid) { return E_NOTIMPL; }
+static HRESULT ss_enum(void *p, void **e) { return E_NOTIMPL; }
+
+static const void *setstg_vtbl[] = { ss_qi, ss_addref, ss_release, ss_create, ss_open, ss_delete, ss_enum };
+
+HRESULT PropVariantClear(PROPVARIANT *v)
+{
+    if (!v)
+        return E_INVALIDARG;
+    if (v->vt == VT_LPWSTR)
+        free(v->v.p);
+    memset(v, 0, sizeof *v);
+    return S_OK;
+}
+
+/* Creates the components' COM objects; CoCreateInstance hands their class ids here. */
+HRESULT win32_shellobjects_create(const GUID *clsid, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    int url = win32_guid_eq(clsid, &CLSID_InternetShortcut);
+    if (!url && !win32_guid_eq(clsid, &CLSID_ShellLink))
+        return REGDB_E_CLASSNOTREG;
+    shelllink *l = calloc(1, sizeof *l);
+    if (!l)
+        return E_OUTOFMEMORY;
+    l->link_vtbl = shelllink_vtbl;
+    l->persist_vtbl = persistfile_vtbl;
+    l->setstg_vtbl = setstg_vtbl;
+    l->propstg_vtbl = propstg_vtbl;
+    l->url = url;
+    l->show_cmd = 1; /* SW_SHOWNORMAL */
+    l->refs = 1;
+    HRESULT hr = l_qi(l, iid, ppv);
+    l_release(l);
+    return hr;
 }
