@@ -37,6 +37,12 @@ typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 int win32_guid_eq(const GUID *a, const GUID *b);
 extern const GUID IID_IUnknown;
 
+/* A COM class of the stand-in: CoCreateInstance (and `new` of a [ComImport] class under Mono)
+   calls create for its CLSID, which answers like QueryInterface on a new object. A file that
+   serves a class registers it from a constructor function with win32_add_class. */
+typedef HRESULT (*win32_class_proc)(const GUID *iid, void **ppv);
+void win32_add_class(const GUID *clsid, win32_class_proc create);
+
 /* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
 int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
 /* Mono's own window object for hwnd (System.Windows.Forms.Hwnd), NULL when there is none. */
@@ -53,14 +59,21 @@ int win32_mono_static_get(const char *ns, const char *klass, const char *getter,
 /* A static method of XplatUI with nargs arguments (pointers to their values, as
    mono_runtime_invoke takes them); its boxed result's raw bytes go to out when out is given. */
 int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size_t size);
+/* A window's text as a malloc'd UTF-8 copy (NULL when it has none), and setting it. */
+char *win32_mono_window_text(HWND hwnd);
+int win32_mono_set_window_text(HWND hwnd, const char *text);
+/* SystemFonts.<getter> (e.g. "get_MenuFont"): height in pixels and face name. */
+int win32_mono_system_font(const char *getter, int *height, char *face, size_t cap);
 /* SystemColors.<name>.ToArgb(), or 0 when Mono has no such colour. */
 int win32_mono_system_color(const char *name, int32_t *argb);
 
-/* The task allocator: malloc-compatible, so that IMalloc.Free, CoTaskMemFree and
+/* The task allocator: malloc-compatible, so that IMalloc.Free and
    Marshal.FreeCoTaskMem (g_free under Mono) free the same blocks. */
 void *win32_alloc(size_t n);
 void win32_free(void *p);
 void *win32_malloc_object(void); /* the one IMalloc object */
+/* A BSTR as Mono reads and frees it (length before the characters, the block from malloc). */
+WCHAR *win32_bstr(const WCHAR *s);
 
 /* Strings: Mono hands ANSI/Auto strings as UTF-8; wide strings are UTF-16. */
 size_t win32_wlen(const WCHAR *w);
@@ -81,13 +94,20 @@ uint16_t win32_atom(const char *name, int add);
 size_t win32_pidl_size(const uint8_t *pidl);          /* bytes including the terminator */
 uint8_t *win32_pidl_from_path(const char *path);      /* absolute pidl; path may use '\\' */
 char *win32_pidl_path(const char *base, const uint8_t *pidl); /* base NULL = desktop; "" = desktop */
-/* Delivers a shell change (SHCNE_* event) to the windows registered with SHChangeNotifyRegister. */
+/* Announces a change the shell made (SHCNE_* event, the item's path, the new path of a rename)
+   to the windows registered with SHChangeNotifyRegister, as SHChangeNotify does. */
 void win32_shell_notify(int event, const char *path1, const char *path2);
 
 /* comctl32 plain image lists (handles, counts and sizes, no pixels). */
 void *win32_imagelist_create(int cx, int cy, int flags, int initial, int grow);
 int win32_imagelist_add(void *himl);
 int win32_imagelist_valid(void *himl);
+/* SystemParametersInfo answers the work area and non-client metrics itself; a stand-in file
+   that serves other actions registers a procedure (from a constructor function) that returns 1
+   and sets *result for an action it answers. */
+typedef int (*win32_spi_proc)(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result);
+void win32_add_spi(win32_spi_proc proc);
+
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
 #endif
