@@ -4,6 +4,8 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using App.Interop;
@@ -117,6 +119,127 @@ public class ShellObjectsTests : IDisposable
 		Assert.True(File.Exists(Path.Combine(target, "Copy of one.log")));
 	}
 
+	[StructLayout(LayoutKind.Sequential)]
+	struct CopyData
+	{
+		public IntPtr Info;
+		public int Size;
+		public IntPtr Data;
+	}
+
+	[DllImport("user32.dll", CharSet = CharSet.Auto)]
+	static extern IntPtr FindWindow(string className, string caption);
+	[DllImport("user32.dll", CharSet = CharSet.Auto)]
+	static extern int SendMessage(IntPtr hwnd, int msg, IntPtr wParam, ref CopyData data);
+
+	// What a second start does, played on this thread: under Mono a named mutex is process-local
+	// and a message sent to another thread's window comes back before it is handled.
+	static int SendSecondStart(object data)
+	{
+		IntPtr window = FindWindow(null, SingleInstanceComponent.ApplicationID);
+		Assert.NotEqual(IntPtr.Zero, window);
+		MemoryStream stream = new MemoryStream();
+		new BinaryFormatter().Serialize(stream, data);
+		byte[] buffer = stream.ToArray();
+		GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+		try
+		{
+			CopyData message = new CopyData { Size = buffer.Length, Data = pin.AddrOfPinnedObject() };
+			return SendMessage(window, 0x4A, IntPtr.Zero, ref message);
+		}
+		finally
+		{
+			pin.Free();
+		}
+	}
+
+	[Fact]
+	public void ShellLinkSavesAndLoadsAShortcut()
+	{
+		string target = MakeFile("target.txt", "x"), lnk = Path.Combine(dir, "target.lnk");
+		using (ShellLink link = new ShellLink())
+		{
+			Assert.Throws<InvalidOperationException>(() => link.TargetPath);
+			Assert.False(link.SaveToFile(lnk));
+			link.TargetPath = target;
+			link.Arguments = "-v file";
+			link.Description = "The target";
+			link.WorkingDirectory = dir;
+			link.IconIndex = 2;
+			link.ShowCommand = ShowCommand.ShowMaximized;
+			Assert.True(link.SaveToFile(lnk));
+		}
+		using (ShellLink link = new ShellLink())
+		{
+			Assert.True(link.LoadFromFile(lnk));
+			Assert.Equal(target, link.TargetPath);
+			Assert.Equal("-v file", link.Arguments);
+			Assert.Equal("The target", link.Description);
+			Assert.Equal(dir, link.WorkingDirectory);
+			Assert.Equal(target, link.IconFile);
+			Assert.Equal(2, link.IconIndex);
+			Assert.Equal(ShowCommand.ShowMaximized, link.ShowCommand);
+			Assert.False(link.LoadFromFile(Path.Combine(dir, "missing.lnk")));
+			Assert.Throws<InvalidOperationException>(() => link.Arguments);
+		}
+	}
+
+	[Fact]
+	public void UrlLinkSavesAndLoadsAnInternetShortcut()
+	{
+		string url = Path.Combine(dir, "site.url");
+		// Mono resolves ole32 for `new` of a [ComImport] class through the stand-in only once the
+		// stand-in is loaded (stubs/win32/mono.c); a shell link's construction loads it.
+		new ShellLink().Dispose();
+		using (UrlLink link = new UrlLink())
+		{
+			Assert.Throws<InvalidOperationException>(() => link.SaveTo(url));
+			link.Url = "http://www.example.com/";
+			link.Description = "Example";
+			link.IconPath = "/usr/share/icons/example.ico";
+			link.IconIndex = 1;
+			Assert.True(link.SaveTo(url));
+		}
+		using (UrlLink link = new UrlLink())
+		{
+			Assert.True(link.LoadFrom(url));
+			Assert.Equal("http://www.example.com/", link.Url);
+			Assert.Equal("Example", link.Description);
+			Assert.Equal("/usr/share/icons/example.ico", link.IconPath);
+			Assert.Equal(1, link.IconIndex);
+		}
+	}
+
+	[Fact]
+	public void SingleInstanceHearsOfASecondStart()
+	{
+		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");
+		object received = null;
+		bool allow = false;
+		NewInstanceEventHandler handler = delegate (object sender, NewInstanceEventArgs e)
+		{
+			received = e.Data;
+			e.AllowInstance = allow;
+		};
+		SingleInstanceComponent.NewInstance += handler;
+		try
+		{
+			Assert.True(SingleInstanceComponent.NotifyExistingInstance(null));
+			Pump(() => false, 100);
+			Assert.Equal(0, SendSecondStart(new string[] { "second", "start" }));
+			Assert.Equal(new string[] { "second", "start" }, received);
+			allow = true;
+			Assert.Equal(1, SendSecondStart(42));
+			Assert.Equal(42, received);
+		}
+		finally
+		{
+			SingleInstanceComponent.NewInstance -= handler;
+			SingleInstanceComponent.InstanceExit();
+		}
+		Assert.True(Pump(() => FindWindow(null, SingleInstanceComponent.ApplicationID) == IntPtr.Zero, 2000));
+	}
+
 	static Wizard MakeWizard(Form form, params WizardPageType[] types)
 	{
 		Wizard wizard = new Wizard();
@@ -182,4 +305,43 @@ public class ShellObjectsTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void PopupShowsRaisesItsEventsAndCloses()
+	{
+		using (ShellPopupNotification notification = new ShellPopupNotification())
+		{
+			notification.PositioningStyle = PositioningStyles.Custom;
+			notification.AnimationStyle = AnimStyles.None;
+			notification.ActiveShowTime = 200;
+			notification.LinkString = "More";
+			string events = "";
+			notification.BeforePopup += delegate { events += "before-popup "; };
+			notification.AfterPopup += delegate { events += "after-popup "; };
+			notification.BeforeClose += delegate { events += "before-close "; };
+			notification.AfterClose += delegate { events += "after-close"; };
+
+			ShellPopup popup = notification.ShowPopup();
+			Assert.Equal(new System.Drawing.Rectangle(100, 100, 170, 170), popup.Bounds);
+			Assert.Equal(ShellPopupAreas.CloseButton, popup.HitTest(new System.Drawing.Point(160, 10)));
+			Assert.Equal(ShellPopupAreas.Background, popup.HitTest(new System.Drawing.Point(3, 160)));
+			Assert.True(Pump(() => events.EndsWith("after-close"), 5000));
+			Assert.Equal("before-popup after-popup before-close after-close", events);
+			Assert.True(popup.IsDisposed);
+		}
+	}
+
+	[Fact]
+	public void TrayIconShowsItsBalloon()
+	{
+		using (TrayIcon tray = new TrayIcon())
+		{
+			tray.Icons.Add(System.Drawing.SystemIcons.Information);
+			int shown = 0;
+			tray.BalloonShown += delegate { shown++; };
+			tray.BalloonStyle = true;
+			tray.BalloonText = "Hello";
+			tray.Visible = true;
+			Assert.True(Pump(() => shown > 0, 5000));
+		}
+	}
 }

@@ -618,7 +618,7 @@ uintptr_t SHAppBarMessage(uint32_t message, APPBARDATA *data)
 }
 
 /* ---- The shell link (.lnk) and internet shortcut (.url) objects ----
-   win32_shellobjects_create makes them for CoCreateInstance. A .lnk is written in the shell link
+   Registered for CoCreateInstance. A .lnk is written in the shell link
    binary format (header, string data, the target path in an environment variable data block); a
    .url is the [InternetShortcut] text file. */
 
@@ -630,7 +630,6 @@ static const GUID IID_IPersistFile = { 0x0000010B, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 
 static const GUID IID_IPropertySetStorage = { 0x0000013A, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IPropertyStorage = { 0x00000138, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID FMTID_Intshcut = { 0x000214A0, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
-#define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
 #define STG_E_FILENOTFOUND ((HRESULT)0x80030002)
 #define STG_E_INVALIDHEADER ((HRESULT)0x800300FB)
 
@@ -1269,15 +1268,11 @@ HRESULT PropVariantClear(PROPVARIANT *v)
     return S_OK;
 }
 
-/* Creates the components' COM objects; CoCreateInstance hands their class ids here. */
-HRESULT win32_shellobjects_create(const GUID *clsid, const GUID *iid, void **ppv)
+static HRESULT create_link(int url, const GUID *iid, void **ppv)
 {
     if (!ppv)
         return E_POINTER;
     *ppv = NULL;
-    int url = win32_guid_eq(clsid, &CLSID_InternetShortcut);
-    if (!url && !win32_guid_eq(clsid, &CLSID_ShellLink))
-        return REGDB_E_CLASSNOTREG;
     shelllink *l = calloc(1, sizeof *l);
     if (!l)
         return E_OUTOFMEMORY;
@@ -1291,4 +1286,13 @@ HRESULT win32_shellobjects_create(const GUID *clsid, const GUID *iid, void **ppv
     HRESULT hr = l_qi(l, iid, ppv);
     l_release(l);
     return hr;
+}
+
+static HRESULT create_shelllink(const GUID *iid, void **ppv) { return create_link(0, iid, ppv); }
+static HRESULT create_internetshortcut(const GUID *iid, void **ppv) { return create_link(1, iid, ppv); }
+
+__attribute__((constructor)) static void register_shellobjects(void)
+{
+    win32_add_class(&CLSID_ShellLink, create_shelllink);
+    win32_add_class(&CLSID_InternetShortcut, create_internetshortcut);
 }
