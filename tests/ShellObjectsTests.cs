@@ -211,6 +211,23 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void ProgressDialogShowsProgressAndCloses()
+	{
+		using (ShellProgressDialog dialog = new ShellProgressDialog())
+		{
+			dialog.Title = "Copying";
+			dialog.Show();
+			dialog.Line1 = "one.txt";
+			dialog.SetProgress(25L, 100L);
+			Assert.Equal(25f, dialog.Percent);
+			Assert.False(dialog.WasCancelled);
+			dialog.StartTimer();
+			dialog.Close();
+			Assert.Equal(IntPtr.Zero, dialog.GetWindowHandle());
+		}
+	}
+
+	[Fact]
 	public void SingleInstanceHearsOfASecondStart()
 	{
 		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");

@@ -1291,8 +1291,160 @@ static HRESULT create_link(int url, const GUID *iid, void **ppv)
 static HRESULT create_shelllink(const GUID *iid, void **ppv) { return create_link(0, iid, ppv); }
 static HRESULT create_internetshortcut(const GUID *iid, void **ppv) { return create_link(1, iid, ppv); }
 
+/* ---- The progress dialog object: the state of a dialog that has no window on this host; no
+   user can press its Cancel button. ---- */
+
+static const GUID CLSID_ProgressDialog = { 0xF8383852, 0xFCD3, 0x11d1, { 0xA6, 0xB9, 0x00, 0x60, 0x97, 0xDF, 0x5B, 0xD4 } };
+static const GUID IID_IProgressDialog = { 0xEBBC7C04, 0x315E, 0x11d2, { 0xB6, 0x2F, 0x00, 0x60, 0x97, 0xDF, 0x5B, 0xD4 } };
+static const GUID IID_IOleWindow = { 0x00000114, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+
+typedef struct {
+    const void *vtbl;
+    const void *window_vtbl;
+    volatile int refs;
+    int started;
+    uint32_t flags, animation;
+    uint64_t completed, total;
+    uint32_t timer_start;
+    char *title, *cancel_msg, *lines[3];
+} progress;
+
+static HRESULT pd_qi(progress *d, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    if (win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, &IID_IProgressDialog))
+        *ppv = &d->vtbl;
+    else if (win32_guid_eq(iid, &IID_IOleWindow))
+        *ppv = &d->window_vtbl;
+    else
+        return E_NOINTERFACE;
+    __sync_add_and_fetch(&d->refs, 1);
+    return S_OK;
+}
+
+static uint32_t pd_release_obj(progress *d)
+{
+    int r = __sync_sub_and_fetch(&d->refs, 1);
+    if (r == 0) {
+        free(d->title);
+        free(d->cancel_msg);
+        for (int i = 0; i < 3; i++)
+            free(d->lines[i]);
+        free(d);
+    }
+    return (uint32_t)r;
+}
+
+#define PD(p) ((progress *)(p))
+static HRESULT pd_qi_v(void *p, const GUID *iid, void **ppv) { return pd_qi(PD(p), iid, ppv); }
+static uint32_t pd_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&PD(p)->refs, 1); }
+static uint32_t pd_release(void *p) { return pd_release_obj(PD(p)); }
+
+static void set_wide(char **field, const WCHAR *w)
+{
+    free(*field);
+    *field = w ? win32_utf8_from_wide(w, -1) : strdup("");
+}
+
+static HRESULT pd_start(void *p, HWND parent, void *modeless, uint32_t flags, void *reserved)
+{
+    progress *d = PD(p);
+    if (d->started)
+        return E_FAIL;
+    d->started = 1;
+    d->flags = flags;
+    d->timer_start = GetTickCount();
+    return S_OK;
+}
+
+static HRESULT pd_stop(void *p)
+{
+    progress *d = PD(p);
+    if (!d->started)
+        return E_FAIL;
+    d->started = 0;
+    return S_OK;
+}
+
+static HRESULT pd_settitle(void *p, const WCHAR *title) { set_wide(&PD(p)->title, title); return S_OK; }
+static HRESULT pd_setanimation(void *p, void *instance, uint32_t id) { PD(p)->animation = id; return instance ? S_OK : E_INVALIDARG; }
+static int pd_cancelled(void *p) { return 0; }
+
+static HRESULT pd_setprogress64(void *p, uint64_t completed, uint64_t total)
+{
+    progress *d = PD(p);
+    if (completed > total)
+        return E_INVALIDARG;
+    d->completed = completed;
+    d->total = total;
+    return S_OK;
+}
+
+static HRESULT pd_setprogress(void *p, uint32_t completed, uint32_t total) { return pd_setprogress64(p, completed, total); }
+
+static HRESULT pd_setline(void *p, uint32_t line, const WCHAR *text, int compact, void *reserved)
+{
+    if (line < 1 || line > 3)
+        return E_INVALIDARG;
+    set_wide(&PD(p)->lines[line - 1], text);
+    return S_OK;
+}
+
+static HRESULT pd_setcancelmsg(void *p, const WCHAR *text, void *reserved) { set_wide(&PD(p)->cancel_msg, text); return S_OK; }
+
+static HRESULT pd_timer(void *p, uint32_t action, void *reserved)
+{
+    if (action != 1) /* PDTIMER_RESET */
+        return E_INVALIDARG;
+    PD(p)->timer_start = GetTickCount();
+    return S_OK;
+}
+
+static const void *progress_vtbl[] = { pd_qi_v, pd_addref, pd_release, pd_start, pd_stop, pd_settitle, pd_setanimation,
+    pd_cancelled, pd_setprogress, pd_setprogress64, pd_setline, pd_setcancelmsg, pd_timer };
+
+/* IOleWindow: the dialog has no window here. */
+#define PDW(p) ((progress *)((char *)(p) - offsetof(progress, window_vtbl)))
+static HRESULT pw_qi(void *p, const GUID *iid, void **ppv) { return pd_qi(PDW(p), iid, ppv); }
+static uint32_t pw_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&PDW(p)->refs, 1); }
+static uint32_t pw_release(void *p) { return pd_release_obj(PDW(p)); }
+
+static HRESULT pw_getwindow(void *p, HWND *hwnd)
+{
+    if (!hwnd)
+        return E_POINTER;
+    *hwnd = NULL;
+    return E_FAIL;
+}
+
+static HRESULT pw_help(void *p, int enter) { return E_NOTIMPL; }
+
+static const void *progress_window_vtbl[] = { pw_qi, pw_addref, pw_release, pw_getwindow, pw_help };
+
+static HRESULT create_progress(const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    progress *d = calloc(1, sizeof *d);
+    if (!d)
+        return E_OUTOFMEMORY;
+    d->vtbl = progress_vtbl;
+    d->window_vtbl = progress_window_vtbl;
+    d->refs = 1;
+    HRESULT hr = pd_qi(d, iid, ppv);
+    pd_release_obj(d);
+    return hr;
+}
+
+/* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */
+void *LoadLibrary(const char *name);
+void *LoadLibraryEx(const char *name, void *file, uint32_t flags) { return LoadLibrary(name); }
+
 __attribute__((constructor)) static void register_shellobjects(void)
 {
     win32_add_class(&CLSID_ShellLink, create_shelllink);
     win32_add_class(&CLSID_InternetShortcut, create_internetshortcut);
+    win32_add_class(&CLSID_ProgressDialog, create_progress);
 }

@@ -22,7 +22,6 @@ namespace App.Interop
 		internal const int SpecialWindowId = unchecked((int)0x8000000A);
 
 		internal static readonly IntPtr DragCursorId = new IntPtr(32646);	// IDC_SIZEALL
-		internal static readonly IntPtr CursorSizeAll = new IntPtr(32646);
 
 		// FMTID_Intshcut, CLSID_ProgressDialog, IID_IProgressDialog, IID_IExtractImage.
 		internal static Guid ComGuidB = new Guid("000214A0-0000-0000-C000-000000000046");
@@ -80,8 +79,6 @@ namespace App.Interop
 			return folder;
 		}
 
-		internal static IMemoryAllocator CreateShellLinkNative() { return GetShellMalloc(); }
-		internal static IShellFolderNative CreateShellItemFactory() { return GetDesktopFolder(); }
 
 		internal delegate bool EnumDesktopProc(IntPtr hwnd, IntPtr lParam);
 
