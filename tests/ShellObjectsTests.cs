@@ -228,6 +228,27 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void TaskSchedulerCreatesListsFindsAndDeletesTasks()
+	{
+		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
+		string name = "shellobjects-" + Guid.NewGuid().ToString("N");
+		using (TaskSchedulerComponent scheduler = new TaskSchedulerComponent())
+		{
+			Assert.Null(scheduler.GetTask(name));
+			Task task = scheduler.CreateTask(name);
+			Assert.NotNull(task);
+			task.Close();
+			Assert.Contains(name + ".job", scheduler.GetTaskNames());
+			Assert.Throws<ArgumentException>(() => scheduler.CreateTask(name));
+			scheduler.GetTask(name).Close();
+			Assert.True(scheduler.DeleteTask(name));
+			Assert.False(scheduler.DeleteTask(name));
+			Assert.DoesNotContain(name + ".job", scheduler.GetTaskNames());
+			Assert.StartsWith("\\\\", scheduler.FolderName);
+		}
+	}
+
+	[Fact]
 	public void SingleInstanceHearsOfASecondStart()
 	{
 		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");

@@ -1438,6 +1438,287 @@ static HRESULT create_progress(const GUID *iid, void **ppv)
     return hr;
 }
 
+/* ---- Task Scheduler 1.0: work items are .job files in ~/.local/share/Tasks (the scheduler's
+   Tasks folder); a new work item is written when it is made. Nothing runs them here. ---- */
+
+static const GUID CLSID_CTaskScheduler = { 0x148BD52A, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+static const GUID CLSID_CTask = { 0x148BD520, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+static const GUID IID_ITaskScheduler = { 0x148BD527, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+static const GUID IID_ITask = { 0x148BD524, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+static const GUID IID_IEnumWorkItems = { 0x148BD528, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+#define HR_WIN32(e) ((HRESULT)(0x80070000u | (e)))
+
+typedef struct { const void *vtbl; volatile int refs; char *name; char **names; int count, pos; } schedobj;
+
+static HRESULT so_qi_with(schedobj *o, const GUID *own, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = NULL;
+    if (!win32_guid_eq(iid, &IID_IUnknown) && !win32_guid_eq(iid, own))
+        return E_NOINTERFACE;
+    __sync_add_and_fetch(&o->refs, 1);
+    *ppv = o;
+    return S_OK;
+}
+
+static uint32_t so_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&((schedobj *)p)->refs, 1); }
+
+static uint32_t so_release(void *p)
+{
+    schedobj *o = p;
+    int r = __sync_sub_and_fetch(&o->refs, 1);
+    if (r == 0) {
+        for (int i = 0; i < o->count; i++)
+            free(o->names[i]);
+        free(o->names);
+        free(o->name);
+        free(o);
+    }
+    return (uint32_t)r;
+}
+
+static schedobj *so_new(const void *vtbl)
+{
+    schedobj *o = calloc(1, sizeof *o);
+    if (o) {
+        o->vtbl = vtbl;
+        o->refs = 1;
+    }
+    return o;
+}
+
+static char *tasks_folder(void)
+{
+    const char *home = getenv("HOME");
+    char *local = join(home ? home : "/tmp", ".local"), *share = join(local, "share"), *dir = join(share, "Tasks");
+    mkdir(local, 0777);
+    mkdir(share, 0777);
+    mkdir(dir, 0777);
+    free(local);
+    free(share);
+    return dir;
+}
+
+/* The job file of a task name, or NULL for a name that is not one file name. */
+static char *job_path(const WCHAR *name)
+{
+    if (!name || !*name)
+        return NULL;
+    char *utf8 = win32_utf8_from_wide(name, -1);
+    size_t n = strlen(utf8);
+    if (strchr(utf8, '/') || strchr(utf8, '\\') || !strcmp(utf8, ".") || !strcmp(utf8, "..")) {
+        free(utf8);
+        return NULL;
+    }
+    char *file = malloc(n + 5);
+    strcpy(file, utf8);
+    if (n < 4 || strcasecmp(utf8 + n - 4, ".job"))
+        strcat(file, ".job");
+    free(utf8);
+    char *dir = tasks_folder(), *path = join(dir, file);
+    free(dir);
+    free(file);
+    return path;
+}
+
+/* ITask: the work item; its settings are not kept by this host. */
+static HRESULT task_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_ITask, iid, ppv); }
+static HRESULT task_unsupported(void *p) { return E_NOTIMPL; }
+static const void *task_vtbl[44] = { task_qi, so_addref, so_release };
+
+static HRESULT new_task(const char *name, const GUID *iid, void **ppv)
+{
+    if (!task_vtbl[3])
+        for (int i = 3; i < 44; i++)
+            task_vtbl[i] = task_unsupported;
+    schedobj *t = so_new(task_vtbl);
+    if (!t)
+        return E_OUTOFMEMORY;
+    t->name = strdup(name);
+    HRESULT hr = so_qi_with(t, &IID_ITask, iid, ppv);
+    so_release(t);
+    return hr;
+}
+
+/* IEnumWorkItems over the job files found when it was made. */
+static HRESULT en_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_IEnumWorkItems, iid, ppv); }
+
+static HRESULT en_next(void *p, uint32_t count, WCHAR ***names, uint32_t *fetched)
+{
+    schedobj *e = p;
+    if (!names || !fetched)
+        return E_POINTER;
+    uint32_t n = 0;
+    *names = win32_alloc(sizeof(WCHAR *) * (count ? count : 1));
+    while (n < count && e->pos < e->count) {
+        WCHAR *w = win32_wide_from_utf8(e->names[e->pos++]);
+        size_t size = (win32_wlen(w) + 1) * 2;
+        (*names)[n] = win32_alloc(size);
+        memcpy((*names)[n++], w, size);
+        free(w);
+    }
+    *fetched = n;
+    if (!n) {
+        win32_free(*names);
+        *names = NULL;
+    }
+    return n == count ? S_OK : S_FALSE;
+}
+
+static HRESULT en_skip(void *p, uint32_t count)
+{
+    schedobj *e = p;
+    e->pos = e->pos + (int)count > e->count ? e->count : e->pos + (int)count;
+    return e->pos < e->count ? S_OK : S_FALSE;
+}
+
+static HRESULT en_reset(void *p) { ((schedobj *)p)->pos = 0; return S_OK; }
+static HRESULT en_clone(void *p, void **copy);
+static const void *enum_vtbl[] = { en_qi, so_addref, so_release, en_next, en_skip, en_reset, en_clone };
+
+static HRESULT en_clone(void *p, void **copy)
+{
+    schedobj *e = p, *c = so_new(enum_vtbl);
+    if (!copy)
+        return E_POINTER;
+    if (!c)
+        return E_OUTOFMEMORY;
+    c->names = malloc(sizeof(char *) * (e->count ? e->count : 1));
+    for (int i = 0; i < e->count; i++)
+        c->names[i] = strdup(e->names[i]);
+    c->count = e->count;
+    c->pos = e->pos;
+    *copy = c;
+    return S_OK;
+}
+
+/* ITaskScheduler */
+static HRESULT ts_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_ITaskScheduler, iid, ppv); }
+
+/* Only this computer is served: no name, its own name, or \\its own name. */
+static HRESULT ts_settarget(void *p, const WCHAR *computer)
+{
+    schedobj *s = p;
+    char host[256] = { 0 };
+    gethostname(host, sizeof host - 1);
+    char *name = computer ? win32_utf8_from_wide(computer, -1) : strdup("");
+    const char *bare = !strncmp(name, "\\\\", 2) ? name + 2 : name;
+    int local = !*bare || !strcasecmp(bare, host);
+    free(name);
+    if (!local)
+        return HR_WIN32(53); /* ERROR_BAD_NETPATH */
+    free(s->name);
+    s->name = strdup(host);
+    return S_OK;
+}
+
+static HRESULT ts_gettarget(void *p, WCHAR **computer)
+{
+    if (!computer)
+        return E_POINTER;
+    char host[256] = "\\\\";
+    gethostname(host + 2, sizeof host - 3);
+    WCHAR *w = win32_wide_from_utf8(host);
+    size_t size = (win32_wlen(w) + 1) * 2;
+    *computer = win32_alloc(size);
+    memcpy(*computer, w, size);
+    free(w);
+    return S_OK;
+}
+
+static HRESULT ts_enum(void *p, void **enumerator)
+{
+    if (!enumerator)
+        return E_POINTER;
+    schedobj *e = so_new(enum_vtbl);
+    if (!e)
+        return E_OUTOFMEMORY;
+    char *dir = tasks_folder();
+    DIR *d = opendir(dir);
+    struct dirent *ent;
+    int cap = 0;
+    while (d && (ent = readdir(d))) {
+        size_t n = strlen(ent->d_name);
+        if (n <= 4 || strcasecmp(ent->d_name + n - 4, ".job"))
+            continue;
+        if (e->count == cap) {
+            cap = cap ? cap * 2 : 8;
+            e->names = realloc(e->names, sizeof(char *) * (size_t)cap);
+        }
+        e->names[e->count++] = strdup(ent->d_name);
+    }
+    if (d)
+        closedir(d);
+    free(dir);
+    *enumerator = e;
+    return S_OK;
+}
+
+static HRESULT ts_activate(void *p, const WCHAR *name, const GUID *iid, void **task)
+{
+    if (!task)
+        return E_POINTER;
+    *task = NULL;
+    char *path = job_path(name);
+    if (!path)
+        return E_INVALIDARG;
+    HRESULT hr = exists(path) ? new_task(base_name(path), iid, task) : HR_WIN32(2);
+    free(path);
+    return hr;
+}
+
+static HRESULT ts_delete(void *p, const WCHAR *name)
+{
+    char *path = job_path(name);
+    if (!path)
+        return E_INVALIDARG;
+    HRESULT hr = unlink(path) == 0 ? S_OK : HR_WIN32(win32_error_from_errno(errno));
+    free(path);
+    return hr;
+}
+
+static HRESULT ts_newworkitem(void *p, const WCHAR *name, const GUID *clsid, const GUID *iid, void **task)
+{
+    if (!task)
+        return E_POINTER;
+    *task = NULL;
+    if (!win32_guid_eq(clsid, &CLSID_CTask))
+        return ((HRESULT)0x80040154) /* REGDB_E_CLASSNOTREG */;
+    char *path = job_path(name);
+    if (!path)
+        return E_INVALIDARG;
+    int fd = open(path, O_WRONLY | O_CREAT | O_EXCL, 0666);
+    HRESULT hr;
+    if (fd < 0)
+        hr = HR_WIN32(errno == EEXIST ? 80 /* ERROR_FILE_EXISTS */ : win32_error_from_errno(errno));
+    else {
+        static const char text[] = "[Task]\n";
+        hr = write(fd, text, sizeof text - 1) == (ssize_t)(sizeof text - 1) ? S_OK : HR_WIN32(win32_error_from_errno(errno));
+        close(fd);
+        if (hr == S_OK)
+            hr = new_task(base_name(path), iid, task);
+    }
+    free(path);
+    return hr;
+}
+
+static HRESULT ts_unsupported(void *p) { return E_NOTIMPL; }
+static const void *scheduler_vtbl[] = { ts_qi, so_addref, so_release, ts_settarget, ts_gettarget, ts_enum, ts_activate,
+    ts_delete, ts_newworkitem, ts_unsupported, ts_unsupported };
+
+static HRESULT create_scheduler(const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    schedobj *s = so_new(scheduler_vtbl);
+    if (!s)
+        return E_OUTOFMEMORY;
+    HRESULT hr = so_qi_with(s, &IID_ITaskScheduler, iid, ppv);
+    so_release(s);
+    return hr;
+}
+
 /* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */
 void *LoadLibrary(const char *name);
 void *LoadLibraryEx(const char *name, void *file, uint32_t flags) { return LoadLibrary(name); }
@@ -1447,4 +1728,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_ShellLink, create_shelllink);
     win32_add_class(&CLSID_InternetShortcut, create_internetshortcut);
     win32_add_class(&CLSID_ProgressDialog, create_progress);
+    win32_add_class(&CLSID_CTaskScheduler, create_scheduler);
 }

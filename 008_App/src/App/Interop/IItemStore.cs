@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 namespace App.Interop {
-[InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("148BD524-A2AB-11CE-B11F-00AA00530503")]
+[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("148BD524-A2AB-11CE-B11F-00AA00530503")]
 internal interface IItemStore {
     void GetItemInfo(out ushort index, [MarshalAs(UnmanagedType.Interface)] out TriggerInfo trigger);
     void SetItemMode([In] ushort index);
