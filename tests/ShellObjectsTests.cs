@@ -249,6 +249,23 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void TaskBarManagerAddsActivatesAndRemovesTabs()
+	{
+		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
+		using (Form form = new Form())
+		using (ShellTaskBarManager manager = new ShellTaskBarManager())
+		{
+			form.Show();
+			manager.AddTab(form.Handle);
+			manager.SetActiveTab(form.Handle);
+			manager.RemoveTab(form.Handle);
+			Assert.Throws<ArgumentException>(() => manager.SetActiveTab(form.Handle));
+			// No taskbar toolbar of another process is there to read on this host.
+			Assert.Throws<InvalidProgramException>(() => manager.GetTabs());
+		}
+	}
+
+	[Fact]
 	public void SingleInstanceHearsOfASecondStart()
 	{
 		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");

@@ -1719,6 +1719,91 @@ static HRESULT create_scheduler(const GUID *iid, void **ppv)
     return hr;
 }
 
+/* ---- The taskbar list: which windows have a taskbar button, and the active one. No panel
+   shows them on this host. ---- */
+
+static const GUID CLSID_TaskbarList = { 0x56FDF344, 0xFD6D, 0x11d0, { 0x95, 0x8A, 0x00, 0x60, 0x97, 0xC9, 0xA0, 0x90 } };
+static const GUID IID_ITaskbarList = { 0x56FDF342, 0xFD6D, 0x11d0, { 0x95, 0x8A, 0x00, 0x60, 0x97, 0xC9, 0xA0, 0x90 } };
+
+typedef struct { const void *vtbl; volatile int refs; int ready, count; HWND tabs[256]; HWND active; } taskbar;
+
+static HRESULT tb_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_ITaskbarList, iid, ppv); }
+static uint32_t tb_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&((taskbar *)p)->refs, 1); }
+
+static uint32_t tb_release(void *p)
+{
+    int r = __sync_sub_and_fetch(&((taskbar *)p)->refs, 1);
+    if (r == 0)
+        free(p);
+    return (uint32_t)r;
+}
+
+static HRESULT tb_init(void *p) { ((taskbar *)p)->ready = 1; return S_OK; }
+
+static int tb_find(taskbar *t, HWND hwnd)
+{
+    for (int i = 0; i < t->count; i++)
+        if (t->tabs[i] == hwnd)
+            return i;
+    return -1;
+}
+
+static HRESULT tb_add(void *p, HWND hwnd)
+{
+    taskbar *t = p;
+    if (!t->ready)
+        return E_FAIL;
+    if (!win32_mono_hwnd(hwnd))
+        return E_INVALIDARG;
+    if (tb_find(t, hwnd) < 0) {
+        if (t->count == 256)
+            return E_OUTOFMEMORY;
+        t->tabs[t->count++] = hwnd;
+    }
+    return S_OK;
+}
+
+static HRESULT tb_delete(void *p, HWND hwnd)
+{
+    taskbar *t = p;
+    if (!t->ready)
+        return E_FAIL;
+    int i = tb_find(t, hwnd);
+    if (i >= 0)
+        t->tabs[i] = t->tabs[--t->count];
+    if (t->active == hwnd)
+        t->active = NULL;
+    return S_OK;
+}
+
+static HRESULT tb_activate(void *p, HWND hwnd)
+{
+    taskbar *t = p;
+    if (!t->ready)
+        return E_FAIL;
+    if (tb_find(t, hwnd) < 0)
+        return E_INVALIDARG;
+    t->active = hwnd;
+    return S_OK;
+}
+
+static HRESULT tb_setactivealt(void *p, HWND hwnd) { return tb_activate(p, hwnd); }
+static const void *taskbar_vtbl[] = { tb_qi, tb_addref, tb_release, tb_init, tb_add, tb_delete, tb_activate, tb_setactivealt };
+
+static HRESULT create_taskbar(const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    taskbar *t = calloc(1, sizeof *t);
+    if (!t)
+        return E_OUTOFMEMORY;
+    t->vtbl = taskbar_vtbl;
+    t->refs = 1;
+    HRESULT hr = so_qi_with((schedobj *)t, &IID_ITaskbarList, iid, ppv);
+    tb_release(t);
+    return hr;
+}
+
 /* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */
 void *LoadLibrary(const char *name);
 void *LoadLibraryEx(const char *name, void *file, uint32_t flags) { return LoadLibrary(name); }
@@ -1729,4 +1814,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_InternetShortcut, create_internetshortcut);
     win32_add_class(&CLSID_ProgressDialog, create_progress);
     win32_add_class(&CLSID_CTaskScheduler, create_scheduler);
+    win32_add_class(&CLSID_TaskbarList, create_taskbar);
 }

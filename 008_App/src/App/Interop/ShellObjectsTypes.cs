@@ -129,7 +129,7 @@ namespace App.Interop
 		[DispId(0x60020016)] void ControlPanelItem([MarshalAs(UnmanagedType.BStr)] string item);
 	}
 
-	[ComImport, Guid("56FDF344-FD6D-11d0-958A-00A0C90CC8BF")]
+	[ComImport, Guid("56FDF344-FD6D-11d0-958A-006097C9A090")]
 	internal class TaskBarListClass
 	{
 	}

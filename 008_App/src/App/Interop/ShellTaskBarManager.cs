@@ -296,17 +296,17 @@ namespace App.Interop
 		public void AddTab( ShellTaskBarTab shellTaskBarTab )
 		{
 			// Only the window handle is passed; the tab's text plays no part.
-			taskbarList.Detach( shellTaskBarTab.WindowHandle );
+			taskbarList.Attach( shellTaskBarTab.WindowHandle );
 		}
 		
 		public void AddTab( IntPtr hWnd )
 		{	
-			taskbarList.Detach( hWnd );
+			taskbarList.Attach( hWnd );
 		}
 		
 		public void RemoveTab( IntPtr hWnd )
 		{
-			taskbarList.Attach( hWnd );
+			taskbarList.Detach( hWnd );
 		}
 
 		public void SetActiveTab( ShellTaskBarTab shellTaskBarTab )
