@@ -3,6 +3,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -262,6 +263,26 @@ public class ShellObjectsTests : IDisposable
 			Assert.Throws<ArgumentException>(() => manager.SetActiveTab(form.Handle));
 			// No taskbar toolbar of another process is there to read on this host.
 			Assert.Throws<InvalidProgramException>(() => manager.GetTabs());
+		}
+	}
+
+	// Xvfb has no window manager, so windows cannot be minimized there; they can be arranged.
+	[Fact]
+	public void ShellHelperTilesTheDesktopWindows()
+	{
+		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
+		using (Form left = new Form(), right = new Form())
+		using (ShellHelper helper = new ShellHelper())
+		{
+			left.Show();
+			right.Show();
+			Pump(() => false, 200);
+			helper.TileWindowsVertically();
+			Rectangle area = Screen.PrimaryScreen.WorkingArea;
+			Assert.True(Pump(() => left.Height == area.Height && right.Height == area.Height && left.Width == area.Width / 2, 3000));
+			Assert.NotEqual(left.Left, right.Left);
+			helper.CascadeAllWindows();
+			Assert.True(Pump(() => Math.Abs(left.Top - right.Top) == 24, 3000));
 		}
 	}
 

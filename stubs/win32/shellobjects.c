@@ -1804,6 +1804,157 @@ static HRESULT create_taskbar(const GUID *iid, void **ppv)
     return hr;
 }
 
+/* ---- Shell.Application: the desktop's windows are this display's top-level windows that Mono
+   knows; minimizing, restoring, cascading and tiling act on them. The shell's own dialogs (Run,
+   Shut Down, date and time, taskbar properties, help, search, control panel items) are plain: this
+   host has none to show. Called through its vtable in the order ShellHelper declares, or by
+   dispatch id through Invoke. ---- */
+
+static const GUID CLSID_ShellApplication = { 0x13709620, 0xC279, 0x11CE, { 0xA4, 0x9E, 0x44, 0x45, 0x53, 0x54, 0x00, 0x00 } };
+static const GUID IID_IShellDispatch = { 0xD8F015C0, 0xC278, 0x11CE, { 0xA4, 0x9E, 0x44, 0x45, 0x53, 0x54, 0x00, 0x00 } };
+static const GUID IID_IDispatch = { 0x00020400, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+int MoveWindow(HWND hwnd, int x, int y, int w, int h, int repaint);
+#define WM_SYSCOMMAND 0x0112
+#define SC_MINIMIZE 0xF020
+#define SC_RESTORE 0xF120
+
+/* The visible top-level windows of the display that are Mono's, up to max. */
+static int desktop_windows(HWND *out, int max)
+{
+    if (!open_x())
+        return 0;
+    pthread_mutex_lock(&x_lock);
+    XID root, parent, *children = NULL;
+    unsigned int n = 0;
+    int count = 0;
+    if (x_query_tree(display, root_window(), &root, &parent, &children, &n))
+        for (unsigned int i = 0; i < n && count < max; i++) {
+            pthread_mutex_unlock(&x_lock);
+            HWND h = mono_handle(children[i]);
+            int visible = 0;
+            if (h)
+                win32_mono_field_int(win32_mono_hwnd(h), "visible", &visible);
+            pthread_mutex_lock(&x_lock);
+            if (h && (visible & 0xFF))
+                out[count++] = h;
+        }
+    if (children)
+        x_free(children);
+    pthread_mutex_unlock(&x_lock);
+    return count;
+}
+
+typedef struct { const void *vtbl; volatile int refs; int minimized_count; HWND minimized[64]; } shellapp;
+
+static HRESULT sa_minimize_all(shellapp *a)
+{
+    HWND w[64];
+    int n = desktop_windows(w, 64);
+    a->minimized_count = 0;
+    for (int i = 0; i < n; i++)
+        if (win32_mono_post(w[i], WM_SYSCOMMAND, SC_MINIMIZE, 0))
+            a->minimized[a->minimized_count++] = w[i];
+    return S_OK;
+}
+
+static HRESULT sa_undo_minimize(shellapp *a)
+{
+    for (int i = 0; i < a->minimized_count; i++)
+        win32_mono_post(a->minimized[i], WM_SYSCOMMAND, SC_RESTORE, 0);
+    a->minimized_count = 0;
+    return S_OK;
+}
+
+/* mode 0: cascade; 1: side by side (vertically tiled); 2: one above the other. */
+static HRESULT sa_arrange(int mode)
+{
+    HWND w[64];
+    int n = desktop_windows(w, 64);
+    int32_t area[4]; /* x, y, width, height */
+    if (!n || !win32_mono_static_get("System.Windows.Forms", "XplatUI", "get_WorkingArea", area, sizeof area))
+        return S_OK;
+    for (int i = 0; i < n; i++) {
+        if (mode == 0)
+            MoveWindow(w[i], area[0] + 24 * i, area[1] + 24 * i, area[2] * 2 / 3, area[3] * 2 / 3, 1);
+        else if (mode == 1)
+            MoveWindow(w[i], area[0] + area[2] * i / n, area[1], area[2] / n, area[3], 1);
+        else
+            MoveWindow(w[i], area[0], area[1] + area[3] * i / n, area[2], area[3] / n, 1);
+    }
+    return S_OK;
+}
+
+/* The shell's dialogs: nothing to show here. */
+static HRESULT sa_dialog(void *p) { return S_OK; }
+static HRESULT sa_dialog_arg(void *p, void *arg) { return S_OK; }
+
+static HRESULT sa_qi(void *p, const GUID *iid, void **ppv)
+{
+    if (ppv && win32_guid_eq(iid, &IID_IDispatch)) {
+        *ppv = p;
+        __sync_add_and_fetch(&((shellapp *)p)->refs, 1);
+        return S_OK;
+    }
+    return so_qi_with(p, &IID_IShellDispatch, iid, ppv);
+}
+static uint32_t sa_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&((shellapp *)p)->refs, 1); }
+static uint32_t sa_release(void *p)
+{
+    int r = __sync_sub_and_fetch(&((shellapp *)p)->refs, 1);
+    if (r == 0)
+        free(p);
+    return (uint32_t)r;
+}
+static HRESULT sa_typeinfo_count(void *p, uint32_t *n)
+{
+    if (!n)
+        return E_POINTER;
+    *n = 0;
+    return S_OK;
+}
+static HRESULT sa_typeinfo(void *p, uint32_t i, uint32_t lcid, void **info) { return E_NOTIMPL; }
+static HRESULT sa_ids(void *p, const GUID *riid, void **names, uint32_t count, uint32_t lcid, int32_t *ids) { return E_NOTIMPL; }
+
+static HRESULT sa_invoke(void *p, int32_t id, const GUID *riid, uint32_t lcid, uint16_t flags, void *params, void *result, void *excep, uint32_t *arg)
+{
+    shellapp *a = p;
+    switch (id) {
+    case 0x60020007: return sa_minimize_all(a);
+    case 0x60020008: return sa_undo_minimize(a);
+    case 0x6002000a: return sa_arrange(0);
+    case 0x6002000b: return sa_arrange(1);
+    case 0x6002000c: return sa_arrange(2);
+    case 0x60020009: case 0x6002000d: case 0x60020010: case 0x60020011: case 0x60020012: case 0x60020013: case 0x60020014: case 0x60020016:
+        return S_OK;
+    }
+    return (HRESULT)0x80020003; /* DISP_E_MEMBERNOTFOUND */
+}
+
+static HRESULT sa_minimize_v(void *p) { return sa_minimize_all(p); }
+static HRESULT sa_undo_v(void *p) { return sa_undo_minimize(p); }
+static HRESULT sa_cascade_v(void *p) { return sa_arrange(0); }
+static HRESULT sa_tile_v_v(void *p) { return sa_arrange(1); }
+static HRESULT sa_tile_h_v(void *p) { return sa_arrange(2); }
+
+static const void *shellapp_vtbl[] = { sa_qi, sa_addref, sa_release, sa_typeinfo_count, sa_typeinfo, sa_ids, sa_invoke,
+    sa_minimize_v, sa_undo_v, sa_dialog /* FileRun */, sa_cascade_v, sa_tile_v_v, sa_tile_h_v, sa_dialog /* ShutdownWindows */,
+    sa_dialog /* SetTime */, sa_dialog /* TrayProperties */, sa_dialog /* Help */, sa_dialog /* FindFiles */,
+    sa_dialog /* FindComputer */, sa_dialog_arg /* ControlPanelItem */ };
+
+static HRESULT create_shellapp(const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    shellapp *a = calloc(1, sizeof *a);
+    if (!a)
+        return E_OUTOFMEMORY;
+    a->vtbl = shellapp_vtbl;
+    a->refs = 1;
+    HRESULT hr = sa_qi(a, iid, ppv);
+    sa_release(a);
+    return hr;
+}
+
 /* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */
 void *LoadLibrary(const char *name);
 void *LoadLibraryEx(const char *name, void *file, uint32_t flags) { return LoadLibrary(name); }
@@ -1815,4 +1966,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_ProgressDialog, create_progress);
     win32_add_class(&CLSID_CTaskScheduler, create_scheduler);
     win32_add_class(&CLSID_TaskbarList, create_taskbar);
+    win32_add_class(&CLSID_ShellApplication, create_shellapp);
 }
