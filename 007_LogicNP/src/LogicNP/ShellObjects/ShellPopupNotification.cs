@@ -119,6 +119,7 @@ namespace LogicNP.ShellObjects
 
 		private License mLicense;
 		private ComponentHost mMenuExtender;
+		private EraseBackgroundWindow mColorWatcher;
 		private System.ComponentModel.IContainer components = null;
 
 		#endregion
@@ -182,10 +183,19 @@ namespace LogicNP.ShellObjects
 
         void InitializeObject()
         {
+            // A hidden window applies the visual style's defaults again when the system colours change.
+            mColorWatcher = new EraseBackgroundWindow(this);
+            mColorWatcher.CreateHiddenWindow();
         }
 
         void CleanUpObject()
         {
+            if (mColorWatcher != null)
+            {
+                mColorWatcher.DestroyHiddenWindow();
+                mColorWatcher = null;
+            }
+
             // Close all active popup notifications.
             for (int i = popupList.Count - 1; i >= 0; --i)
             {
