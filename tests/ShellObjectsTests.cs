@@ -186,6 +186,29 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void ShellLinkSavesATargetGivenByItsIdentifierList()
+	{
+		string target = MakeFile("target.txt", "x"), first = Path.Combine(dir, "first.lnk"), second = Path.Combine(dir, "second.lnk");
+		IntPtr pidl;
+		using (ShellLink link = new ShellLink())
+		{
+			link.TargetPath = target;
+			Assert.True(link.SaveToFile(first));
+			Assert.True(link.LoadFromFile(first));
+			pidl = link.PIDL;
+			Assert.NotEqual(IntPtr.Zero, pidl);
+		}
+		using (ShellLink link = new ShellLink())
+		{
+			link.PIDL = pidl;
+			Marshal.FreeCoTaskMem(pidl);
+			Assert.True(link.SaveToFile(second));
+			Assert.True(link.LoadFromFile(second));
+			Assert.Equal(target, link.TargetPath);
+		}
+	}
+
+	[Fact]
 	public void UrlLinkSavesAndLoadsAnInternetShortcut()
 	{
 		string url = Path.Combine(dir, "site.url");
@@ -403,6 +426,47 @@ public class ShellObjectsTests : IDisposable
 			Assert.True(Pump(() => events.EndsWith("after-close"), 5000));
 			Assert.Equal("before-popup after-popup before-close after-close", events);
 			Assert.True(popup.IsDisposed);
+		}
+	}
+
+	[DllImport("user32.dll", CharSet = CharSet.Auto)]
+	static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
+
+	static void Click(Control control, int x, int y)
+	{
+		IntPtr position = (IntPtr)((y << 16) | x);
+		SendMessage(control.Handle, 0x0201, (IntPtr)1, position);
+		SendMessage(control.Handle, 0x0202, IntPtr.Zero, position);
+	}
+
+	[Fact]
+	public void PopupClicksRaiseTheirEventsAndTheCloseButtonCloses()
+	{
+		using (ShellPopupNotification notification = new ShellPopupNotification())
+		{
+			notification.PositioningStyle = PositioningStyles.Custom;
+			notification.AnimationStyle = AnimStyles.None;
+			notification.ActiveShowTime = 0;
+			notification.LinkString = "More";
+			notification.LinkHAlign = HAlignments.Left;
+			string events = "";
+			bool cancelClose = true;
+			notification.LinkClick += delegate { events += "link "; };
+			notification.TextClick += delegate { events += "text "; };
+			notification.CloseButtonClick += delegate (object sender, ShellPopupCancelEventArgs e) { events += "close "; e.Cancel = cancelClose; };
+			notification.AfterClose += delegate { events += "closed"; };
+			ShellPopup popup = notification.ShowPopup();
+			Pump(() => false, 100);
+
+			Click(popup, 10, 28);
+			Click(popup, 85, 100);
+			Click(popup, 160, 10);
+			Assert.Equal("link text close ", events);
+			Assert.False(popup.IsDisposed);
+			cancelClose = false;
+			Click(popup, 160, 10);
+			Assert.True(Pump(() => events.EndsWith("closed"), 3000));
+			Assert.Equal("link text close close closed", events);
 		}
 	}
 
