@@ -310,6 +310,23 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void ShellHelperSetsTheScreenSaver()
+	{
+		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
+		using (ShellHelper helper = new ShellHelper())
+		{
+			helper.ScreenSaverTimeout = 300;
+			Assert.Equal(300, helper.ScreenSaverTimeout);
+			helper.ScreenSaverActive = false;
+			Assert.False(helper.ScreenSaverActive);
+			helper.ScreenSaverActive = true;
+			Assert.True(helper.ScreenSaverActive);
+			Assert.Equal(300, helper.ScreenSaverTimeout);
+			Assert.False(helper.ScreenSaverRunning);
+		}
+	}
+
+	[Fact]
 	public void SingleInstanceHearsOfASecondStart()
 	{
 		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");

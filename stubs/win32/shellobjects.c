@@ -317,6 +317,9 @@ static XID (*x_intern_atom)(void *, const char *, int);
 static int (*x_get_property)(void *, XID, XID, long, long, int, XID, XID *, int *, unsigned long *, unsigned long *, unsigned char **);
 static int (*x_display_width)(void *, int);
 static int (*x_display_height)(void *, int);
+static int (*x_get_screensaver)(void *, int *, int *, int *, int *);
+static int (*x_set_screensaver)(void *, int, int, int, int);
+static int (*x_flush)(void *);
 static XScreenSaverInfo *(*xss_alloc)(void);
 static int (*xss_query)(void *, XID, XScreenSaverInfo *);
 static pthread_mutex_t x_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -337,6 +340,9 @@ static int open_x(void)
             x_get_property = (int (*)(void *, XID, XID, long, long, int, XID, XID *, int *, unsigned long *, unsigned long *, unsigned char **))dlsym(x11, "XGetWindowProperty");
             x_display_width = (int (*)(void *, int))dlsym(x11, "XDisplayWidth");
             x_display_height = (int (*)(void *, int))dlsym(x11, "XDisplayHeight");
+            x_get_screensaver = (int (*)(void *, int *, int *, int *, int *))dlsym(x11, "XGetScreenSaver");
+            x_set_screensaver = (int (*)(void *, int, int, int, int))dlsym(x11, "XSetScreenSaver");
+            x_flush = (int (*)(void *))dlsym(x11, "XFlush");
             void *xss = dlopen("libXss.so.1", RTLD_NOW);
             if (xss) {
                 xss_alloc = (XScreenSaverInfo *(*)(void))dlsym(xss, "XScreenSaverAllocInfo");
@@ -376,6 +382,58 @@ int GetLastInputInfo(LASTINPUTINFO *info)
     if (!ok)
         SetLastError(31); /* ERROR_GEN_FAILURE */
     return ok;
+}
+
+/* ---- SystemParametersInfo, the screen saver actions: the X server's screen saver. Turning it off
+   sets its timeout to 0; turning it on again brings back the timeout it had. ---- */
+
+#define SPI_GETSCREENSAVETIMEOUT 14
+#define SPI_SETSCREENSAVETIMEOUT 15
+#define SPI_GETSCREENSAVEACTIVE 16
+#define SPI_SETSCREENSAVEACTIVE 17
+#define SPI_GETSCREENSAVERRUNNING 114
+static int saved_timeout = 600;
+
+static int screensaver_spi(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result)
+{
+    if (action != SPI_GETSCREENSAVETIMEOUT && action != SPI_SETSCREENSAVETIMEOUT && action != SPI_GETSCREENSAVEACTIVE
+        && action != SPI_SETSCREENSAVEACTIVE && action != SPI_GETSCREENSAVERRUNNING)
+        return 0;
+    *result = 0;
+    if (!open_x() || !x_get_screensaver || !x_set_screensaver)
+        return 1;
+    pthread_mutex_lock(&x_lock);
+    int timeout, interval, blanking, exposures;
+    x_get_screensaver(display, &timeout, &interval, &blanking, &exposures);
+    if (action == SPI_GETSCREENSAVETIMEOUT && pv) {
+        *(int *)pv = timeout ? timeout : saved_timeout;
+        *result = 1;
+    } else if (action == SPI_GETSCREENSAVEACTIVE && pv) {
+        *(int *)pv = timeout != 0;
+        *result = 1;
+    } else if (action == SPI_SETSCREENSAVETIMEOUT && (int)param > 0) {
+        saved_timeout = (int)param;
+        if (timeout)
+            x_set_screensaver(display, (int)param, interval, blanking, exposures);
+        *result = 1;
+    } else if (action == SPI_SETSCREENSAVEACTIVE) {
+        if (!param && timeout)
+            saved_timeout = timeout;
+        x_set_screensaver(display, param ? saved_timeout : 0, interval, blanking, exposures);
+        *result = 1;
+    } else if (action == SPI_GETSCREENSAVERRUNNING && pv && xss_alloc && xss_query) {
+        XScreenSaverInfo *si = xss_alloc();
+        if (si && xss_query(display, root_window(), si)) {
+            *(int *)pv = si->state == 1; /* ScreenSaverOn */
+            *result = 1;
+        }
+        if (si)
+            x_free(si);
+    }
+    if (x_flush)
+        x_flush(display);
+    pthread_mutex_unlock(&x_lock);
+    return 1;
 }
 
 /* ---- FindWindow: a top-level X window by title, as Mono's handle ---- */
@@ -1967,4 +2025,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_CTaskScheduler, create_scheduler);
     win32_add_class(&CLSID_TaskbarList, create_taskbar);
     win32_add_class(&CLSID_ShellApplication, create_shellapp);
+    win32_add_spi(screensaver_spi);
 }
