@@ -356,6 +356,49 @@ public class ShellObjectsTests : IDisposable
 		Assert.True(Pump(() => FindWindow(null, SingleInstanceComponent.ApplicationID) == IntPtr.Zero, 2000));
 	}
 
+	[Fact(Skip = "stubs/win32 posts WM_TIMER from its timer thread in the root application domain, where the test runner's windows are not; passes with -noappdomain")]
+	public void TrayIconAnimatesItsIconsAndStops()
+	{
+		using (TrayIcon tray = new TrayIcon())
+		{
+			tray.Icons.Add(System.Drawing.SystemIcons.Information);
+			tray.Icons.Add(System.Drawing.SystemIcons.Warning);
+			int started = 0, completed = 0;
+			tray.AnimationStarted += delegate { started++; };
+			tray.AnimationCompleted += delegate { completed++; };
+			tray.AnimationFrameInterval = 20;
+			tray.AnimationRepeatCount = 2;
+			tray.AnimationEnabled = true;
+			tray.Visible = true;
+			Assert.Equal(1, started);
+			Assert.True(Pump(() => completed == 1, 5000));
+		}
+	}
+
+	[Fact(Skip = "stubs/win32 posts WM_TIMER from its timer thread in the root application domain, where the test runner's windows are not; passes with -noappdomain")]
+	public void IdleMonitorGoesIdleWithoutInput()
+	{
+		IdleMonitor monitor = new IdleMonitor();
+		int idle = 0, ticks = 0;
+		monitor.Idle += delegate { idle++; };
+		monitor.Tick += delegate { ticks++; };
+		monitor.IdleTimeout = 100;
+		try
+		{
+			Assert.True(Pump(() => idle > 0, 5000));
+			Assert.True(ticks > 0);
+			Assert.True(monitor.ElapsedIdleTime >= 100);
+			monitor.Enabled = false;
+			int before = ticks;
+			Pump(() => false, 300);
+			Assert.Equal(before, ticks);
+		}
+		finally
+		{
+			monitor.Dispose();
+		}
+	}
+
 	static Wizard MakeWizard(Form form, params WizardPageType[] types)
 	{
 		Wizard wizard = new Wizard();

@@ -127,6 +127,7 @@ namespace App.Interop
 				animationRunCount = 0;
 				
 				System.IntPtr timer = NativeMethods.SetTimer(messageWindow.Handle, (IntPtr)1000, animationFrameInterval, NativeMethods.NullHandle);				
+				RaiseAnimationStarted();
 			}
 		}				
 		internal void HideIcon()
@@ -261,7 +262,10 @@ namespace App.Interop
 				return;
 
 			if (animationEnabled)
+			{
 				NativeMethods.SetTimer(messageWindow.Handle, (IntPtr)1000, animationFrameInterval, NativeMethods.NullHandle);
+				RaiseAnimationStarted();
+			}
 			else
 			{
 				NativeMethods.KillTimer(messageWindow.Handle, (IntPtr)1000);				
@@ -295,6 +299,7 @@ namespace App.Interop
 					if (animationRepeatCount > 0 && animationRunCount >= animationRepeatCount)
 					{
 						int frameTimerKilled = NativeMethods.KillTimer(messageWindow.Handle, (IntPtr)1000);
+						RaiseAnimationCompleted();
 						return;
 					}
 					else if (animationRunPause > 0)
