@@ -18,7 +18,7 @@ namespace App.Interop
 {
 	[Description("Organize, re-order, delete or add tabs in the Windows TaskBar.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellLinkDesigner, LogicNP.ShellObjects.Design")]
-	internal class ShellTaskBarManager : System.ComponentModel.Component
+	public class ShellTaskBarManager : System.ComponentModel.Component
 	{
 		#region Internal Properties
 
@@ -296,17 +296,17 @@ namespace App.Interop
 		public void AddTab( ShellTaskBarTab shellTaskBarTab )
 		{
 			// Only the window handle is passed; the tab's text plays no part.
-			taskbarList.Detach( shellTaskBarTab.WindowHandle );
+			taskbarList.Attach( shellTaskBarTab.WindowHandle );
 		}
 		
 		public void AddTab( IntPtr hWnd )
 		{	
-			taskbarList.Detach( hWnd );
+			taskbarList.Attach( hWnd );
 		}
 		
 		public void RemoveTab( IntPtr hWnd )
 		{
-			taskbarList.Attach( hWnd );
+			taskbarList.Detach( hWnd );
 		}
 
 		public void SetActiveTab( ShellTaskBarTab shellTaskBarTab )

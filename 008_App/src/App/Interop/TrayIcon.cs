@@ -15,7 +15,7 @@ namespace App.Interop
 	[Description("Add animated system tray icons with XP balloon styles.")]
 	[Designer("LogicNP.ShellObjects.Design.ShellNotifyIconDesigner, LogicNP.ShellObjects.Design")]
 	[DesignerSerializer("LogicNP.ShellObjects.Design.ShellNotifyIconSerializer, LogicNP.ShellObjects.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design")]
-	internal class TrayIcon : Component, ISupportInitialize
+	public class TrayIcon : Component, ISupportInitialize
 	{
 		internal const int NotifyIconMessage = 1124;
 		internal const int BalloonDisplayTime = 1000;
@@ -127,6 +127,7 @@ namespace App.Interop
 				animationRunCount = 0;
 				
 				System.IntPtr timer = NativeMethods.SetTimer(messageWindow.Handle, (IntPtr)1000, animationFrameInterval, NativeMethods.NullHandle);				
+				RaiseAnimationStarted();
 			}
 		}				
 		internal void HideIcon()
@@ -261,7 +262,10 @@ namespace App.Interop
 				return;
 
 			if (animationEnabled)
+			{
 				NativeMethods.SetTimer(messageWindow.Handle, (IntPtr)1000, animationFrameInterval, NativeMethods.NullHandle);
+				RaiseAnimationStarted();
+			}
 			else
 			{
 				NativeMethods.KillTimer(messageWindow.Handle, (IntPtr)1000);				
@@ -295,6 +299,7 @@ namespace App.Interop
 					if (animationRepeatCount > 0 && animationRunCount >= animationRepeatCount)
 					{
 						int frameTimerKilled = NativeMethods.KillTimer(messageWindow.Handle, (IntPtr)1000);
+						RaiseAnimationCompleted();
 						return;
 					}
 					else if (animationRunPause > 0)
