@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using LogicNP.FileViewControl;
 using LogicNP.FolderViewControl;
+using LogicNP.ShComboBoxControl;
 
 namespace Explorer
 {
@@ -11,6 +12,7 @@ namespace Explorer
     {
         private readonly FolderView folderView = new FolderView();
         private readonly FileView fileView = new FileView();
+        private readonly ComboBoxControl comboBox = new ComboBoxControl();
 
         public MainForm()
         {
@@ -25,8 +27,13 @@ namespace Explorer
             fileView.Dock = DockStyle.Fill;
             split.Panel2.Controls.Add(fileView);
             Controls.Add(split);
+            comboBox.Dock = DockStyle.Top;
+            Controls.Add(comboBox);
             folderView.FileView = fileView;
             fileView.SetFLink(folderView);
+            fileView.SetSLink(comboBox);
+            folderView.SetSLink(comboBox);
+            comboBox.SetFLink(folderView);
         }
 
         [STAThread]
