@@ -129,7 +129,7 @@ namespace App.Interop {
 
       if (trialDays <= 7) {
         if (days > 35) {
-          PropertiesForm ndlg3 = new PropertiesForm(TrialExpiredMessage);
+          PropertiesForm ndlg3 = new PropertiesForm(StringTable.Get(10471));
           DialogResult dr = ndlg3.ShowDialog();
           Cursor.Current = Cursors.WaitCursor;
 
@@ -140,7 +140,7 @@ namespace App.Interop {
         }
 
         if (days > 30) {
-          PropertiesForm ndlg2 = new PropertiesForm(TrialEndedMessage);
+          PropertiesForm ndlg2 = new PropertiesForm(StringTable.Get(11069));
           DialogResult dr = ndlg2.ShowDialog();
           return false;
         }
@@ -150,7 +150,7 @@ namespace App.Interop {
         return false;
       }
 
-      PropertiesForm ndlg = new PropertiesForm(TrialRunningMessage);
+      PropertiesForm ndlg = new PropertiesForm(StringTable.Get(11599));
       ndlg.ShowDialog();
 
       return false;
