@@ -2,22 +2,24 @@ using System;
 using System.Runtime.InteropServices;
 namespace App.Interop {
 [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
-internal struct TextRecord {
-    private int cbSize;
-    private IntPtr fMask;
-    private int fStyle;
-    private int clrFore;
-    private int clrBack;
-    private IntPtr lpText;
+internal struct NotifyIconData {
+    internal int StructSize;
+    internal IntPtr WindowHandle;
+    internal int Id;
+    internal int Flags;
+    internal int CallbackMessage;
+    internal IntPtr IconHandle;
     [MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
-    private string pszText;
-    private int cch;
-    private int iImage;
+    internal string Tip;
+    internal int State;
+    internal int StateMask;
     [MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
-    private string lpReserved;
-    private int cxHeader;
+    internal string InfoText;
+    internal int TimeoutOrVersion;
     [MarshalAs(UnmanagedType.ByValTStr, SizeConst=64)]
-    private string pszReservedNull;
-    private int cyChild;
+    internal string InfoTitle;
+    internal int InfoFlags;
+
+    internal int MarshalSize { get { return Marshal.SizeOf(typeof(NotifyIconData)); } }
 }
 }
