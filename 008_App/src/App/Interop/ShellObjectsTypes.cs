@@ -276,17 +276,11 @@ namespace LogicNP.ShellObjects
 		public Icon this[int index]
 		{
 			get { return (Icon)List[index]; }
-			set { List[index] = value; }
 		}
 
 		public int Add(Icon icon)
 		{
 			return List.Add(icon);
-		}
-
-		public void Remove(Icon icon)
-		{
-			List.Remove(icon);
 		}
 
 		protected override void OnValidate(object value)
@@ -323,11 +317,6 @@ namespace LogicNP.ShellObjects
 		public string Text { get { return text; } }
 
 		public IntPtr WindowHandle { get { return windowHandle; } }
-
-		public override string ToString()
-		{
-			return text;
-		}
 	}
 
 	public enum ProgressDialogAnimation

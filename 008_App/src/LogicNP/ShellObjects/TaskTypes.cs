@@ -41,11 +41,6 @@ namespace LogicNP.ShellObjects
 			this.name = name;
 		}
 
-		public string Name
-		{
-			get { return name; }
-		}
-
 		/// <summary>
 		/// Releases the task's scheduler object.
 		/// </summary>
