@@ -261,6 +261,10 @@ public class ShellObjectsTests : IDisposable
 			Assert.Null(scheduler.GetTask(name));
 			Task task = scheduler.CreateTask(name);
 			Assert.NotNull(task);
+			// Nothing in the component saves a new task: its caller saves it through the task object.
+			Assert.DoesNotContain(name + ".job", scheduler.GetTaskNames());
+			((System.Runtime.InteropServices.ComTypes.IPersistFile)typeof(Task).GetField("iTask",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(task)).Save(null, true);
 			task.Close();
 			Assert.Contains(name + ".job", scheduler.GetTaskNames());
 			Assert.Throws<ArgumentException>(() => scheduler.CreateTask(name));

@@ -1497,7 +1497,8 @@ static HRESULT create_progress(const GUID *iid, void **ppv)
 }
 
 /* ---- Task Scheduler 1.0: work items are .job files in ~/.local/share/Tasks (the scheduler's
-   Tasks folder); a new work item is written when it is made. Nothing runs them here. ---- */
+   Tasks folder); a new work item is written when its IPersistFile::Save is called. Nothing runs
+   them here. ---- */
 
 static const GUID CLSID_CTaskScheduler = { 0x148BD52A, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 static const GUID CLSID_CTask = { 0x148BD520, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
@@ -1506,7 +1507,7 @@ static const GUID IID_ITask = { 0x148BD524, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 
 static const GUID IID_IEnumWorkItems = { 0x148BD528, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 #define HR_WIN32(e) ((HRESULT)(0x80070000u | (e)))
 
-typedef struct { const void *vtbl; volatile int refs; char *name; char **names; int count, pos; } schedobj;
+typedef struct { const void *vtbl; volatile int refs; char *name; char **names; int count, pos; const void *persist_vtbl; } schedobj;
 
 static HRESULT so_qi_with(schedobj *o, const GUID *own, const GUID *iid, void **ppv)
 {
@@ -1580,10 +1581,41 @@ static char *job_path(const WCHAR *name)
     return path;
 }
 
-/* ITask: the work item; its settings are not kept by this host. */
-static HRESULT task_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_ITask, iid, ppv); }
+/* ITask: the work item; its settings are not kept by this host. IPersistFile::Save writes its
+   job file. */
+static HRESULT task_qi(void *p, const GUID *iid, void **ppv)
+{
+    schedobj *t = p;
+    if (!ppv || !(win32_guid_eq(iid, &IID_IPersistFile) || win32_guid_eq(iid, &IID_IPersist)))
+        return so_qi_with(t, &IID_ITask, iid, ppv);
+    __sync_add_and_fetch(&t->refs, 1);
+    *ppv = &t->persist_vtbl;
+    return S_OK;
+}
 static HRESULT task_unsupported(void *p) { return E_NOTIMPL; }
 static const void *task_vtbl[44] = { task_qi, so_addref, so_release };
+
+#define TASK_FROM(p) ((schedobj *)((char *)(p) - offsetof(schedobj, persist_vtbl)))
+static HRESULT tp_qi(void *p, const GUID *iid, void **ppv) { return task_qi(TASK_FROM(p), iid, ppv); }
+static uint32_t tp_addref(void *p) { return so_addref(TASK_FROM(p)); }
+static uint32_t tp_release(void *p) { return so_release(TASK_FROM(p)); }
+
+/* Save(NULL, ...) writes the task's own job file; a file name writes that file. */
+static HRESULT tp_save(void *p, const WCHAR *file, int remember)
+{
+    char *dir = tasks_folder(), *path = file ? win32_utf8_from_wide(file, -1) : join(dir, TASK_FROM(p)->name);
+    free(dir);
+    int fd = open(path, O_WRONLY | O_CREAT | O_TRUNC, 0666);
+    free(path);
+    if (fd < 0)
+        return HR_WIN32(win32_error_from_errno(errno));
+    static const char text[] = "[Task]\n";
+    HRESULT hr = write(fd, text, sizeof text - 1) == (ssize_t)(sizeof text - 1) ? S_OK : HR_WIN32(win32_error_from_errno(errno));
+    close(fd);
+    return hr;
+}
+static const void *task_persist_vtbl[] = { tp_qi, tp_addref, tp_release, task_unsupported, task_unsupported, task_unsupported,
+    tp_save, task_unsupported, task_unsupported };
 
 static HRESULT new_task(const char *name, const GUID *iid, void **ppv)
 {
@@ -1594,6 +1626,7 @@ static HRESULT new_task(const char *name, const GUID *iid, void **ppv)
     if (!t)
         return E_OUTOFMEMORY;
     t->name = strdup(name);
+    t->persist_vtbl = task_persist_vtbl;
     HRESULT hr = so_qi_with(t, &IID_ITask, iid, ppv);
     so_release(t);
     return hr;
@@ -1746,17 +1779,7 @@ static HRESULT ts_newworkitem(void *p, const WCHAR *name, const GUID *clsid, con
     char *path = job_path(name);
     if (!path)
         return E_INVALIDARG;
-    int fd = open(path, O_WRONLY | O_CREAT | O_EXCL, 0666);
-    HRESULT hr;
-    if (fd < 0)
-        hr = HR_WIN32(errno == EEXIST ? 80 /* ERROR_FILE_EXISTS */ : win32_error_from_errno(errno));
-    else {
-        static const char text[] = "[Task]\n";
-        hr = write(fd, text, sizeof text - 1) == (ssize_t)(sizeof text - 1) ? S_OK : HR_WIN32(win32_error_from_errno(errno));
-        close(fd);
-        if (hr == S_OK)
-            hr = new_task(base_name(path), iid, task);
-    }
+    HRESULT hr = exists(path) ? HR_WIN32(80) /* ERROR_FILE_EXISTS */ : new_task(base_name(path), iid, task);
     free(path);
     return hr;
 }
