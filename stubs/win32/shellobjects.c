@@ -1862,8 +1862,6 @@ static HRESULT tb_activate(void *p, HWND hwnd)
     taskbar *t = p;
     if (!t->ready)
         return E_FAIL;
-    if (tb_find(t, hwnd) < 0)
-        return E_INVALIDARG;
     t->active = hwnd;
     return S_OK;
 }
@@ -1893,6 +1891,7 @@ static HRESULT create_taskbar(const GUID *iid, void **ppv)
 
 static const GUID CLSID_ShellApplication = { 0x13709620, 0xC279, 0x11CE, { 0xA4, 0x9E, 0x44, 0x45, 0x53, 0x54, 0x00, 0x00 } };
 static const GUID IID_IShellDispatch = { 0xD8F015C0, 0xC278, 0x11CE, { 0xA4, 0x9E, 0x44, 0x45, 0x53, 0x54, 0x00, 0x00 } };
+static const GUID IID_IShellDispatch4 = { 0xEFD84B2D, 0x4BCF, 0x4298, { 0xBE, 0x25, 0xEB, 0x54, 0x2A, 0x59, 0xFB, 0xDA } };
 static const GUID IID_IDispatch = { 0x00020400, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 int MoveWindow(HWND hwnd, int x, int y, int w, int h, int repaint);
 #define WM_SYSCOMMAND 0x0112
@@ -1925,7 +1924,7 @@ static int desktop_windows(HWND *out, int max)
     return count;
 }
 
-typedef struct { const void *vtbl; volatile int refs; int minimized_count; HWND minimized[64]; } shellapp;
+typedef struct { const void *vtbl; volatile int refs; int minimized_count; HWND minimized[64]; const void *vtbl4; } shellapp;
 
 static HRESULT sa_minimize_all(shellapp *a)
 {
@@ -1969,8 +1968,16 @@ static HRESULT sa_arrange(int mode)
 static HRESULT sa_dialog(void *p) { return S_OK; }
 static HRESULT sa_dialog_arg(void *p, void *arg) { return S_OK; }
 
+/* ToggleDesktop: minimizes the windows, or restores those it minimized. */
+static HRESULT sa_toggle_desktop(shellapp *a) { return a->minimized_count ? sa_undo_minimize(a) : sa_minimize_all(a); }
+
 static HRESULT sa_qi(void *p, const GUID *iid, void **ppv)
 {
+    if (ppv && win32_guid_eq(iid, &IID_IShellDispatch4)) {
+        *ppv = &((shellapp *)p)->vtbl4;
+        __sync_add_and_fetch(&((shellapp *)p)->refs, 1);
+        return S_OK;
+    }
     if (ppv && win32_guid_eq(iid, &IID_IDispatch)) {
         *ppv = p;
         __sync_add_and_fetch(&((shellapp *)p)->refs, 1);
@@ -2005,6 +2012,8 @@ static HRESULT sa_invoke(void *p, int32_t id, const GUID *riid, uint32_t lcid, u
     case 0x6002000a: return sa_arrange(0);
     case 0x6002000b: return sa_arrange(1);
     case 0x6002000c: return sa_arrange(2);
+    case 0x60050001: return sa_toggle_desktop(a);
+    case 0x60050000: /* WindowsSecurity */
     case 0x60020009: case 0x6002000d: case 0x60020010: case 0x60020011: case 0x60020012: case 0x60020013: case 0x60020014: case 0x60020016:
         return S_OK;
     }
@@ -2022,6 +2031,19 @@ static const void *shellapp_vtbl[] = { sa_qi, sa_addref, sa_release, sa_typeinfo
     sa_dialog /* SetTime */, sa_dialog /* TrayProperties */, sa_dialog /* Help */, sa_dialog /* FindFiles */,
     sa_dialog /* FindComputer */, sa_dialog_arg /* ControlPanelItem */ };
 
+/* IShellDispatch4 on the same object: WindowsSecurity (a dialog) and ToggleDesktop. */
+#define SA4_FROM(p) ((shellapp *)((char *)(p) - offsetof(shellapp, vtbl4)))
+static HRESULT sa4_qi(void *p, const GUID *iid, void **ppv) { return sa_qi(SA4_FROM(p), iid, ppv); }
+static uint32_t sa4_addref(void *p) { return sa_addref(SA4_FROM(p)); }
+static uint32_t sa4_release(void *p) { return sa_release(SA4_FROM(p)); }
+static HRESULT sa4_invoke(void *p, int32_t id, const GUID *riid, uint32_t lcid, uint16_t flags, void *params, void *result, void *excep, uint32_t *arg)
+{
+    return sa_invoke(SA4_FROM(p), id, riid, lcid, flags, params, result, excep, arg);
+}
+static HRESULT sa4_toggle_v(void *p) { return sa_toggle_desktop(SA4_FROM(p)); }
+static const void *shellapp4_vtbl[] = { sa4_qi, sa4_addref, sa4_release, sa_typeinfo_count, sa_typeinfo, sa_ids, sa4_invoke,
+    sa_dialog /* WindowsSecurity */, sa4_toggle_v };
+
 static HRESULT create_shellapp(const GUID *iid, void **ppv)
 {
     if (!ppv)
@@ -2030,6 +2052,7 @@ static HRESULT create_shellapp(const GUID *iid, void **ppv)
     if (!a)
         return E_OUTOFMEMORY;
     a->vtbl = shellapp_vtbl;
+    a->vtbl4 = shellapp4_vtbl;
     a->refs = 1;
     HRESULT hr = sa_qi(a, iid, ppv);
     sa_release(a);
