@@ -523,6 +523,7 @@ HWND FindWindowA(const char *klass, const char *title) { return FindWindow(klass
 #define NIM_DELETE 2
 #define NIF_MESSAGE 0x1
 #define NIF_ICON 0x2
+#define NIF_TIP 0x4
 #define NIF_INFO 0x10
 #define NIN_BALLOONSHOW 0x402
 
@@ -591,7 +592,8 @@ int Shell_NotifyIcon(uint32_t message, NOTIFYICONDATA *data)
             icon->message = data->uCallbackMessage;
         if (data->uFlags & NIF_ICON)
             icon->icon = data->hIcon;
-        memcpy(icon->tip, data->szTip, sizeof icon->tip);
+        if (data->uFlags & NIF_TIP)
+            memcpy(icon->tip, data->szTip, sizeof icon->tip);
         callback = icon->message;
         balloon = (data->uFlags & NIF_INFO) && data->szInfo[0];
     }
@@ -1199,7 +1201,8 @@ static const void *persistfile_vtbl[] = { pf_qi, pf_addref, pf_release, pf_getcl
 /* IPropertySetStorage and IPropertyStorage of the internet shortcut: the FMTID_Intshcut set. */
 
 typedef struct { uint32_t kind; uint32_t pad; uintptr_t id; } PROPSPEC;
-typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t u; void *p; } v; } PROPVARIANT;
+/* The union is as wide as its counted-array members (a count and a pointer): 24 bytes on x64. */
+typedef struct { uint16_t vt, r1, r2, r3; union { uint64_t u; void *p; struct { uint32_t n; void *p; } blob; } v; } PROPVARIANT;
 #define VT_EMPTY 0
 #define VT_I4 3
 #define VT_UI2 18
