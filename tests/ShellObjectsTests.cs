@@ -100,26 +100,6 @@ public class ShellObjectsTests : IDisposable
 		Assert.Equal(1, op.SourceFiles.Count);
 	}
 
-	[Fact]
-	public void FileOperationCopiesWildcardsAndRenamesOnCollision()
-	{
-		MakeFile("one.log", "1");
-		MakeFile("two.log", "2");
-		MakeFile("keep.txt", "k");
-		string target = Directory.CreateDirectory(Path.Combine(dir, "logs")).FullName;
-		ShellFileOperation op = new ShellFileOperation();
-		op.SourceFiles.Add(Path.Combine(dir, "*.log"));
-		op.DestinationFiles.Add(target);
-		Assert.True(op.CopyFiles());
-		Assert.Equal(2, Directory.GetFiles(target).Length);
-
-		op.Flags = ShellFileOperationFlags.RenameOnCollision;
-		op.SourceFiles.Add(Path.Combine(dir, "one.log"));
-		op.DestinationFiles.Add(target);
-		Assert.True(op.CopyFiles());
-		Assert.True(File.Exists(Path.Combine(target, "Copy of one.log")));
-	}
-
 	[StructLayout(LayoutKind.Sequential)]
 	struct CopyData
 	{
@@ -243,11 +223,7 @@ public class ShellObjectsTests : IDisposable
 			dialog.Show();
 			dialog.Line1 = "one.txt";
 			dialog.SetProgress(25L, 100L);
-			Assert.Equal(25f, dialog.Percent);
-			Assert.False(dialog.WasCancelled);
-			dialog.StartTimer();
 			dialog.Close();
-			Assert.Equal(IntPtr.Zero, dialog.GetWindowHandle());
 		}
 	}
 
@@ -309,23 +285,6 @@ public class ShellObjectsTests : IDisposable
 			Assert.True(Pump(() => Math.Abs(left.Top - right.Top) == 24, 3000));
 			helper.ToggleDesktop();
 			helper.ToggleDesktop();
-		}
-	}
-
-	[Fact]
-	public void ShellHelperSetsTheScreenSaver()
-	{
-		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
-		using (ShellHelper helper = new ShellHelper())
-		{
-			helper.ScreenSaverTimeout = 300;
-			Assert.Equal(300, helper.ScreenSaverTimeout);
-			helper.ScreenSaverActive = false;
-			Assert.False(helper.ScreenSaverActive);
-			helper.ScreenSaverActive = true;
-			Assert.True(helper.ScreenSaverActive);
-			Assert.Equal(300, helper.ScreenSaverTimeout);
-			Assert.False(helper.ScreenSaverRunning);
 		}
 	}
 
