@@ -152,7 +152,7 @@ public class ShellObjectsTests : IDisposable
 		}
 		using (ShellLink link = new ShellLink())
 		{
-			Assert.True(link.LoadFromFile(lnk));
+			Assert.True(link.LoadFromFile(lnk, ShellLinkLoadFlags.NoUserInterface));
 			Assert.Equal(target, link.TargetPath);
 			Assert.Equal("-v file", link.Arguments);
 			Assert.Equal("The target", link.Description);
