@@ -2,6 +2,7 @@
 # Builds the stand-in, the four libraries, the example and the tests into out/.
 #   ./build.sh        build everything
 #   ./build.sh test   build, then run the tests under mono on Xvfb
+#   ./build.sh run    build, then start the example (on Xvfb when there is no display)
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p out
@@ -13,4 +14,8 @@ done
 if [ "${1:-}" = test ]; then
   runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
   MONO_IOMAP=all xvfb-run -a mono "$runner" out/Tests.dll -noshadow -parallel none
+fi
+if [ "${1:-}" = run ]; then
+  if [ -n "${DISPLAY:-}" ]; then MONO_IOMAP=all exec mono out/Explorer.exe; fi
+  MONO_IOMAP=all exec xvfb-run -a mono out/Explorer.exe
 fi
