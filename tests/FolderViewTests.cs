@@ -6,6 +6,12 @@ using System.Windows.Forms;
 using LogicNP.FolderViewControl;
 using Xunit;
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Tests
 {
     // The folder tree as a program uses it: a FolderView hosted on a form whose handle is
@@ -14,6 +20,18 @@ namespace Tests
     public class FolderViewTests : IDisposable
     {
         private readonly string dir;
+
+        // The folder tree draws its check-box strip with the visual style (it has no other strip
+        // to show), so the test assembly starts Windows Forms with visual styles on, as the program
+        // does, before any test shows a control. Mono's visual styles on Linux are its GTK+
+        // engine, which Windows Forms chooses once, from MONO_VISUAL_STYLES.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseVisualStyles()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_VISUAL_STYLES") == null)
+                Environment.SetEnvironmentVariable("MONO_VISUAL_STYLES", "gtkplus");
+            System.Windows.Forms.Application.EnableVisualStyles();
+        }
 
         public FolderViewTests()
         {

@@ -75,8 +75,19 @@ int ImageList_Destroy(void *himl)
     return found;
 }
 
-int ImageList_Add(void *himl, void *bitmap, void *mask) { return bitmap ? win32_imagelist_add(himl) : -1; }
-int ImageList_AddMasked(void *himl, void *bitmap, uint32_t mask) { return bitmap ? win32_imagelist_add(himl) : -1; }
+/* A bitmap (the stand-in's or Mono's) adds one image per image width it holds. */
+static int add_bitmap(void *himl, void *bitmap)
+{
+    int w, h;
+    if (!win32_imagelist_valid(himl) || !win32_bitmap_size(bitmap, &w, &h))
+        return -1;
+    imagelist *l = himl;
+    int first = win32_imagelist_add(himl);
+    l->count += (w / l->cx > 1 ? w / l->cx : 1) - 1;
+    return first;
+}
+int ImageList_Add(void *himl, void *bitmap, void *mask) { return add_bitmap(himl, bitmap); }
+int ImageList_AddMasked(void *himl, void *bitmap, uint32_t mask) { return add_bitmap(himl, bitmap); }
 int ImageList_AddIcon(void *himl, void *icon) { return icon ? win32_imagelist_add(himl) : -1; }
 
 

@@ -1,7 +1,11 @@
 /* Stand-in for the Windows API under Mono (gdi32.dll, msimg32.dll, uxtheme.dll and user32's
    device-context calls): not part of the product. Plain drawing: device contexts, bitmaps,
    brushes and fonts are handles that keep what the code sets (sizes, colours, selections);
-   no pixels are drawn anywhere. Themes are off. */
+   no pixels are drawn anywhere. A bitmap is a libgdiplus bitmap of its size, as Mono's own
+   bitmap handles are (Bitmap.GetHbitmap), so that Image.FromHbitmap takes it. Themes are on
+   when Mono renders with visual styles. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <stdlib.h>
 #include <string.h>
 #include <stddef.h>
@@ -14,6 +18,7 @@ typedef struct gdiobj {
     void *handle; /* itself, or a device context handed out by someone else (Mono) */
     int type;
     int w, h, bpp;          /* bitmaps */
+    int gdiplus;            /* the handle is a libgdiplus bitmap */
     uint32_t color;         /* brushes */
     int32_t font_height;    /* fonts */
     struct gdiobj *sel[8];  /* device contexts: selected objects by type */
@@ -22,7 +27,7 @@ typedef struct gdiobj {
     struct gdiobj *next;
 } gdiobj;
 static gdiobj *objs;
-static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER, stock_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static gdiobj *find(void *h)
 {
@@ -74,19 +79,66 @@ static gdiobj *dc_of(void *h)
     return o->type == OBJ_DC ? o : NULL;
 }
 
+/* libgdiplus, which Mono's System.Drawing has loaded. */
+typedef int (*fn_scan0)(int, int, int, int, void *, void **);
+typedef int (*fn_image)(void *);
+typedef int (*fn_image_uint)(void *, uint32_t *);
+static fn_scan0 gdip_create;
+static fn_image gdip_dispose;
+static fn_image_uint gdip_type, gdip_width, gdip_height;
+static int gdiplus(void)
+{
+    static void *lib;
+    if (!lib && (lib = dlopen("libgdiplus.so.0", RTLD_LAZY))) {
+        gdip_create = (fn_scan0)dlsym(lib, "GdipCreateBitmapFromScan0");
+        gdip_dispose = (fn_image)dlsym(lib, "GdipDisposeImage");
+        gdip_type = (fn_image_uint)dlsym(lib, "GdipGetImageType");
+        gdip_width = (fn_image_uint)dlsym(lib, "GdipGetImageWidth");
+        gdip_height = (fn_image_uint)dlsym(lib, "GdipGetImageHeight");
+    }
+    return gdip_create && gdip_dispose && gdip_type && gdip_width && gdip_height;
+}
+
+/* A handle that is not ours: a bitmap handed out by Mono (a libgdiplus bitmap) is kept from
+   here on like one of ours; anything else is unknown. */
+static gdiobj *find_or_adopt(void *h)
+{
+    gdiobj *o = find(h);
+    uint32_t type = 0, w = 0, hgt = 0;
+    if (o || (uintptr_t)h < 0x10000 || !gdiplus() || gdip_type(h, &type) || type != 1 /* ImageTypeBitmap */
+        || gdip_width(h, &w) || gdip_height(h, &hgt))
+        return o;
+    o = add(OBJ_BITMAP, h);
+    o->w = (int)w;
+    o->h = (int)hgt;
+    o->bpp = 32;
+    o->gdiplus = 1;
+    return o;
+}
+
 static gdiobj *new_bitmap(int w, int h, int bpp)
 {
-    gdiobj *b = add(OBJ_BITMAP, NULL);
+    void *bitmap = NULL;
+    if (gdiplus())
+        gdip_create(w, h, 0, 0x26200A /* PixelFormat32bppARGB */, NULL, &bitmap);
+    gdiobj *b = add(OBJ_BITMAP, bitmap);
+    b->gdiplus = bitmap != NULL;
     b->w = w;
     b->h = h;
     b->bpp = bpp;
     return b;
 }
 
+/* A new memory DC holds the one stock 1x1 monochrome bitmap, which DeleteObject leaves. */
+static gdiobj *stock_bitmap;
 void *CreateCompatibleDC(void *dc)
 {
     gdiobj *o = add(OBJ_DC, NULL);
-    o->sel[OBJ_BITMAP] = new_bitmap(1, 1, 1); /* a new memory DC holds a 1x1 monochrome bitmap */
+    pthread_mutex_lock(&stock_lock);
+    if (!stock_bitmap)
+        stock_bitmap = new_bitmap(1, 1, 1);
+    pthread_mutex_unlock(&stock_lock);
+    o->sel[OBJ_BITMAP] = stock_bitmap;
     return o->handle;
 }
 int DeleteDC(void *h)
@@ -128,16 +180,20 @@ void *CreateFontIndirect(const int32_t *logfont)
 }
 int DeleteObject(void *h)
 {
-    gdiobj *o = find(h);
+    gdiobj *o = find_or_adopt(h);
     if (!o || o->type == OBJ_DC)
         return 0;
+    if (o == stock_bitmap)
+        return 1;
+    if (o->gdiplus)
+        gdip_dispose(o->handle);
     drop(o);
     return 1;
 }
 
 void *SelectObject(void *dc, void *h)
 {
-    gdiobj *d = dc_of(dc), *o = find(h);
+    gdiobj *d = dc_of(dc), *o = find_or_adopt(h);
     if (!d || !o || o->type == OBJ_DC)
         return NULL;
     gdiobj *old = d->sel[o->type];
@@ -154,7 +210,7 @@ void *GetCurrentObject(void *dc, uint32_t type)
 typedef struct { int32_t type, w, h, stride; uint16_t planes, bpp; void *bits; } BITMAP;
 int GetObject(void *h, int cb, BITMAP *bm)
 {
-    gdiobj *o = find(h);
+    gdiobj *o = find_or_adopt(h);
     if (!o || o->type != OBJ_BITMAP)
         return 0;
     if (!bm)
@@ -170,11 +226,21 @@ int GetObject(void *h, int cb, BITMAP *bm)
     return (int)sizeof(BITMAP);
 }
 
+int win32_bitmap_size(void *hbm, int *w, int *h)
+{
+    gdiobj *o = find_or_adopt(hbm);
+    if (!o || o->type != OBJ_BITMAP)
+        return 0;
+    *w = o->w;
+    *h = o->h;
+    return 1;
+}
+
 /* BITMAPINFOHEADER: size, width, height, planes, bit count, compression, image size ... */
 typedef struct { uint32_t size; int32_t w, h; uint16_t planes, bpp; uint32_t compression, image; } BITMAPINFOHEADER;
 int GetDIBits(void *dc, void *h, uint32_t start, uint32_t lines, void *bits, BITMAPINFOHEADER *bi, uint32_t usage)
 {
-    gdiobj *o = find(h);
+    gdiobj *o = find_or_adopt(h);
     if (!o || o->type != OBJ_BITMAP || !bi)
         return 0;
     if (!bits) {
@@ -263,10 +329,61 @@ int DrawText(void *dc, const char *s, int n, RECT *r, uint32_t format)
     return h;
 }
 
-/* uxtheme: visual styles are off on this host, as with the classic theme. */
-int IsThemeActive(void) { return 0; }
-int IsAppThemed(void) { return 0; }
-void *OpenThemeData(HWND hwnd, const WCHAR *classes) { return NULL; }
-HRESULT CloseThemeData(void *theme) { return theme ? S_OK : HRESULT_FROM_WIN32(6); }
-HRESULT DrawThemeBackground(void *theme, void *dc, int part, int state, const RECT *r, const RECT *clip) { return HRESULT_FROM_WIN32(6); }
+/* uxtheme: a visual style is active when Mono's own visual-style engine reports it enabled by
+   the user (VisualStyleInformation.IsEnabledByUser: the GTK+ engine, MONO_VISUAL_STYLES=gtkplus),
+   and the application is themed when Mono renders it with visual styles (that, plus
+   Application.EnableVisualStyles). Theme handles are plain: drawing with one draws nothing. */
+static int mono_says(const char *ns, const char *klass, const char *getter)
+{
+    uint8_t on = 0;
+    return win32_mono_static_get(ns, klass, getter, &on, 1) && on;
+}
+int IsThemeActive(void) { return mono_says("System.Windows.Forms.VisualStyles", "VisualStyleInformation", "get_IsEnabledByUser"); }
+int IsAppThemed(void) { return mono_says("System.Windows.Forms", "Application", "get_RenderWithVisualStyles"); }
+
+typedef struct theme { HWND hwnd; struct theme *next; } theme;
+static theme *themes;
+static theme *find_theme(void *h)
+{
+    theme *found = NULL;
+    pthread_mutex_lock(&lock);
+    for (theme *t = themes; t && !found; t = t->next)
+        if (t == h)
+            found = t;
+    pthread_mutex_unlock(&lock);
+    return found;
+}
+void *OpenThemeData(HWND hwnd, const WCHAR *classes)
+{
+    if (!classes || !*classes || !IsAppThemed())
+        return NULL;
+    theme *t = calloc(1, sizeof *t);
+    t->hwnd = hwnd;
+    pthread_mutex_lock(&lock);
+    t->next = themes;
+    themes = t;
+    pthread_mutex_unlock(&lock);
+    return t;
+}
+HRESULT CloseThemeData(void *h)
+{
+    theme *t = find_theme(h);
+    if (!t)
+        return HRESULT_FROM_WIN32(6); /* ERROR_INVALID_HANDLE */
+    pthread_mutex_lock(&lock);
+    for (theme **p = &themes; *p; p = &(*p)->next)
+        if (*p == t) {
+            *p = t->next;
+            break;
+        }
+    pthread_mutex_unlock(&lock);
+    free(t);
+    return S_OK;
+}
+HRESULT DrawThemeBackground(void *h, void *dc, int part, int state, const RECT *r, const RECT *clip)
+{
+    if (!find_theme(h) || !dc_of(dc))
+        return HRESULT_FROM_WIN32(6);
+    return r ? S_OK : E_POINTER;
+}
 HRESULT SetWindowTheme(HWND hwnd, const WCHAR *app, const WCHAR *ids) { return S_OK; }

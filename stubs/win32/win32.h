@@ -108,6 +108,9 @@ int win32_imagelist_valid(void *himl);
 typedef int (*win32_spi_proc)(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result);
 void win32_add_spi(win32_spi_proc proc);
 
+/* gdi32: the size of a bitmap handle (the stand-in's, or a libgdiplus bitmap from Mono). */
+int win32_bitmap_size(void *hbm, int *w, int *h);
+
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
 #endif
