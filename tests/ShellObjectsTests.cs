@@ -356,7 +356,7 @@ public class ShellObjectsTests : IDisposable
 		Assert.True(Pump(() => FindWindow(null, SingleInstanceComponent.ApplicationID) == IntPtr.Zero, 2000));
 	}
 
-	[Fact(Skip = "stubs/win32 posts WM_TIMER from its timer thread in the root application domain, where the test runner's windows are not; passes with -noappdomain")]
+	[Fact]
 	public void TrayIconAnimatesItsIconsAndStops()
 	{
 		using (TrayIcon tray = new TrayIcon())
@@ -375,7 +375,7 @@ public class ShellObjectsTests : IDisposable
 		}
 	}
 
-	[Fact(Skip = "stubs/win32 posts WM_TIMER from its timer thread in the root application domain, where the test runner's windows are not; passes with -noappdomain")]
+	[Fact]
 	public void IdleMonitorGoesIdleWithoutInput()
 	{
 		IdleMonitor monitor = new IdleMonitor();

@@ -1,6 +1,7 @@
 /* Stand-in for the Windows API under Mono: reaches Mono's own window procedures and window
    objects through the embedding API (System.Windows.Forms.XplatUI and Hwnd). Not part of the
-   product. A thread that Mono does not know yet (the timer thread) is attached first. */
+   product. A thread that Mono does not know yet (a timer tick) is attached first; a tick then
+   enters the application domain that set the timer. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stddef.h>
@@ -111,6 +112,29 @@ attach:
         attached = 1;
     }
     return 1;
+}
+
+/* The application domain of the calling thread, by id (0: none, or Mono is not there). */
+typedef int (*fn_domain_id)(void *);
+typedef void *(*fn_domain_by_id)(int);
+int win32_mono_domain(void)
+{
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    fn_domain_id domain_id = (fn_domain_id)dlsym(RTLD_DEFAULT, "mono_domain_get_id");
+    void *d = current_domain && domain_id ? current_domain() : NULL;
+    return d ? domain_id(d) : 0;
+}
+
+/* Moves a thread that Mono did not know (a timer tick, attached to the root domain) into the
+   application domain with that id, where the windows it posts to live; fails when that domain
+   is gone or going. */
+int win32_mono_enter_domain(int id)
+{
+    typedef int (*fn_domain_set)(void *, int);
+    fn_domain_by_id by_id = (fn_domain_by_id)dlsym(RTLD_DEFAULT, "mono_domain_get_by_id");
+    fn_domain_set domain_set = (fn_domain_set)dlsym(RTLD_DEFAULT, "mono_domain_set");
+    void *d = id && by_id && domain_set && init_mono() ? by_id(id) : NULL;
+    return d && domain_set(d, 0);
 }
 
 /* Calls a static method; returns the boxed result, or NULL (and *failed) on an exception. */
@@ -264,7 +288,8 @@ typedef void (*fn_free)(void *);
 static void *string_new(const char *s)
 {
     fn_string_new string_new = (fn_string_new)dlsym(RTLD_DEFAULT, "mono_string_new");
-    return string_new && init_mono() ? string_new(root_domain(), s ? s : "") : NULL;
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    return string_new && current_domain && init_mono() ? string_new(current_domain(), s ? s : "") : NULL;
 }
 static char *string_utf8(void *str)
 {

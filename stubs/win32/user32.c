@@ -45,7 +45,7 @@ LRESULT CallWindowProc(wndproc proc, HWND hwnd, uint32_t msg, WPARAM wp, LPARAM 
    for a sleeping thread of the stand-in) ---- */
 
 #define WM_TIMER 0x0113
-typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; struct timespec due; struct timer *next; } timer;
+typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; int domain; struct timespec due; struct timer *next; } timer;
 static timer *timers;
 static pthread_mutex_t tlock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t tcond = PTHREAD_COND_INITIALIZER;
@@ -76,7 +76,7 @@ static void start_detached(void *(*fn)(void *), void *arg)
     pthread_attr_destroy(&attr);
 }
 
-typedef struct { HWND hwnd; uintptr_t id; } tick;
+typedef struct { HWND hwnd; uintptr_t id; int domain; } tick;
 static void *post_tick(void *arg)
 {
     tick t = *(tick *)arg;
@@ -86,9 +86,9 @@ static void *post_tick(void *arg)
     while (live && !(live->hwnd == t.hwnd && live->id == t.id))
         live = live->next;
     pthread_mutex_unlock(&tlock);
-    if (!live || win32_mono_post(t.hwnd, WM_TIMER, t.id, 0))
+    if (!live || (win32_mono_enter_domain(t.domain) && win32_mono_post(t.hwnd, WM_TIMER, t.id, 0)))
         return NULL;
-    pthread_mutex_lock(&tlock); /* the window is gone: its timers go with it */
+    pthread_mutex_lock(&tlock); /* the window (or its domain) is gone: its timers go with it */
     for (timer **p = &timers; *p;) {
         if ((*p)->hwnd == t.hwnd) {
             timer *d = *p;
@@ -114,6 +114,7 @@ static void *timer_thread(void *arg)
                 tick *k = malloc(sizeof *k);
                 k->hwnd = t->hwnd;
                 k->id = t->id;
+                k->domain = t->domain;
                 start_detached(post_tick, k);
                 t->due = now;
                 add_ms(&t->due, t->ms);
@@ -144,6 +145,7 @@ uintptr_t SetTimer(HWND hwnd, uintptr_t id, uint32_t ms, void *proc)
         timers = t;
     }
     t->ms = ms;
+    t->domain = win32_mono_domain(); /* the ticks are posted in the domain that set the timer */
     clock_gettime(CLOCK_REALTIME, &t->due);
     add_ms(&t->due, ms);
     if (!tthread_started) {
