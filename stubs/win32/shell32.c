@@ -149,8 +149,10 @@ static int split_path(const char *path, char ***parts)
 }
 
 /* Builds the chain for the components of an absolute path, starting at 'from' (0: with the
-   root item "/"; k: the items below the first k components). */
-static uint8_t *pidl_for_parts(char **parts, int n, int from)
+   root item "/"; k: the items below the first k components). An item's kind comes from the
+   disk; an ancestor is a folder, and so is the last item when 'folder' says so (an item that is
+   no longer on disk). */
+static uint8_t *pidl_for_parts(char **parts, int n, int from, int folder)
 {
     size_t len = 0;
     uint8_t *pidl = NULL;
@@ -162,7 +164,7 @@ static uint8_t *pidl_for_parts(char **parts, int n, int from)
         free(cur);
         cur = next;
         if (i >= from)
-            pidl = pidl_append(pidl, &len, kind_of(cur), parts[i]);
+            pidl = pidl_append(pidl, &len, i < n - 1 || folder ? KIND_FOLDER : kind_of(cur), parts[i]);
     }
     free(cur);
     if (!pidl)
@@ -170,8 +172,7 @@ static uint8_t *pidl_for_parts(char **parts, int n, int from)
     /* hand it out from the task allocator (malloc), exactly sized */
     return pidl;
 }
-
-uint8_t *win32_pidl_from_path(const char *path)
+static uint8_t *pidl_from_path_kind(const char *path, int folder)
 {
     char *p = win32_unix_path(path);
     if (!p || p[0] != '/') {
@@ -180,12 +181,16 @@ uint8_t *win32_pidl_from_path(const char *path)
     }
     char **parts;
     int n = split_path(p, &parts);
-    uint8_t *pidl = pidl_for_parts(parts, n, 0);
+    uint8_t *pidl = pidl_for_parts(parts, n, 0, folder);
     for (int i = 0; i < n; i++)
         free(parts[i]);
     free(parts);
     free(p);
     return pidl;
+}
+uint8_t *win32_pidl_from_path(const char *path)
+{
+    return pidl_from_path_kind(path, 0);
 }
 
 char *win32_pidl_path(const char *base, const uint8_t *pidl)
@@ -492,7 +497,7 @@ static HRESULT f_parse(Folder *self, HWND hwnd, void *pbc, const WCHAR *name, ui
             hr = HRESULT_FROM_WIN32(win32_error_from_errno(errno));
     }
     if (hr == S_OK) {
-        *ppidl = pidl_for_parts(parts, n, *self->path ? bn : 0);
+        *ppidl = pidl_for_parts(parts, n, *self->path ? bn : 0, 0);
         if (eaten)
             *eaten = (uint32_t)win32_wlen(name);
         if (attrs)
@@ -1567,6 +1572,10 @@ static int watched(const reg *r, const char *path)
    pidls of the last deliveries are kept alive until the handlers have surely run. No file system
    watcher runs here: changes made without announcing them (interrupt level) reach no one. */
 #define SHCNRF_SHELLLEVEL 0x2
+/* Events about folders (and drives): their items are folders, on disk or no longer there.
+   SHCNE_MEDIAINSERTED/REMOVED, DRIVEREMOVED, DRIVEADD, NETSHARE/UNSHARE, MKDIR, RMDIR,
+   UPDATEDIR, DRIVEADDGUI, RENAMEFOLDER. */
+#define FOLDER_EVENTS (0x20 | 0x40 | 0x80 | 0x100 | 0x200 | 0x400 | 0x8 | 0x10 | 0x1000 | 0x10000 | 0x20000)
 #define KEEP 512
 static uint8_t *kept[KEEP];
 static int kept_next;
@@ -1586,8 +1595,8 @@ static void notify(int event, const char *path1, const char *path2, int flush)
     pthread_mutex_unlock(&reg_lock);
     for (int i = 0; i < n; i++) {
         uint8_t **pidls = calloc(2, sizeof *pidls);
-        pidls[0] = path1 ? win32_pidl_from_path(path1) : NULL;
-        pidls[1] = path2 ? win32_pidl_from_path(path2) : NULL;
+        pidls[0] = path1 ? pidl_from_path_kind(path1, (event & FOLDER_EVENTS) != 0) : NULL;
+        pidls[1] = path2 ? pidl_from_path_kind(path2, (event & FOLDER_EVENTS) != 0) : NULL;
         if (flush)
             win32_mono_send(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
         else
