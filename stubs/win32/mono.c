@@ -388,3 +388,35 @@ __attribute__((constructor)) static void map_runtime_dlls(void)
     insert(NULL, "ole32.dll", NULL, info.dli_fname, NULL);
     insert(NULL, "ole32", NULL, info.dli_fname, NULL);
 }
+
+/* Puts a window back at the top of the X screen, as a top-level window (X11 driver: its whole
+   window under XplatUIX11's root window, where it was before Mono parented it). */
+typedef void *(*fn_vtable)(void *, void *);
+typedef void (*fn_static_value)(void *, void *, void *);
+int win32_mono_to_root(HWND hwnd)
+{
+    void *obj = win32_mono_hwnd(hwnd);
+    fn_vtable vtable = (fn_vtable)dlsym(RTLD_DEFAULT, "mono_class_vtable");
+    fn_static_value static_value = (fn_static_value)dlsym(RTLD_DEFAULT, "mono_field_static_get_value");
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    void *x11 = obj ? class_from_name(swf_image, "System.Windows.Forms", "XplatUIX11") : NULL;
+    void *reparent = x11 ? get_method(x11, "XReparentWindow", 5) : NULL;
+    void *f_display = x11 ? get_field(x11, "DisplayHandle") : NULL, *f_root = x11 ? get_field(x11, "RootWindow") : NULL;
+    void *f_whole = obj ? get_field(object_class(obj), "whole_window") : NULL;
+    if (!reparent || !f_display || !f_root || !f_whole || !vtable || !static_value || !current_domain)
+        return 0;
+    void *vt = vtable(current_domain(), x11);
+    intptr_t display = 0, root = 0, whole = 0;
+    static_value(vt, f_display, &display);
+    static_value(vt, f_root, &root);
+    field_value(obj, f_whole, &whole);
+    int x = 0, y = 0;
+    win32_mono_field_int(obj, "x", &x);
+    win32_mono_field_int(obj, "y", &y);
+    if (!display || !root || !whole)
+        return 0;
+    void *args[5] = { &display, &whole, &root, &x, &y };
+    int failed;
+    call(reparent, args, &failed);
+    return !failed;
+}

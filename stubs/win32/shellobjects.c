@@ -2,7 +2,8 @@
    008_App) call. Not part of the product. SHFileOperation copies, moves, renames and deletes on
    the Linux file system; GetLastInputInfo reads the X server's idle time; Shell_NotifyIcon keeps
    the tray icons of this process and tells their windows when a balloon shows; FindWindow finds a
-   top-level window by its X title; LoadCursor hands out plain cursor handles; SHAppBarMessage
+   top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
+   root); LoadCursor hands out plain cursor handles; SHAppBarMessage
    reports the panel that reserves a screen edge, when the X desktop has one. */
 #include <dlfcn.h>
 #include <stddef.h>
@@ -515,6 +516,63 @@ HWND FindWindow(const char *klass, const char *title)
     return found ? mono_handle(found) : NULL;
 }
 HWND FindWindowA(const char *klass, const char *title) { return FindWindow(klass, title); }
+
+/* The desktop is the X root window; Mono has no window object for it. */
+HWND GetDesktopWindow(void) { return open_x() ? (HWND)root_window() : NULL; }
+
+/* The windows below 'window' whose title matches, in X's stacking order. */
+static int find_all_titled(XID window, const char *title, int depth, XID *out, int n, int cap)
+{
+    char *name = NULL;
+    if (n < cap && x_fetch_name(display, window, &name) && name) {
+        if (!strcmp(name, title))
+            out[n++] = window;
+        x_free(name);
+    }
+    XID root, parent, *children = NULL;
+    unsigned int count = 0;
+    if (depth > 0 && x_query_tree(display, window, &root, &parent, &children, &count)) {
+        for (unsigned int i = 0; i < count; i++)
+            n = find_all_titled(children[i], title, depth - 1, out, n, cap);
+        if (children)
+            x_free(children);
+    }
+    return n;
+}
+
+/* FindWindowEx: a child of parent (NULL or the desktop: a top-level window) after the child
+   'after', matched by title as FindWindow does (a Mono window's children are in its X window,
+   whose id is its handle). */
+HWND FindWindowEx(HWND parent, HWND after, const char *klass, const char *title)
+{
+    if (!title || !open_x())
+        return NULL;
+    XID found[64];
+    pthread_mutex_lock(&x_lock);
+    XID top = root_window(), base = parent ? (XID)parent : top;
+    int n = 0;
+    if (base == top) {
+        n = find_all_titled(top, title, 2, found, 0, 64);
+    } else {
+        XID root, up, *children = NULL;
+        unsigned int count = 0;
+        if (x_query_tree(display, base, &root, &up, &children, &count)) {
+            for (unsigned int i = 0; i < count; i++)
+                n = find_all_titled(children[i], title, 0, found, n, 64);
+            if (children)
+                x_free(children);
+        }
+    }
+    pthread_mutex_unlock(&x_lock);
+    int past = after == NULL;
+    for (int i = 0; i < n; i++) {
+        HWND h = mono_handle(found[i]);
+        if (past && h)
+            return h;
+        past = past || h == after;
+    }
+    return NULL;
+}
 
 /* ---- Shell_NotifyIcon: the tray icons of this process ---- */
 

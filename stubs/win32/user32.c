@@ -350,6 +350,75 @@ int UpdateWindow(HWND hwnd)
     return win32_mono_xplat("UpdateWindow", 1, a, NULL, 0);
 }
 int RedrawWindow(HWND hwnd, const RECT *r, void *rgn, uint32_t flags) { return UpdateWindow(hwnd); }
+/* Plain drawing: the animation between the two rectangles is not shown. */
+int DrawAnimatedRects(HWND hwnd, int ani, const RECT *from, const RECT *to) { return from && to; }
+
+/* ---- showing, parenting and activating windows: Mono's own windows ---- */
+
+#define WS_CHILD 0x40000000
+HWND SetParent(HWND child, HWND parent)
+{
+    if (!win32_mono_hwnd(child) || (parent && !win32_mono_hwnd(parent)))
+        return NULL;
+    HWND old = win32_mono_parent(child);
+    void *a[2] = { &child, &parent };
+    if (!win32_mono_xplat("SetParent", 2, a, NULL, 0))
+        return NULL;
+    /* Without a parent, a window that is not a child window is a top-level window of the screen
+       again (Mono's own null parent is its hidden foster window). */
+    if (!parent && !(GetWindowLong(child, -16) & WS_CHILD))
+        win32_mono_to_root(child);
+    return old;
+}
+
+/* SW_* commands: hide (0), show with a window state (minimized, maximized, restored) or as it is. */
+int ShowWindow(HWND hwnd, int cmd)
+{
+    uint8_t was = 0;
+    void *a[1] = { &hwnd };
+    if (!win32_mono_hwnd(hwnd) || !win32_mono_xplat("IsVisible", 1, a, &was, 1))
+        return 0;
+    uint8_t visible = cmd != 0, activate = cmd != 0 && cmd != 4 && cmd != 6 && cmd != 7 && cmd != 8 && cmd != 11;
+    void *v[3] = { &hwnd, &visible, &activate };
+    win32_mono_xplat("SetVisible", 3, v, NULL, 0);
+    int32_t state = cmd == 2 || cmd == 6 || cmd == 7 || cmd == 11 ? 1 : cmd == 3 ? 2 : cmd == 1 || cmd == 9 ? 0 : -1;
+    void *w[2] = { &hwnd, &state };
+    if (state >= 0) /* FormWindowState Normal, Minimized, Maximized */
+        win32_mono_xplat("SetWindowState", 2, w, NULL, 0);
+    return was;
+}
+
+/* WINDOWPLACEMENT: length, flags, show command, minimized and maximized positions, and the
+   window's rectangle (here the current one). */
+typedef struct { uint32_t length, flags, show; POINT min, max; RECT normal; } WINDOWPLACEMENT;
+int GetWindowPlacement(HWND hwnd, WINDOWPLACEMENT *wp)
+{
+    int32_t state = 0;
+    void *a[1] = { &hwnd };
+    if (!wp || !win32_mono_hwnd(hwnd) || !win32_mono_xplat("GetWindowState", 1, a, &state, sizeof state))
+        return 0;
+    wp->flags = 0;
+    wp->show = state == 1 ? 2 : state == 2 ? 3 : 1; /* SW_SHOWMINIMIZED, SW_SHOWMAXIMIZED, SW_SHOWNORMAL */
+    wp->min.x = wp->min.y = wp->max.x = wp->max.y = -1;
+    return GetWindowRect(hwnd, &wp->normal);
+}
+
+HWND SetActiveWindow(HWND hwnd)
+{
+    HWND old = NULL;
+    win32_mono_xplat("GetActive", 0, NULL, &old, sizeof old);
+    if (!win32_mono_hwnd(hwnd))
+        return NULL;
+    void *a[1] = { &hwnd };
+    win32_mono_xplat("Activate", 1, a, NULL, 0);
+    return old;
+}
+
+int SetForegroundWindow(HWND hwnd)
+{
+    void *a[1] = { &hwnd };
+    return win32_mono_hwnd(hwnd) && win32_mono_xplat("SetForegroundWindow", 1, a, NULL, 0);
+}
 
 /* ---- registered messages and formats: unique ids per name, from the atom table ---- */
 

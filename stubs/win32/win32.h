@@ -53,6 +53,8 @@ int win32_mono_enter_domain(int id);
 void *win32_mono_hwnd(HWND hwnd);
 int win32_mono_field_int(void *obj, const char *field, int *value);
 HWND win32_mono_parent(HWND hwnd);
+/* Makes hwnd a top-level window of the X screen again (after Mono's SetParent to no parent). */
+int win32_mono_to_root(HWND hwnd);
 /* Position relative to the parent, outer size and client size of hwnd. */
 int win32_mono_window_pos(HWND hwnd, int *x, int *y, int *w, int *h, int *cw, int *ch);
 int win32_mono_client_to_screen(HWND hwnd, int *x, int *y);
