@@ -1,6 +1,7 @@
 /* Stand-in for the Windows API under Mono: reaches Mono's own window procedures and window
    objects through the embedding API (System.Windows.Forms.XplatUI and Hwnd). Not part of the
-   product. A thread that Mono does not know yet (the timer thread) is attached first. */
+   product. A thread that Mono does not know yet (a timer tick) is attached first; a tick then
+   enters the application domain that set the timer. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stddef.h>
@@ -111,6 +112,29 @@ attach:
         attached = 1;
     }
     return 1;
+}
+
+/* The application domain of the calling thread, by id (0: none, or Mono is not there). */
+typedef int (*fn_domain_id)(void *);
+typedef void *(*fn_domain_by_id)(int);
+int win32_mono_domain(void)
+{
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    fn_domain_id domain_id = (fn_domain_id)dlsym(RTLD_DEFAULT, "mono_domain_get_id");
+    void *d = current_domain && domain_id ? current_domain() : NULL;
+    return d ? domain_id(d) : 0;
+}
+
+/* Moves a thread that Mono did not know (a timer tick, attached to the root domain) into the
+   application domain with that id, where the windows it posts to live; fails when that domain
+   is gone or going. */
+int win32_mono_enter_domain(int id)
+{
+    typedef int (*fn_domain_set)(void *, int);
+    fn_domain_by_id by_id = (fn_domain_by_id)dlsym(RTLD_DEFAULT, "mono_domain_get_by_id");
+    fn_domain_set domain_set = (fn_domain_set)dlsym(RTLD_DEFAULT, "mono_domain_set");
+    void *d = id && by_id && domain_set && init_mono() ? by_id(id) : NULL;
+    return d && domain_set(d, 0);
 }
 
 /* Calls a static method; returns the boxed result, or NULL (and *failed) on an exception. */
@@ -264,7 +288,8 @@ typedef void (*fn_free)(void *);
 static void *string_new(const char *s)
 {
     fn_string_new string_new = (fn_string_new)dlsym(RTLD_DEFAULT, "mono_string_new");
-    return string_new && init_mono() ? string_new(root_domain(), s ? s : "") : NULL;
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    return string_new && current_domain && init_mono() ? string_new(current_domain(), s ? s : "") : NULL;
 }
 static char *string_utf8(void *str)
 {
@@ -362,4 +387,36 @@ __attribute__((constructor)) static void map_runtime_dlls(void)
         return;
     insert(NULL, "ole32.dll", NULL, info.dli_fname, NULL);
     insert(NULL, "ole32", NULL, info.dli_fname, NULL);
+}
+
+/* Puts a window back at the top of the X screen, as a top-level window (X11 driver: its whole
+   window under XplatUIX11's root window, where it was before Mono parented it). */
+typedef void *(*fn_vtable)(void *, void *);
+typedef void (*fn_static_value)(void *, void *, void *);
+int win32_mono_to_root(HWND hwnd)
+{
+    void *obj = win32_mono_hwnd(hwnd);
+    fn_vtable vtable = (fn_vtable)dlsym(RTLD_DEFAULT, "mono_class_vtable");
+    fn_static_value static_value = (fn_static_value)dlsym(RTLD_DEFAULT, "mono_field_static_get_value");
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    void *x11 = obj ? class_from_name(swf_image, "System.Windows.Forms", "XplatUIX11") : NULL;
+    void *reparent = x11 ? get_method(x11, "XReparentWindow", 5) : NULL;
+    void *f_display = x11 ? get_field(x11, "DisplayHandle") : NULL, *f_root = x11 ? get_field(x11, "RootWindow") : NULL;
+    void *f_whole = obj ? get_field(object_class(obj), "whole_window") : NULL;
+    if (!reparent || !f_display || !f_root || !f_whole || !vtable || !static_value || !current_domain)
+        return 0;
+    void *vt = vtable(current_domain(), x11);
+    intptr_t display = 0, root = 0, whole = 0;
+    static_value(vt, f_display, &display);
+    static_value(vt, f_root, &root);
+    field_value(obj, f_whole, &whole);
+    int x = 0, y = 0;
+    win32_mono_field_int(obj, "x", &x);
+    win32_mono_field_int(obj, "y", &y);
+    if (!display || !root || !whole)
+        return 0;
+    void *args[5] = { &display, &whole, &root, &x, &y };
+    int failed;
+    call(reparent, args, &failed);
+    return !failed;
 }

@@ -45,7 +45,7 @@ LRESULT CallWindowProc(wndproc proc, HWND hwnd, uint32_t msg, WPARAM wp, LPARAM 
    for a sleeping thread of the stand-in) ---- */
 
 #define WM_TIMER 0x0113
-typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; struct timespec due; struct timer *next; } timer;
+typedef struct timer { HWND hwnd; uintptr_t id; uint32_t ms; int domain; struct timespec due; struct timer *next; } timer;
 static timer *timers;
 static pthread_mutex_t tlock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t tcond = PTHREAD_COND_INITIALIZER;
@@ -76,7 +76,7 @@ static void start_detached(void *(*fn)(void *), void *arg)
     pthread_attr_destroy(&attr);
 }
 
-typedef struct { HWND hwnd; uintptr_t id; } tick;
+typedef struct { HWND hwnd; uintptr_t id; int domain; } tick;
 static void *post_tick(void *arg)
 {
     tick t = *(tick *)arg;
@@ -86,9 +86,9 @@ static void *post_tick(void *arg)
     while (live && !(live->hwnd == t.hwnd && live->id == t.id))
         live = live->next;
     pthread_mutex_unlock(&tlock);
-    if (!live || win32_mono_post(t.hwnd, WM_TIMER, t.id, 0))
+    if (!live || (win32_mono_enter_domain(t.domain) && win32_mono_post(t.hwnd, WM_TIMER, t.id, 0)))
         return NULL;
-    pthread_mutex_lock(&tlock); /* the window is gone: its timers go with it */
+    pthread_mutex_lock(&tlock); /* the window (or its domain) is gone: its timers go with it */
     for (timer **p = &timers; *p;) {
         if ((*p)->hwnd == t.hwnd) {
             timer *d = *p;
@@ -114,6 +114,7 @@ static void *timer_thread(void *arg)
                 tick *k = malloc(sizeof *k);
                 k->hwnd = t->hwnd;
                 k->id = t->id;
+                k->domain = t->domain;
                 start_detached(post_tick, k);
                 t->due = now;
                 add_ms(&t->due, t->ms);
@@ -144,6 +145,7 @@ uintptr_t SetTimer(HWND hwnd, uintptr_t id, uint32_t ms, void *proc)
         timers = t;
     }
     t->ms = ms;
+    t->domain = win32_mono_domain(); /* the ticks are posted in the domain that set the timer */
     clock_gettime(CLOCK_REALTIME, &t->due);
     add_ms(&t->due, ms);
     if (!tthread_started) {
@@ -348,6 +350,75 @@ int UpdateWindow(HWND hwnd)
     return win32_mono_xplat("UpdateWindow", 1, a, NULL, 0);
 }
 int RedrawWindow(HWND hwnd, const RECT *r, void *rgn, uint32_t flags) { return UpdateWindow(hwnd); }
+/* Plain drawing: the animation between the two rectangles is not shown. */
+int DrawAnimatedRects(HWND hwnd, int ani, const RECT *from, const RECT *to) { return from && to; }
+
+/* ---- showing, parenting and activating windows: Mono's own windows ---- */
+
+#define WS_CHILD 0x40000000
+HWND SetParent(HWND child, HWND parent)
+{
+    if (!win32_mono_hwnd(child) || (parent && !win32_mono_hwnd(parent)))
+        return NULL;
+    HWND old = win32_mono_parent(child);
+    void *a[2] = { &child, &parent };
+    if (!win32_mono_xplat("SetParent", 2, a, NULL, 0))
+        return NULL;
+    /* Without a parent, a window that is not a child window is a top-level window of the screen
+       again (Mono's own null parent is its hidden foster window). */
+    if (!parent && !(GetWindowLong(child, -16) & WS_CHILD))
+        win32_mono_to_root(child);
+    return old;
+}
+
+/* SW_* commands: hide (0), show with a window state (minimized, maximized, restored) or as it is. */
+int ShowWindow(HWND hwnd, int cmd)
+{
+    uint8_t was = 0;
+    void *a[1] = { &hwnd };
+    if (!win32_mono_hwnd(hwnd) || !win32_mono_xplat("IsVisible", 1, a, &was, 1))
+        return 0;
+    uint8_t visible = cmd != 0, activate = cmd != 0 && cmd != 4 && cmd != 6 && cmd != 7 && cmd != 8 && cmd != 11;
+    void *v[3] = { &hwnd, &visible, &activate };
+    win32_mono_xplat("SetVisible", 3, v, NULL, 0);
+    int32_t state = cmd == 2 || cmd == 6 || cmd == 7 || cmd == 11 ? 1 : cmd == 3 ? 2 : cmd == 1 || cmd == 9 ? 0 : -1;
+    void *w[2] = { &hwnd, &state };
+    if (state >= 0) /* FormWindowState Normal, Minimized, Maximized */
+        win32_mono_xplat("SetWindowState", 2, w, NULL, 0);
+    return was;
+}
+
+/* WINDOWPLACEMENT: length, flags, show command, minimized and maximized positions, and the
+   window's rectangle (here the current one). */
+typedef struct { uint32_t length, flags, show; POINT min, max; RECT normal; } WINDOWPLACEMENT;
+int GetWindowPlacement(HWND hwnd, WINDOWPLACEMENT *wp)
+{
+    int32_t state = 0;
+    void *a[1] = { &hwnd };
+    if (!wp || !win32_mono_hwnd(hwnd) || !win32_mono_xplat("GetWindowState", 1, a, &state, sizeof state))
+        return 0;
+    wp->flags = 0;
+    wp->show = state == 1 ? 2 : state == 2 ? 3 : 1; /* SW_SHOWMINIMIZED, SW_SHOWMAXIMIZED, SW_SHOWNORMAL */
+    wp->min.x = wp->min.y = wp->max.x = wp->max.y = -1;
+    return GetWindowRect(hwnd, &wp->normal);
+}
+
+HWND SetActiveWindow(HWND hwnd)
+{
+    HWND old = NULL;
+    win32_mono_xplat("GetActive", 0, NULL, &old, sizeof old);
+    if (!win32_mono_hwnd(hwnd))
+        return NULL;
+    void *a[1] = { &hwnd };
+    win32_mono_xplat("Activate", 1, a, NULL, 0);
+    return old;
+}
+
+int SetForegroundWindow(HWND hwnd)
+{
+    void *a[1] = { &hwnd };
+    return win32_mono_hwnd(hwnd) && win32_mono_xplat("SetForegroundWindow", 1, a, NULL, 0);
+}
 
 /* ---- registered messages and formats: unique ids per name, from the atom table ---- */
 

@@ -45,10 +45,16 @@ void win32_add_class(const GUID *clsid, win32_class_proc create);
 
 /* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
 int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
+/* The calling thread's application domain (its id, 0 if none), and moving the calling thread
+   into the domain of that id before it calls Mono (returns 0 when that domain is gone). */
+int win32_mono_domain(void);
+int win32_mono_enter_domain(int id);
 /* Mono's own window object for hwnd (System.Windows.Forms.Hwnd), NULL when there is none. */
 void *win32_mono_hwnd(HWND hwnd);
 int win32_mono_field_int(void *obj, const char *field, int *value);
 HWND win32_mono_parent(HWND hwnd);
+/* Makes hwnd a top-level window of the X screen again (after Mono's SetParent to no parent). */
+int win32_mono_to_root(HWND hwnd);
 /* Position relative to the parent, outer size and client size of hwnd. */
 int win32_mono_window_pos(HWND hwnd, int *x, int *y, int *w, int *h, int *cw, int *ch);
 int win32_mono_client_to_screen(HWND hwnd, int *x, int *y);
@@ -107,6 +113,9 @@ int win32_imagelist_valid(void *himl);
    and sets *result for an action it answers. */
 typedef int (*win32_spi_proc)(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result);
 void win32_add_spi(win32_spi_proc proc);
+
+/* gdi32: the size of a bitmap handle (the stand-in's, or a libgdiplus bitmap from Mono). */
+int win32_bitmap_size(void *hbm, int *w, int *h);
 
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
