@@ -170,54 +170,6 @@ namespace LogicNP.FileViewControl {
 				5 : 1, path, NativeMethods.c09cebff002d11977a8794109d04285fa);
 		}
 
-		private void ToggleItemCheck(int index) {
-			ItemCheckStates state = (ItemCheckStates) (c7552b186a722e4b28149b8918f33fe95(index, 0xF000) >> CheckStateShift);
-			if ((int) state == 0)
-				return;
-			if (RaiseItemDeleting(index))
-				return;
-			ItemCheckStates newState;
-			if (state != ItemCheckStates.Checked)
-				newState = ItemCheckStates.Checked;
-			else
-				newState = ItemCheckStates.UnChecked;
-			c5a1b2d7e58d80377e1292320d335d580(index, NativeMethods.ccdcbd4b033c47e02b13d898bf20b5b75((int) newState), 
-				0xF000);
-		}
-
-		private AllItemsCheckState GetAllItemsCheckState() {
-			int count = GetItemTotal();
-			if (count == 0) {
-				return AllItemsCheckState.NoItems;
-			}
-			
-			bool allChecked = true;
-			for (int index = 0; index < count; index++) {
-				ItemCheckStates state = (ItemCheckStates) (c7552b186a722e4b28149b8918f33fe95(index, 0xF000) >> CheckStateShift);
-				if (state != ItemCheckStates.Checked) {
-					allChecked = false;
-					break;
-				}
-			}
-			
-			bool allUnchecked = true;
-			for (int index = 0; index < count; index++) {
-				ItemCheckStates state = (ItemCheckStates) (c7552b186a722e4b28149b8918f33fe95(index, 0xF000) >> CheckStateShift);
-				if (state != ItemCheckStates.UnChecked) {
-					allUnchecked = false;
-					break;
-				}
-			}
-
-			if (!allChecked && !allUnchecked)
-				return AllItemsCheckState.SomeChecked;
-			else if (allChecked)
-				return AllItemsCheckState.AllChecked;
-			else if (allUnchecked)
-				return AllItemsCheckState.AllUnchecked;
-			return AllItemsCheckState.AllUnchecked;
-		}
-
 		internal bool IsNavigableFolder(ItemAttributes attributes) {
 			if ((attributes & ItemAttributes.Folder) != 0) {
 				if ((attributes & ItemAttributes.CanMoniker) != 0 && (attributes & ItemAttributes.FileSys) != 0)
