@@ -189,19 +189,50 @@ public class FileViewTests : IDisposable
         Assert.Contains("named", Names(view));
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMHDR
+    {
+        public IntPtr hwndFrom, idFrom;
+        public int code;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMLVKEYDOWN
+    {
+        public NMHDR hdr;
+        public short wVKey;
+        public int flags;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLVKEYDOWN lp);
+
+    // A key pressed in the list with the item focused: LVN_KEYDOWN, reflected to the control.
+    static void PressKey(FileView view, string name, Keys key)
+    {
+        LVITEM focus = new LVITEM { state = 1, stateMask = 1 }; // LVIS_FOCUSED
+        SendMessage(view.Handle, 0x102B, (IntPtr)view.GetItemFromName(name).Index, ref focus); // LVM_SETITEMSTATE
+        NMLVKEYDOWN nm = new NMLVKEYDOWN { hdr = new NMHDR { hwndFrom = view.Handle, code = -155 }, wVKey = (short)key };
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref nm);
+        Pump();
+    }
+
     [Fact]
-    public void CheckBoxesCheckAndAskItemChecking()
+    public void CheckBoxesCheckAndSpaceAsksItemCheckingOnce()
     {
         FileView view = Show(v => { v.ShowCheckBoxes = true; v.CurrentFolder = dir; });
         Assert.Equal(AllItemsCheckState.AllUnchecked, view.GetAllItemsCheckState());
-        view.ItemChecking += (s, e) => e.Cancel = e.Item.DisplayName == "a.doc";
-
         view.CheckItems(CheckTypes.All);
+        Assert.Equal(AllItemsCheckState.AllChecked, view.GetAllItemsCheckState());
 
+        List<string> asked = new List<string>();
+        view.ItemChecking += (s, e) => { asked.Add(e.Item.DisplayName); e.Cancel = e.Item.DisplayName == "a.doc"; };
+        PressKey(view, "a.doc", Keys.Space);
+        PressKey(view, "b.txt", Keys.Space);
+
+        Assert.Equal(new[] { "a.doc", "b.txt" }, asked);
         Assert.Equal(AllItemsCheckState.SomeChecked, view.GetAllItemsCheckState());
-        Assert.False(view.GetItemFromName("a.doc").Checked);
-        Assert.True(view.GetItemFromName("b.txt").Checked);
-        Assert.Equal(new[] { "b.txt", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+        Assert.Equal(new[] { "a.doc", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
     }
 
     [Fact]

@@ -621,8 +621,8 @@ namespace LogicNP.FileViewControl
 		}
 
 		/// <summary>
-		/// A change of an item's selection, focus or checkbox may be vetoed by a handler; a
-		/// non-zero result keeps the old state.
+		/// A change of an item's selection or focus may be vetoed by a handler; a non-zero result
+		/// keeps the old state. (A click or Space asks ItemChecking in ToggleItemCheck.)
 		/// </summary>
 		private unsafe void OnItemChanging(NMLISTVIEW* nmListView, ref IntPtr Result)
 		{
@@ -632,8 +632,6 @@ namespace LogicNP.FileViewControl
 			if ((changed & Win32.LVIS_SELECTED) != 0 && FireBeforeSelectionChangeInt((*nmListView).iItem))
 				Result = (IntPtr)1;
 			else if ((changed & Win32.LVIS_FOCUSED) != 0 && FireBeforeFocusedItemChangeInt((*nmListView).iItem))
-				Result = (IntPtr)1;
-			else if ((changed & Win32.LVIS_STATEIMAGEMASK) != 0 && ((*nmListView).uOldState & Win32.LVIS_STATEIMAGEMASK) != 0 && FireItemCheckInt((*nmListView).iItem))
 				Result = (IntPtr)1;
 		}
 
