@@ -39,7 +39,7 @@ namespace LogicNP.FileViewControl
 	{
 		private const int WM_NOTIFY_REFLECT = 0x204E;
 		private const int LVN_KEYDOWN = -155;
-		private const int HDN_ENDTRACKA = -306;
+		private const int HDN_ENDTRACKA = -307;
 		private const int HDN_DIVIDERDBLCLICKA = -305;
 
 		protected override unsafe void WndProc(ref Message m)
