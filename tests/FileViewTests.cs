@@ -309,13 +309,23 @@ public class FileViewTests : IDisposable
         Assert.Equal(new[] { "a.doc", "sub" }, Names(view).OrderBy(n => n));
     }
 
+    [DllImport("kernel32.dll")]
+    static extern ushort FindAtom(string name);
+
     [Fact]
-    public void TrialAboutBoxShowsOnEveryFifthStart()
+    public void TrialReminderShowsAtMostOnTheSessionsFirstStart()
     {
-        // No licence key is stored, so each FileView start is a trial start.
+        // No licence key is stored, so each start is a trial start. The first start of the
+        // session marks it with the global atom, and may show the reminder (one start in five,
+        // by the tick count); no later start of the session shows it.
+        bool marked = FindAtom("Uttappa") != 0;
+        Show(null);
+        int first = aboutBoxes;
         for (int i = 0; i < 5; i++)
             Show(null);
-        Assert.Equal(1, aboutBoxes);
+        Assert.NotEqual(0, FindAtom("Uttappa"));
+        Assert.Equal(first, aboutBoxes);
+        Assert.True(first <= (marked ? 0 : 1));
     }
 
     [Fact]

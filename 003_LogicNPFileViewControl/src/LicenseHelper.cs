@@ -1,12 +1,15 @@
 /*
- * The licence and trial records of the list control. A licence string is the licensed text and
- * its signature (text|hex signature), checked with the public key embedded under
+ * The licence and trial records of the list control, read as the folder tree's LicenseHelper
+ * reads the same stdafx constants. A licence string is Base64 text of the licensed data followed
+ * by its 128-byte signature, checked with the public key embedded under
  * stdafx.PUBLICKEY_RESOURCENAME; values are kept under stdafx.LICENSE_KEYPATH in the current
- * user's registry. The trial start and the start count live there too.
+ * user's registry (stored licences garbled), and so is the trial start. The reminder is marked
+ * once per session with the global atom stdafx.ATOM_NAME.
  */
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -34,6 +37,11 @@ namespace LogicNP.FileViewControl
 
 	internal static class LicenseHelper
 	{
+		/// <summary>
+		/// Length in bytes of the RSA signature at the end of a decoded licence string.
+		/// </summary>
+		private const int SignatureLength = 128;
+
 		internal static string GetValue(string name)
 		{
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(stdafx.LICENSE_KEYPATH))
@@ -65,56 +73,62 @@ namespace LogicNP.FileViewControl
 		}
 
 		/// <summary>
-		/// True on every NAGSCREEN_FREQUENCY-th start during the trial, the first start included.
+		/// True once per session (marked with the global atom stdafx.ATOM_NAME) on one start in
+		/// stdafx.NAGSCREEN_FREQUENCY, chosen by the tick count.
 		/// </summary>
 		internal static bool ShouldDisplayAboutBox()
 		{
-			int count;
-			int.TryParse(GetValue(stdafx.ATOM_NAME), out count);
-			SetValue(stdafx.ATOM_NAME, (count + 1).ToString());
-			return count % stdafx.NAGSCREEN_FREQUENCY == 0;
+			if (Win32.FindAtom(stdafx.ATOM_NAME) != 0)
+				return false;
+			Win32.AddAtom(stdafx.ATOM_NAME);
+			return (Win32.GetTickCount() & int.MaxValue) % stdafx.NAGSCREEN_FREQUENCY == 0;
 		}
 
-		// Reverses the text and shifts each character by its position, so a stored key is not
-		// read as it was typed; UnGarble undoes it.
+		// Base64 of the reversed text, so a stored key is not read as it was typed; UnGarble
+		// undoes it, and gives back unchanged text that Garble did not make.
 		internal static string Garble(string s)
 		{
-			char[] chars = new char[s.Length];
-			for (int i = 0; i < s.Length; i++)
-				chars[s.Length - 1 - i] = (char)(s[i] + (i % 7) + 1);
-			return new string(chars);
+			char[] chars = s.ToCharArray();
+			Array.Reverse(chars);
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(chars));
 		}
 
 		internal static string UnGarble(string s)
 		{
-			char[] chars = new char[s.Length];
-			for (int i = 0; i < s.Length; i++)
-				chars[i] = (char)(s[s.Length - 1 - i] - (i % 7) - 1);
-			return new string(chars);
+			try
+			{
+				char[] chars = Encoding.UTF8.GetChars(Convert.FromBase64String(s));
+				Array.Reverse(chars);
+				return new string(chars);
+			}
+			catch (FormatException)
+			{
+				return s;
+			}
 		}
 
 		/// <summary>
-		/// Checks the signature of a licence string against the embedded public key. A string
-		/// without a signature, a missing key or a refused signature fails.
+		/// Checks the signature of a licence string (Base64 of the data and its signature) against
+		/// the embedded public key. A string too short for a signature, a missing key or a refused
+		/// signature fails.
 		/// </summary>
 		internal static bool VerifyLicStr(string licStr)
 		{
-			int sep = licStr.LastIndexOf('|');
-			if (sep <= 0)
-				return false;
-			byte[] text = System.Text.Encoding.UTF8.GetBytes(licStr.Substring(0, sep));
-			byte[] signature;
+			byte[] decoded;
 			try
 			{
-				string hex = licStr.Substring(sep + 1);
-				signature = new byte[hex.Length / 2];
-				for (int i = 0; i < signature.Length; i++)
-					signature[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+				decoded = Convert.FromBase64String(licStr);
 			}
 			catch (FormatException)
 			{
 				return false;
 			}
+			if (decoded.Length <= SignatureLength)
+				return false;
+			byte[] text = new byte[decoded.Length - SignatureLength];
+			byte[] signature = new byte[SignatureLength];
+			Array.Copy(decoded, text, text.Length);
+			Array.Copy(decoded, text.Length, signature, 0, SignatureLength);
 
 			byte[] keyBlob;
 			using (Stream s = typeof(LicenseHelper).Assembly.GetManifestResourceStream(stdafx.PUBLICKEY_RESOURCENAME))
