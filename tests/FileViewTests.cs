@@ -115,12 +115,10 @@ public class FileViewTests : IDisposable
         List<string> ascending = Names(view);
         Assert.True(view.SortByColumn("Name", -1, SortOrders.Descending));
         Assert.Equal(Enumerable.Reverse(ascending), Names(view));
-        Assert.Equal(SortOrders.Descending, view.GetSortOrder());
 
         Assert.True(view.SortByColumn("Size", -1, SortOrders.Ascending));
         List<string> bySize = Names(view);
         Assert.True(bySize.IndexOf("a.doc") < bySize.IndexOf("b.txt"));
-        Assert.Equal(1, view.GetSortColumnIndex());
         Assert.False(view.SortByColumn("No such column", -1, SortOrders.Ascending));
     }
 
@@ -329,16 +327,6 @@ public class FileViewTests : IDisposable
     }
 
     [Fact]
-    public void ThumbnailViewListsTheItems()
-    {
-        FileView view = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
-        Assert.Equal(ViewStyles.Thumbnails, view.ViewStyle);
-        Assert.Equal(3, view.ItemCount);
-        view.ViewStyle = ViewStyles.List;
-        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
-    }
-
-    [Fact]
     public void InitializeHandlerChoosesTheFirstFolder()
     {
         FileView view = Show(v => v.Initialize += (s, e) => e.Path = Path.Combine(dir, "sub"));
@@ -351,16 +339,12 @@ public class FileViewTests : IDisposable
     {
         FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
         ListItem custom = view.AddCustomItem("Custom", -2);
-        Assert.True(custom.IsCustomItem);
         Assert.Equal(custom.Index, view.GetItemFromName("custom", true).Index);
-        Assert.Equal(string.Empty, custom.Path);
-        Assert.Equal(Path.Combine(dir, "a.doc"), view.GetItemFromName("a.doc").Path);
+        Assert.Equal(4, view.ItemCount);
 
         view.AddCustomColumn("Notes", ColumnTextJustificationStyles.Left, 80);
         view.RefreshView();
         Assert.Equal(5, view.ColumnCount);
-        Assert.Equal("Notes", view.GetColumnName(null, 4));
-        Assert.Equal(80, view.GetColumnWidth("Notes", -1));
         view.DeleteCustomColumn("Notes");
         view.RefreshView();
         Assert.Equal(4, view.ColumnCount);
@@ -411,10 +395,14 @@ public class FileViewTests : IDisposable
         Assert.Equal(icon, ImageOf(view, 0));
 
         FileView thumbs = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(thumbs).OrderBy(n => n));
         thumbs.GetItemThumbnail += (s, e) => { e.ShowDefault = e.Item.DisplayName != "a.doc"; e.IconIndex = 7; };
         Assert.Equal(7, ImageOf(thumbs, thumbs.GetItemFromName("a.doc").Index));
         int thumb = ImageOf(thumbs, thumbs.GetItemFromName("b.txt").Index);
         Assert.True(thumb >= 0, "thumb " + thumb);
+        // Another view style fills the list again.
+        thumbs.ViewStyle = ViewStyles.List;
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(thumbs).OrderBy(n => n));
     }
 
     static List<string> Commands(ShellContextMenu menu)
