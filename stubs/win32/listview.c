@@ -37,6 +37,7 @@
 #define LVHT_ONITEMLABEL 0x4
 #define LVHT_ONITEMSTATEICON 0x8
 #define ROW 20
+#define CHAR_WIDTH 6
 
 /* The structures as the managed code declares them (natural alignment, 64-bit pointers). */
 typedef struct { HWND hwndFrom; uintptr_t idFrom; int32_t code; } NMHDR;
@@ -76,6 +77,7 @@ typedef struct {
     void *pvFilter;
 } HDITEM;
 typedef struct { POINT pt; int32_t flags, iItem; } HDHITTESTINFO;
+typedef struct { int32_t ulFlags; void *hbm, *pszImage; int32_t cchImageMax, xOffsetPercent, yOffsetPercent; } LVBKIMAGE;
 typedef intptr_t (*compare_fn)(intptr_t, intptr_t, intptr_t);
 
 #define MAXSUB 32
@@ -100,7 +102,9 @@ typedef struct list {
     int header_tag, edit_tag;         /* their addresses are the header's and the edit's handles */
     int edit_item;
     char *edit_text;
-    int32_t bk, text, textbk, exstyle;
+    int32_t bk, text, textbk, exstyle, spacing;
+    int bkflags;                      /* LVBKIMAGE.ulFlags and, for a URL source, the URL */
+    char *bkimage;
     void *images[4];
     struct list *next;
 } list;
@@ -643,7 +647,14 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
     case 29: *result = i >= 0 && i < l->ncols ? l->cols[i].width : 0; return 1;    /* GETCOLUMNWIDTH */
     case 30:                                                                      /* SETCOLUMNWIDTH */
         if (i < 0 || i >= l->ncols) return 1;
-        l->cols[i].width = (int16_t)(lp & 0xFFFF) < 0 ? 100 : (int)(lp & 0xFFFF);
+        if ((int16_t)(lp & 0xFFFF) < 0) {                 /* LVSCW_AUTOSIZE(_USEHEADER): the widest text */
+            int n = (int16_t)(lp & 0xFFFF) == -2 ? (int)strlen(l->cols[i].text) : 0, sub = l->cols[i].subitem;
+            for (int k = 0; k < l->count && sub >= 0 && sub < MAXSUB; k++)
+                if (l->items[k]->text[sub] && (int)strlen(l->items[k]->text[sub]) > n)
+                    n = (int)strlen(l->items[k]->text[sub]);
+            l->cols[i].width = n * CHAR_WIDTH + 12;
+        } else
+            l->cols[i].width = (int)(lp & 0xFFFF);
         *result = 1;
         return 1;
     case 31: *result = (LRESULT)&l->header_tag; return 1;                         /* GETHEADER */
@@ -682,7 +693,10 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         *result = n;
         return 1;
     }
-    case 53: *result = 0x004B004B; return 1;                                      /* SETICONSPACING */
+    case 53:                                                                      /* SETICONSPACING: the old one */
+        *result = l->spacing ? l->spacing : 0x004B004B;
+        l->spacing = (int32_t)lp == -1 ? 0 : (int32_t)lp;
+        return 1;
     case 54: *result = l->exstyle; l->exstyle = (l->exstyle & ~(int32_t)(wp ? wp : (WPARAM)-1)) | (int32_t)lp; return 1; /* SETEXTENDEDLISTVIEWSTYLE */
     case 55: *result = l->exstyle; return 1;                                      /* GETEXTENDEDLISTVIEWSTYLE */
     case 56: {                                                                    /* GETSUBITEMRECT */
@@ -690,8 +704,9 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         if (i < 0 || i >= l->count) return 1;
         item_rects(l, i, &b, &s, &ic, &t);
         int sub = r->top, x = 0;
-        for (int k = 0; k < l->ncols && l->cols[k].order < sub; k++)
-            x += l->cols[k].width;
+        for (int k = 0; sub > 0 && sub < l->ncols && k < l->ncols; k++)
+            if (l->cols[k].order < l->cols[sub].order)    /* the columns shown left of it */
+                x += l->cols[k].width;
         *r = b;
         if (sub > 0 && sub < l->ncols) {
             r->left = x;
@@ -712,7 +727,21 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         *result = 1;
         return 1;
     }
-    case 68: case 138: *result = 1; return 1;                                     /* SETBKIMAGEA/W */
+    case 68: case 138: {                                                          /* SETBKIMAGEA/W */
+        LVBKIMAGE *b = (LVBKIMAGE *)lp;
+        free(l->bkimage);
+        l->bkflags = b->ulFlags;
+        l->bkimage = (b->ulFlags & 3) == 2 && b->pszImage ? text_in(b->pszImage, msg - LVM_FIRST == 138) : NULL; /* LVBKIF_SOURCE_URL */
+        *result = (b->ulFlags & 3) != 2 || l->bkimage != NULL;
+        return 1;
+    }
+    case 69: case 139: {                                                          /* GETBKIMAGEA/W */
+        LVBKIMAGE *b = (LVBKIMAGE *)lp;
+        b->ulFlags = l->bkflags;
+        if (l->bkimage) text_out(l->bkimage, b->pszImage, b->cchImageMax, msg - LVM_FIRST == 139);
+        *result = 1;
+        return 1;
+    }
     case 81:                                                                      /* SORTITEMSEX */
         sort_items(l, (compare_fn)lp, (intptr_t)wp, 1);
         *result = 1;
