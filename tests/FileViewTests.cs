@@ -122,6 +122,41 @@ public class FileViewTests : IDisposable
         Assert.False(view.SortByColumn("No such column", -1, SortOrders.Ascending));
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMLISTVIEW
+    {
+        public NMHDR hdr;
+        public int iItem, iSubItem, uNewState, uOldState, uChanged, x, y;
+        public IntPtr lParam;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
+
+    [Fact]
+    public void ClickingAColumnHeaderSortsByItAndAgainReverses()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        NMLISTVIEW click = new NMLISTVIEW { hdr = new NMHDR { hwndFrom = view.Handle, code = -108 }, iItem = -1, iSubItem = 1 }; // LVN_COLUMNCLICK on Size
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref click);
+        Assert.True(Names(view).IndexOf("a.doc") < Names(view).IndexOf("b.txt"));
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref click);
+        Assert.True(Names(view).IndexOf("a.doc") > Names(view).IndexOf("b.txt"));
+    }
+
+    [Fact]
+    public void CustomIconsAndOverlaysGoIntoTheViewsImageLists()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Smallicon; v.CurrentFolder = dir; });
+        int icon = view.AddCustomIcon(System.Drawing.SystemIcons.Application, FileViewImageLists.Small);
+        Assert.True(icon >= 0, "icon " + icon);
+        Assert.Equal(icon, ImageOf(view, view.AddCustomItem("Custom", icon).Index));
+        // Overlay slots run 1 to 15.
+        for (int slot = 1; slot <= 15; slot++)
+            Assert.Equal(slot, view.SetOverlayIcon(icon, FileViewImageLists.Small));
+        Assert.Equal(-1, view.SetOverlayIcon(icon, FileViewImageLists.Small));
+    }
+
     [Fact]
     public void CustomSortingAsksCompareItems()
     {
@@ -142,7 +177,7 @@ public class FileViewTests : IDisposable
         view.AfterLabelEdit += (s, e) => after = e.Label;
         ListItem item = view.GetItemFromName("b.txt");
 
-        item.Edit();
+        PressKey(view, "b.txt", Keys.F2);
         IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
         Assert.NotEqual(IntPtr.Zero, edit);
         SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
@@ -162,7 +197,7 @@ public class FileViewTests : IDisposable
         FileView view = Show(v => v.CurrentFolder = dir);
         view.AfterLabelEdit += (s, e) => e.CancelEdit = true;
         ListItem item = view.GetItemFromName("b.txt");
-        item.Edit();
+        PressKey(view, "b.txt", Keys.F2);
         IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
         SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
         SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
@@ -205,11 +240,13 @@ public class FileViewTests : IDisposable
     [DllImport("user32.dll", EntryPoint = "SendMessageA")]
     static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLVKEYDOWN lp);
 
-    // A key pressed in the list with the item focused: LVN_KEYDOWN, reflected to the control.
+    // A key pressed in the list (with the named item focused): LVN_KEYDOWN, reflected to the
+    // control.
     static void PressKey(FileView view, string name, Keys key)
     {
         LVITEM focus = new LVITEM { state = 1, stateMask = 1 }; // LVIS_FOCUSED
-        SendMessage(view.Handle, 0x102B, (IntPtr)view.GetItemFromName(name).Index, ref focus); // LVM_SETITEMSTATE
+        if (name != null)
+            SendMessage(view.Handle, 0x102B, (IntPtr)view.GetItemFromName(name).Index, ref focus); // LVM_SETITEMSTATE
         NMLVKEYDOWN nm = new NMLVKEYDOWN { hdr = new NMHDR { hwndFrom = view.Handle, code = -155 }, wVKey = (short)key };
         SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref nm);
         Pump();
@@ -279,7 +316,7 @@ public class FileViewTests : IDisposable
 
         view.CurrentFolder = Path.Combine(dir, "sub");
         Assert.Equal(new[] { "inner.txt" }, Names(view));
-        view.GoUp();
+        PressKey(view, null, Keys.Back);
         Assert.Equal(dir, view.CurrentFolder);
         Assert.Equal(3, view.ItemCount);
         Assert.Equal(2, changed);
@@ -291,7 +328,7 @@ public class FileViewTests : IDisposable
     }
 
     [Fact]
-    public void DeleteRunsTheShellVerbOnTheSelectedItems()
+    public void DeleteKeyRunsTheShellVerbOnTheSelectedItems()
     {
         FileView view = Show(v => v.CurrentFolder = dir);
         string deleted = null;
@@ -299,8 +336,7 @@ public class FileViewTests : IDisposable
         view.GetItemFromName("b.txt").Selected = true;
         Assert.Equal(1, view.SelectedCount);
 
-        view.ExecuteCmdForAllSelected(ShellCommands.Delete);
-        Pump();
+        PressKey(view, "b.txt", Keys.Delete);
 
         Assert.Equal("b.txt", deleted);
         Assert.False(File.Exists(Path.Combine(dir, "b.txt")));

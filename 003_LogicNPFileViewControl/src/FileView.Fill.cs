@@ -64,6 +64,8 @@ namespace LogicNP.FileViewControl
 			wndStyle = (short)BorderStyles.Sunken;
 			thumbCX = 96;
 			thumbCY = 96;
+			// Overlay slots run 1 to 15 (slot 0 is no overlay); SetOverlayIcon stops at 16.
+			overlayIndexCntLarge = overlayIndexCntSmall = overlayIndexCntThumb = 1;
 			itemOld = -1;
 			currCmd = MENUID_CUSTOM_START;
 			bkColor = ColorTranslator.ToWin32(SystemColors.Window);
