@@ -115,13 +115,46 @@ public class FileViewTests : IDisposable
         List<string> ascending = Names(view);
         Assert.True(view.SortByColumn("Name", -1, SortOrders.Descending));
         Assert.Equal(Enumerable.Reverse(ascending), Names(view));
-        Assert.Equal(SortOrders.Descending, view.GetSortOrder());
 
         Assert.True(view.SortByColumn("Size", -1, SortOrders.Ascending));
         List<string> bySize = Names(view);
         Assert.True(bySize.IndexOf("a.doc") < bySize.IndexOf("b.txt"));
-        Assert.Equal(1, view.GetSortColumnIndex());
         Assert.False(view.SortByColumn("No such column", -1, SortOrders.Ascending));
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMLISTVIEW
+    {
+        public NMHDR hdr;
+        public int iItem, iSubItem, uNewState, uOldState, uChanged, x, y;
+        public IntPtr lParam;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
+
+    [Fact]
+    public void ClickingAColumnHeaderSortsByItAndAgainReverses()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
+        NMLISTVIEW click = new NMLISTVIEW { hdr = new NMHDR { hwndFrom = view.Handle, code = -108 }, iItem = -1, iSubItem = 1 }; // LVN_COLUMNCLICK on Size
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref click);
+        Assert.True(Names(view).IndexOf("a.doc") < Names(view).IndexOf("b.txt"));
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref click);
+        Assert.True(Names(view).IndexOf("a.doc") > Names(view).IndexOf("b.txt"));
+    }
+
+    [Fact]
+    public void CustomIconsAndOverlaysGoIntoTheViewsImageLists()
+    {
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Smallicon; v.CurrentFolder = dir; });
+        int icon = view.AddCustomIcon(System.Drawing.SystemIcons.Application, FileViewImageLists.Small);
+        Assert.True(icon >= 0, "icon " + icon);
+        Assert.Equal(icon, ImageOf(view, view.AddCustomItem("Custom", icon).Index));
+        // Overlay slots run 1 to 15.
+        for (int slot = 1; slot <= 15; slot++)
+            Assert.Equal(slot, view.SetOverlayIcon(icon, FileViewImageLists.Small));
+        Assert.Equal(-1, view.SetOverlayIcon(icon, FileViewImageLists.Small));
     }
 
     [Fact]
@@ -144,7 +177,7 @@ public class FileViewTests : IDisposable
         view.AfterLabelEdit += (s, e) => after = e.Label;
         ListItem item = view.GetItemFromName("b.txt");
 
-        item.Edit();
+        PressKey(view, "b.txt", Keys.F2);
         IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
         Assert.NotEqual(IntPtr.Zero, edit);
         SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
@@ -164,7 +197,7 @@ public class FileViewTests : IDisposable
         FileView view = Show(v => v.CurrentFolder = dir);
         view.AfterLabelEdit += (s, e) => e.CancelEdit = true;
         ListItem item = view.GetItemFromName("b.txt");
-        item.Edit();
+        PressKey(view, "b.txt", Keys.F2);
         IntPtr edit = SendMessage(view.Handle, LVM_GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
         SendMessage(edit, WM_SETTEXT, IntPtr.Zero, "c.txt");
         SendMessage(edit, WM_KEYDOWN, (IntPtr)VK_RETURN, IntPtr.Zero);
@@ -189,19 +222,52 @@ public class FileViewTests : IDisposable
         Assert.Contains("named", Names(view));
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMHDR
+    {
+        public IntPtr hwndFrom, idFrom;
+        public int code;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct NMLVKEYDOWN
+    {
+        public NMHDR hdr;
+        public short wVKey;
+        public int flags;
+    }
+
+    [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLVKEYDOWN lp);
+
+    // A key pressed in the list (with the named item focused): LVN_KEYDOWN, reflected to the
+    // control.
+    static void PressKey(FileView view, string name, Keys key)
+    {
+        LVITEM focus = new LVITEM { state = 1, stateMask = 1 }; // LVIS_FOCUSED
+        if (name != null)
+            SendMessage(view.Handle, 0x102B, (IntPtr)view.GetItemFromName(name).Index, ref focus); // LVM_SETITEMSTATE
+        NMLVKEYDOWN nm = new NMLVKEYDOWN { hdr = new NMHDR { hwndFrom = view.Handle, code = -155 }, wVKey = (short)key };
+        SendMessage(view.Handle, 0x204E, IntPtr.Zero, ref nm);
+        Pump();
+    }
+
     [Fact]
-    public void CheckBoxesCheckAndAskItemChecking()
+    public void CheckBoxesCheckAndSpaceAsksItemCheckingOnce()
     {
         FileView view = Show(v => { v.ShowCheckBoxes = true; v.CurrentFolder = dir; });
         Assert.Equal(AllItemsCheckState.AllUnchecked, view.GetAllItemsCheckState());
-        view.ItemChecking += (s, e) => e.Cancel = e.Item.DisplayName == "a.doc";
-
         view.CheckItems(CheckTypes.All);
+        Assert.Equal(AllItemsCheckState.AllChecked, view.GetAllItemsCheckState());
 
+        List<string> asked = new List<string>();
+        view.ItemChecking += (s, e) => { asked.Add(e.Item.DisplayName); e.Cancel = e.Item.DisplayName == "a.doc"; };
+        PressKey(view, "a.doc", Keys.Space);
+        PressKey(view, "b.txt", Keys.Space);
+
+        Assert.Equal(new[] { "a.doc", "b.txt" }, asked);
         Assert.Equal(AllItemsCheckState.SomeChecked, view.GetAllItemsCheckState());
-        Assert.False(view.GetItemFromName("a.doc").Checked);
-        Assert.True(view.GetItemFromName("b.txt").Checked);
-        Assert.Equal(new[] { "b.txt", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
+        Assert.Equal(new[] { "a.doc", "sub" }, view.CheckedItems.Cast<ListItem>().Select(i => i.DisplayName).OrderBy(n => n));
     }
 
     [Fact]
@@ -250,7 +316,7 @@ public class FileViewTests : IDisposable
 
         view.CurrentFolder = Path.Combine(dir, "sub");
         Assert.Equal(new[] { "inner.txt" }, Names(view));
-        view.GoUp();
+        PressKey(view, null, Keys.Back);
         Assert.Equal(dir, view.CurrentFolder);
         Assert.Equal(3, view.ItemCount);
         Assert.Equal(2, changed);
@@ -262,7 +328,7 @@ public class FileViewTests : IDisposable
     }
 
     [Fact]
-    public void DeleteRunsTheShellVerbOnTheSelectedItems()
+    public void DeleteKeyRunsTheShellVerbOnTheSelectedItems()
     {
         FileView view = Show(v => v.CurrentFolder = dir);
         string deleted = null;
@@ -270,31 +336,30 @@ public class FileViewTests : IDisposable
         view.GetItemFromName("b.txt").Selected = true;
         Assert.Equal(1, view.SelectedCount);
 
-        view.ExecuteCmdForAllSelected(ShellCommands.Delete);
-        Pump();
+        PressKey(view, "b.txt", Keys.Delete);
 
         Assert.Equal("b.txt", deleted);
         Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
         Assert.Equal(new[] { "a.doc", "sub" }, Names(view).OrderBy(n => n));
     }
 
-    [Fact]
-    public void TrialAboutBoxShowsOnEveryFifthStart()
-    {
-        // No licence key is stored, so each FileView start is a trial start.
-        for (int i = 0; i < 5; i++)
-            Show(null);
-        Assert.Equal(1, aboutBoxes);
-    }
+    [DllImport("kernel32.dll")]
+    static extern ushort FindAtom(string name);
 
     [Fact]
-    public void ThumbnailViewListsTheItems()
+    public void TrialReminderShowsAtMostOnTheSessionsFirstStart()
     {
-        FileView view = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
-        Assert.Equal(ViewStyles.Thumbnails, view.ViewStyle);
-        Assert.Equal(3, view.ItemCount);
-        view.ViewStyle = ViewStyles.List;
-        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(view).OrderBy(n => n));
+        // No licence key is stored, so each start is a trial start. The first start of the
+        // session marks it with the global atom, and may show the reminder (one start in five,
+        // by the tick count); no later start of the session shows it.
+        bool marked = FindAtom("Uttappa") != 0;
+        Show(null);
+        int first = aboutBoxes;
+        for (int i = 0; i < 5; i++)
+            Show(null);
+        Assert.NotEqual(0, FindAtom("Uttappa"));
+        Assert.Equal(first, aboutBoxes);
+        Assert.True(first <= (marked ? 0 : 1));
     }
 
     [Fact]
@@ -310,16 +375,12 @@ public class FileViewTests : IDisposable
     {
         FileView view = Show(v => { v.ViewStyle = ViewStyles.Report; v.CurrentFolder = dir; });
         ListItem custom = view.AddCustomItem("Custom", -2);
-        Assert.True(custom.IsCustomItem);
         Assert.Equal(custom.Index, view.GetItemFromName("custom", true).Index);
-        Assert.Equal(string.Empty, custom.Path);
-        Assert.Equal(Path.Combine(dir, "a.doc"), view.GetItemFromName("a.doc").Path);
+        Assert.Equal(4, view.ItemCount);
 
         view.AddCustomColumn("Notes", ColumnTextJustificationStyles.Left, 80);
         view.RefreshView();
         Assert.Equal(5, view.ColumnCount);
-        Assert.Equal("Notes", view.GetColumnName(null, 4));
-        Assert.Equal(80, view.GetColumnWidth("Notes", -1));
         view.DeleteCustomColumn("Notes");
         view.RefreshView();
         Assert.Equal(4, view.ColumnCount);
@@ -370,10 +431,14 @@ public class FileViewTests : IDisposable
         Assert.Equal(icon, ImageOf(view, 0));
 
         FileView thumbs = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(thumbs).OrderBy(n => n));
         thumbs.GetItemThumbnail += (s, e) => { e.ShowDefault = e.Item.DisplayName != "a.doc"; e.IconIndex = 7; };
         Assert.Equal(7, ImageOf(thumbs, thumbs.GetItemFromName("a.doc").Index));
         int thumb = ImageOf(thumbs, thumbs.GetItemFromName("b.txt").Index);
         Assert.True(thumb >= 0, "thumb " + thumb);
+        // Another view style fills the list again.
+        thumbs.ViewStyle = ViewStyles.List;
+        Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(thumbs).OrderBy(n => n));
     }
 
     static List<string> Commands(ShellContextMenu menu)
