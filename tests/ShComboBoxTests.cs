@@ -55,6 +55,16 @@ namespace ShComboBoxTests
         /// <summary>The extended combo box window inside the control, to send it the user's keys.</summary>
         internal IntPtr ComboWindow => ((NativeWindow)typeof(ComboBoxControl).GetField("treeWindow", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Combo)).Handle;
 
+        /// <summary>Types path into the edit child and presses Enter, as a user selects a folder.</summary>
+        internal void TypePath(string path)
+        {
+            IntPtr edit = SendMessage(ComboWindow, 0x407 /*CBEM_GETEDITCONTROL*/, IntPtr.Zero, IntPtr.Zero);
+            SendMessage(edit, 0xC /*WM_SETTEXT*/, IntPtr.Zero, path);
+            SendMessage(edit, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x0D /*VK_RETURN*/, IntPtr.Zero);
+        }
+
+        internal string SelectedPath => Combo.SelectedItem.Path;
+
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         internal static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
@@ -121,8 +131,8 @@ namespace ShComboBoxTests
             using (var host = new Host())
             {
                 int drives = host.Items().Count;
-                host.Combo.SelectedPath = deep;
-                Assert.Equal(deep, host.Combo.SelectedPath);
+                host.TypePath(deep);
+                Assert.Equal(deep, host.SelectedPath);
                 List<ComboBoxItem> items = host.Items();
                 // Under the drive that holds it, each folder down to the selected one, one level deeper each.
                 var chain = new List<string>();
@@ -132,7 +142,7 @@ namespace ShComboBoxTests
                 Assert.Equal(Enumerable.Range(3, chain.Count), items.Skip(drive.ItemIndex + 1).Take(chain.Count).Select(i => i.ItemIndent));
                 Assert.Equal(drives + chain.Count, items.Count);
 
-                host.Combo.SelectedPath = other;
+                host.TypePath(other);
                 items = host.Items();
                 Assert.Equal(drives + chain.Count - 1, items.Count);
                 Assert.DoesNotContain(items, i => i.Path == deep);
@@ -149,8 +159,8 @@ namespace ShComboBoxTests
                 var seen = new List<string>();
                 host.Combo.ListDropDown += (s, e) => seen.Add("dropdown");
                 host.Combo.ListClosed += (s, e) => seen.Add("closed");
-                host.Combo.ItemSelected += (s, e) => seen.Add("selected " + host.Combo.SelectedPath);
-                host.Combo.SelectedPath = folder;
+                host.Combo.ItemSelected += (s, e) => seen.Add("selected " + host.SelectedPath);
+                host.TypePath(folder);
                 Host.SendMessage(host.ComboWindow, 0x14F /*CB_SHOWDROPDOWN*/, (IntPtr)1, IntPtr.Zero);
                 Host.SendMessage(host.ComboWindow, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x26 /*VK_UP*/, IntPtr.Zero);
                 Host.SendMessage(host.ComboWindow, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x0D /*VK_RETURN*/, IntPtr.Zero);
@@ -166,15 +176,14 @@ namespace ShComboBoxTests
             string folder = NewFolders("a");
             using (var host = new Host())
             {
-                IntPtr edit = Host.SendMessage(host.ComboWindow, 0x407 /*CBEM_GETEDITCONTROL*/, IntPtr.Zero, IntPtr.Zero);
-                Host.SendMessage(edit, 0xC /*WM_SETTEXT*/, IntPtr.Zero, folder);
-                Host.SendMessage(edit, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x0D /*VK_RETURN*/, IntPtr.Zero);
-                Assert.Equal(folder, host.Combo.SelectedPath);
+                host.TypePath(folder);
+                Assert.Equal(folder, host.SelectedPath);
 
-                // A path that is not there leaves the selection as it was.
-                Host.SendMessage(edit, 0xC /*WM_SETTEXT*/, IntPtr.Zero, folder + "-missing");
-                Host.SendMessage(edit, 0x100 /*WM_KEYDOWN*/, (IntPtr)0x0D /*VK_RETURN*/, IntPtr.Zero);
-                Assert.Equal(folder, host.Combo.SelectedPath);
+                // A path that is not there leaves the selection and the list as they were.
+                int count = host.Items().Count;
+                host.TypePath(folder + "-missing");
+                Assert.Equal(folder, host.SelectedPath);
+                Assert.Equal(count, host.Items().Count);
             }
         }
 
@@ -184,7 +193,7 @@ namespace ShComboBoxTests
             using (var host = new Host())
             {
                 host.Combo.SpecialFolder = SpecialFolders.PROFILE;
-                Assert.Equal(Home, host.Combo.SelectedPath);
+                Assert.Equal(Home, host.SelectedPath);
                 Assert.Equal(SpecialFolders.PROFILE, host.Combo.SpecialFolder);
             }
         }
@@ -209,14 +218,14 @@ namespace ShComboBoxTests
             {
                 var tree = new LinkedTree();
                 host.Combo.SetFLink(tree);
-                host.Combo.SelectedPath = folder;
+                host.TypePath(folder);
                 Assert.Equal(new[] { folder }, tree.Paths);
 
                 // A folder set by a linked control (the file list calls SetUShB) is not sent back.
                 Host.SHGetSpecialFolderLocation(IntPtr.Zero, 0x28 /*CSIDL_PROFILE*/, out IntPtr home);
                 typeof(ComboBoxControl).GetMethod("SetUShB").Invoke(host.Combo, new object[] { home });
                 Marshal.FreeCoTaskMem(home);
-                Assert.Equal(Home, host.Combo.SelectedPath);
+                Assert.Equal(Home, host.SelectedPath);
                 Assert.Single(tree.Paths);
             }
         }
@@ -262,19 +271,6 @@ namespace ShComboBoxTests
         {
             using (var host = new Host(c => c.Editable = false))
                 Assert.Equal(IntPtr.Zero, Host.SendMessage(host.ComboWindow, 0x407 /*CBEM_GETEDITCONTROL*/, IntPtr.Zero, IntPtr.Zero));
-        }
-
-        [Fact(Skip = NeedsIcons)]
-        public void APathThatIsNotThereLeavesTheSelection()
-        {
-            using (var host = new Host())
-            {
-                string selected = host.Combo.SelectedPath;
-                int count = host.Items().Count;
-                host.Combo.SelectedPath = "/no/such/folder/" + Guid.NewGuid();
-                Assert.Equal(selected, host.Combo.SelectedPath);
-                Assert.Equal(count, host.Items().Count);
-            }
         }
     }
 }

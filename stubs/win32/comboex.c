@@ -155,12 +155,6 @@ static int edit_proc(combo *c, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, 
         *result = 1;
         return 1;
     }
-    case 0x000D: /* WM_GETTEXT */
-        *result = text_out(c->edit_text, (void *)lp, (int)wp, unicode);
-        return 1;
-    case 0x000E: /* WM_GETTEXTLENGTH */
-        *result = (LRESULT)strlen(c->edit_text);
-        return 1;
     case 0x0100: /* WM_KEYDOWN */
         if (wp != 0x0D) /* VK_RETURN */
             return 0;
@@ -208,9 +202,6 @@ static int comboex_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
         *result = c->image_list;
         c->image_list = lp;
         return 1;
-    case 0x403: /* CBEM_GETIMAGELIST */
-        *result = c->image_list;
-        return 1;
     case 0x404: case 0x40D: /* CBEM_GETITEMA/W */
     case 0x405: case 0x40C: { /* CBEM_SETITEMA/W */
         int index = cbei->iItem == -1 ? c->cursel : (int)cbei->iItem;
@@ -253,9 +244,6 @@ static int comboex_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
     case 0x148: /* CB_GETLBTEXT */
         *result = (int)wp >= 0 && (int)wp < c->count ? text_out(c->items[wp].text, (void *)lp, 260, unicode) : -1;
         return 1;
-    case 0x149: /* CB_GETLBTEXTLEN */
-        *result = (int)wp >= 0 && (int)wp < c->count ? (LRESULT)strlen(c->items[wp].text) : -1;
-        return 1;
     case 0x14E: /* CB_SETCURSEL */
         set_cursel(c, (int)wp);
         *result = c->cursel;
@@ -269,14 +257,6 @@ static int comboex_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
         return 1;
     case 0x150: /* CB_GETITEMDATA */
         *result = (int)wp >= 0 && (int)wp < c->count ? c->items[wp].data : -1;
-        return 1;
-    case 0x151: /* CB_SETITEMDATA */
-        if ((int)wp >= 0 && (int)wp < c->count)
-            c->items[wp].data = lp;
-        *result = (int)wp >= 0 && (int)wp < c->count ? 0 : -1;
-        return 1;
-    case 0x157: /* CB_GETDROPPEDSTATE */
-        *result = c->dropped;
         return 1;
     case 0x0100: /* WM_KEYDOWN: arrows move the selection, Enter takes it from the dropped list */
         if ((wp == 0x26 || wp == 0x28) && c->count > 0) { /* VK_UP, VK_DOWN */

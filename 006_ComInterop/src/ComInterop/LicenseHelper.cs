@@ -27,11 +27,16 @@ namespace ComInterop
 				key.SetValue(name, value);
 		}
 
-		/// <summary>Days of the trial already used, as recorded under the product's key (0 if none).</summary>
+		/// <summary>Days since the trial's first use on this machine, which the first call records.</summary>
 		internal static int GetTrialDays()
 		{
-			int days;
-			return int.TryParse(ReadRegistryValue(ProductInfo.ThreadingModel), out days) ? days : 0;
+			long ticks;
+			if (!long.TryParse(ReadRegistryValue(ProductInfo.ThreadingModel), out ticks))
+			{
+				ticks = DateTime.Today.Ticks;
+				WriteRegistryValue(ProductInfo.ThreadingModel, ticks.ToString());
+			}
+			return (DateTime.Today - new DateTime(ticks)).Days;
 		}
 
 		/// <summary>A long licence key is the base64 form of its DateCode or activation key.</summary>

@@ -118,18 +118,6 @@ namespace LogicNP.ShComboBoxControl
 			set { if (this.treeWindow.SelectItemByFlag((short)value)) this.specialFolder = value; }
 		}
 
-		[Browsable(false), Description("Returns/Sets the path of the selected item.")]
-		public string SelectedPath
-		{
-			get { ComboBoxItem item = this.SelectedItem; return item == null ? string.Empty : item.Path; }
-			set
-			{
-				IntPtr path = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(value);
-				this.treeWindow.SelectPath(path);
-				System.Runtime.InteropServices.Marshal.FreeCoTaskMem(path);
-			}
-		}
-
 		[Browsable(false), Description("Returns the selected item. (Read-only)")]
 		public ComboBoxItem SelectedItem
 		{
