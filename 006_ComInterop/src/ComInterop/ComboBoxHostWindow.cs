@@ -20,6 +20,14 @@ namespace ComInterop
 			return this.Handle != IntPtr.Zero;
 		}
 
+		/// <summary>Released before DestroyWindow, which Mono refuses for a NativeWindow that is no Control.</summary>
+		public override void DestroyHandle()
+		{
+			IntPtr handle = this.Handle;
+			this.ReleaseHandle();
+			NativeMethods.DestroyWindow(handle);
+		}
+
 		internal void SetHostVisible(bool active)
 		{
 			NativeMethods.SendMessage(this.Handle, 0x401/*TTM_ACTIVATE*/, active, IntPtr.Zero);

@@ -82,9 +82,6 @@ namespace ComInterop {
                     return;
                 case 0x83: // WM_NCCALCSIZE: the client area is the whole window (Mono computes it only for a Control)
                     return;
-                case 0x2: // WM_DESTROY
-                    this.Cleanup();
-                    break;
             }
             base.WndProc(ref m);
         }

@@ -80,7 +80,12 @@ namespace ComInterop {
         public override void DestroyHandle() {
             this.shellMalloc.Free(this.savedSelection);
             this.savedSelection = IntPtr.Zero;
-            base.DestroyHandle();
+            // Released before DestroyWindow: Mono's NativeWindow.DestroyHandle throws for a window that
+            // is no Control and sends it no WM_DESTROY, so the cleanup is called here.
+            IntPtr handle = this.Handle;
+            this.Cleanup();
+            this.ReleaseHandle();
+            NativeMethods.DestroyWindow(handle);
         }
 
         private IntPtr SubclassProc(IntPtr hWnd, int message, IntPtr wParam, IntPtr lParam) {
@@ -431,7 +436,7 @@ namespace ComInterop {
                     if (selectedPidl != (IntPtr)(-1)) this.savedSelection = ComHelper.ClonePidl(selectedPidl);
                 }
             }
-            if (this.toolTip.Handle != IntPtr.Zero) { this.toolTip.RemoveToolTip(this.GetRootHandle()); NativeMethods.DestroyWindow(this.toolTip.Handle); }
+            if (this.toolTip.Handle != IntPtr.Zero) { this.toolTip.RemoveToolTip(this.GetRootHandle()); this.toolTip.DestroyHandle(); }
             NativeMethods.SetWindowLongCompat(this.GetRootHandle(), -4/*GWL_WNDPROC*/, this.previousWndProc);
             {
                 BrowserLauncher.ShellItemNode* node;
