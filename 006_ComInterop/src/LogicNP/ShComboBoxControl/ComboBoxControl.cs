@@ -63,11 +63,13 @@ namespace LogicNP.ShComboBoxControl
 			base.OnHandleCreated(e);
 			NativeMethods.InitCommonControlsEx(new CommonControlsInitInfo { Classes = 0x200/*ICC_USEREX_CLASSES*/ });
 			this.treeWindow.CreateTreeView(this.Handle);
+			this.treeWindow.handleReleased = false;
 		}
 
 		protected override void OnHandleDestroyed(EventArgs e)
 		{
-			if (this.treeWindow.Handle != IntPtr.Zero) this.treeWindow.DestroyHandle();
+			// A window that CreateTreeView did not finish (it throws while the overlay icons are missing) is left alone.
+			if (this.treeWindow.Handle != IntPtr.Zero && !this.treeWindow.handleReleased) this.treeWindow.DestroyHandle();
 			base.OnHandleDestroyed(e);
 		}
 
