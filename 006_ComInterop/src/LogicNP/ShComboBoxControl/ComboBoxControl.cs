@@ -63,11 +63,13 @@ namespace LogicNP.ShComboBoxControl
 			base.OnHandleCreated(e);
 			NativeMethods.InitCommonControlsEx(new CommonControlsInitInfo { Classes = 0x200/*ICC_USEREX_CLASSES*/ });
 			this.treeWindow.CreateTreeView(this.Handle);
+			this.treeWindow.handleReleased = false;
 		}
 
 		protected override void OnHandleDestroyed(EventArgs e)
 		{
-			if (this.treeWindow.Handle != IntPtr.Zero) this.treeWindow.DestroyHandle();
+			// A window that CreateTreeView did not finish (it throws while the overlay icons are missing) is left alone.
+			if (this.treeWindow.Handle != IntPtr.Zero && !this.treeWindow.handleReleased) this.treeWindow.DestroyHandle();
 			base.OnHandleDestroyed(e);
 		}
 
@@ -116,18 +118,6 @@ namespace LogicNP.ShComboBoxControl
 		{
 			get { return this.specialFolder; }
 			set { if (this.treeWindow.SelectItemByFlag((short)value)) this.specialFolder = value; }
-		}
-
-		[Browsable(false), Description("Returns/Sets the path of the selected item.")]
-		public string SelectedPath
-		{
-			get { ComboBoxItem item = this.SelectedItem; return item == null ? string.Empty : item.Path; }
-			set
-			{
-				IntPtr path = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(value);
-				this.treeWindow.SelectPath(path);
-				System.Runtime.InteropServices.Marshal.FreeCoTaskMem(path);
-			}
 		}
 
 		[Browsable(false), Description("Returns the selected item. (Read-only)")]
