@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
@@ -16,15 +17,25 @@ using Xunit;
 public class ShellObjectsTests : IDisposable
 {
 	readonly string dir;
+	// The trial check shows its reminder as a modal form now and then; it is closed as a user would.
+	readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 300 };
 
 	public ShellObjectsTests()
 	{
 		dir = Path.Combine(Path.GetTempPath(), "shellobjects-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
+		closer.Tick += delegate
+		{
+			foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+				if (form.GetType().Name == "PropertiesForm")
+					form.Close();
+		};
+		closer.Start();
 	}
 
 	public void Dispose()
 	{
+		closer.Dispose();
 		Directory.Delete(dir, true);
 	}
 
