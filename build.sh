@@ -10,6 +10,8 @@ gcc -shared -fPIC -O1 -Wall -o out/libwin32stub.so stubs/win32/*.c -ldl -lpthrea
 # Mono's own core library creates [ComImport] classes through ole32 outside any dllmap: it finds
 # the stand-in under that name on the library path.
 ln -sf libwin32stub.so out/libole32.so
+# The stand-in's managed part: what it draws or takes as input through Mono's own windows.
+mcs -nologo -target:library -r:System.Windows.Forms.dll -r:System.Drawing.dll -out:out/Win32Standin.dll stubs/win32/managed/*.cs
 dotnet build Shell.slnx -nologo -v:q -clp:NoSummary
 for a in FolderView FileView ShComboBox ShellObjects Explorer Tests; do
   for f in out/$a.dll out/$a.exe; do [ -f "$f" ] && cp stubs/win32/dllmap.config "$f.config"; done

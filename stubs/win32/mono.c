@@ -420,3 +420,41 @@ int win32_mono_to_root(HWND hwnd)
     call(reparent, args, &failed);
     return !failed;
 }
+
+/* The stand-in's managed part (Win32Standin.dll beside this library, built by build.sh from
+   stubs/win32/managed): a static method of its class Win32Standin.<klass>, called in the calling
+   thread's application domain, where the assembly is opened once. */
+typedef void *(*fn_assembly_open)(void *, const char *);
+int win32_managed_call(const char *klass, const char *method, int nargs, void **args, void *out, size_t size)
+{
+    static __thread void *domain, *image;
+    fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
+    fn_assembly_open assembly_open = (fn_assembly_open)dlsym(RTLD_DEFAULT, "mono_domain_assembly_open");
+    fn_get_image get_image = (fn_get_image)dlsym(RTLD_DEFAULT, "mono_assembly_get_image");
+    Dl_info info;
+    /* A program that has not used Windows Forms yet: the managed part loads it. */
+    init_mono();
+    if (!invoke || !current_domain || !current_domain() || !assembly_open || !get_image)
+        return 0;
+    if (domain != current_domain()) {
+        char path[4096];
+        if (!dladdr((void *)win32_managed_call, &info) || !info.dli_fname)
+            return 0;
+        const char *slash = strrchr(info.dli_fname, '/');
+        snprintf(path, sizeof path, "%.*sWin32Standin.dll", slash ? (int)(slash + 1 - info.dli_fname) : 0, info.dli_fname);
+        void *assembly = assembly_open(current_domain(), path);
+        if (!assembly)
+            return 0;
+        domain = current_domain();
+        image = get_image(assembly);
+    }
+    void *k = class_from_name(image, "Win32Standin", klass);
+    void *m = k ? get_method(k, method, nargs) : NULL;
+    int failed;
+    void *boxed = call(m, args, &failed);
+    if (failed)
+        return 0;
+    if (out && boxed)
+        memcpy(out, unbox(boxed), size);
+    return 1;
+}

@@ -4,7 +4,8 @@
    the tray icons of this process and tells their windows when a balloon shows; FindWindow finds a
    top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
    root); LoadCursor hands out plain cursor handles; SHAppBarMessage
-   reports the panel that reserves a screen edge, when the X desktop has one. */
+   reports the panel that reserves a screen edge, when the X desktop has one; PickIconDlg is a
+   plain icon picker. */
 #include <dlfcn.h>
 #include <stddef.h>
 #include <dirent.h>
@@ -2118,6 +2119,25 @@ static HRESULT create_shellapp(const GUID *iid, void **ppv)
     HRESULT hr = sa_qi(a, iid, ppv);
     sa_release(a);
     return hr;
+}
+
+/* PickIconDlg: the shell's icon picker, a plain modal dialog of the stand-in's managed part
+   (Dialogs.PickIcon) listing the file's icon indexes: an icon file's images (its ICONDIR count);
+   a Linux file holds no other icons. OK gives the chosen index, Cancel 0. */
+int PickIconDlg(HWND owner, char *path, uint32_t cap, int *index)
+{
+    char *p = win32_unix_path(path);
+    FILE *f = p ? fopen(p, "rb") : NULL;
+    uint16_t head[3] = { 0 };
+    int count = f && fread(head, 2, 3, f) == 3 && head[0] == 0 && head[1] == 1 ? head[2] : 0, chosen = -1;
+    if (f)
+        fclose(f);
+    free(p);
+    void *args[3] = { &owner, &count, index };
+    if (!win32_managed_call("Dialogs", "PickIcon", 3, args, &chosen, sizeof chosen) || chosen < 0)
+        return 0;
+    *index = chosen;
+    return 1;
 }
 
 /* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */

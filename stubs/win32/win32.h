@@ -65,6 +65,9 @@ int win32_mono_static_get(const char *ns, const char *klass, const char *getter,
 /* A static method of XplatUI with nargs arguments (pointers to their values, as
    mono_runtime_invoke takes them); its boxed result's raw bytes go to out when out is given. */
 int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size_t size);
+/* A static method of the stand-in's managed part (class Win32Standin.<klass> in Win32Standin.dll
+   beside this library), called like win32_mono_xplat; 0 when it is missing or throws. */
+int win32_managed_call(const char *klass, const char *method, int nargs, void **args, void *out, size_t size);
 /* A window's text as a malloc'd UTF-8 copy (NULL when it has none), and setting it. */
 char *win32_mono_window_text(HWND hwnd);
 int win32_mono_set_window_text(HWND hwnd, const char *text);
