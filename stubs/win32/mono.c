@@ -147,6 +147,18 @@ static void *call(void *method, void **args, int *failed)
     return exc ? NULL : r;
 }
 
+/* Calls a static method; its boxed result's raw bytes go to out when out is given. */
+static int call_out(void *method, void **args, void *out, size_t size)
+{
+    int failed;
+    void *boxed = call(method, args, &failed);
+    if (failed)
+        return 0;
+    if (out && boxed)
+        memcpy(out, unbox(boxed), size);
+    return 1;
+}
+
 LRESULT win32_mono_send(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp)
 {
     if (!init_mono())
@@ -248,14 +260,7 @@ int win32_mono_xplat(const char *method, int nargs, void **args, void *out, size
 {
     if (!init_mono())
         return 0;
-    void *m = get_method(xplatui, method, nargs);
-    int failed;
-    void *boxed = call(m, args, &failed);
-    if (failed)
-        return 0;
-    if (out && boxed)
-        memcpy(out, unbox(boxed), size);
-    return 1;
+    return call_out(get_method(xplatui, method, nargs), args, out, size);
 }
 
 int win32_mono_system_color(const char *name, int32_t *argb)
@@ -449,12 +454,5 @@ int win32_managed_call(const char *klass, const char *method, int nargs, void **
         image = get_image(assembly);
     }
     void *k = class_from_name(image, "Win32Standin", klass);
-    void *m = k ? get_method(k, method, nargs) : NULL;
-    int failed;
-    void *boxed = call(m, args, &failed);
-    if (failed)
-        return 0;
-    if (out && boxed)
-        memcpy(out, unbox(boxed), size);
-    return 1;
+    return call_out(k ? get_method(k, method, nargs) : NULL, args, out, size);
 }
