@@ -473,6 +473,30 @@ public class FileViewTests : IDisposable
     }
 
     [Fact]
+    public void ItemsAddedToTheMenuRaiseCustomContextMenuItemSelect()
+    {
+        FileView view = Show(v => v.CurrentFolder = dir);
+        int id = 0;
+        CustomContextMenuItemSelectEventArgs selected = null;
+        view.CustomContextMenuItemSelect += (s, e) => selected = e;
+        view.PopupContextMenu += (s, e) =>
+        {
+            ShellMenuItem added = e.ShellMenu.AddItem("Custom command");
+            id = added.ID;
+            Assert.Equal(id, e.ShellMenu.FindItem("custom").ID);
+            // The background menu takes IDs from 1000 up as custom commands. The stand-in's
+            // popup picks nothing yet, so the test raises what a pick of a custom ID raises.
+            Assert.True(id >= 1000, "id " + id);
+            typeof(FileView).GetMethod("FireCustomContextMenuItemSelectInt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(view, new object[] { 0, id, added.CommandStr });
+        };
+
+        view.DisplayBackgroundMenu(new System.Drawing.Point(5, 5));
+        Assert.Equal(id, selected.CmdID);
+        Assert.Equal("Custom command", selected.Caption);
+    }
+
+    [Fact]
     public void CopyAndPasteGoThroughTheShellVerbs()
     {
         FileView view = Show(v => v.CurrentFolder = dir);

@@ -305,7 +305,7 @@ namespace LogicNP.FileViewControl
 			return 0;
 		}
 
-		int AddCustomContextMenuItemInt(string Text, int State)
+		internal int AddCustomContextMenuItemInt(string Text, int State)
 		{
 			this.customMenuItems.Add(Text);
 			this.customMenuItemStates.Add(State);
