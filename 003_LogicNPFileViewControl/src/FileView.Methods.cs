@@ -1,9 +1,11 @@
 /*
  * The public methods of FileView: columns, items, selection and checkboxes, navigation, shell
- * commands and menus, and the clipboard work behind cut and paste.
+ * commands and menus, the clipboard work behind cut and paste, and the about, registration and
+ * contact handlers.
  */
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -546,6 +548,30 @@ namespace LogicNP.FileViewControl
 					SetItemState(i, 0, Win32.LVIS_CUT);
 			}
 			itemsGhosted.Clear();
+		}
+
+		#endregion
+
+		#region About and registration
+
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		public static void OnAbout(object sender, EventArgs e)
+		{
+			AboutDlg aboutForm = new AboutDlg(Application.ResourceStrings.GetString(2792));
+			DialogResult result = aboutForm.ShowDialog();
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		public static void OnRegister(object sender, EventArgs e)
+		{
+			LicenseActivator registerForm = new LicenseActivator();
+			DialogResult result = registerForm.ShowDialog();
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		public static void OnContact(object sender, EventArgs e)
+		{
+			Helper.OpenURL(Application.ResourceStrings.GetString(457));
 		}
 
 		#endregion

@@ -269,26 +269,6 @@ namespace LogicNP.FileViewControl
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public static void OnAbout(object sender, EventArgs e)
-        {
-            Application.AboutForm aboutForm = new Application.AboutForm(Application.ResourceStrings.GetString(2792));
-            DialogResult result = aboutForm.ShowDialog();
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        public static void OnRegister(object sender, EventArgs e)
-        {
-            Application.RegisterDialog registerForm = new Application.RegisterDialog();
-            DialogResult result = registerForm.ShowDialog();
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        public static void OnContact(object sender, EventArgs e)
-        {
-            Application.ShellHelper.OpenLink(Application.ResourceStrings.GetString(457));
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
         public void OnRootFolder()
         {
             ShowRootFolder(true);
