@@ -82,11 +82,6 @@ namespace ShComboBoxTests
 
     public class ShComboBoxTests : IDisposable
     {
-        // The control creates its list only after loading two overlay icons from manifest
-        // resources whose names are hidden in the string table; the project has neither the
-        // names nor the icons, so the list is never created.
-        const string NeedsIcons = "needs the two overlay icons whose resource names are hidden";
-
         static readonly string Home = Environment.GetEnvironmentVariable("HOME");
         readonly List<string> made = new List<string>();
 
@@ -104,7 +99,7 @@ namespace ShComboBoxTests
             return path;
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void DropDownHoldsTheDesktopItsChildrenAndTheDrives()
         {
             using (var host = new Host())
@@ -123,7 +118,7 @@ namespace ShComboBoxTests
             }
         }
     
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void SelectingAPathListsItsAncestorChain()
         {
             string deep = NewFolders("a", "b");
@@ -150,7 +145,7 @@ namespace ShComboBoxTests
             }
         }
     
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void PickingAnItemFromTheDroppedListSelectsIt()
         {
             string folder = NewFolders("a");
@@ -170,7 +165,7 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void APathTypedIntoTheEditChildIsSelected()
         {
             string folder = NewFolders("a");
@@ -187,7 +182,7 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void ASpecialFolderIsSelectedByItsId()
         {
             using (var host = new Host())
@@ -210,7 +205,7 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void LinkedControlsFollowEachOther()
         {
             string folder = NewFolders("a");
@@ -230,7 +225,7 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void CustomItemsAreListedUnderTheirParentAndRemovedByName()
         {
             using (var host = new Host())
@@ -266,7 +261,7 @@ namespace ShComboBoxTests
             }
         }
 
-        [Fact(Skip = NeedsIcons)]
+        [Fact]
         public void AComboBoxThatIsNotEditableHasNoEditChild()
         {
             using (var host = new Host(c => c.Editable = false))

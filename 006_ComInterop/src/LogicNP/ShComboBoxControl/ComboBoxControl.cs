@@ -68,7 +68,7 @@ namespace LogicNP.ShComboBoxControl
 
 		protected override void OnHandleDestroyed(EventArgs e)
 		{
-			// A window that CreateTreeView did not finish (it throws while the overlay icons are missing) is left alone.
+			// A window that CreateTreeView did not finish is left alone.
 			if (this.treeWindow.Handle != IntPtr.Zero && !this.treeWindow.handleReleased) this.treeWindow.DestroyHandle();
 			base.OnHandleDestroyed(e);
 		}
