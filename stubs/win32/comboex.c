@@ -56,6 +56,7 @@ static combo *find_edit(HWND hwnd)
 }
 
 int32_t GetWindowLong(HWND hwnd, int index); /* user32.c */
+int MoveWindow(HWND hwnd, int x, int y, int w, int h, int repaint); /* user32.c */
 
 /* Text in and out in the caller's width: UTF-8 for ANSI (Mono), UTF-16 for wide. */
 static char *text_in(const void *text, int unicode)
@@ -177,6 +178,12 @@ static int comboex_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
         c->hwnd = hwnd;
         c->cursel = -1;
         c->editable = (GetWindowLong(hwnd, -16 /* GWL_STYLE */) & 3) == 2; /* CBS_DROPDOWN */
+        /* As high as its edit field: a line of its font (the default one) with the field's margin
+           and border, 2 pixels each, above and below. */
+        int x, y, w, h, cw, ch, font;
+        char face[64];
+        if (win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch) && win32_mono_system_font("get_DefaultFont", &font, face, sizeof face))
+            MoveWindow(hwnd, x, y, w, font + 8, 1);
         c->next = combos;
         combos = c;
     }

@@ -198,13 +198,27 @@ HWND win32_mono_parent(HWND hwnd)
 
 int win32_mono_window_pos(HWND hwnd, int *x, int *y, int *w, int *h, int *cw, int *ch)
 {
-    if (!win32_mono_hwnd(hwnd))
+    void *obj = win32_mono_hwnd(hwnd);
+    if (!obj)
         return 0;
     uint8_t top = 0;
     void *args[8] = { &hwnd, &top, x, y, w, h, cw, ch };
     int failed;
     call(pos_method, args, &failed);
-    return !failed;
+    if (!failed)
+        return 1;
+    /* A NativeWindow that is no Control: Mono's X11 driver looks its Control up and throws. Its
+       window object holds the geometry (XplatUI.SetWindowPos stores it there before it throws the
+       same way; the client area as its WM_NCCALCSIZE left it). */
+    void *f = get_field(object_class(obj), "client_rectangle");
+    int32_t client[4]; /* Rectangle: x, y, width, height */
+    if (!f)
+        return 0;
+    field_value(obj, f, client);
+    *cw = client[2];
+    *ch = client[3];
+    return win32_mono_field_int(obj, "x", x) && win32_mono_field_int(obj, "y", y)
+        && win32_mono_field_int(obj, "width", w) && win32_mono_field_int(obj, "height", h);
 }
 
 int win32_mono_client_to_screen(HWND hwnd, int *x, int *y)
