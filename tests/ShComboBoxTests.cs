@@ -174,11 +174,13 @@ namespace ShComboBoxTests
                 host.TypePath(folder);
                 Assert.Equal(folder, host.SelectedPath);
 
-                // A path that is not there leaves the selection and the list as they were.
-                int count = host.Items().Count;
+                // A path that is not there leaves the selection and the list as they were, unannounced.
+                int count = host.Items().Count, changes = 0;
+                host.Combo.SelectionChanged += (s, e) => changes++;
                 host.TypePath(folder + "-missing");
                 Assert.Equal(folder, host.SelectedPath);
                 Assert.Equal(count, host.Items().Count);
+                Assert.Equal(0, changes);
             }
         }
 

@@ -76,8 +76,9 @@ namespace ComInterop {
                     int code = *(int*)((byte*)m.LParam + 2 * IntPtr.Size);
                     if (code == -805 || code == -806) {
                         byte* text = (byte*)m.LParam + 3 * IntPtr.Size + 8;
+                        // A path that is not there: the selected item's text is put back, with no notification.
                         if (*(int*)(text + NativeMethods.CharWidthAnsiA) == 2/*CBENF_RETURN*/ && !this.SelectPath((IntPtr)text))
-                            this.SelectIndex(this.GetSelectedIndex());
+                            this.SetSelectedIndex(this.GetSelectedIndex());
                     }
                     return;
                 case 0x83: // WM_NCCALCSIZE: the client area is the whole window (Mono computes it only for a Control)
