@@ -2,17 +2,18 @@ using System;
 using System.Windows.Forms;
 using LogicNP.FileViewControl;
 using LogicNP.FolderViewControl;
+using LogicNP.ShComboBoxControl;
 
 namespace Explorer
 {
-    // The host program: a form that holds the shell controls side by side and links them
-    // through their own link members. It holds no logic of its own. The shell combo box is not
-    // hosted: it cannot create its list without the two overlay icons whose resource names are
-    // hidden, and the exception then ends the host (see README).
+    // The host program: a form that holds the shell combo box above the folder tree and the file
+    // list, side by side, and links them through their own link members. It holds no logic of
+    // its own.
     public class MainForm : Form
     {
         private readonly FolderView folderView = new FolderView();
         private readonly FileView fileView = new FileView();
+        private readonly ComboBoxControl comboBox = new ComboBoxControl();
 
         public MainForm()
         {
@@ -27,8 +28,13 @@ namespace Explorer
             fileView.Dock = DockStyle.Fill;
             split.Panel2.Controls.Add(fileView);
             Controls.Add(split);
+            comboBox.Dock = DockStyle.Top;
+            Controls.Add(comboBox);
             folderView.FileView = fileView;
             fileView.SetFLink(folderView);
+            fileView.SetSLink(comboBox);
+            folderView.SetSLink(comboBox);
+            comboBox.SetFLink(folderView);
         }
 
         [STAThread]
