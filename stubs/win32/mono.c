@@ -114,7 +114,8 @@ attach:
     return 1;
 }
 
-/* The application domain of the calling thread, by id (0: none, or Mono is not there). */
+/* The application domain of the calling thread, by id (-1: none, or Mono is not there; the root
+   domain's id is 0). */
 typedef int (*fn_domain_id)(void *);
 typedef void *(*fn_domain_by_id)(int);
 int win32_mono_domain(void)
@@ -122,7 +123,7 @@ int win32_mono_domain(void)
     fn_domain_get current_domain = (fn_domain_get)dlsym(RTLD_DEFAULT, "mono_domain_get");
     fn_domain_id domain_id = (fn_domain_id)dlsym(RTLD_DEFAULT, "mono_domain_get_id");
     void *d = current_domain && domain_id ? current_domain() : NULL;
-    return d ? domain_id(d) : 0;
+    return d ? domain_id(d) : -1;
 }
 
 /* Moves a thread that Mono did not know (a timer tick, attached to the root domain) into the
@@ -133,7 +134,7 @@ int win32_mono_enter_domain(int id)
     typedef int (*fn_domain_set)(void *, int);
     fn_domain_by_id by_id = (fn_domain_by_id)dlsym(RTLD_DEFAULT, "mono_domain_get_by_id");
     fn_domain_set domain_set = (fn_domain_set)dlsym(RTLD_DEFAULT, "mono_domain_set");
-    void *d = id && by_id && domain_set && init_mono() ? by_id(id) : NULL;
+    void *d = id >= 0 && by_id && domain_set && init_mono() ? by_id(id) : NULL;
     return d && domain_set(d, 0);
 }
 

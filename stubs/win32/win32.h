@@ -45,7 +45,7 @@ void win32_add_class(const GUID *clsid, win32_class_proc create);
 
 /* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
 int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
-/* The calling thread's application domain (its id, 0 if none), and moving the calling thread
+/* The calling thread's application domain (its id, -1 if none), and moving the calling thread
    into the domain of that id before it calls Mono (returns 0 when that domain is gone). */
 int win32_mono_domain(void);
 int win32_mono_enter_domain(int id);
