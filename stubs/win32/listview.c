@@ -9,6 +9,8 @@
 #include <string.h>
 #include "win32.h"
 
+int32_t GetWindowLong(HWND hwnd, int index); /* user32.c */
+
 #define LVM_FIRST 0x1000
 #define HDM_FIRST 0x1200
 #define WM_NOTIFY_REFLECT 0x204E
@@ -30,6 +32,7 @@
 #define I_IMAGECALLBACK (-1)
 #define LVIS_FOCUSED 0x1
 #define LVIS_SELECTED 0x2
+#define LVS_SINGLESEL 0x4
 #define LVNI_FOCUSED 0x1
 #define LVNI_SELECTED 0x2
 #define LVHT_NOWHERE 0x1
@@ -204,7 +207,8 @@ static void free_item(item *it)
     free(it);
 }
 
-/* Changes an item's state the way the control does: LVN_ITEMCHANGING may veto it. */
+/* Changes an item's state the way the control does: LVN_ITEMCHANGING may veto it; a single
+   selection list (LVS_SINGLESEL) clears the selection of the item selected before. */
 static int set_state(list *l, int index, int state, int mask)
 {
     item *it = l->items[index];
@@ -215,10 +219,13 @@ static int set_state(list *l, int index, int state, int mask)
         return 0;
     if (index >= l->count || l->items[index] != it)
         return 0;
-    if (newstate & LVIS_FOCUSED)
-        for (int i = 0; i < l->count; i++)
-            if (i != index && (l->items[i]->state & LVIS_FOCUSED))
-                set_state(l, i, 0, LVIS_FOCUSED);
+    int single = (newstate & ~it->state & LVIS_SELECTED) && (GetWindowLong(l->hwnd, -16 /* GWL_STYLE */) & LVS_SINGLESEL);
+    for (int i = 0; i < l->count; i++) {
+        if (i != index && (newstate & LVIS_FOCUSED) && (l->items[i]->state & LVIS_FOCUSED))
+            set_state(l, i, 0, LVIS_FOCUSED);
+        if (i != index && single && (l->items[i]->state & LVIS_SELECTED))
+            set_state(l, i, 0, LVIS_SELECTED);
+    }
     int old = it->state;
     it->state = newstate;
     notify_lv(l, -101, index, newstate, old, LVIF_STATE);           /* LVN_ITEMCHANGED */
@@ -665,6 +672,10 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
     case 42: *result = 1; return 1;                                               /* UPDATE */
     case 43:                                                                      /* SETITEMSTATE */
         if (i == -1) {
+            if ((lv->state & lv->stateMask & LVIS_SELECTED) && (GetWindowLong(l->hwnd, -16) & LVS_SINGLESEL)) {
+                *result = 0; /* no selecting all in a single selection list */
+                return 1;
+            }
             for (int k = 0; k < l->count; k++)
                 set_state(l, k, lv->state, lv->stateMask);
             *result = 1;
