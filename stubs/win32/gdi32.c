@@ -83,9 +83,11 @@ static gdiobj *dc_of(void *h)
 typedef int (*fn_scan0)(int, int, int, int, void *, void **);
 typedef int (*fn_image)(void *);
 typedef int (*fn_image_uint)(void *, uint32_t *);
+typedef int (*fn_thumbnail)(void *, uint32_t, uint32_t, void **, void *, void *);
 static fn_scan0 gdip_create;
 static fn_image gdip_dispose;
 static fn_image_uint gdip_type, gdip_width, gdip_height;
+static fn_thumbnail gdip_thumbnail;
 static int gdiplus(void)
 {
     static void *lib;
@@ -95,8 +97,37 @@ static int gdiplus(void)
         gdip_type = (fn_image_uint)dlsym(lib, "GdipGetImageType");
         gdip_width = (fn_image_uint)dlsym(lib, "GdipGetImageWidth");
         gdip_height = (fn_image_uint)dlsym(lib, "GdipGetImageHeight");
+        gdip_thumbnail = (fn_thumbnail)dlsym(lib, "GdipGetImageThumbnail");
     }
-    return gdip_create && gdip_dispose && gdip_type && gdip_width && gdip_height;
+    return gdip_create && gdip_dispose && gdip_type && gdip_width && gdip_height && gdip_thumbnail;
+}
+
+/* libgdiplus bitmaps, which bitmap and icon handles are here as in Mono: a new one of a size, the
+   size of one (0 when h is none), a copy scaled to a size, and freeing one. */
+void *win32_gdiplus_new(int w, int h)
+{
+    void *bitmap = NULL;
+    return gdiplus() && gdip_create(w, h, 0, 0x26200A /* PixelFormat32bppARGB */, NULL, &bitmap) == 0 ? bitmap : NULL;
+}
+int win32_gdiplus_size(void *h, int *w, int *hgt)
+{
+    uint32_t type = 0, uw = 0, uh = 0;
+    if ((uintptr_t)h < 0x10000 || !gdiplus() || gdip_type(h, &type) || type != 1 /* ImageTypeBitmap */
+        || gdip_width(h, &uw) || gdip_height(h, &uh))
+        return 0;
+    *w = (int)uw;
+    *hgt = (int)uh;
+    return 1;
+}
+void *win32_gdiplus_scaled(void *h, int w, int hgt)
+{
+    void *copy = NULL;
+    return w > 0 && hgt > 0 && gdiplus() && gdip_thumbnail(h, (uint32_t)w, (uint32_t)hgt, &copy, NULL, NULL) == 0 ? copy : NULL;
+}
+void win32_gdiplus_free(void *h)
+{
+    if (h && gdiplus())
+        gdip_dispose(h);
 }
 
 /* A handle that is not ours: a bitmap handed out by Mono (a libgdiplus bitmap) is kept from
@@ -104,13 +135,12 @@ static int gdiplus(void)
 static gdiobj *find_or_adopt(void *h)
 {
     gdiobj *o = find(h);
-    uint32_t type = 0, w = 0, hgt = 0;
-    if (o || (uintptr_t)h < 0x10000 || !gdiplus() || gdip_type(h, &type) || type != 1 /* ImageTypeBitmap */
-        || gdip_width(h, &w) || gdip_height(h, &hgt))
+    int w, hgt;
+    if (o || !win32_gdiplus_size(h, &w, &hgt))
         return o;
     o = add(OBJ_BITMAP, h);
-    o->w = (int)w;
-    o->h = (int)hgt;
+    o->w = w;
+    o->h = hgt;
     o->bpp = 32;
     o->gdiplus = 1;
     return o;
@@ -118,9 +148,7 @@ static gdiobj *find_or_adopt(void *h)
 
 static gdiobj *new_bitmap(int w, int h, int bpp)
 {
-    void *bitmap = NULL;
-    if (gdiplus())
-        gdip_create(w, h, 0, 0x26200A /* PixelFormat32bppARGB */, NULL, &bitmap);
+    void *bitmap = win32_gdiplus_new(w, h);
     gdiobj *b = add(OBJ_BITMAP, bitmap);
     b->gdiplus = bitmap != NULL;
     b->w = w;

@@ -1,7 +1,8 @@
 /* Stand-in for the Windows API under Mono (user32.dll): not part of the product.
    SendMessage goes to the control models first, then to Mono's own window procedure;
    PostMessage and WM_TIMER go through Mono's message queue (XplatUI.PostMessage). Window
-   queries read Mono's window objects; colours and metrics come from Mono's own theme. */
+   queries read Mono's window objects; colours and metrics come from Mono's own theme. Icons are
+   libgdiplus bitmaps, as Mono's own icon handles are. */
 #include <stdlib.h>
 #include <string.h>
 #include <pthread.h>
@@ -479,40 +480,34 @@ int GetSystemMetrics(int index)
     }
 }
 
-/* ---- plain drawing and icons: handles with sizes, no pixels ---- */
+/* ---- icons: libgdiplus bitmaps of their size, as Mono's own icon handles are (Icon.Handle), so
+   that Icon.FromHandle reads them; nothing is drawn into them. The stand-in's own are listed:
+   DestroyIcon frees those; one of Mono's is read, never freed here. ---- */
 
-typedef struct icon { int cx, cy; struct icon *next; } icon;
+typedef struct icon { void *handle; struct icon *next; } icon;
 static icon *icons;
 static pthread_mutex_t ilock = PTHREAD_MUTEX_INITIALIZER;
 
-void *win32_icon_create(int cx, int cy)
+static void *own_icon(void *handle)
 {
+    if (!handle)
+        return NULL;
     icon *i = calloc(1, sizeof *i);
-    i->cx = cx;
-    i->cy = cy;
+    i->handle = handle;
     pthread_mutex_lock(&ilock);
     i->next = icons;
     icons = i;
     pthread_mutex_unlock(&ilock);
-    return i;
+    return handle;
 }
-static icon *find_icon(void *h)
-{
-    icon *found = NULL;
-    pthread_mutex_lock(&ilock);
-    for (icon *i = icons; i && !found; i = i->next)
-        if (i == h)
-            found = i;
-    pthread_mutex_unlock(&ilock);
-    return found;
-}
+void *win32_icon_create(int cx, int cy) { return own_icon(win32_gdiplus_new(cx, cy)); }
 
 int DestroyIcon(void *h)
 {
     int found = 0;
     pthread_mutex_lock(&ilock);
     for (icon **i = &icons; *i; i = &(*i)->next)
-        if (*i == h) {
+        if ((*i)->handle == h) {
             icon *d = *i;
             *i = d->next;
             free(d);
@@ -520,10 +515,12 @@ int DestroyIcon(void *h)
             break;
         }
     pthread_mutex_unlock(&ilock);
+    if (found)
+        win32_gdiplus_free(h);
     return found;
 }
 
-/* ICONINFO: fIcon, hotspot, mask and colour bitmaps (no pixels: the icon takes the system size). */
+/* ICONINFO: fIcon, hotspot, mask and colour bitmaps (none here: the icon takes the system size). */
 typedef struct { int32_t is_icon; uint32_t hx, hy; void *mask, *color; } ICONINFO;
 void *CreateIconIndirect(const ICONINFO *ii)
 {
@@ -534,27 +531,31 @@ void *CreateIconIndirect(const ICONINFO *ii)
 }
 int GetIconInfo(void *h, ICONINFO *ii)
 {
-    icon *i = find_icon(h);
-    if (!i || !ii)
+    int cx, cy;
+    if (!ii || !win32_gdiplus_size(h, &cx, &cy))
         return 0;
     memset(ii, 0, sizeof *ii);
     ii->is_icon = 1;
-    ii->hx = (uint32_t)i->cx / 2;
-    ii->hy = (uint32_t)i->cy / 2;
+    ii->hx = (uint32_t)cx / 2;
+    ii->hy = (uint32_t)cy / 2;
     return 1;
 }
-/* IMAGE_ICON (1) and IMAGE_CURSOR (2) copies are new icon handles of the size asked for. */
+/* IMAGE_ICON (1) and IMAGE_CURSOR (2) copies are new icon handles, scaled to the size asked for. */
 void *CopyImage(void *h, int type, int cx, int cy, int flags)
 {
-    icon *i = find_icon(h);
-    if (!i || (type != 1 && type != 2))
+    int w, hh;
+    if ((type != 1 && type != 2) || !win32_gdiplus_size(h, &w, &hh))
         return NULL;
-    void *copy = win32_icon_create(cx ? cx : i->cx, cy ? cy : i->cy);
+    void *copy = own_icon(win32_gdiplus_scaled(h, cx ? cx : w, cy ? cy : hh));
     if (flags & 0x8) /* LR_COPYDELETEORG */
         DestroyIcon(h);
     return copy;
 }
-int DrawIconEx(void *dc, int x, int y, void *h, int w, int hh, int step, void *brush, int flags) { return find_icon(h) != NULL; }
+int DrawIconEx(void *dc, int x, int y, void *h, int w, int hh, int step, void *brush, int flags)
+{
+    int cx, cy;
+    return win32_gdiplus_size(h, &cx, &cy);
+}
 
 int IntersectRect(RECT *d, const RECT *a, const RECT *b)
 {

@@ -116,7 +116,13 @@ void win32_add_spi(win32_spi_proc proc);
 
 /* gdi32: the size of a bitmap handle (the stand-in's, or a libgdiplus bitmap from Mono). */
 int win32_bitmap_size(void *hbm, int *w, int *h);
+/* libgdiplus bitmaps (bitmap and icon handles): a new one, its size (0 when h is none), a copy
+   scaled to a size, freeing one. */
+void *win32_gdiplus_new(int w, int h);
+int win32_gdiplus_size(void *h, int *w, int *hgt);
+void *win32_gdiplus_scaled(void *h, int w, int hgt);
+void win32_gdiplus_free(void *h);
 
-/* user32 plain icons: a handle with a size. */
+/* user32 icons: a libgdiplus bitmap of the size (no pixels drawn), freed by DestroyIcon. */
 void *win32_icon_create(int cx, int cy);
 #endif
