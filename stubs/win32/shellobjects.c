@@ -4,7 +4,8 @@
    the tray icons of this process and tells their windows when a balloon shows; FindWindow finds a
    top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
    root); LoadCursor hands out plain cursor handles; SHAppBarMessage
-   reports the panel that reserves a screen edge, when the X desktop has one. */
+   reports the panel that reserves a screen edge, when the X desktop has one; the desktop's
+   wallpaper is a path kept here. */
 #include <dlfcn.h>
 #include <stddef.h>
 #include <dirent.h>
@@ -434,6 +435,31 @@ static int screensaver_spi(uint32_t action, uint32_t param, void *pv, uint32_t i
     if (x_flush)
         x_flush(display);
     pthread_mutex_unlock(&x_lock);
+    return 1;
+}
+
+/* ---- SystemParametersInfo, the desktop wallpaper: the path set is this desktop's state (nothing
+   shows it); "" or no path takes the wallpaper away. ---- */
+
+#define SPI_SETDESKWALLPAPER 20
+#define SPI_GETDESKWALLPAPER 115
+static char *wallpaper;
+static pthread_mutex_t wallpaper_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static int wallpaper_spi(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result)
+{
+    if (action != SPI_SETDESKWALLPAPER && action != SPI_GETDESKWALLPAPER)
+        return 0;
+    pthread_mutex_lock(&wallpaper_lock);
+    if (action == SPI_SETDESKWALLPAPER) {
+        free(wallpaper);
+        wallpaper = strdup(pv ? (const char *)pv : "");
+    } else if (pv && param)
+        snprintf(pv, param, "%s", wallpaper ? wallpaper : "");
+    pthread_mutex_unlock(&wallpaper_lock);
+    *result = action == SPI_SETDESKWALLPAPER || (pv && param);
+    if (!*result)
+        SetLastError(87); /* ERROR_INVALID_PARAMETER: no buffer for the path */
     return 1;
 }
 
@@ -2133,4 +2159,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_TaskbarList, create_taskbar);
     win32_add_class(&CLSID_ShellApplication, create_shellapp);
     win32_add_spi(screensaver_spi);
+    win32_add_spi(wallpaper_spi);
 }

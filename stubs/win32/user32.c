@@ -421,6 +421,20 @@ int SetForegroundWindow(HWND hwnd)
     return win32_mono_hwnd(hwnd) && win32_mono_xplat("SetForegroundWindow", 1, a, NULL, 0);
 }
 
+/* The window goes to the top of its siblings, and its top-level window is activated. */
+int BringWindowToTop(HWND hwnd)
+{
+    HWND none = NULL, top = hwnd, parent;
+    uint8_t first = 1, last = 0;
+    void *a[4] = { &hwnd, &none, &first, &last };
+    if (!win32_mono_hwnd(hwnd) || !win32_mono_xplat("SetZOrder", 4, a, NULL, 0))
+        return 0;
+    while ((parent = win32_mono_parent(top)))
+        top = parent;
+    SetActiveWindow(top);
+    return 1;
+}
+
 /* ---- registered messages and formats: unique ids per name, from the atom table ---- */
 
 uint32_t RegisterWindowMessage(const char *name) { return win32_atom(name, 1); }
