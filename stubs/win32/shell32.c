@@ -840,10 +840,11 @@ static HRESULT cm_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(se
 /* The verbs an item set offers, in menu order; NULL stands for a separator. */
 static int offered_verbs(Items *self, uint32_t flags, const char **out)
 {
-    int n = 0, folders = 0, can_rename = self->count == 1, can_delete = self->count > 0;
+    int n = 0, folders = 0, can_rename = self->count == 1, can_delete = self->count > 0, can_link = self->count > 0;
     for (int i = 0; i < self->count; i++) {
         uint32_t a = attributes_of(self->paths[i], 0);
         folders += (a & SFGAO_FOLDER) != 0;
+        can_link &= (a & SFGAO_CANLINK) != 0;
         can_rename &= (a & SFGAO_CANRENAME) != 0;
         can_delete &= (a & SFGAO_CANDELETE) != 0;
     }
@@ -861,6 +862,8 @@ static int offered_verbs(Items *self, uint32_t flags, const char **out)
         out[n++] = "paste";
     pthread_mutex_unlock(&clip_lock);
     out[n++] = NULL;
+    if (can_link)
+        out[n++] = "link";
     if (can_delete)
         out[n++] = "delete";
     if (can_rename)
@@ -873,7 +876,7 @@ static int offered_verbs(Items *self, uint32_t flags, const char **out)
 static const char *verb_text(const char *verb)
 {
     static const char *names[][2] = { { "open", "&Open" }, { "explore", "&Explore" }, { "cut", "Cu&t" }, { "copy", "&Copy" }, { "paste", "&Paste" },
-                                      { "delete", "&Delete" }, { "rename", "Rena&me" }, { "properties", "P&roperties" } };
+                                      { "link", "Create &Shortcut" }, { "delete", "&Delete" }, { "rename", "Rena&me" }, { "properties", "P&roperties" } };
     for (size_t i = 0; i < sizeof names / sizeof *names; i++)
         if (!strcmp(names[i][0], verb))
             return names[i][1];
@@ -916,6 +919,36 @@ static const char *verb_of(Items *self, uintptr_t id)
     return id < (uintptr_t)self->nverbs ? self->verbs[id] : NULL;
 }
 
+/* The "link" verb: a shortcut "<name>.lnk" beside the item ("<name> (2).lnk" ... when that is
+   taken), made and saved by the stand-in's own shell link class, as the shell does. */
+static HRESULT make_link(const char *path)
+{
+    typedef HRESULT (*fn_qi)(void *, const GUID *, void **);
+    typedef uint32_t (*fn_release)(void *);
+    typedef HRESULT (*fn_set_path)(void *, const char *);
+    typedef HRESULT (*fn_save)(void *, const WCHAR *, int);
+    void *link = NULL, *persist = NULL;
+    HRESULT hr = CoCreateInstance(&CLSID_ShellLink, NULL, 1 /* CLSCTX_INPROC_SERVER */, &IID_IShellLinkA, &link);
+    if (hr == S_OK)
+        hr = ((fn_set_path)(*(void ***)link)[20])(link, path);
+    if (hr == S_OK)
+        hr = ((fn_qi)(*(void ***)link)[0])(link, &IID_IPersistFile, &persist);
+    if (hr == S_OK) {
+        char name[4096];
+        struct stat st;
+        snprintf(name, sizeof name, "%s.lnk", path);
+        for (int i = 2; lstat(name, &st) == 0; i++)
+            snprintf(name, sizeof name, "%s (%d).lnk", path, i);
+        WCHAR *w = win32_wide_from_utf8(name);
+        hr = ((fn_save)(*(void ***)persist)[6])(persist, w, 1);
+        free(w);
+        ((fn_release)(*(void ***)persist)[2])(persist);
+    }
+    if (link)
+        ((fn_release)(*(void ***)link)[2])(link);
+    return hr;
+}
+
 typedef struct { uint32_t size, mask; HWND hwnd; const char *verb; const char *params, *dir; int32_t show; uint32_t hotkey; void *icon; } CMINVOKECOMMANDINFO;
 intptr_t ShellExecute(HWND hwnd, const char *op, const char *file, const char *params, const char *dir, int show);
 static HRESULT cm_invoke(Items *self, const CMINVOKECOMMANDINFO *ici)
@@ -948,6 +981,12 @@ static HRESULT cm_invoke(Items *self, const CMINVOKECOMMANDINFO *ici)
         for (int i = 0; i < self->count && !err; i++)
             err = remove_tree(self->paths[i]);
         return err ? HRESULT_FROM_WIN32(win32_error_from_errno(err)) : S_OK;
+    }
+    if (!strcasecmp(verb, "link")) {
+        HRESULT hr = S_OK;
+        for (int i = 0; i < self->count && hr == S_OK; i++)
+            hr = make_link(self->paths[i]);
+        return hr;
     }
     if (!strcasecmp(verb, "properties"))
         return S_OK; /* no property sheets on this host: nothing to show */

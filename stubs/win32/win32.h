@@ -36,6 +36,9 @@ typedef uint16_t WCHAR;
 typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 int win32_guid_eq(const GUID *a, const GUID *b);
 extern const GUID IID_IUnknown;
+/* The shell link class (shellobjects.c), its IShellLinkA and IPersistFile. */
+extern const GUID CLSID_ShellLink, IID_IShellLinkA, IID_IPersistFile;
+HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *iid, void **ppv);
 
 /* A COM class of the stand-in: CoCreateInstance (and `new` of a [ComImport] class under Mono)
    calls create for its CLSID, which answers like QueryInterface on a new object. A file that
