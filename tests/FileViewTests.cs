@@ -441,6 +441,22 @@ public class FileViewTests : IDisposable
         Assert.Equal(new[] { "a.doc", "b.txt", "sub" }, Names(thumbs).OrderBy(n => n));
     }
 
+    [Fact]
+    public void PicturesGetThumbnailsOfTheirOwn()
+    {
+        using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(40, 20))
+        {
+            picture.Save(Path.Combine(dir, "one.png"));
+            picture.Save(Path.Combine(dir, "two.png"));
+        }
+        FileView view = Show(v => { v.ViewStyle = ViewStyles.Thumbnails; v.CurrentFolder = dir; });
+        int one = ImageOf(view, view.GetItemFromName("one.png").Index);
+        int two = ImageOf(view, view.GetItemFromName("two.png").Index);
+        Assert.True(one >= 0 && two >= 0, one + " " + two);
+        // Without a picture, both would show the one image of their file type.
+        Assert.NotEqual(one, two);
+    }
+
     static List<string> Commands(ShellContextMenu menu)
     {
         List<string> commands = new List<string>();

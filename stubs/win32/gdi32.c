@@ -2,8 +2,8 @@
    device-context calls): not part of the product. Plain drawing: device contexts, bitmaps,
    brushes and fonts are handles that keep what the code sets (sizes, colours, selections);
    no pixels are drawn anywhere. A bitmap is a libgdiplus bitmap of its size, as Mono's own
-   bitmap handles are (Bitmap.GetHbitmap), so that Image.FromHbitmap takes it. Themes are on
-   when Mono renders with visual styles. */
+   bitmap handles are (Bitmap.GetHbitmap), so that Image.FromHbitmap takes it; a picture file read
+   by libgdiplus becomes one (thumbnails). Themes are on when Mono renders with visual styles. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdlib.h>
@@ -84,10 +84,12 @@ typedef int (*fn_scan0)(int, int, int, int, void *, void **);
 typedef int (*fn_image)(void *);
 typedef int (*fn_image_uint)(void *, uint32_t *);
 typedef int (*fn_thumbnail)(void *, uint32_t, uint32_t, void **, void *, void *);
+typedef int (*fn_load)(const WCHAR *, void **);
 static fn_scan0 gdip_create;
 static fn_image gdip_dispose;
 static fn_image_uint gdip_type, gdip_width, gdip_height;
 static fn_thumbnail gdip_thumbnail;
+static fn_load gdip_load;
 static int gdiplus(void)
 {
     static void *lib;
@@ -98,8 +100,9 @@ static int gdiplus(void)
         gdip_width = (fn_image_uint)dlsym(lib, "GdipGetImageWidth");
         gdip_height = (fn_image_uint)dlsym(lib, "GdipGetImageHeight");
         gdip_thumbnail = (fn_thumbnail)dlsym(lib, "GdipGetImageThumbnail");
+        gdip_load = (fn_load)dlsym(lib, "GdipLoadImageFromFile");
     }
-    return gdip_create && gdip_dispose && gdip_type && gdip_width && gdip_height && gdip_thumbnail;
+    return gdip_create && gdip_dispose && gdip_type && gdip_width && gdip_height && gdip_thumbnail && gdip_load;
 }
 
 /* libgdiplus bitmaps, which bitmap and icon handles are here as in Mono: a new one of a size, the
@@ -155,6 +158,24 @@ static gdiobj *new_bitmap(int w, int h, int bpp)
     b->h = h;
     b->bpp = bpp;
     return b;
+}
+
+/* A picture file that libgdiplus reads (PNG, JPEG, BMP, GIF ...) as a new bitmap handle, scaled
+   to fit cx by cy with its proportions kept; NULL when the file is no picture. */
+void *win32_bitmap_from_file(const char *path, int cx, int cy)
+{
+    WCHAR *name = win32_wide_from_utf8(path);
+    void *image = NULL, *scaled = NULL;
+    uint32_t w = 0, h = 0;
+    if (gdiplus() && gdip_load(name, &image) == 0 && !gdip_width(image, &w) && !gdip_height(image, &h) && w && h) {
+        int fit_width = (uint64_t)w * (uint32_t)cy >= (uint64_t)h * (uint32_t)cx;
+        int tw = fit_width ? cx : (int)((uint64_t)w * (uint32_t)cy / h), th = fit_width ? (int)((uint64_t)h * (uint32_t)cx / w) : cy;
+        scaled = win32_gdiplus_scaled(image, tw > 0 ? tw : 1, th > 0 ? th : 1);
+    }
+    free(name);
+    if (image)
+        gdip_dispose(image);
+    return scaled ? find_or_adopt(scaled)->handle : NULL;
 }
 
 /* A new memory DC holds the one stock 1x1 monochrome bitmap, which DeleteObject leaves. */

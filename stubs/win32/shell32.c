@@ -677,12 +677,14 @@ static HRESULT f_attributes(Folder *self, uint32_t cidl, const uint8_t **apidl, 
     return S_OK;
 }
 
-/* ---- the UI objects of items: context menus over the file system verbs, and info tips ---- */
+/* ---- the UI objects of items: context menus over the file system verbs, info tips and files'
+   pictures (thumbnails) ---- */
 
 static const GUID IID_IContextMenu = { 0x000214E4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IContextMenu2 = { 0x000214F4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IContextMenu3 = { 0xBCFCE0A0, 0xEC17, 0x11D0, { 0x8D, 0x10, 0x00, 0xA0, 0xC9, 0x0F, 0x27, 0x19 } };
 static const GUID IID_IQueryInfo = { 0x00021500, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IExtractImage = { 0xBB2E617C, 0x0920, 0x11D1, { 0x9A, 0x0B, 0x00, 0xC0, 0x4F, 0xC2, 0xD6, 0xC1 } };
 
 typedef struct {
     const void *vtbl;
@@ -691,6 +693,7 @@ typedef struct {
     int count;
     const char *verbs[12]; /* the verbs by command offset, as QueryContextMenu laid them out */
     int nverbs;
+    int32_t cx, cy;        /* IExtractImage: the size GetLocation asked for */
 } Items;
 
 /* The shell's clipboard of cut or copied items, pasted into a folder by the "paste" verb. */
@@ -1052,13 +1055,41 @@ static HRESULT qi_flags(Items *self, uint32_t *flags)
 }
 static const void *query_info_vtbl[] = { qi_qi, it_addref, it_release, qi_tip, qi_flags };
 
+/* IExtractImage of a file: its picture (what libgdiplus reads), scaled to fit the size asked for. */
+static HRESULT ei_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IExtractImage, NULL, NULL); }
+static HRESULT ei_location(Items *self, WCHAR *path, uint32_t cch, uint32_t *priority, const int32_t *size, uint32_t depth, uint32_t *flags)
+{
+    if (!size)
+        return E_INVALIDARG;
+    self->cx = size[0];
+    self->cy = size[1];
+    WCHAR *w = win32_wide_from_utf8(self->paths[0]);
+    size_t n = win32_wlen(w);
+    if (path && cch) {
+        n = n < cch - 1 ? n : cch - 1;
+        memcpy(path, w, n * 2);
+        path[n] = 0;
+    }
+    free(w);
+    return S_OK;
+}
+static HRESULT ei_extract(Items *self, void **bitmap)
+{
+    if (!bitmap)
+        return E_POINTER;
+    *bitmap = win32_bitmap_from_file(self->paths[0], self->cx, self->cy);
+    return *bitmap ? S_OK : E_FAIL;
+}
+static const void *extract_image_vtbl[] = { ei_qi, it_addref, it_release, ei_location, ei_extract };
+
 static HRESULT f_ui_object(Folder *self, HWND owner, uint32_t cidl, const uint8_t **apidl, const GUID *iid, uint32_t *reserved, void **ppv)
 {
     if (!ppv)
         return E_POINTER;
     *ppv = NULL;
     const void *vtbl = win32_guid_eq(iid, &IID_IContextMenu) || win32_guid_eq(iid, &IID_IContextMenu2) || win32_guid_eq(iid, &IID_IContextMenu3)
-        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl : NULL;
+        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl
+        : win32_guid_eq(iid, &IID_IExtractImage) && cidl == 1 && apidl && !item_is_folder(apidl[0]) ? extract_image_vtbl : NULL;
     if (!vtbl || !cidl || !apidl)
         return vtbl ? E_INVALIDARG : E_NOINTERFACE;
     *ppv = items_new(vtbl, self->path, cidl, apidl);

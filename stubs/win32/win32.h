@@ -125,6 +125,9 @@ void *win32_gdiplus_new(int w, int h);
 int win32_gdiplus_size(void *h, int *w, int *hgt);
 void *win32_gdiplus_scaled(void *h, int w, int hgt);
 void win32_gdiplus_free(void *h);
+/* A picture file (what libgdiplus reads) as a new bitmap handle scaled to fit cx by cy, proportions
+   kept; NULL when the file is no picture. */
+void *win32_bitmap_from_file(const char *path, int cx, int cy);
 
 /* user32 icons: a libgdiplus bitmap of the size (no pixels drawn), freed by DestroyIcon. */
 void *win32_icon_create(int cx, int cy);
