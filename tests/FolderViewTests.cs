@@ -136,6 +136,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoUpdateShowsAFolderMadeOnDisk()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                view.ShowHiddenObjects = false;
+
+                Directory.CreateDirectory(At("delta"));
+                // The file system's notice comes from the stand-in's watcher thread.
+                for (int i = 0; i < 300 && Children(view.GetFirstNode()).Count < 4; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+
+                Assert.Equal(new[] { "alpha", "beta", "delta", "gamma" }, Children(view.GetFirstNode()));
+            });
+        }
+
+        [Fact]
         public void ExecuteShellCommandDeletesTheFolderAndItsNodeGoes()
         {
             Run(view =>

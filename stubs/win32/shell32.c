@@ -2,7 +2,8 @@
    The shell namespace over the Linux file system: the desktop's children are the file system
    root "/" and the user's home; IShellFolder/IShellFolder2 and IEnumIDList objects are C structs
    whose first field points at their vtable, called by Mono through [ComImport] interfaces.
-   Every answer comes from the file system or from what the caller handed in. */
+   Every answer comes from the file system or from what the caller handed in; changes made on
+   disk reach the change notice registrations that ask for them through inotify. */
 #define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
@@ -15,6 +16,7 @@
 #include <ctype.h>
 #include <unistd.h>
 #include <sys/stat.h>
+#include <sys/inotify.h>
 #include "win32.h"
 
 static const GUID IID_IShellFolder = { 0x000214E6, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -525,6 +527,7 @@ static int enum_cmp_names(const void *a, const void *b)
 #define SHCONTF_NONFOLDERS 0x40
 #define SHCONTF_INCLUDEHIDDEN 0x80
 
+static void watch_folder(const char *path);
 static HRESULT f_enum(Folder *self, HWND hwnd, uint32_t flags, Enum **out)
 {
     if (!out)
@@ -568,6 +571,7 @@ static HRESULT f_enum(Folder *self, HWND hwnd, uint32_t flags, Enum **out)
         free(names[i]);
     }
     free(names);
+    watch_folder(self->path);
     *out = e;
     return S_OK;
 }
@@ -1568,7 +1572,7 @@ HRESULT SHGetDataFromIDList(void *folder, const uint8_t *pidl, int format, void 
 typedef struct reg {
     int id;
     HWND hwnd;
-    int sources, events, recursive;
+    int sources, events, recursive, domain;
     uint32_t msg;
     char *path; /* "" watches everything */
     struct reg *next;
@@ -1578,6 +1582,10 @@ static int next_reg = 1;
 static pthread_mutex_t reg_lock = PTHREAD_MUTEX_INITIALIZER;
 
 typedef struct { uint8_t *pidl; int recursive; } NOTIFYENTRY;
+
+#define SHCNRF_INTERRUPTLEVEL 0x1
+#define SHCNRF_SHELLLEVEL 0x2
+static void unwatch(int wd, int remove);
 
 int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int count, const NOTIFYENTRY *entries)
 {
@@ -1592,18 +1600,24 @@ int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int
         r->sources = sources;
         r->events = events;
         r->msg = msg;
+        r->domain = win32_mono_domain(); /* file system notices are posted in the caller's domain */
         r->recursive = entries[i].recursive;
         r->path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
         r->next = regs;
         regs = r;
     }
     pthread_mutex_unlock(&reg_lock);
+    for (int i = 0; i < count && (sources & SHCNRF_INTERRUPTLEVEL); i++) {
+        char *path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
+        watch_folder(path);
+        free(path);
+    }
     return id;
 }
 
 int SHChangeNotifyDeregister(int id)
 {
-    int found = 0;
+    int found = 0, interrupt = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg **r = &regs; *r;) {
         if ((*r)->id == id) {
@@ -1612,10 +1626,14 @@ int SHChangeNotifyDeregister(int id)
             free(d->path);
             free(d);
             found = 1;
-        } else
+        } else {
+            interrupt |= (*r)->sources & SHCNRF_INTERRUPTLEVEL;
             r = &(*r)->next;
+        }
     }
     pthread_mutex_unlock(&reg_lock);
+    if (!interrupt)
+        unwatch(-1, 1); /* no one asks for the file system's notices any more */
     return found;
 }
 
@@ -1635,13 +1653,13 @@ static int watched(const reg *r, const char *path)
     return strchr(path + n + 1, '/') == NULL; /* a direct child */
 }
 
-/* Each window whose registration watches the item and takes the shell's notices
-   (SHCNRF_ShellLevel) gets its message with wParam pointing at the two absolute pidls and lParam
-   the event: the old delivery form the controls read. As on Windows it comes later, posted to
-   the window's queue, unless the caller flushes (SHCNF_FLUSH), when it is sent at once. The
-   pidls of the last deliveries are kept alive until the handlers have surely run. No file system
-   watcher runs here: changes made without announcing them (interrupt level) reach no one. */
-#define SHCNRF_SHELLLEVEL 0x2
+/* Each window whose registration watches the item and takes notices of that level gets its message
+   with wParam pointing at the two absolute pidls and lParam the event: the old delivery form the
+   controls read. The shell's own notices (SHCNRF_ShellLevel, from SHChangeNotify) come later,
+   posted to the window's queue, unless the caller flushes (SHCNF_FLUSH), when they are sent at
+   once; the file system's (SHCNRF_InterruptLevel, from the watcher below) are posted in the
+   application domain that registered. The pidls of the last deliveries are kept alive until the
+   handlers have surely run. */
 /* Events about folders (and drives): their items are folders, on disk or no longer there.
    SHCNE_MEDIAINSERTED/REMOVED, DRIVEREMOVED, DRIVEADD, NETSHARE/UNSHARE, MKDIR, RMDIR,
    UPDATEDIR, DRIVEADDGUI, RENAMEFOLDER. */
@@ -1650,20 +1668,23 @@ static int watched(const reg *r, const char *path)
 static uint8_t *kept[KEEP];
 static int kept_next;
 
-static void notify(int event, const char *path1, const char *path2, int flush)
+static void notify(int event, const char *path1, const char *path2, int flush, int level)
 {
-    typedef struct { HWND hwnd; uint32_t msg; } target;
+    typedef struct { HWND hwnd; uint32_t msg; int domain; } target;
     target *t = NULL;
     int n = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg *r = regs; r; r = r->next)
-        if ((r->events & event) && (r->sources & SHCNRF_SHELLLEVEL) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
+        if ((r->events & event) && (r->sources & level) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
             t = realloc(t, sizeof *t * (size_t)(n + 1));
             t[n].hwnd = r->hwnd;
+            t[n].domain = r->domain;
             t[n++].msg = r->msg;
         }
     pthread_mutex_unlock(&reg_lock);
     for (int i = 0; i < n; i++) {
+        if (level == SHCNRF_INTERRUPTLEVEL && !win32_mono_enter_domain(t[i].domain))
+            continue;
         uint8_t **pidls = calloc(2, sizeof *pidls);
         pidls[0] = path1 ? pidl_from_path_kind(path1, (event & FOLDER_EVENTS) != 0) : NULL;
         pidls[1] = path2 ? pidl_from_path_kind(path2, (event & FOLDER_EVENTS) != 0) : NULL;
@@ -1685,9 +1706,135 @@ static void notify(int event, const char *path1, const char *path2, int flush)
     free(t);
 }
 
+/* ---- the file system's own changes (interrupt level): inotify watches the folder of each
+   registration that asks for them and, below a recursive one, each folder the namespace lists
+   (what a view shows: the whole tree under "/" cannot be watched). A watcher thread, which never
+   enters Mono, reads the changes and hands each batch to a short-lived thread that posts them as
+   MKDIR, RMDIR, CREATE, DELETE and RENAMEITEM/RENAMEFOLDER notices. ---- */
+
+typedef struct watch { int wd; char *path; struct watch *next; } watch;
+static watch *watches;
+static int inotify_fd = -1;
+static pthread_mutex_t watch_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void *fs_watcher(void *arg);
+
+/* Watches a folder when an interrupt-level registration covers it: its own folder, or one below
+   it when it is recursive. */
+static void watch_folder(const char *path)
+{
+    int wanted = 0;
+    pthread_mutex_lock(&reg_lock);
+    for (reg *r = regs; r && !wanted; r = r->next)
+        wanted = (r->sources & SHCNRF_INTERRUPTLEVEL) && (r->recursive ? watched(r, path) : !strcmp(r->path, path));
+    pthread_mutex_unlock(&reg_lock);
+    if (!wanted || !is_dir(path))
+        return;
+    pthread_mutex_lock(&watch_lock);
+    if (inotify_fd < 0 && (inotify_fd = inotify_init1(IN_CLOEXEC)) >= 0) {
+        pthread_t th;
+        pthread_create(&th, NULL, fs_watcher, NULL);
+        pthread_detach(th);
+    }
+    int wd = inotify_fd >= 0 ? inotify_add_watch(inotify_fd, path, IN_CREATE | IN_DELETE | IN_MOVED_FROM | IN_MOVED_TO | IN_ONLYDIR) : -1;
+    watch *w = watches;
+    while (w && w->wd != wd)
+        w = w->next;
+    if (wd >= 0 && !w) {
+        w = calloc(1, sizeof *w);
+        w->wd = wd;
+        w->path = strdup(path);
+        w->next = watches;
+        watches = w;
+    }
+    pthread_mutex_unlock(&watch_lock);
+}
+
+/* Forgets a watch (all of them for wd -1), and stops watching when asked. */
+static void unwatch(int wd, int remove)
+{
+    pthread_mutex_lock(&watch_lock);
+    for (watch **w = &watches; *w;) {
+        if (wd == -1 || (*w)->wd == wd) {
+            watch *d = *w;
+            *w = d->next;
+            if (remove)
+                inotify_rm_watch(inotify_fd, d->wd);
+            free(d->path);
+            free(d);
+        } else
+            w = &(*w)->next;
+    }
+    pthread_mutex_unlock(&watch_lock);
+}
+
+typedef struct { int count; struct { int event; char *path1, *path2; } *changes; } fs_batch;
+
+static void *fs_deliver(void *arg)
+{
+    fs_batch *b = arg;
+    for (int i = 0; i < b->count; i++)
+        notify(b->changes[i].event, b->changes[i].path1, b->changes[i].path2, 0, SHCNRF_INTERRUPTLEVEL);
+    return NULL;
+}
+
+static char *watched_path(int wd, const char *name)
+{
+    char *full = NULL;
+    pthread_mutex_lock(&watch_lock);
+    for (watch *w = watches; w && !full; w = w->next)
+        if (w->wd == wd)
+            full = join(w->path, name);
+    pthread_mutex_unlock(&watch_lock);
+    return full;
+}
+
+static void *fs_watcher(void *arg)
+{
+    char buf[16384] __attribute__((aligned(__alignof__(struct inotify_event))));
+    for (;;) {
+        ssize_t len = read(inotify_fd, buf, sizeof buf);
+        if (len < 0 && errno == EINTR)
+            continue;
+        if (len <= 0)
+            return NULL;
+        fs_batch b = { 0, NULL };
+        for (char *p = buf; p < buf + len; p += sizeof(struct inotify_event) + ((struct inotify_event *)p)->len) {
+            struct inotify_event *ev = (struct inotify_event *)p;
+            if (ev->mask & IN_IGNORED)
+                unwatch(ev->wd, 0); /* the folder is gone */
+            char *path = ev->len && (ev->mask & (IN_CREATE | IN_DELETE | IN_MOVED_FROM | IN_MOVED_TO)) ? watched_path(ev->wd, ev->name) : NULL;
+            if (!path)
+                continue;
+            int folder = (ev->mask & IN_ISDIR) != 0, event = (ev->mask & (IN_CREATE | IN_MOVED_TO)) ? (folder ? 0x8 : 0x2) : (folder ? 0x10 : 0x4);
+            char *path2 = NULL;
+            for (char *q = p + sizeof(struct inotify_event) + ev->len; (ev->mask & IN_MOVED_FROM) && !path2 && q < buf + len;
+                 q += sizeof(struct inotify_event) + ((struct inotify_event *)q)->len) {
+                struct inotify_event *to = (struct inotify_event *)q;
+                if ((to->mask & IN_MOVED_TO) && to->cookie == ev->cookie && to->len && (path2 = watched_path(to->wd, to->name))) {
+                    to->mask = 0; /* taken into the rename */
+                    event = folder ? 0x20000 : 0x1;
+                }
+            }
+            b.changes = realloc(b.changes, sizeof *b.changes * (size_t)(b.count + 1));
+            b.changes[b.count].event = event;
+            b.changes[b.count].path1 = path;
+            b.changes[b.count++].path2 = path2;
+        }
+        pthread_t th;
+        if (b.count && pthread_create(&th, NULL, fs_deliver, &b) == 0)
+            pthread_join(th, NULL);
+        for (int i = 0; i < b.count; i++) {
+            free(b.changes[i].path1);
+            free(b.changes[i].path2);
+        }
+        free(b.changes);
+    }
+}
+
 void win32_shell_notify(int event, const char *path1, const char *path2)
 {
-    notify(event, path1, path2, 0);
+    notify(event, path1, path2, 0, SHCNRF_SHELLLEVEL);
 }
 
 #define SHCNF_IDLIST 0
@@ -1711,7 +1858,7 @@ void SHChangeNotify(int event, uint32_t flags, const void *item1, const void *it
             free(u);
         }
     }
-    notify(event, paths[0], paths[1], (flags & 0x1000) != 0); /* SHCNF_FLUSH */
+    notify(event, paths[0], paths[1], (flags & 0x1000) != 0, SHCNRF_SHELLLEVEL); /* SHCNF_FLUSH */
     free(paths[0]);
     free(paths[1]);
 }
