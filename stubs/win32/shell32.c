@@ -2,7 +2,8 @@
    The shell namespace over the Linux file system: the desktop's children are the file system
    root "/" and the user's home; IShellFolder/IShellFolder2 and IEnumIDList objects are C structs
    whose first field points at their vtable, called by Mono through [ComImport] interfaces.
-   Every answer comes from the file system or from what the caller handed in. */
+   Every answer comes from the file system or from what the caller handed in; changes made on
+   disk reach the change notice registrations that ask for them through inotify. */
 #define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
@@ -15,6 +16,7 @@
 #include <ctype.h>
 #include <unistd.h>
 #include <sys/stat.h>
+#include <sys/inotify.h>
 #include "win32.h"
 
 static const GUID IID_IShellFolder = { 0x000214E6, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -525,6 +527,7 @@ static int enum_cmp_names(const void *a, const void *b)
 #define SHCONTF_NONFOLDERS 0x40
 #define SHCONTF_INCLUDEHIDDEN 0x80
 
+static void watch_folder(const char *path);
 static HRESULT f_enum(Folder *self, HWND hwnd, uint32_t flags, Enum **out)
 {
     if (!out)
@@ -568,6 +571,7 @@ static HRESULT f_enum(Folder *self, HWND hwnd, uint32_t flags, Enum **out)
         free(names[i]);
     }
     free(names);
+    watch_folder(self->path);
     *out = e;
     return S_OK;
 }
@@ -677,12 +681,14 @@ static HRESULT f_attributes(Folder *self, uint32_t cidl, const uint8_t **apidl, 
     return S_OK;
 }
 
-/* ---- the UI objects of items: context menus over the file system verbs, and info tips ---- */
+/* ---- the UI objects of items: context menus over the file system verbs, info tips and files'
+   pictures (thumbnails) ---- */
 
 static const GUID IID_IContextMenu = { 0x000214E4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IContextMenu2 = { 0x000214F4, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IContextMenu3 = { 0xBCFCE0A0, 0xEC17, 0x11D0, { 0x8D, 0x10, 0x00, 0xA0, 0xC9, 0x0F, 0x27, 0x19 } };
 static const GUID IID_IQueryInfo = { 0x00021500, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IExtractImage = { 0xBB2E617C, 0x0920, 0x11D1, { 0x9A, 0x0B, 0x00, 0xC0, 0x4F, 0xC2, 0xD6, 0xC1 } };
 
 typedef struct {
     const void *vtbl;
@@ -691,6 +697,7 @@ typedef struct {
     int count;
     const char *verbs[12]; /* the verbs by command offset, as QueryContextMenu laid them out */
     int nverbs;
+    int32_t cx, cy;        /* IExtractImage: the size GetLocation asked for */
 } Items;
 
 /* The shell's clipboard of cut or copied items, pasted into a folder by the "paste" verb. */
@@ -840,10 +847,11 @@ static HRESULT cm_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(se
 /* The verbs an item set offers, in menu order; NULL stands for a separator. */
 static int offered_verbs(Items *self, uint32_t flags, const char **out)
 {
-    int n = 0, folders = 0, can_rename = self->count == 1, can_delete = self->count > 0;
+    int n = 0, folders = 0, can_rename = self->count == 1, can_delete = self->count > 0, can_link = self->count > 0;
     for (int i = 0; i < self->count; i++) {
         uint32_t a = attributes_of(self->paths[i], 0);
         folders += (a & SFGAO_FOLDER) != 0;
+        can_link &= (a & SFGAO_CANLINK) != 0;
         can_rename &= (a & SFGAO_CANRENAME) != 0;
         can_delete &= (a & SFGAO_CANDELETE) != 0;
     }
@@ -861,6 +869,8 @@ static int offered_verbs(Items *self, uint32_t flags, const char **out)
         out[n++] = "paste";
     pthread_mutex_unlock(&clip_lock);
     out[n++] = NULL;
+    if (can_link)
+        out[n++] = "link";
     if (can_delete)
         out[n++] = "delete";
     if (can_rename)
@@ -873,7 +883,7 @@ static int offered_verbs(Items *self, uint32_t flags, const char **out)
 static const char *verb_text(const char *verb)
 {
     static const char *names[][2] = { { "open", "&Open" }, { "explore", "&Explore" }, { "cut", "Cu&t" }, { "copy", "&Copy" }, { "paste", "&Paste" },
-                                      { "delete", "&Delete" }, { "rename", "Rena&me" }, { "properties", "P&roperties" } };
+                                      { "link", "Create &Shortcut" }, { "delete", "&Delete" }, { "rename", "Rena&me" }, { "properties", "P&roperties" } };
     for (size_t i = 0; i < sizeof names / sizeof *names; i++)
         if (!strcmp(names[i][0], verb))
             return names[i][1];
@@ -916,6 +926,36 @@ static const char *verb_of(Items *self, uintptr_t id)
     return id < (uintptr_t)self->nverbs ? self->verbs[id] : NULL;
 }
 
+/* The "link" verb: a shortcut "<name>.lnk" beside the item ("<name> (2).lnk" ... when that is
+   taken), made and saved by the stand-in's own shell link class, as the shell does. */
+static HRESULT make_link(const char *path)
+{
+    typedef HRESULT (*fn_qi)(void *, const GUID *, void **);
+    typedef uint32_t (*fn_release)(void *);
+    typedef HRESULT (*fn_set_path)(void *, const char *);
+    typedef HRESULT (*fn_save)(void *, const WCHAR *, int);
+    void *link = NULL, *persist = NULL;
+    HRESULT hr = CoCreateInstance(&CLSID_ShellLink, NULL, 1 /* CLSCTX_INPROC_SERVER */, &IID_IShellLinkA, &link);
+    if (hr == S_OK)
+        hr = ((fn_set_path)(*(void ***)link)[20])(link, path);
+    if (hr == S_OK)
+        hr = ((fn_qi)(*(void ***)link)[0])(link, &IID_IPersistFile, &persist);
+    if (hr == S_OK) {
+        char name[4096];
+        struct stat st;
+        snprintf(name, sizeof name, "%s.lnk", path);
+        for (int i = 2; lstat(name, &st) == 0; i++)
+            snprintf(name, sizeof name, "%s (%d).lnk", path, i);
+        WCHAR *w = win32_wide_from_utf8(name);
+        hr = ((fn_save)(*(void ***)persist)[6])(persist, w, 1);
+        free(w);
+        ((fn_release)(*(void ***)persist)[2])(persist);
+    }
+    if (link)
+        ((fn_release)(*(void ***)link)[2])(link);
+    return hr;
+}
+
 typedef struct { uint32_t size, mask; HWND hwnd; const char *verb; const char *params, *dir; int32_t show; uint32_t hotkey; void *icon; } CMINVOKECOMMANDINFO;
 intptr_t ShellExecute(HWND hwnd, const char *op, const char *file, const char *params, const char *dir, int show);
 static HRESULT cm_invoke(Items *self, const CMINVOKECOMMANDINFO *ici)
@@ -948,6 +988,12 @@ static HRESULT cm_invoke(Items *self, const CMINVOKECOMMANDINFO *ici)
         for (int i = 0; i < self->count && !err; i++)
             err = remove_tree(self->paths[i]);
         return err ? HRESULT_FROM_WIN32(win32_error_from_errno(err)) : S_OK;
+    }
+    if (!strcasecmp(verb, "link")) {
+        HRESULT hr = S_OK;
+        for (int i = 0; i < self->count && hr == S_OK; i++)
+            hr = make_link(self->paths[i]);
+        return hr;
     }
     if (!strcasecmp(verb, "properties"))
         return S_OK; /* no property sheets on this host: nothing to show */
@@ -1013,13 +1059,41 @@ static HRESULT qi_flags(Items *self, uint32_t *flags)
 }
 static const void *query_info_vtbl[] = { qi_qi, it_addref, it_release, qi_tip, qi_flags };
 
+/* IExtractImage of a file: its picture (what libgdiplus reads), scaled to fit the size asked for. */
+static HRESULT ei_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IExtractImage, NULL, NULL); }
+static HRESULT ei_location(Items *self, WCHAR *path, uint32_t cch, uint32_t *priority, const int32_t *size, uint32_t depth, uint32_t *flags)
+{
+    if (!size)
+        return E_INVALIDARG;
+    self->cx = size[0];
+    self->cy = size[1];
+    WCHAR *w = win32_wide_from_utf8(self->paths[0]);
+    size_t n = win32_wlen(w);
+    if (path && cch) {
+        n = n < cch - 1 ? n : cch - 1;
+        memcpy(path, w, n * 2);
+        path[n] = 0;
+    }
+    free(w);
+    return S_OK;
+}
+static HRESULT ei_extract(Items *self, void **bitmap)
+{
+    if (!bitmap)
+        return E_POINTER;
+    *bitmap = win32_bitmap_from_file(self->paths[0], self->cx, self->cy);
+    return *bitmap ? S_OK : E_FAIL;
+}
+static const void *extract_image_vtbl[] = { ei_qi, it_addref, it_release, ei_location, ei_extract };
+
 static HRESULT f_ui_object(Folder *self, HWND owner, uint32_t cidl, const uint8_t **apidl, const GUID *iid, uint32_t *reserved, void **ppv)
 {
     if (!ppv)
         return E_POINTER;
     *ppv = NULL;
     const void *vtbl = win32_guid_eq(iid, &IID_IContextMenu) || win32_guid_eq(iid, &IID_IContextMenu2) || win32_guid_eq(iid, &IID_IContextMenu3)
-        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl : NULL;
+        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl
+        : win32_guid_eq(iid, &IID_IExtractImage) && cidl == 1 && apidl && !item_is_folder(apidl[0]) ? extract_image_vtbl : NULL;
     if (!vtbl || !cidl || !apidl)
         return vtbl ? E_INVALIDARG : E_NOINTERFACE;
     *ppv = items_new(vtbl, self->path, cidl, apidl);
@@ -1498,7 +1572,7 @@ HRESULT SHGetDataFromIDList(void *folder, const uint8_t *pidl, int format, void 
 typedef struct reg {
     int id;
     HWND hwnd;
-    int sources, events, recursive;
+    int sources, events, recursive, domain;
     uint32_t msg;
     char *path; /* "" watches everything */
     struct reg *next;
@@ -1508,6 +1582,10 @@ static int next_reg = 1;
 static pthread_mutex_t reg_lock = PTHREAD_MUTEX_INITIALIZER;
 
 typedef struct { uint8_t *pidl; int recursive; } NOTIFYENTRY;
+
+#define SHCNRF_INTERRUPTLEVEL 0x1
+#define SHCNRF_SHELLLEVEL 0x2
+static void unwatch(int wd, int remove);
 
 int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int count, const NOTIFYENTRY *entries)
 {
@@ -1522,18 +1600,24 @@ int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int
         r->sources = sources;
         r->events = events;
         r->msg = msg;
+        r->domain = win32_mono_domain(); /* file system notices are posted in the caller's domain */
         r->recursive = entries[i].recursive;
         r->path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
         r->next = regs;
         regs = r;
     }
     pthread_mutex_unlock(&reg_lock);
+    for (int i = 0; i < count && (sources & SHCNRF_INTERRUPTLEVEL); i++) {
+        char *path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
+        watch_folder(path);
+        free(path);
+    }
     return id;
 }
 
 int SHChangeNotifyDeregister(int id)
 {
-    int found = 0;
+    int found = 0, interrupt = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg **r = &regs; *r;) {
         if ((*r)->id == id) {
@@ -1542,10 +1626,14 @@ int SHChangeNotifyDeregister(int id)
             free(d->path);
             free(d);
             found = 1;
-        } else
+        } else {
+            interrupt |= (*r)->sources & SHCNRF_INTERRUPTLEVEL;
             r = &(*r)->next;
+        }
     }
     pthread_mutex_unlock(&reg_lock);
+    if (!interrupt)
+        unwatch(-1, 1); /* no one asks for the file system's notices any more */
     return found;
 }
 
@@ -1565,13 +1653,13 @@ static int watched(const reg *r, const char *path)
     return strchr(path + n + 1, '/') == NULL; /* a direct child */
 }
 
-/* Each window whose registration watches the item and takes the shell's notices
-   (SHCNRF_ShellLevel) gets its message with wParam pointing at the two absolute pidls and lParam
-   the event: the old delivery form the controls read. As on Windows it comes later, posted to
-   the window's queue, unless the caller flushes (SHCNF_FLUSH), when it is sent at once. The
-   pidls of the last deliveries are kept alive until the handlers have surely run. No file system
-   watcher runs here: changes made without announcing them (interrupt level) reach no one. */
-#define SHCNRF_SHELLLEVEL 0x2
+/* Each window whose registration watches the item and takes notices of that level gets its message
+   with wParam pointing at the two absolute pidls and lParam the event: the old delivery form the
+   controls read. The shell's own notices (SHCNRF_ShellLevel, from SHChangeNotify) come later,
+   posted to the window's queue, unless the caller flushes (SHCNF_FLUSH), when they are sent at
+   once; the file system's (SHCNRF_InterruptLevel, from the watcher below) are posted in the
+   application domain that registered. The pidls of the last deliveries are kept alive until the
+   handlers have surely run. */
 /* Events about folders (and drives): their items are folders, on disk or no longer there.
    SHCNE_MEDIAINSERTED/REMOVED, DRIVEREMOVED, DRIVEADD, NETSHARE/UNSHARE, MKDIR, RMDIR,
    UPDATEDIR, DRIVEADDGUI, RENAMEFOLDER. */
@@ -1580,20 +1668,23 @@ static int watched(const reg *r, const char *path)
 static uint8_t *kept[KEEP];
 static int kept_next;
 
-static void notify(int event, const char *path1, const char *path2, int flush)
+static void notify(int event, const char *path1, const char *path2, int flush, int level)
 {
-    typedef struct { HWND hwnd; uint32_t msg; } target;
+    typedef struct { HWND hwnd; uint32_t msg; int domain; } target;
     target *t = NULL;
     int n = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg *r = regs; r; r = r->next)
-        if ((r->events & event) && (r->sources & SHCNRF_SHELLLEVEL) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
+        if ((r->events & event) && (r->sources & level) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
             t = realloc(t, sizeof *t * (size_t)(n + 1));
             t[n].hwnd = r->hwnd;
+            t[n].domain = r->domain;
             t[n++].msg = r->msg;
         }
     pthread_mutex_unlock(&reg_lock);
     for (int i = 0; i < n; i++) {
+        if (level == SHCNRF_INTERRUPTLEVEL && !win32_mono_enter_domain(t[i].domain))
+            continue;
         uint8_t **pidls = calloc(2, sizeof *pidls);
         pidls[0] = path1 ? pidl_from_path_kind(path1, (event & FOLDER_EVENTS) != 0) : NULL;
         pidls[1] = path2 ? pidl_from_path_kind(path2, (event & FOLDER_EVENTS) != 0) : NULL;
@@ -1615,9 +1706,135 @@ static void notify(int event, const char *path1, const char *path2, int flush)
     free(t);
 }
 
+/* ---- the file system's own changes (interrupt level): inotify watches the folder of each
+   registration that asks for them and, below a recursive one, each folder the namespace lists
+   (what a view shows: the whole tree under "/" cannot be watched). A watcher thread, which never
+   enters Mono, reads the changes and hands each batch to a short-lived thread that posts them as
+   MKDIR, RMDIR, CREATE, DELETE and RENAMEITEM/RENAMEFOLDER notices. ---- */
+
+typedef struct watch { int wd; char *path; struct watch *next; } watch;
+static watch *watches;
+static int inotify_fd = -1;
+static pthread_mutex_t watch_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void *fs_watcher(void *arg);
+
+/* Watches a folder when an interrupt-level registration covers it: its own folder, or one below
+   it when it is recursive. */
+static void watch_folder(const char *path)
+{
+    int wanted = 0;
+    pthread_mutex_lock(&reg_lock);
+    for (reg *r = regs; r && !wanted; r = r->next)
+        wanted = (r->sources & SHCNRF_INTERRUPTLEVEL) && (r->recursive ? watched(r, path) : !strcmp(r->path, path));
+    pthread_mutex_unlock(&reg_lock);
+    if (!wanted || !is_dir(path))
+        return;
+    pthread_mutex_lock(&watch_lock);
+    if (inotify_fd < 0 && (inotify_fd = inotify_init1(IN_CLOEXEC)) >= 0) {
+        pthread_t th;
+        pthread_create(&th, NULL, fs_watcher, NULL);
+        pthread_detach(th);
+    }
+    int wd = inotify_fd >= 0 ? inotify_add_watch(inotify_fd, path, IN_CREATE | IN_DELETE | IN_MOVED_FROM | IN_MOVED_TO | IN_ONLYDIR) : -1;
+    watch *w = watches;
+    while (w && w->wd != wd)
+        w = w->next;
+    if (wd >= 0 && !w) {
+        w = calloc(1, sizeof *w);
+        w->wd = wd;
+        w->path = strdup(path);
+        w->next = watches;
+        watches = w;
+    }
+    pthread_mutex_unlock(&watch_lock);
+}
+
+/* Forgets a watch (all of them for wd -1), and stops watching when asked. */
+static void unwatch(int wd, int remove)
+{
+    pthread_mutex_lock(&watch_lock);
+    for (watch **w = &watches; *w;) {
+        if (wd == -1 || (*w)->wd == wd) {
+            watch *d = *w;
+            *w = d->next;
+            if (remove)
+                inotify_rm_watch(inotify_fd, d->wd);
+            free(d->path);
+            free(d);
+        } else
+            w = &(*w)->next;
+    }
+    pthread_mutex_unlock(&watch_lock);
+}
+
+typedef struct { int count; struct { int event; char *path1, *path2; } *changes; } fs_batch;
+
+static void *fs_deliver(void *arg)
+{
+    fs_batch *b = arg;
+    for (int i = 0; i < b->count; i++)
+        notify(b->changes[i].event, b->changes[i].path1, b->changes[i].path2, 0, SHCNRF_INTERRUPTLEVEL);
+    return NULL;
+}
+
+static char *watched_path(int wd, const char *name)
+{
+    char *full = NULL;
+    pthread_mutex_lock(&watch_lock);
+    for (watch *w = watches; w && !full; w = w->next)
+        if (w->wd == wd)
+            full = join(w->path, name);
+    pthread_mutex_unlock(&watch_lock);
+    return full;
+}
+
+static void *fs_watcher(void *arg)
+{
+    char buf[16384] __attribute__((aligned(__alignof__(struct inotify_event))));
+    for (;;) {
+        ssize_t len = read(inotify_fd, buf, sizeof buf);
+        if (len < 0 && errno == EINTR)
+            continue;
+        if (len <= 0)
+            return NULL;
+        fs_batch b = { 0, NULL };
+        for (char *p = buf; p < buf + len; p += sizeof(struct inotify_event) + ((struct inotify_event *)p)->len) {
+            struct inotify_event *ev = (struct inotify_event *)p;
+            if (ev->mask & IN_IGNORED)
+                unwatch(ev->wd, 0); /* the folder is gone */
+            char *path = ev->len && (ev->mask & (IN_CREATE | IN_DELETE | IN_MOVED_FROM | IN_MOVED_TO)) ? watched_path(ev->wd, ev->name) : NULL;
+            if (!path)
+                continue;
+            int folder = (ev->mask & IN_ISDIR) != 0, event = (ev->mask & (IN_CREATE | IN_MOVED_TO)) ? (folder ? 0x8 : 0x2) : (folder ? 0x10 : 0x4);
+            char *path2 = NULL;
+            for (char *q = p + sizeof(struct inotify_event) + ev->len; (ev->mask & IN_MOVED_FROM) && !path2 && q < buf + len;
+                 q += sizeof(struct inotify_event) + ((struct inotify_event *)q)->len) {
+                struct inotify_event *to = (struct inotify_event *)q;
+                if ((to->mask & IN_MOVED_TO) && to->cookie == ev->cookie && to->len && (path2 = watched_path(to->wd, to->name))) {
+                    to->mask = 0; /* taken into the rename */
+                    event = folder ? 0x20000 : 0x1;
+                }
+            }
+            b.changes = realloc(b.changes, sizeof *b.changes * (size_t)(b.count + 1));
+            b.changes[b.count].event = event;
+            b.changes[b.count].path1 = path;
+            b.changes[b.count++].path2 = path2;
+        }
+        pthread_t th;
+        if (b.count && pthread_create(&th, NULL, fs_deliver, &b) == 0)
+            pthread_join(th, NULL);
+        for (int i = 0; i < b.count; i++) {
+            free(b.changes[i].path1);
+            free(b.changes[i].path2);
+        }
+        free(b.changes);
+    }
+}
+
 void win32_shell_notify(int event, const char *path1, const char *path2)
 {
-    notify(event, path1, path2, 0);
+    notify(event, path1, path2, 0, SHCNRF_SHELLLEVEL);
 }
 
 #define SHCNF_IDLIST 0
@@ -1641,7 +1858,7 @@ void SHChangeNotify(int event, uint32_t flags, const void *item1, const void *it
             free(u);
         }
     }
-    notify(event, paths[0], paths[1], (flags & 0x1000) != 0); /* SHCNF_FLUSH */
+    notify(event, paths[0], paths[1], (flags & 0x1000) != 0, SHCNRF_SHELLLEVEL); /* SHCNF_FLUSH */
     free(paths[0]);
     free(paths[1]);
 }

@@ -4,8 +4,8 @@
    the tray icons of this process and tells their windows when a balloon shows; FindWindow finds a
    top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
    root); LoadCursor hands out plain cursor handles; SHAppBarMessage
-   reports the panel that reserves a screen edge, when the X desktop has one; PickIconDlg is a
-   plain icon picker. */
+   reports the panel that reserves a screen edge, when the X desktop has one; the desktop's
+   wallpaper is a path kept here; PickIconDlg is a plain icon picker. */
 #include <dlfcn.h>
 #include <stddef.h>
 #include <dirent.h>
@@ -438,6 +438,31 @@ static int screensaver_spi(uint32_t action, uint32_t param, void *pv, uint32_t i
     return 1;
 }
 
+/* ---- SystemParametersInfo, the desktop wallpaper: the path set is this desktop's state (nothing
+   shows it); "" or no path takes the wallpaper away. ---- */
+
+#define SPI_SETDESKWALLPAPER 20
+#define SPI_GETDESKWALLPAPER 115
+static char *wallpaper;
+static pthread_mutex_t wallpaper_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static int wallpaper_spi(uint32_t action, uint32_t param, void *pv, uint32_t ini, int *result)
+{
+    if (action != SPI_SETDESKWALLPAPER && action != SPI_GETDESKWALLPAPER)
+        return 0;
+    pthread_mutex_lock(&wallpaper_lock);
+    if (action == SPI_SETDESKWALLPAPER) {
+        free(wallpaper);
+        wallpaper = strdup(pv ? (const char *)pv : "");
+    } else if (pv && param)
+        snprintf(pv, param, "%s", wallpaper ? wallpaper : "");
+    pthread_mutex_unlock(&wallpaper_lock);
+    *result = action == SPI_SETDESKWALLPAPER || (pv && param);
+    if (!*result)
+        SetLastError(87); /* ERROR_INVALID_PARAMETER: no buffer for the path */
+    return 1;
+}
+
 /* ---- FindWindow: a top-level X window by title, as Mono's handle ---- */
 
 static void *(*m_name_new)(const char *);
@@ -741,11 +766,11 @@ uintptr_t SHAppBarMessage(uint32_t message, APPBARDATA *data)
    binary format (header, string data, the target path in an environment variable data block); a
    .url is the [InternetShortcut] text file. */
 
-static const GUID CLSID_ShellLink = { 0x00021401, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+const GUID CLSID_ShellLink = { 0x00021401, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID CLSID_InternetShortcut = { 0xFBF23B40, 0xE3F0, 0x101B, { 0x84, 0x88, 0x00, 0xAA, 0x00, 0x3E, 0x56, 0xF8 } };
-static const GUID IID_IShellLinkA = { 0x000214EE, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+const GUID IID_IShellLinkA = { 0x000214EE, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IPersist = { 0x0000010C, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
-static const GUID IID_IPersistFile = { 0x0000010B, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+const GUID IID_IPersistFile = { 0x0000010B, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IPropertySetStorage = { 0x0000013A, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IPropertyStorage = { 0x00000138, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID FMTID_Intshcut = { 0x000214A0, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -2153,4 +2178,5 @@ __attribute__((constructor)) static void register_shellobjects(void)
     win32_add_class(&CLSID_TaskbarList, create_taskbar);
     win32_add_class(&CLSID_ShellApplication, create_shellapp);
     win32_add_spi(screensaver_spi);
+    win32_add_spi(wallpaper_spi);
 }

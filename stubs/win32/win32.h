@@ -36,6 +36,9 @@ typedef uint16_t WCHAR;
 typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 int win32_guid_eq(const GUID *a, const GUID *b);
 extern const GUID IID_IUnknown;
+/* The shell link class (shellobjects.c), its IShellLinkA and IPersistFile. */
+extern const GUID CLSID_ShellLink, IID_IShellLinkA, IID_IPersistFile;
+HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *iid, void **ppv);
 
 /* A COM class of the stand-in: CoCreateInstance (and `new` of a [ComImport] class under Mono)
    calls create for its CLSID, which answers like QueryInterface on a new object. A file that
@@ -45,7 +48,7 @@ void win32_add_class(const GUID *clsid, win32_class_proc create);
 
 /* Messages posted to Mono's window procedure (XplatUI.PostMessage); returns nonzero on success. */
 int win32_mono_post(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp);
-/* The calling thread's application domain (its id, 0 if none), and moving the calling thread
+/* The calling thread's application domain (its id, -1 if none), and moving the calling thread
    into the domain of that id before it calls Mono (returns 0 when that domain is gone). */
 int win32_mono_domain(void);
 int win32_mono_enter_domain(int id);
@@ -119,7 +122,16 @@ void win32_add_spi(win32_spi_proc proc);
 
 /* gdi32: the size of a bitmap handle (the stand-in's, or a libgdiplus bitmap from Mono). */
 int win32_bitmap_size(void *hbm, int *w, int *h);
+/* libgdiplus bitmaps (bitmap and icon handles): a new one, its size (0 when h is none), a copy
+   scaled to a size, freeing one. */
+void *win32_gdiplus_new(int w, int h);
+int win32_gdiplus_size(void *h, int *w, int *hgt);
+void *win32_gdiplus_scaled(void *h, int w, int hgt);
+void win32_gdiplus_free(void *h);
+/* A picture file (what libgdiplus reads) as a new bitmap handle scaled to fit cx by cy, proportions
+   kept; NULL when the file is no picture. */
+void *win32_bitmap_from_file(const char *path, int cx, int cy);
 
-/* user32 plain icons: a handle with a size. */
+/* user32 icons: a libgdiplus bitmap of the size (no pixels drawn), freed by DestroyIcon. */
 void *win32_icon_create(int cx, int cy);
 #endif
