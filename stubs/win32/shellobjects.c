@@ -5,7 +5,8 @@
    top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
    root); LoadCursor hands out plain cursor handles; SHAppBarMessage
    reports the panel that reserves a screen edge, when the X desktop has one; the desktop's
-   wallpaper is a path kept here; PickIconDlg is a plain icon picker. */
+   wallpaper is a path kept here; PickIconDlg is a plain icon picker and ExtractIcon gives an
+   icon file's images. */
 #include <dlfcn.h>
 #include <stddef.h>
 #include <dirent.h>
@@ -2146,23 +2147,74 @@ static HRESULT create_shellapp(const GUID *iid, void **ppv)
     return hr;
 }
 
-/* PickIconDlg: the shell's icon picker, a plain modal dialog of the stand-in's managed part
-   (Dialogs.PickIcon) listing the file's icon indexes: an icon file's images (its ICONDIR count);
-   a Linux file holds no other icons. OK gives the chosen index, Cancel 0. */
-int PickIconDlg(HWND owner, char *path, uint32_t cap, int *index)
+/* An icon file's directory: its image count (0 when the file is no icon file), the file left
+   open after the header for the entries that follow. */
+static int icon_dir(const char *path, FILE **file)
 {
     char *p = win32_unix_path(path);
     FILE *f = p ? fopen(p, "rb") : NULL;
     uint16_t head[3] = { 0 };
-    int count = f && fread(head, 2, 3, f) == 3 && head[0] == 0 && head[1] == 1 ? head[2] : 0, chosen = -1;
-    if (f)
-        fclose(f);
+    int count = f && fread(head, 2, 3, f) == 3 && head[0] == 0 && head[1] == 1 ? head[2] : 0;
     free(p);
+    if (f && (!count || !file))
+        fclose(f);
+    if (file)
+        *file = count ? f : NULL;
+    return count;
+}
+
+/* PickIconDlg: the shell's icon picker, a plain modal dialog of the stand-in's managed part
+   (Dialogs.PickIcon) listing the file's icon indexes: an icon file's images; a Linux file holds
+   no other icons. OK gives the chosen index, Cancel 0. */
+int PickIconDlg(HWND owner, char *path, uint32_t cap, int *index)
+{
+    int count = icon_dir(path, NULL), chosen = -1;
     void *args[3] = { &owner, &count, index };
     if (!win32_managed_call("Dialogs", "PickIcon", 3, args, &chosen, sizeof chosen) || chosen < 0)
         return 0;
     *index = chosen;
     return 1;
+}
+
+/* ExtractIcon: the image at that index of an icon file as a new icon handle of its size, NULL
+   when the file holds none there. The image is written out as an icon file of its own, which
+   libgdiplus reads. */
+void *CopyImage(void *h, int type, int cx, int cy, int flags);
+int DeleteObject(void *h);
+void *ExtractIcon(void *instance, char *path, uint32_t index)
+{
+    FILE *f = NULL;
+    uint8_t entry[16];
+    void *icon = NULL;
+    if (index >= (uint32_t)icon_dir(path, &f) || fseek(f, 6 + 16 * index, SEEK_SET) || fread(entry, 1, 16, f) != 16) {
+        if (f)
+            fclose(f);
+        return NULL;
+    }
+    uint32_t size, offset = 22;
+    memcpy(&size, entry + 8, 4);
+    uint8_t *data = size < (64u << 20) ? malloc(size) : NULL;
+    char tmp[] = "/tmp/win32-icon-XXXXXX";
+    int fd = data ? mkstemp(tmp) : -1;
+    uint16_t head[3] = { 0, 1, 1 };
+    if (fd >= 0) {
+        uint32_t at;
+        memcpy(&at, entry + 12, 4);
+        memcpy(entry + 12, &offset, 4);
+        if (!fseek(f, at, SEEK_SET) && fread(data, 1, size, f) == size && write(fd, head, 6) == 6
+            && write(fd, entry, 16) == 16 && write(fd, data, size) == (ssize_t)size) {
+            int w = entry[0] ? entry[0] : 256, h = entry[1] ? entry[1] : 256;
+            void *bitmap = win32_bitmap_from_file(tmp, w, h);
+            icon = bitmap ? CopyImage(bitmap, 1, w, h, 0) : NULL;
+            if (bitmap)
+                DeleteObject(bitmap);
+        }
+        close(fd);
+        unlink(tmp);
+    }
+    free(data);
+    fclose(f);
+    return icon;
 }
 
 /* LoadLibraryEx: the flags (data file, no references resolved) change nothing here. */
