@@ -245,8 +245,6 @@ namespace App.Interop {
 				if(win != null) {
 					IntPtr result = IntPtr.Zero;
 					int hr = win.GetWindow(ref result);
-					int ret = Marshal.ReleaseComObject(win);
-					win = null;
 					return result;
 				}
 			}
