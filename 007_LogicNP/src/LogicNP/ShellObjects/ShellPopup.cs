@@ -400,10 +400,7 @@ namespace LogicNP.ShellObjects
 		{
 			ShellContextMenu menu = new ShellContextMenu();
 			OwnerComponent.RaiseContextMenuPopup(this, menu);
-			for (int i = 0; i < menu.MenuItems.Count; i++)
-				menu.MenuItems[i].Click += new EventHandler(OnMenuItemClick);
-			if (menu.MenuItems.Count > 0)
-				menu.Show(this, location);
+			menu.Show(this, location, new EventHandler(OnMenuItemClick));
 		}
 
 		void OnMenuItemClick(object sender, EventArgs e)
@@ -580,10 +577,19 @@ namespace LogicNP.ShellObjects
 	}
 
 	/// <summary>
-	/// The context menu of a popup notification; ContextMenuPopup handlers fill it.
+	/// The context menu of a popup notification or a tray icon; the component's context menu event
+	/// handlers fill it.
 	/// </summary>
 	public class ShellContextMenu : ContextMenu
 	{
+		// Shows the menu, when handlers gave it items, at a point of control; click hears the item picked.
+		internal void Show(Control control, Point location, EventHandler click)
+		{
+			foreach (MenuItem item in MenuItems)
+				item.Click += click;
+			if (MenuItems.Count > 0)
+				Show(control, location);
+		}
 	}
 
 	public class ShellPopupEventArgs : EventArgs

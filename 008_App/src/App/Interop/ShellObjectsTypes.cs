@@ -72,7 +72,7 @@ namespace App.Interop
 					case 0x0204: owner.RaiseClick(MouseButtons.Right); break;
 					case 0x0207: owner.RaiseClick(MouseButtons.Middle); break;
 					case 0x0202: owner.RaiseMouseButtonEvent(MouseButtons.Left, 1); owner.RaiseMouseClick(); break;
-					case 0x0205: owner.RaiseMouseButtonEvent(MouseButtons.Right, 1); owner.RaiseMouseClick(); break;
+					case 0x0205: owner.RaiseMouseButtonEvent(MouseButtons.Right, 1); owner.RaiseMouseClick(); owner.ShowContextMenu(); break;
 					case 0x0208: owner.RaiseMouseButtonEvent(MouseButtons.Middle, 1); owner.RaiseMouseClick(); break;
 					case 0x0203: owner.RaiseMouseButtonEvent(MouseButtons.Left, 2); break;
 					case 0x0206: owner.RaiseMouseButtonEvent(MouseButtons.Right, 2); break;
@@ -331,16 +331,47 @@ namespace LogicNP.ShellObjects
 		FileDelete = 164,
 	}
 
-	// Nothing in the components raises these yet: their events are declared for the tray icon's
-	// context menu, the control resizer and the mouse hook.
+	// The tray icon's context menu as it is about to show: ContextMenuShowing handlers fill it.
 	public class ContextMenuEventArgs : EventArgs
 	{
+		ShellContextMenu menu;
+
+		internal ContextMenuEventArgs(ShellContextMenu menu)
+		{
+			this.menu = menu;
+		}
+
+		public ShellContextMenu Menu
+		{
+			get { return menu; }
+		}
 	}
 
+	// The item picked from the tray icon's context menu.
 	public class ContextMenuItemEventArgs : EventArgs
 	{
+		string itemText;
+		int itemIndex;
+
+		internal ContextMenuItemEventArgs(string itemText, int itemIndex)
+		{
+			this.itemText = itemText;
+			this.itemIndex = itemIndex;
+		}
+
+		public string ItemText
+		{
+			get { return itemText; }
+		}
+
+		public int ItemIndex
+		{
+			get { return itemIndex; }
+		}
 	}
 
+	// Nothing in the components raises these yet: their events are declared for the control
+	// resizer and the mouse hook.
 	public class ControlResizeEventArgs : EventArgs
 	{
 	}

@@ -958,6 +958,24 @@ namespace App.Interop
 
 		private LogicNP.ShellObjects.ContextMenuItemEventHandler contextMenuItemClickedHandler;
 
+		// On a right click: ContextMenuShowing handlers fill the menu, which shows at the cursor.
+		// Windows Forms shows a context menu over a control: a hidden one serves, as the icon has none.
+		internal void ShowContextMenu()
+		{
+			LogicNP.ShellObjects.ShellContextMenu menu = new LogicNP.ShellObjects.ShellContextMenu();
+			if (contextMenuShowingHandler != null)
+				contextMenuShowingHandler(this, new LogicNP.ShellObjects.ContextMenuEventArgs(menu));
+			using (Control source = new Control())
+				menu.Show(source, source.PointToClient(Cursor.Position), new System.EventHandler(OnContextMenuItemClick));
+		}
+
+		private void OnContextMenuItemClick(object sender, System.EventArgs e)
+		{
+			MenuItem item = (MenuItem)sender;
+			if (contextMenuItemClickedHandler != null)
+				contextMenuItemClickedHandler(this, new LogicNP.ShellObjects.ContextMenuItemEventArgs(item.Text, item.Index));
+		}
+
 		internal void RestartIcon()
 		{
 			iconAdded = false;
