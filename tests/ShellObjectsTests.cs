@@ -250,8 +250,7 @@ public class ShellObjectsTests : IDisposable
 			Assert.NotNull(task);
 			// Nothing in the component saves a new task: its caller saves it through the task object.
 			Assert.DoesNotContain(name + ".job", scheduler.GetTaskNames());
-			((System.Runtime.InteropServices.ComTypes.IPersistFile)typeof(Task).GetField("iTask",
-				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(task)).Save(null, true);
+			Assert.True(task.Save());
 			task.Close();
 			Assert.Contains(name + ".job", scheduler.GetTaskNames());
 			Assert.Throws<ArgumentException>(() => scheduler.CreateTask(name));
@@ -260,6 +259,44 @@ public class ShellObjectsTests : IDisposable
 			Assert.False(scheduler.DeleteTask(name));
 			Assert.DoesNotContain(name + ".job", scheduler.GetTaskNames());
 			Assert.StartsWith("\\\\", scheduler.FolderName);
+		}
+	}
+
+	[Fact]
+	public void TaskSavesWhatItRunsAndItsMonthlyTrigger()
+	{
+		new ShellLink().Dispose(); // loads the stand-in, through which Mono creates COM classes
+		string name = "shellobjects-" + Guid.NewGuid().ToString("N");
+		DateTime start = new DateTime(2030, 5, 6, 7, 8, 0);
+		using (TaskSchedulerComponent scheduler = new TaskSchedulerComponent())
+		{
+			Task task = scheduler.CreateTask(name);
+			task.ApplicationName = "/usr/bin/backup";
+			task.Parameters = "--all";
+			MonthlyTrigger trigger = new MonthlyTrigger();
+			task.AddTrigger(trigger);
+			// A trigger's settings changed after it was added are the task's too.
+			trigger.StartDateTime = start;
+			trigger.DaysOfTheMonth = DaysOfTheMonth.Day15;
+			trigger.MonthsOfTheYear = MonthsOfTheYear.January | MonthsOfTheYear.July;
+			Assert.True(task.Save());
+			task.Close();
+
+			task = scheduler.GetTask(name);
+			try
+			{
+				Assert.Equal("/usr/bin/backup", task.ApplicationName);
+				Assert.Equal("--all", task.Parameters);
+				MonthlyTrigger saved = Assert.IsType<MonthlyTrigger>(Assert.Single(task.Triggers));
+				Assert.Equal(start, saved.StartDateTime);
+				Assert.Equal(DaysOfTheMonth.Day15, saved.DaysOfTheMonth);
+				Assert.Equal(MonthsOfTheYear.January | MonthsOfTheYear.July, saved.MonthsOfTheYear);
+			}
+			finally
+			{
+				task.Close();
+				scheduler.DeleteTask(name);
+			}
 		}
 	}
 

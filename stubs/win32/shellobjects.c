@@ -113,6 +113,17 @@ static int exists(const char *path)
     return lstat(path, &st) == 0;
 }
 
+/* A UTF-16 copy of a UTF-8 string from the task allocator, as COM hands strings out. */
+static WCHAR *co_wide(const char *s)
+{
+    WCHAR *w = win32_wide_from_utf8(s);
+    size_t n = (win32_wlen(w) + 1) * 2;
+    WCHAR *copy = win32_alloc(n);
+    memcpy(copy, w, n);
+    free(w);
+    return copy;
+}
+
 /* "Copy of name", "Copy (2) of name" ... beside the collision. */
 static char *collision_name(const char *target)
 {
@@ -1245,11 +1256,7 @@ static HRESULT pf_getcurfile(void *p, WCHAR **name)
     shelllink *l = FROM(p, persist_vtbl);
     if (!name)
         return E_POINTER;
-    WCHAR *w = win32_wide_from_utf8(l->file ? l->file : "");
-    size_t n = (win32_wlen(w) + 1) * 2;
-    *name = win32_alloc(n);
-    memcpy(*name, w, n);
-    free(w);
+    *name = co_wide(l->file ? l->file : "");
     return l->file ? S_OK : S_FALSE;
 }
 
@@ -1298,12 +1305,8 @@ static HRESULT ps_read(void *p, uint32_t count, const PROPSPEC *specs, PROPVARIA
         uint32_t id = (uint32_t)specs[i].id;
         int s = prop_string(id);
         if (s >= 0 && l->s[s] && *l->s[s]) {
-            WCHAR *w = win32_wide_from_utf8(l->s[s]);
-            size_t n = (win32_wlen(w) + 1) * 2;
             v->vt = VT_LPWSTR;
-            v->v.p = win32_alloc(n);
-            memcpy(v->v.p, w, n);
-            free(w);
+            v->v.p = co_wide(l->s[s]);
             hr = S_OK;
         } else if (id == 6 && l->hotkey) {
             v->vt = VT_UI2;
@@ -1558,17 +1561,34 @@ static HRESULT create_progress(const GUID *iid, void **ppv)
 }
 
 /* ---- Task Scheduler 1.0: work items are .job files in ~/.local/share/Tasks (the scheduler's
-   Tasks folder); a new work item is written when its IPersistFile::Save is called. Nothing runs
-   them here. ---- */
+   Tasks folder); a work item is written when its IPersistFile::Save is called, as plain text:
+   its strings as Key=value lines, each trigger's TASK_TRIGGER as a Trigger= line of hex bytes.
+   Nothing runs them here. ---- */
 
 static const GUID CLSID_CTaskScheduler = { 0x148BD52A, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 static const GUID CLSID_CTask = { 0x148BD520, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 static const GUID IID_ITaskScheduler = { 0x148BD527, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 static const GUID IID_ITask = { 0x148BD524, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 static const GUID IID_IEnumWorkItems = { 0x148BD528, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
+static const GUID IID_ITaskTrigger = { 0x148BD52B, 0xA2AB, 0x11CE, { 0xB1, 0x1F, 0x00, 0xAA, 0x00, 0x53, 0x05, 0x03 } };
 #define HR_WIN32(e) ((HRESULT)(0x80070000u | (e)))
+#define TRIGGER_SIZE 48 /* sizeof(TASK_TRIGGER) */
+#define TASK_STRINGS 4
 
-typedef struct { const void *vtbl; volatile int refs; char *name; char **names; int count, pos; const void *persist_vtbl; } schedobj;
+/* A scheduler, enumerator, task or trigger. A task keeps its strings and its triggers; a trigger
+   is slot pos of its owner task's triggers. */
+typedef struct schedobj {
+    const void *vtbl;
+    volatile int refs;
+    char *name;
+    char **names;
+    int count, pos;
+    const void *persist_vtbl;
+    char *text[TASK_STRINGS];
+    uint8_t (*triggers)[TRIGGER_SIZE];
+    int ntriggers;
+    struct schedobj *owner;
+} schedobj;
 
 static HRESULT so_qi_with(schedobj *o, const GUID *own, const GUID *iid, void **ppv)
 {
@@ -1591,6 +1611,11 @@ static uint32_t so_release(void *p)
     if (r == 0) {
         for (int i = 0; i < o->count; i++)
             free(o->names[i]);
+        for (int i = 0; i < TASK_STRINGS; i++)
+            free(o->text[i]);
+        if (o->owner)
+            so_release(o->owner);
+        free(o->triggers);
         free(o->names);
         free(o->name);
         free(o);
@@ -1642,8 +1667,32 @@ static char *job_path(const WCHAR *name)
     return path;
 }
 
-/* ITask: the work item; its settings are not kept by this host. IPersistFile::Save writes its
-   job file. */
+/* ITaskTrigger: SetTrigger and GetTrigger copy the TASK_TRIGGER into and out of its task's slot. */
+static HRESULT tt_qi(void *p, const GUID *iid, void **ppv) { return so_qi_with(p, &IID_ITaskTrigger, iid, ppv); }
+
+static HRESULT tt_settrigger(void *p, const uint8_t *trigger)
+{
+    schedobj *o = p;
+    if (!trigger)
+        return E_POINTER;
+    memcpy(o->owner->triggers[o->pos], trigger, TRIGGER_SIZE);
+    return S_OK;
+}
+
+static HRESULT tt_gettrigger(void *p, uint8_t *trigger)
+{
+    schedobj *o = p;
+    if (!trigger)
+        return E_POINTER;
+    memcpy(trigger, o->owner->triggers[o->pos], TRIGGER_SIZE);
+    return S_OK;
+}
+
+static HRESULT task_unsupported(void *p) { return E_NOTIMPL; }
+static const void *trigger_vtbl[] = { tt_qi, so_addref, so_release, tt_settrigger, tt_gettrigger, task_unsupported };
+
+/* ITask: the work item. It keeps the strings and triggers it is given; IPersistFile::Save writes
+   its job file. */
 static HRESULT task_qi(void *p, const GUID *iid, void **ppv)
 {
     schedobj *t = p;
@@ -1653,8 +1702,108 @@ static HRESULT task_qi(void *p, const GUID *iid, void **ppv)
     *ppv = &t->persist_vtbl;
     return S_OK;
 }
-static HRESULT task_unsupported(void *p) { return E_NOTIMPL; }
-static const void *task_vtbl[44] = { task_qi, so_addref, so_release };
+
+static HRESULT task_gettrigger(void *p, uint16_t index, void **trigger)
+{
+    schedobj *t = p, *o;
+    if (!trigger)
+        return E_POINTER;
+    *trigger = NULL;
+    if (index >= t->ntriggers)
+        return E_INVALIDARG;
+    if (!(o = so_new(trigger_vtbl)))
+        return E_OUTOFMEMORY;
+    o->owner = t;
+    o->pos = index;
+    so_addref(t);
+    *trigger = o;
+    return S_OK;
+}
+
+/* A new trigger slot, all zero. */
+static uint8_t *task_add_trigger(schedobj *t)
+{
+    t->triggers = realloc(t->triggers, (size_t)(t->ntriggers + 1) * TRIGGER_SIZE);
+    return memset(t->triggers[t->ntriggers++], 0, TRIGGER_SIZE);
+}
+
+static HRESULT task_createtrigger(void *p, uint16_t *index, void **trigger)
+{
+    schedobj *t = p;
+    if (!index || !trigger)
+        return E_POINTER;
+    task_add_trigger(t);
+    *index = (uint16_t)(t->ntriggers - 1);
+    return task_gettrigger(p, *index, trigger);
+}
+
+static HRESULT task_triggercount(void *p, uint16_t *count)
+{
+    if (!count)
+        return E_POINTER;
+    *count = (uint16_t)((schedobj *)p)->ntriggers;
+    return S_OK;
+}
+
+/* The comment, application name, parameters and working directory, in their job file keys. */
+static const char *task_keys[TASK_STRINGS] = { "Comment", "ApplicationName", "Parameters", "WorkingDirectory" };
+
+static HRESULT task_set(schedobj *t, int i, const WCHAR *text)
+{
+    free(t->text[i]);
+    t->text[i] = text ? win32_utf8_from_wide(text, -1) : NULL;
+    return S_OK;
+}
+
+static HRESULT task_get(schedobj *t, int i, WCHAR **text)
+{
+    if (!text)
+        return E_POINTER;
+    *text = co_wide(t->text[i] ? t->text[i] : "");
+    return S_OK;
+}
+
+#define TASK_STRING(name, i) \
+    static HRESULT task_set_##name(void *p, const WCHAR *text) { return task_set(p, i, text); } \
+    static HRESULT task_get_##name(void *p, WCHAR **text) { return task_get(p, i, text); }
+TASK_STRING(comment, 0)
+TASK_STRING(application, 1)
+TASK_STRING(parameters, 2)
+TASK_STRING(directory, 3)
+
+static const void *task_vtbl[44] = { task_qi, so_addref, so_release, [3] = task_createtrigger,
+    [5] = task_triggercount, [6] = task_gettrigger, [18] = task_set_comment, [19] = task_get_comment,
+    [32] = task_set_application, [33] = task_get_application, [34] = task_set_parameters,
+    [35] = task_get_parameters, [36] = task_set_directory, [37] = task_get_directory };
+
+/* Reads what Save wrote. */
+static void task_load(schedobj *t, const char *path)
+{
+    FILE *f = fopen(path, "r");
+    char *line = NULL;
+    size_t cap = 0;
+    ssize_t n;
+    while (f && (n = getline(&line, &cap, f)) > 0) {
+        line[strcspn(line, "\n")] = 0;
+        char *value = strchr(line, '=');
+        if (!value)
+            continue;
+        *value++ = 0;
+        for (int i = 0; i < TASK_STRINGS; i++)
+            if (!strcmp(line, task_keys[i])) {
+                free(t->text[i]);
+                t->text[i] = strdup(value);
+            }
+        if (!strcmp(line, "Trigger") && strlen(value) == 2 * TRIGGER_SIZE) {
+            uint8_t *trigger = task_add_trigger(t);
+            for (int b = 0; b < TRIGGER_SIZE; b++)
+                sscanf(value + 2 * b, "%2hhx", &trigger[b]);
+        }
+    }
+    free(line);
+    if (f)
+        fclose(f);
+}
 
 #define TASK_FROM(p) ((schedobj *)((char *)(p) - offsetof(schedobj, persist_vtbl)))
 static HRESULT tp_qi(void *p, const GUID *iid, void **ppv) { return task_qi(TASK_FROM(p), iid, ppv); }
@@ -1664,30 +1813,41 @@ static uint32_t tp_release(void *p) { return so_release(TASK_FROM(p)); }
 /* Save(NULL, ...) writes the task's own job file; a file name writes that file. */
 static HRESULT tp_save(void *p, const WCHAR *file, int remember)
 {
-    char *dir = tasks_folder(), *path = file ? win32_utf8_from_wide(file, -1) : join(dir, TASK_FROM(p)->name);
+    schedobj *t = TASK_FROM(p);
+    char *dir = tasks_folder(), *path = file ? win32_utf8_from_wide(file, -1) : join(dir, t->name);
     free(dir);
-    int fd = open(path, O_WRONLY | O_CREAT | O_TRUNC, 0666);
+    FILE *f = fopen(path, "w");
     free(path);
-    if (fd < 0)
+    if (!f)
         return HR_WIN32(win32_error_from_errno(errno));
-    static const char text[] = "[Task]\n";
-    HRESULT hr = write(fd, text, sizeof text - 1) == (ssize_t)(sizeof text - 1) ? S_OK : HR_WIN32(win32_error_from_errno(errno));
-    close(fd);
-    return hr;
+    fputs("[Task]\n", f);
+    for (int i = 0; i < TASK_STRINGS; i++)
+        if (t->text[i])
+            fprintf(f, "%s=%s\n", task_keys[i], t->text[i]);
+    for (int i = 0; i < t->ntriggers; i++) {
+        fputs("Trigger=", f);
+        for (int b = 0; b < TRIGGER_SIZE; b++)
+            fprintf(f, "%02x", t->triggers[i][b]);
+        fputc('\n', f);
+    }
+    return fclose(f) == 0 ? S_OK : HR_WIN32(win32_error_from_errno(errno));
 }
 static const void *task_persist_vtbl[] = { tp_qi, tp_addref, tp_release, task_unsupported, task_unsupported, task_unsupported,
     tp_save, task_unsupported, task_unsupported };
 
-static HRESULT new_task(const char *name, const GUID *iid, void **ppv)
+/* A work item of that name; a saved one is read from its job file. */
+static HRESULT new_task(const char *name, const char *saved, const GUID *iid, void **ppv)
 {
-    if (!task_vtbl[3])
-        for (int i = 3; i < 44; i++)
+    for (int i = 3; i < 44; i++)
+        if (!task_vtbl[i])
             task_vtbl[i] = task_unsupported;
     schedobj *t = so_new(task_vtbl);
     if (!t)
         return E_OUTOFMEMORY;
     t->name = strdup(name);
     t->persist_vtbl = task_persist_vtbl;
+    if (saved)
+        task_load(t, saved);
     HRESULT hr = so_qi_with(t, &IID_ITask, iid, ppv);
     so_release(t);
     return hr;
@@ -1703,13 +1863,8 @@ static HRESULT en_next(void *p, uint32_t count, WCHAR ***names, uint32_t *fetche
         return E_POINTER;
     uint32_t n = 0;
     *names = win32_alloc(sizeof(WCHAR *) * (count ? count : 1));
-    while (n < count && e->pos < e->count) {
-        WCHAR *w = win32_wide_from_utf8(e->names[e->pos++]);
-        size_t size = (win32_wlen(w) + 1) * 2;
-        (*names)[n] = win32_alloc(size);
-        memcpy((*names)[n++], w, size);
-        free(w);
-    }
+    while (n < count && e->pos < e->count)
+        (*names)[n++] = co_wide(e->names[e->pos++]);
     *fetched = n;
     if (!n) {
         win32_free(*names);
@@ -1771,11 +1926,7 @@ static HRESULT ts_gettarget(void *p, WCHAR **computer)
         return E_POINTER;
     char host[256] = "\\\\";
     gethostname(host + 2, sizeof host - 3);
-    WCHAR *w = win32_wide_from_utf8(host);
-    size_t size = (win32_wlen(w) + 1) * 2;
-    *computer = win32_alloc(size);
-    memcpy(*computer, w, size);
-    free(w);
+    *computer = co_wide(host);
     return S_OK;
 }
 
@@ -1815,7 +1966,7 @@ static HRESULT ts_activate(void *p, const WCHAR *name, const GUID *iid, void **t
     char *path = job_path(name);
     if (!path)
         return E_INVALIDARG;
-    HRESULT hr = exists(path) ? new_task(base_name(path), iid, task) : HR_WIN32(2);
+    HRESULT hr = exists(path) ? new_task(base_name(path), path, iid, task) : HR_WIN32(2);
     free(path);
     return hr;
 }
@@ -1840,7 +1991,7 @@ static HRESULT ts_newworkitem(void *p, const WCHAR *name, const GUID *clsid, con
     char *path = job_path(name);
     if (!path)
         return E_INVALIDARG;
-    HRESULT hr = exists(path) ? HR_WIN32(80) /* ERROR_FILE_EXISTS */ : new_task(base_name(path), iid, task);
+    HRESULT hr = exists(path) ? HR_WIN32(80) /* ERROR_FILE_EXISTS */ : new_task(base_name(path), NULL, iid, task);
     free(path);
     return hr;
 }

@@ -41,6 +41,94 @@ namespace LogicNP.ShellObjects
 			this.name = name;
 		}
 
+		delegate void TextGetter(out IntPtr text);
+
+		static string ReadText(TextGetter get)
+		{
+			IntPtr text;
+			get(out text);
+			return NativeStrings.PtrToString(text);
+		}
+
+		/// <summary>
+		/// Gets or sets the program the task runs.
+		/// </summary>
+		public string ApplicationName
+		{
+			get { return ReadText(iTask.GetPath); }
+			set { iTask.SetPath(value); }
+		}
+
+		/// <summary>
+		/// Gets or sets the command line parameters of the program.
+		/// </summary>
+		public string Parameters
+		{
+			get { return ReadText(iTask.GetOwner); }
+			set { iTask.SetOwner(value); }
+		}
+
+		/// <summary>
+		/// Gets or sets the folder the program starts in.
+		/// </summary>
+		public string WorkingDirectory
+		{
+			get { return ReadText(iTask.GetLabel); }
+			set { iTask.SetLabel(value); }
+		}
+
+		/// <summary>
+		/// Gets or sets the comment of the task.
+		/// </summary>
+		public string Comment
+		{
+			get { return ReadText(iTask.GetTitle); }
+			set { iTask.SetTitle(value); }
+		}
+
+		/// <summary>
+		/// Gets the triggers of the task: those of a monthly type as MonthlyTrigger; the task has no
+		/// class for the others.
+		/// </summary>
+		public Trigger[] Triggers
+		{
+			get
+			{
+				ushort count;
+				iTask.GetItemMode(out count);
+				System.Collections.Generic.List<Trigger> triggers = new System.Collections.Generic.List<Trigger>();
+				for (ushort i = 0; i < count; i++)
+				{
+					TriggerInfo info;
+					iTask.BindItem(i, out info);
+					MonthlyTrigger trigger = new MonthlyTrigger(info);
+					// Type 3 (Wednesday in the type's enum) is the monthly one, as MonthlyTrigger sets it.
+					if (trigger._trigger.Type == Weekday.Wednesday)
+						triggers.Add(trigger);
+				}
+				return triggers.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// Adds a trigger to the task: the trigger's settings, now and when they change, are the task's.
+		/// </summary>
+		public void AddTrigger(Trigger trigger)
+		{
+			ushort index;
+			iTask.GetItemInfo(out index, out trigger.iTrigger);
+			trigger.property_changed();
+		}
+
+		/// <summary>
+		/// Saves the task to the scheduler's tasks folder.
+		/// </summary>
+		/// <returns>true if the task was saved, false otherwise.</returns>
+		public bool Save()
+		{
+			return ((IFileLoader)iTask).Save(null, true) == 0;
+		}
+
 		/// <summary>
 		/// Releases the task's scheduler object.
 		/// </summary>
