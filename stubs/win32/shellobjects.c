@@ -1,9 +1,9 @@
 /* Stand-in for the Windows API under Mono: the functions only the shell components (007_LogicNP,
    008_App) call. Not part of the product. SHFileOperation copies, moves, renames and deletes on
    the Linux file system; GetLastInputInfo reads the X server's idle time; Shell_NotifyIcon keeps
-   the tray icons of this process and tells their windows when a balloon shows; FindWindow finds a
-   top-level window by its X title, FindWindowEx a child window too (GetDesktopWindow is the X
-   root); LoadCursor hands out plain cursor handles; SHAppBarMessage
+   the tray icons of this process and tells their windows when a balloon shows and when it times
+   out; FindWindow finds a top-level window by its X title, FindWindowEx a child window too
+   (GetDesktopWindow is the X root); LoadCursor hands out plain cursor handles; SHAppBarMessage
    reports the panel that reserves a screen edge, when the X desktop has one. */
 #include <dlfcn.h>
 #include <stddef.h>
@@ -595,6 +595,7 @@ HWND FindWindowEx(HWND parent, HWND after, const char *klass, const char *title)
 #define NIF_TIP 0x4
 #define NIF_INFO 0x10
 #define NIN_BALLOONSHOW 0x402
+#define NIN_BALLOONTIMEOUT 0x404
 
 typedef struct {
     uint32_t cbSize;
@@ -620,6 +621,22 @@ static tray_icon *tray_find(HWND hwnd, uint32_t id)
     for (int i = 0; i < 64; i++)
         if (tray[i].used && tray[i].hwnd == hwnd && tray[i].id == id)
             return &tray[i];
+    return NULL;
+}
+
+/* A balloon nobody clicks closes when its timeout has passed, as the shell's does. */
+typedef struct { HWND hwnd; uint32_t id, message, ms; int domain; } balloon_tip;
+
+static void *balloon_timeout(void *arg)
+{
+    balloon_tip b = *(balloon_tip *)arg;
+    free(arg);
+    usleep(b.ms * 1000);
+    pthread_mutex_lock(&tray_lock);
+    int shown = tray_find(b.hwnd, b.id) != NULL;
+    pthread_mutex_unlock(&tray_lock);
+    if (shown && win32_mono_enter_domain(b.domain))
+        win32_mono_post(b.hwnd, b.message, b.id, NIN_BALLOONTIMEOUT);
     return NULL;
 }
 
@@ -667,8 +684,15 @@ int Shell_NotifyIcon(uint32_t message, NOTIFYICONDATA *data)
         balloon = (data->uFlags & NIF_INFO) && data->szInfo[0];
     }
     pthread_mutex_unlock(&tray_lock);
-    if (balloon && callback)
-        win32_mono_post(data->hWnd, callback, data->uID, NIN_BALLOONSHOW);
+    if (balloon && callback && win32_mono_post(data->hWnd, callback, data->uID, NIN_BALLOONSHOW)) {
+        balloon_tip *b = malloc(sizeof *b);
+        *b = (balloon_tip){ data->hWnd, data->uID, callback, data->uTimeoutOrVersion, win32_mono_domain() };
+        pthread_t thread;
+        if (pthread_create(&thread, NULL, balloon_timeout, b) == 0)
+            pthread_detach(thread);
+        else
+            free(b);
+    }
     return ok;
 }
 int Shell_NotifyIconA(uint32_t message, NOTIFYICONDATA *data) { return Shell_NotifyIcon(message, data); }
