@@ -3,6 +3,7 @@
 #   ./build.sh        build everything
 #   ./build.sh test   build, then run the tests under mono on Xvfb
 #   ./build.sh run    build, then start the example (on Xvfb when there is no display)
+#   ./build.sh run-tools JOB ARGS...   build, then run one job of the shell components' example
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p out
@@ -11,7 +12,7 @@ gcc -shared -fPIC -O1 -Wall -o out/libwin32stub.so stubs/win32/*.c -ldl -lpthrea
 # the stand-in under that name on the library path.
 ln -sf libwin32stub.so out/libole32.so
 dotnet build Shell.slnx -nologo -v:q -clp:NoSummary
-for a in FolderView FileView ShComboBox ShellObjects Explorer Tests; do
+for a in FolderView FileView ShComboBox ShellObjects Explorer ShellTools Tests; do
   for f in out/$a.dll out/$a.exe; do [ -f "$f" ] && cp stubs/win32/dllmap.config "$f.config"; done
 done
 # Mono draws with visual styles (which the controls' themed paths need) only with its GTK+ engine.
@@ -23,4 +24,9 @@ fi
 if [ "${1:-}" = run ]; then
   if [ -n "${DISPLAY:-}" ]; then exec mono out/Explorer.exe; fi
   exec xvfb-run -a mono out/Explorer.exe
+fi
+if [ "${1:-}" = run-tools ]; then
+  shift
+  if [ -n "${DISPLAY:-}" ]; then exec mono out/ShellTools.exe "$@"; fi
+  exec xvfb-run -a mono out/ShellTools.exe "$@"
 fi
