@@ -219,7 +219,7 @@ namespace LogicNP.FolderViewControl
 
 				// With check boxes shown, a new node is checked when its parent is checked and
 				// checking propagates (isAutoSized), else unchecked.
-				if (showCheckboxes)
+				if (hasFocusPending)
 					SendTreeItemStyle(hItem, NativeMethods.IndexToStateImageMask((int)(isAutoSized ? NodeCheckStates.Checked : NodeCheckStates.UnChecked)), NativeMethods.TVIS_STATEIMAGEMASK);
 
 				RaiseNodeRightClicked(hItem);
