@@ -13,15 +13,14 @@ namespace Explorer
     {
         private readonly FolderView folderView = new FolderView();
         private readonly FileView fileView = new FileView();
+        private readonly SplitContainer split = new SplitContainer();
 
         public MainForm()
         {
             Text = "Explorer";
             Width = 900;
             Height = 600;
-            SplitContainer split = new SplitContainer();
             split.Dock = DockStyle.Fill;
-            split.SplitterDistance = 300;
             folderView.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(folderView);
             fileView.Dock = DockStyle.Fill;
@@ -29,6 +28,13 @@ namespace Explorer
             Controls.Add(split);
             folderView.FileView = fileView;
             fileView.SetFLink(folderView);
+        }
+
+        // The tree takes a third of the width once the form is laid out at its size.
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            split.SplitterDistance = split.Width / 3;
         }
 
         [STAThread]
