@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using LogicNP.FolderViewControl;
 using Xunit;
@@ -408,6 +409,66 @@ namespace Tests
                 Assert.Equal(dir, custom.Parent.Path);
                 Assert.Equal(new[] { "alpha", "beta", "gamma", "Custom" }, Children(view.GetFirstNode()));
                 Assert.Equal(string.Empty, custom.Path);
+            });
+        }
+
+        // Painted into a bitmap: the owner-drawn nodes are each handed to DrawNode in the order
+        // they show, and the one whose handler leaves DrawDefault off is left to it.
+        [Fact]
+        public void PaintingRaisesDrawNodeForEachVisibleNodeAndSkipsTheNodesItDraws()
+        {
+            Run(view =>
+            {
+                view.ShowHiddenObjects = false;
+                view.RootFolder = dir;
+                List<string> drawn = new List<string>();
+                view.DrawMode = FolderViewDrawMode.OwnerDraw;
+                view.DrawNode += (sender, e) =>
+                {
+                    drawn.Add(e.Node.Text);
+                    e.DrawDefault = e.Node.Text != "beta";
+                };
+
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(view.Width, view.Height))
+                {
+                    view.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, view.Width, view.Height));
+
+                    Assert.Equal(new[] { Path.GetFileName(dir), "alpha", "beta", "gamma" }, drawn);
+                    Assert.True(Colours(bitmap, view.GetNode(At("alpha"), true).GetBounds(true)) > 1);
+                    Assert.Equal(1, Colours(bitmap, view.GetNode(At("beta"), true).GetBounds(false)));
+                }
+            });
+        }
+
+        private static int Colours(System.Drawing.Bitmap bitmap, System.Drawing.Rectangle area)
+        {
+            HashSet<int> colours = new HashSet<int>();
+            for (int x = area.Left; x < area.Right; x++)
+                for (int y = area.Top; y < area.Bottom; y++)
+                    colours.Add(bitmap.GetPixel(x, y).ToArgb());
+            return colours.Count;
+        }
+
+        [DllImport("user32.dll", EntryPoint = "SendMessageA")]
+        private static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
+
+        // A click as the window gets it, WM_LBUTTONDOWN then WM_LBUTTONUP on a node's label.
+        [Fact]
+        public void AClickOnANodeSelectsIt()
+        {
+            Run(view =>
+            {
+                view.RootFolder = dir;
+                string selected = null;
+                view.AfterSelect += (sender, e) => selected = e.Node.Path;
+                System.Drawing.Rectangle label = view.GetNode(At("beta"), true).GetBounds(true);
+                IntPtr at = (IntPtr)((label.Top + 2) << 16 | (label.Left + 2));
+
+                SendMessage(view.Handle, 0x201, (IntPtr)1, at);
+                SendMessage(view.Handle, 0x202, IntPtr.Zero, at);
+
+                Assert.Equal(At("beta"), view.SelectedNode.Path);
+                Assert.Equal(At("beta"), selected);
             });
         }
     }

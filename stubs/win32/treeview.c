@@ -3,8 +3,12 @@
    and set items, next item, expand, select, delete, sort with the caller's callback, hit test,
    item rectangles, label editing, counts, image lists, colours) answered as the real control
    answers them, with the TVN_* notifications it sends going to the control as the reflected
-   WM_NOTIFY (0x204E) through win32_mono_send. No drawing: rows have a fixed height and text a
-   fixed character width, so rectangles and hit tests follow the visible order of the items. */
+   WM_NOTIFY (0x204E) through win32_mono_send. On screen (joined to the window by controls.c):
+   it paints its visible rows in their plainest form (indent, +/- box, check box, text, the
+   selection highlighted; no icons, as the image lists hold no pixels) with NM_CUSTOMDRAW, takes
+   the mouse (select, expand, check, NM_CLICK/NM_DBLCLK/NM_RCLICK, TVN_BEGINDRAG past the drag
+   threshold), the keys and the scroll bar, and edits labels in the shared edit box. Rows have a
+   fixed height, so rectangles and hit tests follow the visible order of the items. */
 #include <stdlib.h>
 #include <string.h>
 #include <pthread.h>
@@ -91,6 +95,7 @@
 #define TVHT_ONITEMSTATEICON 0x40
 #define TVHT_BELOW 0x400
 
+#define TVS_HASBUTTONS 0x1
 #define TVS_LINESATROOT 0x4
 #define TVS_CHECKBOXES 0x100
 #define GWL_STYLE (-16)
@@ -110,7 +115,47 @@
 #define TVN_DELETEITEMW (TVN_FIRST - 58)
 #define TVN_BEGINLABELEDITW (TVN_FIRST - 59)
 #define TVN_ENDLABELEDITW (TVN_FIRST - 60)
+#define TVN_BEGINDRAGA (TVN_FIRST - 7)
+#define TVN_BEGINRDRAGA (TVN_FIRST - 8)
+#define TVN_BEGINDRAGW (TVN_FIRST - 56)
+#define TVN_BEGINRDRAGW (TVN_FIRST - 57)
+#define TVN_KEYDOWN (TVN_FIRST - 12)
 #define TVC_UNKNOWN 0
+#define TVC_BYMOUSE 1
+#define TVC_BYKEYBOARD 2
+
+#define NM_CLICK (-2)
+#define NM_DBLCLK (-3)
+#define NM_RCLICK (-5)
+#define NM_CUSTOMDRAW (-12)
+#define CDDS_PREPAINT 0x1
+#define CDDS_ITEMPREPAINT 0x10001
+#define CDRF_SKIPDEFAULT 0x4
+#define CDRF_NOTIFYITEMDRAW 0x20
+#define CDIS_SELECTED 0x1
+
+#define WM_MOUSEMOVE 0x200
+#define WM_LBUTTONDOWN 0x201
+#define WM_LBUTTONUP 0x202
+#define WM_LBUTTONDBLCLK 0x203
+#define WM_RBUTTONDOWN 0x204
+#define WM_RBUTTONUP 0x205
+#define WM_MOUSEWHEEL 0x20A
+#define VK_PRIOR 0x21
+#define VK_NEXT 0x22
+#define VK_END 0x23
+#define VK_HOME 0x24
+#define VK_LEFT 0x25
+#define VK_UP 0x26
+#define VK_RIGHT 0x27
+#define VK_DOWN 0x28
+#define COLOR_WINDOW 5
+#define COLOR_WINDOWTEXT 8
+#define COLOR_HIGHLIGHT 13
+#define COLOR_HIGHLIGHTTEXT 14
+#define COLOR_GRAYTEXT 17
+#define SM_CXDRAG 68
+#define SM_CYDRAG 69
 
 #define WM_REFLECT_NOTIFY 0x204E
 
@@ -139,6 +184,20 @@ typedef struct { TVITEM item; int32_t iIntegral; } TVITEMEX;
 typedef struct { void *hParent; void *hInsertAfter; TVITEMEX item; } TVINSERTSTRUCT;
 typedef struct { NMHDR hdr; uint32_t action; TVITEM itemOld, itemNew; POINT ptDrag; } NMTREEVIEW;
 typedef struct { NMHDR hdr; TVITEM item; } NMTVDISPINFO;
+typedef struct {
+    NMHDR hdr;
+    uint32_t dwDrawStage;
+    void *hdc;
+    RECT rc;
+    uintptr_t dwItemSpec;
+    uint32_t uItemState;
+    intptr_t lItemlParam;
+    uint32_t clrText, clrTextBk;
+    int32_t iLevel;
+} NMTVCUSTOMDRAW;
+#pragma pack(push, 1)
+typedef struct { NMHDR hdr; uint16_t wVKey; uint32_t flags; } NMTVKEYDOWN;
+#pragma pack(pop)
 typedef struct { POINT pt; uint32_t flags; void *hItem; } TVHITTESTINFO;
 typedef int (*compare_proc)(intptr_t, intptr_t, intptr_t);
 typedef struct { void *hParent; compare_proc compare; intptr_t lParam; } TVSORTCB;
@@ -155,6 +214,10 @@ typedef struct tree {
     HWND hwnd;
     node root; /* its children are the top-level items */
     node *caret, *drop, *edit;
+    HWND edit_box;
+    node *press; /* the item a button went down on, until it comes up or a drag begins */
+    uint32_t press_msg;
+    int press_x, press_y;
     int unicode, indent, height, top;
     void *images[4];
     int32_t bk, fg, line;
@@ -166,14 +229,21 @@ static tree *trees;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 intptr_t GetWindowLongPtr(HWND hwnd, int index);
+uint32_t GetSysColor(int index);
+int GetSystemMetrics(int index);
+void *GetDC(HWND hwnd);
+int ReleaseDC(HWND hwnd, void *dc);
+static const win32_control tree_control;
 
+/* A new model joins its window on screen. */
 static tree *find_tree(HWND hwnd, int create)
 {
     pthread_mutex_lock(&lock);
     tree *t = trees;
     while (t && t->hwnd != hwnd)
         t = t->next;
-    if (!t && create) {
+    int made = !t && create;
+    if (made) {
         t = calloc(1, sizeof *t);
         t->hwnd = hwnd;
         t->indent = DEFAULT_INDENT;
@@ -183,6 +253,8 @@ static tree *find_tree(HWND hwnd, int create)
         trees = t;
     }
     pthread_mutex_unlock(&lock);
+    if (made)
+        win32_control_attach(hwnd, &tree_control);
     return t;
 }
 
@@ -245,6 +317,14 @@ static node *prev_visible(tree *t, node *n)
     return n->parent == &t->root ? NULL : n->parent;
 }
 
+static node *last_visible(tree *t)
+{
+    node *last = NULL;
+    for (node *v = t->root.child; v; v = next_visible(t, v))
+        last = v;
+    return last;
+}
+
 static int visible_index(tree *t, node *n)
 {
     int i = 0;
@@ -295,7 +375,7 @@ static void fill_item(tree *t, node *n, TVITEM *it)
     it->lParam = n->param;
 }
 
-static LRESULT notify_tv(tree *t, int code_a, int code_w, uint32_t action, node *old_node, node *new_node)
+static LRESULT notify_tv_at(tree *t, int code_a, int code_w, uint32_t action, node *old_node, node *new_node, int x, int y)
 {
     NMTREEVIEW nm;
     memset(&nm, 0, sizeof nm);
@@ -304,6 +384,20 @@ static LRESULT notify_tv(tree *t, int code_a, int code_w, uint32_t action, node 
     nm.action = action;
     fill_item(t, old_node, &nm.itemOld);
     fill_item(t, new_node, &nm.itemNew);
+    nm.ptDrag.x = x;
+    nm.ptDrag.y = y;
+    return win32_mono_send(t->hwnd, WM_REFLECT_NOTIFY, 0, (LPARAM)&nm);
+}
+
+static LRESULT notify_tv(tree *t, int code_a, int code_w, uint32_t action, node *old_node, node *new_node)
+{
+    return notify_tv_at(t, code_a, code_w, action, old_node, new_node, 0, 0);
+}
+
+/* A notification that is only its header (NM_CLICK, NM_DBLCLK, NM_RCLICK). */
+static LRESULT notify_code(tree *t, int code)
+{
+    NMHDR nm = { t->hwnd, 0, code };
     return win32_mono_send(t->hwnd, WM_REFLECT_NOTIFY, 0, (LPARAM)&nm);
 }
 
@@ -337,8 +431,13 @@ static void delete_node(tree *t, node *n)
         t->caret = NULL;
     if (t->drop == n)
         t->drop = NULL;
-    if (t->edit == n)
+    if (t->press == n)
+        t->press = NULL;
+    if (t->edit == n) {
         t->edit = NULL;
+        win32_control_edit_close(t->edit_box);
+        t->edit_box = NULL;
+    }
     notify_tv(t, TVN_DELETEITEMA, TVN_DELETEITEMW, 0, n, NULL);
     unlink_node(n);
     free_node(n);
@@ -518,11 +617,11 @@ static void ensure_visible(tree *t, node *n)
     }
 }
 
-static int select_caret(tree *t, node *n)
+static int select_caret(tree *t, node *n, uint32_t action)
 {
     if (n == t->caret)
         return 1;
-    if (notify_tv(t, TVN_SELCHANGINGA, TVN_SELCHANGINGW, TVC_UNKNOWN, t->caret, n))
+    if (notify_tv(t, TVN_SELCHANGINGA, TVN_SELCHANGINGW, action, t->caret, n))
         return 0;
     if (n)
         ensure_visible(t, n);
@@ -532,7 +631,7 @@ static int select_caret(tree *t, node *n)
     t->caret = n;
     if (n)
         n->state |= TVIS_SELECTED;
-    notify_tv(t, TVN_SELCHANGEDA, TVN_SELCHANGEDW, TVC_UNKNOWN, old, n);
+    notify_tv(t, TVN_SELCHANGEDA, TVN_SELCHANGEDW, action, old, n);
     return 1;
 }
 
@@ -551,6 +650,19 @@ static int has_state_image(tree *t, node *n)
     return (n->state & TVIS_STATEIMAGEMASK) != 0 || (GetWindowLongPtr(t->hwnd, GWL_STYLE) & TVS_CHECKBOXES);
 }
 
+/* Where the label starts: after the indent, the state image and the icon. */
+static int text_left(tree *t, node *n)
+{
+    return item_left(t, n) + (has_state_image(t, n) ? ICON_WIDTH : 0) + (t->images[0] ? ICON_WIDTH : 0) + 3;
+}
+
+static int text_width(tree *t, node *n)
+{
+    const char *text = n->text ? n->text : "";
+    int width = win32_text_width(t->hwnd, text);
+    return width >= 0 ? width : (int)strlen(text) * CHAR_WIDTH;
+}
+
 static int item_rect(tree *t, node *n, int text_only, RECT *r)
 {
     int i = visible_index(t, n);
@@ -562,8 +674,8 @@ static int item_rect(tree *t, node *n, int text_only, RECT *r)
     r->top = (i - t->top) * t->height;
     r->bottom = r->top + t->height;
     if (text_only) {
-        r->left = item_left(t, n) + (has_state_image(t, n) ? ICON_WIDTH : 0) + (t->images[0] ? ICON_WIDTH : 0) + 3;
-        r->right = r->left + (int)strlen(n->text ? n->text : "") * CHAR_WIDTH + 4;
+        r->left = text_left(t, n);
+        r->right = r->left + text_width(t, n) + 4;
     } else {
         r->left = 0;
         r->right = cw;
@@ -668,8 +780,13 @@ static void *begin_edit(tree *t, node *n)
     if (!valid(t, n))
         return NULL;
     t->edit = n;
-    /* The edit box is the tree's own window; its text is the label being edited. */
-    return t->hwnd;
+    /* The edit box stands over the label, as wide as the rest of the row. */
+    RECT r;
+    int x, y, w, h, cw, ch;
+    if (!item_rect(t, n, 1, &r) || !win32_mono_window_pos(t->hwnd, &x, &y, &w, &h, &cw, &ch))
+        memset(&r, 0, sizeof r), cw = 0;
+    t->edit_box = win32_control_edit(t->hwnd, r.left, r.top, cw > r.left ? cw - r.left : r.right - r.left, t->height, n->text);
+    return t->edit_box;
 }
 
 /* Ends the edit: the label typed (text, NULL when cancelled) goes to the control, which keeps it
@@ -677,9 +794,11 @@ static void *begin_edit(tree *t, node *n)
 static int end_edit(tree *t, const char *text)
 {
     node *n = t->edit;
+    HWND box = t->edit_box;
     if (!n)
         return 0;
     t->edit = NULL;
+    t->edit_box = NULL;
     NMTVDISPINFO nm;
     memset(&nm, 0, sizeof nm);
     nm.hdr.hwndFrom = t->hwnd;
@@ -697,14 +816,239 @@ static int end_edit(tree *t, const char *text)
         n->text = strdup(text);
     }
     free(buf);
+    win32_control_edit_close(box);
     return 1;
 }
+
+/* ---- On screen ---- */
+
+/* A colour the control set, or the system colour when it set none (CLR_NONE, CLR_DEFAULT). */
+static uint32_t color_or(int32_t set, int sys)
+{
+    return ((uint32_t)set >> 24) ? GetSysColor(sys) : (uint32_t)set;
+}
+
+/* One row: the +/- box in the indent, the check box, the label on its background. */
+static void draw_row(tree *t, node *n, int top, uint32_t fg, uint32_t text, uint32_t back)
+{
+    int left = item_left(t, n), mid = top + t->height / 2;
+    if ((GetWindowLongPtr(t->hwnd, GWL_STYLE) & TVS_HASBUTTONS) && (n->child || n->children) && left >= t->indent) {
+        int bx = left - t->indent + (t->indent - 9) / 2;
+        win32_draw_frame(bx, mid - 4, 9, 9, GetSysColor(COLOR_GRAYTEXT));
+        win32_draw_line(bx + 2, mid, bx + 6, mid, fg);
+        if (!(n->state & TVIS_EXPANDED))
+            win32_draw_line(bx + 4, mid - 2, bx + 4, mid + 2, fg);
+    }
+    if (has_state_image(t, n)) {
+        win32_draw_frame(left + 1, mid - 6, 13, 13, fg);
+        if (((n->state & TVIS_STATEIMAGEMASK) >> 12) >= 2) {
+            win32_draw_line(left + 4, mid, left + 6, mid + 2, fg);
+            win32_draw_line(left + 6, mid + 2, left + 10, mid - 2, fg);
+        }
+    }
+    int x = text_left(t, n), w = text_width(t, n) + 4;
+    win32_draw_fill(x, top, w, t->height, back);
+    win32_draw_text(x + 2, top, w - 2, t->height, n->text ? n->text : "", text);
+}
+
+/* The visible rows from the top one down, with NM_CUSTOMDRAW: its item stage, when the
+   prepaint answer asks for it, may leave an item to the control (CDRF_SKIPDEFAULT) or change
+   its colours. */
+static void tree_paint(HWND hwnd)
+{
+    tree *t = find_tree(hwnd, 0);
+    int x, y, w, h, cw, ch;
+    if (!t || !win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch))
+        return;
+    uint32_t bk = color_or(t->bk, COLOR_WINDOW), fg = color_or(t->fg, COLOR_WINDOWTEXT);
+    win32_draw_fill(0, 0, cw, ch, bk);
+    int rows = ch / t->height, total = 0;
+    for (node *v = t->root.child; v; v = next_visible(t, v))
+        total++;
+    if (t->top > total - rows)
+        t->top = total > rows ? total - rows : 0;
+    win32_control_scrollbar(hwnd, total, rows, t->top);
+
+    NMTVCUSTOMDRAW cd;
+    memset(&cd, 0, sizeof cd);
+    cd.hdr.hwndFrom = hwnd;
+    cd.hdr.code = NM_CUSTOMDRAW;
+    cd.dwDrawStage = CDDS_PREPAINT;
+    cd.hdc = GetDC(hwnd);
+    cd.rc.right = cw;
+    cd.rc.bottom = ch;
+    LRESULT want = win32_mono_send(hwnd, WM_REFLECT_NOTIFY, 0, (LPARAM)&cd);
+    int top = 0;
+    for (node *n = visible_at(t, t->top); n && top < ch; n = next_visible(t, n), top += t->height) {
+        int selected = (n->state & (TVIS_SELECTED | TVIS_DROPHILITED)) != 0;
+        cd.clrText = selected ? GetSysColor(COLOR_HIGHLIGHTTEXT) : fg;
+        cd.clrTextBk = selected ? GetSysColor(COLOR_HIGHLIGHT) : bk;
+        if (want & CDRF_NOTIFYITEMDRAW) {
+            cd.dwDrawStage = CDDS_ITEMPREPAINT;
+            cd.rc.top = top;
+            cd.rc.bottom = top + t->height;
+            cd.dwItemSpec = (uintptr_t)n;
+            cd.uItemState = selected ? CDIS_SELECTED : 0;
+            cd.lItemlParam = n->param;
+            cd.iLevel = level(n);
+            if (win32_mono_send(hwnd, WM_REFLECT_NOTIFY, 0, (LPARAM)&cd) & CDRF_SKIPDEFAULT)
+                continue;
+        }
+        draw_row(t, n, top, fg, cd.clrText, cd.clrTextBk);
+    }
+    ReleaseDC(hwnd, cd.hdc);
+}
+
+/* The mouse as the real control takes it: a press on the +/- box toggles the item, one on the
+   check box checks or clears it (TVS_CHECKBOXES); a release of a press elsewhere, with no drag
+   in between, sends NM_CLICK (NM_RCLICK), and a left click on an item that NM_CLICK leaves
+   alone selects it; a double click sends NM_DBLCLK, then toggles the item; a move past the
+   drag threshold with the button held sends TVN_BEGINDRAG (TVN_BEGINRDRAG); the wheel scrolls. */
+static void tree_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
+{
+    tree *t = find_tree(hwnd, 0);
+    if (!t)
+        return;
+    TVHITTESTINFO hi = { { x, y }, 0, NULL };
+    node *n = msg == WM_LBUTTONDOWN || msg == WM_RBUTTONDOWN || msg == WM_LBUTTONDBLCLK ? hit_test(t, &hi) : NULL;
+    switch (msg) {
+    case WM_LBUTTONDOWN:
+    case WM_RBUTTONDOWN:
+        t->press_msg = 0;
+        if (msg == WM_LBUTTONDOWN && (hi.flags & TVHT_ONITEMBUTTON))
+            expand(t, n, TVE_TOGGLE);
+        else if (hi.flags & TVHT_ONITEMSTATEICON) {
+            if (msg == WM_LBUTTONDOWN && (GetWindowLongPtr(hwnd, GWL_STYLE) & TVS_CHECKBOXES))
+                n->state = (n->state & ~(uint32_t)TVIS_STATEIMAGEMASK)
+                           | (((n->state & TVIS_STATEIMAGEMASK) >> 12 == 2 ? 1u : 2u) << 12);
+        } else {
+            t->press = hi.flags & (TVHT_ONITEMICON | TVHT_ONITEMLABEL) ? n : NULL;
+            t->press_msg = msg;
+            t->press_x = x;
+            t->press_y = y;
+        }
+        break;
+    case WM_LBUTTONDBLCLK:
+        t->press_msg = 0;
+        if (!notify_code(t, NM_DBLCLK) && (hi.flags & (TVHT_ONITEMICON | TVHT_ONITEMLABEL)) && valid(t, n))
+            expand(t, n, TVE_TOGGLE);
+        break;
+    case WM_MOUSEMOVE:
+        if (t->press_msg && (abs(x - t->press_x) > GetSystemMetrics(SM_CXDRAG) || abs(y - t->press_y) > GetSystemMetrics(SM_CYDRAG))) {
+            int left = t->press_msg == WM_LBUTTONDOWN;
+            t->press_msg = 0;
+            if (t->press)
+                notify_tv_at(t, left ? TVN_BEGINDRAGA : TVN_BEGINRDRAGA, left ? TVN_BEGINDRAGW : TVN_BEGINRDRAGW, 0,
+                             NULL, t->press, t->press_x, t->press_y);
+        }
+        return;
+    case WM_LBUTTONUP:
+    case WM_RBUTTONUP:
+        if (t->press_msg != msg - 1) /* the button's down message */
+            return;
+        t->press_msg = 0;
+        if (msg == WM_RBUTTONUP)
+            notify_code(t, NM_RCLICK);
+        else if (!notify_code(t, NM_CLICK) && valid(t, t->press))
+            select_caret(t, t->press, TVC_BYMOUSE);
+        break;
+    case WM_MOUSEWHEEL:
+        t->top -= (int16_t)(keys >> 16) / 120 * 3;
+        if (t->top < 0)
+            t->top = 0;
+        break;
+    }
+    win32_control_invalidate(hwnd);
+}
+
+/* The keys as the real control takes them, each sent first as TVN_KEYDOWN: the arrows, Home,
+   End and the page keys move the selection; Left collapses the item or goes to its parent,
+   Right expands it or goes to its first child. */
+static void tree_key(HWND hwnd, int vk)
+{
+    tree *t = find_tree(hwnd, 0);
+    if (!t)
+        return;
+    NMTVKEYDOWN kd;
+    memset(&kd, 0, sizeof kd);
+    kd.hdr.hwndFrom = hwnd;
+    kd.hdr.code = TVN_KEYDOWN;
+    kd.wVKey = (uint16_t)vk;
+    win32_mono_send(hwnd, WM_REFLECT_NOTIFY, 0, (LPARAM)&kd);
+    node *c = valid(t, t->caret), *n = NULL;
+    int rows = client_height(t) / t->height;
+    switch (vk) {
+    case VK_UP: n = c ? prev_visible(t, c) : t->root.child; break;
+    case VK_DOWN: n = c ? next_visible(t, c) : t->root.child; break;
+    case VK_HOME: n = t->root.child; break;
+    case VK_END: n = last_visible(t); break;
+    case VK_PRIOR:
+    case VK_NEXT:
+        n = c ? c : t->root.child;
+        for (int i = 1; i < rows && n; i++) {
+            node *m = vk == VK_PRIOR ? prev_visible(t, n) : next_visible(t, n);
+            if (!m)
+                break;
+            n = m;
+        }
+        break;
+    case VK_LEFT:
+        if (c && (c->state & TVIS_EXPANDED))
+            expand(t, c, TVE_COLLAPSE);
+        else if (c && c->parent != &t->root)
+            n = c->parent;
+        break;
+    case VK_RIGHT:
+        if (c && !(c->state & TVIS_EXPANDED))
+            expand(t, c, TVE_EXPAND);
+        else if (c)
+            n = c->child;
+        break;
+    }
+    if (n)
+        select_caret(t, n, TVC_BYKEYBOARD);
+    win32_control_invalidate(hwnd);
+}
+
+static void tree_scroll(HWND hwnd, int pos)
+{
+    tree *t = find_tree(hwnd, 0);
+    if (!t)
+        return;
+    t->top = pos;
+    win32_control_invalidate(hwnd);
+}
+
+static void tree_edit_end(HWND hwnd, const char *text)
+{
+    tree *t = find_tree(hwnd, 0);
+    if (!t)
+        return;
+    end_edit(t, text);
+    win32_control_invalidate(hwnd);
+}
+
+static const win32_control tree_control = { tree_paint, tree_mouse, tree_key, tree_scroll, tree_edit_end };
 
 /* ---- The model ---- */
 
 static int tree_message(uint32_t msg)
 {
     return (msg >= TV_FIRST && msg <= TV_FIRST + 0x45);
+}
+
+/* The messages that change what the tree shows: the window is painted again after them. */
+static int repaints(uint32_t msg)
+{
+    switch (msg) {
+    case TVM_INSERTITEMA: case TVM_INSERTITEMW: case TVM_DELETEITEM: case TVM_EXPAND:
+    case TVM_SETINDENT: case TVM_SETIMAGELIST: case TVM_SELECTITEM: case TVM_SETITEMA:
+    case TVM_SETITEMW: case TVM_EDITLABELA: case TVM_EDITLABELW: case TVM_ENDEDITLABELNOW:
+    case TVM_SORTCHILDREN: case TVM_SORTCHILDRENCB: case TVM_ENSUREVISIBLE: case TVM_SETITEMHEIGHT:
+    case TVM_SETBKCOLOR: case TVM_SETTEXTCOLOR: case TVM_SETLINECOLOR: case TVM_SETEXTENDEDSTYLE:
+        return 1;
+    }
+    return 0;
 }
 
 static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
@@ -770,10 +1114,7 @@ static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unic
         case TVGN_PREVIOUSVISIBLE: x = n && is_visible(n) ? prev_visible(t, n) : NULL; break;
         case TVGN_DROPHILITE: x = t->drop; break;
         case TVGN_CARET: x = t->caret; break;
-        case TVGN_LASTVISIBLE:
-            for (node *v = t->root.child; v; v = next_visible(t, v))
-                x = v;
-            break;
+        case TVGN_LASTVISIBLE: x = last_visible(t); break;
         }
         r = (LRESULT)x;
         break;
@@ -783,7 +1124,7 @@ static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unic
         if (lp && !n)
             break;
         if (wp == TVGN_CARET)
-            r = select_caret(t, n);
+            r = select_caret(t, n, TVC_UNKNOWN);
         else if (wp == TVGN_DROPHILITE) {
             if (t->drop)
                 t->drop->state &= ~(uint32_t)TVIS_DROPHILITED;
@@ -826,8 +1167,7 @@ static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unic
         r = t->edit ? (LRESULT)t->hwnd : 0;
         break;
     case TVM_ENDEDITLABELNOW: {
-        /* The edit box holds the label it started with: nothing types into it here. */
-        char *text = !wp && t->edit ? strdup(t->edit->text ? t->edit->text : "") : NULL;
+        char *text = !wp && t->edit ? win32_mono_window_text(t->edit_box) : NULL;
         r = end_edit(t, text);
         free(text);
         break;
@@ -908,6 +1248,8 @@ static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unic
         return 0;
     }
     *result = r;
+    if (repaints(msg))
+        win32_control_invalidate(hwnd);
     return 1;
 }
 

@@ -122,4 +122,37 @@ int win32_bitmap_size(void *hbm, int *w, int *h);
 
 /* user32 plain icons: a handle with a size. */
 void *win32_icon_create(int cx, int cy);
+
+/* ---- Control models on screen (controls.c, with managed/Controls.cs) ---- */
+
+/* What a control model does for its window on screen. A model attaches its window once, when
+   it first makes the model for it (win32_control_attach); the managed part then calls these
+   from the window's Control: paint (draw the client area with win32_draw_*), mouse (msg is
+   WM_MOUSEMOVE, WM_L/RBUTTONDOWN, -UP, -DBLCLK or WM_MOUSEWHEEL; keys the MK_* flags, with the
+   wheel's delta in the high word; x, y in client coordinates), key (a key pressed, as its
+   virtual-key code), scroll (the vertical scroll bar moved to pos) and edit_end (the label edit
+   box was left: the text typed, NULL when cancelled). Any of them may be NULL. */
+typedef struct win32_control {
+    void (*paint)(HWND hwnd);
+    void (*mouse)(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y);
+    void (*key)(HWND hwnd, int vk);
+    void (*scroll)(HWND hwnd, int pos);
+    void (*edit_end)(HWND hwnd, const char *text);
+} win32_control;
+void win32_control_attach(HWND hwnd, const win32_control *ops);
+/* Asks for the window to be painted again (after the model changed what it shows). */
+void win32_control_invalidate(HWND hwnd);
+/* Shows the window's vertical scroll bar when total rows do not fit in page rows, at pos. */
+void win32_control_scrollbar(HWND hwnd, int total, int page, int pos);
+/* The label edit box: opened over the window at x, y (w by h) holding text, it returns its own
+   window; Enter, Escape or leaving it calls the model's edit_end. Closing it calls nothing. */
+HWND win32_control_edit(HWND hwnd, int x, int y, int w, int h, const char *text);
+void win32_control_edit_close(HWND box);
+/* Drawing while a model paints (colours are COLORREFs, text UTF-8, one line, vertically
+   centred in its box), and the width of a text in the window's font (-1 when unknown). */
+void win32_draw_fill(int x, int y, int w, int h, uint32_t color);
+void win32_draw_frame(int x, int y, int w, int h, uint32_t color);
+void win32_draw_line(int x1, int y1, int x2, int y2, uint32_t color);
+void win32_draw_text(int x, int y, int w, int h, const char *text, uint32_t color);
+int win32_text_width(HWND hwnd, const char *text);
 #endif

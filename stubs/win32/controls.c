@@ -1,0 +1,133 @@
+/* Stand-in for the Windows API under Mono (comctl32's controls on screen): not part of the
+   product. Joins the control models (treeview.c, listview.c, comboex.c) to Mono's own windows:
+   a model attaches itself to a window once (win32_control_attach), and the managed part
+   (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar and label edit
+   box to the model's functions, which draw through the win32_draw_* calls below. */
+#include <stdlib.h>
+#include <pthread.h>
+#include "win32.h"
+
+typedef struct joined { HWND hwnd; const win32_control *ops; struct joined *next; } joined;
+static joined *windows;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+static const win32_control *ops_of(HWND hwnd)
+{
+    pthread_mutex_lock(&lock);
+    joined *j = windows;
+    while (j && j->hwnd != hwnd)
+        j = j->next;
+    pthread_mutex_unlock(&lock);
+    return j ? j->ops : NULL;
+}
+
+void win32_control_attach(HWND hwnd, const win32_control *ops)
+{
+    joined *j = calloc(1, sizeof *j);
+    j->hwnd = hwnd;
+    j->ops = ops;
+    pthread_mutex_lock(&lock);
+    j->next = windows;
+    windows = j;
+    pthread_mutex_unlock(&lock);
+    void *args[1] = { &hwnd };
+    win32_managed_call("Controls", "Attach", 1, args, NULL, 0);
+}
+
+/* ---- Called by the managed part ---- */
+
+void win32_control_paint(HWND hwnd)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->paint)
+        o->paint(hwnd);
+}
+
+void win32_control_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->mouse)
+        o->mouse(hwnd, msg, keys, x, y);
+}
+
+void win32_control_key(HWND hwnd, int vk)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->key)
+        o->key(hwnd, vk);
+}
+
+void win32_control_scroll(HWND hwnd, int pos)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->scroll)
+        o->scroll(hwnd, pos);
+}
+
+void win32_control_edit_end(HWND hwnd, const char *text)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->edit_end)
+        o->edit_end(hwnd, text);
+}
+
+/* ---- Calls into the managed part ---- */
+
+void win32_control_invalidate(HWND hwnd)
+{
+    void *args[1] = { &hwnd };
+    win32_managed_call("Controls", "Invalidate", 1, args, NULL, 0);
+}
+
+void win32_control_scrollbar(HWND hwnd, int total, int page, int pos)
+{
+    void *args[4] = { &hwnd, &total, &page, &pos };
+    win32_managed_call("Controls", "ScrollBar", 4, args, NULL, 0);
+}
+
+HWND win32_control_edit(HWND hwnd, int x, int y, int w, int h, const char *text)
+{
+    HWND box = NULL;
+    void *args[6] = { &hwnd, &x, &y, &w, &h, &text };
+    win32_managed_call("Controls", "Edit", 6, args, &box, sizeof box);
+    return box;
+}
+
+void win32_control_edit_close(HWND box)
+{
+    void *args[1] = { &box };
+    if (box)
+        win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
+}
+
+void win32_draw_fill(int x, int y, int w, int h, uint32_t color)
+{
+    void *args[5] = { &x, &y, &w, &h, &color };
+    win32_managed_call("Controls", "Fill", 5, args, NULL, 0);
+}
+
+void win32_draw_frame(int x, int y, int w, int h, uint32_t color)
+{
+    void *args[5] = { &x, &y, &w, &h, &color };
+    win32_managed_call("Controls", "Frame", 5, args, NULL, 0);
+}
+
+void win32_draw_line(int x1, int y1, int x2, int y2, uint32_t color)
+{
+    void *args[5] = { &x1, &y1, &x2, &y2, &color };
+    win32_managed_call("Controls", "Line", 5, args, NULL, 0);
+}
+
+void win32_draw_text(int x, int y, int w, int h, const char *text, uint32_t color)
+{
+    void *args[6] = { &x, &y, &w, &h, &text, &color };
+    win32_managed_call("Controls", "Text", 6, args, NULL, 0);
+}
+
+int win32_text_width(HWND hwnd, const char *text)
+{
+    int width = -1;
+    void *args[2] = { &hwnd, &text };
+    win32_managed_call("Controls", "TextWidth", 2, args, &width, sizeof width);
+    return width;
+}

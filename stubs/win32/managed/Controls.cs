@@ -1,0 +1,313 @@
+// Stand-in for the Windows API under Mono: the common controls on screen. Joins the stand-in's
+// control models (treeview.c, listview.c, comboex.c) to Mono's own windows: a model attaches
+// its window (Attach), whose Control then hands its paint, mouse, keys and scroll bar to the
+// model's C functions (controls.c); the model draws back through Fill, Frame, Line and Text and
+// opens the label edit box (Edit). Not part of the product.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+namespace Win32Standin
+{
+    public static class Controls
+    {
+        [DllImport("win32stub")] static extern void win32_control_paint(IntPtr hwnd);
+        [DllImport("win32stub")] static extern void win32_control_mouse(IntPtr hwnd, int msg, int keys, int x, int y);
+        [DllImport("win32stub")] static extern void win32_control_key(IntPtr hwnd, int vk);
+        [DllImport("win32stub")] static extern void win32_control_scroll(IntPtr hwnd, int pos);
+        [DllImport("win32stub")] static extern void win32_control_edit_end(IntPtr hwnd, string text);
+
+        const TextFormatFlags TextFlags = TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix |
+            TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis;
+
+        static readonly Dictionary<IntPtr, Joined> joined = new Dictionary<IntPtr, Joined>();
+        // The paint in progress, which Fill, Frame, Line and Text draw on.
+        static Graphics graphics;
+        static Font font;
+
+        // A window joined to its model: its Control's events go to the model until the handle goes.
+        sealed class Joined
+        {
+            readonly IntPtr hwnd;
+            readonly Control control;
+            VScrollBar bar;
+            // Set while the model takes a mouse event or a key: the mouse events that the control
+            // raises itself from the notifications the model sends are not new input.
+            bool busy;
+
+            internal Joined(IntPtr hwnd, Control control)
+            {
+                this.hwnd = hwnd;
+                this.control = control;
+                control.Paint += OnPaint;
+                control.MouseDown += OnMouseDown;
+                control.MouseMove += OnMouseMove;
+                control.MouseUp += OnMouseUp;
+                control.MouseWheel += OnMouseWheel;
+                control.PreviewKeyDown += OnPreviewKeyDown;
+                control.KeyDown += OnKeyDown;
+                control.HandleDestroyed += OnHandleDestroyed;
+            }
+
+            void OnHandleDestroyed(object sender, EventArgs e)
+            {
+                control.Paint -= OnPaint;
+                control.MouseDown -= OnMouseDown;
+                control.MouseMove -= OnMouseMove;
+                control.MouseUp -= OnMouseUp;
+                control.MouseWheel -= OnMouseWheel;
+                control.PreviewKeyDown -= OnPreviewKeyDown;
+                control.KeyDown -= OnKeyDown;
+                control.HandleDestroyed -= OnHandleDestroyed;
+                joined.Remove(hwnd);
+            }
+
+            void OnPaint(object sender, PaintEventArgs e)
+            {
+                graphics = e.Graphics;
+                font = control.Font;
+                try
+                {
+                    win32_control_paint(hwnd);
+                }
+                finally
+                {
+                    graphics = null;
+                    font = null;
+                }
+            }
+
+            void OnMouseDown(object sender, MouseEventArgs e)
+            {
+                int msg = e.Button == MouseButtons.Left ? 0x201 : e.Button == MouseButtons.Right ? 0x204 : 0;
+                // WM_LBUTTONDBLCLK and WM_RBUTTONDBLCLK follow their button's down message.
+                Mouse(msg != 0 && e.Clicks > 1 ? msg + 2 : msg, e, 0);
+            }
+
+            void OnMouseUp(object sender, MouseEventArgs e)
+            {
+                Mouse(e.Button == MouseButtons.Left ? 0x202 : e.Button == MouseButtons.Right ? 0x205 : 0, e, 0);
+            }
+
+            void OnMouseMove(object sender, MouseEventArgs e)
+            {
+                Mouse(0x200, e, 0);
+            }
+
+            void OnMouseWheel(object sender, MouseEventArgs e)
+            {
+                Mouse(0x20A, e, e.Delta << 16);
+            }
+
+            void Mouse(int msg, MouseEventArgs e, int wheel)
+            {
+                if (msg == 0 || busy)
+                    return;
+                MouseButtons buttons = Control.MouseButtons;
+                Keys modifiers = Control.ModifierKeys;
+                int keys = ((buttons & MouseButtons.Left) != 0 ? 0x1 : 0) | ((buttons & MouseButtons.Right) != 0 ? 0x2 : 0) |
+                    ((modifiers & Keys.Shift) != 0 ? 0x4 : 0) | ((modifiers & Keys.Control) != 0 ? 0x8 : 0) |
+                    ((buttons & MouseButtons.Middle) != 0 ? 0x10 : 0);
+                busy = true;
+                try
+                {
+                    win32_control_mouse(hwnd, msg, keys | wheel, e.X, e.Y);
+                }
+                finally
+                {
+                    busy = false;
+                }
+            }
+
+            // The arrow keys are the control's own, as a common control's WM_GETDLGCODE says.
+            void OnPreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+            {
+                if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
+                    e.IsInputKey = true;
+            }
+
+            void OnKeyDown(object sender, KeyEventArgs e)
+            {
+                if (e.Handled || busy)
+                    return;
+                busy = true;
+                try
+                {
+                    win32_control_key(hwnd, (int)e.KeyCode);
+                }
+                finally
+                {
+                    busy = false;
+                }
+            }
+
+            internal void Invalidate()
+            {
+                control.Invalidate();
+            }
+
+            internal void ScrollBar(int total, int page, int pos)
+            {
+                if (total <= page)
+                {
+                    if (bar != null)
+                        bar.Visible = false;
+                    return;
+                }
+                if (bar == null)
+                {
+                    bar = new VScrollBar();
+                    bar.Dock = DockStyle.Right;
+                    bar.Scroll += (sender, e) => win32_control_scroll(hwnd, e.NewValue);
+                    control.Controls.Add(bar);
+                }
+                bar.Maximum = total - 1;
+                bar.LargeChange = page;
+                bar.Value = Math.Max(0, Math.Min(pos, total - page));
+                bar.Visible = true;
+            }
+        }
+
+        // The label edit box: Enter keeps the text typed, Escape cancels, and leaving the box
+        // keeps it, as the common controls' edit box does; the model then closes it.
+        sealed class LabelEdit : TextBox
+        {
+            readonly IntPtr owner;
+            bool closed;
+
+            internal LabelEdit(IntPtr owner)
+            {
+                this.owner = owner;
+            }
+
+            protected override bool IsInputKey(Keys keyData)
+            {
+                return keyData == Keys.Enter || keyData == Keys.Escape || base.IsInputKey(keyData);
+            }
+
+            protected override void OnKeyDown(KeyEventArgs e)
+            {
+                if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape)
+                {
+                    e.Handled = true;
+                    End(e.KeyCode == Keys.Enter ? Text : null);
+                }
+                else
+                    base.OnKeyDown(e);
+            }
+
+            protected override void OnLostFocus(EventArgs e)
+            {
+                base.OnLostFocus(e);
+                End(Text);
+            }
+
+            void End(string text)
+            {
+                if (!closed)
+                    win32_control_edit_end(owner, text);
+            }
+
+            // Hidden at once, gone once the message that closed it is over.
+            internal void Close()
+            {
+                if (closed)
+                    return;
+                closed = true;
+                bool focused = Focused;
+                Hide();
+                if (focused && Parent != null)
+                    Parent.Focus();
+                BeginInvoke((MethodInvoker)Dispose);
+            }
+        }
+
+        public static void Attach(IntPtr hwnd)
+        {
+            Control control = Control.FromHandle(hwnd);
+            if (control != null && !joined.ContainsKey(hwnd))
+                joined[hwnd] = new Joined(hwnd, control);
+        }
+
+        public static void Invalidate(IntPtr hwnd)
+        {
+            Joined j;
+            if (joined.TryGetValue(hwnd, out j))
+                j.Invalidate();
+        }
+
+        public static void ScrollBar(IntPtr hwnd, int total, int page, int pos)
+        {
+            Joined j;
+            if (joined.TryGetValue(hwnd, out j))
+                j.ScrollBar(total, page, pos);
+        }
+
+        public static IntPtr Edit(IntPtr hwnd, int x, int y, int w, int h, IntPtr text)
+        {
+            Control owner = Control.FromHandle(hwnd);
+            if (owner == null)
+                return IntPtr.Zero;
+            LabelEdit box = new LabelEdit(hwnd);
+            box.BorderStyle = BorderStyle.FixedSingle;
+            box.Font = owner.Font;
+            box.Text = Utf8(text);
+            box.SetBounds(x, y, w, h);
+            owner.Controls.Add(box);
+            box.BringToFront();
+            box.SelectAll();
+            box.Focus();
+            return box.Handle;
+        }
+
+        public static void CloseEdit(IntPtr box)
+        {
+            LabelEdit edit = Control.FromHandle(box) as LabelEdit;
+            if (edit != null)
+                edit.Close();
+        }
+
+        public static void Fill(int x, int y, int w, int h, int color)
+        {
+            using (SolidBrush brush = new SolidBrush(ColorTranslator.FromWin32(color)))
+                graphics.FillRectangle(brush, x, y, w, h);
+        }
+
+        public static void Frame(int x, int y, int w, int h, int color)
+        {
+            using (Pen pen = new Pen(ColorTranslator.FromWin32(color)))
+                graphics.DrawRectangle(pen, x, y, w - 1, h - 1);
+        }
+
+        public static void Line(int x1, int y1, int x2, int y2, int color)
+        {
+            using (Pen pen = new Pen(ColorTranslator.FromWin32(color)))
+                graphics.DrawLine(pen, x1, y1, x2, y2);
+        }
+
+        public static void Text(int x, int y, int w, int h, IntPtr text, int color)
+        {
+            TextRenderer.DrawText(graphics, Utf8(text), font, new Rectangle(x, y, w, h), ColorTranslator.FromWin32(color), TextFlags);
+        }
+
+        public static int TextWidth(IntPtr hwnd, IntPtr text)
+        {
+            Control control = Control.FromHandle(hwnd);
+            return control == null ? -1 : TextRenderer.MeasureText(Utf8(text), control.Font, Size.Empty, TextFlags).Width;
+        }
+
+        // A UTF-8 string from C.
+        static string Utf8(IntPtr p)
+        {
+            int n = 0;
+            while (Marshal.ReadByte(p, n) != 0)
+                n++;
+            byte[] bytes = new byte[n];
+            Marshal.Copy(p, bytes, 0, n);
+            return Encoding.UTF8.GetString(bytes);
+        }
+    }
+}
