@@ -1164,7 +1164,7 @@ static int treeview_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unic
         r = (LRESULT)begin_edit(t, valid(t, (void *)lp));
         break;
     case TVM_GETEDITCONTROL:
-        r = t->edit ? (LRESULT)t->hwnd : 0;
+        r = (LRESULT)t->edit_box;
         break;
     case TVM_ENDEDITLABELNOW: {
         char *text = !wp && t->edit ? win32_mono_window_text(t->edit_box) : NULL;
