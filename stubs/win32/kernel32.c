@@ -238,42 +238,25 @@ void RtlMoveMemory(void *d, const void *s, size_t n) { memmove(d, s, (size_t)(ui
 void RtlZeroMemory(void *d, size_t n) { memset(d, 0, n); }
 void RtlFillMemory(void *d, size_t n, uint8_t c) { memset(d, c, n); }
 
-/* ---- global memory: an HGLOBAL is the block itself (malloc'd, as Marshal.AllocHGlobal's);
-   the sizes asked for are kept so that GlobalSize answers them. ---- */
+/* ---- global memory: a fixed block's HGLOBAL is the block itself (malloc'd, as
+   Marshal.AllocHGlobal's); a GMEM_MOVEABLE block's HGLOBAL is its record, which keeps its value
+   when GlobalReAlloc moves the block, as callers that pass the handle on by value expect
+   (GlobalLock gives the block). The sizes asked for are kept so that GlobalSize answers them. ---- */
 
-typedef struct gsize { void *p; size_t n; struct gsize *next; } gsize;
+typedef struct gsize { void *p; size_t n; int moveable; struct gsize *next; } gsize;
 static gsize *gsizes;
 static pthread_mutex_t glock = PTHREAD_MUTEX_INITIALIZER;
 
-static void gsize_set(void *p, size_t n)
+/* The record of h (a moveable block's handle, or a fixed block); NULL for any other. Under glock. */
+static gsize *gsize_find(void *h)
 {
-    pthread_mutex_lock(&glock);
-    gsize *g = gsizes;
-    while (g && g->p != p)
-        g = g->next;
-    if (!g) {
-        g = malloc(sizeof *g);
-        g->p = p;
-        g->next = gsizes;
-        gsizes = g;
-    }
-    g->n = n;
-    pthread_mutex_unlock(&glock);
-}
-static void gsize_drop(void *p)
-{
-    pthread_mutex_lock(&glock);
-    for (gsize **g = &gsizes; *g; g = &(*g)->next)
-        if ((*g)->p == p) {
-            gsize *d = *g;
-            *g = d->next;
-            free(d);
-            break;
-        }
-    pthread_mutex_unlock(&glock);
+    for (gsize *g = gsizes; g; g = g->next)
+        if (g->moveable ? (void *)g == h : g->p == h)
+            return g;
+    return NULL;
 }
 
-size_t GlobalSize(void *h);
+#define GMEM_MOVEABLE 0x2
 #define GMEM_ZEROINIT 0x40
 void *GlobalAlloc(uint32_t flags, int32_t n)
 {
@@ -283,47 +266,70 @@ void *GlobalAlloc(uint32_t flags, int32_t n)
         SetLastError(8);
         return NULL;
     }
-    gsize_set(p, size);
-    return p;
+    gsize *g = malloc(sizeof *g);
+    g->p = p;
+    g->n = size;
+    g->moveable = (flags & GMEM_MOVEABLE) != 0;
+    pthread_mutex_lock(&glock);
+    g->next = gsizes;
+    gsizes = g;
+    pthread_mutex_unlock(&glock);
+    return g->moveable ? (void *)g : p;
 }
 void *GlobalReAlloc(void *h, int32_t n, uint32_t flags)
 {
     size_t size = (size_t)(uint32_t)n;
-    size_t old = GlobalSize(h);
-    gsize_drop(h);
-    void *p = realloc(h, size ? size : 1);
-    if (!p) {
-        gsize_set(h, old);
-        return NULL;
+    pthread_mutex_lock(&glock);
+    gsize *g = gsize_find(h);
+    void *p = realloc(g ? g->p : h, size ? size : 1);
+    if (p && !g) {
+        g = malloc(sizeof *g);
+        g->moveable = 0;
+        g->next = gsizes;
+        gsizes = g;
     }
-    gsize_set(p, size);
-    return p;
+    if (p) {
+        g->p = p;
+        g->n = size;
+    }
+    pthread_mutex_unlock(&glock);
+    return !p ? NULL : g->moveable ? h : p;
 }
 void *GlobalFree(void *h)
 {
-    if (h) {
-        gsize_drop(h);
-        free(h);
-    }
+    if (!h)
+        return NULL;
+    pthread_mutex_lock(&glock);
+    gsize *g = gsize_find(h);
+    if (g)
+        for (gsize **at = &gsizes; *at; at = &(*at)->next)
+            if (*at == g) {
+                *at = g->next;
+                break;
+            }
+    pthread_mutex_unlock(&glock);
+    free(g ? g->p : h);
+    free(g);
     return NULL;
 }
-void *GlobalLock(void *h) { return h; }
+void *GlobalLock(void *h)
+{
+    pthread_mutex_lock(&glock);
+    gsize *g = h ? gsize_find(h) : NULL;
+    void *p = g ? g->p : h;
+    pthread_mutex_unlock(&glock);
+    return p;
+}
 int GlobalUnlock(void *h) { return 0; }
 size_t GlobalSize(void *h)
 {
     if (!h)
         return 0;
-    size_t n = 0;
-    int found = 0;
     pthread_mutex_lock(&glock);
-    for (gsize *g = gsizes; g; g = g->next)
-        if (g->p == h) {
-            n = g->n;
-            found = 1;
-            break;
-        }
+    gsize *g = gsize_find(h);
+    size_t n = g ? g->n : malloc_usable_size(h);
     pthread_mutex_unlock(&glock);
-    return found ? n : malloc_usable_size(h);
+    return n;
 }
 
 /* ---- kernel objects behind HANDLEs ---- */
