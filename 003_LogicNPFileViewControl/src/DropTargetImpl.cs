@@ -12,9 +12,7 @@ namespace LogicNP.FileViewControl
 	internal class DropTargetImpl : IOleDropTarget
 	{
 		private FileView list;
-		// A FIVDataObject; typed object so that the class loads where WPF's assemblies (which
-		// FIVDataObject's interfaces come from) do not exist.
-		private object lastDataObject;
+		private FIVDataObject lastDataObject;
 
 		internal DropTargetImpl(FileView list)
 		{
@@ -28,8 +26,8 @@ namespace LogicNP.FileViewControl
 				return o as FIVDataObject;
 			if (o is IOleDataObject)
 				return new FIVDataObject(o as IOleDataObject);
-			if (o is System.Windows.IDataObject)
-				return new FIVDataObject(o as System.Windows.IDataObject);
+			if (o is System.Windows.Forms.IDataObject)
+				return new FIVDataObject(o as System.Windows.Forms.IDataObject);
 			return null;
 		}
 
@@ -105,7 +103,7 @@ namespace LogicNP.FileViewControl
 			else
 				effects = 0;
 			list.keyState = grfKeyState;
-			list.FireFileViewDragOver((FIVDataObject)lastDataObject, ref effects, grfKeyState, client.x, client.y, item);
+			list.FireFileViewDragOver(lastDataObject, ref effects, grfKeyState, client.x, client.y, item);
 			*pdwEffect = effects & list.dragItemAttribs;
 			return Win32.S_OK;
 		}
@@ -137,7 +135,7 @@ namespace LogicNP.FileViewControl
 			uint keyState = grfKeyState | (list.dragmode == 2 ? 2u : 1u);
 			uint effects = *pdwEffect & list.dragItemAttribs;
 			list.dragItemAttribs = 0;
-			if (lastDataObject != null && list.FireFileViewDragDrop((FIVDataObject)lastDataObject, ref effects, grfKeyState, client.x, client.y, item) && target != null)
+			if (lastDataObject != null && list.FireFileViewDragDrop(lastDataObject, ref effects, grfKeyState, client.x, client.y, item) && target != null)
 			{
 				IntPtr obj = Marshal.GetComInterfaceForObject(lastDataObject, typeof(IOleDataObject));
 				target.DragEnter(obj, keyState, pt, &effects);

@@ -12,14 +12,14 @@ namespace LogicNP.FileViewControl
 	/// <summary>
 	/// DataObject allows data (clipboard or drag/drop) transfers between FIV Controls.
 	/// </summary>
-	public class FIVDataObject : IOleDataObject, System.Windows.IDataObject, System.Windows.Forms.IDataObject
+	public class FIVDataObject : IOleDataObject, System.Windows.Forms.IDataObject
 	{
 		internal const string CFSTR_SHELLIDLIST = "Shell IDList Array";
 		public const string CFSTR_FILEDESCRIPTORW = "FileGroupDescriptorW";
 		public const string CFSTR_FILEDESCRIPTORA = "FileGroupDescriptor";
 		public const string CFSTR_FILECONTENTS = "FileContents";
 
-		internal System.Windows.IDataObject dataObject;
+		internal System.Windows.Forms.IDataObject dataObject;
 		internal IOleDataObject oleDataObject;
 
 		/// <summary>
@@ -33,25 +33,19 @@ namespace LogicNP.FileViewControl
 		#region Constructors
 		internal FIVDataObject()
 		{
-			this.dataObject = new System.Windows.DataObject();
+			this.dataObject = new System.Windows.Forms.DataObject();
 			this.oleDataObject = null;
 		}
 
 		internal FIVDataObject(IOleDataObject odo)
 		{
-			this.dataObject = new System.Windows.DataObject();
+			this.dataObject = new System.Windows.Forms.DataObject();
 			this.oleDataObject = odo;	
-		}
-
-		internal FIVDataObject(System.Windows.IDataObject odo)
-		{
-			this.dataObject = odo;
-			this.oleDataObject = null;
 		}
 
 		internal FIVDataObject(System.Windows.Forms.IDataObject odo)
 		{
-			this.dataObject = new WPFDataObjectAdaptor(odo);
+			this.dataObject = odo;
 			this.oleDataObject = null;
 		}
 		#endregion
@@ -825,7 +819,7 @@ namespace LogicNP.FileViewControl
 
 		public void SetData(string format, object data, bool autoConvert)
 		{// just wrap "ourselves" and call that SetData function
-			dataObject.SetData(format, data, autoConvert);
+			dataObject.SetData(format, autoConvert, data);
 		}
 		#endregion
 
@@ -1102,13 +1096,13 @@ namespace LogicNP.FileViewControl
 		// list of FORMATETC that the DataFormatEnumerator stores
 		internal int current; 
 		internal ArrayList formats;
-		internal System.Windows.IDataObject parent;
+		internal System.Windows.Forms.IDataObject parent;
 
-		internal DataFormatEnumerator(System.Windows.IDataObject parent) : this(parent, parent.GetFormats())
+		internal DataFormatEnumerator(System.Windows.Forms.IDataObject parent) : this(parent, parent.GetFormats())
 		{
 		}
 
-		internal DataFormatEnumerator(System.Windows.IDataObject parent, string[] formats)
+		internal DataFormatEnumerator(System.Windows.Forms.IDataObject parent, string[] formats)
 		{
 			// need to save our data that we're enumerating
 			this.parent = null;

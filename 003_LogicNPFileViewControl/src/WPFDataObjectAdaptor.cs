@@ -5,8 +5,8 @@ using Microsoft.Win32;
 namespace LogicNP.FileViewControl
 {
 	/// <summary>
-	/// Adapts a Windows Forms data object to the WPF IDataObject interface so that FIVDataObject
-	/// can keep a single WPF-typed backing store whatever kind of object it receives.
+	/// Adapts a Windows Forms data object (a FIVDataObject among them) to the WPF IDataObject
+	/// interface, for the WPF side; FIVDataObject itself needs no WPF type.
 	/// </summary>
 	internal class WPFDataObjectAdaptor : System.Windows.IDataObject
 	{
