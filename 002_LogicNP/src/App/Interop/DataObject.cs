@@ -137,8 +137,11 @@ namespace App.Interop
 		 (int)ComTypes.TYMED.TYMED_ENHMF, (int)ComTypes.TYMED.TYMED_MFPICT, 
 		 (int)ComTypes.TYMED.TYMED_GDI};
 		
-		private static readonly byte[] bytesStreamLayoutStorage = 
-			new Guid(PackedStringTable.ReadPackedString(3486)).ToByteArray();
+		// Read where a serialized object is read: its GUID is a hidden string, so the wrapper
+		// still loads where only that placeholder is to be had.
+		private static byte[] bytesStreamLayoutStorage {
+			get { return new Guid(PackedStringTable.ReadPackedString(3486)).ToByteArray(); }
+		}
 
 
 		public DataObjectWrapper(IComDataObject dataSource) 

@@ -38,7 +38,9 @@ namespace LogicNP.FolderViewControl
 		internal IDataObject SystemDataObject;
 		internal IComDataObject WrappedDataObject;
 		private static readonly int[] expectedTymeds = new int[]{TYMED_HGLOBAL, TYMED_ISTREAM, TYMED_ENHMF, TYMED_MFPICT, TYMED_GDI};
-		internal static readonly byte[] SerializationMarkerBytes = new Guid(ResourceStringTable.ReadPackedString(3486)).ToByteArray();
+		// Read where an object is serialized: its GUID is a hidden string, so the data object
+		// still loads where only that placeholder is to be had.
+		internal static byte[] SerializationMarkerBytes { get { return new Guid(ResourceStringTable.ReadPackedString(3486)).ToByteArray(); } }
 		internal static readonly string FileGroupDescriptorAnsiFormat = ResourceStringTable.ReadPackedString(3559);
 		internal static readonly string FileGroupDescriptorWideFormat = ResourceStringTable.ReadPackedString(3576);
     
@@ -407,7 +409,8 @@ namespace LogicNP.FolderViewControl
 				}else
 				{
 					int len =FOVDataObject.CountStringChars(ppszFileList[i]);
-					NativeMethods.CopyAnsiString(dest, ppszFileList[i], len);
+					// The size given counts the null too (the copy stops one short of it).
+					NativeMethods.CopyAnsiString(dest, ppszFileList[i], len + 1);
 					dest = (IntPtr)((long)dest+ len); // move the pointer
 					bytes=new byte[1];
 					Marshal.Copy(bytes, 0, dest, 1); //write the null
