@@ -123,7 +123,7 @@ public class FileViewTests : IDisposable
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    struct NMLISTVIEW
+    internal struct NMLISTVIEW
     {
         public NMHDR hdr;
         public int iItem, iSubItem, uNewState, uOldState, uChanged, x, y;
@@ -131,7 +131,7 @@ public class FileViewTests : IDisposable
     }
 
     [DllImport("user32.dll", EntryPoint = "SendMessageA")]
-    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
+    internal static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
 
     [Fact]
     public void ClickingAColumnHeaderSortsByItAndAgainReverses()
@@ -223,7 +223,7 @@ public class FileViewTests : IDisposable
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    struct NMHDR
+    internal struct NMHDR
     {
         public IntPtr hwndFrom, idFrom;
         public int code;

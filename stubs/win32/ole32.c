@@ -6,6 +6,7 @@
 #include <malloc.h>
 #include <stdio.h>
 #include <time.h>
+#include <unistd.h>
 #include "win32.h"
 
 const GUID IID_IUnknown = { 0x00000000, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -72,18 +73,123 @@ HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUI
     return REGDB_E_CLASSNOTREG;
 }
 
-/* Drag and drop registration is plain: nothing drags between windows here. */
-HRESULT RegisterDragDrop(HWND hwnd, void *target) { return S_OK; }
-HRESULT RevokeDragDrop(HWND hwnd) { return S_OK; }
+/* Drag and drop: the IDropTarget each window registered, and DoDragDrop's modal loop. The loop
+   follows the pointer, the buttons and keys as Mono's X driver knows them and the window under
+   the pointer (managed/Dragging.cs, which lets Mono handle its messages meanwhile and keeps the
+   mouse and keys from the windows); it asks the source whether to go on and gives it feedback,
+   and calls the target registered for the window under the pointer, or for its nearest ancestor
+   that has one, with the key state and screen point. A target is held without a reference of
+   its own: when a managed target's count drops from native code, Mono leaves a handle to it
+   behind that fails the unload of its application domain; the controls keep their targets for
+   as long as they are registered. */
+#define DRAGDROP_S_DROP 0x00040100
 #define DRAGDROP_S_CANCEL 0x00040101
-HRESULT DoDragDrop(void *data, void *source, uint32_t ok, uint32_t *effect)
+#define DRAGDROP_E_NOTREGISTERED ((HRESULT)0x80040100)
+#define DRAGDROP_E_ALREADYREGISTERED ((HRESULT)0x80040101)
+#define VTBL(obj, i) ((*(void ***)(obj))[i])
+typedef struct { int32_t x, y; } POINTL;
+typedef HRESULT (*leave_fn)(void *);
+typedef HRESULT (*enter_fn)(void *, void *, uint32_t, POINTL, uint32_t *);
+typedef HRESULT (*over_fn)(void *, uint32_t, POINTL, uint32_t *);
+typedef HRESULT (*continue_fn)(void *, int32_t, uint32_t);
+typedef HRESULT (*feedback_fn)(void *, uint32_t);
+static struct { HWND hwnd; void *target; } *drop_targets;
+static int drop_target_count;
+
+static int drop_target_index(HWND hwnd)
 {
-    if (effect)
-        *effect = 0;
-    return DRAGDROP_S_CANCEL;
+    for (int i = 0; i < drop_target_count; i++)
+        if (drop_targets[i].hwnd == hwnd)
+            return i;
+    return -1;
 }
 
-/* STGMEDIUM: tymed, handle, pUnkForRelease. TYMED_HGLOBAL (1) blocks are GlobalAlloc's (malloc). */
+HRESULT RegisterDragDrop(HWND hwnd, void *target)
+{
+    if (!hwnd || !target)
+        return E_INVALIDARG;
+    if (drop_target_index(hwnd) >= 0)
+        return DRAGDROP_E_ALREADYREGISTERED;
+    drop_targets = realloc(drop_targets, sizeof *drop_targets * (size_t)(drop_target_count + 1));
+    drop_targets[drop_target_count].hwnd = hwnd;
+    drop_targets[drop_target_count++].target = target;
+    return S_OK;
+}
+
+HRESULT RevokeDragDrop(HWND hwnd)
+{
+    int i = drop_target_index(hwnd);
+    if (i < 0)
+        return DRAGDROP_E_NOTREGISTERED;
+    drop_targets[i] = drop_targets[--drop_target_count];
+    return S_OK;
+}
+
+/* The target registered for hwnd or its nearest ancestor, NULL where none is. */
+static void *drop_target_at(HWND hwnd)
+{
+    for (; hwnd; hwnd = win32_mono_parent(hwnd)) {
+        int i = drop_target_index(hwnd);
+        if (i >= 0)
+            return drop_targets[i].target;
+    }
+    return NULL;
+}
+
+HRESULT DoDragDrop(void *data, void *source, uint32_t ok, uint32_t *effect)
+{
+    if (!data || !source || !effect)
+        return E_INVALIDARG;
+    void *target = NULL;
+    uint32_t keys = 0, chosen = 0;
+    POINTL pt = { 0, 0 };
+    HRESULT hr;
+    for (;;) {
+        int x = 0, y = 0, k = 0;
+        uint8_t escape = 0;
+        HWND under = NULL;
+        void *args[4] = { &x, &y, &k, &escape };
+        if (!win32_managed_call("Dragging", "Poll", 4, args, &under, sizeof under)) {
+            hr = DRAGDROP_S_CANCEL;
+            break;
+        }
+        keys = (uint32_t)k;
+        pt.x = x;
+        pt.y = y;
+        hr = ((continue_fn)VTBL(source, 3))(source, escape, keys);
+        if (hr != S_OK)
+            break;
+        void *now = drop_target_at(under);
+        chosen = ok;
+        if (now != target) {
+            if (target)
+                ((leave_fn)VTBL(target, 5))(target); /* DragLeave */
+            target = now;
+            if (target)
+                ((enter_fn)VTBL(target, 3))(target, data, keys, pt, &chosen);
+        } else if (target)
+            ((over_fn)VTBL(target, 4))(target, keys, pt, &chosen);
+        if (!target)
+            chosen = 0;
+        ((feedback_fn)VTBL(source, 4))(source, chosen);
+        usleep(10000);
+    }
+    if (target && hr == DRAGDROP_S_DROP && chosen) {
+        chosen = ok;
+        ((enter_fn)VTBL(target, 6))(target, data, keys, pt, &chosen); /* Drop */
+    } else {
+        if (target)
+            ((leave_fn)VTBL(target, 5))(target);
+        chosen = 0;
+        if (hr == DRAGDROP_S_DROP)
+            hr = DRAGDROP_S_CANCEL;
+    }
+    *effect = chosen;
+    return hr;
+}
+
+/* STGMEDIUM: tymed, handle, pUnkForRelease. TYMED_HGLOBAL (1) blocks are GlobalAlloc's. */
+void *GlobalFree(void *h);
 typedef struct { uint32_t tymed; void *handle; void **unk; } STGMEDIUM;
 void ReleaseStgMedium(STGMEDIUM *m)
 {
@@ -93,7 +199,7 @@ void ReleaseStgMedium(STGMEDIUM *m)
         uint32_t (*release)(void *) = (uint32_t (*)(void *))((void **)*m->unk)[2];
         release(m->unk);
     } else if (m->tymed == 1)
-        free(m->handle);
+        GlobalFree(m->handle);
     m->tymed = 0;
     m->handle = NULL;
     m->unk = NULL;

@@ -20,6 +20,8 @@
 static const GUID IID_IShellFolder = { 0x000214E6, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID IID_IShellFolder2 = { 0x93F2F68C, 0x1D1B, 0x11D3, { 0xA3, 0x0E, 0x00, 0xC0, 0x4F, 0x79, 0xAB, 0xD1 } };
 static const GUID IID_IEnumIDList = { 0x000214F2, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IDataObject = { 0x0000010E, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+static const GUID IID_IDropTarget = { 0x00000122, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
 static const GUID FMTID_Storage = { 0xB725F130, 0x47EF, 0x101A, { 0xA5, 0xF1, 0x02, 0x60, 0x8C, 0x9E, 0xEB, 0xAC } };
 
 #define KIND_ROOT 0x1F /* a desktop child: its name is an absolute path */
@@ -654,11 +656,14 @@ static HRESULT f_compare(Folder *self, int32_t lparam, const uint8_t *p1, const 
     return (HRESULT)(uint16_t)(int16_t)c;
 }
 
+static void *drop_target_new(const char *dir);
+/* The folder's view objects: its drop target alone. */
 static HRESULT f_create_view(Folder *self, HWND owner, const GUID *iid, void **ppv)
 {
-    if (ppv)
-        *ppv = NULL;
-    return E_NOTIMPL;
+    if (!ppv)
+        return E_POINTER;
+    *ppv = win32_guid_eq(iid, &IID_IDropTarget) ? drop_target_new(self->path) : NULL;
+    return *ppv ? S_OK : E_NOINTERFACE;
 }
 
 static HRESULT f_attributes(Folder *self, uint32_t cidl, const uint8_t **apidl, uint32_t *inout)
@@ -809,23 +814,30 @@ static char *free_name(const char *dir, const char *name)
     }
 }
 
-static HRESULT paste_into(const char *dir)
+/* Copies the paths into dir, or moves them (cut), each under a free name there. */
+static int transfer(const char *dir, char **paths, int count, int cut)
 {
-    pthread_mutex_lock(&clip_lock);
-    int err = clip_count ? 0 : ENOENT;
-    for (int i = 0; i < clip_count && !err; i++) {
-        char *target = free_name(dir, base_name(clip[i]));
-        int folder = is_dir(clip[i]);
-        if (clip_cut && rename(clip[i], target) == 0)
-            win32_shell_notify(folder ? 0x20000 : 0x1, clip[i], target); /* SHCNE_RENAMEFOLDER/ITEM */
-        else if (!clip_cut || errno == EXDEV) {
-            err = copy_tree(clip[i], target);
-            if (!err && clip_cut)
-                err = remove_tree(clip[i]);
+    int err = 0;
+    for (int i = 0; i < count && !err; i++) {
+        char *target = free_name(dir, base_name(paths[i]));
+        int folder = is_dir(paths[i]);
+        if (cut && rename(paths[i], target) == 0)
+            win32_shell_notify(folder ? 0x20000 : 0x1, paths[i], target); /* SHCNE_RENAMEFOLDER/ITEM */
+        else if (!cut || errno == EXDEV) {
+            err = copy_tree(paths[i], target);
+            if (!err && cut)
+                err = remove_tree(paths[i]);
         } else
             err = errno;
         free(target);
     }
+    return err;
+}
+
+static HRESULT paste_into(const char *dir)
+{
+    pthread_mutex_lock(&clip_lock);
+    int err = clip_count ? transfer(dir, clip, clip_count, clip_cut) : ENOENT;
     if (!err && clip_cut) {
         for (int i = 0; i < clip_count; i++)
             free(clip[i]);
@@ -1013,13 +1025,185 @@ static HRESULT qi_flags(Items *self, uint32_t *flags)
 }
 static const void *query_info_vtbl[] = { qi_qi, it_addref, it_release, qi_tip, qi_flags };
 
+/* ---- drag and drop: the items' data object, which gives their paths as a file drop (in the
+   clipboard format Mono numbers CF_HDROP by, as the managed data objects ask by Mono's numbers),
+   and a folder's drop target, which copies the dropped paths into the folder or moves them ---- */
+
+typedef struct { uint16_t cf; void *ptd; uint32_t aspect; int32_t index; uint32_t tymed; } FORMATETC;
+typedef struct { uint32_t tymed; void *handle; void *unk; } STGMEDIUM;
+typedef struct { uint32_t files; int32_t x, y; int32_t nc, wide; } DROPFILES;
+typedef struct { int32_t x, y; } POINTL;
+#define TYMED_HGLOBAL 1
+#define DV_E_FORMATETC ((HRESULT)0x80040064)
+#define OLE_E_ADVISENOTSUPPORTED ((HRESULT)0x80040003)
+#define DROPEFFECT_COPY 1u
+#define DROPEFFECT_MOVE 2u
+#define MK_SHIFT 0x4u
+#define MK_CONTROL 0x8u
+
+static uint16_t file_drop_format(void)
+{
+    static int cf;
+    if (!cf)
+        win32_managed_call("Dragging", "FileDropFormat", 0, NULL, &cf, sizeof cf);
+    return (uint16_t)cf;
+}
+
+static HRESULT do_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IDataObject, NULL, NULL); }
+static HRESULT do_query(Items *self, const FORMATETC *f)
+{
+    return f && f->cf == file_drop_format() && (f->tymed & TYMED_HGLOBAL) ? S_OK : DV_E_FORMATETC;
+}
+void *GlobalAlloc(uint32_t flags, int32_t n);
+static HRESULT do_get(Items *self, const FORMATETC *f, STGMEDIUM *m)
+{
+    if (!m)
+        return E_POINTER;
+    if (do_query(self, f) != S_OK)
+        return DV_E_FORMATETC;
+    size_t size = sizeof(DROPFILES) + 1;
+    for (int i = 0; i < self->count; i++)
+        size += strlen(self->paths[i]) + 1;
+    DROPFILES *drop = GlobalAlloc(0x40 /* GMEM_ZEROINIT */, (int32_t)size);
+    drop->files = sizeof(DROPFILES);
+    char *p = (char *)(drop + 1);
+    for (int i = 0; i < self->count; i++)
+        p = stpcpy(p, self->paths[i]) + 1;
+    m->tymed = TYMED_HGLOBAL;
+    m->handle = drop;
+    m->unk = NULL;
+    return S_OK;
+}
+static HRESULT do_get_here(Items *self, const FORMATETC *f, STGMEDIUM *m) { return E_NOTIMPL; }
+static HRESULT do_canonical(Items *self, const FORMATETC *in, FORMATETC *out) { return E_NOTIMPL; }
+static HRESULT do_set(Items *self, const FORMATETC *f, STGMEDIUM *m, int release) { return E_NOTIMPL; }
+static HRESULT do_enum(Items *self, uint32_t direction, void **out)
+{
+    if (out)
+        *out = NULL;
+    return E_NOTIMPL;
+}
+static HRESULT do_advise(Items *self, const FORMATETC *f, uint32_t advf, void *sink, uint32_t *conn) { return OLE_E_ADVISENOTSUPPORTED; }
+static HRESULT do_unadvise(Items *self, uint32_t conn) { return OLE_E_ADVISENOTSUPPORTED; }
+static HRESULT do_enum_advise(Items *self, void **out) { return OLE_E_ADVISENOTSUPPORTED; }
+static const void *data_object_vtbl[] = { do_qi, it_addref, it_release, do_get, do_get_here, do_query, do_canonical, do_set, do_enum,
+                                          do_advise, do_unadvise, do_enum_advise };
+
+/* A folder's drop target: its one path is the folder (the desktop's own directory for the
+   desktop); the dropped paths are read from the data object's file drop. */
+uint32_t DragQueryFile(void *hdrop, uint32_t index, char *out, uint32_t cch);
+void ReleaseStgMedium(STGMEDIUM *m);
+typedef HRESULT (*get_data_fn)(void *, const FORMATETC *, STGMEDIUM *);
+static char **dropped_paths(void *data, int *count)
+{
+    FORMATETC f = { file_drop_format(), NULL, 1 /* DVASPECT_CONTENT */, -1, TYMED_HGLOBAL };
+    STGMEDIUM m = { 0, NULL, NULL };
+    *count = 0;
+    if (!data || ((get_data_fn)(*(void ***)data)[3])(data, &f, &m) != S_OK || !m.handle)
+        return NULL;
+    uint32_t n = DragQueryFile(m.handle, 0xFFFFFFFFu, NULL, 0);
+    char **paths = calloc(n ? n : 1, sizeof(char *));
+    for (uint32_t i = 0; i < n; i++) {
+        char buf[4096];
+        DragQueryFile(m.handle, i, buf, sizeof buf);
+        paths[(*count)++] = win32_unix_path(buf);
+    }
+    ReleaseStgMedium(&m);
+    return paths;
+}
+
+static void drop_forget(Items *self)
+{
+    for (int i = 1; i < self->count; i++)
+        free(self->paths[i]);
+    self->count = 1;
+}
+
+static void drop_read(Items *self, void *data)
+{
+    int n;
+    char **paths = dropped_paths(data, &n);
+    drop_forget(self);
+    self->paths = realloc(self->paths, sizeof(char *) * (size_t)(n + 1));
+    for (int i = 0; i < n; i++)
+        self->paths[self->count++] = paths[i];
+    free(paths);
+}
+
+/* Ctrl copies, Shift moves, else a copy where the source allows it; nothing is dropped into
+   itself or below itself, nor moved to the folder it is in, nor copied there unless Ctrl asks. */
+static uint32_t drop_effect(Items *self, uint32_t keys, uint32_t ok)
+{
+    const char *dir = self->paths[0];
+    uint32_t effect = (keys & MK_CONTROL) ? DROPEFFECT_COPY : (keys & MK_SHIFT) ? DROPEFFECT_MOVE : (ok & DROPEFFECT_COPY) ? DROPEFFECT_COPY : DROPEFFECT_MOVE;
+    if (self->count < 2 || !is_dir(dir))
+        return 0;
+    for (int i = 1; i < self->count; i++) {
+        const char *p = self->paths[i], *slash = strrchr(p, '/');
+        size_t n = strlen(p), parent = slash == p ? 1 : (size_t)(slash - p);
+        if (!strncmp(dir, p, n) && (!dir[n] || dir[n] == '/' || n == 1))
+            return 0; /* the folder itself, or one below it */
+        if (strlen(dir) == parent && !strncmp(p, dir, parent) && !(keys & MK_CONTROL))
+            return 0; /* already there */
+    }
+    return effect & ok;
+}
+
+static HRESULT dt_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IDropTarget, NULL, NULL); }
+static HRESULT dt_enter(Items *self, void *data, uint32_t keys, POINTL pt, uint32_t *effect)
+{
+    if (!effect)
+        return E_INVALIDARG;
+    drop_read(self, data);
+    *effect = drop_effect(self, keys, *effect);
+    return S_OK;
+}
+static HRESULT dt_over(Items *self, uint32_t keys, POINTL pt, uint32_t *effect)
+{
+    if (!effect)
+        return E_INVALIDARG;
+    *effect = drop_effect(self, keys, *effect);
+    return S_OK;
+}
+static HRESULT dt_leave(Items *self)
+{
+    drop_forget(self);
+    return S_OK;
+}
+static HRESULT dt_drop(Items *self, void *data, uint32_t keys, POINTL pt, uint32_t *effect)
+{
+    if (!effect)
+        return E_INVALIDARG;
+    drop_read(self, data);
+    *effect = drop_effect(self, keys, *effect);
+    int err = *effect ? transfer(self->paths[0], self->paths + 1, self->count - 1, *effect == DROPEFFECT_MOVE) : 0;
+    drop_forget(self);
+    return err ? HRESULT_FROM_WIN32(win32_error_from_errno(err)) : S_OK;
+}
+static const void *drop_target_vtbl[] = { dt_qi, it_addref, it_release, dt_enter, dt_over, dt_leave, dt_drop };
+
+static void *drop_target_new(const char *dir)
+{
+    Items *it = items_new(drop_target_vtbl, NULL, 0, NULL);
+    it->paths[it->count++] = *dir ? strdup(dir) : desktop_dir();
+    return it;
+}
+
 static HRESULT f_ui_object(Folder *self, HWND owner, uint32_t cidl, const uint8_t **apidl, const GUID *iid, uint32_t *reserved, void **ppv)
 {
     if (!ppv)
         return E_POINTER;
     *ppv = NULL;
+    if (win32_guid_eq(iid, &IID_IDropTarget) && cidl == 1 && apidl) {
+        char *path = win32_pidl_path(self->path, apidl[0]);
+        if (is_dir(path))
+            *ppv = drop_target_new(path);
+        free(path);
+        return *ppv ? S_OK : E_NOINTERFACE;
+    }
     const void *vtbl = win32_guid_eq(iid, &IID_IContextMenu) || win32_guid_eq(iid, &IID_IContextMenu2) || win32_guid_eq(iid, &IID_IContextMenu3)
-        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl : NULL;
+        ? context_menu_vtbl : win32_guid_eq(iid, &IID_IQueryInfo) && cidl == 1 ? query_info_vtbl
+        : win32_guid_eq(iid, &IID_IDataObject) ? data_object_vtbl : NULL;
     if (!vtbl || !cidl || !apidl)
         return vtbl ? E_INVALIDARG : E_NOINTERFACE;
     *ppv = items_new(vtbl, self->path, cidl, apidl);
@@ -1670,10 +1854,12 @@ HRESULT DllGetVersion(DLLVERSIONINFO *v)
 /* No dialog on this host: the user is taken to have cancelled. */
 void *SHBrowseForFolder(void *bi) { return NULL; }
 
-/* DROPFILES: offset of the file list, point, nc flag, wide flag; then NUL-separated names. */
-typedef struct { uint32_t files; int32_t x, y; int32_t nc, wide; } DROPFILES;
-uint32_t DragQueryFile(const DROPFILES *drop, uint32_t index, char *out, uint32_t cch)
+/* DROPFILES (above): offset of the file list, point, nc flag, wide flag; then NUL-separated
+   names. hdrop is its HGLOBAL. */
+void *GlobalLock(void *h);
+uint32_t DragQueryFile(void *hdrop, uint32_t index, char *out, uint32_t cch)
 {
+    const DROPFILES *drop = GlobalLock(hdrop);
     if (!drop)
         return 0;
     const uint8_t *p = (const uint8_t *)drop + drop->files;
