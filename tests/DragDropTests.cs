@@ -87,6 +87,10 @@ namespace Tests
         static extern int XFlush(IntPtr display);
         [DllImport("libX11.so.6")]
         static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")]
+        static extern bool XQueryPointer(IntPtr display, IntPtr window, out IntPtr root, out IntPtr child, out int rootX, out int rootY, out int x, out int y, out uint mask);
         [DllImport("libXtst.so.6")]
         static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
         [DllImport("libXtst.so.6")]
@@ -96,11 +100,15 @@ namespace Tests
 
         // The left button pressed at from, the drag started (startDrag sends the control its
         // model's drag-start notification and returns when the drag is over), the pointer moved
-        // onto to in steps and the button released there. A drag loop still running 20 s later is
-        // ended with Escape and fails the test; one that does not end then either ends the run.
+        // onto to in steps and the button released there; then the pointer goes back where it was.
+        // A drag loop still running 20 s later is ended with Escape and fails the test; one that
+        // does not end then either ends the run.
         private static void Drag(Point from, Point to, Action startDrag)
         {
-            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            IntPtr display = XOpenDisplay(IntPtr.Zero), root, child;
+            int x, y, unused;
+            uint mask;
+            XQueryPointer(display, XDefaultRootWindow(display), out root, out child, out x, out y, out unused, out unused, out mask);
             XTestFakeMotionEvent(display, -1, from.X, from.Y, IntPtr.Zero);
             XTestFakeButtonEvent(display, 1, true, IntPtr.Zero);
             XFlush(display);
@@ -138,6 +146,7 @@ namespace Tests
                 over.Set();
                 user.Join();
             }
+            XTestFakeMotionEvent(display, -1, x, y, IntPtr.Zero);
             XCloseDisplay(display);
             Pump();
             Assert.False(late, "the drag loop did not end when the button was released");
