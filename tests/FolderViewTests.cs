@@ -152,6 +152,9 @@ namespace Tests
             });
         }
 
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
+
         [Fact]
         public void PopupContextMenuOffersTheShellVerbsOfTheNode()
         {
@@ -164,6 +167,8 @@ namespace Tests
                 {
                     node = e.Node.Path;
                     verbs = Enumerable.Range(0, e.ShellMenu.ItemCount).Select(i => e.ShellMenu.GetItem(i).CommandStr).ToList();
+                    // The menu pops up next, modal; the user dismisses it with Escape.
+                    PostMessage(view.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)0x1B /* VK_ESCAPE */, IntPtr.Zero);
                 };
 
                 view.GetNode(At("alpha"), true).DisplayShellMenu(new System.Drawing.Point(1, 1));

@@ -570,7 +570,7 @@ int IntersectRect(RECT *d, const RECT *a, const RECT *b)
 }
 int PtInRect(const RECT *r, POINT p) { return p.x >= r->left && p.x < r->right && p.y >= r->top && p.y < r->bottom; }
 
-/* ---- menus: a model the code fills and reads back; TrackPopupMenu picks nothing ---- */
+/* ---- menus: a model the code fills and reads back; TrackPopupMenu shows it as a plain popup ---- */
 
 #define MF_BYPOSITION 0x400
 #define MF_POPUP 0x10
@@ -930,10 +930,20 @@ int GetMenuInfo(void *h, MENUINFO *mi)
     return 1;
 }
 
-/* No one picks from a menu on this host: as when the user dismisses it. */
+/* The menu as a plain popup of the managed part (Menus.Track) at the screen point, modal until
+   the user picks an item or dismisses it: the chosen id is returned with TPM_RETURNCMD, else
+   posted to the owner as WM_COMMAND; 0 when dismissed. */
 int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int reserved, HWND hwnd, const RECT *r)
 {
-    return 0;
+    int chosen = 0;
+    void *args[4] = { &h, &hwnd, &x, &y };
+    if (!valid_menu(h) || !win32_managed_call("Menus", "Track", 4, args, &chosen, sizeof chosen))
+        return 0;
+    if (flags & 0x100) /* TPM_RETURNCMD */
+        return chosen;
+    if (chosen)
+        PostMessage(hwnd, 0x111 /* WM_COMMAND */, (WPARAM)(uint16_t)chosen, 0);
+    return chosen != 0;
 }
 
 /* ---- window text and system parameters ---- */
