@@ -1411,8 +1411,8 @@ static HRESULT create_link(int url, const GUID *iid, void **ppv)
 static HRESULT create_shelllink(const GUID *iid, void **ppv) { return create_link(0, iid, ppv); }
 static HRESULT create_internetshortcut(const GUID *iid, void **ppv) { return create_link(1, iid, ppv); }
 
-/* ---- The progress dialog object: the state of a dialog that has no window on this host; no
-   user can press its Cancel button. ---- */
+/* ---- The progress dialog object: its state, shown while it is started in a plain window of
+   the managed part (Progress) whose Cancel button makes HasUserCancelled true. ---- */
 
 static const GUID CLSID_ProgressDialog = { 0xF8383852, 0xFCD3, 0x11d1, { 0xA6, 0xB9, 0x00, 0x60, 0x97, 0xDF, 0x5B, 0xD4 } };
 static const GUID IID_IProgressDialog = { 0xEBBC7C04, 0x315E, 0x11d2, { 0xB6, 0x2F, 0x00, 0x60, 0x97, 0xDF, 0x5B, 0xD4 } };
@@ -1427,7 +1427,24 @@ typedef struct {
     uint64_t completed, total;
     uint32_t timer_start;
     char *title, *cancel_msg, *lines[3];
+    HWND window;
 } progress;
+
+/* The title, lines and progress into the dialog's window, when it shows. */
+static void progress_show(progress *d)
+{
+    void *args[7] = { &d->window, &d->title, &d->lines[0], &d->lines[1], &d->lines[2], &d->completed, &d->total };
+    if (d->window)
+        win32_managed_call("Progress", "Update", 7, args, NULL, 0);
+}
+
+static void progress_close(progress *d)
+{
+    void *args[1] = { &d->window };
+    if (d->window)
+        win32_managed_call("Progress", "Close", 1, args, NULL, 0);
+    d->window = NULL;
+}
 
 static HRESULT pd_qi(progress *d, const GUID *iid, void **ppv)
 {
@@ -1448,6 +1465,7 @@ static uint32_t pd_release_obj(progress *d)
 {
     int r = __sync_sub_and_fetch(&d->refs, 1);
     if (r == 0) {
+        progress_close(d);
         free(d->title);
         free(d->cancel_msg);
         for (int i = 0; i < 3; i++)
@@ -1476,6 +1494,9 @@ static HRESULT pd_start(void *p, HWND parent, void *modeless, uint32_t flags, vo
     d->started = 1;
     d->flags = flags;
     d->timer_start = GetTickCount();
+    void *args[1] = { &flags };
+    win32_managed_call("Progress", "Show", 1, args, &d->window, sizeof d->window);
+    progress_show(d);
     return S_OK;
 }
 
@@ -1485,12 +1506,24 @@ static HRESULT pd_stop(void *p)
     if (!d->started)
         return E_FAIL;
     d->started = 0;
+    progress_close(d);
     return S_OK;
 }
 
-static HRESULT pd_settitle(void *p, const WCHAR *title) { set_wide(&PD(p)->title, title); return S_OK; }
+static HRESULT pd_settitle(void *p, const WCHAR *title)
+{
+    set_wide(&PD(p)->title, title);
+    progress_show(PD(p));
+    return S_OK;
+}
 static HRESULT pd_setanimation(void *p, void *instance, uint32_t id) { PD(p)->animation = id; return instance ? S_OK : E_INVALIDARG; }
-static int pd_cancelled(void *p) { return 0; }
+static int pd_cancelled(void *p)
+{
+    progress *d = PD(p);
+    int cancelled = 0;
+    void *args[1] = { &d->window };
+    return d->window && win32_managed_call("Progress", "Cancelled", 1, args, &cancelled, sizeof cancelled) && cancelled;
+}
 
 static HRESULT pd_setprogress64(void *p, uint64_t completed, uint64_t total)
 {
@@ -1499,6 +1532,7 @@ static HRESULT pd_setprogress64(void *p, uint64_t completed, uint64_t total)
         return E_INVALIDARG;
     d->completed = completed;
     d->total = total;
+    progress_show(d);
     return S_OK;
 }
 
@@ -1509,6 +1543,7 @@ static HRESULT pd_setline(void *p, uint32_t line, const WCHAR *text, int compact
     if (line < 1 || line > 3)
         return E_INVALIDARG;
     set_wide(&PD(p)->lines[line - 1], text);
+    progress_show(PD(p));
     return S_OK;
 }
 
@@ -1525,7 +1560,7 @@ static HRESULT pd_timer(void *p, uint32_t action, void *reserved)
 static const void *progress_vtbl[] = { pd_qi_v, pd_addref, pd_release, pd_start, pd_stop, pd_settitle, pd_setanimation,
     pd_cancelled, pd_setprogress, pd_setprogress64, pd_setline, pd_setcancelmsg, pd_timer };
 
-/* IOleWindow: the dialog has no window here. */
+/* IOleWindow: the dialog's window while it is started. */
 #define PDW(p) ((progress *)((char *)(p) - offsetof(progress, window_vtbl)))
 static HRESULT pw_qi(void *p, const GUID *iid, void **ppv) { return pd_qi(PDW(p), iid, ppv); }
 static uint32_t pw_addref(void *p) { return (uint32_t)__sync_add_and_fetch(&PDW(p)->refs, 1); }
@@ -1535,8 +1570,8 @@ static HRESULT pw_getwindow(void *p, HWND *hwnd)
 {
     if (!hwnd)
         return E_POINTER;
-    *hwnd = NULL;
-    return E_FAIL;
+    *hwnd = PDW(p)->window;
+    return *hwnd ? S_OK : E_FAIL;
 }
 
 static HRESULT pw_help(void *p, int enter) { return E_NOTIMPL; }

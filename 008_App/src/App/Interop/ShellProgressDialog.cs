@@ -245,8 +245,7 @@ namespace App.Interop {
 				if(win != null) {
 					IntPtr result = IntPtr.Zero;
 					int hr = win.GetWindow(ref result);
-					int ret = Marshal.ReleaseComObject(win);
-					win = null;
+					// win is pdObj's own wrapper, released with it in ReleaseObj.
 					return result;
 				}
 			}
