@@ -488,6 +488,9 @@ public class FileViewTests : IDisposable
         Assert.True(background);
     }
 
+    [DllImport("user32.dll")]
+    private static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
+
     [Fact]
     public void ItemsAddedToTheMenuRaiseCustomContextMenuItemSelect()
     {
@@ -500,11 +503,9 @@ public class FileViewTests : IDisposable
             ShellMenuItem added = e.ShellMenu.AddItem("Custom command");
             id = added.ID;
             Assert.Equal(id, e.ShellMenu.FindItem("custom").ID);
-            // The background menu takes IDs from 1000 up as custom commands. The stand-in's
-            // popup picks nothing yet, so the test raises what a pick of a custom ID raises.
-            Assert.True(id >= 1000, "id " + id);
-            typeof(FileView).GetMethod("FireCustomContextMenuItemSelectInt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(view, new object[] { 0, id, added.CommandStr });
+            // The menu pops up next, modal; the user picks its last item, the one added.
+            PostMessage(view.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)0x26 /* VK_UP */, IntPtr.Zero);
+            PostMessage(view.Handle, 0x100, (IntPtr)0x0D /* VK_RETURN */, IntPtr.Zero);
         };
 
         view.DisplayBackgroundMenu(new System.Drawing.Point(5, 5));
