@@ -1,8 +1,10 @@
 /* Stand-in for the Windows API under Mono (comctl32's controls on screen): not part of the
    product. Joins the control models (treeview.c, listview.c, comboex.c) to Mono's own windows:
    a model attaches itself to a window once (win32_control_attach), and the managed part
-   (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar and label edit
-   box to the model's functions, which draw through the win32_draw_* calls below. */
+   (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar, label edit box
+   and size to the model's functions, which draw through the win32_draw_* calls below; a model
+   may also open a lasting text box and a popup window (a combo box's edit child and dropped
+   list). */
 #include <stdlib.h>
 #include <pthread.h>
 #include "win32.h"
@@ -71,6 +73,13 @@ void win32_control_edit_end(HWND hwnd, const char *text)
         o->edit_end(hwnd, text);
 }
 
+void win32_control_size(HWND hwnd)
+{
+    const win32_control *o = ops_of(hwnd);
+    if (o && o->size)
+        o->size(hwnd);
+}
+
 /* ---- Calls into the managed part ---- */
 
 void win32_control_invalidate(HWND hwnd)
@@ -98,6 +107,25 @@ void win32_control_edit_close(HWND box)
     void *args[1] = { &box };
     if (box)
         win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
+}
+
+/* A window the managed part opens at x, y of hwnd (w by h): the text box or the popup. */
+static HWND open_window(const char *method, HWND hwnd, int x, int y, int w, int h)
+{
+    HWND opened = NULL;
+    void *args[5] = { &hwnd, &x, &y, &w, &h };
+    win32_managed_call("Controls", method, 5, args, &opened, sizeof opened);
+    return opened;
+}
+
+HWND win32_control_box(HWND hwnd, int x, int y, int w, int h) { return open_window("Box", hwnd, x, y, w, h); }
+HWND win32_control_popup(HWND hwnd, int x, int y, int w, int h) { return open_window("Popup", hwnd, x, y, w, h); }
+
+void win32_control_popup_close(HWND popup)
+{
+    void *args[1] = { &popup };
+    if (popup)
+        win32_managed_call("Controls", "ClosePopup", 1, args, NULL, 0);
 }
 
 void win32_draw_fill(int x, int y, int w, int h, uint32_t color)

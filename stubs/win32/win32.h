@@ -142,14 +142,18 @@ void *win32_icon_create(int cx, int cy);
    from the window's Control: paint (draw the client area with win32_draw_*), mouse (msg is
    WM_MOUSEMOVE, WM_L/RBUTTONDOWN, -UP, -DBLCLK or WM_MOUSEWHEEL; keys the MK_* flags, with the
    wheel's delta in the high word; x, y in client coordinates), key (a key pressed, as its
-   virtual-key code), scroll (the vertical scroll bar moved to pos) and edit_end (the label edit
-   box was left: the text typed, NULL when cancelled). Any of them may be NULL. */
+   virtual-key code), scroll (the vertical scroll bar moved to pos), edit_end (the label edit
+   box was left: the text typed, NULL when cancelled) and size (the window's size changed).
+   Any of them may be NULL. A window that is no Control (a NativeWindow of the control's own,
+   which Mono neither moves nor shows) is shown through a Control of the managed part in its
+   place, which follows the window's place as Mono records it. */
 typedef struct win32_control {
     void (*paint)(HWND hwnd);
     void (*mouse)(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y);
     void (*key)(HWND hwnd, int vk);
     void (*scroll)(HWND hwnd, int pos);
     void (*edit_end)(HWND hwnd, const char *text);
+    void (*size)(HWND hwnd);
 } win32_control;
 void win32_control_attach(HWND hwnd, const win32_control *ops);
 /* Asks for the window to be painted again (after the model changed what it shows). */
@@ -160,6 +164,14 @@ void win32_control_scrollbar(HWND hwnd, int total, int page, int pos);
    window; Enter, Escape or leaving it calls the model's edit_end. Closing it calls nothing. */
 HWND win32_control_edit(HWND hwnd, int x, int y, int w, int h, const char *text);
 void win32_control_edit_close(HWND box);
+/* A lasting text box over the window at x, y (w by h), with no border (a combo box's edit
+   child): it goes with the window; the model attaches it to take its keys. */
+HWND win32_control_box(HWND hwnd, int x, int y, int w, int h);
+/* A window over all others at x, y of hwnd's client area (w by h; a combo box's dropped list).
+   While it is open, a press elsewhere in the program reaches it instead, outside its client
+   area. The model attaches it to paint it and take its mouse, and closes it. */
+HWND win32_control_popup(HWND hwnd, int x, int y, int w, int h);
+void win32_control_popup_close(HWND popup);
 /* Drawing while a model paints (colours are COLORREFs, text UTF-8, one line, vertically
    centred in its box), and the width of a text in the window's font (-1 when unknown). */
 void win32_draw_fill(int x, int y, int w, int h, uint32_t color);

@@ -1,8 +1,10 @@
 // Stand-in for the Windows API under Mono: the common controls on screen. Joins the stand-in's
 // control models (treeview.c, listview.c, comboex.c) to Mono's own windows: a model attaches
-// its window (Attach), whose Control then hands its paint, mouse, keys and scroll bar to the
+// its window (Attach), whose Control then hands its paint, mouse, keys, scroll bar and size to the
 // model's C functions (controls.c); the model draws back through Fill, Frame, Line and Text and
-// opens the label edit box (Edit). Not part of the product.
+// opens the label edit box (Edit), a lasting text box (Box) and a popup window (Popup). A window
+// that is no Control is shown through a Control of the stand-in in its place (Stand). Not part
+// of the product.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -19,6 +21,9 @@ namespace Win32Standin
         [DllImport("win32stub")] static extern void win32_control_key(IntPtr hwnd, int vk);
         [DllImport("win32stub")] static extern void win32_control_scroll(IntPtr hwnd, int pos);
         [DllImport("win32stub")] static extern void win32_control_edit_end(IntPtr hwnd, string text);
+        [DllImport("win32stub")] static extern void win32_control_size(IntPtr hwnd);
+        [DllImport("win32stub")] static extern int win32_mono_window_pos(IntPtr hwnd, out int x, out int y, out int w, out int h, out int cw, out int ch);
+        [DllImport("win32stub")] static extern IntPtr GetParent(IntPtr hwnd);
 
         const TextFormatFlags TextFlags = TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix |
             TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis;
@@ -32,7 +37,7 @@ namespace Win32Standin
         sealed class Joined
         {
             readonly IntPtr hwnd;
-            readonly Control control;
+            internal readonly Control control;
             VScrollBar bar;
             // Set while the model takes a mouse event or a key: the mouse events that the control
             // raises itself from the notifications the model sends are not new input.
@@ -49,6 +54,7 @@ namespace Win32Standin
                 control.MouseWheel += OnMouseWheel;
                 control.PreviewKeyDown += OnPreviewKeyDown;
                 control.KeyDown += OnKeyDown;
+                control.SizeChanged += OnSizeChanged;
                 control.HandleDestroyed += OnHandleDestroyed;
             }
 
@@ -61,6 +67,7 @@ namespace Win32Standin
                 control.MouseWheel -= OnMouseWheel;
                 control.PreviewKeyDown -= OnPreviewKeyDown;
                 control.KeyDown -= OnKeyDown;
+                control.SizeChanged -= OnSizeChanged;
                 control.HandleDestroyed -= OnHandleDestroyed;
                 joined.Remove(hwnd);
             }
@@ -144,6 +151,11 @@ namespace Win32Standin
                 }
             }
 
+            void OnSizeChanged(object sender, EventArgs e)
+            {
+                win32_control_size(hwnd);
+            }
+
             internal void Invalidate()
             {
                 control.Invalidate();
@@ -171,9 +183,63 @@ namespace Win32Standin
             }
         }
 
+        // A window that is no Control (a NativeWindow of the control's own): Mono's X11 driver
+        // neither moves nor maps it (it looks the window's Control up and throws), so a Control of
+        // the stand-in shows it, at its place in the Control that holds it. The window's
+        // WM_WINDOWPOSCHANGED, which Mono sends once it has recorded a new place, moves it along.
+        sealed class Stand : NativeWindow
+        {
+            readonly Control face = new Control();
+
+            Stand(IntPtr hwnd, Control holder)
+            {
+                AssignHandle(hwnd);
+                Place();
+                holder.Controls.Add(face);
+                holder.HandleDestroyed += OnHolderDestroyed;
+            }
+
+            internal static Control In(IntPtr hwnd)
+            {
+                Control holder = Control.FromHandle(GetParent(hwnd));
+                return holder == null ? null : new Stand(hwnd, holder).face;
+            }
+
+            void Place()
+            {
+                int x, y, w, h, cw, ch;
+                if (win32_mono_window_pos(Handle, out x, out y, out w, out h, out cw, out ch) != 0)
+                    face.SetBounds(x, y, w, h);
+            }
+
+            // The control destroys its window when its holder's window goes.
+            void OnHolderDestroyed(object sender, EventArgs e)
+            {
+                ((Control)sender).HandleDestroyed -= OnHolderDestroyed;
+                ReleaseHandle();
+                face.Dispose();
+            }
+
+            // The control's own window procedure, first in Mono's list, has answered the message.
+            protected override void WndProc(ref Message m)
+            {
+                if (m.Msg == 0x47) // WM_WINDOWPOSCHANGED
+                    Place();
+            }
+        }
+
+        // A text box of a model, which takes Enter and Escape as its own keys.
+        class EditBox : TextBox
+        {
+            protected override bool IsInputKey(Keys keyData)
+            {
+                return keyData == Keys.Enter || keyData == Keys.Escape || base.IsInputKey(keyData);
+            }
+        }
+
         // The label edit box: Enter keeps the text typed, Escape cancels, and leaving the box
         // keeps it, as the common controls' edit box does; the model then closes it.
-        sealed class LabelEdit : TextBox
+        sealed class LabelEdit : EditBox
         {
             readonly IntPtr owner;
             bool closed;
@@ -181,11 +247,6 @@ namespace Win32Standin
             internal LabelEdit(IntPtr owner)
             {
                 this.owner = owner;
-            }
-
-            protected override bool IsInputKey(Keys keyData)
-            {
-                return keyData == Keys.Enter || keyData == Keys.Escape || base.IsInputKey(keyData);
             }
 
             protected override void OnKeyDown(KeyEventArgs e)
@@ -225,11 +286,70 @@ namespace Win32Standin
             }
         }
 
+        // A window over all others (a combo box's dropped list). While it is open, a press
+        // elsewhere in the program is its own, outside its client area, and goes no further, as
+        // the common controls' dropped lists hold the mouse.
+        sealed class PopupWindow : Control, IMessageFilter
+        {
+            protected override CreateParams CreateParams
+            {
+                get
+                {
+                    CreateParams cp = base.CreateParams;
+                    cp.Style = cp.Style & ~0x40000000 | unchecked((int)0x80000000); // WS_POPUP, not WS_CHILD
+                    cp.ExStyle |= 0x88; // WS_EX_TOPMOST | WS_EX_TOOLWINDOW
+                    return cp;
+                }
+            }
+
+            // WM_LBUTTONDOWN, WM_RBUTTONDOWN and their non-client forms.
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg != 0x201 && m.Msg != 0x204 && m.Msg != 0xA1 && m.Msg != 0xA4)
+                    return false;
+                Control target = ControlOf(m.HWnd);
+                if (target == this || Contains(target))
+                    return false;
+                Point p = PointToClient(MousePosition);
+                OnMouseDown(new MouseEventArgs(m.Msg == 0x201 || m.Msg == 0xA1 ? MouseButtons.Left : MouseButtons.Right, 1, p.X, p.Y, 0));
+                return true;
+            }
+
+            protected override void OnHandleDestroyed(EventArgs e)
+            {
+                Application.RemoveMessageFilter(this);
+                base.OnHandleDestroyed(e);
+            }
+        }
+
         public static void Attach(IntPtr hwnd)
         {
-            Control control = Control.FromHandle(hwnd);
-            if (control != null && !joined.ContainsKey(hwnd))
+            if (joined.ContainsKey(hwnd))
+                return;
+            Control control = ControlOf(hwnd) ?? Stand.In(hwnd);
+            if (control != null)
                 joined[hwnd] = new Joined(hwnd, control);
+        }
+
+        // The Control that shows hwnd: its own, or the stand-in's in its place.
+        static Control Shown(IntPtr hwnd)
+        {
+            Joined j;
+            return joined.TryGetValue(hwnd, out j) ? j.control : ControlOf(hwnd);
+        }
+
+        // The window's Control; none for a window that is no Control, for which Control.FromHandle
+        // throws (it takes the window's NativeWindow for a Control's).
+        static Control ControlOf(IntPtr hwnd)
+        {
+            try
+            {
+                return Control.FromHandle(hwnd);
+            }
+            catch (InvalidCastException)
+            {
+                return null;
+            }
         }
 
         public static void Invalidate(IntPtr hwnd)
@@ -248,19 +368,57 @@ namespace Win32Standin
 
         public static IntPtr Edit(IntPtr hwnd, int x, int y, int w, int h, IntPtr text)
         {
-            Control owner = Control.FromHandle(hwnd);
-            if (owner == null)
-                return IntPtr.Zero;
             LabelEdit box = new LabelEdit(hwnd);
             box.BorderStyle = BorderStyle.FixedSingle;
-            box.Font = owner.Font;
             box.Text = Utf8(text);
-            box.SetBounds(x, y, w, h);
-            owner.Controls.Add(box);
-            box.BringToFront();
+            if (!Put(hwnd, box, x, y, w, h))
+                return IntPtr.Zero;
             box.SelectAll();
             box.Focus();
             return box.Handle;
+        }
+
+        public static IntPtr Box(IntPtr hwnd, int x, int y, int w, int h)
+        {
+            EditBox box = new EditBox();
+            box.BorderStyle = BorderStyle.None;
+            return Put(hwnd, box, x, y, w, h) ? box.Handle : IntPtr.Zero;
+        }
+
+        // A text box over the window that shows hwnd, in its font.
+        static bool Put(IntPtr hwnd, TextBox box, int x, int y, int w, int h)
+        {
+            Control owner = Shown(hwnd);
+            if (owner == null)
+                return false;
+            box.Font = owner.Font;
+            box.SetBounds(x, y, w, h);
+            owner.Controls.Add(box);
+            box.BringToFront();
+            return true;
+        }
+
+        public static IntPtr Popup(IntPtr hwnd, int x, int y, int w, int h)
+        {
+            Control owner = Shown(hwnd);
+            if (owner == null)
+                return IntPtr.Zero;
+            PopupWindow popup = new PopupWindow();
+            popup.Bounds = new Rectangle(owner.PointToScreen(new Point(x, y)), new Size(w, h));
+            popup.Show();
+            Application.AddMessageFilter(popup);
+            return popup.Handle;
+        }
+
+        // Hidden at once, gone once the message that closed it is over.
+        public static void ClosePopup(IntPtr handle)
+        {
+            PopupWindow popup = Control.FromHandle(handle) as PopupWindow;
+            if (popup == null)
+                return;
+            Application.RemoveMessageFilter(popup);
+            popup.Hide();
+            popup.BeginInvoke((MethodInvoker)popup.Dispose);
         }
 
         public static void CloseEdit(IntPtr box)
