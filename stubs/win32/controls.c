@@ -2,34 +2,47 @@
    product. Joins the control models (treeview.c, listview.c, comboex.c) to Mono's own windows:
    a model attaches itself to a window once (win32_control_attach), and the managed part
    (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar and label edit
-   box to the model's functions, which draw through the win32_draw_* calls below. */
+   box to the model's functions, which draw through the win32_draw_* calls below. The label
+   edit boxes open take WM_SETTEXT as an edit control does (Windows Forms' own window procedure
+   leaves it to Windows). */
 #include <stdlib.h>
+#include <string.h>
 #include <pthread.h>
 #include "win32.h"
 
 typedef struct joined { HWND hwnd; const win32_control *ops; struct joined *next; } joined;
-static joined *windows;
+static joined *windows, *boxes; /* a box's ops are NULL */
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-static const win32_control *ops_of(HWND hwnd)
+static joined *find(joined *j, HWND hwnd)
 {
     pthread_mutex_lock(&lock);
-    joined *j = windows;
     while (j && j->hwnd != hwnd)
         j = j->next;
     pthread_mutex_unlock(&lock);
+    return j;
+}
+
+static const win32_control *ops_of(HWND hwnd)
+{
+    joined *j = find(windows, hwnd);
     return j ? j->ops : NULL;
 }
 
-void win32_control_attach(HWND hwnd, const win32_control *ops)
+static void add(joined **list, HWND hwnd, const win32_control *ops)
 {
     joined *j = calloc(1, sizeof *j);
     j->hwnd = hwnd;
     j->ops = ops;
     pthread_mutex_lock(&lock);
-    j->next = windows;
-    windows = j;
+    j->next = *list;
+    *list = j;
     pthread_mutex_unlock(&lock);
+}
+
+void win32_control_attach(HWND hwnd, const win32_control *ops)
+{
+    add(&windows, hwnd, ops);
     void *args[1] = { &hwnd };
     win32_managed_call("Controls", "Attach", 1, args, NULL, 0);
 }
@@ -90,14 +103,42 @@ HWND win32_control_edit(HWND hwnd, int x, int y, int w, int h, const char *text)
     HWND box = NULL;
     void *args[6] = { &hwnd, &x, &y, &w, &h, &text };
     win32_managed_call("Controls", "Edit", 6, args, &box, sizeof box);
+    if (box)
+        add(&boxes, box, NULL);
     return box;
 }
 
 void win32_control_edit_close(HWND box)
 {
     void *args[1] = { &box };
-    if (box)
-        win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
+    if (!box)
+        return;
+    pthread_mutex_lock(&lock);
+    for (joined **j = &boxes; *j; j = &(*j)->next)
+        if ((*j)->hwnd == box) {
+            joined *gone = *j;
+            *j = gone->next;
+            free(gone);
+            break;
+        }
+    pthread_mutex_unlock(&lock);
+    win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
+}
+
+/* WM_SETTEXT to an open label edit box: the text typed into it. */
+static int edit_box_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
+{
+    if (msg != 0x000C || !find(boxes, hwnd))
+        return 0;
+    char *text = !lp ? strdup("") : unicode ? win32_utf8_from_wide((const WCHAR *)lp, -1) : strdup((const char *)lp);
+    *result = win32_mono_set_window_text(hwnd, text);
+    free(text);
+    return 1;
+}
+
+__attribute__((constructor)) static void register_edit_box(void)
+{
+    win32_add_model(edit_box_proc);
 }
 
 void win32_draw_fill(int x, int y, int w, int h, uint32_t color)
@@ -116,6 +157,22 @@ void win32_draw_line(int x1, int y1, int x2, int y2, uint32_t color)
 {
     void *args[5] = { &x1, &y1, &x2, &y2, &color };
     win32_managed_call("Controls", "Line", 5, args, NULL, 0);
+}
+
+uint32_t GetSysColor(int index); /* user32.c */
+
+uint32_t win32_color_or(int32_t set, int sys)
+{
+    return ((uint32_t)set >> 24) ? GetSysColor(sys) : (uint32_t)set;
+}
+
+void win32_draw_check(int x, int y, int checked, uint32_t color)
+{
+    win32_draw_frame(x, y, 13, 13, color);
+    if (checked) {
+        win32_draw_line(x + 3, y + 6, x + 5, y + 8, color);
+        win32_draw_line(x + 5, y + 8, x + 9, y + 4, color);
+    }
 }
 
 void win32_draw_text(int x, int y, int w, int h, const char *text, uint32_t color)

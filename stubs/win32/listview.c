@@ -1,10 +1,18 @@
 /* Stand-in for the Windows API under Mono (comctl32 list view): not part of the product.
    A model of a list view per window handle, behind SendMessage: items with sub-item texts,
    images, states, parameters and groups; columns and their header; groups; sorting with the
-   caller's compare callback; label editing through a plain edit "window". No drawing: item
-   rectangles come from a fixed row layout. It sends the notifications a real list view sends
-   (LVN_INSERTITEM, LVN_DELETEITEM, LVN_ITEMCHANGING/ED, LVN_GETDISPINFO for I_IMAGECALLBACK,
-   LVN_BEGIN/ENDLABELEDIT) to the control as the reflected WM_NOTIFY. */
+   caller's compare callback. It sends the notifications a real list view sends (LVN_INSERTITEM,
+   LVN_DELETEITEM, LVN_ITEMCHANGING/ED, LVN_GETDISPINFO for I_IMAGECALLBACK,
+   LVN_BEGIN/ENDLABELEDIT) to the control as the reflected WM_NOTIFY. On screen (joined to the
+   window by controls.c): it paints the items of the current view in their plainest form (the
+   details view a header with the column titles and a row per item with its sub-items; the
+   icon views a grid, the list view a column), with the room of their icons left blank (the
+   image lists hold no pixels), their check boxes and the selection, with NM_CUSTOMDRAW; takes
+   the mouse (select, with Ctrl and Shift where more than one may be, check boxes,
+   NM_CLICK/NM_DBLCLK/NM_RCLICK, LVN_ITEMACTIVATE, LVN_COLUMNCLICK, LVN_BEGINDRAG/BEGINRDRAG past
+   the drag threshold), the keys (each sent as LVN_KEYDOWN; the arrows, Home, End and the page
+   keys move the selection) and the scroll bar, and edits labels in the shared edit box. Items
+   stand in cells of a fixed size, so rectangles and hit tests follow from their indexes. */
 #include <stdlib.h>
 #include <string.h>
 #include "win32.h"
@@ -14,13 +22,35 @@ int32_t GetWindowLong(HWND hwnd, int index); /* user32.c */
 #define LVM_FIRST 0x1000
 #define HDM_FIRST 0x1200
 #define WM_NOTIFY_REFLECT 0x204E
-#define WM_SETTEXT 0x000C
-#define WM_GETTEXT 0x000D
-#define WM_GETTEXTLENGTH 0x000E
-#define WM_KEYDOWN 0x0100
-#define WM_KILLFOCUS 0x0008
-#define VK_RETURN 0x0D
-#define VK_ESCAPE 0x1B
+#define WM_MOUSEMOVE 0x200
+#define WM_LBUTTONDOWN 0x201
+#define WM_LBUTTONUP 0x202
+#define WM_LBUTTONDBLCLK 0x203
+#define WM_RBUTTONDOWN 0x204
+#define WM_RBUTTONUP 0x205
+#define WM_MOUSEWHEEL 0x20A
+#define MK_SHIFT 0x4
+#define MK_CONTROL 0x8
+#define VK_SHIFT 0x10
+#define VK_PRIOR 0x21
+#define VK_NEXT 0x22
+#define VK_END 0x23
+#define VK_HOME 0x24
+#define VK_LEFT 0x25
+#define VK_UP 0x26
+#define VK_RIGHT 0x27
+#define VK_DOWN 0x28
+#define GWL_STYLE (-16)
+#define COLOR_WINDOW 5
+#define COLOR_WINDOWTEXT 8
+#define COLOR_HIGHLIGHT 13
+#define COLOR_HIGHLIGHTTEXT 14
+#define COLOR_BTNFACE 15
+#define COLOR_BTNSHADOW 16
+#define COLOR_BTNTEXT 18
+#define SM_CXVSCROLL 2
+#define SM_CXDRAG 68
+#define SM_CYDRAG 69
 
 #define LVIF_TEXT 0x1
 #define LVIF_IMAGE 0x2
@@ -32,15 +62,42 @@ int32_t GetWindowLong(HWND hwnd, int index); /* user32.c */
 #define I_IMAGECALLBACK (-1)
 #define LVIS_FOCUSED 0x1
 #define LVIS_SELECTED 0x2
+#define LVIS_STATEIMAGEMASK 0xF000
+#define LVS_ICON 0x0
+#define LVS_REPORT 0x1
+#define LVS_SMALLICON 0x2
+#define LVS_TYPEMASK 0x3
 #define LVS_SINGLESEL 0x4
+#define LVS_NOCOLUMNHEADER 0x4000
+#define LVS_NOSORTHEADER 0x8000
+#define LVS_EX_CHECKBOXES 0x4
+#define LVS_EX_FULLROWSELECT 0x20
+#define LVCFMT_RIGHT 0x1
 #define LVNI_FOCUSED 0x1
 #define LVNI_SELECTED 0x2
 #define LVHT_NOWHERE 0x1
 #define LVHT_ONITEMICON 0x2
 #define LVHT_ONITEMLABEL 0x4
 #define LVHT_ONITEMSTATEICON 0x8
+#define NM_CLICK (-2)
+#define NM_DBLCLK (-3)
+#define NM_RCLICK (-5)
+#define NM_CUSTOMDRAW (-12)
+#define LVN_COLUMNCLICK (-108)
+#define LVN_BEGINDRAG (-109)
+#define LVN_BEGINRDRAG (-111)
+#define LVN_ITEMACTIVATE (-114)
+#define LVN_KEYDOWN (-155)
+#define CDDS_PREPAINT 0x1
+#define CDDS_ITEMPREPAINT 0x10001
+#define CDRF_SKIPDEFAULT 0x4
+#define CDRF_NOTIFYITEMDRAW 0x20
+#define CDIS_SELECTED 0x1
+#define CDIS_FOCUS 0x10
 #define ROW 20
 #define CHAR_WIDTH 6
+#define ICON_CELL 75                  /* the icon view's default spacing */
+#define SMALL_CELL 150                /* the width of a small icon view's cell */
 
 /* The structures as the managed code declares them (natural alignment, 64-bit pointers). */
 typedef struct { HWND hwndFrom; uintptr_t idFrom; int32_t code; } NMHDR;
@@ -60,6 +117,25 @@ typedef struct {
     POINT ptAction;
     intptr_t lParam;
 } NMLISTVIEW;
+typedef struct { NMLISTVIEW lv; uint32_t uKeyFlags; } NMITEMACTIVATE;
+typedef struct {
+    NMHDR hdr;
+    uint32_t dwDrawStage;
+    void *hdc;
+    RECT rc;
+    uintptr_t dwItemSpec;
+    uint32_t uItemState;
+    intptr_t lItemlParam;
+    uint32_t clrText, clrTextBk;
+    int32_t iSubItem;
+    uint32_t dwItemType, clrFace;
+    int32_t iIconEffect, iIconPhase, iPartId, iStateId;
+    RECT rcText;
+    uint32_t uAlign;
+} NMLVCUSTOMDRAW;
+#pragma pack(push, 1)
+typedef struct { NMHDR hdr; uint16_t wVKey; uint32_t flags; } NMLVKEYDOWN;
+#pragma pack(pop)
 typedef struct { NMHDR hdr; LVITEM item; } NMLVDISPINFO;
 typedef struct { POINT pt; int32_t flags, iItem, iSubItem, iGroup; } LVHITTESTINFO;
 typedef struct { int32_t mask, fmt, cx; void *pszText; int32_t cchTextMax, iSubItem, iImage, iOrder; } LVCOLUMN;
@@ -102,9 +178,13 @@ typedef struct list {
     int ncols;
     group *groups;
     int ngroups, groupview;
-    int header_tag, edit_tag;         /* their addresses are the header's and the edit's handles */
-    int edit_item;
-    char *edit_text;
+    int header_tag;                   /* its address is the header's handle */
+    item *edit;                       /* the item whose label is being edited, in edit_box */
+    HWND edit_box;
+    int top;                          /* the first row shown */
+    int anchor;                       /* where a selection with Shift starts */
+    uint32_t press_msg;               /* the button down, until it comes up or a drag begins: */
+    int press, press_column, press_x, press_y, press_select; /* on which item or column, where */
     int32_t bk, text, textbk, exstyle, spacing;
     int bkflags;                      /* LVBKIMAGE.ulFlags and, for a URL source, the URL */
     char *bkimage;
@@ -114,6 +194,14 @@ typedef struct list {
 
 static list *lists;
 
+int16_t GetKeyState(int vk);
+uint32_t GetSysColor(int index);
+int GetSystemMetrics(int index);
+void *GetDC(HWND hwnd);
+int ReleaseDC(HWND hwnd, void *dc);
+static const win32_control list_control;
+
+/* A new model joins its window on screen. */
 static list *find(HWND hwnd, int create)
 {
     for (list *l = lists; l; l = l->next)
@@ -123,10 +211,10 @@ static list *find(HWND hwnd, int create)
         return NULL;
     list *l = calloc(1, sizeof *l);
     l->hwnd = hwnd;
-    l->edit_item = -1;
     l->bk = l->textbk = 0xFFFFFF;
     l->next = lists;
     lists = l;
+    win32_control_attach(hwnd, &list_control);
     return l;
 }
 
@@ -134,14 +222,6 @@ static list *find_header(HWND h)
 {
     for (list *l = lists; l; l = l->next)
         if ((HWND)&l->header_tag == h)
-            return l;
-    return NULL;
-}
-
-static list *find_edit(HWND h)
-{
-    for (list *l = lists; l; l = l->next)
-        if (l->edit_item >= 0 && (HWND)&l->edit_tag == h)
             return l;
     return NULL;
 }
@@ -200,8 +280,14 @@ static LRESULT notify_lv(list *l, int code, int index, int newstate, int oldstat
     return notify(l, &nm, code);
 }
 
-static void free_item(item *it)
+/* An item that goes while its label is edited takes the edit box with it. */
+static void free_item(list *l, item *it)
 {
+    if (it == l->edit) {
+        win32_control_edit_close(l->edit_box);
+        l->edit = NULL;
+        l->edit_box = NULL;
+    }
     for (int i = 0; i < MAXSUB; i++)
         free(it->text[i]);
     free(it);
@@ -313,50 +399,145 @@ static int delete_item(list *l, int index)
             l->count--;
             break;
         }
-    free_item(it);
+    free_item(l, it);
     return 1;
 }
 
-/* The fixed layout: one row per item; the state icon, when the item has one, then the icon
-   and the label. */
-static void item_rects(list *l, int index, RECT *bounds, RECT *state, RECT *icon, RECT *label)
+/* The layout of the current view: items stand in cells of w by h, per_row to a row, from y0
+   down (below the header in the details view), scrolled by top rows; rows in all, page of them
+   shown. The icon view's cells come from the icon spacing; the details and list views have an
+   item a row. Where the rows do not fit, the scroll bar takes its width from the grid. */
+typedef struct { int view, w, h, y0, per_row, rows, page; } layout;
+
+static int column_left(list *l, int k)
 {
-    int x = 0, y = index * ROW;
-    state->left = state->right = x;
-    if (l->items[index]->state & 0xF000) {
-        state->right = x + 16;
-        x += 16;
-    }
-    icon->left = x;
-    icon->right = x + 16;
-    label->left = icon->right;
-    label->right = label->left + 200;
-    bounds->left = 0;
-    bounds->right = label->right;
-    bounds->top = state->top = icon->top = label->top = y;
-    bounds->bottom = state->bottom = icon->bottom = label->bottom = y + ROW;
+    int x = 0;
+    for (int c = 0; c < l->ncols; c++)
+        if (l->cols[c].order < l->cols[k].order)    /* the columns shown left of it */
+            x += l->cols[c].width;
+    return x;
 }
 
+static void get_layout(list *l, layout *g)
+{
+    int x, y, w, h, cw, ch;
+    if (!win32_mono_window_pos(l->hwnd, &x, &y, &w, &h, &cw, &ch))
+        cw = ch = 0;
+    int style = GetWindowLong(l->hwnd, GWL_STYLE);
+    g->view = style & LVS_TYPEMASK;
+    g->y0 = g->view == LVS_REPORT && !(style & LVS_NOCOLUMNHEADER) ? ROW : 0;
+    g->w = g->view == LVS_SMALLICON ? SMALL_CELL : cw;
+    g->h = ROW;
+    if (g->view == LVS_ICON) {
+        g->w = l->spacing ? l->spacing & 0xFFFF : ICON_CELL;
+        g->h = l->spacing ? (l->spacing >> 16) & 0xFFFF : ICON_CELL;
+    } else if (g->view == LVS_REPORT && l->ncols) {
+        g->w = 0;
+        for (int k = 0; k < l->ncols; k++)
+            g->w += l->cols[k].width;
+    }
+    if (g->w < 1)
+        g->w = 1;
+    g->page = ch > g->y0 + g->h ? (ch - g->y0) / g->h : 1;
+    for (int bar = 0; bar < 2; bar++, cw -= GetSystemMetrics(SM_CXVSCROLL)) {
+        g->per_row = (g->view == LVS_ICON || g->view == LVS_SMALLICON) && cw / g->w > 1 ? cw / g->w : 1;
+        g->rows = (l->count + g->per_row - 1) / g->per_row;
+        if (g->rows <= g->page)
+            break;
+    }
+}
+
+static int text_width(list *l, const char *text)
+{
+    int width = win32_text_width(l->hwnd, text ? text : "");
+    return width >= 0 ? width : (int)strlen(text ? text : "") * CHAR_WIDTH;
+}
+
+/* An item's rectangles in its cell. The icon view: the icon centred at the top, the state icon
+   left of it, the label below across the cell. The others: the state icon, when the item has
+   one, the icon and the label, as wide as its text (in the details view, the rest of the first
+   column); the details view's bounds are the whole row. */
+static void item_rects(list *l, int index, RECT *bounds, RECT *state, RECT *icon, RECT *label)
+{
+    layout g;
+    get_layout(l, &g);
+    int x = index % g.per_row * g.w, y = g.y0 + (index / g.per_row - l->top) * g.h;
+    int checks = (l->items[index]->state & LVIS_STATEIMAGEMASK) || (l->exstyle & LVS_EX_CHECKBOXES);
+    bounds->left = label->left = x;
+    bounds->right = label->right = x + g.w;
+    bounds->top = y;
+    bounds->bottom = y + g.h;
+    if (g.view == LVS_ICON) {
+        icon->left = x + (g.w - 32) / 2;
+        icon->right = icon->left + 32;
+        icon->top = y + 2;
+        icon->bottom = label->top = y + 34;
+        label->bottom = label->top + ROW;
+        state->left = checks ? icon->left - 16 : icon->left;
+        state->right = icon->left;
+        state->top = icon->bottom - 16;
+        state->bottom = icon->bottom;
+        return;
+    }
+    if (g.view == LVS_REPORT && l->ncols)
+        x = column_left(l, 0);
+    state->left = x;
+    state->right = icon->left = checks ? x + 16 : x;
+    icon->right = label->left = icon->left + 16;
+    if (g.view == LVS_REPORT)
+        label->right = l->ncols ? x + l->cols[0].width : bounds->right;
+    else {
+        label->right = label->left + text_width(l, l->items[index]->text[0]) + 4;
+        bounds->right = label->right;
+    }
+    state->top = icon->top = label->top = y;
+    state->bottom = icon->bottom = label->bottom = y + ROW;
+}
+
+static int inside(const RECT *r, int x, int y)
+{
+    return x >= r->left && x < r->right && y >= r->top && y < r->bottom;
+}
+
+/* In the details view with LVS_EX_FULLROWSELECT, the whole row is the item's label. */
 static int hit_test(list *l, LVHITTESTINFO *info)
 {
     info->iItem = -1;
     info->iSubItem = 0;
     info->flags = LVHT_NOWHERE;
-    int index = info->pt.y >= 0 ? info->pt.y / ROW : -1;
-    if (index < 0 || index >= l->count)
+    layout g;
+    get_layout(l, &g);
+    int x = info->pt.x, y = info->pt.y - g.y0;
+    if (x < 0 || y < 0 || x >= g.per_row * g.w)
+        return -1;
+    int index = (y / g.h + l->top) * g.per_row + x / g.w;
+    if (index >= l->count)
         return -1;
     RECT b, s, i, t;
     item_rects(l, index, &b, &s, &i, &t);
-    if (info->pt.x >= s.left && info->pt.x < s.right)
+    if (inside(&s, info->pt.x, info->pt.y))
         info->flags = LVHT_ONITEMSTATEICON;
-    else if (info->pt.x >= i.left && info->pt.x < i.right)
+    else if (inside(&i, info->pt.x, info->pt.y))
         info->flags = LVHT_ONITEMICON;
-    else if (info->pt.x >= t.left && info->pt.x < t.right)
+    else if (inside(&t, info->pt.x, info->pt.y) ||
+             (g.view == LVS_REPORT && (l->exstyle & LVS_EX_FULLROWSELECT) && inside(&b, info->pt.x, info->pt.y)))
         info->flags = LVHT_ONITEMLABEL;
     else
         return -1;
     info->iItem = index;
     return index;
+}
+
+/* Scrolls so that the item's row is shown. */
+static void ensure_visible(list *l, int index)
+{
+    layout g;
+    get_layout(l, &g);
+    int row = index / g.per_row;
+    if (row < l->top)
+        l->top = row;
+    else if (row >= l->top + g.page)
+        l->top = row - g.page + 1;
 }
 
 /* Sorts with the caller's callback: by_index passes the items' indexes before the sort
@@ -403,58 +584,83 @@ static void sort_groups(list *l, compare_fn cmp, intptr_t sort)
         }
 }
 
-/* Ends a label edit: the control sees the new text (NULL when cancelled) and keeps it by
-   returning nonzero. */
-static void end_edit(list *l, int cancel)
+static int index_of(list *l, item *it)
 {
-    int index = l->edit_item;
-    char *text = l->edit_text;
-    l->edit_item = -1;
-    l->edit_text = NULL;
-    if (index < 0 || index >= l->count) {
-        free(text);
+    for (int i = 0; i < l->count; i++)
+        if (l->items[i] == it)
+            return i;
+    return -1;
+}
+
+/* Ends a label edit: the control sees the new text (NULL when cancelled) and keeps it by
+   returning nonzero; then the edit box closes. */
+static void end_edit(list *l, const char *text)
+{
+    item *it = l->edit;
+    HWND box = l->edit_box;
+    int index = index_of(l, it);
+    l->edit = NULL;
+    l->edit_box = NULL;
+    if (index < 0) {
+        win32_control_edit_close(box);
         return;
     }
     NMLVDISPINFO di;
     memset(&di, 0, sizeof di);
     di.item.mask = LVIF_TEXT;
     di.item.iItem = index;
-    di.item.lParam = l->items[index]->param;
+    di.item.lParam = it->param;
     void *out = NULL;
-    if (!cancel) {
-        out = l->unicode ? (void *)win32_wide_from_utf8(text) : (void *)strdup(text ? text : "");
+    if (text) {
+        out = l->unicode ? (void *)win32_wide_from_utf8(text) : (void *)strdup(text);
         di.item.pszText = out;
         di.item.cchTextMax = 260;
     }
-    if (notify(&*l, &di, l->unicode ? -176 : -106) && !cancel && index < l->count) { /* LVN_ENDLABELEDITW/A */
-        free(l->items[index]->text[0]);
-        l->items[index]->text[0] = strdup(text ? text : "");
+    if (notify(l, &di, l->unicode ? -176 : -106) && text && index_of(l, it) >= 0) { /* LVN_ENDLABELEDITW/A */
+        free(it->text[0]);
+        it->text[0] = strdup(text);
     }
     free(out);
+    win32_control_edit_close(box);
+}
+
+/* Ends the edit in progress with what was typed so far. */
+static void end_edit_typed(list *l)
+{
+    char *text = win32_mono_window_text(l->edit_box);
+    end_edit(l, text ? text : "");
     free(text);
 }
 
-static int edit_label(list *l, int index)
+/* The edit box stands over the label, as wide as its text and some room to type. */
+static HWND edit_label(list *l, int index)
 {
-    if (l->edit_item >= 0)
-        end_edit(l, 0);
+    if (l->edit)
+        end_edit_typed(l);
     if (index < 0 || index >= l->count)
-        return 0;
+        return NULL;
+    item *it = l->items[index];
+    const char *label = it->text[0] ? it->text[0] : "";
     NMLVDISPINFO di;
     memset(&di, 0, sizeof di);
     di.item.mask = LVIF_TEXT;
     di.item.iItem = index;
-    di.item.lParam = l->items[index]->param;
-    void *text = l->unicode ? (void *)win32_wide_from_utf8(l->items[index]->text[0] ? l->items[index]->text[0] : "")
-                            : (void *)strdup(l->items[index]->text[0] ? l->items[index]->text[0] : "");
+    di.item.lParam = it->param;
+    void *text = l->unicode ? (void *)win32_wide_from_utf8(label) : (void *)strdup(label);
     di.item.pszText = text;
     LRESULT veto = notify(l, &di, l->unicode ? -175 : -105);       /* LVN_BEGINLABELEDITW/A */
     free(text);
-    if (veto || index >= l->count)
-        return 0;
-    l->edit_item = index;
-    l->edit_text = strdup(l->items[index]->text[0] ? l->items[index]->text[0] : "");
-    return 1;
+    index = index_of(l, it);
+    if (veto || index < 0)
+        return NULL;
+    ensure_visible(l, index);
+    RECT b, s, i, t;
+    item_rects(l, index, &b, &s, &i, &t);
+    int w = text_width(l, it->text[0]) + 16;
+    l->edit = it;
+    l->edit_box = win32_control_edit(l->hwnd, t.left, t.top, w > t.right - t.left ? w : t.right - t.left, ROW,
+                                     it->text[0] ? it->text[0] : "");
+    return l->edit_box;
 }
 
 static int header_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
@@ -481,6 +687,7 @@ static int header_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
         if (hd->mask & 0x1) l->cols[i].width = hd->cxy;
         if (hd->mask & 0x2) { free(l->cols[i].text); l->cols[i].text = text_in(hd->pszText, msg == HDM_FIRST + 12); }
         if (hd->mask & 0x4) l->cols[i].fmt = hd->fmt;
+        win32_control_invalidate(l->hwnd);
         *result = 1;
         return 1;
     case HDM_FIRST + 6: {                                 /* HDM_HITTEST */
@@ -502,43 +709,8 @@ static int header_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unico
     return 0;
 }
 
-static int edit_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
+static int list_message(list *l, uint32_t msg, WPARAM wp, LPARAM lp, LRESULT *result)
 {
-    list *l = find_edit(hwnd);
-    if (!l)
-        return 0;
-    switch (msg) {
-    case WM_SETTEXT:
-        free(l->edit_text);
-        l->edit_text = text_in((void *)lp, unicode);
-        *result = 1;
-        return 1;
-    case WM_GETTEXT:
-        *result = text_out(l->edit_text, (void *)lp, (int)wp, unicode);
-        return 1;
-    case WM_GETTEXTLENGTH:
-        *result = l->edit_text ? (LRESULT)strlen(l->edit_text) : 0;
-        return 1;
-    case WM_KEYDOWN:
-        if (wp == VK_RETURN || wp == VK_ESCAPE)
-            end_edit(l, wp == VK_ESCAPE);
-        *result = 0;
-        return 1;
-    case WM_KILLFOCUS:
-        end_edit(l, 0);
-        *result = 0;
-        return 1;
-    }
-    return 0;
-}
-
-static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
-{
-    if (header_model(hwnd, msg, wp, lp, unicode, result) || edit_model(hwnd, msg, wp, lp, unicode, result))
-        return 1;
-    if (msg < LVM_FIRST || msg >= LVM_FIRST + 0x100)
-        return 0;
-    list *l = find(hwnd, 1);
     LVITEM *lv = (LVITEM *)lp;
     int i = (int)wp;
     *result = 0;
@@ -577,7 +749,7 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
                 delete_item(l, l->count - 1);
         else
             while (l->count) {
-                free_item(l->items[l->count - 1]);
+                free_item(l, l->items[l->count - 1]);
                 l->count--;
             }
         *result = 1;
@@ -603,13 +775,25 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         return 1;
     }
     case 18: *result = hit_test(l, (LVHITTESTINFO *)lp); return 1;               /* HITTEST */
-    case 19: *result = i >= 0 && i < l->count; return 1;                          /* ENSUREVISIBLE */
-    case 20: *result = 1; return 1;                                               /* SCROLL */
+    case 19:                                                                      /* ENSUREVISIBLE */
+        if (i >= 0 && i < l->count)
+            ensure_visible(l, i);
+        *result = i >= 0 && i < l->count;
+        return 1;
+    case 20: {                                                                    /* SCROLL: by dy pixels */
+        layout g;
+        get_layout(l, &g);
+        l->top += (int)lp / g.h;
+        if (l->top < 0)
+            l->top = 0;
+        *result = 1;
+        return 1;
+    }
     case 22: *result = 1; return 1;                                               /* ARRANGE */
     case 23: case 118:                                                            /* EDITLABELA/W */
-        *result = edit_label(l, i) ? (LRESULT)&l->edit_tag : 0;
+        *result = (LRESULT)edit_label(l, i);
         return 1;
-    case 24: *result = l->edit_item >= 0 ? (LRESULT)&l->edit_tag : 0; return 1;   /* GETEDITCONTROL */
+    case 24: *result = (LRESULT)l->edit_box; return 1;                           /* GETEDITCONTROL */
     case 25: case 95: {                                                           /* GETCOLUMNA/W */
         LVCOLUMN *c = (LVCOLUMN *)lp;
         if (i < 0 || i >= l->ncols) return 1;
@@ -714,14 +898,11 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         RECT *r = (RECT *)lp, b, s, ic, t;
         if (i < 0 || i >= l->count) return 1;
         item_rects(l, i, &b, &s, &ic, &t);
-        int sub = r->top, x = 0;
-        for (int k = 0; sub > 0 && sub < l->ncols && k < l->ncols; k++)
-            if (l->cols[k].order < l->cols[sub].order)    /* the columns shown left of it */
-                x += l->cols[k].width;
+        int sub = r->top;
         *r = b;
         if (sub > 0 && sub < l->ncols) {
-            r->left = x;
-            r->right = x + l->cols[sub].width;
+            r->left = column_left(l, sub);
+            r->right = r->left + l->cols[sub].width;
         }
         *result = 1;
         return 1;
@@ -801,9 +982,317 @@ static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int uni
         *result = 1;
         return 1;
     case 175: *result = l->groupview; return 1;                                   /* ISGROUPVIEWENABLED */
-    case 179: if (l->edit_item >= 0) end_edit(l, 1); *result = 1; return 1;       /* CANCELEDITLABEL */
+    case 179: if (l->edit) end_edit(l, NULL); *result = 1; return 1;             /* CANCELEDITLABEL */
     }
     return 0;
+}
+
+/* ---- On screen ---- */
+
+/* NM_CLICK, NM_DBLCLK, NM_RCLICK, LVN_ITEMACTIVATE, LVN_BEGINDRAG/BEGINRDRAG and
+   LVN_COLUMNCLICK: the item or the column, the point and the keys held, as an NMITEMACTIVATE
+   (an NMLISTVIEW with the key flags after it). */
+static LRESULT notify_at(list *l, int code, int index, int column, int x, int y, uint32_t keys)
+{
+    NMITEMACTIVATE nm;
+    memset(&nm, 0, sizeof nm);
+    nm.lv.iItem = index;
+    nm.lv.iSubItem = column;
+    nm.lv.ptAction.x = x;
+    nm.lv.ptAction.y = y;
+    if (index >= 0 && index < l->count)
+        nm.lv.lParam = l->items[index]->param;
+    nm.uKeyFlags = (keys & MK_CONTROL ? 0x2 : 0) | (keys & MK_SHIFT ? 0x4 : 0); /* LVKF_CONTROL, LVKF_SHIFT */
+    return notify(l, &nm, code);
+}
+
+static int focused(list *l)
+{
+    for (int i = 0; i < l->count; i++)
+        if (l->items[i]->state & LVIS_FOCUSED)
+            return i;
+    return -1;
+}
+
+/* Selects as a click or a key does: the item alone; with Ctrl (where more than one may be
+   selected) the item toggled; with Shift the run from the anchor. The item gets the focus. */
+static void select_item(list *l, int index, uint32_t keys)
+{
+    int multi = !(GetWindowLong(l->hwnd, GWL_STYLE) & LVS_SINGLESEL);
+    if (multi && (keys & MK_CONTROL) && !(keys & MK_SHIFT)) {
+        set_state(l, index, (l->items[index]->state ^ LVIS_SELECTED) | LVIS_FOCUSED, LVIS_SELECTED | LVIS_FOCUSED);
+        l->anchor = index;
+        return;
+    }
+    if (!multi || !(keys & MK_SHIFT) || l->anchor >= l->count)
+        l->anchor = index;
+    int lo = l->anchor < index ? l->anchor : index, hi = l->anchor < index ? index : l->anchor;
+    for (int i = 0; i < l->count; i++)
+        if (i < lo || i > hi)
+            set_state(l, i, 0, LVIS_SELECTED);
+    for (int i = lo; i <= hi && i < l->count; i++)
+        set_state(l, i, LVIS_SELECTED | (i == index ? LVIS_FOCUSED : 0), LVIS_SELECTED | (i == index ? LVIS_FOCUSED : 0));
+}
+
+/* A text in a column, in from its sides, on the right for LVCFMT_RIGHT. */
+static void draw_cell(list *l, int x, int y, int w, const char *text, int fmt, uint32_t color)
+{
+    int tw = text_width(l, text);
+    if ((fmt & LVCFMT_RIGHT) && tw < w - 12)
+        x += w - 12 - tw;
+    win32_draw_text(x + 6, y, w - 12, ROW, text ? text : "", color);
+}
+
+static void draw_header(list *l, int cw)
+{
+    uint32_t shadow = GetSysColor(COLOR_BTNSHADOW);
+    win32_draw_fill(0, 0, cw, ROW, GetSysColor(COLOR_BTNFACE));
+    win32_draw_line(0, ROW - 1, cw, ROW - 1, shadow);
+    for (int k = 0; k < l->ncols; k++) {
+        int x = column_left(l, k), w = l->cols[k].width;
+        draw_cell(l, x, 0, w, l->cols[k].text, l->cols[k].fmt, GetSysColor(COLOR_BTNTEXT));
+        win32_draw_line(x + w - 1, 2, x + w - 1, ROW - 3, shadow);
+    }
+}
+
+/* One item: its check box (when it has a state image), its label on its background (centred
+   under the icon's room in the icon view); in the details view its sub-items in the other
+   columns, on the selection's background too with LVS_EX_FULLROWSELECT. */
+static void draw_item(list *l, const layout *g, int index, uint32_t fg, uint32_t text, uint32_t back)
+{
+    item *it = l->items[index];
+    RECT b, s, ic, t;
+    item_rects(l, index, &b, &s, &ic, &t);
+    if (it->state & LVIS_STATEIMAGEMASK)
+        win32_draw_check(s.left + 1, (s.top + s.bottom) / 2 - 6, ((it->state & LVIS_STATEIMAGEMASK) >> 12) >= 2, fg);
+    int row = g->view == LVS_REPORT && (l->exstyle & LVS_EX_FULLROWSELECT);
+    int x = t.left, w = text_width(l, it->text[0]) + 4;
+    if (w > t.right - t.left)
+        w = t.right - t.left;
+    if (g->view == LVS_ICON)
+        x += (t.right - t.left - w) / 2;
+    if (row)
+        win32_draw_fill(b.left, b.top, b.right - b.left, b.bottom - b.top, back);
+    else
+        win32_draw_fill(x, t.top, w, ROW, back);
+    win32_draw_text(x + 2, t.top, w - 2, ROW, it->text[0] ? it->text[0] : "", text);
+    for (int k = 1; g->view == LVS_REPORT && k < l->ncols; k++) {
+        int sub = l->cols[k].subitem;
+        if (sub > 0 && sub < MAXSUB)
+            draw_cell(l, column_left(l, k), t.top, l->cols[k].width, it->text[sub], l->cols[k].fmt, row ? text : fg);
+    }
+}
+
+/* The items shown, from the top row down, with NM_CUSTOMDRAW: its item stage, when the
+   prepaint answer asks for it, may leave an item to the control (CDRF_SKIPDEFAULT) or change
+   its colours; then the header over them. */
+static void list_paint(HWND hwnd)
+{
+    list *l = find(hwnd, 0);
+    int x, y, w, h, cw, ch;
+    if (!l || !win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch))
+        return;
+    layout g;
+    get_layout(l, &g);
+    if (l->top > g.rows - g.page)
+        l->top = g.rows > g.page ? g.rows - g.page : 0;
+    uint32_t bk = win32_color_or(l->bk, COLOR_WINDOW), fg = win32_color_or(l->text, COLOR_WINDOWTEXT);
+    uint32_t textbk = (uint32_t)l->textbk >> 24 ? bk : (uint32_t)l->textbk;
+    win32_draw_fill(0, 0, cw, ch, bk);
+    win32_control_scrollbar(hwnd, g.rows, g.page, l->top);
+
+    NMLVCUSTOMDRAW cd;
+    memset(&cd, 0, sizeof cd);
+    cd.dwDrawStage = CDDS_PREPAINT;
+    cd.hdc = GetDC(hwnd);
+    cd.rc.right = cw;
+    cd.rc.bottom = ch;
+    LRESULT want = notify(l, &cd, NM_CUSTOMDRAW);
+    for (int i = l->top * g.per_row; i < l->count && i < (l->top + g.page + 1) * g.per_row; i++) {
+        int selected = (l->items[i]->state & LVIS_SELECTED) != 0;
+        cd.clrText = selected ? GetSysColor(COLOR_HIGHLIGHTTEXT) : fg;
+        cd.clrTextBk = selected ? GetSysColor(COLOR_HIGHLIGHT) : textbk;
+        if (want & CDRF_NOTIFYITEMDRAW) {
+            RECT b, s, ic, t;
+            item_rects(l, i, &b, &s, &ic, &t);
+            cd.dwDrawStage = CDDS_ITEMPREPAINT;
+            cd.rc = b;
+            cd.dwItemSpec = i;
+            cd.uItemState = (selected ? CDIS_SELECTED : 0) | (l->items[i]->state & LVIS_FOCUSED ? CDIS_FOCUS : 0);
+            cd.lItemlParam = l->items[i]->param;
+            if ((notify(l, &cd, NM_CUSTOMDRAW) & CDRF_SKIPDEFAULT) || i >= l->count)
+                continue;
+        }
+        draw_item(l, &g, i, fg, cd.clrText, cd.clrTextBk);
+    }
+    if (g.y0)
+        draw_header(l, cw);
+    ReleaseDC(hwnd, cd.hdc);
+}
+
+static int column_at(list *l, int x)
+{
+    for (int k = 0; k < l->ncols; k++)
+        if (x >= column_left(l, k) && x < column_left(l, k) + l->cols[k].width)
+            return k;
+    return -1;
+}
+
+/* The mouse as the real control takes it. A press on an item selects it (with Ctrl and Shift
+   as select_item says; a right press leaves a selected item's selection, and a left one on a
+   selected item waits for the release to select it alone); on a check box, with
+   LVS_EX_CHECKBOXES, it checks or clears it; a press on nothing clears the selection. A
+   release of a press with no drag in between sends NM_CLICK (NM_RCLICK), or LVN_COLUMNCLICK on
+   the column header pressed; a double click NM_DBLCLK, then LVN_ITEMACTIVATE on an item; a
+   move past the drag threshold with the button held LVN_BEGINDRAG (LVN_BEGINRDRAG); the wheel
+   scrolls. The control raises its own MouseDown from the window message before Windows Forms
+   does: a press again where the button is already down is that one. */
+static void list_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
+{
+    list *l = find(hwnd, 0);
+    if (!l)
+        return;
+    layout g;
+    get_layout(l, &g);
+    LVHITTESTINFO hi = { { x, y } };
+    int index = msg == WM_LBUTTONDOWN || msg == WM_RBUTTONDOWN || msg == WM_LBUTTONDBLCLK ? hit_test(l, &hi) : -1;
+    switch (msg) {
+    case WM_LBUTTONDOWN:
+    case WM_RBUTTONDOWN:
+        if (l->press_msg == msg && l->press_x == x && l->press_y == y)
+            return;
+        l->press_msg = msg;
+        l->press = index;
+        l->press_column = y < g.y0 ? column_at(l, x) : -1;
+        l->press_x = x;
+        l->press_y = y;
+        l->press_select = 0;
+        if (y < g.y0)
+            l->press_msg = msg == WM_LBUTTONDOWN ? msg : 0;
+        else if (index < 0) {
+            if (!(keys & (MK_CONTROL | MK_SHIFT)))
+                for (int i = 0; i < l->count; i++)
+                    set_state(l, i, 0, LVIS_SELECTED);
+        } else if ((hi.flags & LVHT_ONITEMSTATEICON) && (l->exstyle & LVS_EX_CHECKBOXES)) {
+            if (msg == WM_LBUTTONDOWN)
+                set_state(l, index, ((l->items[index]->state & LVIS_STATEIMAGEMASK) >> 12 == 2 ? 1 : 2) << 12, LVIS_STATEIMAGEMASK);
+        } else if (l->items[index]->state & LVIS_SELECTED && (msg == WM_RBUTTONDOWN || !(keys & (MK_CONTROL | MK_SHIFT))))
+            l->press_select = msg == WM_LBUTTONDOWN;
+        else
+            select_item(l, index, msg == WM_LBUTTONDOWN ? keys : 0);
+        break;
+    case WM_LBUTTONDBLCLK:
+        l->press_msg = 0;
+        if (y < g.y0)
+            return;
+        notify_at(l, NM_DBLCLK, index, 0, x, y, keys);
+        if (index >= 0 && index < l->count)
+            notify_at(l, LVN_ITEMACTIVATE, index, 0, x, y, keys);
+        break;
+    case WM_MOUSEMOVE:
+        if (l->press_msg && (abs(x - l->press_x) > GetSystemMetrics(SM_CXDRAG) || abs(y - l->press_y) > GetSystemMetrics(SM_CYDRAG))) {
+            int left = l->press_msg == WM_LBUTTONDOWN;
+            l->press_msg = 0;
+            if (l->press >= 0 && l->press < l->count)
+                notify_at(l, left ? LVN_BEGINDRAG : LVN_BEGINRDRAG, l->press, 0, l->press_x, l->press_y, keys);
+        }
+        return;
+    case WM_LBUTTONUP:
+    case WM_RBUTTONUP:
+        if (l->press_msg != msg - 1) /* the button's down message */
+            return;
+        l->press_msg = 0;
+        if (l->press_column >= 0) {
+            if (y < g.y0 && column_at(l, x) == l->press_column && !(GetWindowLong(hwnd, GWL_STYLE) & LVS_NOSORTHEADER))
+                notify_at(l, LVN_COLUMNCLICK, -1, l->press_column, x, y, keys);
+            break;
+        }
+        if (l->press_select && l->press < l->count)
+            select_item(l, l->press, 0);
+        notify_at(l, msg == WM_RBUTTONUP ? NM_RCLICK : NM_CLICK, l->press, 0, x, y, keys);
+        break;
+    case WM_MOUSEWHEEL:
+        l->top -= (int16_t)(keys >> 16) / 120 * (g.h > ROW ? 1 : 3);
+        if (l->top < 0)
+            l->top = 0;
+        break;
+    }
+    win32_control_invalidate(hwnd);
+}
+
+/* The keys as the real control takes them, each sent first as LVN_KEYDOWN: the arrows (Left
+   and Right across the icon views' rows), Home, End and the page keys move the selection, with
+   Shift from the anchor. */
+static void list_key(HWND hwnd, int vk)
+{
+    list *l = find(hwnd, 0);
+    if (!l)
+        return;
+    NMLVKEYDOWN kd;
+    memset(&kd, 0, sizeof kd);
+    kd.wVKey = (uint16_t)vk;
+    notify(l, &kd, LVN_KEYDOWN);
+    layout g;
+    get_layout(l, &g);
+    int f = focused(l), n = -1, page = g.page * g.per_row;
+    switch (vk) {
+    case VK_UP: n = f < 0 ? 0 : f - g.per_row; break;
+    case VK_DOWN: n = f < 0 ? 0 : f + g.per_row; break;
+    case VK_LEFT: n = g.per_row > 1 ? (f < 0 ? 0 : f - 1) : -1; break;
+    case VK_RIGHT: n = g.per_row > 1 ? (f < 0 ? 0 : f + 1) : -1; break;
+    case VK_HOME: n = 0; break;
+    case VK_END: n = l->count - 1; break;
+    case VK_PRIOR: n = f - page < 0 ? 0 : f - page; break;
+    case VK_NEXT: n = f + page >= l->count ? l->count - 1 : f + page; break;
+    }
+    if (n >= 0 && n < l->count) {
+        select_item(l, n, GetKeyState(VK_SHIFT) < 0 ? MK_SHIFT : 0);
+        ensure_visible(l, n);
+    }
+    win32_control_invalidate(hwnd);
+}
+
+static void list_scroll(HWND hwnd, int pos)
+{
+    list *l = find(hwnd, 0);
+    if (!l)
+        return;
+    l->top = pos;
+    win32_control_invalidate(hwnd);
+}
+
+static void list_edit_end(HWND hwnd, const char *text)
+{
+    list *l = find(hwnd, 0);
+    if (!l)
+        return;
+    end_edit(l, text);
+    win32_control_invalidate(hwnd);
+}
+
+static const win32_control list_control = { list_paint, list_mouse, list_key, list_scroll, list_edit_end };
+
+/* The messages that change what the list shows: the window is painted again after them. */
+static int repaints(uint32_t msg)
+{
+    switch (msg - LVM_FIRST) {
+    case 1: case 3: case 6: case 76: case 7: case 77: case 8: case 9: case 19: case 20: case 22:
+    case 23: case 118: case 27: case 97: case 28: case 30: case 36: case 38: case 42: case 43:
+    case 46: case 116: case 48: case 53: case 54: case 58: case 81: case 179:
+        return 1;
+    }
+    return 0;
+}
+
+static int listview_model(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
+{
+    if (header_model(hwnd, msg, wp, lp, unicode, result))
+        return 1;
+    if (msg < LVM_FIRST || msg >= LVM_FIRST + 0x100 || !list_message(find(hwnd, 1), msg, wp, lp, result))
+        return 0;
+    if (repaints(msg))
+        win32_control_invalidate(hwnd);
+    return 1;
 }
 
 __attribute__((constructor)) static void register_listview(void)

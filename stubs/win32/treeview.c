@@ -822,12 +822,6 @@ static int end_edit(tree *t, const char *text)
 
 /* ---- On screen ---- */
 
-/* A colour the control set, or the system colour when it set none (CLR_NONE, CLR_DEFAULT). */
-static uint32_t color_or(int32_t set, int sys)
-{
-    return ((uint32_t)set >> 24) ? GetSysColor(sys) : (uint32_t)set;
-}
-
 /* One row: the +/- box in the indent, the check box, the label on its background. */
 static void draw_row(tree *t, node *n, int top, uint32_t fg, uint32_t text, uint32_t back)
 {
@@ -839,13 +833,8 @@ static void draw_row(tree *t, node *n, int top, uint32_t fg, uint32_t text, uint
         if (!(n->state & TVIS_EXPANDED))
             win32_draw_line(bx + 4, mid - 2, bx + 4, mid + 2, fg);
     }
-    if (has_state_image(t, n)) {
-        win32_draw_frame(left + 1, mid - 6, 13, 13, fg);
-        if (((n->state & TVIS_STATEIMAGEMASK) >> 12) >= 2) {
-            win32_draw_line(left + 4, mid, left + 6, mid + 2, fg);
-            win32_draw_line(left + 6, mid + 2, left + 10, mid - 2, fg);
-        }
-    }
+    if (has_state_image(t, n))
+        win32_draw_check(left + 1, mid - 6, ((n->state & TVIS_STATEIMAGEMASK) >> 12) >= 2, fg);
     int x = text_left(t, n), w = text_width(t, n) + 4;
     win32_draw_fill(x, top, w, t->height, back);
     win32_draw_text(x + 2, top, w - 2, t->height, n->text ? n->text : "", text);
@@ -860,7 +849,7 @@ static void tree_paint(HWND hwnd)
     int x, y, w, h, cw, ch;
     if (!t || !win32_mono_window_pos(hwnd, &x, &y, &w, &h, &cw, &ch))
         return;
-    uint32_t bk = color_or(t->bk, COLOR_WINDOW), fg = color_or(t->fg, COLOR_WINDOWTEXT);
+    uint32_t bk = win32_color_or(t->bk, COLOR_WINDOW), fg = win32_color_or(t->fg, COLOR_WINDOWTEXT);
     win32_draw_fill(0, 0, cw, ch, bk);
     int rows = ch / t->height, total = 0;
     for (node *v = t->root.child; v; v = next_visible(t, v))

@@ -167,4 +167,8 @@ void win32_draw_frame(int x, int y, int w, int h, uint32_t color);
 void win32_draw_line(int x1, int y1, int x2, int y2, uint32_t color);
 void win32_draw_text(int x, int y, int w, int h, const char *text, uint32_t color);
 int win32_text_width(HWND hwnd, const char *text);
+/* A colour a control set, or the system colour (COLOR_*) when it set none (CLR_NONE,
+   CLR_DEFAULT); a check box 13 pixels square at x, y, ticked when checked. */
+uint32_t win32_color_or(int32_t set, int sys);
+void win32_draw_check(int x, int y, int checked, uint32_t color);
 #endif

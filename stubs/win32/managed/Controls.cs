@@ -153,8 +153,12 @@ namespace Win32Standin
             {
                 if (total <= page)
                 {
-                    if (bar != null)
+                    // The paint in progress is lost when the bar goes: the control is painted again.
+                    if (bar != null && bar.Visible)
+                    {
                         bar.Visible = false;
+                        control.Invalidate();
+                    }
                     return;
                 }
                 if (bar == null)
