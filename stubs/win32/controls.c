@@ -2,47 +2,37 @@
    product. Joins the control models (treeview.c, listview.c, comboex.c) to Mono's own windows:
    a model attaches itself to a window once (win32_control_attach), and the managed part
    (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar and label edit
-   box to the model's functions, which draw through the win32_draw_* calls below. The label
-   edit boxes open take WM_SETTEXT as an edit control does (Windows Forms' own window procedure
-   leaves it to Windows). */
+   box to the model's functions, which draw through the win32_draw_* calls below. A label edit
+   box takes WM_SETTEXT as an edit control does (Windows Forms' own window procedure leaves it
+   to Windows). */
 #include <stdlib.h>
 #include <string.h>
 #include <pthread.h>
 #include "win32.h"
 
 typedef struct joined { HWND hwnd; const win32_control *ops; struct joined *next; } joined;
-static joined *windows, *boxes; /* a box's ops are NULL */
+static joined *windows;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-
-static joined *find(joined *j, HWND hwnd)
-{
-    pthread_mutex_lock(&lock);
-    while (j && j->hwnd != hwnd)
-        j = j->next;
-    pthread_mutex_unlock(&lock);
-    return j;
-}
 
 static const win32_control *ops_of(HWND hwnd)
 {
-    joined *j = find(windows, hwnd);
+    pthread_mutex_lock(&lock);
+    joined *j = windows;
+    while (j && j->hwnd != hwnd)
+        j = j->next;
+    pthread_mutex_unlock(&lock);
     return j ? j->ops : NULL;
 }
 
-static void add(joined **list, HWND hwnd, const win32_control *ops)
+void win32_control_attach(HWND hwnd, const win32_control *ops)
 {
     joined *j = calloc(1, sizeof *j);
     j->hwnd = hwnd;
     j->ops = ops;
     pthread_mutex_lock(&lock);
-    j->next = *list;
-    *list = j;
+    j->next = windows;
+    windows = j;
     pthread_mutex_unlock(&lock);
-}
-
-void win32_control_attach(HWND hwnd, const win32_control *ops)
-{
-    add(&windows, hwnd, ops);
     void *args[1] = { &hwnd };
     win32_managed_call("Controls", "Attach", 1, args, NULL, 0);
 }
@@ -103,37 +93,27 @@ HWND win32_control_edit(HWND hwnd, int x, int y, int w, int h, const char *text)
     HWND box = NULL;
     void *args[6] = { &hwnd, &x, &y, &w, &h, &text };
     win32_managed_call("Controls", "Edit", 6, args, &box, sizeof box);
-    if (box)
-        add(&boxes, box, NULL);
     return box;
 }
 
 void win32_control_edit_close(HWND box)
 {
     void *args[1] = { &box };
-    if (!box)
-        return;
-    pthread_mutex_lock(&lock);
-    for (joined **j = &boxes; *j; j = &(*j)->next)
-        if ((*j)->hwnd == box) {
-            joined *gone = *j;
-            *j = gone->next;
-            free(gone);
-            break;
-        }
-    pthread_mutex_unlock(&lock);
-    win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
+    if (box)
+        win32_managed_call("Controls", "CloseEdit", 1, args, NULL, 0);
 }
 
-/* WM_SETTEXT to an open label edit box: the text typed into it. */
 static int edit_box_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
 {
-    if (msg != 0x000C || !find(boxes, hwnd))
+    if (msg != 0x000C || !lp) /* WM_SETTEXT */
         return 0;
-    char *text = !lp ? strdup("") : unicode ? win32_utf8_from_wide((const WCHAR *)lp, -1) : strdup((const char *)lp);
-    *result = win32_mono_set_window_text(hwnd, text);
+    char *text = unicode ? win32_utf8_from_wide((const WCHAR *)lp, -1) : strdup((const char *)lp);
+    uint8_t done = 0;
+    void *args[2] = { &hwnd, &text };
+    win32_managed_call("Controls", "SetEditText", 2, args, &done, sizeof done);
     free(text);
-    return 1;
+    *result = done;
+    return done;
 }
 
 __attribute__((constructor)) static void register_edit_box(void)

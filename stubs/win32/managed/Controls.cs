@@ -274,6 +274,15 @@ namespace Win32Standin
                 edit.Close();
         }
 
+        // WM_SETTEXT to a label edit box: true when box is one.
+        public static bool SetEditText(IntPtr box, IntPtr text)
+        {
+            LabelEdit edit = Control.FromHandle(box) as LabelEdit;
+            if (edit != null)
+                edit.Text = Utf8(text);
+            return edit != null;
+        }
+
         public static void Fill(int x, int y, int w, int h, int color)
         {
             using (SolidBrush brush = new SolidBrush(ColorTranslator.FromWin32(color)))
