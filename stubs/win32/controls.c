@@ -4,8 +4,10 @@
    (managed/Controls.cs) then hands that window's paint, mouse, keys, scroll bar, label edit box
    and size to the model's functions, which draw through the win32_draw_* calls below; a model
    may also open a lasting text box and a popup window (a combo box's edit child and dropped
-   list). */
+   list). A label edit box takes WM_SETTEXT as an edit control does (Windows Forms' own window
+   procedure leaves it to Windows). */
 #include <stdlib.h>
+#include <string.h>
 #include <pthread.h>
 #include "win32.h"
 
@@ -128,6 +130,24 @@ void win32_control_popup_close(HWND popup)
         win32_managed_call("Controls", "ClosePopup", 1, args, NULL, 0);
 }
 
+static int edit_box_proc(HWND hwnd, uint32_t msg, WPARAM wp, LPARAM lp, int unicode, LRESULT *result)
+{
+    if (msg != 0x000C || !lp) /* WM_SETTEXT */
+        return 0;
+    char *text = unicode ? win32_utf8_from_wide((const WCHAR *)lp, -1) : strdup((const char *)lp);
+    uint8_t done = 0;
+    void *args[2] = { &hwnd, &text };
+    win32_managed_call("Controls", "SetEditText", 2, args, &done, sizeof done);
+    free(text);
+    *result = done;
+    return done;
+}
+
+__attribute__((constructor)) static void register_edit_box(void)
+{
+    win32_add_model(edit_box_proc);
+}
+
 void win32_draw_fill(int x, int y, int w, int h, uint32_t color)
 {
     void *args[5] = { &x, &y, &w, &h, &color };
@@ -144,6 +164,22 @@ void win32_draw_line(int x1, int y1, int x2, int y2, uint32_t color)
 {
     void *args[5] = { &x1, &y1, &x2, &y2, &color };
     win32_managed_call("Controls", "Line", 5, args, NULL, 0);
+}
+
+uint32_t GetSysColor(int index); /* user32.c */
+
+uint32_t win32_color_or(int32_t set, int sys)
+{
+    return ((uint32_t)set >> 24) ? GetSysColor(sys) : (uint32_t)set;
+}
+
+void win32_draw_check(int x, int y, int checked, uint32_t color)
+{
+    win32_draw_frame(x, y, 13, 13, color);
+    if (checked) {
+        win32_draw_line(x + 3, y + 6, x + 5, y + 8, color);
+        win32_draw_line(x + 5, y + 8, x + 9, y + 4, color);
+    }
 }
 
 void win32_draw_text(int x, int y, int w, int h, const char *text, uint32_t color)

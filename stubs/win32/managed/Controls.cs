@@ -129,10 +129,11 @@ namespace Win32Standin
                 }
             }
 
-            // The arrow keys are the control's own, as a common control's WM_GETDLGCODE says.
+            // The arrow keys are the control's own, as a common control's WM_GETDLGCODE says;
+            // while a popup menu is up they are the menu's.
             void OnPreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
             {
-                if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
+                if (!Menus.Tracking && (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right))
                     e.IsInputKey = true;
             }
 
@@ -165,8 +166,12 @@ namespace Win32Standin
             {
                 if (total <= page)
                 {
-                    if (bar != null)
+                    // The paint in progress is lost when the bar goes: the control is painted again.
+                    if (bar != null && bar.Visible)
+                    {
                         bar.Visible = false;
+                        control.Invalidate();
+                    }
                     return;
                 }
                 if (bar == null)
@@ -426,6 +431,15 @@ namespace Win32Standin
             LabelEdit edit = Control.FromHandle(box) as LabelEdit;
             if (edit != null)
                 edit.Close();
+        }
+
+        // WM_SETTEXT to a label edit box: true when box is one.
+        public static bool SetEditText(IntPtr box, IntPtr text)
+        {
+            LabelEdit edit = Control.FromHandle(box) as LabelEdit;
+            if (edit != null)
+                edit.Text = Utf8(text);
+            return edit != null;
         }
 
         public static void Fill(int x, int y, int w, int h, int color)

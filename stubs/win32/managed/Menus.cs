@@ -9,6 +9,9 @@ namespace Win32Standin
 {
     public static class Menus
     {
+        // A popup is up: its modal loop takes the keys.
+        internal static bool Tracking;
+
         // MENUITEMINFO as user32.c lays it out.
         [StructLayout(LayoutKind.Sequential)]
         struct MenuItemInfo
@@ -37,7 +40,15 @@ namespace Win32Standin
             using (ContextMenu popup = new ContextMenu())
             {
                 Fill(popup, menu, id => chosen = id);
-                popup.Show(control, control.PointToClient(new Point(x, y)));
+                Tracking = true;
+                try
+                {
+                    popup.Show(control, control.PointToClient(new Point(x, y)));
+                }
+                finally
+                {
+                    Tracking = false;
+                }
             }
             return chosen;
         }
