@@ -1757,6 +1757,7 @@ typedef struct reg {
     int id;
     HWND hwnd;
     int sources, events, recursive, domain;
+    int home; /* the folder is named under the desktop's home item */
     uint32_t msg;
     char *path; /* "" watches everything */
     struct reg *next;
@@ -1787,6 +1788,8 @@ int SHChangeNotifyRegister(HWND hwnd, int sources, int events, uint32_t msg, int
         r->domain = win32_mono_domain(); /* file system notices are posted in the caller's domain */
         r->recursive = entries[i].recursive;
         r->path = entries[i].pidl ? win32_pidl_path(NULL, entries[i].pidl) : strdup("");
+        r->home = entries[i].pidl && item_cb(entries[i].pidl) >= 3 && entries[i].pidl[2] == KIND_ROOT
+            && strcmp((const char *)entries[i].pidl + 3, "/");
         r->next = regs;
         regs = r;
     }
@@ -1852,26 +1855,60 @@ static int watched(const reg *r, const char *path)
 static uint8_t *kept[KEEP];
 static int kept_next;
 
+/* A path below the home folder as the chain under the desktop's home item: the alias the shell
+   announces a change by too, since a view of a folder there holds that chain. */
+static int under_home(const char *path)
+{
+    size_t n = strlen(home_dir());
+    return path && strcmp(home_dir(), "/") && !strncmp(path, home_dir(), n) && (!path[n] || path[n] == '/');
+}
+static uint8_t *notice_pidl(const char *path, int folder, int home)
+{
+    if (!path || !home || !under_home(path))
+        return path ? pidl_from_path_kind(path, folder) : NULL;
+    char **parts, **top;
+    int n = split_path(path, &parts), k = split_path(home_dir(), &top);
+    uint8_t *below = pidl_for_parts(parts, n, k, folder);
+    size_t len = 0, size = win32_pidl_size(below);
+    uint8_t *pidl = pidl_append(NULL, &len, KIND_ROOT, home_dir());
+    pidl = realloc(pidl, len + size);
+    memcpy(pidl + len, below, size);
+    free(below);
+    for (int i = 0; i < n || i < k; i++) {
+        if (i < n)
+            free(parts[i]);
+        if (i < k)
+            free(top[i]);
+    }
+    free(parts);
+    free(top);
+    return pidl;
+}
+
 static void notify(int event, const char *path1, const char *path2, int flush, int level)
 {
-    typedef struct { HWND hwnd; uint32_t msg; int domain; } target;
+    typedef struct { HWND hwnd; uint32_t msg; int domain, home; } target;
     target *t = NULL;
     int n = 0;
     pthread_mutex_lock(&reg_lock);
     for (reg *r = regs; r; r = r->next)
         if ((r->events & event) && (r->sources & level) && ((!path1 && !path2) || watched(r, path1) || watched(r, path2))) {
-            t = realloc(t, sizeof *t * (size_t)(n + 1));
-            t[n].hwnd = r->hwnd;
-            t[n].domain = r->domain;
-            t[n++].msg = r->msg;
+            /* a registration of the whole desktop hears a change below home by both names */
+            for (int home = r->home; home <= (r->home || (!*r->path && (under_home(path1) || under_home(path2)))); home++) {
+                t = realloc(t, sizeof *t * (size_t)(n + 1));
+                t[n].hwnd = r->hwnd;
+                t[n].domain = r->domain;
+                t[n].home = home;
+                t[n++].msg = r->msg;
+            }
         }
     pthread_mutex_unlock(&reg_lock);
     for (int i = 0; i < n; i++) {
         if (level == SHCNRF_INTERRUPTLEVEL && !win32_mono_enter_domain(t[i].domain))
             continue;
         uint8_t **pidls = calloc(2, sizeof *pidls);
-        pidls[0] = path1 ? pidl_from_path_kind(path1, (event & FOLDER_EVENTS) != 0) : NULL;
-        pidls[1] = path2 ? pidl_from_path_kind(path2, (event & FOLDER_EVENTS) != 0) : NULL;
+        pidls[0] = notice_pidl(path1, (event & FOLDER_EVENTS) != 0, t[i].home);
+        pidls[1] = notice_pidl(path2, (event & FOLDER_EVENTS) != 0, t[i].home);
         if (flush)
             win32_mono_send(t[i].hwnd, t[i].msg, (WPARAM)pidls, (LPARAM)event);
         else
