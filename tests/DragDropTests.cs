@@ -8,16 +8,14 @@ using System.Windows.Forms;
 using LogicNP.FileViewControl;
 using LogicNP.FolderViewControl;
 using Xunit;
-using NMHDR = FileViewTests.NMHDR;
-using NMLISTVIEW = FileViewTests.NMLISTVIEW;
 
 namespace Tests
 {
     // Drags between the folder tree and the file list, shown side by side on one form as the
     // example shows them, made as a user makes them: the pointer and the button are the X
-    // server's own (the X test extension), the drag starts with the notification the control's
-    // model sends when a held button moves, and the stand-in's drag loop follows the pointer
-    // onto the other window until the button is released.
+    // server's own (the X test extension), the drag starts when the held button moves past the
+    // drag threshold, and the stand-in's drag loop follows the pointer onto the other window
+    // until the button is released.
     public class DragDropTests : IDisposable
     {
         private readonly string dir;
@@ -98,12 +96,12 @@ namespace Tests
         [DllImport("libXtst.so.6")]
         static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, IntPtr delay);
 
-        // The left button pressed at from, the drag started (startDrag sends the control its
-        // model's drag-start notification and returns when the drag is over), the pointer moved
-        // onto to in steps and the button released there; then the pointer goes back where it was.
-        // A drag loop still running 20 s later is ended with Escape and fails the test; one that
-        // does not end then either ends the run.
-        private static void Drag(Point from, Point to, Action startDrag)
+        // The left button pressed at from, the pointer moved onto to in steps (the control starts
+        // the drag once it passes the threshold, in this thread's message loop) and the button
+        // released there; then the pointer goes back where it was. A drag loop still running 20 s
+        // after the release is ended with Escape and fails the test; one that does not end then
+        // either ends the run.
+        private static void Drag(Point from, Point to)
         {
             IntPtr display = XOpenDisplay(IntPtr.Zero), root, child;
             int x, y, unused;
@@ -117,7 +115,7 @@ namespace Tests
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(10);
             }
-            bool late = false;
+            bool late = false, released = false;
             using (ManualResetEvent over = new ManualResetEvent(false))
             {
                 Thread user = new Thread(() =>
@@ -131,6 +129,7 @@ namespace Tests
                     Thread.Sleep(300);
                     XTestFakeButtonEvent(display, 1, false, IntPtr.Zero);
                     XFlush(display);
+                    released = true;
                     if (over.WaitOne(20000))
                         return;
                     late = true;
@@ -142,7 +141,11 @@ namespace Tests
                         Environment.Exit(1);
                 });
                 user.Start();
-                startDrag();
+                while (!released)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(10);
+                }
                 over.Set();
                 user.Join();
             }
@@ -157,56 +160,10 @@ namespace Tests
             return control.PointToScreen(new Point(bounds.Left + 10, bounds.Top + bounds.Height / 2));
         }
 
-        const int WM_NOTIFY_REFLECTED = 0x204E, TVN_BEGINDRAG = -407, LVN_BEGINDRAG = -109;
-        const int TVM_HITTEST = 0x1111, TVM_GETITEM = 0x110C, LVM_GETITEMRECT = 0x100E;
+        const int LVM_GETITEMRECT = 0x100E;
 
-        [StructLayout(LayoutKind.Sequential)]
-        struct TVITEM
-        {
-            public int mask;
-            public IntPtr hItem;
-            public int state, stateMask;
-            public IntPtr pszText;
-            public int cchTextMax, iImage, iSelectedImage, cChildren;
-            public IntPtr lParam;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        struct NMTREEVIEW
-        {
-            public NMHDR hdr;
-            public int action;
-            public TVITEM itemOld, itemNew;
-            public Point ptDrag;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        struct TVHITTESTINFO
-        {
-            public Point pt;
-            public int flags;
-            public IntPtr hItem;
-        }
-
-        [DllImport("user32.dll", EntryPoint = "SendMessageA")]
-        static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMTREEVIEW lp);
-        [DllImport("user32.dll", EntryPoint = "SendMessageA")]
-        static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref TVHITTESTINFO lp);
-        [DllImport("user32.dll", EntryPoint = "SendMessageA")]
-        static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref TVITEM lp);
         [DllImport("user32.dll", EntryPoint = "SendMessageA")]
         static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref Rectangle lp);
-
-        // TVN_BEGINDRAG for the node under the pointer, as the tree's model sends it.
-        private static void BeginTreeDrag(FolderView tree, Point at)
-        {
-            TVHITTESTINFO hit = new TVHITTESTINFO { pt = tree.PointToClient(at) };
-            SendMessage(tree.Handle, TVM_HITTEST, IntPtr.Zero, ref hit);
-            TVITEM item = new TVITEM { mask = 0x4 | 0x8 | 0x10, hItem = hit.hItem }; // TVIF_PARAM | TVIF_STATE | TVIF_HANDLE
-            SendMessage(tree.Handle, TVM_GETITEM, IntPtr.Zero, ref item);
-            NMTREEVIEW nm = new NMTREEVIEW { hdr = new NMHDR { hwndFrom = tree.Handle, code = TVN_BEGINDRAG }, itemNew = item, ptDrag = hit.pt };
-            SendMessage(tree.Handle, WM_NOTIFY_REFLECTED, IntPtr.Zero, ref nm);
-        }
 
         // The screen point on the list's item of that name.
         private static Point ItemPoint(FileView list, string name)
@@ -232,7 +189,7 @@ namespace Tests
                 Point from = Middle(tree, tree.GetNode(At("alpha"), true).GetBounds(true));
                 Point to = Middle(tree, tree.GetNode(At("beta"), true).GetBounds(true));
 
-                Drag(from, to, () => BeginTreeDrag(tree, from));
+                Drag(from, to);
 
                 Assert.Equal(At("alpha"), started);
                 Assert.Equal(At("beta"), over);
@@ -253,12 +210,7 @@ namespace Tests
                 Point from = ItemPoint(list, "a.txt");
                 Point to = Middle(tree, tree.GetNode(At("beta"), true).GetBounds(true));
 
-                Drag(from, to, () =>
-                {
-                    Point at = list.PointToClient(from);
-                    NMLISTVIEW nm = new NMLISTVIEW { hdr = new NMHDR { hwndFrom = list.Handle, code = LVN_BEGINDRAG }, iItem = list.GetItemFromName("a.txt").Index, x = at.X, y = at.Y };
-                    FileViewTests.SendMessage(list.Handle, WM_NOTIFY_REFLECTED, IntPtr.Zero, ref nm);
-                });
+                Drag(from, to);
 
                 Assert.True(started);
                 Assert.True(File.Exists(Path.Combine(At("beta"), "a.txt")));
@@ -277,7 +229,7 @@ namespace Tests
                 Point from = Middle(tree, tree.GetNode(At("alpha"), true).GetBounds(true));
                 Point to = list.PointToScreen(new Point(list.ClientSize.Width / 2, list.ClientSize.Height - 20));
 
-                Drag(from, to, () => BeginTreeDrag(tree, from));
+                Drag(from, to);
 
                 Assert.True(over);
                 Assert.True(dropped);

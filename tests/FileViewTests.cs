@@ -123,7 +123,7 @@ public class FileViewTests : IDisposable
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    internal struct NMLISTVIEW
+    struct NMLISTVIEW
     {
         public NMHDR hdr;
         public int iItem, iSubItem, uNewState, uOldState, uChanged, x, y;
@@ -131,7 +131,7 @@ public class FileViewTests : IDisposable
     }
 
     [DllImport("user32.dll", EntryPoint = "SendMessageA")]
-    internal static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
+    static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, ref NMLISTVIEW lp);
 
     [Fact]
     public void ClickingAColumnHeaderSortsByItAndAgainReverses()
@@ -223,7 +223,7 @@ public class FileViewTests : IDisposable
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    internal struct NMHDR
+    struct NMHDR
     {
         public IntPtr hwndFrom, idFrom;
         public int code;
