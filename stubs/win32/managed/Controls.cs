@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 
 namespace Win32Standin
@@ -375,7 +374,7 @@ namespace Win32Standin
         {
             LabelEdit box = new LabelEdit(hwnd);
             box.BorderStyle = BorderStyle.FixedSingle;
-            box.Text = Utf8(text);
+            box.Text = Marshal.PtrToStringAnsi(text);
             if (!Put(hwnd, box, x, y, w, h))
                 return IntPtr.Zero;
             box.SelectAll();
@@ -438,7 +437,7 @@ namespace Win32Standin
         {
             LabelEdit edit = Control.FromHandle(box) as LabelEdit;
             if (edit != null)
-                edit.Text = Utf8(text);
+                edit.Text = Marshal.PtrToStringAnsi(text);
             return edit != null;
         }
 
@@ -462,24 +461,13 @@ namespace Win32Standin
 
         public static void Text(int x, int y, int w, int h, IntPtr text, int color)
         {
-            TextRenderer.DrawText(graphics, Utf8(text), font, new Rectangle(x, y, w, h), ColorTranslator.FromWin32(color), TextFlags);
+            TextRenderer.DrawText(graphics, Marshal.PtrToStringAnsi(text), font, new Rectangle(x, y, w, h), ColorTranslator.FromWin32(color), TextFlags);
         }
 
         public static int TextWidth(IntPtr hwnd, IntPtr text)
         {
             Control control = Control.FromHandle(hwnd);
-            return control == null ? -1 : TextRenderer.MeasureText(Utf8(text), control.Font, Size.Empty, TextFlags).Width;
-        }
-
-        // A UTF-8 string from C.
-        static string Utf8(IntPtr p)
-        {
-            int n = 0;
-            while (Marshal.ReadByte(p, n) != 0)
-                n++;
-            byte[] bytes = new byte[n];
-            Marshal.Copy(p, bytes, 0, n);
-            return Encoding.UTF8.GetString(bytes);
+            return control == null ? -1 : TextRenderer.MeasureText(Marshal.PtrToStringAnsi(text), control.Font, Size.Empty, TextFlags).Width;
         }
     }
 }
