@@ -45,6 +45,17 @@ static void *image_of(fn_name_new name_new, fn_loaded loaded, fn_get_image get_i
     return assembly ? get_image(assembly) : NULL;
 }
 
+/* System.Drawing, which Windows Forms references: loaded here when the program has not used it
+   yet (colours and fonts are asked for before the program touches a System.Drawing type). */
+typedef void *(*fn_load)(void *, const char *, int *);
+static void *drawing_of(fn_name_new name_new, fn_get_image get_image)
+{
+    fn_load load = (fn_load)dlsym(RTLD_DEFAULT, "mono_assembly_load");
+    int status;
+    void *assembly = load ? load(name_new("System.Drawing, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a"), NULL, &status) : NULL;
+    return assembly ? get_image(assembly) : NULL;
+}
+
 /* A thread attached here (the timer thread) is a background thread: the runtime does not wait
    for it when the program ends. */
 static void make_background(void)
@@ -82,7 +93,7 @@ static int init_mono(void)
         if (name_new && loaded && get_image && class_from_name && get_method && invoke && unbox && object_class
             && get_field && field_value && thread_attach && root_domain) {
             swf_image = image_of(name_new, loaded, get_image, "System.Windows.Forms");
-            drawing_image = image_of(name_new, loaded, get_image, "System.Drawing");
+            drawing_image = swf_image ? drawing_of(name_new, get_image) : NULL;
             xplatui = swf_image ? class_from_name(swf_image, "System.Windows.Forms", "XplatUI") : NULL;
             hwnd_class = swf_image ? class_from_name(swf_image, "System.Windows.Forms", "Hwnd") : NULL;
             if (xplatui && hwnd_class) {
