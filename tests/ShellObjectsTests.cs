@@ -337,6 +337,22 @@ public class ShellObjectsTests : IDisposable
 	}
 
 	[Fact]
+	public void ShellHelperCapturesWhatAControlShows()
+	{
+		using (Form form = new Form { BackColor = Color.FromArgb(40, 160, 90), ClientSize = new Size(120, 80) })
+		using (ShellHelper helper = new ShellHelper())
+		{
+			form.Show();
+			Pump(() => false, 300);
+			using (Bitmap shot = helper.CaptureControl(form, true))
+			{
+				Assert.Equal(form.ClientSize, shot.Size);
+				Assert.Equal(form.BackColor.ToArgb(), shot.GetPixel(60, 40).ToArgb());
+			}
+		}
+	}
+
+	[Fact]
 	public void SingleInstanceHearsOfASecondStart()
 	{
 		SingleInstanceComponent.ApplicationID = "shellobjects-test-" + Guid.NewGuid().ToString("N");

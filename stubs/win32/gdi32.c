@@ -24,6 +24,8 @@ typedef struct gdiobj {
     struct gdiobj *sel[8];  /* device contexts: selected objects by type */
     uint32_t bk, text;
     int map_mode, stretch_mode, bk_mode;
+    int screen;             /* GetDC (1) or GetWindowDC (2): the screen's pixels, at wnd's place */
+    HWND wnd;
     struct gdiobj *next;
 } gdiobj;
 static gdiobj *objs;
@@ -198,8 +200,15 @@ int DeleteDC(void *h)
     drop(o);
     return 1;
 }
-void *GetDC(HWND hwnd) { return add(OBJ_DC, NULL)->handle; }
-void *GetWindowDC(HWND hwnd) { return GetDC(hwnd); }
+static void *screen_dc(HWND hwnd, int screen)
+{
+    gdiobj *o = add(OBJ_DC, NULL);
+    o->screen = screen;
+    o->wnd = hwnd;
+    return o->handle;
+}
+void *GetDC(HWND hwnd) { return screen_dc(hwnd, 1); }
+void *GetWindowDC(HWND hwnd) { return screen_dc(hwnd, 2); }
 int ReleaseDC(HWND hwnd, void *dc) { return DeleteDC(dc); }
 
 void *CreateBitmap(int w, int h, uint32_t planes, uint32_t bpp, const void *bits)
@@ -327,8 +336,22 @@ int SetMapMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj,
 int SetStretchBltMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, stretch_mode), (uint32_t *)&mode, 0); }
 int SetBkMode(void *dc, int mode) { return (int)dc_setting(dc, offsetof(gdiobj, bk_mode), (uint32_t *)&mode, 0); }
 
-/* Drawing succeeds on a device context and draws nothing. */
-int BitBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, uint32_t rop) { return dc_of(dc) != NULL; }
+/* Drawing succeeds on a device context and draws nothing, but BitBlt from the screen's or a
+   window's device context into one handed out by Mono (a Graphics' GetHdc, a libgdiplus
+   graphics): that copies the screen's pixels there, a window's from its place on the screen. */
+int GetWindowRect(HWND hwnd, int32_t *rect);
+int ClientToScreen(HWND hwnd, int32_t *point);
+int BitBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, uint32_t rop)
+{
+    gdiobj *d = dc_of(dc), *s = find(src);
+    int32_t at[4] = { 0, 0, 0, 0 };
+    if (!d || !s || !s->screen || d->handle == d || (s->wnd && !(s->screen == 1 ? ClientToScreen(s->wnd, at) : GetWindowRect(s->wnd, at))))
+        return d != NULL;
+    sx += at[0];
+    sy += at[1];
+    void *args[8] = { &dc, &x, &y, &w, &h, &sx, &sy, &rop };
+    return win32_managed_call("Screens", "Copy", 8, args, NULL, 0);
+}
 int StretchBlt(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, int sw, int sh, uint32_t rop) { return dc_of(dc) != NULL; }
 int AlphaBlend(void *dc, int x, int y, int w, int h, void *src, int sx, int sy, int sw, int sh, uint32_t blend) { return dc_of(dc) && dc_of(src); }
 int SetDIBitsToDevice(void *dc, int x, int y, uint32_t w, uint32_t h, int sx, int sy, uint32_t start, uint32_t lines, const void *bits, const void *bi, uint32_t usage)
