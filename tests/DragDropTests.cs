@@ -155,6 +155,20 @@ namespace Tests
             Assert.False(late, "the drag loop did not end when the button was released");
         }
 
+        [DllImport("user32.dll")]
+        static extern IntPtr GetFocus();
+
+        // A right click at the point, made as a user makes it.
+        private static void RightClick(Point at)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            XTestFakeMotionEvent(display, -1, at.X, at.Y, IntPtr.Zero);
+            XTestFakeButtonEvent(display, 3, true, IntPtr.Zero);
+            XTestFakeButtonEvent(display, 3, false, IntPtr.Zero);
+            XCloseDisplay(display);
+            Pump();
+        }
+
         private static Point Middle(Control control, Rectangle bounds)
         {
             return control.PointToScreen(new Point(bounds.Left + 10, bounds.Top + bounds.Height / 2));
@@ -204,15 +218,15 @@ namespace Tests
         {
             Run((tree, list) =>
             {
-                bool started = false;
-                list.FileViewDragStart += (sender, e) => started = true;
+                string[] formats = null;
+                list.FileViewDragStart += (sender, e) => formats = e.Data.GetFormats();
                 list.GetItemFromName("a.txt").Selected = true;
                 Point from = ItemPoint(list, "a.txt");
                 Point to = Middle(tree, tree.GetNode(At("beta"), true).GetBounds(true));
 
                 Drag(from, to);
 
-                Assert.True(started);
+                Assert.Contains(DataFormats.FileDrop, formats);
                 Assert.True(File.Exists(Path.Combine(At("beta"), "a.txt")));
                 Assert.True(File.Exists(Path.Combine(At("files"), "a.txt")));
             });
@@ -236,6 +250,23 @@ namespace Tests
                 Assert.True(File.Exists(Path.Combine(At("files"), "alpha", "in.txt")));
                 Assert.True(Directory.Exists(At("alpha")));
                 Assert.Contains("alpha", list.Items.Cast<ListItem>().Select(i => i.DisplayName));
+            });
+        }
+
+        [Fact]
+        public void ARightClickGivesTheTreeOrTheListTheFocus()
+        {
+            Run((tree, list) =>
+            {
+                int menus = 0;
+                tree.PopupContextMenu += (sender, e) => { menus++; e.Cancel = true; };
+                list.PopupContextMenu += (sender, e) => { menus++; e.Cancel = true; };
+                tree.Focus();
+                RightClick(ItemPoint(list, "a.txt"));
+                Assert.Equal(list.Handle, GetFocus());
+                RightClick(Middle(tree, tree.GetNode(At("beta"), true).GetBounds(true)));
+                Assert.Equal(tree.Handle, GetFocus());
+                Assert.Equal(2, menus);
             });
         }
     }

@@ -197,6 +197,7 @@ static list *lists;
 int16_t GetKeyState(int vk);
 uint32_t GetSysColor(int index);
 int GetSystemMetrics(int index);
+HWND SetFocus(HWND hwnd);
 void *GetDC(HWND hwnd);
 int ReleaseDC(HWND hwnd, void *dc);
 static const win32_control list_control;
@@ -1138,8 +1139,8 @@ static int column_at(list *l, int x)
     return -1;
 }
 
-/* The mouse as the real control takes it. A press on an item selects it (with Ctrl and Shift
-   as select_item says; a right press leaves a selected item's selection, and a left one on a
+/* The mouse as the real control takes it. A press of either button gives the control the focus;
+   one on an item selects it (with Ctrl and Shift as select_item says; a right press leaves a selected item's selection, and a left one on a
    selected item waits for the release to select it alone); on a check box, with
    LVS_EX_CHECKBOXES, it checks or clears it; a press on nothing clears the selection. A
    release of a press with no drag in between sends NM_CLICK (NM_RCLICK), or LVN_COLUMNCLICK on
@@ -1161,6 +1162,7 @@ static void list_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
     case WM_RBUTTONDOWN:
         if (l->press_msg == msg && l->press_x == x && l->press_y == y)
             return;
+        SetFocus(hwnd);
         l->press_msg = msg;
         l->press = index;
         l->press_column = y < g.y0 ? column_at(l, x) : -1;

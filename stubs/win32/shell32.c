@@ -1071,7 +1071,8 @@ static HRESULT qi_flags(Items *self, uint32_t *flags)
 }
 static const void *query_info_vtbl[] = { qi_qi, it_addref, it_release, qi_tip, qi_flags };
 
-/* IExtractImage of a file: its picture (what libgdiplus reads), scaled to fit the size asked for. */
+/* IExtractImage of a file: its picture (what libgdiplus reads), scaled to fit the size asked for,
+   or else its type icon at that size. */
 static HRESULT ei_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IExtractImage, NULL, NULL); }
 static HRESULT ei_location(Items *self, WCHAR *path, uint32_t cch, uint32_t *priority, const int32_t *size, uint32_t depth, uint32_t *flags)
 {
@@ -1089,11 +1090,18 @@ static HRESULT ei_location(Items *self, WCHAR *path, uint32_t cch, uint32_t *pri
     free(w);
     return S_OK;
 }
+static void *type_icon(const char *path);
+int DestroyIcon(void *h);
 static HRESULT ei_extract(Items *self, void **bitmap)
 {
     if (!bitmap)
         return E_POINTER;
     *bitmap = win32_bitmap_from_file(self->paths[0], self->cx, self->cy);
+    if (!*bitmap) { /* no picture: the file's type icon at the size asked for */
+        void *icon = type_icon(self->paths[0]);
+        *bitmap = icon ? win32_gdiplus_scaled(icon, self->cx, self->cy) : NULL;
+        DestroyIcon(icon);
+    }
     return *bitmap ? S_OK : E_FAIL;
 }
 static const void *extract_image_vtbl[] = { ei_qi, it_addref, it_release, ei_location, ei_extract };
@@ -1150,11 +1158,71 @@ static HRESULT do_get(Items *self, const FORMATETC *f, STGMEDIUM *m)
 static HRESULT do_get_here(Items *self, const FORMATETC *f, STGMEDIUM *m) { return E_NOTIMPL; }
 static HRESULT do_canonical(Items *self, const FORMATETC *in, FORMATETC *out) { return E_NOTIMPL; }
 static HRESULT do_set(Items *self, const FORMATETC *f, STGMEDIUM *m, int release) { return E_NOTIMPL; }
+/* The formats the data object gives (IEnumFORMATETC): its one file drop. */
+static const GUID IID_IEnumFORMATETC = { 0x00000103, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } };
+typedef struct { const void *vtbl; int refs, pos; } Formats;
+static const void *formats_vtbl[];
+static Formats *formats_new(int pos)
+{
+    Formats *e = calloc(1, sizeof *e);
+    e->vtbl = formats_vtbl;
+    e->refs = 1;
+    e->pos = pos;
+    return e;
+}
+static HRESULT ef_qi(Formats *self, const GUID *iid, void **ppv)
+{
+    if (!ppv)
+        return E_POINTER;
+    *ppv = win32_guid_eq(iid, &IID_IUnknown) || win32_guid_eq(iid, &IID_IEnumFORMATETC) ? self : NULL;
+    if (!*ppv)
+        return E_NOINTERFACE;
+    __sync_add_and_fetch(&self->refs, 1);
+    return S_OK;
+}
+static uint32_t ef_addref(Formats *self) { return (uint32_t)__sync_add_and_fetch(&self->refs, 1); }
+static uint32_t ef_release(Formats *self)
+{
+    int r = __sync_sub_and_fetch(&self->refs, 1);
+    if (r == 0)
+        free(self);
+    return (uint32_t)r;
+}
+static HRESULT ef_next(Formats *self, uint32_t celt, FORMATETC *out, uint32_t *fetched)
+{
+    uint32_t n = 0;
+    for (; n < celt && self->pos < 1; n++, self->pos++)
+        out[n] = (FORMATETC){ file_drop_format(), NULL, 1 /* DVASPECT_CONTENT */, -1, TYMED_HGLOBAL };
+    if (fetched)
+        *fetched = n;
+    return n == celt ? S_OK : S_FALSE;
+}
+static HRESULT ef_skip(Formats *self, uint32_t celt)
+{
+    uint32_t n = self->pos < 1 ? (celt < 1 ? celt : 1) : 0;
+    self->pos += (int)n;
+    return n == celt ? S_OK : S_FALSE;
+}
+static HRESULT ef_reset(Formats *self)
+{
+    self->pos = 0;
+    return S_OK;
+}
+static HRESULT ef_clone(Formats *self, Formats **out)
+{
+    if (!out)
+        return E_POINTER;
+    *out = formats_new(self->pos);
+    return S_OK;
+}
+static const void *formats_vtbl[] = { ef_qi, ef_addref, ef_release, ef_next, ef_skip, ef_reset, ef_clone };
+
 static HRESULT do_enum(Items *self, uint32_t direction, void **out)
 {
-    if (out)
-        *out = NULL;
-    return E_NOTIMPL;
+    if (!out)
+        return E_POINTER;
+    *out = direction == 1 /* DATADIR_GET */ ? formats_new(0) : NULL;
+    return *out ? S_OK : E_NOTIMPL;
 }
 static HRESULT do_advise(Items *self, const FORMATETC *f, uint32_t advf, void *sink, uint32_t *conn) { return OLE_E_ADVISENOTSUPPORTED; }
 static HRESULT do_unadvise(Items *self, uint32_t conn) { return OLE_E_ADVISENOTSUPPORTED; }
@@ -1729,6 +1797,14 @@ intptr_t SHGetFileInfo(const void *item, uint32_t file_attrs, SHFILEINFO *info, 
         result = (intptr_t)system_list((flags & SHGFI_SMALLICON) ? 1 : 0);
     free(path);
     return result;
+}
+
+/* A file's type icon, as SHGetFileInfo gives it. */
+static void *type_icon(const char *path)
+{
+    SHFILEINFO info;
+    memset(&info, 0, sizeof info);
+    return SHGetFileInfo(path, 0, &info, sizeof info, SHGFI_ICON) ? info.icon : NULL;
 }
 
 HRESULT SHGetImageList(int which, const GUID *iid, void **ppv)

@@ -231,6 +231,7 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 intptr_t GetWindowLongPtr(HWND hwnd, int index);
 uint32_t GetSysColor(int index);
 int GetSystemMetrics(int index);
+HWND SetFocus(HWND hwnd);
 void *GetDC(HWND hwnd);
 int ReleaseDC(HWND hwnd, void *dc);
 static const win32_control tree_control;
@@ -888,10 +889,10 @@ static void tree_paint(HWND hwnd)
     ReleaseDC(hwnd, cd.hdc);
 }
 
-/* The mouse as the real control takes it: a press on the +/- box toggles the item, one on the
-   check box checks or clears it (TVS_CHECKBOXES); a release of a press elsewhere, with no drag
-   in between, sends NM_CLICK (NM_RCLICK), and a left click on an item that NM_CLICK leaves
-   alone selects it; a double click sends NM_DBLCLK, then toggles the item; a move past the
+/* The mouse as the real control takes it: a press of either button gives the control the
+   focus; one on the +/- box toggles the item, one on the check box checks or clears it
+   (TVS_CHECKBOXES); a release of a press elsewhere, with no drag in between, sends NM_CLICK
+   (NM_RCLICK), and a left click on an item that NM_CLICK leaves alone selects it; a double click sends NM_DBLCLK, then toggles the item; a move past the
    drag threshold with the button held sends TVN_BEGINDRAG (TVN_BEGINRDRAG); the wheel scrolls. */
 static void tree_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
 {
@@ -903,6 +904,7 @@ static void tree_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
     switch (msg) {
     case WM_LBUTTONDOWN:
     case WM_RBUTTONDOWN:
+        SetFocus(hwnd);
         t->press_msg = 0;
         if (msg == WM_LBUTTONDOWN && (hi.flags & TVHT_ONITEMBUTTON))
             expand(t, n, TVE_TOGGLE);

@@ -332,10 +332,15 @@ int SetWindowPos(HWND hwnd, HWND after, int x, int y, int cx, int cy, uint32_t f
     return MoveWindow(hwnd, (flags & SWP_NOMOVE) ? px : x, (flags & SWP_NOMOVE) ? py : y, (flags & SWP_NOSIZE) ? w : cx, (flags & SWP_NOSIZE) ? h : cy, 1);
 }
 
+HWND GetFocus(void)
+{
+    HWND focus = NULL;
+    win32_mono_xplat("GetFocus", 0, NULL, &focus, sizeof focus);
+    return focus;
+}
 HWND SetFocus(HWND hwnd)
 {
-    HWND old = NULL;
-    win32_mono_xplat("GetFocus", 0, NULL, &old, sizeof old);
+    HWND old = GetFocus();
     if (hwnd && win32_mono_hwnd(hwnd)) {
         void *a[1] = { &hwnd };
         win32_mono_xplat("SetFocus", 1, a, NULL, 0);
