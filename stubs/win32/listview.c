@@ -1140,13 +1140,13 @@ static int column_at(list *l, int x)
 }
 
 /* The mouse as the real control takes it. A press of either button gives the control the focus;
-   one on an item selects it (with Ctrl and Shift as select_item says; a right press leaves a selected item's selection, and a left one on a
-   selected item waits for the release to select it alone); on a check box, with
-   LVS_EX_CHECKBOXES, it checks or clears it; a press on nothing clears the selection. A
-   release of a press with no drag in between sends NM_CLICK (NM_RCLICK), or LVN_COLUMNCLICK on
-   the column header pressed; a double click NM_DBLCLK, then LVN_ITEMACTIVATE on an item; a
-   move past the drag threshold with the button held LVN_BEGINDRAG (LVN_BEGINRDRAG); the wheel
-   scrolls. The control raises its own MouseDown from the window message before Windows Forms
+   one on an item selects it (with Ctrl and Shift as select_item says; a right press leaves a
+   selected item's selection, and a left one on a selected item waits for the release to select
+   it alone); on a check box, with LVS_EX_CHECKBOXES, it checks or clears it; a press on nothing
+   clears the selection. A release of a press with no drag in between sends NM_CLICK
+   (NM_RCLICK), or LVN_COLUMNCLICK on the column header pressed; a double click NM_DBLCLK, then
+   LVN_ITEMACTIVATE on an item; a move past the drag threshold with the button held
+   LVN_BEGINDRAG (LVN_BEGINRDRAG); the wheel scrolls. The control raises its own MouseDown from the window message before Windows Forms
    does: a press again where the button is already down is that one. */
 static void list_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
 {

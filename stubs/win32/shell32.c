@@ -1129,6 +1129,11 @@ static uint16_t file_drop_format(void)
         win32_managed_call("Dragging", "FileDropFormat", 0, NULL, &cf, sizeof cf);
     return (uint16_t)cf;
 }
+/* The file drop's format, as the data object gives it and a drop target asks for it. */
+static FORMATETC file_drop(void)
+{
+    return (FORMATETC){ file_drop_format(), NULL, 1 /* DVASPECT_CONTENT */, -1, TYMED_HGLOBAL };
+}
 
 static HRESULT do_qi(Items *self, const GUID *iid, void **ppv) { return it_qi(self, iid, ppv, &IID_IDataObject, NULL, NULL); }
 static HRESULT do_query(Items *self, const FORMATETC *f)
@@ -1192,7 +1197,7 @@ static HRESULT ef_next(Formats *self, uint32_t celt, FORMATETC *out, uint32_t *f
 {
     uint32_t n = 0;
     for (; n < celt && self->pos < 1; n++, self->pos++)
-        out[n] = (FORMATETC){ file_drop_format(), NULL, 1 /* DVASPECT_CONTENT */, -1, TYMED_HGLOBAL };
+        out[n] = file_drop();
     if (fetched)
         *fetched = n;
     return n == celt ? S_OK : S_FALSE;
@@ -1237,7 +1242,7 @@ void ReleaseStgMedium(STGMEDIUM *m);
 typedef HRESULT (*get_data_fn)(void *, const FORMATETC *, STGMEDIUM *);
 static char **dropped_paths(void *data, int *count)
 {
-    FORMATETC f = { file_drop_format(), NULL, 1 /* DVASPECT_CONTENT */, -1, TYMED_HGLOBAL };
+    FORMATETC f = file_drop();
     STGMEDIUM m = { 0, NULL, NULL };
     *count = 0;
     if (!data || ((get_data_fn)(*(void ***)data)[3])(data, &f, &m) != S_OK || !m.handle)

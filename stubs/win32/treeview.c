@@ -892,8 +892,9 @@ static void tree_paint(HWND hwnd)
 /* The mouse as the real control takes it: a press of either button gives the control the
    focus; one on the +/- box toggles the item, one on the check box checks or clears it
    (TVS_CHECKBOXES); a release of a press elsewhere, with no drag in between, sends NM_CLICK
-   (NM_RCLICK), and a left click on an item that NM_CLICK leaves alone selects it; a double click sends NM_DBLCLK, then toggles the item; a move past the
-   drag threshold with the button held sends TVN_BEGINDRAG (TVN_BEGINRDRAG); the wheel scrolls. */
+   (NM_RCLICK), and a left click on an item that NM_CLICK leaves alone selects it; a double
+   click sends NM_DBLCLK, then toggles the item; a move past the drag threshold with the button
+   held sends TVN_BEGINDRAG (TVN_BEGINRDRAG); the wheel scrolls. */
 static void tree_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
 {
     tree *t = find_tree(hwnd, 0);
