@@ -93,9 +93,9 @@ internal partial class FolderBrowserControl : System.Windows.Forms.Control
 		// base initialization
 		base.OnHandleCreated (e);
 
-		// Window message 7 is WM_SETFOCUS; sending it here gives the newly created tree focus
-		// before its style bits are set.
-		IntPtr style = NativeMethods.SendMessage(Handle, 7, (IntPtr)5, (IntPtr)0);
+		// Window message 0x2007 is CCM_SETVERSION; sending it here sets the common-controls version
+		// of the newly created tree before its style bits are set.
+		IntPtr style = NativeMethods.SendMessage(Handle, 0x2007, (IntPtr)5, (IntPtr)0);
 		// Every combination below keeps bit 8 set; each option then adds one more style bit, e.g.
 		// lines plus root lines plus buttons gives 8|2|4|1 = 15.
 		int flags = 8;
