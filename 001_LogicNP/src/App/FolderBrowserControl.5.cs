@@ -3,6 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using LogicNP.FolderViewControl;
 
 namespace App
@@ -882,12 +883,17 @@ namespace App
             }
             set
             {
-                // A null value is ignored. Otherwise the PIDL's pointer is stored as is, without a
-                // copy and without freeing the previous root.
+                // A null value is ignored. Otherwise a copy of the PIDL is stored and the previous
+                // root is freed, so the control owns exactly one root PIDL.
                 if (value == null) return;
-                rootPidl = value.lpi;
+                IntPtr rootCopy = CloneItemIdList(value.lpi);
+                HandleHelper.Free(rootPidl);
+                rootPidl = rootCopy;
             }
         } // RootPidl2
+
+        [DllImport("shell32.dll", EntryPoint = "ILClone")]
+        private static extern IntPtr CloneItemIdList(IntPtr pidl);
 
         private bool HasRoot()
         {
