@@ -107,7 +107,9 @@ namespace App {
 
 		private System.Drawing.Bitmap LoadEmbeddedBitmap(string imagename) {
 			Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(imagename);
-			System.Drawing.Bitmap tick = new System.Drawing.Bitmap(s);
+			System.Drawing.Bitmap loaded = new System.Drawing.Bitmap(s);
+			System.Drawing.Bitmap tick = new System.Drawing.Bitmap(loaded);
+			loaded.Dispose();
 			s.Close();
 			return tick;
 		}
@@ -349,7 +351,7 @@ namespace App {
 				return s;
 			}
 			IntPtr hIml = GetImageListHandle((ShellImageListType)iconType);
-			int flg = 16649;
+			int flg = 16393;
 			ShFileInfo shFileInfo = new ShFileInfo();
 			NativeMethods.SHGetFileInfo(pidl, 0, ref shFileInfo, ShFileInfo.Size, flg);
 			if ((int)iconType == 0)
