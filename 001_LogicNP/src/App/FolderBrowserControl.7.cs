@@ -181,8 +181,10 @@ namespace App
         [EditorBrowsable(EditorBrowsableState.Never)]
         public static void ShowInfoDialog(object sender, System.EventArgs e)
         {
-            AboutForm form = new AboutForm(StringTable.ReadPackedString(57));
-            form.ShowDialog();
+            using (AboutForm form = new AboutForm(StringTable.ReadPackedString(57)))
+            {
+                form.ShowDialog();
+            }
         }
 
 
