@@ -13,7 +13,7 @@ namespace App
     /// </summary>
     internal ShellCommands StringToShellCommand(string strCommand)
     {
-      strCommand = strCommand.ToLower();
+      strCommand = strCommand.ToLowerInvariant();
       if (strCommand == StringTable.ReadPackedString(5188))
         return ShellCommands.Open;
       if (strCommand == StringTable.ReadPackedString(5920))
