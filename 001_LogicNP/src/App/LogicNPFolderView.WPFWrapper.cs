@@ -258,7 +258,8 @@ internal class ChildNodeEnumerator : IEnumerable, IEnumerator
       else
       {
          // After the first child, the walk follows sibling links from the node last returned.
-         current = current.NextSibling;
+         if (current != null)
+            current = current.NextSibling;
       }
       return !(current == null);
    }
