@@ -571,7 +571,7 @@ namespace App
 				IFolderCore parentFolder = BindToParentFolder(ref item, folderIdList);
 				IAllocator allocator = NativeMethods.GetDesktopMalloc();
 
-				Boolean found = TryGetDisplayName(parentFolder, item, LogicNP.FolderViewControl.DisplayNameFlags.ForParsing, (IntPtr) (buffer), allocator);		
+				Boolean found = parentFolder != null && TryGetDisplayName(parentFolder, item, LogicNP.FolderViewControl.DisplayNameFlags.ForParsing, (IntPtr) (buffer), allocator);		
 				// folderIdList is freed only after the name has been copied into the stack buffer.
 				allocator.Free(folderIdList);
 				ReleaseComObjectSafely(allocator);
@@ -607,6 +607,7 @@ namespace App
 		if (parentFolder != null)
 			{
 			TryGetDisplayName(parentFolder, lastItem, flags, buffer, allocator);
+			ReleaseComObjectSafely(parentFolder);
 			parentFolder = null;
 			}		
 		}
@@ -660,9 +661,8 @@ namespace App
 		IntPtr previousMask = NativeMethods.SelectObject(maskDc, maskBitmap);
 		IntPtr colorDc = NativeMethods.CreateCompatibleDC(NativeMethods.ZeroPointer);
 		IntPtr previousColor = NativeMethods.SelectObject(colorDc, colorBitmap);
-		// Fills the copied bitmap's whole area with the key colour before the mask is built from
-		// it.
-		SetItemData(colorDc, 0, 0, size.Width, size.Height, maskColor);
+		// Fills the mask bitmap's whole area before the mask is built from the copied bitmap.
+		SetItemData(maskDc, 0, 0, size.Width, size.Height, maskColor);
 		Int32 previousBackColor = NativeMethods.SetBkColor(colorDc, maskColor);
 		// Copying colour to monochrome sets mask bits where pixels match the background colour set
 		// just above.
@@ -700,11 +700,14 @@ namespace App
 		ViewState iconInfo = new ViewState();
 		Int32 infoResult = NativeMethods.GetIconInfo(icon, ref iconInfo);
 		IntPtr newIcon = CreateIconBitmap(iconInfo.Cookie);
-		// Icon info hands back new bitmaps that the caller must delete; the icon handle itself is
-		// not destroyed here.
+		// Icon info hands back new bitmaps that the caller must delete; the icon handles are
+		// destroyed once the new icon has been added.
 		Int32 colorDeleted = NativeMethods.DeleteObject(iconInfo.Cookie);
 		Int32 maskDeleted = NativeMethods.DeleteObject(iconInfo.Handle);
-		return NativeMethods.ImageListAddIcon(imageList, newIcon);
+		Int32 index = NativeMethods.ImageListAddIcon(imageList, newIcon);
+		NativeMethods.DestroyIcon(newIcon);
+		NativeMethods.DestroyIcon(icon);
+		return index;
 		}
 		
 		internal static String ReadUserSetting()
