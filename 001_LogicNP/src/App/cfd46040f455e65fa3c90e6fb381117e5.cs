@@ -124,7 +124,7 @@ namespace App {
         void LockRegion(long offset, long count, int lockType);
         void UnlockRegion(long offset, long count, int lockType);
         void Stat(out STATSTG stat, int flags);
-        void Clone(out NativeStorageStat clone);
+        void Clone(out IStreamAccess clone);
     }
     [ComImport]
     [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
