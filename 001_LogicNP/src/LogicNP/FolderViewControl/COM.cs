@@ -325,7 +325,7 @@ namespace LogicNP.FolderViewControl
         void Revert();
         void LockRegion([In, MarshalAs(UnmanagedType.I8)] long libOffset, [In, MarshalAs(UnmanagedType.I8)] long cb, int dwLockType);
         void UnlockRegion([In, MarshalAs(UnmanagedType.I8)] long libOffset, [In, MarshalAs(UnmanagedType.I8)] long cb, int dwLockType);
-        void Stat([Out] System.Runtime.InteropServices.ComTypes.STATSTG pStatstg, int grfStatFlag);
+        void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG pStatstg, int grfStatFlag);
 
         [return: MarshalAs(UnmanagedType.Interface)]
 
