@@ -19,6 +19,7 @@ namespace LogicNP.FolderViewControl {
 		private string rootFolderPath;
 		private FolderBrowserWindow form = new FolderBrowserWindow();
 		private bool showNewFolderButton = true;
+		private bool formShown;
 
 		public FolderBrowserDialog() {
 		}
@@ -99,6 +100,14 @@ namespace LogicNP.FolderViewControl {
 		}
 
 		public bool? ShowDialog(System.Windows.Window owner) {
+			if (formShown) {
+				// A closed window cannot be shown again, so a fresh one takes over its texts.
+				FolderBrowserWindow previous = form;
+				form = new FolderBrowserWindow();
+				form.descriptionText.Text = previous.descriptionText.Text;
+				form.Title = previous.Title;
+			}
+			formShown = true;
 			IntPtr handle = form.folderView.Handle;
 			// Root precedence is an explicit PIDL, then a non-empty path, then a special folder
 			// other than Desktop; Desktop leaves the view's root unchanged.
