@@ -25,6 +25,7 @@ namespace LogicNP.FolderViewControl.WPF {
         /// </summary>
         private Window2 form = new Window2();
         private bool showNewFolderButton = true;
+        private bool formShown;
 
         public FolderViewWPF FolderView {
             get { return form.folderView; }
@@ -82,6 +83,15 @@ namespace LogicNP.FolderViewControl.WPF {
         }
 
         public bool? ShowDialog(Window owner) {
+            // A closed window cannot be shown again, so a fresh one carries over the caption and description.
+            if (formShown) {
+                Window2 previous = form;
+                form = new Window2();
+                form.Title = previous.Title;
+                form.lblDescription.Text = previous.lblDescription.Text;
+            }
+            formShown = true;
+
             IntPtr handle = form.folderView.Handle;
 
             // Precedence is PIDL, then non-empty path, then special folder. Desktop is 0 in
