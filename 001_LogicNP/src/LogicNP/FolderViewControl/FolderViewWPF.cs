@@ -1204,8 +1204,8 @@ namespace LogicNP.FolderViewControl
 		{
 			// The dialog is shown modally and blocks until it closes. Its result is stored but not
 			// used.
-			AboutForm dlg = new AboutForm(StringTable.ReadPackedString(57));
-			System.Windows.Forms.DialogResult result = dlg.ShowDialog();
+			using (AboutForm dlg = new AboutForm(StringTable.ReadPackedString(57)))
+			{ System.Windows.Forms.DialogResult result = dlg.ShowDialog(); }
 		}
 		/// <summary>
 		/// Called when the user wants to register their copy of the product
