@@ -470,6 +470,8 @@ namespace LogicNP.FolderViewControl
 
 			Win32.GetIconInfo(hIcon, ref info);
 
+			Win32.DestroyIcon(hIcon);
+
 			IntPtr ico = IconFromBitmap(info.hbmColor);
 
 
