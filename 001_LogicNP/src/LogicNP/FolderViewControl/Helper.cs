@@ -819,7 +819,10 @@ namespace LogicNP.FolderViewControl {
 			// new icon exists.
 			Win32.DeleteObject( ii.hbmColor );
 			Win32.DeleteObject( ii.hbmMask );
-			return Win32.ImageList_AddIcon( iml, hNew );
+			Win32.DestroyIcon( hIcon );
+			int index = Win32.ImageList_AddIcon( iml, hNew );
+			Win32.DestroyIcon( hNew );
+			return index;
 		}
 
 		/// <summary>
