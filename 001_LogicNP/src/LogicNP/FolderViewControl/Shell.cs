@@ -16,7 +16,7 @@ namespace LogicNP.FolderViewControl
         CMIC_MASK_ASYNCOK = 0x00100000,
         CMIC_MASK_PTINVOKE = 0x20000000,
         CMIC_MASK_SHIFT_DOWN = 0x10000000,
-        CMIC_MASK_CONTROL_DOWN = 0x20000000
+        CMIC_MASK_CONTROL_DOWN = 0x40000000
     }
 
     #endregion
