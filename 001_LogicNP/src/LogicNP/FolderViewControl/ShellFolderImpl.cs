@@ -52,7 +52,10 @@ namespace LogicNP.FolderViewControl {
 				int res = (int) m.Invoke( o, args );
 				// The enumerator returned through pv is wrapped in EnumIDListImpl, so its calls
 				// also go through reflection.
-				ppenumIDList = new EnumIDListImpl( Marshal.GetObjectForIUnknown( pv ) );
+				if ( pv != IntPtr.Zero ) {
+					ppenumIDList = new EnumIDListImpl( Marshal.GetObjectForIUnknown( pv ) );
+					Marshal.Release( pv );
+				}
 				return res;
 			} catch {
 			}
