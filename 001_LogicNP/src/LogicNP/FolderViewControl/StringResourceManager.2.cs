@@ -41,7 +41,7 @@ namespace LogicNP.FolderViewControl
 			string s = cultureInfo.EnglishName.ToLower();
 			if (s.IndexOf("english") != -1)
 				return true;
-			else if (s.IndexOf("deutsch") != -1)
+			else if (s.IndexOf("german") != -1)
 				return true;
 			else if (s.IndexOf("french") != -1)
 				return true;
@@ -68,7 +68,7 @@ namespace LogicNP.FolderViewControl
 				SetupEnglishStrings();
 				return true;
 			}
-			else if (s.IndexOf("deutsch") != -1)
+			else if (s.IndexOf("german") != -1)
 			{
 				SetupGermanStrings();
 				return true;
@@ -119,7 +119,7 @@ namespace LogicNP.FolderViewControl
 
 		void SetupFrenchStrings()
 		{
-			resources[STR_NEWFOLDER] = "Nouveau fichier";
+			resources[STR_NEWFOLDER] = "Nouveau dossier";
 		}
 
 		void SetupSpanishStrings()
