@@ -105,6 +105,8 @@ namespace LogicNP.FolderViewControl
       // The enum's numeric value is passed as the folder number; the returned list is wrapped as
       // is.
       int result = NativeMethods.SHGetSpecialFolderLocation(folderView.Handle, (int)specialFolder, ref newPidl);
+      if (result != 0 || newPidl == IntPtr.Zero)
+        return null;
       return new PIDL(newPidl);
     }
 
@@ -192,6 +194,8 @@ namespace LogicNP.FolderViewControl
 				throw new ArgumentNullException();
 			// The path is parsed into a temporary list that serves only the icon lookup.
 			IntPtr newPidl = PidlHelper.ParseDisplayName(folderView.showDialogs ? folderView.Handle : IntPtr.Zero, folderView.desktopFolder, path);
+			if (newPidl == IntPtr.Zero)
+				return null;
 			IntPtr iconHandle = folderView.GetShellIconHandle(newPidl, shellIconType);
 			// The temporary list is freed as soon as the icon handle is obtained, before the Icon
 			// is built.
