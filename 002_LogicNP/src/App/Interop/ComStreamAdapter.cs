@@ -40,7 +40,7 @@ namespace App.Interop{
 		#region Destructors
 		public override void Close()
 		{
-			Marshal.ReleaseComObject(this.comIStream);
+			if(this.comIStream != null) Marshal.ReleaseComObject(this.comIStream);
 			this.comIStream = null;
 			base.Close ();
 		}
