@@ -311,7 +311,17 @@ namespace App.Interop
 				int bytesread = dataStream.Read(pointer, bytearraysize);
 				NativeMethods.GlobalUnlock(hglobal);
 
-				return GetDataFromHGLOBLAL(formatName, hglobal);
+				try
+				{
+					return GetDataFromHGLOBLAL(formatName, hglobal);
+				}
+				finally
+				{
+					StorageMedium hmedium = new StorageMedium();
+					hmedium.tymed = (int)ComTypes.TYMED.TYMED_HGLOBAL;
+					hmedium.unionmember = hglobal;
+					NativeMethods.ReleaseStgMedium(ref hmedium);
+				}
 			}
 				
 			return null;
@@ -351,6 +361,8 @@ namespace App.Interop
 			{
 				if (formatName.Equals(DataFormats.Bitmap))
 					data = Image.FromHbitmap(medium.unionmember);
+
+				NativeMethods.ReleaseStgMedium(ref medium);
 			}
 
 			return data;
