@@ -127,6 +127,7 @@ namespace LogicNP.FolderViewControl
 				// This branch expects the stored data to be a byte array, such as the arrays that
 				// SetData stores for incoming HGLOBAL and stream media.
 				byte[] bytes=data as byte[];
+				if (null==bytes) return DV_E_TYMED;
 				IntPtr ptr=NativeMethods.GlobalAlloc(GMEM_MOVEABLE | GMEM_ZEROINIT | GMEM_DDESHARE, bytes.Length);
 				IntPtr newPtr=NativeMethods.GlobalLock(new HandleRef(null, ptr));
 				System.Runtime.InteropServices.Marshal.Copy(bytes,0, newPtr, bytes.Length);
@@ -152,10 +153,12 @@ namespace LogicNP.FolderViewControl
 		{
 			int hr=E_FAIL;
 
-			// A stream is copied as raw bytes whatever the format. CopyToHGLOBAL allocates a fresh
-			// block and overwrites the handle in the medium.
+			// A stream is copied as raw bytes whatever the format. CopyToHGLOBAL resizes the block
+			// in the medium to the stream's size.
 			if (data is System.IO.Stream)
 				return this.CopyToHGLOBAL(ref medium.unionmember, (System.IO.Stream)data);
+
+
 
 			if (format.Equals(DataFormats.Text) || format.Equals(DataFormats.Rtf) || format.Equals(DataFormats.Html) || format.Equals(DataFormats.OemText))
 				return this.CopyToHGLOBAL(medium.unionmember, data.ToString(), false);
@@ -235,10 +238,13 @@ namespace LogicNP.FolderViewControl
 			// whatever its current position.
 			int totSize=(int)dataObject.Length;
 
-			// A new block is allocated here and the incoming handle is overwritten without being
-			// freed. Callers that pass the preallocated 1-byte block lose it here.
-			pHandle=NativeMethods.GlobalAlloc((GMEM_MOVEABLE | GMEM_DDESHARE),totSize );
-			if (pHandle == IntPtr.Zero) return E_OUTOFMEMORY;
+			// The incoming block, the preallocated one or the caller's, is resized in place; a new
+			// block is allocated only when none is given.
+			IntPtr newHandle=(pHandle != IntPtr.Zero)
+				? NativeMethods.GlobalReAlloc(new HandleRef(null, pHandle), totSize, GMEM_MOVEABLE | GMEM_DDESHARE)
+				: NativeMethods.GlobalAlloc((GMEM_MOVEABLE | GMEM_DDESHARE),totSize );
+			if (newHandle == IntPtr.Zero) return E_OUTOFMEMORY;
+			pHandle=newHandle;
 
 			IntPtr dest=NativeMethods.GlobalLock(new HandleRef(null, pHandle));
 			if (dest == IntPtr.Zero) return E_OUTOFMEMORY;
@@ -490,8 +496,8 @@ namespace LogicNP.FolderViewControl
 				// get data
 				int size=NativeMethods.GlobalSize(new HandleRef(null, medium.unionmember));
 				// The whole HGLOBAL is copied, including any padding GlobalSize reports beyond the
-				// meaningful data. The release flag is not acted on, so the caller's medium is
-				// left untouched.
+				// meaningful data. When the release flag is set, the medium is released after
+				// its contents have been stored.
 				IntPtr dataPointer=NativeMethods.GlobalLock(new HandleRef(null, medium.unionmember));
 					
 				byte[] bytes=new byte[size];
@@ -517,6 +523,8 @@ namespace LogicNP.FolderViewControl
 				// set the clipboard data with the new content
 				SystemDataObject.SetData(format, bytes);
 			}
+
+			if (release) NativeMethods.ReleaseStgMedium(ref medium);
 
 			return 0;
 		}
@@ -922,11 +930,11 @@ namespace LogicNP.FolderViewControl
 
 				int memSize=NativeMethods.GlobalSize(new HandleRef(null, stgmedium.unionmember));
 				IntPtr mem=NativeMethods.GlobalLock(stgmedium.unionmember);
-				// The element size comes from FileDescriptorWide when ascii is true and from
-				// FileDescriptorAnsi otherwise, and the loop below reads with the same pairing, so
+				// The element size comes from FileDescriptorAnsi when ascii is true and from
+				// FileDescriptorWide otherwise, and the loop below reads with the same pairing, so
 				// the bound check and the reads stay in step. Change both places together or
 				// neither.
-				int structSize=ascii ? Marshal.SizeOf(typeof(FileDescriptorWide)) : Marshal.SizeOf(typeof(FileDescriptorAnsi));
+				int structSize=ascii ? Marshal.SizeOf(typeof(FileDescriptorAnsi)) : Marshal.SizeOf(typeof(FileDescriptorWide));
 				// A block smaller than 4 bytes cannot even hold the count, so it is released and
 				// null is returned before anything is read.
 				if(mem==IntPtr.Zero || memSize<4){
@@ -952,7 +960,7 @@ namespace LogicNP.FolderViewControl
 				for(int i=0;i<fileCount;i++){
 					// calc the start pointer of the ith descriptor. 
 					// The result = begining + 4 + structSize*i
-					if(!ascii){
+					if(ascii){
 						// Descriptor i starts at mem + 4 + structSize*i. With a 100-byte struct,
 						// descriptor 2 starts at offset 204.
 						IntPtr fileDescriptorPointer=NativeMethods.IncreasePointer(mem, 4+Marshal.SizeOf(typeof(FileDescriptorAnsi))*i);
