@@ -561,9 +561,11 @@ namespace LogicNP.FolderViewControl
 				{
 					// The finally block runs on every way out of the inner try, including the
 					// early return of the result.
-					Marshal.ReleaseComObject(isf2);
+					if (isf2 != null)
+						Marshal.ReleaseComObject(isf2);
 					isf2 = null;
-					Marshal.ReleaseComObject(li);
+					if (li != null)
+						Marshal.ReleaseComObject(li);
 					li = null;
 				}
 			}
@@ -665,7 +667,8 @@ namespace LogicNP.FolderViewControl
 			{
 				if (value == null)
 					OwnerView.nodeCache.Remove(NodeHandle);
-				OwnerView.nodeCache[NodeHandle] = value;
+				else
+					OwnerView.nodeCache[NodeHandle] = value;
 			}
 		}
 
@@ -1334,6 +1337,8 @@ namespace LogicNP.FolderViewControl
 			if (s.Header != null)
 				OwnerView.SendShellMessage(ref s);
 			OwnerView.labelMetrics = null;
+			if (isf != null && isf != OwnerView.RootFolder2)
+				Helper.ReleaseComObject(isf);
 		}
 
 		/// <summary>
