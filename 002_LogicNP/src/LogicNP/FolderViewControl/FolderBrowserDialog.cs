@@ -147,6 +147,13 @@ namespace LogicNP.FolderViewControl
       this.ShowNewFolderButton = true;
     }
 
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing && _Dialog != null)
+        _Dialog.Dispose();
+      base.Dispose(disposing);
+    }
+
     #region Private Variables
     PIDL m_RootPIDL = null;
 		private string m_SelectedPath;
