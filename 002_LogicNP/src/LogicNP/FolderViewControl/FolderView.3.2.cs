@@ -280,9 +280,9 @@ namespace LogicNP.FolderViewControl {
             IntPtr v1;
             v1=NativeMethods.DestroyImageList(customIconListHandle);
             customIconListHandle=IntPtr.Zero;
-            // The anchor list is fetched once and kept; later resets reuse it even when
-            // largeImageListType has since changed.
-            if (anchorHandle==IntPtr.Zero) anchorHandle=GetSystemImageList(largeImageListType);
+            // The anchor list is fetched on every reset, so it follows the current
+            // largeImageListType.
+            anchorHandle=GetSystemImageList(largeImageListType);
             IntPtr v2;
             v2=NativeMethods.NullPointer;
             if (v2==NativeMethods.NullPointer) {
