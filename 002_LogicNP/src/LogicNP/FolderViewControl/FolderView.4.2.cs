@@ -673,7 +673,7 @@ namespace LogicNP.FolderViewControl
                 }
                 else if ((info.Kind + 1 == depth))
                 {
-                  if ((((info.Handle == IntPtr.Zero) && (headerHandle == IntPtr.Zero)) || (desktopFolder.CompareIDs(0, parentPidl, info.Handle) == 0)))
+                  if ((((info.Handle == IntPtr.Zero) && (parentPidl == IntPtr.Zero)) || (desktopFolder.CompareIDs(0, parentPidl, info.Handle) == 0)))
                   {
                     child = GetChildItem(info.Reserved);
                     while (child != FlagEditors.NativeMethods.NullPointer)
