@@ -134,6 +134,8 @@ namespace LogicNP.FolderViewControl {
 				// A new FOVTreeNode is built on every read, so two reads give distinct wrappers
 				// for the same node.
 				IntPtr hNode = GetSelectedNodeHandle();
+				if (hNode == IntPtr.Zero)
+					return null;
 				return new FOVTreeNode(this, hNode);
 			}
 			set {
