@@ -177,7 +177,9 @@ namespace LogicNP.FolderViewControl
 		private Bitmap LoadEmbeddedBitmap(string s) 
 		{
 			Stream stm = Assembly.GetExecutingAssembly().GetManifestResourceStream(s);
-			Bitmap b = new Bitmap(stm);
+			Bitmap tmp = new Bitmap(stm);
+			Bitmap b = new Bitmap(tmp);
+			tmp.Dispose();
 			stm.Close();
 			return b;
 		}
@@ -435,7 +437,7 @@ namespace LogicNP.FolderViewControl
 			// steps across the 85-pixel strip.
 			rect.Set(17, 0, 34, 13);
 			NativeMethods.DrawThemeBackground(theme, memDC, 3, 1, ref rect, NativeMethods.NullPtr);
-			rect.Set(35, 0, 51, 13);
+			rect.Set(34, 0, 51, 13);
 			NativeMethods.DrawThemeBackground(theme, memDC, 3, 5, ref rect, NativeMethods.NullPtr);
 			rect.Set(51, 0, 68, 13);
 			NativeMethods.DrawThemeBackground(theme, memDC, 3, 9, ref rect, NativeMethods.NullPtr);
@@ -473,7 +475,7 @@ namespace LogicNP.FolderViewControl
 			}
 			IntPtr h = GetSystemImageList((ShellImageListType)iconType);
 						
-			int flags = 0x4109;
+			int flags = 0x4009;
 							
 			ShellFileInfo shfi = new ShellFileInfo();
 			NativeMethods.SHGetFileInfo(lpi, 0, ref shfi, ShellFileInfo.Size, flags);
