@@ -104,7 +104,7 @@ namespace LogicNP.FolderViewControl
 		/// <param name="msg">Message to be processed</param>
 		private unsafe void WndProcEx(ref Message msg) 
 		{
-			if (this.DesignMode) base.WndProc(ref msg);
+			if (this.DesignMode) { base.WndProc(ref msg); return; }
 
 			// LParam packs the point where the menu was requested. The pair (-1,-1) marks a
 			// request from the keyboard, which has no mouse position.
