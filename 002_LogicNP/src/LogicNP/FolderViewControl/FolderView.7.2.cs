@@ -292,10 +292,20 @@ namespace LogicNP.FolderViewControl {
                 drawNodeHandlers -= value;
             }
         }
+        private nint customDrawFontHandle;
+        private void ReleaseCustomDrawFont()
+        {
+            if (customDrawFontHandle != System.IntPtr.Zero)
+            {
+                NativeMethods.DeleteObject(customDrawFontHandle);
+                customDrawFontHandle = System.IntPtr.Zero;
+            }
+        }
         private unsafe void HandleCustomDraw(DrawItemInfo* info, ref nint result)
         {
             if ((*info).Custom.DrawStage == 1u)
             {
+                ReleaseCustomDrawFont();
                 // At the prepaint stage, the draw mode value is returned as the set of per-item
                 // notifications the control should send.
                 result = (System.IntPtr)(int)drawMode;
@@ -307,14 +317,16 @@ namespace LogicNP.FolderViewControl {
                     DrawNodeEventArgs a = new DrawNodeEventArgs(new FOVTreeNode(this, (*info).Custom.ItemSpec),
                         (System.IntPtr)info);
                     drawNodeHandlers(this, a);
-                    // The font is selected into the control's DC before the HFONT is deleted. The
+                    // The font is selected into the control's DC and its HFONT is kept until the
+                    // next item or paint cycle, when the previous one is deleted. The
                     // value 2 tells the control that a new font was selected. 4 is added when the
                     // handler asked to skip default drawing.
+                    ReleaseCustomDrawFont();
                     if (a.font != null)
                     {
                         nint hFont=a.font.ToHfont();
                         NativeMethods.SelectObject((*info).Custom.Hdc, hFont);
-                        NativeMethods.DeleteObject(hFont);
+                        customDrawFontHandle=hFont;
                         result = (System.IntPtr)((a.drawDefault ? 0 : 4) | 2);
                     }
                     else result = (System.IntPtr)(a.drawDefault ? 0 : 4);
