@@ -257,7 +257,9 @@ namespace LogicNP.FolderViewControl
 			Stream myBitmapStream = Assembly.GetExecutingAssembly().GetManifestResourceStream( name );
 			
 			// If no resource has this name the stream is null and this constructor throws.
-			Bitmap myBitmap = new Bitmap(myBitmapStream);
+			Bitmap streamBitmap = new Bitmap(myBitmapStream);
+			Bitmap myBitmap = new Bitmap(streamBitmap);
+			streamBitmap.Dispose();
 
 			myBitmapStream.Close();
 			return myBitmap;
@@ -624,7 +626,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr hImgList = GetImageListHandle((ShellImageListType)size);
 				 
 			// Get the image index
-			int flags = 0x4000 | 0x100 | 0x8 | 0x1; // SHGFI_SYSICONINDEX | SHGFI_ICON | SHGFI_PIDL | SHGFI_SMALLICON
+			int flags = 0x4000 | 0x8 | 0x1; // SHGFI_SYSICONINDEX | SHGFI_PIDL | SHGFI_SMALLICON
 			ShellFileInfo fi = new ShellFileInfo();
 			// SHGetFileInfo supplies only the system image index; the icon itself is taken from
 			// the image list of the requested size.
