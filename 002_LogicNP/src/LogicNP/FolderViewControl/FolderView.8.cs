@@ -581,6 +581,12 @@ namespace LogicNP.FolderViewControl
 		}
 
 		/// <summary>
+		/// Font handle last selected for a handler font during custom draw; it is deleted once a
+		/// later font has replaced it in the device context.
+		/// </summary>
+		private IntPtr customDrawHFont = IntPtr.Zero;
+
+		/// <summary>
 		/// Internal method called when CustomDraw event is on
 		/// Handler for NM_CUSTOMDRAW notification
 		/// </summary>
@@ -612,7 +618,9 @@ namespace LogicNP.FolderViewControl
 						IntPtr hOldFont = NativeMethods.SelectObject(
 							(*nmcd).nmcd.hdc, 
 							hCurFont); // hdc
-                        int iReturn = NativeMethods.DeleteObject(hCurFont);
+						if(customDrawHFont != IntPtr.Zero)
+							NativeMethods.DeleteObject(customDrawHFont);
+						customDrawHFont = hCurFont;
 						lngReturn = (IntPtr)((e.DrawDefault ? CDRF_DODEFAULT : CDRF_SKIPDEFAULT) | CDRF_NEWFONT);
 					}
 					else
@@ -761,7 +769,10 @@ namespace LogicNP.FolderViewControl
 			{
 				// Before the handle exists, the count is 0.
 				if(IsHandleCreated == false) return (0);
-				else return CountExpandedNodes(GetRootItem());
+				int iCount = 0;
+				for(IntPtr hRoot = GetRootItem(); hRoot != IntPtr.Zero; hRoot = GetNextSiblingItem(hRoot))
+					iCount += CountExpandedNodes(hRoot);
+				return iCount;
 			}
 		}
 
