@@ -50,7 +50,7 @@ namespace LogicNP.FolderViewControl
 				return true;
 			if (s.IndexOf("korean") != -1)
 				return true;
-			if (s.IndexOf("Japanese") != -1)
+			if (s.IndexOf("japanese") != -1)
 				return true;
 			if (s.IndexOf("chinese (traditional)") != -1)
 				return true;
@@ -82,7 +82,7 @@ namespace LogicNP.FolderViewControl
 				SetKoreanLanguage();
 				return true;
 			}
-			if (s.IndexOf("Japanese") != -1)
+			if (s.IndexOf("japanese") != -1)
 			{
 				SetJapaneseLanguage();
 				return true;
