@@ -135,6 +135,8 @@ namespace LogicNP.FileViewControl
 					return Win32.DV_E_FORMATETC;
 
 				byte[] dataBytes = data as byte[]; 
+				if (dataBytes == null)
+					return NativeMethods.DV_E_TYMED;
 				IntPtr hglobal = Win32.GlobalAlloc(Win32.GMEM_DDESHARE | Win32.GMEM_MOVEABLE | Win32.GMEM_ZEROINIT, dataBytes.Length);
 				IntPtr pdata = Win32.GlobalLock(new HandleRef(null, hglobal));
 				System.Runtime.InteropServices.Marshal.Copy(dataBytes, 0, pdata, dataBytes.Length);
@@ -156,7 +158,7 @@ namespace LogicNP.FileViewControl
 		
 		/// <summary>
 		/// Streams, text, file lists and serializable objects are written into medium.unionmember.
-		/// The checks run in order: Stream first, then format names, then serializability.
+		/// The checks run in order: Stream first, then raw bytes, then format names, then serializability.
 		/// </summary>
 		private int SaveDataToHandle(object data, string format, ref STGMEDIUM medium)
 		{
@@ -167,6 +169,9 @@ namespace LogicNP.FileViewControl
 			//
 			if(data is System.IO.Stream)
 				return SaveStreamToHandle(ref medium.unionmember, (System.IO.Stream)data);
+
+			if (data is byte[])
+				return SaveObjectToHandle(ref medium.unionmember, data);
 			
 			if (format.Equals(System.Windows.Forms.DataFormats.Text) || 
 				format.Equals(System.Windows.Forms.DataFormats.Rtf) ||
@@ -246,17 +251,20 @@ namespace LogicNP.FileViewControl
 		}
 
 		/// <summary>
-		/// This allocates a new handle and overwrites the one passed in. Because GlobalAlloc here
-		/// has no GMEM_ZEROINIT, the bytes are exactly the stream contents from position 0.
+		/// This resizes the handle passed in, or allocates one if it is zero. Because the allocation
+		/// here has no GMEM_ZEROINIT, the bytes are exactly the stream contents from position 0.
 		/// </summary>
 		private int SaveStreamToHandle(ref IntPtr handle, Stream stream)
 		{
 			// make sure the handle is big enough...
 			//
 			int size = (int)stream.Length;
-			handle = Win32.GlobalAlloc(Win32.GMEM_DDESHARE | Win32.GMEM_MOVEABLE, size);
-			if (handle == IntPtr.Zero)
+			IntPtr newHandle = (handle == IntPtr.Zero) ?
+				Win32.GlobalAlloc(Win32.GMEM_DDESHARE | Win32.GMEM_MOVEABLE, size) :
+				Win32.GlobalReAlloc(new HandleRef(null, handle), size, Win32.GMEM_DDESHARE | Win32.GMEM_MOVEABLE);
+			if (newHandle == IntPtr.Zero)
 				return NativeMethods.E_OUTOFMEMORY;
+			handle = newHandle;
 
 			// get a pointer to the raw memory
 			// 
@@ -648,6 +656,9 @@ namespace LogicNP.FileViewControl
 
 				dataObject.SetData(format, result);
 			}
+
+			if (fRelease)
+				Win32.ReleaseStgMedium(ref pmedium);
 
 			return NativeMethods.S_OK;
 		}
