@@ -271,6 +271,8 @@ namespace LogicNP.FileViewControl
                     return Win32.DV_E_FORMATETC;
 
 		byte[] buff = data as byte[];
+		if (buff == null)
+		    return Win32.DV_E_TYMED;
 		IntPtr allocMemory = Win32.GlobalAlloc(Win32.GMEM_MOVEABLE | Win32.GMEM_ZEROINIT | Win32.GMEM_DDESHARE, buff.Length);
                 IntPtr locked = Win32.GlobalLock(new HandleRef(null, allocMemory));
 
@@ -310,6 +312,10 @@ namespace LogicNP.FileViewControl
                 // Streams are checked before format names, so a stream stored under Text is copied
                 // byte for byte, not converted.
                 return SaveStreamToHandle(ref medium.unionmember, (Stream)data);
+            }
+            else if (data is byte[])
+            {
+                return SaveObjectToHandle(ref medium.unionmember, data);
             }
             else if (format.Equals(DataFormats.Text) || format.Equals(DataFormats.Rtf) || format.Equals(DataFormats.Html) || format.Equals(DataFormats.OemText))
             {
@@ -351,7 +357,7 @@ namespace LogicNP.FileViewControl
         /// <summary>
         /// Byte arrays are written as they are, resizing the existing block to fit. Other objects
         /// are serialized into memory behind serializedObjectID and copied by SaveStreamToHandle,
-        /// which allocates a new block.
+        /// which resizes the existing block or allocates one.
         /// </summary>
         private int SaveObjectToHandle(ref IntPtr handle, object data)
         {
@@ -377,18 +383,21 @@ namespace LogicNP.FileViewControl
         }
 
         /// <summary>
-        /// Copies the whole stream from position 0, wherever it was, into a newly allocated block.
-        /// The new handle is passed back through the ref argument, replacing the old value instead
-        /// of reusing it.
+        /// Copies the whole stream from position 0, wherever it was, into the given block resized
+        /// to fit, or into a new block when none is given. The handle is passed back through the
+        /// ref argument.
         /// </summary>
         private int SaveStreamToHandle(ref IntPtr handle, Stream stream)
         {
             // Length is cast to int, so streams are limited to int.MaxValue bytes.
             int size = (int)stream.Length;
-            handle = Win32.GlobalAlloc(Win32.GMEM_MOVEABLE | Win32.GMEM_DDESHARE, size);
+            IntPtr newHandle = handle != IntPtr.Zero
+                ? Win32.GlobalReAlloc(new HandleRef(null, handle), size, Win32.GMEM_MOVEABLE | Win32.GMEM_DDESHARE)
+                : Win32.GlobalAlloc(Win32.GMEM_MOVEABLE | Win32.GMEM_DDESHARE, size);
 		
-            if (handle == IntPtr.Zero)
+            if (newHandle == IntPtr.Zero)
                 return E_OUTOFMEMORY;
+            handle = newHandle;
 
             IntPtr ptr = Win32.GlobalLock( new HandleRef(null, handle));
 		
@@ -771,6 +780,8 @@ namespace LogicNP.FileViewControl
                 dataObject.SetData(format, bytes);
 		   }
             // Other storage kinds are accepted but not stored.
+            if (fRelease)
+                Win32.ReleaseStgMedium(ref pmedium);
             return 0;
         }
 
