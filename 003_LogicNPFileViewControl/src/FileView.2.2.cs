@@ -604,6 +604,7 @@ namespace LogicNP.FileViewControl
 
 			int nCount=GetItemCount(hwndHeader);
 			
+			ColumnIndex=ColumnIndexFromIndexAndName(hwndHeader,ColumnName,ColumnIndex);
 			if(ColumnIndex<0 || ColumnIndex>=nCount)
 				return ret;
 
