@@ -534,6 +534,7 @@ namespace LogicNP.FileViewControl
 							Win32.ERROR_SUCCESS ) 
 						{
 							Win32.RegCloseKey( hKeyExt ); 
+							Marshal.FreeCoTaskMem ( bits ); 
 							this.CleanupExtensionItems ( ); 
 							return; 
 						}
