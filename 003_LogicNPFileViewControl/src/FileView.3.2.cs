@@ -168,7 +168,8 @@ namespace LogicNP.FileViewControl
             // A fresh list is made on each menu build; CleanupExtensionItems releases it after the
             // menu closes on every path.
             this.backMenuExtensions = new ArrayList();
-            Win32.RegOpenKeyEx(Win32.HKEY_CLASSES_ROOT, key, 0, KEY_READ, ref hKeyMenuHandlers);
+            if(Win32.RegOpenKeyEx(Win32.HKEY_CLASSES_ROOT, key, 0, KEY_READ, ref hKeyMenuHandlers) != Win32.ERROR_SUCCESS)
+                return;
             do
             {
                 // RegEnumKeyEx and RegQueryValueEx both overwrite the size, so it is reset before
@@ -195,7 +196,15 @@ namespace LogicNP.FileViewControl
                         IShellExtInit objShellExtInit;
                         IContextMenu objContextMenu = null;
                         subk = Marshal.PtrToStringAuto((IntPtr) szCLSID);
-                        Guid iid = new Guid(subk);
+                        Guid iid;
+                        try
+                        {
+                            iid = new Guid(subk);
+                        }
+                        catch
+                        {
+                            continue;
+                        }
                         // The New menu handler is skipped because the control builds its own New
                         // submenu below.
                         if(iid.Equals(Win32.CLSID_NewMenu))
@@ -678,8 +687,9 @@ namespace LogicNP.FileViewControl
                         item.regKeyNameShellNew, 0, KEY_READ,
                         ref hkey) != Win32.ERROR_SUCCESS)
                     {
-                        // This early return skips CleanupExtensionItems, unlike the other exits
+                        // This early return also runs CleanupExtensionItems, like the other exits
                         // here.
+                        CleanupExtensionItems();
                         return;
                     }
                     // The first query with a null buffer only gets the size of the Data value,
@@ -705,6 +715,7 @@ namespace LogicNP.FileViewControl
                             ref type, nameString, ref size) != Win32.ERROR_SUCCESS)
                         {
                             Win32.RegCloseKey(hkey);
+                            Marshal.FreeCoTaskMem(nameString);
                             CleanupExtensionItems();
                             return;
                         }
