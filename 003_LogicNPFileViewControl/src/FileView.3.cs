@@ -50,7 +50,7 @@ namespace LogicNP.FileViewControl
                 ShellNewItem item = new ShellNewItem();
                 item.extension = currExtension;
                 item.type = ShellNewType.NullFile;
-                if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) != null)
+                if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) == null)
                 {
                     item.extensionDesc = currExtensionDesc;
                 }
@@ -116,7 +116,7 @@ namespace LogicNP.FileViewControl
                     // been resolved, so any early return above leaves nothing half-built.
                     item.type = ShellNewType.Template;
                     item.extension = currExtension;
-                    if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) != null)
+                    if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) == null)
                     {
                         item.extensionDesc = currExtensionDesc;
                     }
@@ -141,7 +141,7 @@ namespace LogicNP.FileViewControl
                         ShellNewItem item = new ShellNewItem();
                         item.type = ShellNewType.Command;
                         item.extension = currExtension;
-                        if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) != null)
+                        if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) == null)
                         {
                             item.extensionDesc = currExtensionDesc;
                         }
@@ -202,7 +202,7 @@ namespace LogicNP.FileViewControl
                             ShellNewItem item = new ShellNewItem();
                             item.extension = currExtension;
                             item.type = ShellNewType.Data;
-                            if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) != null)
+                            if ((item.extensionDesc = GetFriendlyTypeName(currExtension)) == null)
                             {
                                 item.extensionDesc = currExtensionDesc;
                             }
@@ -287,18 +287,18 @@ namespace LogicNP.FileViewControl
         }
 
         /// <summary>
-        /// Works like CreateUniqueFileName, but it checks only for an existing directory, so a file
-        /// with the same name does not make a candidate be skipped.
+        /// Works like CreateUniqueFileName, and an existing file or directory with the same name
+        /// makes a candidate be skipped.
         /// </summary>
         private string CreateUniqueFolderName(string path, string baseName)
         {
             string file = Path.Combine(path, baseName);
-            if (System.IO.Directory.Exists(file))
+            if (FileExists(file))
             {
                 for (int i = 1; i <= 50; i++)
                 {
                     string s = Path.Combine(path, baseName + " (" + (i + 1).ToString() + ")");
-                    if (!System.IO.Directory.Exists(s))
+                    if (!FileExists(s))
                     {
                         return s;
                     }
