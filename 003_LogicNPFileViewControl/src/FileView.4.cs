@@ -193,6 +193,8 @@ namespace LogicNP.FileViewControl
 					Win32.DestroyMenu(hmenu);
 				}
 
+				if(lpcm != null && Marshal.IsComObject(lpcm))
+					Helper.ReleaseComObject(lpcm);
 				lpcm = null;
 				lpcm2 = null;
 
@@ -1079,6 +1081,7 @@ namespace LogicNP.FileViewControl
 				thumbBit = ThumbnailFromBitmap(hBmp, true);
 				// The handle passed in is owned here and deleted after conversion.
 				Win32.DeleteObject(hBmp);
+				hBmp = IntPtr.Zero;
 				thumbnailIndex = Win32.ImageList_Add(imlThumb, thumbBit, Win32.NULL);
 				Win32.DeleteObject(thumbBit);
 				if(thumbnailIndex != -1)
@@ -1124,6 +1127,7 @@ namespace LogicNP.FileViewControl
 				{
 					thumbBit = ThumbnailFromBitmap(hBmp, true);
 					Win32.DeleteObject(hBmp);
+					hBmp = IntPtr.Zero;
 					thumbnailIndex = Win32.ImageList_Add(imlThumb, thumbBit, Win32.NULL);
 					Win32.DeleteObject(thumbBit);
 					if(thumbnailIndex != -1)
