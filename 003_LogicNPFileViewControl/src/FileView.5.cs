@@ -108,7 +108,7 @@ namespace LogicNP.FileViewControl
       /// </summary>
       private const int SMPM_SYNCPIDL_HOLDAUTOUPDATEONCURRENTFOLDER = (SMPM_FIRST + 5);
       private const int SMPM_REFRESH = (SMPM_FIRST + 5) + 1;
-      private const int SMPM_RESELECTOLDITEM = (SMPM_FIRST + 5) + 1;
+      private const int SMPM_RESELECTOLDITEM = (SMPM_FIRST + 5) + 4;
       private const int SMPM_THUMBNAILEXTRACTED = (SMPM_FIRST + 5) + 2;
       private const int SMPM_CHECK_LICENSE = (SMPM_FIRST + 5) + 3;
       private const int SMPM_FOLDERVIEW_REFRESHSELETEDNODE = (SMPM_FIRST + 5) + 6;
