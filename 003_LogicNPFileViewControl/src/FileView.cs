@@ -938,6 +938,9 @@ namespace LogicNP.FileViewControl
 							AddItem(lpnew);
 						Sort(autoSort);
 					}
+					else {
+						lpMalloc.Free( lpnew );
+					}
 				} // unsafe
 			}
 			else {
@@ -974,6 +977,9 @@ namespace LogicNP.FileViewControl
 					Helper.CompareMemory( pidlAppData, lpi, (int)Helper.TotalSize( lpi ) ) ) {
 					bFlag = true;
 				}
+
+				if ( pidlAppData != IntPtr.Zero )
+					lpMalloc.Free( pidlAppData );
             }
 			else if (lpi == currentfolder
 				|| desktop.CompareIDs(0, lpi, currentfolder) == 0) {
@@ -1050,6 +1056,10 @@ namespace LogicNP.FileViewControl
 				int cnt = GetItemCount();
 				for (int i = 0; i<cnt; i++) {
 					lvid = (LVITEMDATA *)GetItemData(i);
+
+					if (IS_CUSTOM(lvid)) {
+						continue;
+					}
 
 					if (currentlpsf.CompareIDs(0, (*lvid).lpi, pidl) == 0 )
 						return i;
