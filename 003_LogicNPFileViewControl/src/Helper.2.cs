@@ -641,7 +641,7 @@ namespace LogicNP.FileViewControl
 
 			// A null list against a non-null one always orders first.
 			if( pidl1 == Win32.NULL || pidl2 == Win32.NULL )
-					return -1;
+					return pidl1 == Win32.NULL ? -1 : 1;
 
 			int result  = desktop.CompareIDs( 0, pidl1, pidl2);
 
@@ -1107,7 +1107,10 @@ namespace LogicNP.FileViewControl
 			IntPtr hIconNew = IconFromBitmap( info.hbmColor);
 			Win32.DeleteObject( info.hbmColor );
 			Win32.DeleteObject( info.hbmMask );
-			return Win32.ImageList_AddIcon( iml, hIconNew );
+			int index = Win32.ImageList_AddIcon( iml, hIconNew );
+			Win32.DestroyIcon( hIcon );
+			Win32.DestroyIcon( hIconNew );
+			return index;
 		}
 
 		internal static void SetMenuItemtext( IntPtr hMenu, int menuitemID, string text)
