@@ -477,7 +477,7 @@ namespace LogicNP.FileViewControl
         internal static IntPtr HBitmapFromResource(String resource)
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
-            Stream stream = assembly.GetManifestResourceStream(resource);
+            System.IO.Stream stream = assembly.GetManifestResourceStream(resource);
             System.Drawing.Bitmap bm = new System.Drawing.Bitmap(stream);
             stream.Close();
             #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Bitmap.GetHbitmap()' is unsupported on: 'ios', 'maccatalyst', 'tvos'
@@ -490,7 +490,7 @@ namespace LogicNP.FileViewControl
         internal static IntPtr HIconFromResource(String resource)
         {            
             Assembly assembly = Assembly.GetExecutingAssembly();
-            Stream stream = assembly.GetManifestResourceStream(resource);
+            System.IO.Stream stream = assembly.GetManifestResourceStream(resource);
             System.Drawing.Icon icon = new System.Drawing.Icon(stream);
             stream.Close();
             IntPtr retIcon = Win32.CopyIcon(icon.Handle, 0, 0);
@@ -843,8 +843,11 @@ namespace LogicNP.FileViewControl
             IntPtr hIcon = Helper.IconFromBitmap(ii.hbmColor);
             Win32.DeleteObject(ii.hbmColor);
             Win32.DeleteObject(ii.hbmMask);
+            Win32.DestroyIcon(hIcon1);
 
-            return Win32.ImageList_AddIcon(iml, hIcon);
+            int index = Win32.ImageList_AddIcon(iml, hIcon);
+            Win32.DestroyIcon(hIcon);
+            return index;
 
         }
 
