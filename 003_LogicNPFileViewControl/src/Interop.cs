@@ -188,7 +188,7 @@ namespace LogicNP.FileViewControl
 													long cb,
 			int dwLockType);
 		void Stat(
-			[Out] System.Runtime.InteropServices.ComTypes.STATSTG pStatstg,
+			[Out] out System.Runtime.InteropServices.ComTypes.STATSTG pStatstg,
 			int grfStatFlag);
 		[return:
 		MarshalAs(UnmanagedType.Interface)]
