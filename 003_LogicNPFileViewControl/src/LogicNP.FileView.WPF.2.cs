@@ -230,6 +230,7 @@ namespace LogicNP.FileViewControl {
 					// Sub-items can only be set after the item exists. They use the index the list
 					// view returned, which can differ from the requested index.
 					cnt = InsertItem(ref itemex);
+					itemex.iItem = cnt;
 
 					itemex.mask = Win32.LVIF_TEXT | Win32.LVIF_IMAGE;
 					// Sub-items are text only, so the image is cleared.
