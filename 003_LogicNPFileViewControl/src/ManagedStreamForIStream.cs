@@ -66,7 +66,10 @@ namespace LogicNP.FileViewControl
         public override void Close()
         {
             // Release the COM object.
-            Marshal.ReleaseComObject(_stream);
+            if (null != _stream)
+            {
+                Marshal.ReleaseComObject(_stream);
+            }
             // Clearing the field is what makes ThrowIfDisposed and the Can* properties see the
             // stream as closed.
             _stream = null;
