@@ -430,12 +430,12 @@ namespace LogicNP.FileViewControl
 		CMIC_MASK_NO_CONSOLE= 0x00008000,
 		CMIC_MASK_ASYNCOK	= 0x00100000,
 		/// <summary>
-		/// PTINVOKE and CONTROL_DOWN share 0x20000000, so the two flags cannot be told apart once
-		/// set.
+		/// PTINVOKE uses 0x20000000 and CONTROL_DOWN uses 0x40000000, so the two flags can be told
+		/// apart once set.
 		/// </summary>
 		CMIC_MASK_PTINVOKE	= 0x20000000,
 		CMIC_MASK_SHIFT_DOWN= 0x10000000,
-		CMIC_MASK_CONTROL_DOWN= 0x20000000,
+		CMIC_MASK_CONTROL_DOWN= 0x40000000,
 	}
 
 	[StructLayout(LayoutKind.Sequential)]
