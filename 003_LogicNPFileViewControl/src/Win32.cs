@@ -1326,7 +1326,7 @@ internal class Win32 {
 	/// 1) gives 0x0400.
 	/// </summary>
 	internal static short MAKELANGID(ushort p, ushort s) {
-		return (short)((p << 10) | s);
+		return (short)((s << 10) | p);
 	}
 
 	/// <summary>
