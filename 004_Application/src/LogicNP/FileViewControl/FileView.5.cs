@@ -291,7 +291,7 @@ namespace LogicNP.FileViewControl {
 				        details.Category.Version == identity.Version)
 					return index;
 			}
-			return 0;
+			return -1;
 		}
 
 		internal bool IsDrawingEnabled {
