@@ -35,8 +35,10 @@ public partial class FileView : Control
 		else
 		{
 			IntPtr bitmap = CreateBitmapFromIcon(icon.Handle);
-			num = Application.NativeMethods.ImageList_Add(desktopFolder, bitmap, CreateMaskBitmap());
+			IntPtr maskBitmap = CreateMaskBitmap();
+			num = Application.NativeMethods.ImageList_Add(desktopFolder, bitmap, maskBitmap);
 			Application.NativeMethods.DeleteObject(bitmap);
+			Application.NativeMethods.DeleteObject(maskBitmap);
 		}
 		return num;
 	}
