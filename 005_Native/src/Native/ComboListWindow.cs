@@ -156,7 +156,11 @@ private NativeMethods.WndProcCallback wndProcCallback;
 
 	internal void SetFont(System.Drawing.Font font)
 	{
+		IntPtr previousFont =
+			NativeMethods.SendMessage(base.Handle, 49 /*WM_GETFONT*/, System.IntPtr.Zero, System.IntPtr.Zero);
 		NativeMethods.SendMessage(base.Handle, 48 /*WM_SETFONT*/, font.ToHfont(), (IntPtr)1);
+		if (previousFont != IntPtr.Zero)
+			NativeMethods.DeleteObject(previousFont);
 	}
 
 	internal unsafe int GetItemInfo (FolderInfo* folderInfo)
@@ -178,7 +182,10 @@ private NativeMethods.WndProcCallback wndProcCallback;
 		if (NativeMethods.SHGetSpecialFolderLocation(base.Handle, specialFolder, ref idList) != 0)
 			return false;
 
-		return SelectIdList(idList);
+		bool selected = SelectIdList(idList);
+		System.Runtime.InteropServices.Marshal.FreeCoTaskMem(idList);
+
+		return selected;
 
 	}
 
@@ -405,6 +412,9 @@ private NativeMethods.WndProcCallback wndProcCallback;
             }
             return;
         }
+
+        if (selected == -1)
+			return;
 
         itemData =
             (MessageDispatcher.ItemData*)GetItemData(selected);
