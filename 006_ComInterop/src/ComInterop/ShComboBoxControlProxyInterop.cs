@@ -53,7 +53,11 @@ namespace ComInterop
 				object[] Params = { handle, options, (IntPtr)(&ppv) };
 				int i = (int)pMethod.Invoke(target, Params);
 
-				enumerator = new EnumIdListProxy(Marshal.GetObjectForIUnknown(ppv));
+				if (ppv != IntPtr.Zero)
+				{
+					enumerator = new EnumIdListProxy(Marshal.GetObjectForIUnknown(ppv));
+					Marshal.Release(ppv);
+				}
 
 				return i;
 			}
