@@ -121,14 +121,15 @@ namespace ComInterop {
                 System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parentPidl);
                 releaseFolder = true;
             }
-            if (folder.GetUIObjectOf(this.Handle, 1u, &childPidl, ref NativeMethods.MallocIid, IntPtr.Zero, &unknown) != 0/*S_OK*/) return string.Empty;
-            if (unknown == IntPtr.Zero) return string.Empty;
+            if (folder.GetUIObjectOf(this.Handle, 1u, &childPidl, ref NativeMethods.MallocIid, IntPtr.Zero, &unknown) != 0/*S_OK*/) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
+            if (unknown == IntPtr.Zero) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
             IntPtr textPointer = IntPtr.Zero;
             infoSource = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(unknown) as IIdSource;
-            if (infoSource == null) return string.Empty;
-            if (infoSource.GetInfoTip(0u, &textPointer) != 0/*S_OK*/) return string.Empty;
+            System.Runtime.InteropServices.Marshal.Release(unknown);
+            if (infoSource == null) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
+            if (infoSource.GetInfoTip(0u, &textPointer) != 0/*S_OK*/) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
             string text = System.Runtime.InteropServices.Marshal.PtrToStringUni(textPointer);
-            if (text == null) return string.Empty;
+            if (text == null) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
             if (text != string.Empty && this.displayMode != 2) text = text.Insert(0, StringResources.ReadString(1292));
             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(textPointer);
             ComHelper.ReleaseComObject(infoSource);
@@ -309,6 +310,7 @@ namespace ComInterop {
                                 if (this.compactMode) {
                                     if (NativeMethods.SHGetPathFromIDList(fullPidl, (IntPtr)pathBuffer) == 0 || !NativeMethods.PathIsRoot(System.Runtime.InteropServices.Marshal.PtrToStringAuto((IntPtr)pathBuffer))) {
                                         System.Runtime.InteropServices.Marshal.FreeCoTaskMem(drivePidl);
+                                        System.Runtime.InteropServices.Marshal.FreeCoTaskMem(fullPidl);
                                         continue;
                                     }
                                 }
@@ -324,6 +326,7 @@ namespace ComInterop {
                 }
             }
             ComHelper.ReleaseComObject(enumerator);
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(drivesPidl);
         }
 
         internal bool SelectItemByFlag(short folderId) {
@@ -331,7 +334,9 @@ namespace ComInterop {
             if (folderId == 0) return this.SelectPidl(IntPtr.Zero);
             IntPtr pidl = IntPtr.Zero;
             if (NativeMethods.SHGetSpecialFolderLocation(this.Handle, folderId, ref pidl) != 0) return false;
-            return this.SelectPidl(pidl);
+            bool selected = this.SelectPidl(pidl);
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pidl);
+            return selected;
         }
 
         private unsafe int GetItemRectangle(IntPtr hWnd, IntPtr index, BoundsRect* bounds) => (int)NativeMethods.SendMessage(hWnd, 408, index, bounds);
@@ -345,7 +350,9 @@ namespace ComInterop {
                 if (System.Runtime.InteropServices.Marshal.PtrToStringAuto(name).CompareTo(System.Runtime.InteropServices.Marshal.PtrToStringAuto((IntPtr)buffer)) == 0) {
                     this.owner.OnItemRemoving(this, index);
                     if (this.GetSelectedIndex() == index) { this.SelectIndex(0); }
-                    System.Runtime.InteropServices.Marshal.FreeCoTaskMem(this.GetNodeHandle(index));
+                    BrowserLauncher.ShellItemNode* removedNode = (BrowserLauncher.ShellItemNode*)this.GetNodeHandle(index);
+                    if (removedNode->Pidl != (IntPtr)(-1)) System.Runtime.InteropServices.Marshal.FreeCoTaskMem(removedNode->Pidl);
+                    System.Runtime.InteropServices.Marshal.FreeCoTaskMem((IntPtr)removedNode);
                     this.DeleteItem(index);
                     return true;
                 }
@@ -552,6 +559,7 @@ namespace ComInterop {
                             return;
                         }
                 }
+                if (index > last) System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parsedPidl);
             }
         }
 
@@ -604,12 +612,13 @@ namespace ComInterop {
             IntPtr parentPidl = IntPtr.Zero, itemPidl = IntPtr.Zero;
             ComHelper.SplitPidl(ref parentPidl, ref itemPidl, parsedPidl);
             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parentPidl);
-            if (this.pendingPidl != IntPtr.Zero || this.desktopFolder.CompareIDs(0, this.pendingPidl, itemPidl) == 0/*S_OK*/) {
+            if (this.pendingPidl != IntPtr.Zero && this.desktopFolder.CompareIDs(0, this.pendingPidl, itemPidl) == 0/*S_OK*/) {
                 System.Runtime.InteropServices.Marshal.FreeCoTaskMem(this.pendingPidl);
                 System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parsedPidl);
                 this.pendingPidl = IntPtr.Zero;
                 return;
             }
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(this.pendingPidl);
             this.pendingPidl = ComHelper.ClonePidl(itemPidl);
             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parsedPidl);
             ComHelper.AddComboItem(ComHelper.ClonePidl(this.pendingPidl), this.GetNodeCount(), this.indentWidth, this, false);
