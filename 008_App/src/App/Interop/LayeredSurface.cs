@@ -32,6 +32,8 @@ namespace App.Interop {
             NativeMethods.DeleteObject(MemoryDc);
             NativeMethods.DeleteObject(DibSection);
             NativeMethods.DeleteObject(OldBitmap);
+            MemoryDc = IntPtr.Zero;
+            DibSection = IntPtr.Zero;
             OldBitmap = bitmap;
             if (bitmap == IntPtr.Zero) return;
             bitmap = NativeMethods.CopyImage(bitmap, 0, 0, 0, 0);
@@ -140,7 +142,7 @@ namespace App.Interop {
                 NativeMethods.SetTextColor(hdc, NativeMethods.ColorToWin32(0, 0, 0));
                 int x = bounds.Left;
                 int y = bounds.Top;
-                while (y < bounds.Bottom) {
+                while (y < bounds.Bottom && info.Width > 0 && info.Height > 0) {
                     while (x < bounds.Right) {
                         int tileWidth = info.Width;
                         if (x + tileWidth > bounds.Right) tileWidth = bounds.Right - x;
