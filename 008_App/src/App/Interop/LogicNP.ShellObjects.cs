@@ -204,8 +204,11 @@ namespace App.Interop
             startInfo.Verb = StringTable.Get(9108);
             startInfo.UseShellExecute = true;
             startInfo.ErrorDialog = true;
-            Process process = Process.Start(startInfo);
+            using (Process.Start(startInfo)) { }
         }
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
 
         /// <summary>
         /// Shows the icon picker for the specified file and returns the selected icon.
@@ -217,14 +220,21 @@ namespace App.Interop
             int lsX = 520;
             IntPtr pfileInfo = Marshal.AllocCoTaskMem(lsX);
 
-            NativeMethods.CopyTextString(fileOrFolder, pfileInfo, lsX);
+            NativeMethods.CopyTextString(fileOrFolder, pfileInfo, lsX / Marshal.SystemDefaultCharSize);
 
             uint PyB = 0;
-            int ret = NativeMethods.PickIconDlg(IntPtr.Zero, pfileInfo, lsX, ref PyB);
+            int ret = NativeMethods.PickIconDlg(IntPtr.Zero, pfileInfo, lsX / Marshal.SystemDefaultCharSize, ref PyB);
+            if (ret == 0)
+            {
+                Marshal.FreeCoTaskMem(pfileInfo);
+                return null;
+            }
 
             IntPtr hIcon = NativeMethods.ExtractIcon(Marshal.GetHINSTANCE(this.GetType().Module), pfileInfo, PyB);
             Marshal.FreeCoTaskMem(pfileInfo);
-            return Icon.FromHandle(hIcon);               
+            Icon icon = (Icon)Icon.FromHandle(hIcon).Clone();
+            DestroyIcon(hIcon);
+            return icon;               
         }
         #endregion
 
