@@ -631,7 +631,9 @@ namespace App.Interop
 				if (logoSurface.HasOldBitmap())
 					return null;
 				IntPtr copy = NativeMethods.CopyImage(logoSurface.OldBitmap, 0, 0, 0, 0);
-				return Image.FromHbitmap(copy);
+				Bitmap image = Image.FromHbitmap(copy);
+				NativeMethods.DeleteObject(copy);
+				return image;
 			}
 			set
 			{
@@ -688,7 +690,9 @@ namespace App.Interop
 				if (backgroundSurface.HasOldBitmap())
 					return null;
 				IntPtr copy = NativeMethods.CopyImage(backgroundSurface.OldBitmap, 0, 0, 0, 0);
-				return Image.FromHbitmap(copy);
+				Bitmap image = Image.FromHbitmap(copy);
+				NativeMethods.DeleteObject(copy);
+				return image;
 			}
 			set
 			{
@@ -1083,7 +1087,7 @@ namespace App.Interop
 				if (fontName == defaultFontName)
 					defaultFontName = fontName = StringTable.GetString(3513);
 				else
-					defaultLinkFontName = StringTable.GetString(3513);
+					defaultFontName = StringTable.GetString(3513);
 				UpdateDefault(ref fontSize, ref defaultFontSize, 8);
 				UpdateDefault(ref textFontStyle, ref defaultTextFontStyle, FontStyles2.Regular);
 				UpdateDefault(ref hotTextColor, ref defaultHotTextColor, NativeMethods.GetSysColor(2));
