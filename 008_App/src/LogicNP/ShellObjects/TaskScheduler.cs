@@ -103,6 +103,7 @@ namespace App.Interop
 			catch (Exception e)
 			{				
 				System.Windows.Forms.DialogResult r = System.Windows.Forms.MessageBox.Show(e.ToString());
+				throw;
 			}
 		}
 
