@@ -750,6 +750,7 @@ namespace LogicNP.ShellObjects {
 
 			if(HelpButtonClick != null)
 				HelpButtonClick(this, cea);
+			if(cea.Cancel) return;
 
 			CurrentPage.OnHelpButtonClick(cea);
 		}
@@ -1058,8 +1059,9 @@ namespace LogicNP.ShellObjects {
 			hostForm.wizard = this;
 			Rectangle r = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
 			hostForm.SetDesktopBounds((r.Width-hostForm.Width)/2, r.Bottom-hostForm.Height, hostForm.Width, hostForm.Height);
-			SelectedPageIndex = hostForm.SelectedItemIndex;
 			DialogResult dr = hostForm.ShowDialog();
+			SelectedPageIndex = hostForm.SelectedItemIndex;
+			hostForm.Dispose();
 			NotifyComponentChanged();
 		}
 
