@@ -54,7 +54,7 @@ namespace App.Interop
 				node = (FOVTreeNode)parentNode.GetChild(enumAllDescendants);
 				first = false;
 			}
-			else
+			else if (node != null)
 				node = (FOVTreeNode)node.NextSibling;
 
 			return (node != null);
