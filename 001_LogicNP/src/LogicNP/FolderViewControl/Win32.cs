@@ -672,7 +672,7 @@ namespace LogicNP.FolderViewControl
         internal const int NM_RCLICK = NM_FIRST - 5;
         internal const int NM_CUSTOMDRAW = NM_FIRST - 12;
 
-        internal const int CCM_SETVERSION = 7;
+        internal const int CCM_SETVERSION = 0x2007;
         internal const int TVM_GETBKCOLOR = TV_FIRST + 31;
         internal const int TVM_ENSUREVISIBLE = (TV_FIRST + 20);
         internal const int TVM_SETBKCOLOR = (TV_FIRST + 29);

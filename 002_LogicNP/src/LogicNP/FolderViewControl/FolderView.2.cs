@@ -138,7 +138,7 @@ namespace LogicNP.FolderViewControl
 		{
 			base.OnHandleCreated(e);
 
-			NativeMethods.SendMessage(Handle, 7, (IntPtr)5, (IntPtr)0);
+			NativeMethods.SendMessage(Handle, NativeMethods.CCM_SETVERSION, (IntPtr)5, (IntPtr)0);
 
 			// Starts from bit 8 and adds one bit for each cached option. With remove set to 0 the
 			// cached options only add style bits and never clear one.
