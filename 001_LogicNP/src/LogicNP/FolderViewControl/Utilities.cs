@@ -61,7 +61,8 @@ namespace LogicNP.FolderViewControl
 			if (specialFolder == SpecialFolders.DESKTOP)
 				return new PIDL(IntPtr.Zero);
 			IntPtr pidl = IntPtr.Zero;
-			Win32.SHGetSpecialFolderLocation(folderView.Handle,(int)specialFolder,ref pidl);
+			if (Win32.SHGetSpecialFolderLocation(folderView.Handle,(int)specialFolder,ref pidl) != 0 || pidl == IntPtr.Zero)
+				return null;
 			return new PIDL(pidl);
 		}
 
@@ -109,6 +110,7 @@ namespace LogicNP.FolderViewControl
 		{
 			if(path == null) throw new ArgumentNullException();
 			IntPtr pidl = Helper.CreateFromPath(folderView.UiDialogsEnabled ? folderView.Handle : IntPtr.Zero, folderView.RootFolder2, path);
+			if(pidl == IntPtr.Zero) return null;
 			IntPtr hicon = folderView.GetShellIconHandle(pidl, shellIconType);
 			// The temporary identifier is freed as soon as the icon handle is obtained, because
 			// only the handle is needed.

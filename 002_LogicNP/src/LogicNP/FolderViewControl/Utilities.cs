@@ -72,7 +72,8 @@ namespace LogicNP.FolderViewControl
 
 			IntPtr ppidl = (IntPtr) 0;
 
-			NativeMethods.SHGetSpecialFolderLocation(fv.Handle, (int) specialFolder, ref ppidl);
+			if (NativeMethods.SHGetSpecialFolderLocation(fv.Handle, (int) specialFolder, ref ppidl) != 0 || ppidl == IntPtr.Zero)
+				return null;
 
 			return new PIDL(ppidl);
 		}
@@ -142,6 +143,8 @@ namespace LogicNP.FolderViewControl
 				throw new ArgumentNullException();
 
 			IntPtr pidl = ShellNativeHelpers.ILCreateFromPath(fv.UiDialogsEnabled ? fv.Handle : (IntPtr) 0, fv.RootFolder2, path);
+			if (pidl == IntPtr.Zero)
+				return null;
 
 			IntPtr hicon = fv.GetShellIconHandle(pidl, shellIconType);
 
