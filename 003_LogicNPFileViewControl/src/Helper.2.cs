@@ -1055,7 +1055,7 @@ namespace LogicNP.FileViewControl
 			IntPtr hOldNewBmp = Win32.SelectObject( hDCNew , hBmpNew );
 
 			// Draw the new bitmap transparently.
-			FillSolidRect( hDCNew, 0, 0, sz.cx, sz.cy, (uint)transparentColor );
+			FillSolidRect( hDCMask, 0, 0, sz.cx, sz.cy, (uint)transparentColor );
 			Win32.SetBkColor( hDCNew, transparentColor );
 	
 			// Create the mask from the memory DC of the new bitmap.

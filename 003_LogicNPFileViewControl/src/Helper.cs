@@ -808,7 +808,7 @@ namespace LogicNP.FileViewControl
             IntPtr bmpOld2 = Win32.SelectObject(dc2, bmp);
 
 
-            FillSolidRect(dc2, 0, 0, sz.cx, sz.cy, (uint)tClr);
+            FillSolidRect(dc1, 0, 0, sz.cx, sz.cy, (uint)tClr);
 
             Win32.SetBkColor(dc2, tClr);
             Win32.BitBlt(dc1, 0, 0, sz.cx, sz.cy, dc2, 0, 0, Win32.SRCCOPY);

@@ -667,7 +667,8 @@ namespace LogicNP.FolderViewControl {
 					link.GetIDList( (IntPtr) (&ptr ) );
 					IShellFolder lpsf2 = ExtractFolder( ref lpi, ptr );
 					IMalloc lpMalloc = Win32.GetIMalloc();
-					GetName( lpsf2, lpi, DisplayNameFlags.ForParsing, (IntPtr)path, lpMalloc );
+					if ( lpsf2 != null )
+						GetName( lpsf2, lpi, DisplayNameFlags.ForParsing, (IntPtr)path, lpMalloc );
 					// lpi now points inside the target list, so the name must be read before that
 					// list is freed.
 					lpMalloc.Free( ptr );
@@ -701,6 +702,7 @@ namespace LogicNP.FolderViewControl {
 			lpsf = ExtractFolder( ref lpi, lpifq );
 			if ( lpsf != null ) {
 				GetName( lpsf, lpi, dsf, text, lpMalloc );
+				ReleaseComObject( lpsf );
 				lpsf = null;
 			}
 		}
@@ -772,7 +774,7 @@ namespace LogicNP.FolderViewControl {
 			hIcon = Win32.CopyImage( hBmp, Win32.IMAGE_BITMAP, 0, 0, 0 );
 			hOldMemBitmap = Win32.SelectObject( hMemDC, hIcon );
 			// Draw the mask
-			FillSolidRect( hMemDC, 0, 0, sz.cx, sz.cy, clr );
+			FillSolidRect( hDC, 0, 0, sz.cx, sz.cy, clr );
 			Win32.SetBkColor( hMemDC, clr );
 			Win32.BitBlt( hDC, 0, 0, sz.cx, sz.cy, hMemDC, 0, 0, 0x00CC0020 /*SRCCOPY*/ );
 
