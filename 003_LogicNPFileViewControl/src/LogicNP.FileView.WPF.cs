@@ -761,7 +761,7 @@ namespace LogicNP.FileViewControl
             // Verbs are matched without regard to case. For example, "Copy" becomes "copy" and
             // maps to ShellCommands.Copy, "link" maps to CreateShortcut, and any verb not listed
             // here yields Unknown.
-            str = str.ToLower();
+            str = str.ToLowerInvariant();
 
             if (str == "open")
                 return ShellCommands.Open;

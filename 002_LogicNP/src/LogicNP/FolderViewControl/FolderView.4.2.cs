@@ -35,7 +35,7 @@ namespace LogicNP.FolderViewControl
     /// </summary>
     internal ShellCommands ParseShellCommand(string command)
     {
-      command = command.ToLower();
+      command = command.ToLowerInvariant();
       if ((command == FlagEditors.ResourceStringTable.ReadString(1636)))
       {
         return ShellCommands.Open;

@@ -29,11 +29,11 @@ namespace LogicNP.FolderViewControl {
 		}
 		/// <summary>
 		/// Lowercases the verb, then compares it with the strings read from the packed table; a
-		/// verb matching none of them maps to Unknown. A null verb throws at ToLower, so callers
+		/// verb matching none of them maps to Unknown. A null verb throws at ToLowerInvariant, so callers
 		/// must pass a string.
 		/// </summary>
 		internal ShellCommands ParseShellCommand(string strVerb) {
-			strVerb = strVerb.ToLower();
+			strVerb = strVerb.ToLowerInvariant();
 			if (strVerb == PackedStringTable.ReadPackedString(1636)) return ShellCommands.Open;
 			if (strVerb == PackedStringTable.ReadPackedString(1645)) return ShellCommands.Explore;
 			if (strVerb == PackedStringTable.ReadPackedString(1406)) return ShellCommands.Properties;

@@ -398,7 +398,7 @@ public partial class FileView : Control
 
 	internal ShellCommands ParseShellCommand(string command)
 	{
-		command = command.ToLower();
+		command = command.ToLowerInvariant();
 		if (command == Application.ResourceStrings.GetString(988))
 		{
 			return ShellCommands.Open;
