@@ -557,8 +557,10 @@ namespace LogicNP.FileViewControl
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void OnAbout(object sender, EventArgs e)
 		{
-			AboutDlg aboutForm = new AboutDlg(Application.ResourceStrings.GetString(2792));
-			DialogResult result = aboutForm.ShowDialog();
+			using (AboutDlg aboutForm = new AboutDlg(Application.ResourceStrings.GetString(2792)))
+			{
+				DialogResult result = aboutForm.ShowDialog();
+			}
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]

@@ -457,8 +457,10 @@ namespace LogicNP.FolderViewControl {
         [EditorBrowsable(EditorBrowsableState.Never)]
         public static void OnAbout(object sender, System.EventArgs e)
         {
-            NoticeForm a=new NoticeForm(ResourceStringTable.ReadString(2288));
-            a.ShowDialog();
+            using (NoticeForm a=new NoticeForm(ResourceStringTable.ReadString(2288)))
+            {
+                a.ShowDialog();
+            }
         }
         [EditorBrowsable(EditorBrowsableState.Never)]
         public static void OnRegister(object sender, System.EventArgs e)

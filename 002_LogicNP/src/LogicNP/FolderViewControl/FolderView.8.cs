@@ -831,8 +831,10 @@ namespace LogicNP.FolderViewControl
 		public static void OnAbout(object sender, System.EventArgs e)
 		{
 			// The dialog text is read from PackedStringTable by its index and shown modally.
-			App.AboutForm dlg = new App.AboutForm(PackedStringTable.ReadPackedString(2288));
-			DialogResult eResult = dlg.ShowDialog();
+			using (App.AboutForm dlg = new App.AboutForm(PackedStringTable.ReadPackedString(2288)))
+			{
+				DialogResult eResult = dlg.ShowDialog();
+			}
 		}
 
 		/// <summary>
