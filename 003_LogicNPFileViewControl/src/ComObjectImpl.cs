@@ -74,6 +74,7 @@ namespace LogicNP.FileViewControl
 			IntPtr pv = IntPtr.Zero;
 			int hr = Invoke("EnumObjects", hwnd, grfFlags, (IntPtr)(&pv));
 			ppenumIDList = pv == IntPtr.Zero ? null : Marshal.GetObjectForIUnknown(pv) as IEnumIDList;
+			if (pv != IntPtr.Zero) Marshal.Release(pv);
 			return hr;
 		}
 

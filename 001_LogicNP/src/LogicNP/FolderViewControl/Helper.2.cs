@@ -478,7 +478,9 @@ namespace LogicNP.FolderViewControl
 			Win32.DeleteObject(info.hbmColor);
 
 			Win32.DeleteObject(info.hbmMask);
-			return Win32.ImageList_AddIcon(iml, ico);
+			int index = Win32.ImageList_AddIcon(iml, ico);
+			Win32.DestroyIcon(ico);
+			return index;
 		}
 
 		// get install dir from current user's registry
