@@ -180,8 +180,9 @@ namespace App
         /// <summary>
         /// Only the type, the size and the supported locks are filled in.
         /// </summary>
-        public void Stat(STATSTG statistics, int statFlag)
+        public void Stat(out STATSTG statistics, int statFlag)
         {
+            statistics = new STATSTG();
             statistics.type = 2;    // STGTY_STREAM
             statistics.cbSize = BaseStream.Length;
             statistics.grfLocksSupported = 2;    // LOCK_EXCLUSIVE

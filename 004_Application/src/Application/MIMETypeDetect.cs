@@ -160,7 +160,7 @@ namespace Application
 
 		void UnlockRegion([In] [MarshalAs(UnmanagedType.I8)] long offset, [In] [MarshalAs(UnmanagedType.I8)] long count, int lockType);
 
-		void Stat([Out] System.Runtime.InteropServices.STATSTG statistics, int statFlag);
+		void Stat(out System.Runtime.InteropServices.STATSTG statistics, int statFlag);
 
 		[return: MarshalAs(UnmanagedType.Interface)]
 		IByteStream Clone();

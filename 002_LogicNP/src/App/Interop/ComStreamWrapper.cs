@@ -203,8 +203,9 @@ namespace App.Interop
 			this.baseStream.SetLength(value);
 		}
 
-		public void Stat(System.Runtime.InteropServices.STATSTG pstatstg, int grfStatFlag)
+		public void Stat(out System.Runtime.InteropServices.STATSTG pstatstg, int grfStatFlag)
 		{
+			pstatstg = new System.Runtime.InteropServices.STATSTG();
 			pstatstg.type = 2; // Stream
 			pstatstg.cbSize = baseStream.Length;
 			pstatstg.grfLocksSupported = 2; // LOCK_EXCLUSIVE

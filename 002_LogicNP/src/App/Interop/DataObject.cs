@@ -299,8 +299,8 @@ namespace App.Interop
 				Marshal.Release(medium.unionmember);
 
 				// Allocate an HGLOBAL big enough for the stream
-				STATSTG stats = new STATSTG();
-				dataStream.Stat(stats, 0);
+				STATSTG stats;
+				dataStream.Stat(out stats, 0);
 
 				int bytearraysize = (int) stats.cbSize;
 

@@ -109,7 +109,8 @@ namespace App.Interop
 
     public void SetSize(long newSize) {BaseStream.SetLength(newSize);}
 
-    public void Stat(STATSTG statistics, int flags) {
+    public void Stat(out STATSTG statistics, int flags) {
+      statistics = new STATSTG();
       statistics.type = STGTY_STREAM;
       statistics.cbSize = BaseStream.Length;
       statistics.grfLocksSupported = LOCK_EXCLUSIVE;

@@ -15,7 +15,7 @@ internal interface IComStream {
     void Revert();
     void LockRegion([In][MarshalAs(UnmanagedType.I8)] long libOffset, [In][MarshalAs(UnmanagedType.I8)] long cb, [In][MarshalAs(UnmanagedType.I4)] int dwLockType);
     void UnlockRegion([In][MarshalAs(UnmanagedType.I8)] long libOffset, [In][MarshalAs(UnmanagedType.I8)] long cb, [In][MarshalAs(UnmanagedType.I4)] int dwLockType);
-    void Stat([Out] STATSTG pStatstg, [In][MarshalAs(UnmanagedType.I4)] int grfStatFlags);
+    void Stat(out STATSTG pStatstg, [In][MarshalAs(UnmanagedType.I4)] int grfStatFlags);
     [return: MarshalAs(UnmanagedType.Interface)]
     IComStream Clone();
 }
