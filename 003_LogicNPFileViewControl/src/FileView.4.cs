@@ -697,7 +697,7 @@ namespace LogicNP.FileViewControl
 		{
 			// first we try to create a file without (n) -- e.g. "New Folder"
 			string tmp = Path.Combine(path, baseName);
-			if (Directory.Exists(tmp))
+			if (FileExists(tmp))
 			{
 				const int N_RETRIES = 50;
 
@@ -714,7 +714,7 @@ namespace LogicNP.FileViewControl
 					tmp = Path.Combine(path, baseName + " (" + (i+1).ToString() + ")");
 
 					// then we check if it works
-					if (!Directory.Exists(tmp))
+					if (!FileExists(tmp))
 					{
 						return tmp;
 					}				
