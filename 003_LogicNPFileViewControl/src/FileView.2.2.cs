@@ -828,6 +828,8 @@ namespace LogicNP.FileViewControl
 
 					this.Sort(autoSort);
 				}
+				else
+					lpMalloc.Free(temp3);
 			}
 			else if(temp1!=IntPtr.Zero)
 				lpMalloc.Free(temp1);
@@ -855,6 +857,8 @@ namespace LogicNP.FileViewControl
 				if(Helper.TotalSize(desktopPIDL)==Helper.TotalSize(lpi)
 					&& Helper.CompareMemory(desktopPIDL,lpi,Helper.TotalSize(lpi)))
 					equal=true;
+				if(desktopPIDL!=IntPtr.Zero)
+					lpMalloc.Free(desktopPIDL);
 			}
 			else if(lpi==currentfolder || desktop.CompareIDs(0,lpi,currentfolder)==0)
 				equal=true;
@@ -906,6 +910,8 @@ namespace LogicNP.FileViewControl
 			for(i=0;i<nCount;i++)
 			{
 				litem=(LVITEMDATA*)GetItemData(i);
+				if(IS_CUSTOM(litem))
+					continue;
 				if(currentlpsf.CompareIDs(0,litem->lpi,pidl)==0)
 					break;
 			}

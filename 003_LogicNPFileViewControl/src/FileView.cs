@@ -647,9 +647,9 @@ namespace LogicNP.FileViewControl
 		private string GetColumnNameInt(string ColumnName,
 			int ColumnIndex ) {
 
-			// Unlike the setters, this getter ignores ColumnName and only checks the index against
-			// the header's item count. An out-of-range index or any view other than report gives
-			// an empty string.
+			// Like the setters, this getter resolves the column by name or index and checks the
+			// index against the header's item count. An out-of-range index or any view other than
+			// report gives an empty string.
 			string retval = string.Empty;
 			if (m_style!=(int)ViewStyles.Report)
 				return retval;
@@ -659,6 +659,7 @@ namespace LogicNP.FileViewControl
 				return retval;
 
 			int itemCount = GetItemCount(hHeader);
+			ColumnIndex = ColumnIndexFromIndexAndName( hHeader, ColumnName, ColumnIndex );
 			if (ColumnIndex<0 || ColumnIndex>=itemCount)
 				return retval;
 

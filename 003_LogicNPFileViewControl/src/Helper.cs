@@ -470,7 +470,7 @@ namespace LogicNP.FileViewControl
                 return 0;
 
             if (pidl1 == Win32.NULL || pidl2 == Win32.NULL)
-                return -1;
+                return pidl1 == Win32.NULL ? -1 : 1;
             return (short)Win32.HRESULT_CODE(desktop.CompareIDs(0, pidl1, pidl2));
         }
 
