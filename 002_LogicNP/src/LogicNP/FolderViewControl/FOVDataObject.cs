@@ -158,7 +158,9 @@ namespace LogicNP.FolderViewControl
 			if (data is System.IO.Stream)
 				return this.CopyToHGLOBAL(ref medium.unionmember, (System.IO.Stream)data);
 
-
+			// Bytes stored through SetData are handed back as they are, whatever the format.
+			if (data is byte[])
+				return this.SaveObjectToHGLOBAL(ref medium.unionmember, data);
 
 			if (format.Equals(DataFormats.Text) || format.Equals(DataFormats.Rtf) || format.Equals(DataFormats.Html) || format.Equals(DataFormats.OemText))
 				return this.CopyToHGLOBAL(medium.unionmember, data.ToString(), false);
