@@ -208,7 +208,7 @@ namespace LogicNP.FileViewControl
         private const int SMPM_FIRST = 45055;
         private const int SMPM_SYNCPIDL_HOLDAUTOUPDATEONCURRENTFOLDER = 45060;
         private const int SMPM_REFRESH = 45061;
-        private const int SMPM_RESELECTOLDITEM = 45061;
+        private const int SMPM_RESELECTOLDITEM = 45064;
         private const int SMPM_THUMBNAILEXTRACTED = 45062;
         private const int SMPM_CHECK_LICENSE = 45063;
         private const int SMPM_FOLDERVIEW_REFRESHSELETEDNODE = 45066;

@@ -67,7 +67,7 @@ namespace LogicNP.FileViewControl
 		private const int cutItemId						= 45055;
 		private const int SetSuppressKeyboardMessage	= 45060;
 		private const int refreshItemId					= 45061;
-		private const int updateItemId					= 45061;
+		private const int updateItemId					= 45064;
 		private const int ViewChangeMessage				= 45062;
 		private const int RefreshMessage				= 45063;
 		private const int HeaderRedrawMessage			= 45066;
