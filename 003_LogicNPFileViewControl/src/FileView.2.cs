@@ -22,8 +22,7 @@ namespace LogicNP.FileViewControl
 		/// <summary>
 		/// Command ids decide the action: small fixed ids for built-in entries, 100 plus a column
 		/// index for sort columns, and named ranges for templates, extensions and custom items.
-		/// Every exit after the menu exists goes through CleanupExtensionItems, except the early
-		/// registry failure in the Data branch.
+		/// Every exit after the menu exists goes through CleanupExtensionItems.
 		/// </summary>
 		private unsafe void ShowViewMenu(POINT pt)
 		{
@@ -505,6 +504,7 @@ namespace LogicNP.FileViewControl
 							Win32.KEY_READ | Win32.KEY_QUERY_VALUE, 
 							ref hKeyExt ) != Win32.ERROR_SUCCESS ) 
 						{
+							this.CleanupExtensionItems ( ); 
 							return; 
 						}
 
@@ -1237,6 +1237,8 @@ namespace LogicNP.FileViewControl
 					{
 						Win32.DestroyMenu ( hMenu );
 					}
+					if ( lpcm != null && Marshal.IsComObject ( lpcm ) )
+						Helper.ReleaseComObject ( lpcm );
 					lpcm = null; 
 					lpcm2 = null; 
 					// All items are deselected before editing clickedItem. This runs after the

@@ -737,6 +737,7 @@ namespace LogicNP.FileViewControl
                 // convert to 32 bit ARGB bitmap
                 IntPtr hBmpThumb = ThumbnailFromBitmap(hBmp, true);
                 Win32.DeleteObject(hBmp);
+                hBmp = IntPtr.Zero;
 
                 // then add it to the imagelist
                 Image = Win32.ImageList_Add(imlThumb, hBmpThumb, Win32.NULL);
@@ -796,6 +797,7 @@ namespace LogicNP.FileViewControl
                     // convert to 32 bit ARGB bitmap
                     IntPtr hBmpThumb = ThumbnailFromBitmap(hBmp, true);
                     Win32.DeleteObject(hBmp);
+                    hBmp = IntPtr.Zero;
 
                     // then add it to the imagelist
                     Image = Win32.ImageList_Add(imlThumb, hBmpThumb, Win32.NULL);
