@@ -461,7 +461,10 @@ namespace App
 
                 // Each get returns a new wrapper, so two reads do not give the same object
                 // reference.
-                return new FOVTreeNode(this, GetSelectedItem());
+                IntPtr selected = GetSelectedItem();
+                if (selected == IntPtr.Zero)
+                    return null;
+                return new FOVTreeNode(this, selected);
             }
             set
             {

@@ -166,8 +166,9 @@ namespace LogicNP.FolderViewControl
 				// returned.
 				if(!IsHandleCreated)
 					return null;
-				// Unlike GetNode, this wraps the handle without checking for zero.
 				IntPtr selItem = GetSelectedItem();
+				if (selItem == IntPtr.Zero)
+					return null;
 				return new FOVTreeNode(this, selItem);
 			}
 			set
