@@ -318,7 +318,7 @@ namespace App {
 			IntPtr hTheme = NativeMethods.OpenThemeData(Handle, StringTable.ReadPackedString(6205));
 			r.Set(17, 0, 34, 13);
 			NativeMethods.DrawThemeBackground(hTheme, compDC, 3, 1, ref r, NativeMethods.ZeroPointer);
-			r.Set(35, 0, 51, 13);
+			r.Set(34, 0, 51, 13);
 			NativeMethods.DrawThemeBackground(hTheme, compDC, 3, 5, ref r, NativeMethods.ZeroPointer);
 			r.Set(51, 0, 68, 13);
 			NativeMethods.DrawThemeBackground(hTheme, compDC, 3, 9, ref r, NativeMethods.ZeroPointer);

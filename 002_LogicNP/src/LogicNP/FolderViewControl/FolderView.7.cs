@@ -578,7 +578,7 @@ namespace LogicNP.FolderViewControl
 			IntPtr hTheme = NativeMethods.OpenThemeData(base.Handle, PackedStringTable.ReadPackedString(1959));
 			lpRect.SetRect(17, 0, 34, 13);
 			NativeMethods.DrawThemeBackground(hTheme, ptr, 3, 1, ref lpRect, NativeMethods.NullPtr);
-			lpRect.SetRect(35, 0, 51, 13);
+			lpRect.SetRect(34, 0, 51, 13);
 			int count = NativeMethods.DrawThemeBackground(hTheme, ptr, 3, 5, ref lpRect, NativeMethods.NullPtr);
 			lpRect.SetRect(51, 0, 68, 13);
 			int num5 = NativeMethods.DrawThemeBackground(hTheme, ptr, 3, 9, ref lpRect, NativeMethods.NullPtr);
