@@ -396,10 +396,8 @@ namespace App
 
 		private unsafe void HandleHoverMessage(ref Message message)
 		{
-			// In design mode the message still goes to the base handler, and the code below also
-			// runs.
-			if (DesignMode)
-				base.WndProc (ref message);
+			// In design mode the message goes to the base handler only.
+			if (DesignMode) { base.WndProc (ref message); return; }
 
 			BlockDescriptor position = new BlockDescriptor (message.LParam);
 
