@@ -842,6 +842,12 @@ namespace LogicNP.FileViewControl
 		/// With DrawMode set, DrawItem is raised before each item is drawn; the handler may give a
 		/// font, or draw the item itself and skip the default drawing.
 		/// </summary>
+		/// <summary>
+		/// Font last selected for a DrawItem handler's font; it is deleted once a later font has
+		/// replaced it in the device context.
+		/// </summary>
+		IntPtr customDrawFont = IntPtr.Zero;
+
 		unsafe void HandleDrawItem(NMLVCUSTOMDRAW* customDraw, ref IntPtr drawResult)
 		{
 			if (customDraw->nmcd.dwDrawStage == Win32.CDDS_PREPAINT)
@@ -861,7 +867,9 @@ namespace LogicNP.FileViewControl
 				{
 					IntPtr hFont = drawItemEventArgs.font.ToHfont();
 					Win32.SelectObject(customDraw->nmcd.hdc, hFont);
-					Win32.DeleteObject(hFont);
+					if (customDrawFont != IntPtr.Zero)
+						Win32.DeleteObject(customDrawFont);
+					customDrawFont = hFont;
 					drawResult = (IntPtr)((drawItemEventArgs.drawDefault ? Win32.CDRF_DODEFAULT : Win32.CDRF_SKIPDEFAULT) | Win32.CDRF_NEWFONT);
 					return;
 				}
