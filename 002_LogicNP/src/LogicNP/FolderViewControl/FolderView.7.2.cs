@@ -425,7 +425,9 @@ namespace LogicNP.FolderViewControl {
         public int ExpandedCount { get{
             if(!IsHandleCreated)
                 return(0);
-            return(CountExpandedNodes(GetRootNode()));}}
+            int count=0;
+            for (nint root = GetRootNode(); root != System.IntPtr.Zero; root = GetNextSiblingNode(root)) count += CountExpandedNodes(root);
+            return(count);}}
         public System.Drawing.Size GetImageListIconSize()
         {
             int width=0;
