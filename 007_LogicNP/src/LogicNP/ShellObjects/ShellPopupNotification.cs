@@ -1168,7 +1168,9 @@ namespace LogicNP.ShellObjects
 					return null;
 
 				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0);
-				return Image.FromHbitmap(hbitmap); 
+				Bitmap image = Image.FromHbitmap(hbitmap);
+				NativeMethods.DeleteObject(hbitmap);
+				return image;
 			}
 			set 
 			{
@@ -1251,7 +1253,9 @@ namespace LogicNP.ShellObjects
 					return null;
 
 				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0);
-				return Image.FromHbitmap(hbitmap);
+				Bitmap image = Image.FromHbitmap(hbitmap);
+				NativeMethods.DeleteObject(hbitmap);
+				return image;
 			}
 			set 
 			{
