@@ -16,17 +16,17 @@ namespace App.Interop
 	{
 		internal static void OpenUrl(string url)
 		{
-			Process.Start(url);
+			using (Process.Start(url)) { }
 		}
 
 		internal static void OpenAddress(string address)
 		{
-			Process.Start(address.IndexOf(':') < 0 ? "mailto:" + address : address);
+			using (Process.Start(address.IndexOf(':') < 0 ? "mailto:" + address : address)) { }
 		}
 
 		internal static void OpenFolder(string path)
 		{
-			Process.Start(path);
+			using (Process.Start(path)) { }
 		}
 
 		internal static void Open(string topic)
