@@ -466,6 +466,7 @@ namespace ComInterop {
             int depth = ComHelper.GetPidlItemCount(range.First);
             switch (depth) {
                 default:
+                    if (selected == -1) return;
                     if (selectedNode->Pidl == (IntPtr)(-1)) return;
                     if (selectedNode->Pidl == IntPtr.Zero) return;
                     if (this.desktopFolder.CompareIDs(0, selectedNode->Pidl, range.First) == 0/*S_OK*/) {
@@ -666,6 +667,7 @@ namespace ComInterop {
                 }
                 return;
             }
+            if (selected == -1) return;
             node = (BrowserLauncher.ShellItemNode*)this.GetNodeHandle(selected);
             if (node->Pidl == (IntPtr)(-1)) return;
             if (this.desktopFolder.CompareIDs(0, range.First, node->Pidl) == 0/*S_OK*/) {
