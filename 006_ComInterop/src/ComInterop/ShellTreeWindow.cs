@@ -147,7 +147,9 @@ namespace ComInterop {
         }
 
         internal void SetFont(System.Drawing.Font font) {
+            IntPtr previousFont = NativeMethods.SendMessage(this.Handle, 0x31/*WM_GETFONT*/, IntPtr.Zero, IntPtr.Zero);
             NativeMethods.SendMessage(this.Handle, 0x30/*WM_SETFONT*/, font.ToHfont(), (IntPtr)1);
+            if (previousFont != IntPtr.Zero) NativeMethods.DeleteObject(previousFont);
         }
 
         internal unsafe int InsertItem(ComboBoxMessage* item) => (int)NativeMethods.SendMessage(this.Handle, NativeMethods.CharWidthOneTwentyFive, IntPtr.Zero, (IntPtr)item);
