@@ -217,6 +217,9 @@ public class FileViewTests : IDisposable
         Assert.True(Directory.Exists(Path.Combine(dir, "New Folder")));
         Assert.True(Directory.Exists(Path.Combine(dir, "New Folder (2)")));
         Assert.Equal(5, view.ItemCount);
+        File.WriteAllText(Path.Combine(dir, "New Folder (3)"), "");
+        Assert.True(view.CreateNewFolder(false));
+        Assert.True(Directory.Exists(Path.Combine(dir, "New Folder (4)")));
         Assert.True(view.CreateNewFolderFromName("named"));
         Assert.False(view.CreateNewFolderFromName("named"));
         Assert.Contains("named", Names(view));

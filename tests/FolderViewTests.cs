@@ -100,6 +100,9 @@ namespace Tests
                 FOVTreeNode root = view.GetFirstNode();
                 Assert.Equal(dir, root.Path);
                 Assert.Equal(new[] { ".secret", "alpha", "beta", "gamma" }, Children(root));
+                System.Collections.IEnumerator walk = root.GetChildNodes(true).GetEnumerator();
+                while (walk.MoveNext()) { }
+                Assert.False(walk.MoveNext());
             });
         }
 
@@ -329,6 +332,7 @@ namespace Tests
                 view.RootFolder = dir;
                 Assert.False(view.SelectNode(Path.GetTempPath(), true));
                 Assert.Null(view.GetNode(At("missing"), true));
+                Assert.Null(view.Utilities.GetShellIconFromPath(At("missing"), ShellIconTypes.Small));
                 Assert.Throws<ArgumentNullException>(() => view.SelectNode((PIDL)null, true));
             });
         }
@@ -420,6 +424,8 @@ namespace Tests
 
                 Assert.Equal(At("New folder"), view.GetFirstNode().CreateNewFolder(null, false).Path);
                 Assert.Equal(At("New folder (2)"), view.GetFirstNode().CreateNewFolder(null, false).Path);
+                Assert.True(view.StringResources.SetCulture(new System.Globalization.CultureInfo("de-DE")));
+                Assert.Equal(At("Neuer Ordner"), view.GetFirstNode().CreateNewFolder(null, false).Path);
             });
         }
 
@@ -434,6 +440,16 @@ namespace Tests
                 Assert.Equal(dir, custom.Parent.Path);
                 Assert.Equal(new[] { "alpha", "beta", "gamma", "Custom" }, Children(view.GetFirstNode()));
                 Assert.Equal(string.Empty, custom.Path);
+
+                // A second top-level node counts in ExpandedCount; with none left, nothing does
+                // and no node is selected.
+                int expanded = view.ExpandedCount;
+                view.AddCustomNode(view.GetFirstNode(), NodeAddRelationTypes.AddAsLastSibling, "Second", 0, 0);
+                Assert.Equal(expanded + 1, view.ExpandedCount);
+                view.GetFirstNode().NextSibling.Delete();
+                view.GetFirstNode().Delete();
+                Assert.Equal(0, view.ExpandedCount);
+                Assert.Null(view.SelectedNode);
             });
         }
 

@@ -487,6 +487,13 @@ public class ShellObjectsTests : IDisposable
 			wizard.Pages[1].BeforeShow += delegate (object sender, WizardPageCancelEventArgs e) { e.Cancel = true; };
 			wizard.PerformNextButtonClick();
 			Assert.Equal(0, wizard.SelectedPageIndex);
+
+			// A help click that the wizard's handler cancels does not reach the page.
+			bool pageHelped = false;
+			wizard.Pages[0].HelpButtonClick += delegate { pageHelped = true; };
+			wizard.HelpButtonClick += delegate (object sender, System.ComponentModel.CancelEventArgs e) { e.Cancel = true; };
+			wizard.PerformHelpButtonClick();
+			Assert.False(pageHelped);
 		}
 	}
 
