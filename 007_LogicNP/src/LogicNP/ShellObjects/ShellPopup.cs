@@ -290,9 +290,9 @@ namespace LogicNP.ShellObjects
 			}
 			if (s.mVisualStyle == VisualKind.Office2003 && GripperRect.Contains(point))
 				return ShellPopupAreas.Office2003Gripper;
-			if (!s.mLogoImage.HasOldBitmap())
+			if (!s.mLogoImage.IsEmpty())
 				return ShellPopupAreas.LogoImage;
-			if (!s.mBackImage.HasOldBitmap())
+			if (!s.mBackImage.IsEmpty())
 				return ShellPopupAreas.BackImage;
 			return ShellPopupAreas.Background;
 		}
@@ -496,7 +496,7 @@ namespace LogicNP.ShellObjects
 		// Images are drawn by their surface into the device context of the window.
 		static void PaintImage(Graphics g, LayeredSurface image, Rectangle client, HAlignment h, VAlignment v, StyleKind style)
 		{
-			if (image.HasOldBitmap())
+			if (image.IsEmpty())
 				return;
 			Point offset = Point.Round(g.Transform.OffsetX == 0 && g.Transform.OffsetY == 0 ? PointF.Empty : new PointF(g.Transform.OffsetX, g.Transform.OffsetY));
 			CaptureArea bounds = new CaptureArea(client.Left + offset.X, client.Top + offset.Y, client.Right + offset.X, client.Bottom + offset.Y);

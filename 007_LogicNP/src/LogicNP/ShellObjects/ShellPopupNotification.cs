@@ -519,7 +519,7 @@ namespace LogicNP.ShellObjects
 			state.mLogoImageVAlign = mLogoImageVAlign;
 			state.mLogoImageIsTransparent = mLogoImageIsTransparent;
 			state.mLogoImageTransparentColor = mLogoImageTransparentColor;
-			if (!mLogoImage.HasOldBitmap())
+			if (!mLogoImage.IsEmpty())
 				state.mLogoImage.SetSurface(mLogoImageIsTransparent,
 					NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0),
 					mLogoImageTransparentColor);
@@ -528,7 +528,7 @@ namespace LogicNP.ShellObjects
 			state.mBackImageVAlign = mBackImageVAlign;
 			state.mBackImageIsTransparent = mBackImageIsTransparent;
 			state.mBackImageTransparentColor = mBackImageTransparentColor;
-			if (!mBackImage.HasOldBitmap())
+			if (!mBackImage.IsEmpty())
 				state.mBackImage.SetSurface(mBackImageIsTransparent,
 					NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0),
 					mBackImageTransparentColor);
@@ -1164,7 +1164,7 @@ namespace LogicNP.ShellObjects
 		{
 			get 
 			{
-				if (mLogoImage.HasOldBitmap())
+				if (mLogoImage.IsEmpty())
 					return null;
 
 				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0);
@@ -1249,7 +1249,7 @@ namespace LogicNP.ShellObjects
 		{
 			get 
 			{ 
-				if(mBackImage.HasOldBitmap())
+				if(mBackImage.IsEmpty())
 					return null;
 
 				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0);

@@ -18,7 +18,7 @@ namespace App.Interop {
                 NativeMethods.DeleteObject(DibSection);
             }
         }
-        internal bool HasOldBitmap() => OldBitmap == NativeMethods.NullHandle;
+        internal bool IsEmpty() => OldBitmap == NativeMethods.NullHandle;
         internal IntPtr CreateBlendFunction() {
             BlendFunction info;
             info = default(BlendFunction);

@@ -628,7 +628,7 @@ namespace App.Interop
 		{
 			get
 			{
-				if (logoSurface.HasOldBitmap())
+				if (logoSurface.IsEmpty())
 					return null;
 				IntPtr copy = NativeMethods.CopyImage(logoSurface.OldBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(copy);
@@ -687,7 +687,7 @@ namespace App.Interop
 		{
 			get
 			{
-				if (backgroundSurface.HasOldBitmap())
+				if (backgroundSurface.IsEmpty())
 					return null;
 				IntPtr copy = NativeMethods.CopyImage(backgroundSurface.OldBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(copy);
@@ -1179,14 +1179,14 @@ namespace App.Interop
 			appearance.logoVAlign = logoVAlign;
 			appearance.logoTransparent = logoTransparent;
 			appearance.logoTransparentColor = logoTransparentColor;
-			if (!logoSurface.HasOldBitmap())
+			if (!logoSurface.IsEmpty())
 				appearance.logoSurface.SetSurface(logoTransparent, NativeMethods.CopyImage(logoSurface.OldBitmap, 0, 0, 0, 0), logoTransparentColor);
 			appearance.backgroundMode = backgroundMode;
 			appearance.backgroundHAlign = backgroundHAlign;
 			appearance.backgroundVAlign = backgroundVAlign;
 			appearance.backgroundTransparent = backgroundTransparent;
 			appearance.backgroundTransparentColor = backgroundTransparentColor;
-			if (!backgroundSurface.HasOldBitmap())
+			if (!backgroundSurface.IsEmpty())
 				appearance.backgroundSurface.SetSurface(backgroundTransparent, NativeMethods.CopyImage(backgroundSurface.OldBitmap, 0, 0, 0, 0), backgroundTransparentColor);
 			appearance.showCloseButton = showCloseButton;
 			appearance.showOptionsButton = showOptionsButton;
