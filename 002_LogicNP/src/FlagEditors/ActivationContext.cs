@@ -89,10 +89,10 @@ namespace FlagEditors
           {
             activationContextData = default(ActivationContextData);
             // The native call requires the structure's own size in its first field.
-            activationContextData.c08faa9327f04bb2f4ec070217041d8dd = Marshal.SizeOf(typeof(ActivationContextData));
-            activationContextData.cc3a4c714cc52b7088e5bb17111ce808d = manifestPath;
-            activationContextData.c6c8296ab9eba83e52ab87adcf3b47762 = runtimeDirectory;
-            activationContextData.cd58109b915d22f3553a10eeed8ed0c1e = 4u;
+            activationContextData.cbSize = Marshal.SizeOf(typeof(ActivationContextData));
+            activationContextData.lpSource = manifestPath;
+            activationContextData.lpAssemblyDirectory = runtimeDirectory;
+            activationContextData.dwFlags = 4u;
             ActivationContext.contextHandle = CreateActCtx(ref activationContextData);
             // CreateActCtx returns INVALID_HANDLE_VALUE, -1, on failure.
             ActivationContext.contextCreated = (ActivationContext.contextHandle != new IntPtr(-1));

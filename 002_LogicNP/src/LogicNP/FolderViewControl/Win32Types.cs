@@ -212,16 +212,16 @@ namespace LogicNP.FolderViewControl
         internal string cFileName;
     }
 
-    // ACTCTX - Win32 WINBASE.H, under the field names its one caller uses
+    // ACTCTX - Win32 WINBASE.H
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     internal struct ACTCTX
     {
-        internal int c08faa9327f04bb2f4ec070217041d8dd;  // cbSize
-        internal uint cd58109b915d22f3553a10eeed8ed0c1e; // dwFlags
-        internal string cc3a4c714cc52b7088e5bb17111ce808d; // lpSource
+        internal int cbSize;
+        internal uint dwFlags;
+        internal string lpSource;
         internal ushort wProcessorArchitecture;
         internal ushort wLangId;
-        internal string c6c8296ab9eba83e52ab87adcf3b47762; // lpAssemblyDirectory
+        internal string lpAssemblyDirectory;
         internal string lpResourceName;
         internal string lpApplicationName;
         internal IntPtr hModule;

@@ -318,7 +318,7 @@ namespace LogicNP.FileViewControl {
 			if (sortTable.ContainsKey(ThemeCacheKey))
 				return ThemeCacheKey;
 			ColumnInfo column = new ColumnInfo();
-			column.c08faa9327f04bb2f4ec070217041d8dd = sizeof (ColumnInfo);
+			column.cbSize = sizeof (ColumnInfo);
 			column.ca2960dc02a2b84cbcd04452d635543bb = 17u;
 			IntPtr text = Marshal.StringToCoTaskMemUni(ResourceStrings.c47c07faa149539febe2a8e1f978fa8dd(2108));
 			column.c6de7621fa1b2c1df4ef6f57bff322fd7 = text;
