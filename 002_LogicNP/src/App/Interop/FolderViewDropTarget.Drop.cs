@@ -31,11 +31,11 @@ namespace App.Interop {
 			ownerView.HitTest(ref hitTestInfo);
 			// Timer 3 restarts whenever the hovered item changes, so it only fires after the
 			// pointer rests 2000 ms on one item.
-			if (ownerView.windowHandle != hitTestInfo.Cursor) {
-				ownerView.GetItemState(new IntPtr(3));
-				ownerView.GetItemField(new IntPtr(3), 2000);
+			if (ownerView.dragHoverItem != hitTestInfo.Cursor) {
+				ownerView.KillTimer(new IntPtr(3));
+				ownerView.SetTimer(new IntPtr(3), 2000);
 			}
-			ownerView.windowHandle = hitTestInfo.Cursor;
+			ownerView.dragHoverItem = hitTestInfo.Cursor;
 			ownerView.SetDropHighlight(hitTestInfo.Cursor);
 			if (hitTestInfo.Cursor != IntPtr.Zero) {
 				// Custom items get no shell drop target, so their effects start at 0 and only the
@@ -129,8 +129,8 @@ namespace App.Interop {
 			} catch {}
 			// Converted only after the helper call, which needs the original screen point.
 			Win32.ScreenToClient(ownerView.Handle, ref point);
-			ownerView.GetItemState(new IntPtr(3));
-			ownerView.GetItemState(new IntPtr(2));
+			ownerView.KillTimer(new IntPtr(3));
+			ownerView.KillTimer(new IntPtr(2));
 			// Cleared here, which is why the right-button case below falls back to
 			// lastKeyState.
 			ownerView.flagsValue = 0;

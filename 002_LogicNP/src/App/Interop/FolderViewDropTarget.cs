@@ -76,7 +76,7 @@ namespace App.Interop {
 		/// <summary>
 		/// The helper sees the point and data object first, and any exception it throws is
 		/// swallowed so the drop goes on. Because flagsValue is copied from *effect after
-		/// GetItemField, the effect written back is the one passed in. Always returns 0.
+		/// SetTimer, the effect written back is the one passed in. Always returns 0.
 		/// </summary>
 		unsafe int IFormatReader.ReadSection(IntPtr dataObjectPtr, uint keyState, DragPoint point, uint* effect) {
 			currentDataObject = GetDataObject(dataObjectPtr);
@@ -101,7 +101,7 @@ namespace App.Interop {
 				*effect = 0;
 				return 0;
 			}
-			ownerView.GetItemField(new IntPtr(2), 75);
+			ownerView.SetTimer(new IntPtr(2), 75);
 			ownerView.flagsValue = *effect;
 			// Bit 1 is checked before bit 2, so only one of them is recorded; with neither set,
 			// lastErrorCode keeps its old value.
@@ -131,8 +131,8 @@ namespace App.Interop {
 			}
 			catch {
 			}
-			ownerView.GetItemState(new IntPtr(3));
-			ownerView.GetItemState(new IntPtr(2));
+			ownerView.KillTimer(new IntPtr(3));
+			ownerView.KillTimer(new IntPtr(2));
 			ownerView.SetDropHighlight(IntPtr.Zero);
 			if (!ownerView.isDragging) {
 				ownerView.flagsValue		= 0;

@@ -368,7 +368,7 @@ namespace LogicNP.FolderViewControl {
 		/// <summary>
 		/// Stops the window timer with this id through KillTimer.
 		/// </summary>
-		internal int GetItemState(IntPtr timerId)
+		internal int KillTimer(IntPtr timerId)
 		{
 			if (this.IsHandleCreated)
 				return NativeMethods.KillTimer(Handle, timerId);
@@ -379,7 +379,7 @@ namespace LogicNP.FolderViewControl {
 		/// <summary>
 		/// Starts or restarts the window timer with this id through SetTimer.
 		/// </summary>
-		internal IntPtr GetItemField(IntPtr timerId, int interval)
+		internal IntPtr SetTimer(IntPtr timerId, int interval)
 		{
 			if (this.IsHandleCreated)
 				return NativeMethods.SetTimer(Handle, timerId, interval, IntPtr.Zero);
@@ -397,11 +397,11 @@ namespace LogicNP.FolderViewControl {
 			// single report when timer 1 fires.
 			if ((pnm->Id & 2) != 0)
 			{
-				if (rootHandle != IntPtr.Zero)
-					GetItemState(rootHandle);
+				if (changeTimerId != IntPtr.Zero)
+					KillTimer(changeTimerId);
 				else
-					rootHandle = new IntPtr(1);
-				GetItemField(rootHandle, refreshIntervalMs);
+					changeTimerId = new IntPtr(1);
+				SetTimer(changeTimerId, refreshIntervalMs);
 			}
 			else
 			{
@@ -458,10 +458,10 @@ namespace LogicNP.FolderViewControl {
 			int timerId = (int)m.WParam;
 			if (timerId == 1)
 			{
-				// Timer 1 fires once: it stops itself and clears rootHandle so the next drag
+				// Timer 1 fires once: it stops itself and clears changeTimerId so the next drag
 				// notification starts it again.
-				GetItemState((IntPtr)timerId);
-				rootHandle = IntPtr.Zero;
+				KillTimer((IntPtr)timerId);
+				changeTimerId = IntPtr.Zero;
 				IntPtr node = GetSelectedItem();
 				NodeRecord* ri = (NodeRecord*) GetItemParam(node).ToPointer();
 				RaiseNodeChanged(node, ri->lpifq, IsItemExpanded(node), IsPlaceholderItem(ri) && !IsSettingPidls);
@@ -509,11 +509,11 @@ namespace LogicNP.FolderViewControl {
 
 			if (timerId == 3)
 			{
-				// Timer 3 also fires once, then expands windowHandle if auto-expand of the hovered
+				// Timer 3 also fires once, then expands dragHoverItem if auto-expand of the hovered
 				// node is enabled.
-				GetItemState((IntPtr)3);
+				KillTimer((IntPtr)3);
 				if ((dragOverEffect & DragOverEffects.AutoExpandHoverNode) != 0)
-					ExpandNode(windowHandle, 2);
+					ExpandNode(dragHoverItem, 2);
 			}
 		}
 	}

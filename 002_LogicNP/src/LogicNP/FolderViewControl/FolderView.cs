@@ -146,7 +146,7 @@ namespace LogicNP.FolderViewControl
 		internal uint styleBits;
 		internal int lastErrorCode;
 		internal uint flagsValue;
-		internal IntPtr windowHandle;
+		internal IntPtr dragHoverItem;
 		internal int currCmd;
 		internal bool isDragging;
 		internal Hashtable nodeCache;
@@ -159,7 +159,7 @@ namespace LogicNP.FolderViewControl
 		internal int refreshIntervalMs;
 		internal int backColorWin32;
 		internal int foreColorWin32;
-		internal IntPtr rootHandle;
+		internal IntPtr changeTimerId;
 		internal bool showIcons;
 		internal bool AllowEnterRename;
 		internal ItemStateData itemState;
@@ -266,7 +266,7 @@ namespace LogicNP.FolderViewControl
 			// Chained assignment sets both flags to false in one statement; the same pattern sets
 			// two flags to true and two to false a few lines down.
 			IsSettingPidls = IsSelecting = false;
-			rootHandle = IntPtr.Zero;
+			changeTimerId = IntPtr.Zero;
 			sortMode = 2;
 			isSorting = false;
 			itemState = null;
