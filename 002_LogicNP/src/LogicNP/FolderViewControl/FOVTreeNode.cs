@@ -511,7 +511,7 @@ namespace LogicNP.FolderViewControl
 			{
 				// Returns false early when the view's COM support check fails, for placeholder
 				// records, and when there is no full id list.
-				if (!OwnerView.IsComObjectAvailable())
+				if (!OwnerView.IsShellLibraryAvailable())
 				{
 					return false;
 				}

@@ -170,13 +170,13 @@ namespace LogicNP.FolderViewControl
         /// Finds the position of a pidl in a sorted list of pidls.
         /// </summary>
         /// <param name="lstNodes">Sorted list of pidls</param>
-        /// <param name="Towhnde">Pidl to look up</param>
+        /// <param name="pidl">Pidl to look up</param>
         /// <param name="comparer">Shell folder used to compare the pidls</param>
 		/// <param name="bSuccess">Flag whether the pidl was found</param>
         /// <returns>The index of the pidl, or the index to insert it at</returns>
         private int fnBinarySearch(
             System.Collections.ArrayList lstNodes,
-            IntPtr Towhnde,
+            IntPtr pidl,
             IShellFolder comparer, 
             ref bool bSuccess)
         {
@@ -196,7 +196,7 @@ namespace LogicNP.FolderViewControl
                 int nComp =
                     comparer.CompareIDs(
                         0,
-                        Towhnde,
+                        pidl,
                         (IntPtr)lstNodes[nCur]);
 
                 // The result code sits in the HRESULT's low word; the cast to short turns a code

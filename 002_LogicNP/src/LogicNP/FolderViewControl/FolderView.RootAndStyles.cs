@@ -24,20 +24,20 @@ namespace LogicNP.FolderViewControl
 		/// Computes (style &amp; ~remove) | add and writes it only if it differs. It returns 1 on a
 		/// change and 0 when nothing changed or there is no handle. For example, a style of 0x809
 		/// with remove 2048 and add 0 becomes 0x009 and returns 1; repeating the call returns 0. A
-		/// nonzero wat is ORed into the SetWindowPos flags so the frame can be refreshed.
+		/// nonzero extraSwpFlags is ORed into the SetWindowPos flags so the frame can be refreshed.
 		/// </summary>
-		internal int SetStyleBits(int remove, int add, int wat)
+		internal int SetStyleBits(int remove, int add, int extraSwpFlags)
 		{
 			if (IsHandleCreated)
 			{
-				int style = unchecked((int)(long)NativeMethods.GetWindowLongPtr(Handle, -16));
+				int style = unchecked((int)(long)NativeMethods.GetWindowLongPtr(Handle, NativeMethods.GWL_STYLE));
 				int new_style = (style & ~remove) | add;
 				if (style == new_style)
 					return 0;
 
-				nint set = NativeMethods.SetWindowLongPtr(Handle, -16, (IntPtr)new_style);
-				if (wat != 0)
-					NativeMethods.SetWindowPos(Handle, IntPtr.Zero, 0, 0, 0, 0, 23 | wat);
+				NativeMethods.SetWindowLongPtr(Handle, NativeMethods.GWL_STYLE, (IntPtr)new_style);
+				if (extraSwpFlags != 0)
+					NativeMethods.SetWindowPos(Handle, IntPtr.Zero, 0, 0, 0, 0, 23 | extraSwpFlags);
 				return 1;
 			}
 			return 0;

@@ -26,7 +26,7 @@ namespace LogicNP.FolderViewControl
 
 #region Private Methods
 
-        internal bool IsComObjectAvailable()
+        internal bool IsShellLibraryAvailable()
         {
             if (!checkCompleted)
             {
@@ -34,7 +34,7 @@ namespace LogicNP.FolderViewControl
                 {
                     IntPtr instance = IntPtr.Zero;
                     // The HRESULT is not read; success is judged only by a non-null pointer.
-                    int result = NativeMethods.CoCreateInstance(ref NativeMethods.CLSID_ComObject, NativeMethods.OuterUnknown, 1, ref NativeMethods.IID_ComObject, ref instance);
+                    NativeMethods.CoCreateInstance(ref NativeMethods.LibraryClassId, NativeMethods.OuterUnknown, 1, ref NativeMethods.LibraryInterfaceId, ref instance);
                     if (instance != IntPtr.Zero)
                     {
                         // Released at once, since only availability is kept.

@@ -16,8 +16,6 @@ namespace LogicNP.FolderViewControl
 		internal static Guid ItemInterfaceId = IID_IShellItem;
 		internal static Guid LibraryClassId = CLSID_ShellLibrary;
 		internal static Guid LibraryInterfaceId = IID_IShellLibrary;
-		internal static Guid CLSID_ComObject = CLSID_ShellLibrary;
-		internal static Guid IID_ComObject = IID_IShellLibrary;
 		internal static Guid DropTargetInterfaceId = IID_IDropTarget;
 		internal static Guid ShellFolderGuid = IID_IShellFolder;
 		internal static IntPtr EmptyBindContext = NULL;
