@@ -75,7 +75,7 @@ namespace App.Interop
 	[Designer("LogicNP.ShellObjects.Design.TaskSchedulerDesigner, LogicNP.ShellObjects.Design")]
 	public class TaskSchedulerComponent : System.ComponentModel.Component
 	{
-		private ITaskService _schdler;
+		private ITaskService _scheduler;
 
 		private License _license;
 
@@ -96,13 +96,12 @@ namespace App.Interop
 		{
 			try
 			{
-				ITaskService scheduler = new TaskServiceClass() as ITaskService;
-				_schdler = scheduler;
+				_scheduler = new TaskServiceClass() as ITaskService;
 				_license = null;
 			}
 			catch (Exception e)
 			{				
-				System.Windows.Forms.DialogResult r = System.Windows.Forms.MessageBox.Show(e.ToString());
+				System.Windows.Forms.MessageBox.Show(e.ToString());
 				throw;
 			}
 		}
@@ -125,7 +124,7 @@ namespace App.Interop
 			try
 			{
 				object u;
-				_schdler.NewWorkItem(task, ref TaskFolderInterfaceId, ref RegisteredTaskInterfaceId, out u);
+				_scheduler.NewWorkItem(task, ref TaskFolderInterfaceId, ref RegisteredTaskInterfaceId, out u);
 				IItemStore retTask = (IItemStore) u;
 				return new Task(retTask, task);
 			}
@@ -146,7 +145,7 @@ namespace App.Interop
 			try
 			{
 				object o;
-				_schdler.Activate(task, ref RegisteredTaskInterfaceId, out o);
+				_scheduler.Activate(task, ref RegisteredTaskInterfaceId, out o);
 				IItemStore activateTask = (IItemStore) o;
 				return new Task(activateTask, task);
 			}
@@ -167,7 +166,7 @@ namespace App.Interop
 
 			try
 			{
-				_schdler.Delete(task);
+				_scheduler.Delete(task);
 				return true;
 			}
 			catch
@@ -188,7 +187,7 @@ namespace App.Interop
 			int totalIndex = 0;
 
 			IItemEnumerator ewi;
-			_schdler.Enum(out ewi);
+			_scheduler.Enum(out ewi);
 
 			IntPtr itemPtrs;
 			uint returnCount;
@@ -230,19 +229,19 @@ namespace App.Interop
 			get
 			{
 				IntPtr temp;
-				_schdler.GetTargetComputer(out temp);
+				_scheduler.GetTargetComputer(out temp);
 				return NativeStrings.PtrToString(temp);
 			}
 
-			set { _schdler.SetTargetComputer(value); }
+			set { _scheduler.SetTargetComputer(value); }
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			if (_schdler != null)
+			if (_scheduler != null)
 			{
-				int referenceCount = Marshal.ReleaseComObject(_schdler);
-				_schdler = null;
+				Marshal.ReleaseComObject(_scheduler);
+				_scheduler = null;
 			}
 
 			if (disposing)
