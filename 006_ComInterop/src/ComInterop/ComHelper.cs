@@ -206,7 +206,7 @@ namespace ComInterop
 			NativeMethods.SHGetFileInfo(pidl, 0, ref info, size, 0x4000/*SYSICONINDEX*/ | 0x8/*PIDL*/ | 0x2/*OPENICON*/ | 0x1/*SMALLICON*/);
 			if (fullPath)
 			{
-				byte* path = stackalloc byte[NativeMethods.CharWidthAnsiA];
+				byte* path = stackalloc byte[NativeMethods.MaxPathBytes];
 				if (NativeMethods.SHGetPathFromIDList(pidl, (IntPtr)path) != 0)
 					text = Marshal.PtrToStringAuto((IntPtr)path);
 			}

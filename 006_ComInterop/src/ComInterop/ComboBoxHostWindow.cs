@@ -36,7 +36,7 @@ namespace ComInterop
 		/// <summary>Sets the widest a tip may get before it wraps; returns the former width.</summary>
 		internal int GetTrackingValue(int width)
 		{
-			return (int)NativeMethods.SendMessage(this.Handle, NativeMethods.ThousandFortyEight/*TTM_SETMAXTIPWIDTH*/, IntPtr.Zero, (IntPtr)width);
+			return (int)NativeMethods.SendMessage(this.Handle, NativeMethods.TTM_SETMAXTIPWIDTH, IntPtr.Zero, (IntPtr)width);
 		}
 
 		/// <summary>Gives the tool window toolHandle the tip text (in the system's character width).</summary>
@@ -45,13 +45,13 @@ namespace ComInterop
 			this.RemoveToolTip(toolHandle);
 			NativeItemData info = this.GetToolInfo(toolHandle);
 			info.Right = text;
-			NativeMethods.SendMessage(this.Handle, NativeMethods.CodePageFlagPrimary/*TTM_ADDTOOL*/, IntPtr.Zero, &info);
+			NativeMethods.SendMessage(this.Handle, NativeMethods.TTM_ADDTOOL, IntPtr.Zero, &info);
 		}
 
 		internal unsafe void RemoveToolTip(IntPtr toolHandle)
 		{
 			NativeItemData info = this.GetToolInfo(toolHandle);
-			NativeMethods.SendMessage(this.Handle, NativeMethods.CodePageFlagQuaternary/*TTM_DELTOOL*/, IntPtr.Zero, &info);
+			NativeMethods.SendMessage(this.Handle, NativeMethods.TTM_DELTOOL, IntPtr.Zero, &info);
 		}
 
 		private NativeItemData GetToolInfo(IntPtr toolHandle)

@@ -55,7 +55,7 @@ namespace ComInterop
 		{
 			if (this.GetIsCustom())
 				return string.Empty;
-			byte* path = stackalloc byte[NativeMethods.CharWidthAnsiA];
+			byte* path = stackalloc byte[NativeMethods.MaxPathBytes];
 			if (NativeMethods.SHGetPathFromIDList(this.GetPidl(), (IntPtr)path) == 0)
 				return string.Empty;
 			return Marshal.PtrToStringAuto((IntPtr)path);
@@ -72,7 +72,7 @@ namespace ComInterop
 
 		internal unsafe string GetText()
 		{
-			byte* text = stackalloc byte[NativeMethods.CharWidthAnsiA];
+			byte* text = stackalloc byte[NativeMethods.MaxPathBytes];
 			this.Owner.GetItemHandle(this.index, (IntPtr)text);
 			return Marshal.PtrToStringAuto((IntPtr)text);
 		}

@@ -105,7 +105,7 @@ namespace ComInterop
         internal const int OneGamma = 1;
         internal const int ThousandThirtyOneAlt = 1031;
         internal const int ThousandTwentyFiveAlt = 1025;
-        internal const int ThousandFortyEight = 1048;
+        internal const int TTM_SETMAXTIPWIDTH = 1048;
         internal const int OneDelta = 1;
         internal const int ThousandTwentyEightAlt = 1028;
         internal const int ThousandSeventyFour = 1074;
@@ -169,13 +169,13 @@ namespace ComInterop
         internal static int MinValuePlusOne;
         internal static int MinValuePlusEight;
         internal static IntPtr NullHandle;
-        internal static int CharWidthAnsiA;
-        internal static int CharWidthOneTwentyFive;
-        internal static int CodePageFlagTertiary;
-        internal static int CharWidthOneThirtySix;
-        internal static int CodePageFlagPrimary;
-        internal static int CodePageFlagSecondary;
-        internal static int CodePageFlagQuaternary;
+        internal static int MaxPathBytes;
+        internal static int CBEM_INSERTITEM;
+        internal static int CBEM_GETITEM;
+        internal static int CBEM_SETITEM;
+        internal static int TTM_ADDTOOL;
+        internal static int TTM_UPDATETIPTEXT;
+        internal static int TTM_DELTOOL;
         internal static int CharSetFlag;
         internal static int IntMinimum;
         internal static int InvalidIndex;
@@ -433,25 +433,25 @@ namespace ComInterop
             NoIndex = -1;
             if (Marshal.SystemDefaultCharSize == 1)
             {
-                CodePageFlagPrimary = 1028;
-                CodePageFlagSecondary = 1036;
-                CharWidthOneTwentyFive = 1025;
-                CharWidthOneThirtySix = 1029;
-                CodePageFlagTertiary = 1028;
-                CodePageFlagQuaternary = 1029;
+                TTM_ADDTOOL = 1028;
+                TTM_UPDATETIPTEXT = 1036;
+                CBEM_INSERTITEM = 1025;
+                CBEM_SETITEM = 1029;
+                CBEM_GETITEM = 1028;
+                TTM_DELTOOL = 1029;
                 CharSetFlag = 1;
-                CharWidthAnsiA = 260;
+                MaxPathBytes = 260;
             }
             else
             {
-                CodePageFlagPrimary = ThousandSeventyFour;
-                CodePageFlagSecondary = ThousandEightyOne;
-                CharWidthOneTwentyFive = ThousandThirtyFive;
-                CharWidthOneThirtySix = 1036;
-                CodePageFlagTertiary = ThousandThirtySeven;
-                CodePageFlagQuaternary = ThousandSeventyFive;
+                TTM_ADDTOOL = ThousandSeventyFour;
+                TTM_UPDATETIPTEXT = ThousandEightyOne;
+                CBEM_INSERTITEM = ThousandThirtyFive;
+                CBEM_SETITEM = 1036;
+                CBEM_GETITEM = ThousandThirtySeven;
+                TTM_DELTOOL = ThousandSeventyFive;
                 CharSetFlag = 5;
-                CharWidthAnsiA = 520;
+                MaxPathBytes = 520;
             }
             MinValuePlusEight = -2147483640;
             MinValuePlusOne = -2147483647;

@@ -77,7 +77,7 @@ namespace ComInterop {
                     if (code == -805 || code == -806) {
                         byte* text = (byte*)m.LParam + 3 * IntPtr.Size + 8;
                         // A path that is not there: the selected item's text is put back, with no notification.
-                        if (*(int*)(text + NativeMethods.CharWidthAnsiA) == 2/*CBENF_RETURN*/ && !this.SelectPath((IntPtr)text))
+                        if (*(int*)(text + NativeMethods.MaxPathBytes) == 2/*CBENF_RETURN*/ && !this.SelectPath((IntPtr)text))
                             this.SetSelectedIndex(this.GetSelectedIndex());
                     }
                     return;

@@ -152,7 +152,7 @@ namespace ComInterop {
             if (previousFont != IntPtr.Zero) NativeMethods.DeleteObject(previousFont);
         }
 
-        internal unsafe int InsertItem(ComboBoxMessage* item) => (int)NativeMethods.SendMessage(this.Handle, NativeMethods.CharWidthOneTwentyFive, IntPtr.Zero, (IntPtr)item);
+        internal unsafe int InsertItem(ComboBoxMessage* item) => (int)NativeMethods.SendMessage(this.Handle, NativeMethods.CBEM_INSERTITEM, IntPtr.Zero, (IntPtr)item);
 
         internal unsafe void CreateTreeView(IntPtr parentHandle) {
             this.toolTip = new ComboBoxHostWindow();
@@ -308,7 +308,7 @@ namespace ComInterop {
                             if (!this.includeFiles && (attributes & ItemAttributes.FileSys) == 0 && (attributes & ItemAttributes.FilesysAncestor) == 0) System.Runtime.InteropServices.Marshal.FreeCoTaskMem(drivePidl);
                             else {
                                 IntPtr fullPidl = ComHelper.CombinePidls(childPidl, drivePidl);
-                                byte* pathBuffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                                byte* pathBuffer = stackalloc byte[NativeMethods.MaxPathBytes];
                                 if (this.compactMode) {
                                     if (NativeMethods.SHGetPathFromIDList(fullPidl, (IntPtr)pathBuffer) == 0 || !NativeMethods.PathIsRoot(System.Runtime.InteropServices.Marshal.PtrToStringAuto((IntPtr)pathBuffer))) {
                                         System.Runtime.InteropServices.Marshal.FreeCoTaskMem(drivePidl);
@@ -346,7 +346,7 @@ namespace ComInterop {
         internal unsafe bool SelectItemByName(IntPtr name) {
             if (this.Handle == IntPtr.Zero) return false;
             int count = this.GetNodeCount();
-            byte* buffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+            byte* buffer = stackalloc byte[NativeMethods.MaxPathBytes];
             for (int index = 0; index < count; index++) {
                 this.GetItemHandle(index, (IntPtr)buffer);
                 if (System.Runtime.InteropServices.Marshal.PtrToStringAuto(name).CompareTo(System.Runtime.InteropServices.Marshal.PtrToStringAuto((IntPtr)buffer)) == 0) {
@@ -362,7 +362,7 @@ namespace ComInterop {
             return false;
         }
 
-        internal unsafe bool GetItemInfo(ComboBoxMessage* item) => NativeMethods.SendMessage(this.Handle, NativeMethods.CodePageFlagTertiary, IntPtr.Zero, (IntPtr)item) != IntPtr.Zero;
+        internal unsafe bool GetItemInfo(ComboBoxMessage* item) => NativeMethods.SendMessage(this.Handle, NativeMethods.CBEM_GETITEM, IntPtr.Zero, (IntPtr)item) != IntPtr.Zero;
 
         private void AddPathItems(int insertAt, int startDepth, IntPtr pidl) {
             int indent = startDepth + 1;
@@ -411,7 +411,7 @@ namespace ComInterop {
 
         private int SetSelectedIndex(int index) => (int)NativeMethods.SendMessage(this.Handle, 0x14E, (IntPtr)index, IntPtr.Zero);
         private bool Redraw(IntPtr hWnd) => NativeMethods.RedrawWindow(hWnd, IntPtr.Zero, IntPtr.Zero, 0);
-        internal unsafe bool SetItemInfo(ComboBoxMessage* item) => NativeMethods.SendMessage(this.Handle, NativeMethods.CharWidthOneThirtySix, IntPtr.Zero, (IntPtr)item) != IntPtr.Zero;
+        internal unsafe bool SetItemInfo(ComboBoxMessage* item) => NativeMethods.SendMessage(this.Handle, NativeMethods.CBEM_SETITEM, IntPtr.Zero, (IntPtr)item) != IntPtr.Zero;
 
         internal unsafe void ClearNodes() {
             if (this.insertedTop == -1) return;
@@ -472,7 +472,7 @@ namespace ComInterop {
                     if (selectedNode->Pidl == (IntPtr)(-1)) return;
                     if (selectedNode->Pidl == IntPtr.Zero) return;
                     if (this.desktopFolder.CompareIDs(0, selectedNode->Pidl, range.First) == 0/*S_OK*/) {
-                        byte* newPath = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                        byte* newPath = stackalloc byte[NativeMethods.MaxPathBytes];
                         NativeMethods.SHGetPathFromIDList(range.Last, (IntPtr)newPath);
                         IntPtr newPidl = ComHelper.ParseDisplayName(this.desktopFolder, (IntPtr)newPath);
                         this.SelectPidl(newPidl);
@@ -482,7 +482,7 @@ namespace ComInterop {
                     break;
                 case 1:
                 case 2:
-                    byte* pathBuffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                    byte* pathBuffer = stackalloc byte[NativeMethods.MaxPathBytes];
                     IntPtr parsedPidl;
                     IntPtr itemPidl = IntPtr.Zero;
                     IntPtr parentPidl = IntPtr.Zero;
@@ -508,14 +508,14 @@ namespace ComInterop {
                                     item.Item = (IntPtr)index;
                                     item.Mask = 1u;
                                     if (this.selectOnLoad && selected == index) {
-                                        byte* itemPath = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                                        byte* itemPath = stackalloc byte[NativeMethods.MaxPathBytes];
                                         NativeMethods.SHGetPathFromIDList(itemPidl, (IntPtr)itemPath);
                                         item.Text = (IntPtr)itemPath;
                                     } else {
                                         NativeMethods.SHGetFileInfo(itemPidl, 0, ref fileInfo, System.Runtime.InteropServices.Marshal.SizeOf(fileInfo), 0x0208);
                                         item.Text = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(fileInfo.Path);
                                     }
-                                    item.TextMax = NativeMethods.CharWidthAnsiA;
+                                    item.TextMax = NativeMethods.MaxPathBytes;
                                     this.SetItemInfo(&item);
                                     if (this.selectOnLoad && selected == index) { break; }
                                     System.Runtime.InteropServices.Marshal.FreeCoTaskMem(item.Text);
@@ -529,7 +529,7 @@ namespace ComInterop {
 
         private unsafe void HandleItemUpdate(ref NativeRange range) {
             int selected = this.GetSelectedIndex();
-            byte* pathBuffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+            byte* pathBuffer = stackalloc byte[NativeMethods.MaxPathBytes];
             NativeMethods.SHGetPathFromIDList(range.First, (IntPtr)pathBuffer);
             IntPtr parsedPidl = ComHelper.ParseDisplayName(this.desktopFolder, (IntPtr)pathBuffer);
             int last = this.GetNodeCount() - 1;
@@ -545,7 +545,7 @@ namespace ComInterop {
                             ComboBoxMessage item = default(ComboBoxMessage);
                             item.Item = (IntPtr)index;
                             item.Mask = 1u;
-                            byte* itemPath = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                            byte* itemPath = stackalloc byte[NativeMethods.MaxPathBytes];
                             if (this.selectOnLoad && selected == index) {
                                 NativeMethods.SHGetPathFromIDList(parsedPidl, (IntPtr)itemPath);
                                 item.Text = (IntPtr)itemPath;
@@ -553,7 +553,7 @@ namespace ComInterop {
                                 NativeMethods.SHGetFileInfo(parsedPidl, 0, ref fileInfo, System.Runtime.InteropServices.Marshal.SizeOf(fileInfo), 0x0208);
                                 item.Text = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(fileInfo.Path);
                             }
-                            item.TextMax = NativeMethods.CharWidthAnsiA;
+                            item.TextMax = NativeMethods.MaxPathBytes;
                             this.SetItemInfo(&item);
                             if (this.selectOnLoad && selected == index) {
                                 break;
@@ -582,9 +582,9 @@ namespace ComInterop {
                             ComboBoxMessage item = default(ComboBoxMessage);
                             item.Item = (IntPtr)index;
                             item.Mask = 1u;
-                            item.TextMax = NativeMethods.CharWidthAnsiA;
+                            item.TextMax = NativeMethods.MaxPathBytes;
                             if (this.selectOnLoad && selected == index) {
-                                byte* itemPath = stackalloc byte[NativeMethods.CharWidthAnsiA];
+                                byte* itemPath = stackalloc byte[NativeMethods.MaxPathBytes];
                                 if (NativeMethods.SHGetPathFromIDList(clonedPidl, (IntPtr)itemPath) == 0/*S_OK*/) {
                                     NativeMethods.SHGetFileInfo(clonedPidl, 0, ref fileInfo, System.Runtime.InteropServices.Marshal.SizeOf(fileInfo), 0x0208);
                                     item.Text = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(fileInfo.Path);
@@ -609,7 +609,7 @@ namespace ComInterop {
         private unsafe void HandleDriveAdd(ref NativeRange range) {
             int depth = ComHelper.GetPidlItemCount(range.First);
             if (depth != 1) return;
-            byte* pathBuffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+            byte* pathBuffer = stackalloc byte[NativeMethods.MaxPathBytes];
             NativeMethods.SHGetPathFromIDList(range.First, (IntPtr)pathBuffer);
             IntPtr parsedPidl = ComHelper.ParseDisplayName(this.desktopFolder, (IntPtr)pathBuffer);
             IntPtr parentPidl = IntPtr.Zero, itemPidl = IntPtr.Zero;
@@ -630,7 +630,7 @@ namespace ComInterop {
         private unsafe void HandleMediaInsert(ref NativeRange range) {
             int count = this.GetNodeCount();
             BrowserLauncher.ShellItemNode* node;
-            byte* pathBuffer = stackalloc byte[NativeMethods.CharWidthAnsiA];
+            byte* pathBuffer = stackalloc byte[NativeMethods.MaxPathBytes];
             NativeMethods.SHGetPathFromIDList(range.First, (IntPtr)pathBuffer);
             IntPtr parsedPidl = ComHelper.ParseDisplayName(this.desktopFolder, System.Runtime.InteropServices.Marshal.PtrToStringAuto((IntPtr)pathBuffer));
             int index;
