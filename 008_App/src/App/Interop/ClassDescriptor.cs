@@ -8,20 +8,20 @@ namespace App.Interop
 
     internal struct ClassDescriptor
     {
-        internal nint Handle;
+        internal nint Owner;
 
-        internal uint Style;
+        internal uint Function;
 
-        internal nint Icon;
+        internal nint From;
 
-        internal nint Cursor;
+        internal nint To;
 
-        internal ushort Atom;
+        internal ushort Flags;
 
-        internal int ExtraBytes;
+        internal int AnyOperationsAborted;
 
-        internal nint Background;
+        internal nint NameMappings;
 
-        internal nint MenuName;
+        internal nint ProgressTitle;
     }
 }

@@ -205,32 +205,32 @@ namespace App.Interop
 		}
 
 		/// <summary>
-		/// Allocates three unmanaged buffers stored in Icon, Cursor and MenuName, so every call
+		/// Allocates three unmanaged buffers stored in From, To and ProgressTitle, so every call
 		/// must be followed by FinishOperation to free them.
 		/// </summary>
 		internal void FillOperationStruct(ref ClassDescriptor operation)
 		{
-			operation.Handle = this.OwnerHandleValue;
-			operation.Atom = (ushort)this.FlagsValue;
+			operation.Owner = this.OwnerHandleValue;
+			operation.Flags = (ushort)this.FlagsValue;
 			if (this.DestinationList.Count > 1)
 			{
-				operation.Atom = (ushort)(operation.Atom | 1);
+				operation.Flags = (ushort)(operation.Flags | 1);
 			}
-			operation.Icon = this.BuildMultiStringBuffer(this.SourceList);
-			operation.Cursor = this.BuildMultiStringBuffer(this.DestinationList);
-			operation.MenuName = Marshal.StringToCoTaskMemAuto(this.ProgressTextValue);
+			operation.From = this.BuildMultiStringBuffer(this.SourceList);
+			operation.To = this.BuildMultiStringBuffer(this.DestinationList);
+			operation.ProgressTitle = Marshal.StringToCoTaskMemAuto(this.ProgressTextValue);
 		}
 
 		/// <summary>
 		/// Returns true only when the shell returns 0; any other result stays readable through
-		/// ErrorCode. The other operation methods follow the same steps with a different Style
+		/// ErrorCode. The other operation methods follow the same steps with a different Function
 		/// value.
 		/// </summary>
 		public bool CopyFiles()
 		{
 			ClassDescriptor operation = default(ClassDescriptor);
 			this.FillOperationStruct(ref operation);
-			operation.Style = 2U;
+			operation.Function = 2U;
 			// The result is stored before FinishOperation runs, so ErrorCode still describes this
 			// call after the lists are cleared.
 			this.LastResult = NativeMethods.SHFileOperation(ref operation);
@@ -242,7 +242,7 @@ namespace App.Interop
 		{
 			ClassDescriptor operation = default(ClassDescriptor);
 			this.FillOperationStruct(ref operation);
-			operation.Style = 1U;
+			operation.Function = 1U;
 			this.LastResult = NativeMethods.SHFileOperation(ref operation);
 			this.FinishOperation(ref operation);
 			return this.LastResult == 0;
@@ -252,7 +252,7 @@ namespace App.Interop
 		{
 			ClassDescriptor operation = default(ClassDescriptor);
 			this.FillOperationStruct(ref operation);
-			operation.Style = 4U;
+			operation.Function = 4U;
 			this.LastResult = NativeMethods.SHFileOperation(ref operation);
 			this.FinishOperation(ref operation);
 			return this.LastResult == 0;
@@ -262,7 +262,7 @@ namespace App.Interop
 		{
 			ClassDescriptor operation = default(ClassDescriptor);
 			this.FillOperationStruct(ref operation);
-			operation.Style = 3U;
+			operation.Function = 3U;
 			this.LastResult = NativeMethods.SHFileOperation(ref operation);
 			this.FinishOperation(ref operation);
 			return this.LastResult == 0;
@@ -270,11 +270,11 @@ namespace App.Interop
 
 		private void FinishOperation(ref ClassDescriptor operation)
 		{
-			// A nonzero ExtraBytes value left by the shell call is reported as an abort.
-			this.OperationAborted = (operation.ExtraBytes != 0);
-			Marshal.FreeCoTaskMem(operation.Icon);
-			Marshal.FreeCoTaskMem(operation.Cursor);
-			Marshal.FreeCoTaskMem(operation.MenuName);
+			// A nonzero AnyOperationsAborted value left by the shell call is reported as an abort.
+			this.OperationAborted = (operation.AnyOperationsAborted != 0);
+			Marshal.FreeCoTaskMem(operation.From);
+			Marshal.FreeCoTaskMem(operation.To);
+			Marshal.FreeCoTaskMem(operation.ProgressTitle);
 			// Clearing happens whether or not the operation succeeded, so the paths of a failed
 			// operation are lost unless AutoClear is false.
 			if (this.AutoClearValue)
