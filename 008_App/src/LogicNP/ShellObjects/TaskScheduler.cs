@@ -17,7 +17,7 @@ namespace LogicNP.ShellObjects
 		public MonthlyTrigger()
 		{
 			StartDateTime = DateTime.Now;
-			_trigger.Type = Weekday.Wednesday;
+			_trigger.Type = Weekday.MonthlyDate;
 			_trigger.TriggerDefinition.MonthlyTrigger.MonthsOfYear = (ushort) MonthsOfTheYear.AllMonths;
 			_trigger.TriggerDefinition.MonthlyTrigger.DaysOfMonth = (uint) DaysOfTheMonth.Day01;
 		}
@@ -31,7 +31,7 @@ namespace LogicNP.ShellObjects
 		public MonthlyTrigger(DateTime runDateTime, int daysOfMonth, MonthsOfTheYear months) : base()
 		{
 			StartDateTime = runDateTime;
-			_trigger.Type = Weekday.Wednesday;
+			_trigger.Type = Weekday.MonthlyDate;
 			_trigger.TriggerDefinition.MonthlyTrigger.MonthsOfYear = (ushort) months;
 			_trigger.TriggerDefinition.MonthlyTrigger.DaysOfMonth = (uint) daysOfMonth;
 		}

@@ -102,8 +102,8 @@ namespace LogicNP.ShellObjects
 					TriggerInfo info;
 					iTask.BindItem(i, out info);
 					MonthlyTrigger trigger = new MonthlyTrigger(info);
-					// Type 3 (Wednesday in the type's enum) is the monthly one, as MonthlyTrigger sets it.
-					if (trigger._trigger.Type == Weekday.Wednesday)
+					// Type 3 (MonthlyDate) is the monthly one, as MonthlyTrigger sets it.
+					if (trigger._trigger.Type == Weekday.MonthlyDate)
 						triggers.Add(trigger);
 				}
 				return triggers.ToArray();

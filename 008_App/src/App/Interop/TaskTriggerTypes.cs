@@ -107,14 +107,14 @@ namespace App.Interop
 
     internal enum Weekday : int
     {
-        Sunday = 0,
-        Monday = 1,
-        Tuesday = 2,
-        Wednesday = 3,
-        Thursday = 4,
-        Friday = 5,
-        Saturday = 6,
-        Holiday = 7,
+        Once = 0,
+        Daily = 1,
+        Weekly = 2,
+        MonthlyDate = 3,
+        MonthlyDayOfWeek = 4,
+        OnIdle = 5,
+        AtSystemStart = 6,
+        AtLogon = 7,
     }
 
     internal struct ShortValue
