@@ -521,7 +521,7 @@ namespace LogicNP.ShellObjects
 			state.mLogoImageTransparentColor = mLogoImageTransparentColor;
 			if (!mLogoImage.IsEmpty())
 				state.mLogoImage.SetSurface(mLogoImageIsTransparent,
-					NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0),
+					NativeMethods.CopyImage(mLogoImage.SourceBitmap, 0, 0, 0, 0),
 					mLogoImageTransparentColor);
 			state.mBackImageStyle = mBackImageStyle;
 			state.mBackImageHAlign = mBackImageHAlign;
@@ -530,7 +530,7 @@ namespace LogicNP.ShellObjects
 			state.mBackImageTransparentColor = mBackImageTransparentColor;
 			if (!mBackImage.IsEmpty())
 				state.mBackImage.SetSurface(mBackImageIsTransparent,
-					NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0),
+					NativeMethods.CopyImage(mBackImage.SourceBitmap, 0, 0, 0, 0),
 					mBackImageTransparentColor);
 			state.mShowCloseWindow = mShowCloseWindow;
 			state.mShowMenuItem = mShowMenuItem;
@@ -1167,7 +1167,7 @@ namespace LogicNP.ShellObjects
 				if (mLogoImage.IsEmpty())
 					return null;
 
-				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.OldBitmap, 0, 0, 0, 0);
+				IntPtr hbitmap = NativeMethods.CopyImage(mLogoImage.SourceBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(hbitmap);
 				NativeMethods.DeleteObject(hbitmap);
 				return image;
@@ -1252,7 +1252,7 @@ namespace LogicNP.ShellObjects
 				if(mBackImage.IsEmpty())
 					return null;
 
-				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.OldBitmap, 0, 0, 0, 0);
+				IntPtr hbitmap = NativeMethods.CopyImage(mBackImage.SourceBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(hbitmap);
 				NativeMethods.DeleteObject(hbitmap);
 				return image;

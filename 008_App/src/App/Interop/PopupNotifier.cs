@@ -630,7 +630,7 @@ namespace App.Interop
 			{
 				if (logoSurface.IsEmpty())
 					return null;
-				IntPtr copy = NativeMethods.CopyImage(logoSurface.OldBitmap, 0, 0, 0, 0);
+				IntPtr copy = NativeMethods.CopyImage(logoSurface.SourceBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(copy);
 				NativeMethods.DeleteObject(copy);
 				return image;
@@ -689,7 +689,7 @@ namespace App.Interop
 			{
 				if (backgroundSurface.IsEmpty())
 					return null;
-				IntPtr copy = NativeMethods.CopyImage(backgroundSurface.OldBitmap, 0, 0, 0, 0);
+				IntPtr copy = NativeMethods.CopyImage(backgroundSurface.SourceBitmap, 0, 0, 0, 0);
 				Bitmap image = Image.FromHbitmap(copy);
 				NativeMethods.DeleteObject(copy);
 				return image;
@@ -1180,14 +1180,14 @@ namespace App.Interop
 			appearance.logoTransparent = logoTransparent;
 			appearance.logoTransparentColor = logoTransparentColor;
 			if (!logoSurface.IsEmpty())
-				appearance.logoSurface.SetSurface(logoTransparent, NativeMethods.CopyImage(logoSurface.OldBitmap, 0, 0, 0, 0), logoTransparentColor);
+				appearance.logoSurface.SetSurface(logoTransparent, NativeMethods.CopyImage(logoSurface.SourceBitmap, 0, 0, 0, 0), logoTransparentColor);
 			appearance.backgroundMode = backgroundMode;
 			appearance.backgroundHAlign = backgroundHAlign;
 			appearance.backgroundVAlign = backgroundVAlign;
 			appearance.backgroundTransparent = backgroundTransparent;
 			appearance.backgroundTransparentColor = backgroundTransparentColor;
 			if (!backgroundSurface.IsEmpty())
-				appearance.backgroundSurface.SetSurface(backgroundTransparent, NativeMethods.CopyImage(backgroundSurface.OldBitmap, 0, 0, 0, 0), backgroundTransparentColor);
+				appearance.backgroundSurface.SetSurface(backgroundTransparent, NativeMethods.CopyImage(backgroundSurface.SourceBitmap, 0, 0, 0, 0), backgroundTransparentColor);
 			appearance.showCloseButton = showCloseButton;
 			appearance.showOptionsButton = showOptionsButton;
 			appearance.animationEffect = animationEffect;
