@@ -20,7 +20,7 @@ namespace App.Interop {
 				p.y = point.y;
 				int effect = 0;
 				try {
-					this.dropHelper.SkipItems(ref p, effect);
+					this.dropHelper.DragOver(ref p, effect);
 				} catch {}
 			}
 			// The helper got screen coordinates; the tree hit test needs client coordinates.
@@ -122,7 +122,7 @@ namespace App.Interop {
 					p.y = point.y;
 					int effect = 0;
 					try {
-						this.dropHelper.CopyItems(this.currentDataObject, ref p, effect);
+						this.dropHelper.Drop(this.currentDataObject, ref p, effect);
 					} catch {}
 					this.ReleaseDropHelper();
 				}

@@ -82,14 +82,14 @@ namespace App.Interop {
 			currentDataObject = GetDataObject(dataObjectPtr);
 			UpdateDropHelper();
 			if (dropHelper != null) {
-				// FetchItem takes the point by ref, so it gets a separate copy and point is left
+				// DragEnter takes the point by ref, so it gets a separate copy and point is left
 				// unchanged.
 				DragPoint helperPoint = new DragPoint();
 				helperPoint.X = point.X;
 				helperPoint.Y = point.Y;
 				int helperEffect = 0;
 				try {
-					dropHelper.FetchItem(ownerView.Handle, currentDataObject, ref helperPoint, helperEffect);
+					dropHelper.DragEnter(ownerView.Handle, currentDataObject, ref helperPoint, helperEffect);
 				}
 				catch {
 				}
@@ -122,7 +122,7 @@ namespace App.Interop {
 			try {
 				if (dropHelper != null) {
 					try {
-						dropHelper.Reset();
+						dropHelper.DragLeave();
 					}
 					catch {
 					}

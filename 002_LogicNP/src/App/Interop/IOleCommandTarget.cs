@@ -91,15 +91,15 @@ namespace App.Interop
         /// call.
         /// </summary>
         [PreserveSig]
-        int FetchItem(IntPtr window, IComDataObject dataObject, ref DragPoint point, int effect);
+        int DragEnter(IntPtr window, IComDataObject dataObject, ref DragPoint point, int effect);
         [PreserveSig]
-        int Reset();
+        int DragLeave();
         [PreserveSig]
-        int SkipItems(ref DragPoint point, int effect);
+        int DragOver(ref DragPoint point, int effect);
         [PreserveSig]
-        int CopyItems(IComDataObject dataObject, ref DragPoint point, int effect);
+        int Drop(IComDataObject dataObject, ref DragPoint point, int effect);
         [PreserveSig]
-        int SetPosition(int value);
+        int Show(int value);
     }
 
     [ComImport]

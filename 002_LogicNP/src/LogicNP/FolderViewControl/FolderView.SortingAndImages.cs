@@ -282,12 +282,12 @@ namespace LogicNP.FolderViewControl
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			if (dragController.dropHelper != null)
-				dragController.dropHelper.SetPosition(0);
+				dragController.dropHelper.Show(0);
 
 			base.OnPaint(e);
 
 			if (dragController.dropHelper != null)
-				dragController.dropHelper.SetPosition(1);
+				dragController.dropHelper.Show(1);
 		}
 
 		/// <summary>
