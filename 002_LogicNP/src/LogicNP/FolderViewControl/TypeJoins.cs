@@ -31,7 +31,6 @@ global using IFormatEnumerator = LogicNP.FolderViewControl.IEnumFORMATETC;
 global using IComStream = App.Interop.IComStream;
 global using IComStream2 = LogicNP.FolderViewControl.IStreamNative;
 global using STATSTG = System.Runtime.InteropServices.STATSTG;
-global using NativeStorageStat = System.Runtime.InteropServices.ComTypes.STATSTG;
 global using FileTime = LogicNP.FolderViewControl.FILETIME;
 global using TreeItem = LogicNP.FolderViewControl.TVITEMEX;
 global using RegionBounds = LogicNP.FolderViewControl.TVITEM;
