@@ -490,7 +490,7 @@ namespace LogicNP.FileViewControl
 
 						// Collect any changes, but wait until the other
 						// applicaiton is finished with the new file
-						SetTimer ( 10, MENUID_NEW_FOLDER ); 
+						SetTimer ( 10, 200 ); 
 					}
 					else if ( sni.type == ShellNewType.Data ) 
 					{
@@ -768,7 +768,7 @@ namespace LogicNP.FileViewControl
 								// The Unicode verb is tried first, then the ANSI verb. If both
 								// fail, the caption stays empty.
 								byte* szpVerb = stackalloc byte[
-									MENUID_CUSTOM_START];
+									1000];
 								if ( cm.ctxMenu.GetCommandString( 
 									( int )selectionID, 
 									( int )GCS.VERBW, 
@@ -806,9 +806,9 @@ namespace LogicNP.FileViewControl
 				{
 				    // Fallback for the view, arrange and refresh entries: the text is read from
 				    // the menu itself, which is why the menu must still be alive.
-				    byte* buffer = stackalloc byte[MENUID_CUSTOM_START]; 
+				    byte* buffer = stackalloc byte[1000]; 
 					Win32.GetMenuString(hMenu, cmdID, ( IntPtr ) buffer, 
-						MENUID_EXTENSION_START, Win32.MF_BYCOMMAND); 
+						300, Win32.MF_BYCOMMAND); 
 					caption = Marshal.PtrToStringAuto( ( IntPtr ) buffer ); 
 				}
 				return caption; 
@@ -982,20 +982,20 @@ namespace LogicNP.FileViewControl
 			// Subtracting 10 undoes the idCmdFirst of 10 given to QueryContextMenu in ShowMenu.
 			// lpcm2 is preferred when it exists, and an empty string is returned when neither verb
 			// form is available.
-			byte* szpVerb = stackalloc byte[MENUID_CUSTOM_START]; 
+			byte* szpVerb = stackalloc byte[1000]; 
 			string sVerb = null; 
 						
 			if ( lpcm2 == null ) 
 			{		
 				if ( lpcm.GetCommandString( cmdID - 10, 
 					( uint )GCS.VERBW, IntPtr.Zero, 
-					( IntPtr ) szpVerb, MENUID_EXTENSION_START ) == 0 ) 
+					( IntPtr ) szpVerb, 300 ) == 0 ) 
 				{
 					sVerb = Marshal.PtrToStringUni( ( IntPtr ) szpVerb ); 
 				}
 				else if ( lpcm.GetCommandString( cmdID - 10, 
 					( uint )GCS.VERBA, IntPtr.Zero, 
-					( IntPtr ) szpVerb, MENUID_EXTENSION_START ) == 0 ) 
+					( IntPtr ) szpVerb, 300 ) == 0 ) 
 				{
 					sVerb = Marshal.PtrToStringAnsi( ( IntPtr ) szpVerb ); 
 				}
@@ -1008,13 +1008,13 @@ namespace LogicNP.FileViewControl
 			{
 				if ( lpcm2.GetCommandString ( cmdID - 10, 
 					( uint )GCS.VERBW, IntPtr.Zero, 
-					( IntPtr ) szpVerb, MENUID_EXTENSION_START ) == 0 ) 
+					( IntPtr ) szpVerb, 300 ) == 0 ) 
 				{
 					sVerb = Marshal.PtrToStringUni( ( IntPtr ) szpVerb );
 				}
 				else if ( lpcm2.GetCommandString ( cmdID - 10, 
 					( uint )GCS.VERBA, IntPtr.Zero, 
-					( IntPtr ) szpVerb, MENUID_EXTENSION_START ) == 0 ) 
+					( IntPtr ) szpVerb, 300 ) == 0 ) 
 				{
 					sVerb = Marshal.PtrToStringAnsi( ( IntPtr ) szpVerb ); 
 				}
@@ -1171,9 +1171,9 @@ namespace LogicNP.FileViewControl
 						if ( name == null || name.Length == 0 ) 
 						{
 							byte* bytes = 
-								stackalloc byte[MENUID_CUSTOM_START];
+								stackalloc byte[1000];
 							Win32.GetMenuString( hMenu, result, 
-								( IntPtr ) bytes, MENUID_EXTENSION_START, 
+								( IntPtr ) bytes, 300, 
 								Win32.MF_BYCOMMAND );
 							name = Marshal.PtrToStringAuto( ( IntPtr ) 
 								bytes );
@@ -1274,7 +1274,7 @@ namespace LogicNP.FileViewControl
 
 			unsafe
 			{
-				byte* bytes = stackalloc byte[MENUID_CUSTOM_START]; 
+				byte* bytes = stackalloc byte[1000]; 
 
 				// SHGetSpecialFolderLocation of template folder (CSIDL_TEMPLATES)
 				nint templatePidl = Win32.NULL; 
@@ -1346,8 +1346,8 @@ namespace LogicNP.FileViewControl
 			// and any ShellNew key found is passed on to ProbeShellNewKey.
 			unsafe
 			{
-				byte* bytes = stackalloc byte[MENUID_CUSTOM_START];
-				int nbytes = MENUID_CUSTOM_START; 
+				byte* bytes = stackalloc byte[1000];
+				int nbytes = 1000; 
 
 				// Get the extension type name default value of this extension key.
 				// The actual extension type key will be different from the 
@@ -1369,7 +1369,7 @@ namespace LogicNP.FileViewControl
 				{
 					return;
 				}
-				nbytes = MENUID_CUSTOM_START; 
+				nbytes = 1000; 
 				if ( Win32.RegQueryValueEx( hKeyExtensionType, Win32.NULL, 
 					Win32.NULL, Win32.NULL,
 					( IntPtr ) bytes, ref nbytes ) != 

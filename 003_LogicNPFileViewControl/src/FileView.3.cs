@@ -30,7 +30,7 @@ namespace LogicNP.FileViewControl
             byte* buf = stackalloc byte[1000];
             // The length is passed in as the buffer capacity and RegQueryValueEx overwrites it
             // with the size of the data, which is why it is reset before every later query.
-            int len = MENUID_CUSTOM_START;
+            int len = 1000;
             int type = 0;
             // A return value of zero means the value exists, so even a NullFile with empty data
             // counts.
@@ -60,7 +60,7 @@ namespace LogicNP.FileViewControl
             {
                 // This branch is reached only when NullFile is absent. FileName holds the name of
                 // a template file whose contents are copied when the new file is made.
-                len = MENUID_CUSTOM_START;
+                len = 1000;
                 if (Win32.RegQueryValueEx(key, "FileName", Win32.NULL, ref type, (IntPtr)buf, ref len) == 0)
                 {
                     // New item defined as FileName
@@ -125,7 +125,7 @@ namespace LogicNP.FileViewControl
                 else
                 {
                     // Command is tried only when neither NullFile nor FileName exists.
-                    len = MENUID_CUSTOM_START;
+                    len = 1000;
                     if (Win32.RegQueryValueEx(key, "Command", Win32.NULL, ref type, (IntPtr)buf, ref len) == 0)
                     {
                         // New item defined as Command
@@ -171,7 +171,7 @@ namespace LogicNP.FileViewControl
                             return;
                         }
 
-                        len = MENUID_CUSTOM_START;
+                        len = 1000;
                         // Environment variables in the executable path are expanded into the
                         // shared buffer. The expanded path must exist, and that expanded form is
                         // what gets stored.
@@ -182,7 +182,7 @@ namespace LogicNP.FileViewControl
                         }
                         item.exePath = Marshal.PtrToStringAuto((IntPtr)buf);
 
-                        len = MENUID_CUSTOM_START;
+                        len = 1000;
                         // The buffer is reused for the expanded parameters, which is safe because
                         // exePath was already copied out as a managed string.
                         Win32.ExpandEnvironmentStrings(exeParams, (IntPtr)buf, len);
@@ -192,7 +192,7 @@ namespace LogicNP.FileViewControl
                     }
                     else
                     {
-                        len = MENUID_CUSTOM_START;
+                        len = 1000;
                         // A null data pointer only tests whether Data exists. Its contents are not
                         // read here, and the item instead records the ShellNew key path so the
                         // data can be fetched later.

@@ -66,7 +66,7 @@ namespace LogicNP.FileViewControl
 					
 				HDITEM hDitem=new HDITEM();
 				hDitem.mask=HDITEM.HDITEM_MASK.TEXT;
-				byte *pointerbuf=stackalloc byte[MENUID_CUSTOM_START];
+				byte *pointerbuf=stackalloc byte[1000];
 				hDitem.pszText=new IntPtr(pointerbuf);
 				hDitem.cchTextMax=NEW_BACKGROUND_MENUHEIGHT*15;
 
@@ -236,7 +236,7 @@ namespace LogicNP.FileViewControl
 		{
 			string ret;
 
-			byte *buffer=stackalloc byte[MENUID_CUSTOM_START];
+			byte *buffer=stackalloc byte[1000];
 			
 			if(currentfolder!=IntPtr.Zero)
 			{
@@ -379,7 +379,7 @@ namespace LogicNP.FileViewControl
 		{
 			int i,count=this.GetItemCount();
 			LVITEMDATA *litem;
-			byte *pointerbuf=stackalloc byte[MENUID_CUSTOM_START];
+			byte *pointerbuf=stackalloc byte[1000];
 
 			IntPtr ptr=Marshal.StringToCoTaskMemAuto(DisplayName);
 			for(i=0;i<count;i++)
@@ -390,7 +390,7 @@ namespace LogicNP.FileViewControl
 				// items are compared by the shell's in-folder display name.
 				if(IS_CUSTOM(litem))
 				{
-					GetItemText(i,0,(IntPtr)pointerbuf,MENUID_EXTENSION_START);
+					GetItemText(i,0,(IntPtr)pointerbuf, 300);
 					if(Win32.lstrcmp((IntPtr)pointerbuf,ptr)!=0)
 						continue;
 					break;
@@ -412,7 +412,7 @@ namespace LogicNP.FileViewControl
 		{
 			int i,count=this.GetItemCount();
 			LVITEMDATA *litem;
-			byte *pointerbuf=stackalloc byte[MENUID_CUSTOM_START];
+			byte *pointerbuf=stackalloc byte[1000];
 
 			IntPtr ptr=Marshal.StringToCoTaskMemAuto(DisplayName);
 			for(i=0;i<count;i++)
@@ -421,7 +421,7 @@ namespace LogicNP.FileViewControl
 
 				if(IS_CUSTOM(litem))
 				{
-					GetItemText(i,0,(IntPtr)pointerbuf,MENUID_EXTENSION_START);
+					GetItemText(i,0,(IntPtr)pointerbuf, 300);
 					if(Win32.lstrcmpi((IntPtr)pointerbuf,ptr)!=0)
 						continue;
 					break;
@@ -442,7 +442,7 @@ namespace LogicNP.FileViewControl
 		{
 			int i,count=this.GetItemCount();
 			LVITEMDATA *litem;
-			byte *pointerbuf=stackalloc byte[MENUID_CUSTOM_START];
+			byte *pointerbuf=stackalloc byte[1000];
 
 			IntPtr ptr=Marshal.StringToCoTaskMemAuto(DisplayName);
 			for(i=0;i<count;i++)
@@ -451,7 +451,7 @@ namespace LogicNP.FileViewControl
 
 				if(IS_CUSTOM(litem))
 				{
-					GetItemText(i,0,(IntPtr)pointerbuf,MENUID_EXTENSION_START);
+					GetItemText(i,0,(IntPtr)pointerbuf, 300);
 					if(ignoreCase)
 					{
 						if(Win32.lstrcmpi((IntPtr)pointerbuf,ptr)!=0)
@@ -608,7 +608,7 @@ namespace LogicNP.FileViewControl
 			if(ColumnIndex<0 || ColumnIndex>=nCount)
 				return ret;
 
-			byte *lpBuffer=stackalloc byte[MENUID_CUSTOM_START];
+			byte *lpBuffer=stackalloc byte[1000];
 
 			HDITEM hDitem=new HDITEM();
 			hDitem.mask=HDITEM.HDITEM_MASK.TEXT;
@@ -747,7 +747,7 @@ namespace LogicNP.FileViewControl
 				if(temp1!=IntPtr.Zero)
 					lpMalloc.Free(temp1);
 
-				byte *test=stackalloc byte[MENUID_CUSTOM_START];
+				byte *test=stackalloc byte[1000];
 
 				// When m_sf is false, folders are never added.
 				if(!m_sf)
@@ -802,7 +802,7 @@ namespace LogicNP.FileViewControl
 					lpMalloc.Free(temp4);
 				}
 			
-				byte *szDisplayName=stackalloc byte[MENUID_CUSTOM_START];
+				byte *szDisplayName=stackalloc byte[1000];
 				Helper.GetName(currentlpsf,temp3,		
 					DisplayNameFlags.InFolder | DisplayNameFlags.ForParsing,
 					(IntPtr)szDisplayName,lpMalloc);
@@ -884,7 +884,7 @@ namespace LogicNP.FileViewControl
 
 		unsafe void OnColumnResize(int iItem, int width)
 		{
-			byte *lpBuffer2=stackalloc byte[MENUID_CUSTOM_START];
+			byte *lpBuffer2=stackalloc byte[1000];
 
 			HDITEM hDitem=new HDITEM();
 			hDitem.mask=HDITEM.HDITEM_MASK.TEXT;
@@ -940,7 +940,7 @@ namespace LogicNP.FileViewControl
 				ppf=psl as IPersistFile;
 				if(ppf==null)return Win32.NULL;
 
-				byte *buffer=stackalloc byte[MENUID_CUSTOM_START];
+				byte *buffer=stackalloc byte[1000];
 
 				if(Win32.SHGetPathFromIDList(lpiLnk,(IntPtr)buffer)==0)
 					return IntPtr.Zero;

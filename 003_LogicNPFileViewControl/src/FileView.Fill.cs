@@ -306,7 +306,7 @@ namespace LogicNP.FileViewControl
 
 		internal unsafe string GetCurrentPath()
 		{
-			byte* buffer = stackalloc byte[MENUID_CUSTOM_START];
+			byte* buffer = stackalloc byte[1000];
 			if (currentfolder == IntPtr.Zero)
 				Helper.SHGetDesktopPath((IntPtr)buffer, hWnd);
 			else if (Win32.SHGetPathFromIDList(currentfolder, (IntPtr)buffer) == 0)
@@ -391,7 +391,7 @@ namespace LogicNP.FileViewControl
 		/// </summary>
 		unsafe bool AddShellColumns(bool fromFolder2)
 		{
-			byte* buffer = stackalloc byte[MENUID_CUSTOM_START];
+			byte* buffer = stackalloc byte[1000];
 			for (int i = 0; ; i++)
 			{
 				SHELLDETAILS sd = new SHELLDETAILS();

@@ -15,7 +15,7 @@ namespace LogicNP.FileViewControl
         {
             unsafe
             {
-                byte *name = stackalloc byte[MENUID_CUSTOM_START];
+                byte *name = stackalloc byte[1000];
                 LVITEMEX lvi = new LVITEMEX();
                 // This is the set of attribute bits asked of the folder; GetAttributesOf clears
                 // the bits that do not apply.
@@ -158,7 +158,7 @@ namespace LogicNP.FileViewControl
             int dwIndex = 0;
             FILETIME time = new FILETIME();
             int result;
-            byte *szCLSID = stackalloc byte[MENUID_CUSTOM_START];
+            byte *szCLSID = stackalloc byte[1000];
             int iSize;
             int iCmdID = MENUID_EXTENSION_START;
             IntPtr hKeyMenuHandlers = Win32.NULL;
@@ -174,7 +174,7 @@ namespace LogicNP.FileViewControl
             {
                 // RegEnumKeyEx and RegQueryValueEx both overwrite the size, so it is reset before
                 // each call.
-                iSize = MENUID_EXTENSION_START;
+                iSize = 300;
                 result = Win32.RegEnumKeyEx(hKeyMenuHandlers, dwIndex++,	(IntPtr) szCLSID, ref iSize,	
                     Win32.NULL, Win32.NULL, IntPtr.Zero, ref time );
                 if(result == Win32.ERROR_NO_MORE_ITEMS)
@@ -188,7 +188,7 @@ namespace LogicNP.FileViewControl
                 {
                     string subk;
                     int dwType = 0;
-                    iSize = MENUID_EXTENSION_START;
+                    iSize = 300;
                     result = Win32.RegQueryValueEx(hSubKey, Win32.NULL, Win32.NULL, (IntPtr) (&dwType),(IntPtr) szCLSID, ref iSize);
                     Win32.RegCloseKey(hSubKey);
                     if(result == Win32.ERROR_SUCCESS)
@@ -321,7 +321,7 @@ namespace LogicNP.FileViewControl
                             // second one's first command has virtual id 0 at
                             // MENUID_EXTENSION_START + 3.
                             int virtID = cmdID - startID;
-                            byte *pstr = stackalloc byte[MENUID_CUSTOM_START];
+                            byte *pstr = stackalloc byte[1000];
                             if(ctxi.ctxMenu.GetCommandString((IntPtr)virtID,
                                 4, // Unicode
                                 Win32.NULL, (IntPtr)pstr, 260) == Win32.NOERROR)
@@ -350,9 +350,9 @@ namespace LogicNP.FileViewControl
             }
             else
             {
-                byte* pstr = stackalloc byte[MENUID_CUSTOM_START];
+                byte* pstr = stackalloc byte[1000];
                 Win32.GetMenuString(hMenu, cmdID, (IntPtr)pstr,
-                    MENUID_EXTENSION_START, 0);
+                    300, 0);
                 retVal = Marshal.PtrToStringAuto((IntPtr)pstr);
             }
             return retVal;
@@ -966,7 +966,7 @@ namespace LogicNP.FileViewControl
 
         internal unsafe string GetCommandString(int cmdID)
         {
-            byte* pstr = stackalloc byte[MENUID_CUSTOM_START];
+            byte* pstr = stackalloc byte[1000];
             string retVal = null;
             // lpcm2 is used when it is set, otherwise lpcm. In both cases the Unicode text is
             // asked for first and ANSI second, and if neither works the result is empty.
@@ -977,14 +977,14 @@ namespace LogicNP.FileViewControl
                 if(this.lpcm.GetCommandString((IntPtr)(cmdID - 10),
                     4, // UNICODE
                     IntPtr.Zero,
-                    (IntPtr)pstr, MENUID_EXTENSION_START) == Win32.NOERROR)
+                    (IntPtr)pstr, 300) == Win32.NOERROR)
                 {
                     retVal = Marshal.PtrToStringUni((IntPtr)pstr);
                 }
                 else if(this.lpcm.GetCommandString((IntPtr)(cmdID - 10),
                     0, // ANSI
                     IntPtr.Zero,
-                    (IntPtr)pstr, MENUID_EXTENSION_START) == Win32.NOERROR)
+                    (IntPtr)pstr, 300) == Win32.NOERROR)
                 {
                     retVal = Marshal.PtrToStringAnsi((IntPtr)pstr);
                 }
@@ -998,14 +998,14 @@ namespace LogicNP.FileViewControl
                 if(this.lpcm2.GetCommandString((IntPtr)(cmdID - 10),
                     4, // UNICODE
                     IntPtr.Zero,
-                    (IntPtr)pstr, MENUID_EXTENSION_START) == Win32.NOERROR)
+                    (IntPtr)pstr, 300) == Win32.NOERROR)
                 {
                     retVal = Marshal.PtrToStringUni((IntPtr)pstr);
                 }
                 else if(this.lpcm2.GetCommandString((IntPtr)(cmdID - 10),
                     0, // ANSI
                     IntPtr.Zero,
-                    (IntPtr)pstr, MENUID_EXTENSION_START) == Win32.NOERROR)
+                    (IntPtr)pstr, 300) == Win32.NOERROR)
                 {
                     retVal = Marshal.PtrToStringAnsi((IntPtr)pstr);
                 }

@@ -128,7 +128,7 @@ namespace LogicNP.FileViewControl {
 			ItemAttributes attrib;  
 			// One buffer, pinned for the whole method, is shared as scratch space for the name and
 			// every column text. Each SetItem must run before the next text overwrites the buffer.
-			byte[] pidlTemp = new byte[MENUID_CUSTOM_START];
+			byte[] pidlTemp = new byte[1000];
 			LVITEMEX itemex;
 
 			// These are the attributes queried. GetAttributesOf overwrites attrib with the subset
@@ -650,12 +650,12 @@ namespace LogicNP.FileViewControl {
 		}
 
 		internal unsafe string GetItemText(int nItem, int nSubItem) {
-			byte[] ss = new byte[MENUID_CUSTOM_START];
+			byte[] ss = new byte[1000];
 			fixed (byte* ptr = ss) {
 				IntPtr pStr = (IntPtr) ptr;
 				// The length passed here must not be larger than the buffer, or the list view
 				// could write past its end.
-				GetItemText(nItem, nSubItem, (IntPtr)ptr, MENUID_EXTENSION_START);
+				GetItemText(nItem, nSubItem, (IntPtr)ptr, 300);
 				return Marshal.PtrToStringAuto(pStr);
 			}
 		}
@@ -768,7 +768,7 @@ namespace LogicNP.FileViewControl {
 			int nCheckedState;
 			// The shift pulls the state image index out of the state bits. An index of 0 means
 			// there is no checkbox, so it reads as unchecked. Even indexes count as checked.
-			nCheckedState = (int)Win32.SendMessage(hWnd, Win32.LVM_GETITEMSTATE, (IntPtr) nItem, (IntPtr) Win32.LVIS_STATEIMAGEMASK) >> MENUID_PROPERTIES;
+			nCheckedState = (int)Win32.SendMessage(hWnd, Win32.LVM_GETITEMSTATE, (IntPtr) nItem, (IntPtr) Win32.LVIS_STATEIMAGEMASK) >> 12;
 			if (nCheckedState == 0)
 				return false;
 			return nCheckedState % 2 == 0;

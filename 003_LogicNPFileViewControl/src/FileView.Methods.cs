@@ -190,7 +190,7 @@ namespace LogicNP.FileViewControl
 			LVITEMDATA* data = (LVITEMDATA*)GetItemData(index);
 			if (data == null || IS_CUSTOM(data))
 				return string.Empty;
-			byte* buffer = stackalloc byte[MENUID_CUSTOM_START];
+			byte* buffer = stackalloc byte[1000];
 			IntPtr abs = Helper.ConcatPidls(currentfolder, data->lpi);
 			int ok = Win32.SHGetPathFromIDList(abs, (IntPtr)buffer);
 			lpMalloc.Free(abs);

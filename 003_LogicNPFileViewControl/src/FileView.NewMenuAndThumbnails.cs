@@ -246,7 +246,7 @@ namespace LogicNP.FileViewControl
 				//
 				// Enumerate the keys beneath HKEY_CLASSES_ROOT
 				// 
-				Union = MENUID_EXTENSION_START;
+				Union = 300;
 
 				nRet = Win32.RegEnumKeyEx(Win32.HKEY_CLASSES_ROOT,       // handle of key to enumerate
 					index,							// index of subkey to enumerate
@@ -445,7 +445,7 @@ namespace LogicNP.FileViewControl
 		unsafe void ProbeShellNewKey(IntPtr key)
 		{
 			string pszContent;
-			IntPtr	pszContentW = Marshal.AllocHGlobal(MENUID_CUSTOM_START);
+			IntPtr	pszContentW = Marshal.AllocHGlobal(1000);
 			int		dwContentSize = 1000;
 			int		Type = 0;
 			ShellNewItem  sni;

@@ -999,8 +999,7 @@ namespace LogicNP.FileViewControl
 
         protected override System.Drawing.Size DefaultSize
         {
-            // The constant MENUID_NEW_FOLDER is 200, so the default size is 200 by 200 pixels.
-            get { return new System.Drawing.Size(MENUID_NEW_FOLDER, MENUID_NEW_FOLDER); } 
+            get { return new System.Drawing.Size(200, 200); } 
         }
 
         [System.ComponentModel.Category("FileView Properties"),

@@ -120,7 +120,7 @@ namespace LogicNP.FileViewControl
 					else if (header->code == Win32.HDN_DIVIDERDBLCLICKW || header->code == HDN_DIVIDERDBLCLICKA)
 					{
 						lastColumnDividerDblClicked = nmh->iItem;
-						SetTimer((IntPtr)COLUMNDIVIDER_DBLCLICKED_TIMER, MENUID_NEW_FOLDER);
+						SetTimer((IntPtr)COLUMNDIVIDER_DBLCLICKED_TIMER, 200);
 					}
 					else if (header->code == Win32.NM_RCLICK)
 					{
@@ -410,10 +410,10 @@ namespace LogicNP.FileViewControl
 		{
 			if ((lpcm == null && lpcm2 == null) || id < Win32.MENUID_FIRST || id >= startCmd)
 				return;
-			byte* buffer = stackalloc byte[MENUID_CUSTOM_START];
+			byte* buffer = stackalloc byte[1000];
 			IntPtr verb = (IntPtr)(id - Win32.MENUID_FIRST);
-			int hr = lpcm2 != null ? lpcm2.GetCommandString(verb, Win32.GCS_HELPTEXT, IntPtr.Zero, (IntPtr)buffer, MENUID_EXTENSION_START)
-				: lpcm.GetCommandString(verb, Win32.GCS_HELPTEXT, IntPtr.Zero, (IntPtr)buffer, MENUID_EXTENSION_START);
+			int hr = lpcm2 != null ? lpcm2.GetCommandString(verb, Win32.GCS_HELPTEXT, IntPtr.Zero, (IntPtr)buffer, 300)
+				: lpcm.GetCommandString(verb, Win32.GCS_HELPTEXT, IntPtr.Zero, (IntPtr)buffer, 300);
 			if (hr == Win32.S_OK)
 				FireContextMenuHintInt((IntPtr)buffer);
 		}
@@ -757,7 +757,7 @@ namespace LogicNP.FileViewControl
 				lpMalloc.Free(data->lpi);
 				data->lpi = newPidl;
 			}
-			byte* name = stackalloc byte[MENUID_CUSTOM_START];
+			byte* name = stackalloc byte[1000];
 			Helper.GetName(currentlpsf, data->lpi, DisplayNameFlags.InFolder, (IntPtr)name, lpMalloc);
 			SetItemText(item, 0, (IntPtr)name);
 		}
