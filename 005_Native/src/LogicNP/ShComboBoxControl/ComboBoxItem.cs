@@ -19,7 +19,7 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.cc45f766c7dd4245e28937ed7b8298d0e();
+                return m_ComboBoxItem.GetPath();
             }
         }
         
@@ -29,7 +29,7 @@ namespace LogicNP.ShComboBoxControl
         { 
             get
             {
-                return m_ComboBoxItem.c33333819781b1863bb77a53401ce8629();
+                return m_ComboBoxItem.GetDisplayName();
             }  
         }
 
@@ -38,7 +38,7 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.c9548a9817b9597bcf9de57a7ad05d53b();
+                return m_ComboBoxItem.GetIndex();
             }
         }
 
@@ -47,12 +47,12 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.cfcd63f8d3f6a9b94e9160a3b5b9d47f9();
+                return m_ComboBoxItem.GetItemTop();
                 
             }
             set
             {
-                m_ComboBoxItem.c5f22035f4e35042762cb4a07148191b7(value);
+                m_ComboBoxItem.SetItemTop(value);
             }
         }
 
@@ -62,7 +62,7 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.c84eeed48476546e4c8939c38bc17b66c();
+                return m_ComboBoxItem.IsLastItem();
             }
         }
 
@@ -71,7 +71,7 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return new PIDL(m_ComboBoxItem.c4a67aefb2f219e1278e90a25021296a8());
+                return new PIDL(m_ComboBoxItem.GetPidl());
             }
         }
 
@@ -80,9 +80,9 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                int index = m_ComboBoxItem.c21f7bbbf9c14f456743b112372dceb9c();
+                int index = m_ComboBoxItem.GetPrevious();
                 if (index == -1) return null;
-                return new ComboBoxItem(m_ComboBoxItem.c64d4f31510d0b1a2b2461d9e4fa81d83, index);
+                return new ComboBoxItem(m_ComboBoxItem.Owner, index);
             }
         }
 
@@ -91,9 +91,9 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                int index = m_ComboBoxItem.c42262172f46f57a7d77aaf8c0b405ba3();
-                if (index == m_ComboBoxItem.c64d4f31510d0b1a2b2461d9e4fa81d83.GetVisibleCount()) return null;
-                return new ComboBoxItem(m_ComboBoxItem.c64d4f31510d0b1a2b2461d9e4fa81d83, index);
+                int index = m_ComboBoxItem.GetNext();
+                if (index == m_ComboBoxItem.Owner.GetVisibleCount()) return null;
+                return new ComboBoxItem(m_ComboBoxItem.Owner, index);
             }
         }
 
@@ -103,12 +103,12 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.c6d36b358a3f3e55ed8e238770fc212be();
+                return m_ComboBoxItem.GetTag();
             }
             set
             {
 
-                m_ComboBoxItem.cce1f0857eddcb004fb1ecc706d15fe95(value);
+                m_ComboBoxItem.SetTag(value);
                 
             }
         }
@@ -119,11 +119,11 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.c0ae403ecb9c2b5d6d235d284744f9178();
+                return m_ComboBoxItem.GetText();
             }
             set
             {
-                m_ComboBoxItem.c3fcb2cfc0c97437f6e2f00afe12a3a99(value);
+                m_ComboBoxItem.SetText(value);
             }
         }
 
@@ -134,12 +134,12 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.ccaa278d935573744aa7162d6b6ca5cd5();
+                return m_ComboBoxItem.GetState();
 
             }
             set
             {
-                m_ComboBoxItem.c5f79ba58be66114113aa964032e7cca2(value);
+                m_ComboBoxItem.SetState(value);
             }
         }
 
@@ -149,7 +149,7 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.cab4353e9942b440587d2059e163eefac();
+                return m_ComboBoxItem.CountSameRowAfter();
             }
         }
 
@@ -159,11 +159,11 @@ namespace LogicNP.ShComboBoxControl
         {
             get 
             {
-                return (OverlayIcons)m_ComboBoxItem.c48d6bf81031dde068e108d4940a6f290();
+                return (OverlayIcons)m_ComboBoxItem.GetItemData();
             }
             set
             {
-                m_ComboBoxItem.c01f1428caa40ab432e7b54ea97ebae89((int)value);
+                m_ComboBoxItem.SetItemData((int)value);
             }
         }
 
@@ -177,7 +177,7 @@ namespace LogicNP.ShComboBoxControl
         [DescriptionAttribute("Returns the attributes of the ComboBoxItem.")]
         public ItemAttributes GetAttributes(ItemAttributes Attribs)
         {
-            return (ItemAttributes)(int)m_ComboBoxItem.cec3e5c51fa310198b5a1f090f86f1d7f((uint)(int)Attribs);
+            return (ItemAttributes)(int)m_ComboBoxItem.GetAttributes((uint)(int)Attribs);
         }
 
 
@@ -186,13 +186,13 @@ namespace LogicNP.ShComboBoxControl
         {
             get
             {
-                return m_ComboBoxItem.c20d986851cd64631bff9d79270c6bc30();
+                return m_ComboBoxItem.GetIsCustom();
             }
         }
 
         public object GetUnderlyingObject()
         {
-            return m_ComboBoxItem.c177f3d9684aa90d4188ee573b00e0a2b();
+            return m_ComboBoxItem.GetUnderlyingObject();
             
         }
 
