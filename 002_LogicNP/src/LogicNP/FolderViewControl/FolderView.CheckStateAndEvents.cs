@@ -29,8 +29,8 @@ namespace LogicNP.FolderViewControl {
 		}
 		/// <summary>
 		/// Lowercases the verb, then compares it with the strings read from the packed table; a
-		/// verb matching none of them maps to Unknown. A null verb throws at ToLowerInvariant, so callers
-		/// must pass a string.
+		/// verb matching none of them maps to Unknown. A null verb throws at ToLowerInvariant, so
+		/// callers must pass a string.
 		/// </summary>
 		internal ShellCommands ParseShellCommand(string strVerb) {
 			strVerb = strVerb.ToLowerInvariant();
