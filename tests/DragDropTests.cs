@@ -158,13 +158,20 @@ namespace Tests
         [DllImport("user32.dll")]
         static extern IntPtr GetFocus();
 
-        // A right click at the point, made as a user makes it.
+        // A right click at the point, made as a user makes it; then the pointer goes back where it
+        // was, as after a drag.
         private static void RightClick(Point at)
         {
-            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            IntPtr display = XOpenDisplay(IntPtr.Zero), root, child;
+            int x, y, unused;
+            uint mask;
+            XQueryPointer(display, XDefaultRootWindow(display), out root, out child, out x, out y, out unused, out unused, out mask);
             XTestFakeMotionEvent(display, -1, at.X, at.Y, IntPtr.Zero);
             XTestFakeButtonEvent(display, 3, true, IntPtr.Zero);
             XTestFakeButtonEvent(display, 3, false, IntPtr.Zero);
+            XFlush(display);
+            Pump();
+            XTestFakeMotionEvent(display, -1, x, y, IntPtr.Zero);
             XCloseDisplay(display);
             Pump();
         }

@@ -512,8 +512,6 @@ public class ShellObjectsTests : IDisposable
 			notification.BeforeClose += delegate { events += "before-close "; };
 			notification.AfterClose += delegate { events += "after-close"; };
 
-			// The popup stays while the pointer is over it, where a drag test may have left it.
-			System.Windows.Forms.Cursor.Position = new System.Drawing.Point(0, 0);
 			ShellPopup popup = notification.ShowPopup();
 			Assert.Equal(new System.Drawing.Rectangle(100, 100, 170, 170), popup.Bounds);
 			Assert.Equal(ShellPopupAreas.CloseButton, popup.HitTest(new System.Drawing.Point(160, 10)));
