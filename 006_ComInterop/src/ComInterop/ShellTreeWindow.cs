@@ -121,20 +121,24 @@ namespace ComInterop {
                 System.Runtime.InteropServices.Marshal.FreeCoTaskMem(parentPidl);
                 releaseFolder = true;
             }
-            if (folder.GetUIObjectOf(this.Handle, 1u, &childPidl, ref NativeMethods.MallocIid, IntPtr.Zero, &unknown) != 0/*S_OK*/) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
-            if (unknown == IntPtr.Zero) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
-            IntPtr textPointer = IntPtr.Zero;
-            infoSource = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(unknown) as IIdSource;
-            System.Runtime.InteropServices.Marshal.Release(unknown);
-            if (infoSource == null) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
-            if (infoSource.GetInfoTip(0u, &textPointer) != 0/*S_OK*/) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
-            string text = System.Runtime.InteropServices.Marshal.PtrToStringUni(textPointer);
-            if (text == null) { if (releaseFolder) ComHelper.ReleaseComObject(folder); return string.Empty; }
-            if (text != string.Empty && this.displayMode != 2) text = text.Insert(0, StringResources.ReadString(1292));
-            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(textPointer);
-            ComHelper.ReleaseComObject(infoSource);
-            if (releaseFolder) ComHelper.ReleaseComObject(folder);
-            return text;
+            try {
+                if (folder.GetUIObjectOf(this.Handle, 1u, &childPidl, ref NativeMethods.MallocIid, IntPtr.Zero, &unknown) != 0/*S_OK*/) return string.Empty;
+                if (unknown == IntPtr.Zero) return string.Empty;
+                IntPtr textPointer = IntPtr.Zero;
+                infoSource = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(unknown) as IIdSource;
+                System.Runtime.InteropServices.Marshal.Release(unknown);
+                if (infoSource == null) return string.Empty;
+                if (infoSource.GetInfoTip(0u, &textPointer) != 0/*S_OK*/) return string.Empty;
+                string text = System.Runtime.InteropServices.Marshal.PtrToStringUni(textPointer);
+                if (text == null) return string.Empty;
+                if (text != string.Empty && this.displayMode != 2) text = text.Insert(0, StringResources.ReadString(1292));
+                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(textPointer);
+                ComHelper.ReleaseComObject(infoSource);
+                return text;
+            } finally {
+                // The bound parent folder is released on every way out; the desktop is not.
+                if (releaseFolder) ComHelper.ReleaseComObject(folder);
+            }
         }
 
         internal int GetIconIndex(int systemIndex) {
