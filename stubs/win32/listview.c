@@ -1146,8 +1146,9 @@ static int column_at(list *l, int x)
    clears the selection. A release of a press with no drag in between sends NM_CLICK
    (NM_RCLICK), or LVN_COLUMNCLICK on the column header pressed; a double click NM_DBLCLK, then
    LVN_ITEMACTIVATE on an item; a move past the drag threshold with the button held
-   LVN_BEGINDRAG (LVN_BEGINRDRAG); the wheel scrolls. The control raises its own MouseDown from the window message before Windows Forms
-   does: a press again where the button is already down is that one. */
+   LVN_BEGINDRAG (LVN_BEGINRDRAG); the wheel scrolls. The control raises its own MouseDown from
+   the window message before Windows Forms does: a press again where the button is already down
+   is that one. */
 static void list_mouse(HWND hwnd, uint32_t msg, uint32_t keys, int x, int y)
 {
     list *l = find(hwnd, 0);
