@@ -317,10 +317,7 @@ namespace App.Interop
 				}
 				finally
 				{
-					StorageMedium hmedium = new StorageMedium();
-					hmedium.tymed = (int)ComTypes.TYMED.TYMED_HGLOBAL;
-					hmedium.unionmember = hglobal;
-					NativeMethods.ReleaseStgMedium(ref hmedium);
+					NativeMethods.GlobalFree(new HandleRef(null, hglobal));
 				}
 			}
 				
