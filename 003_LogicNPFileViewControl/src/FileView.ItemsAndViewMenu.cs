@@ -197,14 +197,8 @@ namespace LogicNP.FileViewControl
                         IContextMenu objContextMenu = null;
                         subk = Marshal.PtrToStringAuto((IntPtr) szCLSID);
                         Guid iid;
-                        try
-                        {
-                            iid = new Guid(subk);
-                        }
-                        catch
-                        {
+                        if (!Guid.TryParse(subk, out iid))
                             continue;
-                        }
                         // The New menu handler is skipped because the control builds its own New
                         // submenu below.
                         if(iid.Equals(Win32.CLSID_NewMenu))
