@@ -154,6 +154,7 @@ public class ShellObjectsTests : IDisposable
 			Assert.Throws<InvalidOperationException>(() => link.TargetPath);
 			Assert.False(link.SaveToFile(lnk));
 			link.TargetPath = target;
+			Assert.Equal(target, link.TargetPath);
 			link.Arguments = "-v file";
 			link.Description = "The target";
 			link.WorkingDirectory = dir;
@@ -193,6 +194,7 @@ public class ShellObjectsTests : IDisposable
 		{
 			link.PIDL = pidl;
 			Marshal.FreeCoTaskMem(pidl);
+			Assert.Equal(target, link.TargetPath);
 			Assert.True(link.SaveToFile(second));
 			Assert.True(link.LoadFromFile(second));
 			Assert.Equal(target, link.TargetPath);

@@ -2,8 +2,8 @@
  * Keeps the settings of one Windows shortcut in memory and writes them to a .lnk file through the
  * shell's link object. The target is held either as a path or as a copied item identifier list,
  * and assigning one clears the flag for the other; SaveToFileInternal uses whichever flag is set,
- * checking the path first. Every property getter checks mostRecentPathIsSet, while Clear and
- * CreateInstances reset all fields and flags. The component owns the stored identifier list and
+ * checking the path first. Every property getter checks mostRecentPathIsSet, which assigning a
+ * target or loading sets, while Clear and CreateInstances reset all fields and flags. The component owns the stored identifier list and
  * frees it when it is replaced, cleared or disposed. Static handlers open dialogs, help, samples
  * and web pages.
  */
@@ -40,8 +40,9 @@ namespace LogicNP.ShellObjects
 		private IShellFolderNative	itemFactory					= null;
 
 		/// <summary>
-		/// Every public getter throws InvalidOperationException while this flag is false, and Clear
-		/// sets it back to false.
+		/// Every public getter throws InvalidOperationException while this flag is false; assigning
+		/// a target path or identifier list, or loading a link, sets it, and Clear sets it back to
+		/// false.
 		/// </summary>
 		private bool			mostRecentPathIsSet					= false;
 		/// <summary>
@@ -77,8 +78,8 @@ namespace LogicNP.ShellObjects
 		{
 			get
 			{
-				// Each getter runs the same guard, so reading any property fails until
-				// mostRecentPathIsSet is true, even though the setters always succeed.
+				// Each getter runs the same guard, so reading any property fails until a target
+				// is assigned or a link loaded, even though the setters always succeed.
 				if ( false == mostRecentPathIsSet )
 					throw new InvalidOperationException("Target must be specified before assigning other shortcut properties.");
 				return this.currentArguments;
@@ -555,6 +556,7 @@ namespace LogicNP.ShellObjects
 			mostRecentPidlIsSet		= false;
 			currentTargetPath		= pTargetPath;
 			targetPathIsSet			= true;
+			mostRecentPathIsSet		= true;
 		}
 
 		/// <summary>
@@ -573,6 +575,7 @@ namespace LogicNP.ShellObjects
 			mostRecentPidlAllocation = BrowserLauncher.CloneItemIdList (shellLinkNative, pMostRecentPidlAllocation);
 
 			mostRecentPidlIsSet = true;
+			mostRecentPathIsSet = true;
 		}
 
 		private IntPtr CurrentPidl
