@@ -178,18 +178,18 @@ namespace App.Interop
         }
 
         /// <summary>
-        /// Passes the specified path to the shell.
+        /// Adds the specified path to the shell's list of recent documents.
         /// </summary>
         /// <param name="path">The file or folder path.</param>
-        public void OpenFolder(string path)
+        public void AddToRecentDocuments(string path)
         {
             NativeMethods.SHAddToRecentDocs(NativeMethods.CharSizeFlag, path);
         }
 
         /// <summary>
-        /// Calls the shell without a path.
+        /// Clears the shell's list of recent documents: the shell takes no path as that request.
         /// </summary>
-        public void OpenRootFolder()
+        public void ClearRecentDocuments()
         {
             NativeMethods.SHAddToRecentDocs(NativeMethods.CharSizeFlag, null);
         }
