@@ -507,7 +507,8 @@ public class ShellObjectsTests : IDisposable
 			notification.PositioningStyle = PositioningStyles.Custom;
 			notification.AnimationStyle = AnimStyles.None;
 			notification.ActiveShowTime = 200;
-			notification.LinkString = "More";
+			notification.LinkString = "iiiiiiiiii";
+			notification.LinkFontName = "DejaVu Sans Mono";
 			string events = "";
 			notification.BeforePopup += delegate { events += "before-popup "; };
 			notification.AfterPopup += delegate { events += "after-popup "; };
@@ -518,6 +519,8 @@ public class ShellObjectsTests : IDisposable
 			Assert.Equal(new System.Drawing.Rectangle(100, 100, 170, 170), popup.Bounds);
 			Assert.Equal(ShellPopupAreas.CloseButton, popup.HitTest(new System.Drawing.Point(160, 10)));
 			Assert.Equal(ShellPopupAreas.Background, popup.HitTest(new System.Drawing.Point(3, 160)));
+			// The right-aligned link reaches this far left only in the wider monospaced font.
+			Assert.Equal(ShellPopupAreas.Link, popup.HitTest(new System.Drawing.Point(110, 28)));
 			Assert.True(Pump(() => events.EndsWith("after-close"), 5000));
 			Assert.Equal("before-popup after-popup before-close after-close", events);
 			Assert.True(popup.IsDisposed);

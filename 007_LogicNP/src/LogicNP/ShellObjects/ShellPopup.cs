@@ -240,9 +240,10 @@ namespace LogicNP.ShellObjects
 			return format;
 		}
 
-		static Font GetFont(int size, FontFlags flags)
+		// A name that names no installed font gives the default sans-serif font.
+		static Font GetFont(string name, int size, FontFlags flags)
 		{
-			return new Font(SystemFonts.DefaultFont.FontFamily, size > 0 ? size : 8, (FontStyle)flags);
+			return new Font(name ?? SystemFonts.DefaultFont.Name, size > 0 ? size : 8, (FontStyle)flags);
 		}
 
 		// The rectangle a string takes when drawn aligned in area.
@@ -260,14 +261,14 @@ namespace LogicNP.ShellObjects
 		Rectangle GetLinkBounds(Graphics g)
 		{
 			PopupState s = PopupShowOwnerWindowInfo;
-			using (Font font = GetFont(s.mHyperlinkFontSize, s.mHyperlinkFontStyle))
+			using (Font font = GetFont(s.mHyperlinkFontName, s.mHyperlinkFontSize, s.mHyperlinkFontStyle))
 				return MeasureAligned(g, s.mHyperlink, font, LinkArea, s.mHyperlinkHAlign, s.mHyperlinkVAlign);
 		}
 
 		Rectangle GetTextBounds(Graphics g)
 		{
 			PopupState s = PopupShowOwnerWindowInfo;
-			using (Font font = GetFont(s.mTextFontSize, s.mTextFontStyle))
+			using (Font font = GetFont(s.mTextFontName, s.mTextFontSize, s.mTextFontStyle))
 				return MeasureAligned(g, s.mText, font, TextArea, s.mTextHAlign, s.mTextVAlign);
 		}
 
@@ -453,11 +454,11 @@ namespace LogicNP.ShellObjects
 				PaintButton(g, OptionsButtonRect, false);
 
 			bool linkHot = hotArea == ShellPopupAreas.Link;
-			using (Font font = GetFont(s.mHyperlinkFontSize, linkHot ? s.mHyperlinkFontStyleHot : s.mHyperlinkFontStyle))
+			using (Font font = GetFont(s.mHyperlinkFontName, s.mHyperlinkFontSize, linkHot ? s.mHyperlinkFontStyleHot : s.mHyperlinkFontStyle))
 			using (Brush brush = new SolidBrush(ColorTranslator.FromWin32(linkHot ? s.mHyperlinkColorHot : s.mHyperlinkColor)))
 				g.DrawString(s.mHyperlink, font, brush, LinkArea, GetFormat(s.mHyperlinkHAlign, s.mHyperlinkVAlign));
 			bool textHot = hotArea == ShellPopupAreas.Text;
-			using (Font font = GetFont(s.mTextFontSize, textHot ? s.mTextFontStyleHot : s.mTextFontStyle))
+			using (Font font = GetFont(s.mTextFontName, s.mTextFontSize, textHot ? s.mTextFontStyleHot : s.mTextFontStyle))
 			using (Brush brush = new SolidBrush(ColorTranslator.FromWin32(textHot ? s.mTextColorHot : s.mTextColor)))
 				g.DrawString(s.mText, font, brush, TextArea, GetFormat(s.mTextHAlign, s.mTextVAlign));
 

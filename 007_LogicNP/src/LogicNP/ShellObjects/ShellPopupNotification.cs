@@ -501,6 +501,7 @@ namespace LogicNP.ShellObjects
 			state.mBorderColor = mBorderColor;
 			state.mBorderColor3D = mBorderColor3D;
 			state.mBorderStyle = mBorderStyle;
+			state.mTextFontName = mTextFontName;
 			state.mTextFontSize = mTextFontSize;
 			state.mTextHAlign = mTextHAlign;
 			state.mTextVAlign = mTextVAlign;
@@ -508,6 +509,7 @@ namespace LogicNP.ShellObjects
 			state.mTextColor = mTextColor;
 			state.mTextFontStyleHot = mTextFontStyleHot;
 			state.mTextColorHot = mTextColorHot;
+			state.mHyperlinkFontName = mHyperlinkFontName;
 			state.mHyperlinkFontSize = mHyperlinkFontSize;
 			state.mHyperlinkHAlign = mHyperlinkHAlign;
 			state.mHyperlinkVAlign = mHyperlinkVAlign;

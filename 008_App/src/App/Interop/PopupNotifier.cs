@@ -1161,6 +1161,7 @@ namespace App.Interop
 			appearance.borderColor = borderColor;
 			appearance.secondBorderColor = secondBorderColor;
 			appearance.borderLook = borderLook;
+			appearance.fontName = fontName;
 			appearance.fontSize = fontSize;
 			appearance.textHAlign = textHAlign;
 			appearance.textVAlign = textVAlign;
@@ -1168,6 +1169,7 @@ namespace App.Interop
 			appearance.textColor = textColor;
 			appearance.hotTextFontStyle = hotTextFontStyle;
 			appearance.hotTextColor = hotTextColor;
+			appearance.linkFontName = linkFontName;
 			appearance.linkFontSize = linkFontSize;
 			appearance.linkHAlign = linkHAlign;
 			appearance.linkVAlign = linkVAlign;

@@ -87,6 +87,7 @@ namespace App.Interop
 		internal int mBorderColor;
 		internal int mBorderColor3D;
 		internal BorderKind mBorderStyle;
+		internal string mTextFontName;
 		internal int mTextFontSize;
 		internal HAlignment mTextHAlign;
 		internal VAlignment mTextVAlign;
@@ -94,6 +95,7 @@ namespace App.Interop
 		internal int mTextColor;
 		internal FontFlags mTextFontStyleHot;
 		internal int mTextColorHot;
+		internal string mHyperlinkFontName;
 		internal int mHyperlinkFontSize;
 		internal HAlignment mHyperlinkHAlign;
 		internal VAlignment mHyperlinkVAlign;
