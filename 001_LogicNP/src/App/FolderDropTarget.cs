@@ -365,6 +365,8 @@ namespace App
 				if (fIdropAllowed && folderDropTarget != null)
 					folderDropTarget.SeekTo(pData, control.m_dwKeyState, ptDrop, &dwEffect);
 
+				// The drag source learns the effect that the hook and the child target settled on.
+				*pdwEffect = dwEffect;
 				folderDropTarget = null;
 				Marshal.Release(pData);
 			}
@@ -372,6 +374,7 @@ namespace App
 			{
 				uint dwEffect = *pdwEffect;
 				control.TargetIDropAllowed(m_pDataObject, ref dwEffect, control.m_dwKeyState, pt.X, pt.Y, hitInfo.Token);
+				*pdwEffect = dwEffect;
 			}
 
 			control.GetNextVisibleItem(IntPtr.Zero);

@@ -192,6 +192,8 @@ namespace App.Interop {
 					if (dropTarget != null)
 						dropTarget.ReadAll(pv1, (uint)ownerView.styleBits, point2, &dropEffects);
 				}
+				// The drag source learns the effect that the handler and the shell target settled on.
+				*dropEffect = dropEffects;
 				dropTarget = null;
 				Marshal.Release(pv1);
 			}
@@ -199,6 +201,7 @@ namespace App.Interop {
 				if (ownerView.isCustomDraw) {
 					uint dropEffects = *dropEffect;
 					ownerView.RaiseDragDrop(currentDataObject, ref dropEffects, ownerView.styleBits, point.x, point.y, hitTestInfo.Cursor);
+					*dropEffect = dropEffects;
 				}
 			}
 			ownerView.SetDropHighlight(IntPtr.Zero);
