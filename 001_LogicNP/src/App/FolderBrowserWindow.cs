@@ -16,6 +16,8 @@ namespace App {
 
 		internal FolderBrowserWindow() {
 			this.InitializeComponent();
+			// Attached before ShowDialog preselects a folder, so the preselection is recorded too.
+			folderView.AfterSelect += new AfterSelectHandler(folderView_AfterSelect);
 		}
 
 		#region Internal Methods
@@ -46,8 +48,6 @@ namespace App {
 				this.Icon = BitmapFrame.Create(ms);
 			} catch {
 			}
-
-			folderView.AfterSelect += new AfterSelectHandler(folderView_AfterSelect);
 		}
 
 		void folderView_AfterSelect(object sender, FolderViewEventArgs e) {

@@ -18,6 +18,8 @@ namespace LogicNP.FolderViewControl.WPF {
 	partial class Window2 : Window {
 		internal Window2() {
             InitializeComponent();
+			// Attached before ShowDialog preselects a folder, so the preselection is recorded too.
+			this.folderView.AfterSelect += new AfterSelectHandler(folderView_AfterSelect);
 		}
 
 		/// <summary>
@@ -47,7 +49,6 @@ namespace LogicNP.FolderViewControl.WPF {
 				this.Icon = BitmapFrame.Create(ms);
 			}
 			catch { }
-			this.folderView.AfterSelect += new AfterSelectHandler(folderView_AfterSelect);
 		}
 
 		void folderView_AfterSelect(object sender, FolderViewEventArgs e) {
