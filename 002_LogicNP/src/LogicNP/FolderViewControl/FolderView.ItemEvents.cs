@@ -464,7 +464,7 @@ namespace LogicNP.FolderViewControl {
 				changeTimerId = IntPtr.Zero;
 				IntPtr node = GetSelectedItem();
 				NodeRecord* ri = (NodeRecord*) GetItemParam(node).ToPointer();
-				RaiseNodeChanged(node, ri->lpifq, IsItemExpanded(node), IsPlaceholderItem(ri) && !IsSettingPidls);
+				RaiseNodeChanged(node, ri->lpifq, IsItemExpanded(node), !IsPlaceholderItem(ri) && !IsSettingPidls);
 				return;
 			}
 
