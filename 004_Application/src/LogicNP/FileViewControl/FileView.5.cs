@@ -52,7 +52,7 @@ namespace LogicNP.FileViewControl {
 			return 0;
 		}
 
-		private unsafe bool SetItemBuffer(int* buffer, int count) {
+		private unsafe bool GetItemBuffer(int* buffer, int count) {
 			if (IsHandleCreated) {
 				return NativeMethods.SendMessage(ControlHandle, 4155,
 					new IntPtr(count), new IntPtr(buffer)) != IntPtr.Zero;
@@ -60,7 +60,7 @@ namespace LogicNP.FileViewControl {
 			return false;
 		}
 
-		private unsafe bool GetItemBuffer(int count, int* buffer) {
+		private unsafe bool SetItemBuffer(int count, int* buffer) {
 			if (IsHandleCreated) {
 				return NativeMethods.SendMessage(ControlHandle, 4154,
 					new IntPtr(count), new IntPtr(buffer)) != IntPtr.Zero;
