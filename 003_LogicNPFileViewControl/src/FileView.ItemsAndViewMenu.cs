@@ -259,6 +259,13 @@ namespace LogicNP.FileViewControl
 			Win32.RegCloseKey(hKeyMenuHandlers);
         }
 
+        void DeleteMenuBitmaps()
+        {
+            foreach(IntPtr bitmap in this.menuBitmaps)
+                Win32.DeleteObject(bitmap);
+            this.menuBitmaps.Clear();
+        }
+
         void CleanupExtensionItems()
         {
             if(this.backMenuExtensions != null)
@@ -517,6 +524,7 @@ namespace LogicNP.FileViewControl
             if(FirePopupContextMenuInt(menu, true) == true)
             {
                 Win32.DestroyMenu(menu);
+                DeleteMenuBitmaps();
                 CleanupExtensionItems();
                 return;
             }
@@ -528,6 +536,7 @@ namespace LogicNP.FileViewControl
             if(iCmd == 0)
             {
                 Win32.DestroyMenu(menu);
+                DeleteMenuBitmaps();
                 CleanupExtensionItems();
                 return;
             }
@@ -536,6 +545,7 @@ namespace LogicNP.FileViewControl
             // the menu itself.
             string cmdString = GetBackMenuCommandString(menu, iCmd);
             Win32.DestroyMenu(menu);
+            DeleteMenuBitmaps();
             if(cmdString == "wajaek")
             {
                 CleanupExtensionItems();

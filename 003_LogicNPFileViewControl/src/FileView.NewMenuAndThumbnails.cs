@@ -192,6 +192,7 @@ namespace LogicNP.FileViewControl
 				{
 					Win32.DestroyMenu(hmenu);
 				}
+				DeleteMenuBitmaps();
 
 				if(lpcm != null && Marshal.IsComObject(lpcm))
 					Helper.ReleaseComObject(lpcm);

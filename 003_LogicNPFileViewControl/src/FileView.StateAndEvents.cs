@@ -246,6 +246,9 @@ namespace LogicNP.FileViewControl
         internal ArrayList columns = new ArrayList(10);
         internal ArrayList customColumns = new ArrayList(10);
         internal ArrayList shellNewItems = new ArrayList(10);
+        // Bitmaps that ShellMenuItem.SetBitmap made for the menu being shown. A menu does not own
+        // its item bitmaps, so they are deleted once the menu is destroyed.
+        internal ArrayList menuBitmaps = new ArrayList();
         private Hashtable fileTypeMap = new Hashtable(10);
         private Hashtable iconIndexMapSmall = new Hashtable(10);
         private Hashtable iconIndexMapLarge = new Hashtable(10);

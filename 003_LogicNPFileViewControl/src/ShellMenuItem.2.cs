@@ -445,10 +445,13 @@ namespace LogicNP.FileViewControl
 		public void SetBitmap(Bitmap bitmap)
 		{
             // A null bitmap is ignored. Each call creates a new HBITMAP with GetHbitmap and sets
-            // it as the unchecked-state image only, with no image for the checked state.
+            // it as the unchecked-state image only, with no image for the checked state; the list
+            // deletes it once the menu is destroyed.
             if (bitmap == null)
                 return;
-            Win32.SetMenuItemBitmaps(menu.hMenu, (uint)index, (uint)MenuFlags.ByPosition, bitmap.GetHbitmap(), IntPtr.Zero);
+            IntPtr bitmapHandle = bitmap.GetHbitmap();
+            Win32.SetMenuItemBitmaps(menu.hMenu, (uint)index, (uint)MenuFlags.ByPosition, bitmapHandle, IntPtr.Zero);
+            menu.list.menuBitmaps.Add(bitmapHandle);
 
 		}
 	}

@@ -505,9 +505,10 @@ namespace LogicNP.FileViewControl
             uint itemPos = (uint)index;
             // GetHbitmap makes a new GDI handle on each call; it is passed as the unchecked
             // bitmap, and the zero checked bitmap means nothing is drawn while the item is
-            // checked.
+            // checked. The list deletes the handle once the menu is destroyed.
             IntPtr bitmapHandle = bitmap.GetHbitmap();
             Win32.SetMenuItemBitmaps( menu.hMenu, itemPos, Win32.MF_BYPOSITION, bitmapHandle, IntPtr.Zero);
+            menu.list.menuBitmaps.Add(bitmapHandle);
         }
         
     }

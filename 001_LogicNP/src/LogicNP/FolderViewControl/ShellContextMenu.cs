@@ -1073,8 +1073,11 @@ namespace LogicNP.FolderViewControl
 
 
 			// GetHbitmap makes a new GDI bitmap from the managed Bitmap on every call. The menu
-			// shows that handle for the unchecked state, with no checked-state bitmap.
-			Win32.SetMenuItemBitmaps(menu.hMenu, (uint)index, Win32.MF_BYPOSITION, bitmap.GetHbitmap(), IntPtr.Zero);
+			// shows that handle for the unchecked state, with no checked-state bitmap; the tree
+			// deletes it once the menu is destroyed.
+			IntPtr hbitmap = bitmap.GetHbitmap();
+			Win32.SetMenuItemBitmaps(menu.hMenu, (uint)index, Win32.MF_BYPOSITION, hbitmap, IntPtr.Zero);
+			menu.tree.menuBitmaps.Add(hbitmap);
 
 		}
 

@@ -532,6 +532,10 @@ namespace LogicNP.FolderViewControl
 			return string.Empty;
 		}
 
+		// Bitmaps that ShellMenuItem.SetBitmap made for the menu being shown. A menu does not own
+		// its item bitmaps, so they are deleted once the menu is destroyed.
+		internal ArrayList menuBitmaps = new ArrayList();
+
 		/// <summary>
 		/// Shows the shell context menu for an item at the given point and runs the chosen command.
 		/// Every early return still passes through the finally block, so the menu and COM
@@ -681,6 +685,9 @@ namespace LogicNP.FolderViewControl
 				{
 					NativeMethods.DestroyMenu(menu);
 				}
+				foreach (IntPtr bitmap in menuBitmaps)
+					NativeMethods.DeleteObject(bitmap);
+				menuBitmaps.Clear();
 				// The wrappers are released and the fields cleared so a later call starts from
 				// null.
 				if (itemState != null)
