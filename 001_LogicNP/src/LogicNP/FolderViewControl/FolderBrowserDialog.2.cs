@@ -117,9 +117,11 @@ namespace LogicNP.FolderViewControl {
 				form.folderView.RootFolder = RootFolderPath;
 			else if (rootFolder != System.Environment.SpecialFolder.Desktop)
 				form.folderView.SetSpecialFolderAsRoot((SpecialFolders) rootFolder);
+			// The folder view rebuilds its tree from the root when it is loaded, so the folder is
+			// selected after that.
 			if (selectedNode != null) if (selectedNode.Length > 0) {
-				bool selected = form.folderView.SelectNode(
-                    this.selectedNode, true);
+				form.folderView.Loaded += delegate { form.folderView.SelectNode(
+                    this.selectedNode, true); };
 			}
 			form.newFolderButton.Visibility = showNewFolderButton ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
 			// With the markup's 320 by 400 size, the window can grow but never shrink below that

@@ -105,9 +105,10 @@ namespace LogicNP.FolderViewControl.WPF {
                 form.folderView.SetSpecialFolderAsRoot((SpecialFolders)rootFolder);
 
             // The selection is applied after the root has been set, and a null or empty path is
-            // skipped.
+            // skipped. The folder view rebuilds its tree from the root when it is loaded, so the
+            // folder is selected after that.
             if (selectedPath != null && selectedPath.Length > 0)
-                form.folderView.SelectNode(selectedPath, true);
+                form.folderView.Loaded += delegate { form.folderView.SelectNode(selectedPath, true); };
 
             form.btnMakeNewFolder.Visibility = showNewFolderButton ? Visibility.Visible : Visibility.Hidden;
 
