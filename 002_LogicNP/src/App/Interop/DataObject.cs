@@ -575,34 +575,6 @@ namespace App.Interop
             return dataStream;
 		}
 
-		/// <summary>
-		/// Limits the types that may be read from data another application placed: primitives,
-		/// strings, their arrays and lists, and the types of the program itself.
-		/// </summary>
-		private sealed class DataBinder : SerializationBinder
-		{
-			public override Type BindToType(string assemblyName, string typeName)
-			{
-				Type type = Type.GetType(typeName + ", " + assemblyName, false);
-				if (type == null || !IsAllowedType(type))
-					throw new SerializationException("Type not allowed: " + typeName);
-				return type;
-			}
-
-			private static bool IsAllowedType(Type type)
-			{
-				while (type.IsArray)
-					type = type.GetElementType();
-				if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
-					type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
-					return true;
-				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
-					return IsAllowedType(type.GetGenericArguments()[0]);
-				System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
-				return entry != null && type.Assembly == entry;
-			}
-		}
-
         private String PtrToStringAnsi(IntPtr pointer, bool isunicode)
         {
             String text = null;

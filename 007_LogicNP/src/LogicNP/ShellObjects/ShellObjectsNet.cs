@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Resources;
 using System.Reflection;
@@ -160,38 +158,6 @@ namespace LogicNP.ShellObjects
 
 				return formatter.Deserialize (stream);
 			}
-		}
-
-		/// <summary>
-		/// Limits the types that may be read from received data.
-		/// </summary>
-		private sealed class DataBinder : SerializationBinder
-		{
-			public override Type BindToType (string assemblyName, string typeName)
-			{
-				Type type = Type.GetType (typeName + ", " + assemblyName, false);
-
-				if (type == null || !IsAllowedType (type))
-					throw new SerializationException ("Type not allowed: " + typeName);
-
-				return type;
-			}
-		}
-
-		private static bool IsAllowedType (Type type)
-		{
-			while (type.IsArray)
-				type = type.GetElementType ();
-
-			if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
-				type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
-				return true;
-
-			if (type.IsGenericType && type.GetGenericTypeDefinition () == typeof(List<>))
-				return IsAllowedType (type.GetGenericArguments ()[0]);
-
-			Assembly entry = Assembly.GetEntryAssembly ();
-			return entry != null && type.Assembly == entry;
 		}
 
 		/// <summary>
